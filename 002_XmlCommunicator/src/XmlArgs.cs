@@ -1,0 +1,104 @@
+namespace XmlCommunicator
+{
+	public enum BrowseLookUp
+	{
+		userDefault,
+		IdDefined
+	}
+	
+	public enum BrowseType
+	{
+		Template,
+		View
+	}
+	
+	public enum SortDirection
+	{
+		None,
+		Ascending,
+		Descending
+	}
+	
+	public enum LikeOperator
+	{
+		Contains,
+		DoesNotContain,
+		StartsWith,
+		DoesNotStartWith
+	}
+	
+	public enum CompareOperator 
+	{
+		Equal,
+		NotEqual,
+		LessThan,
+		LessThanOrEqual,
+		GreaterThan,
+		GreaterThanOrEqual,
+		/// <summary>
+		/// None is -1 so the other members keep values 0 through 5.
+		/// </summary>
+		None = -1
+	}
+	
+	public enum AHLogicalOperator 
+	{
+		And,
+		Or
+	};
+	
+	public enum AHRowType 
+	{
+		Master,
+		Slave
+	};
+	
+	public enum AHOperator 
+	{
+		equal,
+		greaterThan,
+		greaterThanOrEqual,
+		lessThan,
+		lessThanOrEqual,
+		notEqual,
+		between,
+		contains,
+		doesNotContain,
+		doesNotStartWith,
+		startsWith,
+		notNull,
+		Null
+	};
+	
+	public enum SlavesAction 
+	{
+	    Replace,
+		Synchronize,
+		Insert,
+		Update,
+		Delete
+	}
+	
+	public enum RelationAction
+	{
+		replace,
+		add,
+		remove
+	}
+	
+	public enum RelationSide
+	{
+		Left,
+		Right
+	}
+	
+	/// <summary>
+	/// XmlPrint sends Printer as "printer" and every other value as "file".
+	/// </summary>
+	public enum Print
+	{
+		Printer, // 0
+		File
+	}
+	
+}

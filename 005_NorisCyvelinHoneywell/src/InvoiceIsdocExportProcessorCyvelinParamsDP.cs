@@ -1,0 +1,12 @@
+using Noris.Srv;
+using Noris.UI.CowleyForm;
+using Noris.LCS.Base;
+using Noris.LCS.Invoice;
+
+namespace Noris.Cyvelin.Honeywell
+{
+    /// <summary>
+    /// Parametry exportu ISDOC.
+    /// </summary>
+    public class InvoiceIsdocExportProcessorCyvelinParamsDP : InvoiceIsdocExportProcessorParamsDP { }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Threading;
+using Noris.LCS.Interface.Tools;
+using Noris.Repo;
+using Noris.Srv;
+using Noris.Srv.Cryptography;
+using Noris.Srv.ExternalDocument;
+using Noris.Srv.PrintPages;
+using Noris.UI;
+using Noris.UI.DataForm;
+using Noris.UI.DynamicPage_Data;
+
+namespace Noris.Cyvelin.General;
+
+[NrsCowley(80466, 22473)]
+public class PdfArchiveCwl : ArchiveCwl
+{
+	protected override void Init(NrsCowley.InitEventArgs e)
+	{
+		// Licence check by module number; the same number appears in the class attribute.
+		int num = 22473;
+		if (!Functions.IsLicensed(num))
+		{
+			Message.Error("GatGeneral000042", num);
+		}
+		if (!base.ConfigMode)
+		{
+			if (base.RecordNumbers.Count == 0)
+			{
+				Message.Error("GatGeneral000001");
+			}
+			base.Progress.Init(0, base.RecordNumbers.Length);
+		}
+		if (!base.ConfigMode)
+		{
+			base.Params.Form.ColumnInvisible("protekovat_ostatni_parametry", invisible: true);
+		}
+		// When 'A' is set, every parameter except the template is locked.
+		if (!base.ConfigMode && base.Params.GetItemString(0, "protekovat_ostatni_parametry", "N") == "A")
+		{
+			Globals.FormProtectDatastore(base.Params, new StringArray(new string[1] { "sablona" }));
+		}
+	}
+
+	protected override void RelationFill(RelationFillEventArgs e)
+	{
+		if (e.RelationData.RelationColumnName == "sablona")
+		{
+			e.Omd.BrowseData.BigFilter.AddFilterAttribute(0, "lcs.template.typ", "=", "F");
+			e.Omd.BrowseData.BigFilter.AddFilterRelation(0, 6252, "lcs.template.cislo_tridy", "=", base.ClassNumber);
+		}
+		base.RelationFill(e);
+	}
+
+	protected override void ItemChangedAfter(ItemChangedEventArgs e)
+	{
+		base.ItemChangedAfter(e);
+		// Signing needs server printing, so it is switched off whenever server printing is not
+		// 'A'.
+		if (base.Params.GetItemString(0, "server_printing", "").ToUpper() != "A")
+		{
+			base.Params.SetItem(0, "signature", "N");
+		}
+	}
+
+	protected override void CheckParams(NrsCowley.CheckParamsEventArgs e)
+	{
+		if (!base.ConfigMode && base.Params.GetItemInt32(0, "sablona", 0) == 0)
+		{
+			Message.Error("GatGeneral000006");
+		}
+		base.CheckParams(e);
+	}
+
+	public override string GetFileExtension()
+	{
+		return "pdf";
+	}
+
+	public override int GetExtFileRelation()
+	{
+		return 22394;
+	}
+
+	public void ArchivaceDokladu()
+	{
+		int num = base.Params.GetItemInt32(0, "sablona", 0);
+		bool flag = base.Params.GetItemString(0, "server_printing", "N") == "A";
+		InitProvider(flag);
+		string text;
+		PrintPagesArgs printPagesArgs = new PrintPagesArgs(num);
+		printPagesArgs.Action = PrintPagesArgs.ActionType.SaveToFile;
+		printPagesArgs.ExportType = PrintPagesArgs.FileSaveAsType.PDF;
+		ArchiveCwl.FileLocation file = default(ArchiveCwl.FileLocation);
+		printPagesArgs.ActiveSide = (flag ? PrintPagesArgs.ActiveSideType.Server : PrintPagesArgs.ActiveSideType.Client);
+		file.Location = (flag ? DocumentLocationType.Server : DocumentLocationType.Client);
+		foreach (int recordNumber in base.RecordNumbers)
+		{
+			try
+			{
+				string fullPath = GenerateTargetFile(recordNumber, out text);
+				// When the print side and the provider side differ, the export goes to a temporary
+				// directory on the print side under the generated file name instead of the target
+				// path.
+				if (flag && ProviderLocation == DocumentLocationType.Client)
+				{
+					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnServer(), text);
+				}
+				else if (!flag && ProviderLocation == DocumentLocationType.Server)
+				{
+					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnClient(), text);
+				}
+				else
+				{
+					file.Path = fullPath;
+				}
+				printPagesArgs.RecordNumbers = new Int32Array(new int[1] { recordNumber });
+				printPagesArgs.ExportPath = file.Path;
+				bool flag2 = false;
+				int num2 = 0;
+				// Up to three attempts per record, 3 s apart; an attempt fails if no file appears
+				// or the PDF has no content.
+				while (!flag2 && num2 < 3)
+				{
+					flag2 = true;
+					num2++;
+					Noris.Diagnostics.Trace.Debug(typeof(PdfArchiveCwl), "ExportToPDFData", "CYVELIN_ARCHIVACE_DEBUG", $"RecordNumber: {recordNumber}", $"TemplateNumber: {num}", $"ServerPrinting: {flag}", $"ActiveSide: {printPagesArgs.ActiveSide}", $"Location: {file.Location}", $"ProviderLocation: {ProviderLocation}", "ExportPath: " + file.Path, $"AttemptNumber: {num2}");
+					PrintPages.PrintTemplate(printPagesArgs, showResults: true);
+					if (FileExists(file))
+					{
+						base.CurrentFile = file;
+						// A server-side file is read from the local disk, a client-side file
+						// through the IO tunnel.
+						flag2 = (flag ? Pkcs.CheckContentOfPdf(File.ReadAllBytes(base.CurrentFile.Path)) : Pkcs.CheckContentOfPdf(IOTunnel.File.Read(base.CurrentFile.Path)));
+						if (!flag2)
+						{
+							Message.Info("Vygenerované PDF je prázdné.");
+						}
+						else
+						{
+							// Signing and creating the external document record happen only once
+							// the content check passes.
+							SignPDF();
+							int num3 = GenerateExtDocRecord(recordNumber);
+							if (num3 > 0)
+							{
+								base.ResultSet.Add(num3);
+							}
+						}
+					}
+					else
+					{
+						flag2 = false;
+					}
+					if (!flag2 && num2 < 3)
+					{
+						Thread.Sleep(3000);
+					}
+				}
+				if (!flag2)
+				{
+					Message.ErrorWithContext(base.ClassNumber, base.FolderNumber, recordNumber, "PDF dokument nebyl vytvořen.");
+				}
+				base.Progress.DoProgressRelative(1);
+			}
+			catch (NrsException)
+			{
+				DeleteFile(base.CurrentFile);
+				Message.WarningWithContext(base.ClassNumber, base.FolderNumber, recordNumber, "GatGeneral000019");
+			}
+		}
+	}
+}

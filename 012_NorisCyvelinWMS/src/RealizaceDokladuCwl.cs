@@ -1,0 +1,340 @@
+using System;
+using Noris.Cyvelin.WMS.Stores;
+using Noris.LCS.Base.WorkTables;
+using Noris.LCS.Manufacturing.Blocks;
+using Noris.LCS.Manufacturing.Entities;
+using Noris.LCS.Manufacturing.WorkTables;
+using Noris.LCS.Warehouse;
+using Noris.LCS.Warehouse.WorkTables;
+using Noris.WMS.Clases;
+using Noris.WMS.Interface;
+using Noris.Srv;
+using Noris.Repo;
+using Noris.Cyvelin.Srv;
+using Noris.LCS.Base;
+using Order = Noris.LCS.Interface.Order;
+
+namespace Noris.Cyvelin.WMS {
+  public partial class RealizaceDokladuCwl : NrsCowley {
+
+    void _RealizaceDokladu_22017_22018(WmsDokladInst wmsDokladInst, WMSFunkce standardniFunkce) {
+      int wmsFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
+      int classNumber = 1351;
+      INrsInstance instInventurniNalezy = NrsInstance.GetInstance(classNumber, Classes.GetClassFirstFolder(classNumber));
+      int wmsDokladCn = wmsDokladInst.RecordNumber;
+      int? umisteni = wmsDokladInst.Master.GetItem<int?>(0, "umisteni_1");
+      int? operatorCn = wmsDokladInst.Master.GetItem<int?>(0, "operator");
+      int? koloInventury = wmsDokladInst.Master.GetItem<int?>(0, "kolo");
+      int? sklad = wmsDokladInst.Master.GetItem<int?>(0, "sklad");
+      int? inventura = wmsDokladInst.Master.GetItem<int?>(0, "podklad");
+
+      // "U" limits matching headers to those linked to WMS documents of the same operator, "W" to
+      // this very WMS document, and any other value shares one header per inventory, warehouse and
+      // round.
+      string rozdelovat = WmsFunkceInst.GetParametr(wmsFunkce, "rozdelovat_inventurni_nalezy", "N");
+
+      string sqlInventurniNalezy = @"select distinct inh.cislo_subjektu from lcs.inventurni_nalezy_hlavicka inh 
+left outer join lcs.vztahysubjektu vs on vs.cislo_vztahu = {0} and vs.cislo_vztaz_subjektu = inh.cislo_subjektu 
+left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjektu where inh.inventura = {1} and inh.sklad = {2} and inh.kolo_inventury = {3}";
+      sqlInventurniNalezy = string.Format(sqlInventurniNalezy,
+                                          23616,
+                                          Format.ToSql(inventura),
+                                          Format.ToSql(sklad),
+                                          Format.ToSql(koloInventury)
+                                         );
+
+      // rozlišit jestli insertat nB nebo updatat existující hlavičky
+      switch(rozdelovat) {
+        case "U":
+          // These filters work on the left-joined WMS document, so in modes "U" and "W" headers
+          // with no linked WMS document are never matched, and a new header is created for them.
+          sqlInventurniNalezy += " and wms.operator = " + Format.ToSql(operatorCn);
+          break;
+        case "W":
+          sqlInventurniNalezy += " and wms.cislo_nonsubjektu = " + Format.ToSql(wmsDokladCn);
+          break;
+        default:
+          break;
+      }
+      // The distinct header numbers decide the path: one header is reused, more than one stops
+      // with an error, and none starts a new header keyed by inventory, warehouse and count round.
+      int selectCount = SqlSelect.GetInt32Array(sqlInventurniNalezy, out Int32Array ins);
+      if(selectCount == 1)
+        instInventurniNalezy.Retrieve(ins[0]);
+      else if(selectCount > 1)
+        // stop with message
+        Message.Error("GatWMS022095", selectCount);
+      else if(selectCount < 1) {
+        instInventurniNalezy.Reset();
+        instInventurniNalezy.Master.SetItem(0, "inventura", inventura);
+        instInventurniNalezy.Master.SetItem(0, "kolo_inventury", koloInventury);
+        instInventurniNalezy.Master.SetItem(0, "sklad", sklad);
+      }
+      _GenerujInventurniNalezy(wmsFunkce, instInventurniNalezy, wmsDokladCn);
+      // vytvoříme vazbu mezi inventurním nálezem a WMS dokladem
+      instInventurniNalezy.MasterRelations.AddRelation(23616, wmsDokladCn, RelationSide.Child);
+      instInventurniNalezy.Update();
+      // The header is already saved at this point, so a shelf-hiding failure is reduced to a
+      // warning and does not undo the count findings.
+      if(Kardex.SkryvatPolice() && standardniFunkce == WMSFunkce.InventuraPozice && sklad.HasValue && umisteni.HasValue) {
+        try {
+          if(Kardex.JeSkladKardex(sklad.Value)) {
+            if(Kardex.JePoziceKardex(umisteni.Value)) {
+              int dalsiKardexVInventure = Kardex.DalsiKardexPozice(wmsDokladInst.RecordNumber, umisteni.Value);
+              // The shelf is hidden only when no further kardex position is left to count for this
+              // document at this location.
+              if(dalsiKardexVInventure <= 0) {
+                Kardex.SchovaniPolice(umisteni.Value);
+              }
+            }
+          }
+        } catch(Exception e) {
+          Message.Warning("GatWMS023319", e.ToString());
+        }
+
+      }
+    }
+
+    void _RealizaceDokladu_22024(WmsDokladInst wmsDokladInst) {
+      string sql = String.Format("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad={0} order by poradi_1", Format.ToSql(wmsDokladInst.RecordNumber));
+      SqlSelect.GetInt32Array(sql, out Int32Array ia);
+      for(int i = 0; i < ia.Length; i++) {
+        WmsPolozkaInst wmsPolozkaInst = (WmsPolozkaInst)NrsInstance.GetInstance(22265);
+        wmsPolozkaInst.Retrieve(ia[i]);
+        var zdroj = wmsPolozkaInst.KontextInfo.Zdroj;
+
+        String vyrobniSarze = null;
+        if(wmsPolozkaInst.SledovatSarzi()) {
+          vyrobniSarze = wmsPolozkaInst.Master.GetItemString(0, "vyrobni_sarze", "");
+          // Resolves the typed batch text to a batch record, which may be created when the item
+          // allows new batches. The relation is set through DataContainer rather than directly on
+          // the item.
+          int nextVyrobniSarze = Globals.GetSerialNumber(vyrobniSarze, zdroj, WmsConfig.Current.poradac_sarzi, "S", wmsPolozkaInst.ZakladatNoveSarze(), out bool novaSarze);
+          wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "vyrobni_sarze_rel", nextVyrobniSarze);
+        }
+
+        if(wmsPolozkaInst.SledovatVyrobniCislo()) {
+          string vyrobniCislo = wmsPolozkaInst.Master.GetItemString(0, "vyrobni_cislo", "");
+          int nextVyrobniCislo = Globals.GetSerialNumber(vyrobniCislo, zdroj, WmsConfig.Current.poradac_vyrobnich_cisel, "V", wmsPolozkaInst.ZakladatNovaVyrobniCisla(), out bool nove);
+          wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "vyrobni_cislo_rel", nextVyrobniCislo);
+        }
+
+        // State "R" marks the item as realised. Items are processed in poradi_1 order, so number
+        // assignment follows scan order.
+        wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "stav", "R");
+        wmsPolozkaInst.Update();
+      }
+    }
+
+    void _RealizaceDokladu_MtZaskladneni(WmsDokladInst wmsDokladInst) {
+    }
+
+    void _RealizaceDokladu_MtBaleniVydej(WmsDokladInst wmsDokladInst) {
+
+      int wmsDokladCn = wmsDokladInst.RecordNumber;
+      int wmsFunkceCN = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
+      // Planned items are released first, because the check below requires every non-planned item
+      // to be realised.
+      using(INrsCowley uvolneniCwl = NrsCowley.GetCowley(22264, "UvolneniPlanovanychPolozek", 22163, true)) {
+        uvolneniCwl.Initialize(wmsDokladCn, this);
+        uvolneniCwl.ParamsOK = true;
+        uvolneniCwl.Run();
+      }
+      String sql = "select cislo_nonsubjektu from lcs.wms_polozka_22 where typ <> 'P' and stav <> 'R' and wms_doklad = " + Format.ToSql(wmsDokladCn);
+      // Any non-planned item not yet in state "R" stops the issue. The query returns one such
+      // item, or 0 when there is none.
+      if(SqlSelect.GetInt32(sql, 0) != 0) {
+        Message.ErrorWithContext(RecordNumbersClassNumber, FolderNumber, wmsDokladInst.RecordNumber, "GatWMS022110");
+      }
+      sql = "select cislo_nonsubjektu from lcs.wms_polozka_22 where typ ='P' and wms_doklad = " + Format.ToSql(wmsDokladCn);
+      SqlSelect.GetInt32Array(sql, out Int32Array wmsPlan);
+      WmsPolozkaInst wmsPolozkaInst = (WmsPolozkaInst)NrsInstance.GetInstance(22265, 22164);
+      for(int i = 0; i < wmsPlan.Length; i++) {
+        wmsPolozkaInst.Retrieve(wmsPlan[i]);
+        decimal pocetPlan = wmsPolozkaInst.Master.GetItemDecimal(0, "pocet_plan", decimal.Zero);
+        decimal pocetReal = wmsPolozkaInst.Master.GetItemDecimal(0, "pocet_real", decimal.Zero);
+        decimal pocetNenalezeno = wmsPolozkaInst.Master.GetItemDecimal(0, "pocet_nenalezeno", decimal.Zero);
+        // Planned quantity must be covered by what was found plus what was reported not found. For
+        // example plan 10 with real 7 and not found 3 passes, while real 7 and not found 2 fails.
+        if(pocetPlan > pocetReal + pocetNenalezeno) {
+          Message.ErrorWithContext(22265, 22164, wmsPlan[i], "GatWMS022111");
+        }
+        wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "stav", "R");
+        wmsPolozkaInst.Update();
+      }
+      // Positions are issued here only when the function does not realise items one by one. The
+      // default "A" skips this step.
+      if(WmsFunkceInst.GetParametr(wmsFunkceCN, "polozkova_realizace", "A") == "N") {
+        _VydejPozice(wmsDokladInst, false);
+      }
+    }
+
+    void _RealizaceDokladu_MT_TvorbaPrijemky(WmsDokladInst wmsDokladInst) {
+      // nová přijemka
+      String sql = "select distinct podklad_polozka from lcs.wms_polozka_22 where wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber);
+      int count = SqlSelect.GetInt32Array(sql, out Int32Array ia);
+      // Guards ia[0] on the next line; with no items there is no source item to derive a folder
+      // from.
+      if(count == 0)
+        Message.ErrorWithContext(wmsDokladInst.ClassNumber, wmsDokladInst.FolderNumber, wmsDokladInst.RecordNumber, "GatWMS022280");
+      // The folder of the movement record behind the first distinct source item selects which
+      // folder's follow-up cowley builds the receipt, so every item is assumed to fall under that
+      // same folder. When no folder is found, 0 is passed.
+      var objednavka = SqlSelect.GetInt32("select s.cislo_poradace from lcs.subjekty s join lcs.sk_polozka sp on sp.cislo_subjektu = s.cislo_subjektu where sp.cislo_objektu = " + Format.ToSql(ia[0]), 0);
+      Int32Array newAndUpdPrjCN;
+      using(INrsCowley navaznyCwl = NrsCowley.GetCowley(213, "vystav_navaznou_prj", objednavka, true)) {
+        navaznyCwl.Initialize(ia, this);
+        // "A" requests a single receipt for all source items. The result set still may hold
+        // several records, so everything after the run loops over it.
+        navaznyCwl.Params.SetItem(0, "ip_jeden_doklad", "A");
+        navaznyCwl.ParamsOK = true;
+        navaznyCwl.Run();
+        newAndUpdPrjCN = navaznyCwl.ResultSet;
+      }
+      int wmsFunkceCn = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
+      string uzivatelskyStav = WmsFunkceInst.GetParametr(wmsFunkceCn, "prijemka_uzivatelsky_stav", "").ToString();
+      for(int x = 0; x < newAndUpdPrjCN.Count; x++) {
+        using(WhdInst instPrj = (WhdInst)NrsInstance.GetInstance(210)) {
+          instPrj.Retrieve(newAndUpdPrjCN[x]);
+          // Entries are walked from the last row down so that deleting or regrouping row i2 never
+          // shifts rows that are still to be visited.
+          for(int i2 = instPrj.Entries.RowCount() - 1; i2 >= 0; i2--) {
+            int podkladPolozka = instPrj.Entries.GetItemInt32(i2, "pohyb_polozka", 0);
+            sql = "select sum(pocet) from lcs.wms_polozka_22 where wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber) + " and podklad_polozka=" + Format.ToSql(podkladPolozka);
+            decimal podkladMnozstvi = SqlSelect.GetDecimal(sql, decimal.Zero);
+            // Every receipt entry must map back to at least one scanned quantity, and a zero sum
+            // stops the whole realisation.
+            if(podkladMnozstvi == decimal.Zero)
+              Message.Error("GatWMS022341");
+            instPrj.ChangeQuantityWithoutChangingUnitPrice(i2, podkladMnozstvi);
+            // nastavení skladu
+            sql = "select * from lcs.wms_polozka_22 where wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber) + " and podklad_polozka=" + Format.ToSql(podkladPolozka) + " order by poradi_1";
+            Datastore newPrjPol = SqlSelect.CreateDatastore(sql);
+            newPrjPol.Retrieve();
+            int sklad = instPrj.Entries.GetItemInt32(i2, "sklad", 0);
+            int umisteni = instPrj.Entries.GetItemInt32(i2, "umisteni", 0);
+            for(int i = 0; i < newPrjPol.RowCount(); i++)
+              _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i, "cislo_nonsubjektu"), sklad, umisteni);
+
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+          }
+          instPrj.DataContainer.SetItem(instPrj.Master, 0, "uzivatelsky_stav", uzivatelskyStav);
+          instPrj.TransformRelationMasterToMaster(wmsDokladInst, new TransformRelationParams(TransformRelationType.OneMasterToOneMaster,
+                                                              TransformRelationSide.ChildToParent, true, true));
+          instPrj.RecalcMasterFromEntries();
+          instPrj.Update();
+        }
+      }
+      // Only the first item found is returned, purely to give the error a context record; a zero
+      // result means every item has reached state "R".
+      sql = "select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 where stav <> 'R' and wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber);
+      int count_polozky = SqlSelect.GetInt32(sql, 0);
+      if(count_polozky != 0)
+        Message.ErrorWithContext(22265, 0, count_polozky, "GatWMS022282");    // nebyly zaskladněny všechny položky
+      // Linked only after every receipt has been saved and every item checked, so that a failure
+      // above leaves no relation to half-finished receipts. _RealizaceDokladu_MT_KontrolaPrijemky
+      // reads these same relations (23008, parent side) on a later run.
+      wmsDokladInst.MasterRelations.AddRelations(23008, newAndUpdPrjCN, RelationSide.Parent);
+    }
+
+    void _RealizaceDokladu_MT_KontrolaPrijemky(WmsDokladInst wmsDokladInst) {
+      // kontrola stavu
+      wmsDokladInst.MasterRelations.GetRelations(23008, RelationSide.Parent, out Int32Array prijemkyCN);
+      string sql = "select count(*) from lcs.wms_polozka_22 where wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber);
+      if(SqlSelect.GetInt32(sql) == 0)
+        Message.ErrorWithContext(wmsDokladInst.ClassNumber, wmsDokladInst.FolderNumber, wmsDokladInst.RecordNumber, "GatWMS022280");
+      int wmsFunkceCn = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
+      string uzivatelskyStav = WmsFunkceInst.GetParametr(wmsFunkceCn, "prijemka_uzivatelsky_stav", "").ToString();
+
+      for(int i = 0; i < prijemkyCN.Count; i++) {
+        using(WhdInst instPrj = (WhdInst)NrsInstance.GetInstance(210)) {
+          instPrj.Retrieve(prijemkyCN[i]);
+          // Walked from the last row down because DeleteEntry removes row i2, and a forward loop
+          // would then skip the row that moves into its place.
+          for(int i2 = instPrj.Entries.RowCount() - 1; i2 >= 0; i2--) {
+            // kontrola zda se typ položky nejedná o sériové číslo nebo šarži
+            int pohybPolozka = instPrj.Entries.GetItemInt32(i2, "zdroj", 0);
+            int classNumberPohybPolozky = SqlSelect.GetClassNumber(pohybPolozka);
+            // Only entries whose source record belongs to class 343 are reconciled; entries of any
+            // other class are kept unchanged.
+            if(classNumberPohybPolozky != 343)
+              continue; // cokoliv jiného to nebudeme zde řešit
+
+            string typZdroje = SqlSelect.GetAttributeString(343, pohybPolozka, "typ_kmen_karta", false, "");
+            // Entries whose source has typ_kmen_karta "S" or "U", or whose status_dokladu is not
+            // "1", are left exactly as they are: no deletion and no quantity change.
+            bool removingNotPosibleTypZdroje = typZdroje == "S" || typZdroje == "U";
+            bool removingNotPosibleStav = instPrj.Entries.GetItemString(i2, "status_dokladu", "1") != "1";
+            if(removingNotPosibleTypZdroje || removingNotPosibleStav)
+              continue;
+
+            // vyhledáme zda existuje WMS-položka s podkladem na přijemce
+            int podkladPolozka = instPrj.Entries.GetItemInt32(i2, "cislo_objektu");
+            int poradi = instPrj.Entries.GetItemInt32(i2, "cislo_radky");
+            decimal podkladMnozstvi = SqlSelect.GetDecimal(
+              "SELECT sum(pocet) FROM lcs.wms_polozka_22 WHERE wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber) + " and podklad_polozka=" + Format.ToSql(podkladPolozka),
+              decimal.Zero);
+            // A zero sum means no WMS item on this document points at the entry, so the entry is
+            // deleted. Any other sum, negative included, replaces the entry quantity while the
+            // unit price stays.
+            if(podkladMnozstvi == decimal.Zero) {
+              // v wms pohybech žádný přijem není na tuto položku navázán proto ji můžeme smazat
+              Message.InfoWithContext(
+                RecordNumbersClassNumber,
+                FolderNumber,
+                wmsDokladInst.RecordNumber,
+                "GatWMS022097",
+                poradi.ToString()
+                );
+              instPrj.DeleteEntry(i2);
+              continue;
+            }
+            instPrj.ChangeQuantityWithoutChangingUnitPrice(i2, podkladMnozstvi);
+            // nastavení skladu
+            sql = "select * from lcs.wms_polozka_22 where wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber) + " and podklad_polozka=" + Format.ToSql(podkladPolozka) + " order by poradi_1";
+            Datastore newPrjPol = SqlSelect.CreateDatastore(sql);
+            newPrjPol.Retrieve();
+            int sklad = instPrj.Entries.GetItemInt32(i2, "sklad", 0);
+            int umisteni = instPrj.Entries.GetItemInt32(i2, "umisteni", 0);
+            for(int i3 = 0; i3 < newPrjPol.RowCount(); i3++)
+              _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i3, "cislo_nonsubjektu"), sklad, umisteni);
+            // vytvoříme upravenou skupinu položek pro položku WMS
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+            continue;
+          }
+          // A receipt whose every entry was deleted as unmatched is removed outright rather than
+          // saved empty, and is skipped for relation and state updates.
+          if(instPrj.Entries.RowCount() == 0) {
+            NrsInstance.Delete(instPrj.ClassNumber, instPrj.RecordNumber);
+            continue;
+          }
+          instPrj.DataContainer.SetItem(instPrj.Master, 0, "uzivatelsky_stav", uzivatelskyStav);
+          instPrj.TransformRelationMasterToMaster(wmsDokladInst, new TransformRelationParams(
+                                                              TransformRelationType.OneMasterToOneMaster,
+                                                              TransformRelationSide.ChildToParent, true, true));
+          instPrj.RecalcMasterFromEntries();
+          instPrj.Update();
+        }
+      }
+      sql = "select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 where stav <> 'R' and wms_doklad=" + Format.ToSql(wmsDokladInst.RecordNumber);
+      int count_polozky = SqlSelect.GetInt32(sql, 0);
+      if(count_polozky != 0)
+        Message.ErrorWithContext(22265, 0, count_polozky, "GatWMS022282");
+    }
+
+
+
+    /// <summary>
+    /// Moves one WMS item onto the receipt entry's warehouse and location and marks it realised; a
+    /// warehouse or location of 0 is passed as it stands.
+    /// </summary>
+    void _RealizaceWMSPolozek_MT_Prijem(int nonsubjekt, int sklad, int misto) {
+      WmsPolozkaInst wmsPolozky = (WmsPolozkaInst)NrsInstance.GetInstance(22265);
+      wmsPolozky.Retrieve(nonsubjekt);
+      wmsPolozky.DataContainer.SetRelation(wmsPolozky.Master, 0, "sklad", sklad);
+      wmsPolozky.DataContainer.SetRelation(wmsPolozky.Master, 0, "umisteni_1", misto);
+      wmsPolozky.DataContainer.SetItem(wmsPolozky.Master, 0, "stav", "R");
+      wmsPolozky.Update();
+    }
+  }
+}

@@ -1,0 +1,30 @@
+using Noris.LCS.Base.WorkFlowTasks;
+using Noris.LCS.Base.TaskInvokers;
+using Noris.Srv;
+using Noris.LCS.Base;
+using Noris.LCS.Interface;
+using Noris.LCS.Base.WorkflowTasks;
+using System.Reflection.Emit;
+
+namespace Noris.Cyvelin.WMS
+{
+    public class VyberDokladuCwl : GetDataCwl
+    {
+        /// <summary>
+        /// Forwards to GetDataCwl with the fixed name "VyberDokladu", which matches the method
+        /// below.
+        /// </summary>
+        public static Datastore GetDatastore(string code, KeyValueList par, Datastore rowFilter, StringArray documents, out KeyValueList outputData)
+        {
+            return GetDataCwl.ResultDatastore("VyberDokladu", code, par, rowFilter, documents, out outputData);
+        }
+
+        /// <summary>
+        /// The name must stay the same as the string passed in GetDatastore.
+        /// </summary>
+        public void VyberDokladu()
+        {
+            GetData();
+        }
+    }
+}

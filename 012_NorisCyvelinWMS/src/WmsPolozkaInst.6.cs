@@ -1,0 +1,437 @@
+using System;
+
+using System.Windows.Forms;
+
+
+
+using Noris.LCS.Base.WorkingTables;
+using Noris.LCS.Manufacturing.Working;
+using Noris.Srv;
+using Noris.LCS.Base;
+using Noris.LCS.Warehouse;
+using Noris.LCS.PrimaryVATDocument;
+using Noris.LCS.Warehouse.VATInventoryCheckSrv;
+using Noris.LCS.Warehouse.StavSkRozpadSrv;
+using Noris.LCS.Common;
+using Noris.LCS.Warehouse.StavSkSarzeWms;
+
+namespace Noris.Cyvelin.WMS
+{
+      /// <summary>
+      /// Dokladová instance pro pohyb zboží ve WMS
+      /// </summary>
+      public partial class WmsPolozkaInst : NrsInstance
+      {
+        #region delegate
+        #region MyUpdateBeforeHandler
+        /// <summary>
+        /// Delegate MyUpdateBeforeHandler slo-li by jakymkoliv zpusobem upravit
+        /// prehazovaci Datastore.
+        /// </summary>
+        public delegate void MyUpdateBeforeHandler(object sender, UpdateEventArgs e);
+        #endregion
+        #region PrenosPolozkyHandler
+        /// <summary>
+        /// Delegate pro udalost UpdateTransInWarehouse \n
+        /// Udalost co přenesl jeden WHD řádek do domovského dokaldu
+        /// </summary>
+        /// <param name="inst">Dokladová instance</param>
+        /// <param name="row">Řádek, který byl přenesen</param>
+        public delegate void PrenosPolozkyHandler(object sender, WhdInst inst, int row);
+        #endregion
+        #region VcReferHandler
+        /// <summary>
+        /// Delegate jenž jako parametr vyžaduje STRING hodnotu. Do této hodnoty se pak uloží
+        /// vlastní výrobní číslo.
+        /// </summary>
+        public delegate void VcReferHandler(object sender, ref string vcRefer);
+        #endregion
+        #region SarzeReferHandler
+        /// <summary>
+        /// Delegate jenž jako parametr vyžaduje STRING hodnotu. Do této hodnoty se pak uloží
+        /// vlastní sarže.
+        /// </summary>
+        public delegate void SarzeReferHandler(object sender, ref string sarzeRefer, ref int poradac);
+        #endregion
+        #endregion
+
+        #region General
+        #region struct KontextInfoStr
+
+        /// <summary>
+        /// Struktura se vstupnimi udaji, ktere zrizuje autor pluginu
+        /// a ktere kompiler potrebuje.
+        /// </summary>
+        public struct KontextInfoStr {
+          #region Zdroj
+          /// <summary>
+          /// Zdroj      ... id dokladu, odkud se budou prebirat data a bude se pocitat
+          /// </summary>
+          public int Zdroj;
+          #endregion
+          #region Sklad
+          /// <summary>
+          /// Sklad      ... id skladu, odkud pocitat dostupne zdroje
+          /// </summary>
+          public int Sklad;
+          #endregion
+          #region Operator
+          /// <summary>
+          /// Operator  ... RefUf Subjektu, za plateni ktereho se muze pohnout ve skladu
+          /// </summary>
+          public int Operator;
+          #endregion
+          #region WmsDoklad
+          /// <summary>
+          /// WmsDoklad  ... soutez - pouzije se refer uLogisticDocument, vychozi hodnota je
+          ///                odpovidajici Universal pro WmsFunkci
+          /// </summary>
+          public int WmsDoklad;
+          #endregion
+          #region WmsFunkce
+          /// <summary>
+          /// WmsFunkce  ... id skladove funkce
+          /// </summary>
+          public int WmsFunkce;
+          #endregion
+          #region WmsFunkceParams
+          /// <summary>
+          /// WmsFunkceParams ... parametry skladove funkce, "params.xml"
+          ///                     viz popis parametru funkce
+          /// </summary>
+          public string WmsFunkceParams;
+          #endregion
+          #region StdFunkce
+          /// <summary>
+          /// StdFunkce ... standardni funkce pokryta WMS rutinamy (viz WMSFunkce)
+          /// </summary>
+          public WMSFunkce StdFunkce;
+          #endregion
+          #region SledVyrobek
+          /// <summary>
+          /// SledVyrobek  ... true=false.M., conj.
+          /// </summary>
+          public string SledVyrobek;
+          #endregion
+          #region SledSarze
+          /// <summary>
+          /// SledSarze  ... true=false.s.
+          /// </summary>
+          public string SledSarze;
+          #endregion
+          #region SledUmisteni
+          /// <summary>
+          /// SledUmisteni  ... true=false.u.
+          /// </summary>
+          public string SledUmisteni;
+          #endregion
+          #region SledMjSpecial
+          /// <summary>
+          /// SledMjSpecial  ... true=false.j.
+          /// </summary>
+          public string SledMjSpecial;
+          #endregion
+          #region SledRozpadCenaJedn
+          /// <summary>
+          /// SledRozpadCenaJedn  ... true=false.c.
+          /// </summary>
+          public string SledRozpadCenaJedn;
+          #endregion
+          #region SledVariantaZbozi
+          /// <summary>
+          /// SledVariantaZbozi  ... true=false.z.
+          /// </summary>
+          public string SledVariantaZbozi;
+          #endregion
+          #region SledObchodniPripad
+          /// <summary>
+          /// SledObchodniPripad  ... true=false.o.
+          /// </summary>
+          public string SledObchodniPripad;
+          #endregion
+          #region SledExspirace
+          /// <summary>
+          /// SledExspirace  ... true=false.e.
+          /// </summary>
+          public string SledExspirace;
+          #endregion
+          #region SledJakost
+          /// <summary>
+          /// SledJakost  ... true=false.q.
+          /// </summary>
+          public string SledJakost;
+          #endregion
+          #region SledUzId1
+          /// <summary>
+          /// SledUzId1  ... true=false.1.
+          /// </summary>
+          public string SledUzId1;
+          #endregion
+          #region SledUzId2
+          /// <summary>
+          /// SledUzId2  ... true=false.2.
+          /// </summary>
+          public string SledUzId2;
+          #endregion
+          #region SledString1
+          /// <summary>
+          /// SledString1  ... true=false.t1.
+          /// </summary>
+          public string SledString1;
+          #endregion
+          #region SledString2
+          /// <summary>
+          /// SledString2  ... true=false.t2.
+          /// </summary>
+          public string SledString2;
+          #endregion
+          #region SledBaleni
+          /// <summary>
+          /// SledBaleni  ... true=false.b.
+          /// </summary>
+          public string SledBaleni;
+          #endregion
+          #region PovinnaDimVyrobek
+          /// <summary>
+          /// PovinnaDimVyrobek  ... true=false.M.
+          /// </summary>
+          public string PovinnaDimVyrobek;
+          #endregion
+          #region PovinnaDimSarze
+          /// <summary>
+          /// PovinnaDimSarze  ... true=false.s.
+          /// </summary>
+          public string PovinnaDimSarze;
+          #endregion
+          #region PovinnaDimUmisteni
+          /// <summary>
+          /// PovinnaDimUmisteni  ... true=false.u.
+          /// </summary>
+          public string PovinnaDimUmisteni;
+          #endregion
+          #region PovinnaDimMjSpecial
+          /// <summary>
+          /// PovinnaDimMjSpecial  ... true=false.j.
+          /// </summary>
+          public string PovinnaDimMjSpecial;
+          #endregion
+          #region PovinnaDimRozpadCenaJedn
+          /// <summary>
+          /// PovinnaDimRozpadCenaJedn  ... true=false.c.
+          /// </summary>
+          public string PovinnaDimRozpadCenaJedn;
+          #endregion
+          #region PovinnaDimVariantaZbozi
+          /// <summary>
+          /// PovinnaDimVariantaZbozi  ... true=false.z.
+          /// </summary>
+          public string PovinnaDimVariantaZbozi;
+          #endregion
+          #region PovinnaDimObchodniPripad
+          /// <summary>
+          /// PovinnaDimObchodniPripad  ... true=false.o.
+          /// </summary>
+          public string PovinnaDimObchodniPripad;
+          #endregion
+          #region PovinnaDimExspirace
+          /// <summary>
+          /// PovinnaDimExspirace  ... true=false.e.
+          /// </summary>
+          public string PovinnaDimExspirace;
+          #endregion
+          #region PovinnaDimJakost
+          /// <summary>
+          /// PovinnaDimJakost  ... true=false.q.
+          /// </summary>
+          public string PovinnaDimJakost;
+          #endregion
+          #region PovinnaDimUzId1
+          /// <summary>
+          /// PovinnaDimUzId1  ... true=false.1.
+          /// </summary>
+          public string PovinnaDimUzId1;
+          #endregion
+          #region PovinnaDimUzId2
+          /// <summary>
+          /// PovinnaDimUzId2  ... true=false.2.
+          /// </summary>
+          public string PovinnaDimUzId2;
+          #endregion
+          #region VyrobniCisloDodavatel
+          /// <summary>
+          /// VyrobniCisloDodavatel ... VyrobniCislaPevna: False/0(default)=VyrobniCislaPovolena;
+          ///                           True/1=VyrobniCislaPevna
+          /// </summary>
+          public bool VyrobniCisloDodavatel;
+          #endregion
+          #region SarzeDodavatel
+          /// <summary>
+          /// SarzeDodavatel ... SarzePevna: False/0(default)=SarzePovolena;
+          ///                    True/1=SarzePevna
+          /// </summary>
+          public bool SarzeDodavatel;
+          #endregion
+          #region SarzeSledovatExpiraci
+          /// <summary>
+          /// SarzeSledovatExpiraci ... false/true.NeZadavat/Zadavat
+          /// </summary>
+          public bool SarzeSledovatExpiraci;
+          #endregion
+          #region SarzeSledovatDatumVyroby
+          /// <summary>
+          /// SarzeSledovatDatumVyroby ... false/true.NeZadavat/Zadavat
+          /// </summary>
+          public bool SarzeSledovatDatumVyroby;
+          #endregion
+          #region VlastniVyrobniCisla
+          /// <summary>
+          /// VlastniVyrobniCisla ... false/true.KeTvorbe/PreferujVlastni
+          /// </summary>
+          public bool VlastniVyrobniCisla;
+          #endregion
+          #region VlastniSarze
+          /// <summary>
+          /// VlastniSarze ... false/true.KeTvorbe/PreferujVlastni
+          /// </summary>
+          public bool VlastniSarze;
+          #endregion
+          #region MjZaklad
+          /// <summary>
+          /// MjZaklad	... id mj, default je userMeasurementUnit
+          /// </summary>
+          public int MjZaklad;
+          #endregion
+          #region TypKmenKarta
+          /// <summary>
+          /// TypKmenKarta	... universal.uVyrobnyTyp
+          /// </summary>
+          public string TypKmenKarta;
+          #endregion
+          #region WmsPodklad
+          /// <summary>
+          /// WmsPodklad ... pokud je v soutezi definovano, pak se ulozi do tohoto integeru
+          /// </summary>
+          public int WmsPodklad;
+          #endregion
+          #region WmsDokladUmisteni1
+          /// <summary>
+          /// WmsDokladUmisteni1 ... pri 2D presunu se sem ulozi integer umisteni odkud
+          /// </summary>
+          public int WmsDokladUmisteni1;
+          #endregion
+          #region WmsDokladUmisteni2
+          /// <summary>
+          /// WmsDokladUmisteni2 ... pri 2D a 2Umisteni presunu se sem ulozi integer umisteni kam
+          /// </summary>
+          public int WmsDokladUmisteni2;
+          #endregion
+          #region WmsDokladSklad1
+          /// <summary>
+          /// WmsDokladSklad1 ... integer s "domovskym" skladem = FMODE-N: WMS_DOKLAD.SKLAD
+          /// </summary>
+          public int WmsDokladSklad1;
+          #endregion
+          #region WmsDokladSklad2
+          /// <summary>
+          /// WmsDokladSklad2 ... "cilovy" sklad pokud je to pohyb mezi dvemi sklady: "Primo",
+          ///  pri prevodu soutez WMS_DOKLAD.SKLAD2
+          /// </summary>
+          public int WmsDokladSklad2;
+          #endregion
+          #region WmsDokladPrepavniZarizeni
+          /// <summary>
+          /// WmsDokladPrepavniZarizeni ... pokud v rozpadu disponuju PZ, pak:
+          /// pokud je 2Sklady, pak se toto cislo promítne do WMS_DOKLAD.PZ2
+          /// </summary>
+          public int WmsDokladPrepavniZarizeni;
+          #endregion
+          #region WmsDokladUtvar
+          /// <summary>
+          /// WmsDokladUtvar ... pokud v rozpadu disponuju Utvar, pak:
+          /// pokud je 2Sklady, pak se toto cislo promítne do WMS_DOKLAD.UTVAR2
+          /// </summary>
+          public int WmsDokladUtvar;
+          #endregion
+          #region WmsDokladNakladovyOkruh
+          /// <summary>
+          /// WmsDokladNakladovyOkruh ... pokud v rozpadu disponuju Nakladovy okruh, pak:
+          /// pokud je 2Sklady, pak se toto cislo promítne do WMS_DOKLAD.NAKLADOVY_OKRUH2
+          /// </summary>
+          public int WmsDokladNakladovyOkruh;
+          #endregion
+          #region WmsDokladZakazka
+          /// <summary>
+          /// WmsDokladZakazka ... pokud v rozpadu disponuju Zakazka, pak:
+          /// pokud je 2Sklady, pak se toto cislo promítne do WMS_DOKLAD.ZAKAZKA2
+          /// </summary>
+          public int WmsDokladZakazka;
+          #endregion
+          #region WmsDokladStav
+          /// <summary>
+          /// WmsDokladStav - datumovy stav
+          /// </summary>
+          public string WmsDokladStav;
+          #endregion
+        } // struct KontextInfoStr
+        #endregion
+        #endregion
+
+#region Analyza
+
+        #region GetRozpad2FromPolozka
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi 2 Rozpad - dle nastavených vlastností
+        /// </summary>
+        /// <param name="vlastnostiRozpadu">Specifikace vlastnosti Rozpadu dle kterych se bude dotazovat, co může WMS špediný zadat v API</param>
+        /// <returns>Rpzpad</returns>
+        public Rozpad GetRozpad2FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
+        {
+          // The second breakdown starts as a full copy of the first one, so every tracked
+          // dimension (batch, serial number, quality and the rest) is taken from the same line and
+          // only the location differs.
+          Rozpad rozpad=GetRozpad1FromPolozka(vlastnostiRozpadu);
+          // Only the location is replaced, with the line's "umisteni_2" column from row 0 of
+          // Master; the second warehouse is not swapped in here, so the breakdown keeps whatever
+          // warehouse GetRozpad1FromPolozka put into it.
+          rozpad.Umisteni = Master.GetItemInt32(0, "umisteni_2");
+          return rozpad;
+        }
+        #endregion
+
+        #region GetRozpadId2FromPolozka
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi vyhledat nebo založit a získat 2.Rozpad - dle nastavených vlastností
+        /// </summary>
+        /// <returns>id rozpadu</returns>
+        public int GetRozpadId2FromPolozka()
+        {
+          // The parameterless overload calls GetRozpad2FromPolozka with no argument, so the
+          // breakdown is built with whatever tracked properties that overload applies, not with a
+          // caller's VlastnostiRozpadu.
+          Rozpad rozpad = GetRozpad2FromPolozka();
+          return GetRozpadId2FromPolozka(rozpad);
+        }
+        /// <summary>
+        /// Zkusi vyhledat nebo založit a vrátit ID na základe zadaného Rozpadu v parametr
+        /// </summary>
+        /// <param name="rozpad">Rozpad</param>
+        /// <returns>id rozpadu</returns>
+        public int GetRozpadId2FromPolozka(Rozpad rozpad)
+        {
+          // The breakdown is looked up for the line's warehouse SkladPolozka and the source
+          // document KontextInfo.Zdroj; the two flags passed as false and true decide the
+          // search-or-create behaviour, so swapping them changes whether a missing breakdown
+          // record is created.
+          Datastore tbl= _GetRozpadStavuSkladu(SkladPolozka, KontextInfo.Zdroj, rozpad, false, true);
+          // The id is read from row 0 of the returned table with 0 as the fallback value, so a
+          // caller gets 0 rather than an exception when the table has no usable "rozpad" value and
+          // must treat 0 as "no breakdown".
+          int id= tbl.GetItemInt32(0, "rozpad", 0);
+          return id;
+        }
+        #endregion
+#endregion
+      }
+    }

@@ -1,0 +1,27 @@
+using Noris;
+using Noris.Repo.Classes;
+using Noris.Repo.Events;
+using Noris.Srv;
+using Noris.Cyvelin.Srv;
+
+namespace Noris.Cyvelin.Zkouska
+{
+    /// <summary>
+    /// Column names of relations on the master record of this card.
+    /// </summary>
+    public class PrimaryCardCE
+    {
+        public class StaticRelations
+        {
+            public class Master
+            {
+                public class UDA
+                {
+                    public const string Zkouska = "zkouska";
+                    public const string Norma = "norma";
+                    public const string ProvedeniMereni = "provedeni_mereni";
+                }
+            }
+        }
+    }
+}
