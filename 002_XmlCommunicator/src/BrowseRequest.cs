@@ -150,7 +150,7 @@ namespace XmlCommunicator
            // This check runs after the attributes are written, so the throw happens partway
            // through the output.
            if(_look_up == BrowseLookUp.IdDefined && _BrowseID == null) 
-               throw new  UnsuccessfulXmlDataException("Není definován typ a číslo přehledu pro XML zprávu BROWSE.","",null);
+               throw new XmlCommunicator.UnsuccessfulXmlDataException("Není definován typ a číslo přehledu pro XML zprávu BROWSE.","",null);
            // Child elements follow in this order: browseId, bounds, FILTER, rowFilter, sortOrder.
            // Each null part is skipped.
            if(_BrowseID != null) _BrowseID.Write(writer);

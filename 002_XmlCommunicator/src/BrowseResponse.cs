@@ -177,7 +177,7 @@ namespace XmlCommunicator
                                             dataColumn.Caption = null;
 
                                         _datatable.Columns.Add(dataColumn);
-                                    } else throw new UnsuccessfulXmlDataException("Chyba při zpracování výstupních parametrů XML zprávy.","Definice columnu neobsahuje název nebo datový typ.",null);
+                                    } else throw new XmlCommunicator.UnsuccessfulXmlDataException("Chyba při zpracování výstupních parametrů XML zprávy.","Definice columnu neobsahuje název nebo datový typ.",null);
                                 }
 
                             }

@@ -360,7 +360,7 @@ namespace XmlCommunicator
 					urlData += @"data.asmx";
 				}
 
-				XmlCommunicator.WsData.Data f = new XmlCommunicator.WsData.Data();
+				global::XmlCommunicator.WsData.Data f = new global::XmlCommunicator.WsData.Data();
                 f.Credentials = _Credentials;
                 f.Url = urlData;
 				
@@ -397,7 +397,7 @@ namespace XmlCommunicator
 				else
 					urlData = activeServerUrl;
 
-				XmlCommunicator.WsData.Data f = new XmlCommunicator.WsData.Data();
+				global::XmlCommunicator.WsData.Data f = new global::XmlCommunicator.WsData.Data();
                 f.Credentials = _Credentials;
                 f.Url = urlData;
 
