@@ -83,10 +83,11 @@ namespace XmlCommunicator
             // From xml spec valid chars:
             // #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF] 	
             // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF.
-            String re = @"[^\u0009\u000A\u000D\u0020-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+            // [#x10000-#x10FFFF] stands in a .NET string as a surrogate pair, which is kept whole.
+            String re = @"[\uD800-\uDBFF][\uDC00-\uDFFF]|[^\u0009\u000A\u000D\u0020-\uD7FF\uE000-\uFFFD]";
             // Every character outside the allowed set is removed, not replaced, so the text can
             // get shorter. A null text throws here.
-            return Regex.Replace(text, re, "");
+            return Regex.Replace(text, re, m => m.Length == 2 ? m.Value : "");
         }
         
         /// <summary>
