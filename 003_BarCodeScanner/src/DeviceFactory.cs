@@ -162,4 +162,15 @@ namespace BarCodeScanner
             return new CasioDTX8Reader();
         }
     }
+
+    /// <summary>
+    /// A machine that is none of the families above: no scanner, default helpers.
+    /// </summary>
+    internal class EmptyDeviceFactory : DeviceFactory
+    {
+        public override BarCodeReader GetBarcodeScanner()
+        {
+            return new EmptyBarCodeReader();
+        }
+    }
 }

@@ -236,6 +236,8 @@ namespace BarCodeScanner
         /// </summary>
         public virtual void AsyncBeep(int ms)
         {
+            // PlaySound lives in coredll, so the beep is queued only on Windows CE.
+            if (!MobileDevice.IsWinCE) return;
             WaitCallback wc = new WaitCallback(_ABeep);
             // Runs on a thread-pool thread so the sleep in _ABeep does not block the caller.
             ThreadPool.QueueUserWorkItem(wc, ms);

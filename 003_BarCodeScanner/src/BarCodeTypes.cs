@@ -1,0 +1,57 @@
+namespace BarCodeScanner
+{
+    /// <summary>
+    /// Typ čárového kódu, jak jej hlásí čtečka zařízení. NONAME a BCT_UNKNOWN/BCT_OTHER dostane kód,
+    /// jehož typ čtečka nezná; SEARCH a End nastavuje klient pro ručně zadaný text.
+    /// </summary>
+    public enum BarCodeTypes
+    {
+        NONAME,
+        BCT_UNKNOWN,
+        BCT_OTHER,
+        BCT_CODE_39,
+        BCT_CODABAR,
+        BCT_CODE_128,
+        BCT_DISCRETE_2OF5,
+        BCT_IATA_2OF5,
+        BCT_INTERLEAVED_2OF5,
+        BCT_CODE_93,
+        BCT_UPC_A,
+        BCT_UPC_A_2SUPPS,
+        BCT_UPC_A_5SUPPS,
+        BCT_UPC_E0,
+        BCT_UPC_E0_2SUPPS,
+        BCT_UPC_E0_5SUPPS,
+        BCT_EAN_8,
+        BCT_EAN_8_2SUPPS,
+        BCT_EAN_8_5SUPPS,
+        BCT_EAN_13,
+        BCT_EAN_13_2SUPPS,
+        BCT_EAN_13_5SUPPS,
+        BCT_MSI_PLESSEY,
+        BCT_EAN_128,
+        BCT_UPC_E1,
+        BCT_UPC_E1_2SUPPS,
+        BCT_UPC_E1_5SUPPS,
+        BCT_TRIOPTIC_CODE_39,
+        BCT_BOOKLAND_EAN,
+        BCT_COUPON_CODE,
+        BCT_PDF417,
+        BCT_STANDARD_2OF5,
+        BCT_MSI,
+        BCT_CODE_32,
+        BCT_DELTA_CODE,
+        BCT_LABEL_CODE,
+        BCT_PLESSEY_CODE,
+        BCT_CODE_11_TELPEN,
+        BCT_TOSHIBA_CODE,
+        BCT_QRCODE,
+        BCT_DATAMATRIX,
+        BCT_AZTEK,
+        BCT_MAXICODE,
+        BCT_MATRIX_2OF5,
+        CODE_128,
+        SEARCH,
+        End
+    }
+}
