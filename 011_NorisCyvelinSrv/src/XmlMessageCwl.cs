@@ -169,7 +169,7 @@ namespace Noris.Cyvelin.Srv
 
 						case "FAIL":
 							{
-								XElement textElement = xmlResponse.Element("Detail").Element("TEXT");
+								XElement textElement = xmlResponse.Root.Element("DETAIL")?.Element("TEXT");
 								if (textElement != null && !string.IsNullOrEmpty(textElement.Value))
 									Message.Error(textElement.Value.Trim());
 								break;

@@ -1,0 +1,170 @@
+// Stands in for the ERP application server: its data table type (Noris.Srv.Datastore).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+
+namespace Noris.Srv
+{
+    /// <summary>
+    /// A data table with typed readers and writers. A null cell reads as the type's default, or as
+    /// the default value given to the reader.
+    /// </summary>
+    [Serializable]
+    public partial class Datastore : DataTable
+    {
+        public Datastore() { }
+
+        public Datastore(string tableName) : base(tableName) { }
+
+        /// <summary>Creates an empty data store from "name,type,name,type…" (types: string, int, decimal, datetime, bool, …).</summary>
+        public static Datastore CreateDatastore(string definition)
+        {
+            Datastore ds = new Datastore();
+            string[] parts = definition.Split(',');
+            for (int i = 0; i + 1 < parts.Length; i += 2)
+                ds.Columns.Add(parts[i].Trim(), TypeOf(parts[i + 1].Trim()));
+            return ds;
+        }
+
+        /// <summary>Reads a table named tableName from a template file or from data XML given as text.</summary>
+        public static Datastore CreateDatastoreFromTemplate(string tableName, string templateFileOrDataXml)
+        {
+            DataSet set = new DataSet();
+            if (templateFileOrDataXml.TrimStart().StartsWith("<"))
+                set.ReadXml(new System.IO.StringReader(templateFileOrDataXml));
+            else
+                set.ReadXml(templateFileOrDataXml);
+            Datastore ds = new Datastore(tableName);
+            if (set.Tables.Contains(tableName))
+                ds.Merge(set.Tables[tableName]);
+            return ds;
+        }
+
+        internal static Type TypeOf(string name)
+        {
+            switch (name.ToLowerInvariant())
+            {
+                case "int": case "int32": case "integer": case "long": return typeof(int);
+                case "decimal": case "number": case "money": case "numeric": return typeof(decimal);
+                case "datetime": case "date": return typeof(DateTime);
+                case "bool": case "boolean": return typeof(bool);
+                case "double": case "float": return typeof(double);
+                default: return typeof(string);
+            }
+        }
+
+        public int RowCount() => Rows.Count;
+
+        public int ColumnCount() => Columns.Count;
+
+        public bool ColumnsContains(string columnName) => Columns.Contains(columnName);
+
+        /// <summary>Adds an empty row at the end and returns its index.</summary>
+        public int InsertRow()
+        {
+            Rows.Add(NewRow());
+            return Rows.Count - 1;
+        }
+
+        public virtual bool IsNull(int row, string columnName)
+        {
+            return row >= Rows.Count || !Columns.Contains(columnName) || Rows[row][columnName] == DBNull.Value;
+        }
+
+        public static bool IsNull(DataRow row, string columnName) => row[columnName] == DBNull.Value;
+
+        protected virtual object GetValue(int row, string columnName)
+        {
+            return Rows[row][columnName];
+        }
+
+        public T GetItem<T>(int row, string columnName) => ConvertTo<T>(GetValue(row, columnName), default(T));
+
+        public T GetItem<T>(int row, string columnName, T defaultValue)
+        {
+            if (IsNull(row, columnName))
+                return defaultValue;
+            return ConvertTo<T>(GetValue(row, columnName), defaultValue);
+        }
+
+        public int GetItemInt32(int row, string columnName) => GetItem<int>(row, columnName);
+        public int GetItemInt32(int row, string columnName, int defaultValue) => GetItem(row, columnName, defaultValue);
+        public string GetItemString(int row, string columnName) => GetItem<string>(row, columnName);
+        public string GetItemString(int row, string columnName, string defaultValue) => GetItem(row, columnName, defaultValue);
+        public decimal GetItemDecimal(int row, string columnName) => GetItem<decimal>(row, columnName);
+        public decimal GetItemDecimal(int row, string columnName, decimal defaultValue) => GetItem(row, columnName, defaultValue);
+        public DateTime GetItemDateTime(int row, string columnName) => GetItem<DateTime>(row, columnName);
+        public DateTime GetItemDateTime(int row, string columnName, DateTime defaultValue) => GetItem(row, columnName, defaultValue);
+
+        /// <summary>A relation column holds the related record number; empty reads as 0.</summary>
+        public int GetRelation(int row, string columnName) => GetItem(row, columnName, 0);
+
+        public static T GetItem<T>(DataRow row, string columnName) => ConvertTo<T>(row[columnName], default(T));
+        public static T GetItem<T>(DataRow row, string columnName, T defaultValue) => ConvertTo<T>(row[columnName], defaultValue);
+        public static int GetItemInt32(DataRow row, string columnName) => GetItem<int>(row, columnName);
+        public static int GetItemInt32(DataRow row, string columnName, int defaultValue) => GetItem(row, columnName, defaultValue);
+        public static string GetItemString(DataRow row, string columnName) => GetItem<string>(row, columnName);
+        public static string GetItemString(DataRow row, string columnName, string defaultValue) => GetItem(row, columnName, defaultValue);
+        public static decimal GetItemDecimal(DataRow row, string columnName) => GetItem<decimal>(row, columnName);
+        public static DateTime GetItemDateTime(DataRow row, string columnName) => GetItem<DateTime>(row, columnName);
+        public static int GetRelation(DataRow row, string columnName) => GetItem(row, columnName, 0);
+
+        /// <summary>Writes a value; a missing column is added with the value's type.</summary>
+        public virtual void SetItem(int row, string columnName, object value)
+        {
+            if (!Columns.Contains(columnName))
+                Columns.Add(columnName, value == null || value is DBNull ? typeof(string) : (value.GetType().IsEnum ? typeof(string) : Nullable.GetUnderlyingType(value.GetType()) ?? value.GetType()));
+            while (Rows.Count <= row && AddsRows)
+                InsertRow();
+            DataColumn column = Columns[columnName];
+            Rows[row][columnName] = value == null ? DBNull.Value : ToColumn(value, column.DataType);
+        }
+
+        public void SetItem<T>(int row, string columnName, T value) => SetItem(row, columnName, (object)value);
+
+        public void SetNull(int row, string columnName) => SetItem(row, columnName, null);
+
+        /// <summary>Whether writing past the last row adds rows (parameter stores do).</summary>
+        protected virtual bool AddsRows => false;
+
+        public static object ToColumn(object value, Type type)
+        {
+            if (value == null || value is DBNull) return DBNull.Value;
+            if (type.IsInstanceOfType(value)) return value;
+            if (value is Enum) return type == typeof(string) ? value.ToString() : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            if (type == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Converts a cell to T: null gives defaultValue, enums parse by name or number.</summary>
+        public static T ConvertTo<T>(object value, T defaultValue)
+        {
+            if (value == null || value is DBNull) return defaultValue;
+            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (type.IsInstanceOfType(value)) return (T)value;
+            if (type.IsEnum)
+                return (T)(value is string s ? Enum.Parse(type, s, true) : Enum.ToObject(type, value));
+            if (type == typeof(string)) return (T)(object)Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (value is string text && text.Length == 0) return defaultValue;
+            return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Returns the first row index in [from, to] that matches the filter expression, or -1.</summary>
+        public int Find(string expression, int from, int to)
+        {
+            List<DataRow> found = new List<DataRow>(Select(expression));
+            for (int i = Math.Max(0, from); i <= to && i < Rows.Count; i++)
+                if (found.Contains(Rows[i]))
+                    return i;
+            return -1;
+        }
+
+        public override DataTable Clone()
+        {
+            return base.Clone();
+        }
+
+        protected override DataTable CreateInstance() => new Datastore();
+    }
+}

@@ -1,0 +1,121 @@
+// Stands in for the ERP application server: its function base class (Noris.Srv.NrsCowley) and function parameters.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using NorisHost;
+
+namespace Noris.Srv
+{
+    public partial class RelationFillEventArgs : EventArgs
+    {
+        public string ActualItem { get; set; }
+    }
+
+    /// <summary>
+    /// The parameter form of a function: one row whose columns are the parameters given by the
+    /// caller. A parameter that was not given reads as empty.
+    /// </summary>
+    [Serializable]
+    public partial class CowleyParams : Datastore
+    {
+        public CowleyParams() : base("params") { InsertRow(); }
+
+        protected override bool AddsRows => true;
+
+        protected override object GetValue(int row, string columnName)
+        {
+            return IsNull(row, columnName) ? null : base.GetValue(row, columnName);
+        }
+    }
+
+    public partial class Datastore
+    {
+        public string GetStringValue(string columnName, string defaultValue) => GetItem(0, columnName, defaultValue);
+        public int GetInt32Value(string columnName, int defaultValue) => GetItem(0, columnName, defaultValue);
+    }
+
+    /// <summary>
+    /// A function of a class. The host makes one, registers the function extenders on it, calls
+    /// Init, SetParams and CheckParams, then the public parameterless method named like the
+    /// function; afterwards it raises DoneEvent.
+    /// </summary>
+    public partial class NrsCowley : IEnableFunctionExtenders, IEnableClassExtenders
+    {
+        public partial class InitEventArgs : EventArgs { }
+        public partial class CheckParamsEventArgs : EventArgs { }
+        public partial class SetParamsEventArgs : EventArgs { }
+        public partial class DoneEventArgs : EventArgs { }
+        public delegate void DoneEventHandler(object sender, DoneEventArgs e);
+
+        public event DoneEventHandler DoneEvent;
+
+        public int ClassNumber { get; set; }
+        public int FolderNumber { get; set; }
+        /// <summary>The function (method) name the host runs.</summary>
+        public string FunctionName { get; set; }
+        public int FunctionNumber { get; set; }
+        public Int32Array RecordNumbers { get; set; } = new Int32Array();
+        public int MasterRecordNumber => RecordNumbers.Count > 0 ? RecordNumbers[0] : 0;
+        public Datastore Params { get; set; } = new CowleyParams();
+        public Datastore OutputParams { get; set; } = new CowleyParams();
+        public KeyValueList UserData { get; set; } = new KeyValueList(true);
+        public Noris.Srv.ServiceGate.ServiceGateUserData ServiceGateInputUserData { get; set; }
+        /// <summary>Records the function hands back, of class ResultSetClass.</summary>
+        public Int32Array ResultSet { get; set; } = new Int32Array();
+        public int ResultSetClass { get; set; }
+        /// <summary>Whether the parameters are already checked, so Run skips CheckParams.</summary>
+        public bool ParamsOK { get; set; }
+        /// <summary>The Cowley that called this one through GetCowley, if any.</summary>
+        public NrsCowley Parent { get; private set; }
+
+        protected virtual void Init(InitEventArgs e) { }
+        protected virtual void SetParams(SetParamsEventArgs e) { }
+        protected virtual void CheckParams(CheckParamsEventArgs e) { }
+        protected virtual void RelationFill(RelationFillEventArgs e) { }
+
+        /// <summary>The Cowley serving the function of the class (from the registration files), ready to Initialize and Run.</summary>
+        public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber) => Host.GetCowley(classNumber, functionName, folderNumber);
+
+        public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber, bool initialize)
+        {
+            NrsCowley cowley = Host.GetCowley(classNumber, functionName, folderNumber);
+            if (initialize) cowley.InitHost();
+            return cowley;
+        }
+
+        /// <summary>Sets the records to work on and the calling Cowley.</summary>
+        public void Initialize(int recordNumber, NrsCowley parent) => Initialize(new Int32Array(new[] { recordNumber }), parent);
+
+        public void Initialize(Int32Array recordNumbers, NrsCowley parent)
+        {
+            RecordNumbers = recordNumbers ?? new Int32Array();
+            Parent = parent;
+        }
+
+        internal void InitHost() => Init(new InitEventArgs());
+
+        internal void SetParamsHost() => SetParams(new SetParamsEventArgs());
+
+        /// <summary>Checks the parameters unless ParamsOK, runs the function method and raises DoneEvent.</summary>
+        public void Run()
+        {
+            if (!ParamsOK)
+            {
+                CheckParams(new CheckParamsEventArgs());
+                ParamsOK = true;
+            }
+            MethodInfo method = GetType().GetMethod(FunctionName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);
+            if (method == null || method.ReturnType != typeof(void))
+                throw new NrsException("Function " + FunctionName + " is not a public parameterless method of " + GetType().FullName + ".");
+            try
+            {
+                method.Invoke(this, null);
+            }
+            catch (TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+            DoneEvent?.Invoke(this, new DoneEventArgs());
+        }
+    }
+}

@@ -1,0 +1,86 @@
+// Stands in for the ERP application server: the host runner, which runs one function from the command line (namespace NorisHost).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Noris.Srv;
+
+namespace NorisHost
+{
+    /// <summary>
+    /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--data file]
+    /// Runs the function as the host does and prints the output parameters, messages, SQL
+    /// statements sent and the instances changed.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 3)
+            {
+                Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
+                return 2;
+            }
+            Host.Load(args[0]);
+            List<int> records = new List<int>();
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            List<Datastore> userData = null;
+            int folder = 0;
+            for (int i = 3; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--records": records.AddRange(args[i + 1].Split(',').Select(int.Parse)); break;
+                    case "--param": int eq = args[i + 1].IndexOf('='); parameters[args[i + 1].Substring(0, eq)] = args[i + 1].Substring(eq + 1); break;
+                    case "--folder": folder = int.Parse(args[i + 1]); break;
+                    case "--data": userData = Registration.Read(args[i + 1]); break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+                }
+            }
+            Database.Changes.Clear();
+            Database.Statements.Clear();
+            NrsCowley cowley = null;
+            int exit = 0;
+            Console.WriteLine("Function " + args[1] + "." + args[2] + (records.Count > 0 ? " on records " + string.Join(",", records) : ""));
+            try
+            {
+                cowley = Host.Call(args[1], args[2], records, parameters, userData, folder);
+                Console.WriteLine("Result: SUCCESS");
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Result: FAIL (" + ex.GetType().Name + ": " + ex.Message + ")");
+                exit = 1;
+            }
+            if (cowley != null)
+            {
+                Console.WriteLine("Output parameters:");
+                foreach (DataRow row in cowley.OutputParams.Rows)
+                    foreach (DataColumn column in cowley.OutputParams.Columns)
+                        Console.WriteLine("  " + column.ColumnName + " = " + row[column]);
+                if (cowley.ResultSet.Count > 0)
+                    Console.WriteLine("Result set (class " + cowley.ResultSetClass + "): " + string.Join(",", cowley.ResultSet));
+            }
+            Print("Messages:", Host.Messages);
+            Print("SQL statements sent:", Database.Statements);
+            Console.WriteLine("Instances changed:");
+            foreach (string change in Database.Changes)
+            {
+                Console.WriteLine("  " + change);
+                string[] key = change.Substring(change.LastIndexOf(' ') + 1).Split(':');
+                Database.StoredRecord stored = Database.Load(int.Parse(key[0]), int.Parse(key[1]));
+                if (stored != null && !change.StartsWith("delete"))
+                    foreach (DataColumn column in stored.Master.Columns)
+                        Console.WriteLine("    " + column.ColumnName + " = " + stored.Master.Rows[0][column]);
+            }
+            Print("Licence questions (answered 'not licensed'):", Host.LicenceQuestions);
+            return exit;
+        }
+
+        private static void Print(string title, IEnumerable<string> lines)
+        {
+            Console.WriteLine(title);
+            foreach (string line in lines) Console.WriteLine("  " + line);
+        }
+    }
+}
