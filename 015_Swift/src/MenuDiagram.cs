@@ -624,7 +624,7 @@ namespace Swift
                     image = new Bitmap(new System.IO.MemoryStream(Convert.FromBase64String(item)));
                     break;
                 default:
-                    Message.Warning("GatWMS023252", udalost, this.GetType().ToString());
+                    Noris.Message.Warning("GatWMS023252", udalost, this.GetType().ToString());
                     break;
             }
             return first;
@@ -1005,7 +1005,7 @@ namespace Swift
                     LoadData();
                     break;
                 default:
-                    Message.Warning("Unsupported event '%0' of object '%1'.", udalost, this.GetType().ToString());
+                    Noris.Message.Warning("Unsupported event '%0' of object '%1'.", udalost, this.GetType().ToString());
                     break;
 
             }
@@ -1118,7 +1118,7 @@ namespace Swift
             if (!String.IsNullOrWhiteSpace(ID))
             {
                 if (dic.ContainsKey(ID))
-                    Message.Error("Duplicitní identifikátor '%0' formulářového objektu.", ID);
+                    Noris.Message.Error("Duplicitní identifikátor '%0' formulářového objektu.", ID);
                 // If Message.Error returns on a duplicate ID, Dictionary.Add still throws on the
                 // same key, so duplicate IDs never pass silently.
                 dic.Add(ID, this);

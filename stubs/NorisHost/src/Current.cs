@@ -8,7 +8,8 @@ namespace Noris
     {
         public static CurrentSession Session { get; } = new CurrentSession();
 
-        public static CultureInfo UserCulture { get; set; } = CultureInfo.InvariantCulture;
+        /// <summary>The culture of the user the function runs for (the stand-in's user has the invariant culture).</summary>
+        public static CultureInfo UserCulture() => CultureInfo.InvariantCulture;
     }
 
     public partial class CurrentSession

@@ -109,6 +109,8 @@ namespace Noris.Srv
         public static decimal GetItemDecimal(DataRow row, string columnName) => GetItem<decimal>(row, columnName);
         public static DateTime GetItemDateTime(DataRow row, string columnName) => GetItem<DateTime>(row, columnName);
         public static int GetRelation(DataRow row, string columnName) => GetItem(row, columnName, 0);
+        public static T GetItem<T>(DataRow row, int columnIndex) => ConvertTo<T>(row[columnIndex], default(T));
+        public static decimal GetItemDecimal(DataRow row, int columnIndex, decimal defaultValue) => ConvertTo(row[columnIndex], defaultValue);
 
         /// <summary>Writes a value; a missing column is added with the value's type.</summary>
         public virtual void SetItem(int row, string columnName, object value)
