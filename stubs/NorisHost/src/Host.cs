@@ -59,14 +59,17 @@ namespace NorisHost
         {
             if (_Assemblies.Contains(assembly)) return assembly;
             _Assemblies.Add(assembly);
-            string directory = Path.GetDirectoryName(assembly.Location);
+            // CodeBase is where the assembly was loaded from, also when a test runner runs a shadow copy.
+            string location = new Uri(assembly.CodeBase).LocalPath;
+            string directory = Path.GetDirectoryName(location);
             string own = Path.Combine(directory, assembly.GetName().Name + Registration.Extension);
             if (File.Exists(own)) Registration.Read(own);
             foreach (string file in Directory.GetFiles(directory, "*" + Registration.Extension).Where(f => f != own))
             {
                 string dll = Path.ChangeExtension(file, ".dll");
-                if (File.Exists(dll) && !_Assemblies.Any(a => a.Location == dll))
-                    Load(Assembly.LoadFrom(dll));
+                string name = Path.GetFileNameWithoutExtension(file);
+                if (File.Exists(dll) && dll != location)
+                    Load(AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name) ?? Assembly.LoadFrom(dll));
             }
             return assembly;
         }
