@@ -12,7 +12,7 @@ namespace NorisHost
     /// Runs the function as the host does and prints the output parameters, messages, SQL
     /// statements sent and the instances changed.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         public static int Main(string[] args)
         {
