@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Noris;
-using Noris.Repo.Classes;
-using Noris.Repo.Classes.CBs;
-using Noris.Repo.Classes.Data.Extensions;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 

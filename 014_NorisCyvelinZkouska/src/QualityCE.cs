@@ -1,6 +1,5 @@
 using Noris;
-using Noris.Repo.Classes;
-using Noris.Repo.Events;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 

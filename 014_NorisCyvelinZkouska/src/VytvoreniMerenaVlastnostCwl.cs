@@ -1,6 +1,5 @@
 using Noris;
-using Noris.Repo.Classes;
-using Noris.Repo.Classes.Data.Extensions;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 

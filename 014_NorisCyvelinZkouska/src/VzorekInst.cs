@@ -1,8 +1,5 @@
 using Noris.Srv;
-using Noris.Repo.Classes;
-using Noris.Repo.Classes.CBs;
-using Noris.Repo.Classes.Data.Extensions;
-using Noris.Repo.Classes.Queries.Extensions;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.Srv;
 
 namespace Noris.Cyvelin.Zkouska

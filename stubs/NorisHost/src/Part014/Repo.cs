@@ -1,0 +1,74 @@
+// Stands in for the ERP application server: more of its repository (Noris.Repo) — class details, folders, relations, attribute kinds.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Noris.Repo
+{
+    public partial class ClassInfo : Classes.Info
+    {
+        public string Name { get; set; }
+        public bool HasEntries => !string.IsNullOrEmpty(EntriesTable);
+        /// <summary>The key column of the master table.</summary>
+        public string PrimaryKeyName => IsSubject ? "cislo_subjektu" : "cislo_nonsubjektu";
+        /// <summary>The column holding a record's reference.</summary>
+        public string ColumnRefer => IsSubject ? "s.reference_subjektu" : "t.reference";
+    }
+
+    public static partial class Classes
+    {
+        /// <summary>What the repository knows of a class (ClassInfo).</summary>
+        public interface Info
+        {
+            int ClassNumber { get; }
+            string Name { get; }
+            string MasterTable { get; }
+            bool IsSubject { get; }
+            string PrimaryKeyName { get; }
+            string ColumnRefer { get; }
+        }
+
+        /// <summary>Which attributes an attribute read looks at.</summary>
+        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt }
+
+        public static string GetName(int classNumber) => GetInfo(classNumber).Name ?? classNumber.ToString();
+
+        /// <summary>The lowest folder registered for the class (Folders.Register), or 0.</summary>
+        public static int GetClassFirstFolder(int classNumber) => Folders.All.Where(f => f.ClassNumber == classNumber).Select(f => f.FolderNumber).DefaultIfEmpty(0).Min();
+    }
+
+    public partial class FolderInfo
+    {
+        public int FolderNumber { get; set; }
+        public int ClassNumber { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>The folders of the classes (the host reads them from its repository; a test registers them).</summary>
+    public static partial class Folders
+    {
+        private static readonly Dictionary<int, FolderInfo> _Infos = new Dictionary<int, FolderInfo>();
+
+        internal static IEnumerable<FolderInfo> All => _Infos.Values;
+
+        public static void Register(FolderInfo info) => _Infos[info.FolderNumber] = info;
+
+        public static FolderInfo GetInfo(int folderNumber)
+        {
+            if (_Infos.TryGetValue(folderNumber, out FolderInfo info)) return info;
+            throw new Noris.Srv.NrsException("Folder " + folderNumber + " is not in the repository.");
+        }
+
+        public static string GetName(int folderNumber) => GetInfo(folderNumber).Name;
+    }
+
+    /// <summary>The relations of the classes.</summary>
+    public static partial class Relations
+    {
+        private static readonly Dictionary<(int, string), int> _Numbers = new Dictionary<(int, string), int>();
+
+        public static void Register(int classNumber, string column, int relationNumber) => _Numbers[(classNumber, column.ToLowerInvariant())] = relationNumber;
+
+        /// <summary>The number of the class's relation held in the column (table.column); 0 when not known.</summary>
+        public static int GetNumber(int classNumber, string column) => _Numbers.TryGetValue((classNumber, column.ToLowerInvariant()), out int number) ? number : 0;
+    }
+}
