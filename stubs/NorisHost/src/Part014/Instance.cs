@@ -64,24 +64,30 @@ namespace Noris.Srv
         /// <summary>Whether the instance is shown in a form (the stand-in has no forms).</summary>
         public bool IsForm => false;
 
-        /// <summary>New for a record not stored yet, Edit for a stored one.</summary>
-        public OpenForType OpenFor => RecordNumber > 0 && Database.Load(ClassNumber, RecordNumber) != null ? OpenForType.Edit : OpenForType.New;
+        private OpenForType _OpenFor = OpenForType.New;
 
-        /// <summary>Whether the header differs from the stored record (a new record: whether any value is set).</summary>
-        public bool HasChanges
+        /// <summary>
+        /// As the host does, a retrieved or saved record's values count as unchanged from then on
+        /// (Datastore.IsModified), and the record is open for Edit.
+        /// </summary>
+        public NrsInstance()
         {
-            get
-            {
-                Database.StoredRecord stored = RecordNumber > 0 ? Database.Load(ClassNumber, RecordNumber) : null;
-                foreach (DataColumn column in Master.Columns)
-                {
-                    object value = Master.Rows[0][column];
-                    object old = stored != null && stored.Master.Columns.Contains(column.ColumnName) ? stored.Master.Rows[0][column.ColumnName] : DBNull.Value;
-                    if (!Equals(Convert.ToString(old), Convert.ToString(value))) return true;
-                }
-                return false;
-            }
+            RetrieveAfterEvent += (sender, e) => Accept();
+            UpdateAfterEvent += (sender, e) => Accept();
         }
+
+        private void Accept()
+        {
+            Master.AcceptChanges();
+            Entries.AcceptChanges();
+            _OpenFor = OpenForType.Edit;
+        }
+
+        /// <summary>New until the record is retrieved or saved, then Edit.</summary>
+        public OpenForType OpenFor => _OpenFor;
+
+        /// <summary>Whether a header value changed since the record was retrieved or saved (or was set on a new record).</summary>
+        public bool HasChanges => Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName));
 
         public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
 
@@ -89,6 +95,7 @@ namespace Noris.Srv
         public void Reset()
         {
             RecordNumber = 0;
+            _OpenFor = OpenForType.New;
             Master = NewStore("master");
             Entries = NewStore("entries");
             MasterRelations.Clear();
