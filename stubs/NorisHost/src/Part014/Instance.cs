@@ -74,6 +74,7 @@ namespace Noris.Srv
         {
             RetrieveAfterEvent += (sender, e) => Accept();
             UpdateAfterEvent += (sender, e) => Accept();
+            DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;
         }
 
         private void Accept()
@@ -83,7 +84,7 @@ namespace Noris.Srv
             _OpenFor = OpenForType.Edit;
         }
 
-        /// <summary>New until the record is retrieved or saved, then Edit.</summary>
+        /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
         public OpenForType OpenFor => _OpenFor;
 
         /// <summary>Whether a header value changed since the record was retrieved or saved (or was set on a new record).</summary>

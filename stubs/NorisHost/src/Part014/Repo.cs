@@ -10,8 +10,8 @@ namespace Noris.Repo
         public bool HasEntries => !string.IsNullOrEmpty(EntriesTable);
         /// <summary>The key column of the master table.</summary>
         public string PrimaryKeyName => IsSubject ? "cislo_subjektu" : "cislo_nonsubjektu";
-        /// <summary>The column holding a record's reference.</summary>
-        public string ColumnRefer => IsSubject ? "s.reference_subjektu" : "t.reference";
+        /// <summary>The column holding a record's reference, with its table.</summary>
+        public string ColumnRefer => IsSubject ? "lcs.subjekty.reference_subjektu" : MasterTable + ".reference";
     }
 
     public static partial class Classes
