@@ -92,7 +92,7 @@ namespace NorisHost
         {
             string text = sql.Trim();
             if (parameters != null && parameters.Length > 0)
-                text += "  -- " + string.Join(", ", parameters.Select(p => p.ToString()));
+                text += "  -- " + string.Join(", ", parameters.Select(p => p.Name + "=" + Format.ToSql(p.Value)));
             Record(text);
         }
 

@@ -117,12 +117,17 @@ namespace Noris.Srv
         /// <summary>A new, empty instance of the class (the plug-in type registered for it, if any).</summary>
         public static INrsInstance GetInstance(int classNumber) => Host.CreateInstance(classNumber, 0);
 
-        /// <summary>The stored record of the class.</summary>
-        public static INrsInstance GetInstance(int classNumber, int recordNumber) => Host.CreateInstance(classNumber, recordNumber);
+        /// <summary>A new, empty instance of the class in the folder.</summary>
+        public static INrsInstance GetInstance(int classNumber, int folderNumber)
+        {
+            INrsInstance inst = Host.CreateInstance(classNumber, 0);
+            ((NrsInstance)inst).FolderNumber = folderNumber;
+            return inst;
+        }
 
         public static void Delete(int classNumber, int recordNumber)
         {
-            using (INrsInstance inst = GetInstance(classNumber, recordNumber))
+            using (INrsInstance inst = Host.CreateInstance(classNumber, recordNumber))
                 inst.Delete();
         }
 

@@ -49,7 +49,7 @@ namespace Noris.Srv.ServiceGate
         {
             int classNumber = Int(record, "CLASSID");
             int subject = Int(record, "SUBJECTID");
-            using (INrsInstance inst = subject > 0 ? NrsInstance.GetInstance(classNumber, subject) : NrsInstance.GetInstance(classNumber))
+            using (INrsInstance inst = NorisHost.Host.CreateInstance(classNumber, subject))
             {
                 if (Int(record, "FOLDERID") > 0) ((NrsInstance)inst).FolderNumber = Int(record, "FOLDERID");
                 if (record.Attribute("NAME") != null) inst.Name = record.Attribute("NAME").Value;

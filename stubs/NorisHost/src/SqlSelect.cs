@@ -30,7 +30,7 @@ namespace Noris.Srv
             return result.ToArray();
         }
 
-        public override string ToString() => Name + "=" + Format.ToSql(Value);
+        public override string ToString() => Name;
     }
 
     /// <summary>
