@@ -1,9 +1,7 @@
 using System;
 using Noris.Cyvelin.VD;
-using Noris.LCS.Interface;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
-using Noris.Srv.Data;
 using lcsb = Noris.LCS.Base;
 
 namespace Noris.Cyvelin.Montaz

@@ -2,11 +2,8 @@ using System;
 using Noris.Srv;
 
 using Noris.Cyvelin.Montaz;
-using Noris.LCS.Base;
 using Noris.Cyvelin.VD;
 using Noris.Cyvelin.Srv;
-using Noris.LCS.Interface;
-using Noris.LCS.BaseObjects;
 using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;
 

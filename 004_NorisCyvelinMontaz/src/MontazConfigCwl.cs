@@ -1,9 +1,7 @@
 using Noris.Cyvelin.VD;
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
-using Noris.Srv.Data;
 
 namespace Noris.Cyvelin.Montaz
 {

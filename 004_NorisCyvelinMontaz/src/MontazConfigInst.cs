@@ -1,10 +1,6 @@
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.DataTypes;
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.BaseObjects;
 using Noris.LCS.Warehouse;
 
 using Noris.Cyvelin.Montaz;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Noris.Cyvelin.VD;
 using Noris.Srv;
-using Noris.LCS.Interface;
 using Noris.LCS.Shared;
 using Noris.LCS.Warehouse;
 #pragma warning disable 612,618
