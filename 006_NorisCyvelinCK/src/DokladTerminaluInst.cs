@@ -1,10 +1,8 @@
 using Noris.LCS.Base;
 
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.Srv;
 
-using Noris.LCS.Base.WorkTables;
 
 namespace Noris.Cyvelin.CK
 {

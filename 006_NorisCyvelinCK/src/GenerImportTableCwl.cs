@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 
-using Noris.LCS.Base;
 
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;

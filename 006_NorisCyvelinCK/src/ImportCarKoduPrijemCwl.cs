@@ -1,6 +1,5 @@
 using Noris.LCS.Base;
 
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;

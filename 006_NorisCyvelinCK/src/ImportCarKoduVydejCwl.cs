@@ -1,8 +1,4 @@
 using Noris.Srv;
-using Noris.Srv.Data;
-using Noris.Srv.Static;
-using Noris.LCS.Base.Attributes;
-using Noris.Srv.WebUI;
 
 namespace Noris.Cyvelin.CK
 {
