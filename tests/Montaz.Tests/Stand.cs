@@ -29,7 +29,7 @@ namespace Montaz.Tests
         /// The stand-in's NrsInstance.GetInstance(class, n) loads record n, while the jobs pass a
         /// folder there (reported); an empty record in the folder stands for it.
         /// </summary>
-        public static void Folder(int classNumber, int folder) => Database.Save(classNumber, folder, folder, new Datastore("master"), null, false);
+        public static void Folder(int classNumber, int folder) => Database.Store(classNumber, folder, folder, new System.Collections.Generic.Dictionary<string, object>());
 
         /// <summary>A stored record: header "name=value" pairs, entry rows with the columns given.</summary>
         public static void Record(int classNumber, int number, string master, string entryColumns = null, params object[][] entries)
