@@ -77,20 +77,18 @@ namespace CK.Tests
         [Fact]
         public void GenerImportTable_MakesOneScanRowAPieceForSupplierSerialNumbers()
         {
-            Folder(22220, 22072);
             Document(210, 7, "1");
 
             NrsCowley job = Host.Call("GenerImportTableCwl", "gener_import_table", new[] { 7 });
 
             Assert.Equal(7, job.ResultSet.Single());
-            var scans = Database.Records.Where(r => r.ClassNumber == 22220 && r.RecordNumber != 22072).Select(r => r.Master.Rows[0]).ToList();
+            var scans = Database.Records.Where(r => r.ClassNumber == 22220).Select(r => r.Master.Rows[0]).ToList();
             Assert.Equal(new[] { "7:51:300:1:1", "7:51:300:1:2" }, scans.Select(r => string.Join(":", r["cislo_subjektu"], r["cislo_objektu"], r["zbozi"], r["mnozstvi"], r["poradi"])));
         }
 
         [Fact]
         public void GenerImportTable_RefusesADocumentAlreadyInTheImportTable()
         {
-            Folder(22220, 22072);
             Document(210, 7, "1");
             Database.AddRows("select top 1 cislo_subjektu from lcs.import_car_kodu_22 where cislo_subjektu=7", "c,int", new object[] { 7 });
             Host.Call("GenerImportTableCwl", "gener_import_table", new[] { 7 });

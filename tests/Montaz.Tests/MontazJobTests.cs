@@ -30,7 +30,6 @@ namespace Montaz.Tests
             Database.AddRows("select por_demontaz", "por_demontaz,int,zapocitavat_sluzby,string,cenova_uroven_pro_demontaz,int", new object[] { 30, "N", 7 });
             Database.AddRows("from lcs.nabidkova_cena where zdroj=201 and cenova_uroven=7", "cena,decimal", new object[] { 50m });
             Database.AddRows("from lcs.nabidkova_cena where zdroj=202 and cenova_uroven=7", "cena,decimal", new object[] { 100m });
-            Folder(210, 30);
             Record(211, 1, Header + "organizace=9", Line, new object[] { 11, 1, 100, 2m, 2m, 5, 1000m, 3 });
 
             NrsCowley job = Host.Call("DemontazCwl", "demontaz", new[] { 1 });
@@ -90,8 +89,7 @@ namespace Montaz.Tests
             Database.AddRows("select por_prijem_z_vyroby " + Config, "p,int", new object[] { 60 });
             Database.AddRows("select distinct cislo_subjektu from lcs.sk_polozka where cislo_objektu in (41)", "c,int", new object[] { 40 });
             Database.AddRows("where cislo_subjektu = 40 and cislo_objektu in (41)", "c,int", new object[] { 41 });
-            Noris.Repo.Folders.Register(60, 211);
-            Folder(211, 60);
+            Registration.ReadLines(new[] { "folder 60 211" });
             Record(210, 40, Header + "stav=1;organizace=9", Line, new object[] { 41, 1, 100, 2m, 2m, 5, 0m, 3 });
 
             NrsCowley job = Host.Call("PrijemzVyrobyCwl", "prijem_z_vyroby", new[] { 41 });
@@ -114,7 +112,6 @@ namespace Montaz.Tests
         {
             Record(343, 100, "merna_jednotka=5;sledovat_vyrobek=A");
             Database.AddRows("select por_rozpad_do_vyroby " + Config, "p,int", new object[] { 70 });
-            Folder(211, 70);
             Record(210, 20, Header + "stav=1", Line, new object[] { 21, 1, 100, 3m, 3m, 5, 0m, 3 });
 
             NrsCowley job = Host.Call("RozpadDoVyrobyCwl", "rozpad_do_vyroby", new[] { 20 });

@@ -14,22 +14,9 @@ namespace Montaz.Tests
         static Stand()
         {
             Host.Load(typeof(Noris.Cyvelin.Montaz.DemontazCwl).Assembly);
-            // The host's own warehouse documents and functions (its repository, not the plug-in's).
-            Host.RegisterInstance(210, typeof(Noris.LCS.PrimaryVATDocument.PvdInst));
-            Host.RegisterInstance(211, typeof(Noris.LCS.PrimaryVATDocument.PvdInst));
         }
 
-        public static void Reset()
-        {
-            Host.Reset();
-            Database.Relations.Clear();
-        }
-
-        /// <summary>
-        /// The stand-in's NrsInstance.GetInstance(class, n) loads record n, while the jobs pass a
-        /// folder there (reported); an empty record in the folder stands for it.
-        /// </summary>
-        public static void Folder(int classNumber, int folder) => Database.Store(classNumber, folder, folder, new System.Collections.Generic.Dictionary<string, object>());
+        public static void Reset() => Host.Reset();
 
         /// <summary>A stored record: header "name=value" pairs, entry rows with the columns given.</summary>
         public static void Record(int classNumber, int number, string master, string entryColumns = null, params object[][] entries)

@@ -28,6 +28,25 @@ namespace NorisHost
         public partial class Snapshot
         {
             internal Dictionary<(int, int), StoredRecord> Records;
+            internal int RelationCount;
+        }
+
+        /// <summary>A dynamic relation: record (and its entry, or 0) related to another record.</summary>
+        public partial class RelationRow
+        {
+            public int Relation;
+            public int Record;
+            public int Entry;
+            public int Related;
+        }
+
+        /// <summary>The dynamic relations written by the functions (also listed in Changes).</summary>
+        public static List<RelationRow> Relations { get; } = new List<RelationRow>();
+
+        public static void AddRelation(int relation, int record, int entry, int related)
+        {
+            Relations.Add(new RelationRow { Relation = relation, Record = record, Entry = entry, Related = related });
+            Changes.Add("relation " + relation + " " + record + (entry > 0 ? "/" + entry : "") + " -> " + related);
         }
 
         private sealed class Answer
@@ -48,7 +67,7 @@ namespace NorisHost
         /// <summary>What the functions changed: "insert|update|delete class:record".</summary>
         public static List<string> Changes { get; } = new List<string>();
 
-        /// <summary>Forgets records, answers, configurations, statements and changes.</summary>
+        /// <summary>Forgets records, relations, answers, configurations, statements and changes.</summary>
         public static void Clear()
         {
             _Records.Clear();
@@ -56,6 +75,7 @@ namespace NorisHost
             _Configurations.Clear();
             Statements.Clear();
             Changes.Clear();
+            Relations.Clear();
             _LastRecordNumber = 0;
         }
 
@@ -183,13 +203,14 @@ namespace NorisHost
             return values;
         }
 
-        internal static Snapshot TakeSnapshot() => new Snapshot { Records = new Dictionary<(int, int), StoredRecord>(_Records) };
+        internal static Snapshot TakeSnapshot() => new Snapshot { Records = new Dictionary<(int, int), StoredRecord>(_Records), RelationCount = Relations.Count };
 
         internal static void Restore(Snapshot snapshot)
         {
             foreach (var key in _Records.Keys.Except(snapshot.Records.Keys).ToList())
                 Changes.Add("rolled back " + key.Item1 + ":" + key.Item2);
             _Records = snapshot.Records;
+            Relations.RemoveRange(snapshot.RelationCount, Relations.Count - snapshot.RelationCount);
         }
     }
 }

@@ -1,8 +1,9 @@
-// Stands in for the ERP application server: its data table type (Noris.Srv.Datastore).
+// Stands in for the ERP application server: its data table type (Noris.Srv.Datastore) and the form state of a data store.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 
 namespace Noris.Srv
 {
@@ -152,6 +153,37 @@ namespace Noris.Srv
             return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The first row matching the filter expression, or -1.</summary>
+        public int Find(string expression) => Find(expression, 0, Rows.Count - 1);
+
+        /// <summary>Row index of the first row matching the filter expression, or -1.</summary>
+        public int FindRow(string expression) => Find(expression, 0, Rows.Count - 1);
+
+        public static decimal GetItemDecimal(DataRow row, string columnName, decimal defaultValue) => GetItem(row, columnName, defaultValue);
+
+        public void SetRelation(int row, string columnName, int? recordNumber) => SetItem(row, columnName, recordNumber);
+
+        /// <summary>Whether the value changed since the row was loaded (accepted); a row never accepted counts each value set.</summary>
+        public bool IsModified(int row, string columnName)
+        {
+            DataRow r = Rows[row];
+            if (!Columns.Contains(columnName)) return false;
+            if (!r.HasVersion(DataRowVersion.Original)) return r[columnName] != DBNull.Value;
+            return !Equals(r[columnName, DataRowVersion.Original], r[columnName]);
+        }
+
+        /// <summary>Copies the row into target at the index given (the row there moves down).</summary>
+        public void CopyRow(int row, Datastore target, int targetRow)
+        {
+            DataRow copy = target.NewRow();
+            copy.ItemArray = Rows[row].ItemArray;
+            target.Rows.InsertAt(copy, targetRow);
+        }
+
+        [NonSerialized] private DatastoreForm _Form;
+
+        public DatastoreForm Form => _Form ?? (_Form = new DatastoreForm());
+
         /// <summary>Returns the first row index in [from, to] that matches the filter expression, or -1.</summary>
         public int Find(string expression, int from, int to)
         {
@@ -168,5 +200,30 @@ namespace Noris.Srv
         }
 
         protected override DataTable CreateInstance() => new Datastore();
+    }
+
+    /// <summary>What the form of a data store shows: protected and hidden columns and relations, and the item that has the focus.</summary>
+    public partial class DatastoreForm
+    {
+        public HashSet<string> Protected { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public HashSet<string> Invisible { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public string FocusedItem { get; private set; }
+
+        private static void Set(HashSet<string> set, string columns, bool on)
+        {
+            foreach (string column in columns.Split(',').Select(c => c.Trim()).Where(c => c.Length > 0))
+                if (on) set.Add(column); else set.Remove(column);
+        }
+
+        /// <summary>Protects (or frees) the comma-separated columns.</summary>
+        public void ColumnProtect(string columns, bool protect) => Set(Protected, columns, protect);
+        public void ColumnInvisible(string columns, bool invisible) => Set(Invisible, columns, invisible);
+        public void ColumnStaticRelationProtect(string column, bool protect) => Set(Protected, column, protect);
+        public void ColumnStaticRelationInvisible(string column, bool invisible) => Set(Invisible, column, invisible);
+        public void ColumnDynamicRelationProtect(int relationNumber, RelationSide side, bool protect) => Set(Protected, relationNumber + side.ToString(), protect);
+
+        public void ItemFocus(string table, int row, string item) => FocusedItem = item;
+
+        public void ItemFocus(int row, string item) => FocusedItem = item;
     }
 }

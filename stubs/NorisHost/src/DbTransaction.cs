@@ -10,6 +10,9 @@ namespace Noris.Srv
     /// </summary>
     public partial class DbTransaction
     {
+        /// <summary>Whether a transaction is open.</summary>
+        public static bool IsTransaction => Current.IsActive;
+
         [ThreadStatic] private static DbTransaction _Current;
 
         private readonly Stack<bool> _Levels = new Stack<bool>();

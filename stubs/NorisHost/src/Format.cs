@@ -1,4 +1,4 @@
-// Stands in for the ERP application server: its SQL literal formatting (Noris.Srv.Format).
+// Stands in for the ERP application server: its SQL literal formatting (Noris.Srv.Format) and string helpers (Noris.Srv.cString).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,5 +30,17 @@ namespace Noris.Srv
         public static string ToSql(decimal value) => value.ToString(CultureInfo.InvariantCulture);
         public static string ToSql(string value) => ToSql((object)value);
         public static string ToSql(DateTime value) => ToSql((object)value);
+
+        /// <summary>"column in (…)" for the values; "1=0" when there are none.</summary>
+        public static string ToSqlCondition(IEnumerable<int> values, string column) => values.Any() ? column + " in (" + ToSql(values) + ")" : "1=0";
+
+        /// <summary>A value written for a DataTable filter expression.</summary>
+        public static string ToDataExpression(object value) => value is string s ? "'" + s.Replace("'", "''") + "'" : Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>String helpers of the host.</summary>
+    public static partial class cString
+    {
+        public static string MakeString(IEnumerable<int> values, string separator) => string.Join(separator, values);
     }
 }

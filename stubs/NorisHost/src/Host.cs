@@ -74,16 +74,16 @@ namespace NorisHost
             return assembly;
         }
 
-        /// <summary>A type of the loaded plug-ins, by full name or by name alone.</summary>
+        /// <summary>A type of the loaded plug-ins or of the host itself (its own classes and functions), by full name or by name alone.</summary>
         public static Type FindType(string name)
         {
-            foreach (Assembly assembly in _Assemblies)
+            foreach (Assembly assembly in _Assemblies.Concat(new[] { typeof(Host).Assembly }))
             {
                 Type type = assembly.GetType(name, false, true)
                             ?? assembly.GetTypes().FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
                 if (type != null) return type;
             }
-            throw new NrsException("No loaded plug-in holds the type " + name + ".");
+            throw new NrsException("Neither the host nor a loaded plug-in holds the type " + name + ".");
         }
 
         public static void RegisterInstance(int classNumber, Type type) => _InstanceTypes[classNumber] = type;

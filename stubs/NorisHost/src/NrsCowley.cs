@@ -35,9 +35,9 @@ namespace Noris.Srv
     }
 
     /// <summary>
-    /// A function of a class. The host makes one, registers the function extenders on it, calls
-    /// Init, SetParams and CheckParams, then the public parameterless method named like the
-    /// function; afterwards it raises DoneEvent.
+    /// A function of a class. The host makes one, registers the function extenders on it, sets its
+    /// records, calls Init, SetParams and CheckParams, then the public parameterless method named
+    /// like the function; afterwards it raises DoneEvent.
     /// </summary>
     public partial class NrsCowley : IEnableFunctionExtenders, IEnableClassExtenders
     {
@@ -76,12 +76,15 @@ namespace Noris.Srv
         /// <summary>The Cowley serving the function of the class (from the registration files), ready to Initialize and Run.</summary>
         public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber) => Host.GetCowley(classNumber, functionName, folderNumber);
 
+        /// <summary>With initialize, Init runs once the records are set (Initialize), or at Run when they never are.</summary>
         public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber, bool initialize)
         {
             NrsCowley cowley = Host.GetCowley(classNumber, functionName, folderNumber);
-            if (initialize) cowley.InitHost();
+            cowley._InitPending = initialize;
             return cowley;
         }
+
+        private bool _InitPending;
 
         /// <summary>Sets the records to work on and the calling Cowley.</summary>
         public void Initialize(int recordNumber, NrsCowley parent) => Initialize(new Int32Array(new[] { recordNumber }), parent);
@@ -90,15 +93,21 @@ namespace Noris.Srv
         {
             RecordNumbers = recordNumbers ?? new Int32Array();
             Parent = parent;
+            if (_InitPending) InitHost();
         }
 
-        internal void InitHost() => Init(new InitEventArgs());
+        internal void InitHost()
+        {
+            _InitPending = false;
+            Init(new InitEventArgs());
+        }
 
         internal void SetParamsHost() => SetParams(new SetParamsEventArgs());
 
         /// <summary>Checks the parameters unless ParamsOK, runs the function method and raises DoneEvent.</summary>
         public void Run()
         {
+            if (_InitPending) InitHost();
             if (!ParamsOK)
             {
                 CheckParams(new CheckParamsEventArgs());
@@ -117,5 +126,41 @@ namespace Noris.Srv
             }
             DoneEvent?.Invoke(this, new DoneEventArgs());
         }
+    }
+
+    /// <summary>A function as another function calls it.</summary>
+    public partial interface INrsCowley
+    {
+        bool ParamsOK { get; set; }
+        void Initialize(int recordNumber, NrsCowley parent);
+        void Run();
+    }
+
+    /// <summary>The progress bar of a running function: the stand-in keeps its position.</summary>
+    public partial class CowleyProgress
+    {
+        public string Text { get; private set; }
+        public int Minimum { get; private set; }
+        public int Maximum { get; private set; }
+        public int Position { get; private set; }
+
+        public void Init(int minimum, int maximum) => Init(null, minimum, maximum);
+
+        public void Init(string text, int minimum, int maximum)
+        {
+            Text = text;
+            Minimum = Position = minimum;
+            Maximum = maximum;
+        }
+
+        public void DoProgressRelative(int step) => Position += step;
+    }
+
+    public partial class NrsCowley : INrsCowley
+    {
+        /// <summary>Whether the function shows a progress bar.</summary>
+        public bool UseProgress { get; set; }
+
+        public CowleyProgress Progress { get; } = new CowleyProgress();
     }
 }

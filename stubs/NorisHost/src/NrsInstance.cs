@@ -1,6 +1,8 @@
-// Stands in for the ERP application server: its record instance (Noris.Srv.NrsInstance, INrsInstance) and instance events.
+// Stands in for the ERP application server: its record instance (Noris.Srv.NrsInstance, INrsInstance), its dynamic relations, and instance and form events.
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using NorisHost;
 
 namespace Noris.Srv
@@ -58,10 +60,14 @@ namespace Noris.Srv
     /// <summary>Writes into the data stores of an instance.</summary>
     public partial class DataContainer
     {
+        private readonly NrsInstance _Instance;
+
+        internal DataContainer(NrsInstance instance) { _Instance = instance; }
+
         public void SetItem(Datastore ds, int row, string columnName, object value) => ds.SetItem(row, columnName, value);
 
         /// <summary>A relation column holds the record number of the related record.</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int recordNumber) => ds.SetItem(row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -91,7 +97,7 @@ namespace Noris.Srv
         public int RecordNumber { get; internal set; }
         public Datastore Master { get; private set; } = NewStore("master");
         public Datastore Entries { get; private set; } = NewStore("entries");
-        public DataContainer DataContainer { get; } = new DataContainer();
+        public DataContainer DataContainer { get; }
         public Noris.Repo.ClassInfo ClassInfo => Noris.Repo.Classes.GetInfo(ClassNumber);
         public InstanceConfiguration Configuration => new InstanceConfiguration(Database.GetConfiguration(ClassNumber, FolderNumber));
 
@@ -211,5 +217,278 @@ namespace Noris.Srv
         protected virtual void RelationNewAfter(RelationNewEventArgs e) { }
         protected virtual void ItemDoubleClicked(ItemDoubleClickedEventArgs e) { }
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
+    }
+
+    public enum OpenForType { New, Edit }
+
+    /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
+    public enum RelationSide { Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right }
+
+    public partial class UpdateEventArgs
+    {
+        /// <summary>The user data handed to Update(KeyValueList); empty for a plain Update.</summary>
+        public KeyValueList UserData { get; } = NrsInstance.TakeUpdateUserData();
+    }
+
+    public partial interface INrsInstance
+    {
+        bool HasChanges { get; }
+        void Reset();
+        void SetFolder(int folderNumber);
+        void Update(KeyValueList userData);
+        int NewEntry();
+        void DeleteEntry(int row);
+        void Duplicate();
+        RelationsContainer MasterRelations { get; }
+        RelationsContainer EntriesRelations { get; }
+    }
+
+    public partial class DataContainer
+    {
+        /// <summary>The header's dynamic relations.</summary>
+        internal RelationsContainer Relations => _Instance.MasterRelations;
+
+        private static void DeleteRelations(RelationsContainer relations, Func<DataRow, bool> match)
+        {
+            foreach (DataRow row in relations.Rows.Cast<DataRow>().Where(match).ToList())
+                relations.Rows.Remove(row);
+        }
+
+        public void DeleteDynamicRelations(int relationNumber, RelationSide side) =>
+            DeleteRelations(Relations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["strana"] == (int)side);
+
+        public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => Relations.AddRelation(relationNumber, recordNumber, side);
+
+        public void DeleteDynamicEntryRelations(int relationNumber, int row) =>
+            DeleteRelations(_Instance.EntriesRelations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row);
+
+        public void AddDynamicEntryRelation(int relationNumber, int recordNumber, int row) =>
+            _Instance.EntriesRelations.Rows.Add(relationNumber, (int)RelationSide.Left, row, recordNumber);
+    }
+
+    /// <summary>
+    /// Dynamic relations of an instance's header (or of its entry rows): relation number, side,
+    /// entry row (-1 for the header) and related record. The relations added since the record was
+    /// last saved are written (NorisHost.Database.Relations) when it is saved.
+    /// </summary>
+    public partial class RelationsContainer : Datastore
+    {
+        private readonly NrsInstance _Instance;
+        private readonly bool _Entries;
+
+        internal RelationsContainer(NrsInstance instance, bool entries) : base(entries ? "entries_relations" : "master_relations")
+        {
+            _Instance = instance;
+            _Entries = entries;
+            foreach (string column in new[] { "cislo_vztahu", "strana", "radek", "cislo_vztaz_subjektu" })
+                Columns.Add(column, typeof(int));
+            instance.UpdateAfterEvent += (sender, e) => Save();
+        }
+
+        private void Save()
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => r.RowState == DataRowState.Added))
+            {
+                int row = (int)r["radek"], related = (int)r["cislo_vztaz_subjektu"];
+                int entry = row >= 0 ? _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0) : 0;
+                if ((RelationSide)(int)r["strana"] == RelationSide.Right)
+                    Database.AddRelation((int)r["cislo_vztahu"], related, 0, _Instance.RecordNumber);
+                else
+                    Database.AddRelation((int)r["cislo_vztahu"], _Instance.RecordNumber, entry, related);
+            }
+            AcceptChanges();
+        }
+
+        /// <summary>Links the header to the record related; side is the side this record stands on.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
+
+        /// <summary>The records related to the entry row through the relation; returns their count.</summary>
+        public int GetRelations(int relationNumber, int row, ref Int32Array result)
+        {
+            int entry = _Entries ? _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0) : 0;
+            result = new Int32Array(Database.Relations
+                .Where(r => r.Relation == relationNumber && r.Record == _Instance.RecordNumber && r.Entry == entry)
+                .Select(r => r.Related));
+            return result.Count;
+        }
+    }
+
+    public partial class NrsInstance
+    {
+        [ThreadStatic] private static KeyValueList _UpdateUserData;
+
+        internal static KeyValueList TakeUpdateUserData()
+        {
+            KeyValueList userData = _UpdateUserData ?? new KeyValueList(true);
+            _UpdateUserData = null;
+            return userData;
+        }
+
+        private RelationsContainer _MasterRelations, _EntriesRelations;
+
+        /// <summary>The header's dynamic relations as the form shows them.</summary>
+        public RelationsContainer MasterRelations => _MasterRelations ?? (_MasterRelations = new RelationsContainer(this, false));
+        public RelationsContainer EntriesRelations => _EntriesRelations ?? (_EntriesRelations = new RelationsContainer(this, true));
+
+        /// <summary>Whether the instance is shown in a form (the stand-in has no forms).</summary>
+        public bool IsForm => false;
+
+        private OpenForType _OpenFor = OpenForType.New;
+
+        /// <summary>
+        /// As the host does, a retrieved or saved record's values count as unchanged from then on
+        /// (Datastore.IsModified), and the record is open for Edit.
+        /// </summary>
+        public NrsInstance()
+        {
+            DataContainer = new DataContainer(this);
+            RetrieveAfterEvent += (sender, e) => Accept();
+            UpdateAfterEvent += (sender, e) => Accept();
+            DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;
+        }
+
+        private void Accept()
+        {
+            Master.AcceptChanges();
+            Entries.AcceptChanges();
+            _OpenFor = OpenForType.Edit;
+        }
+
+        /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
+        public OpenForType OpenFor => _OpenFor;
+
+        /// <summary>Whether a header value changed since the record was retrieved or saved (or was set on a new record).</summary>
+        public bool HasChanges => Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName));
+
+        public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
+
+        /// <summary>Empties the instance to a new, unsaved record of its class and folder.</summary>
+        public void Reset()
+        {
+            RecordNumber = 0;
+            _OpenFor = OpenForType.New;
+            Master = NewStore("master");
+            Entries = NewStore("entries");
+            MasterRelations.Clear();
+            EntriesRelations.Clear();
+            ResetAfter(new ResetEventArgs());
+        }
+
+        /// <summary>Saves with user data that the update events read from UpdateEventArgs.UserData.</summary>
+        public void Update(KeyValueList userData)
+        {
+            _UpdateUserData = userData;
+            Update();
+        }
+
+        /// <summary>Adds an entry row numbered after the last one (cislo_radky); returns its index.</summary>
+        public int NewEntry()
+        {
+            int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
+            int row = Entries.InsertRow();
+            Entries.SetItem(row, "cislo_radky", number + 1);
+            return row;
+        }
+
+        public void DeleteEntry(int row) => Entries.Rows.RemoveAt(row);
+
+        /// <summary>Makes the loaded record a new, unsaved copy of itself.</summary>
+        public void Duplicate()
+        {
+            int source = RecordNumber;
+            RecordNumber = 0;
+            DuplicateEventArgs e = new DuplicateEventArgs { SourceRecordNumber = source };
+            DuplicateAfter(e);
+            DuplicateAfterEvent?.Invoke(this, e);
+        }
+
+        /// <summary>The user changed an item of the form to value, as the host's form does.</summary>
+        public void ChangeItem(string item, string value)
+        {
+            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = Master, ActualItem = item, NewValue = value };
+            ItemChangedBefore(e);
+            Master.SetItem(0, item, e.NewValue);
+            ItemChangedAfter(e);
+        }
+
+        /// <summary>The form asks for the lookup of a relation; returns its filter.</summary>
+        public Noris.Kernel.BigFilter FillRelation(int relationNumber)
+        {
+            RelationFillEventArgs e = new RelationFillEventArgs { RelationData = new RelationDataInfo { RelationNumber = relationNumber } };
+            RelationFill(e);
+            return e.Omd.BrowseData.BigFilter;
+        }
+
+        protected virtual void ResetAfter(ResetEventArgs e) { }
+        protected virtual void FormDataChanged(FormDataChangedEventArgs e) { }
+        protected virtual void RegisterItemChange(RegisterItemChangeEventArgs e) { }
+        protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
+        protected virtual void ItemChangedAfter(ItemChangedEventArgs e) { }
+        protected virtual void ItemButtonClicked(ItemButtonClickedEventArgs e) { }
+        protected virtual void RelationFill(RelationFillEventArgs e) { }
+        protected virtual void RelationChangedAfter(RelationChangedEventArgs e) { }
+        protected virtual void RelationData(RelationDataEventArgs e) { }
+    }
+
+    public partial class FormDataChangedEventArgs : EventArgs { }
+
+    /// <summary>An item of the form changed; NewValue may be changed by the handler before it is stored.</summary>
+    public partial class ItemChangedEventArgs : EventArgs
+    {
+        public Datastore ActualDs { get; set; }
+        public int ActualRow { get; set; }
+        public string ActualItem { get; set; }
+        public string NewValue { get; set; }
+    }
+
+    public partial class ItemButtonClickedEventArgs : EventArgs
+    {
+        public string ActualItem { get; set; }
+    }
+
+    /// <summary>The items whose changes raise ItemChangedAfter.</summary>
+    public partial class RegisterItemChangeEventArgs : EventArgs
+    {
+        public List<string> ItemNames { get; } = new List<string>();
+
+        public void AddItemNames(IEnumerable<string> names) => ItemNames.AddRange(names);
+    }
+
+    /// <summary>The relation a form item or a picker is about.</summary>
+    public partial class RelationDataInfo
+    {
+        public string RelationColumnName { get; set; }
+        public int RelationNumber { get; set; }
+    }
+
+    /// <summary>What a relation picker shows (its browse and filter).</summary>
+    public partial class OpenMultiData
+    {
+        public Noris.Kernel.OpenBrowseData BrowseData { get; set; } = new Noris.Kernel.OpenBrowseData(0, 0);
+    }
+
+    /// <summary>The relation being filled and the filter of the lookup that offers its records.</summary>
+    public partial class RelationFillEventArgs
+    {
+        public RelationDataInfo RelationData { get; set; } = new RelationDataInfo();
+        public OpenMultiData Omd { get; set; } = new OpenMultiData();
+    }
+
+    public partial class RelationChangedEventArgs : EventArgs
+    {
+        public RelationDataInfo RelationData { get; set; } = new RelationDataInfo();
+        public Datastore ActualDs { get; set; }
+        /// <summary>Whether a relation was set (true) or removed (false).</summary>
+        public bool InsertMode { get; set; }
+        public int NewValue { get; set; }
+    }
+
+    public partial class RelationDataEventArgs : EventArgs
+    {
+        public Datastore ActualDs { get; set; }
+        public string RelationColumnName { get; set; }
+        public int RelationNumber { get; set; }
+        /// <summary>The folder the picker offers records from.</summary>
+        public int FolderNumber { get; set; }
     }
 }

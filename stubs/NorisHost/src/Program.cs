@@ -68,7 +68,7 @@ namespace NorisHost
             {
                 Console.WriteLine("  " + change);
                 string[] key = change.Substring(change.LastIndexOf(' ') + 1).Split(':');
-                Database.StoredRecord stored = Database.Load(int.Parse(key[0]), int.Parse(key[1]));
+                Database.StoredRecord stored = key.Length == 2 ? Database.Load(int.Parse(key[0]), int.Parse(key[1])) : null;
                 if (stored != null && !change.StartsWith("delete"))
                     foreach (DataColumn column in stored.Master.Columns)
                         Console.WriteLine("    " + column.ColumnName + " = " + stored.Master.Rows[0][column]);

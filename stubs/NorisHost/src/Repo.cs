@@ -1,22 +1,43 @@
-// Stands in for the ERP application server: its repository of classes and functions (Noris.Repo) with the licence questions.
+// Stands in for the ERP application server: its repository (Noris.Repo) — classes, folders, relations, functions and the licence questions.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Noris.Repo
 {
     /// <summary>What the repository knows of a class (registered by "table" lines, see NorisHost.Registration).</summary>
-    public partial class ClassInfo
+    public partial class ClassInfo : Classes.Info
     {
         public int ClassNumber { get; set; }
+        public string Name { get; set; }
         public string MasterTable { get; set; }
         public string EntriesTable { get; set; }
         public string MasterTableUDA { get; set; }
         public string EntriesTableUDA { get; set; }
         public bool IsSubject { get; set; } = true;
         public int? ConfigClassNumber { get; set; }
+        public bool HasEntries => !string.IsNullOrEmpty(EntriesTable);
+        /// <summary>The key column of the master table.</summary>
+        public string PrimaryKeyName => IsSubject ? "cislo_subjektu" : "cislo_nonsubjektu";
+        /// <summary>The column holding a record's reference, with its table.</summary>
+        public string ColumnRefer => IsSubject ? "lcs.subjekty.reference_subjektu" : MasterTable + ".reference";
     }
 
     public static partial class Classes
     {
+        /// <summary>What the repository knows of a class (ClassInfo).</summary>
+        public interface Info
+        {
+            int ClassNumber { get; }
+            string Name { get; }
+            string MasterTable { get; }
+            bool IsSubject { get; }
+            string PrimaryKeyName { get; }
+            string ColumnRefer { get; }
+        }
+
+        /// <summary>Which attributes an attribute read looks at.</summary>
+        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt }
+
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();
 
         /// <summary>Registers the tables of a class (the host reads them from its repository).</summary>
@@ -33,6 +54,11 @@ namespace Noris.Repo
         public static string GetEntriesTable(int classNumber) => GetInfo(classNumber).EntriesTable;
         public static bool IsSubject(int classNumber) => GetInfo(classNumber).IsSubject;
 
+        public static string GetName(int classNumber) => GetInfo(classNumber).Name ?? classNumber.ToString();
+
+        /// <summary>The lowest folder registered for the class (Folders.Register), or 0.</summary>
+        public static int GetClassFirstFolder(int classNumber) => Folders.All.Where(f => f.ClassNumber == classNumber).Select(f => f.FolderNumber).DefaultIfEmpty(0).Min();
+
         /// <summary>Licence of a class: the stand-in never licenses anything.</summary>
         public static bool IsLicensed(int classNumber) => NorisHost.Host.IsLicensed("class " + classNumber);
     }
@@ -41,5 +67,43 @@ namespace Noris.Repo
     {
         /// <summary>Licence of a function or module: the stand-in never licenses anything.</summary>
         public static bool IsLicensed(int functionNumber) => NorisHost.Host.IsLicensed("function " + functionNumber);
+    }
+
+    public partial class FolderInfo
+    {
+        public int FolderNumber { get; set; }
+        public int ClassNumber { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>The folders of the classes (the host reads them from its repository; a registration file or a test registers them).</summary>
+    public static partial class Folders
+    {
+        private static readonly Dictionary<int, FolderInfo> _Infos = new Dictionary<int, FolderInfo>();
+
+        internal static IEnumerable<FolderInfo> All => _Infos.Values;
+
+        public static void Register(FolderInfo info) => _Infos[info.FolderNumber] = info;
+
+        public static FolderInfo GetInfo(int folderNumber)
+        {
+            if (_Infos.TryGetValue(folderNumber, out FolderInfo info)) return info;
+            throw new Noris.Srv.NrsException("Folder " + folderNumber + " is not in the repository.");
+        }
+
+        public static string GetName(int folderNumber) => GetInfo(folderNumber).Name;
+
+        public static int GetClassNumber(int folderNumber) => GetInfo(folderNumber).ClassNumber;
+    }
+
+    /// <summary>The relations of the classes.</summary>
+    public static partial class Relations
+    {
+        private static readonly Dictionary<(int, string), int> _Numbers = new Dictionary<(int, string), int>();
+
+        public static void Register(int classNumber, string column, int relationNumber) => _Numbers[(classNumber, column.ToLowerInvariant())] = relationNumber;
+
+        /// <summary>The number of the class's relation held in the column (table.column); 0 when not known.</summary>
+        public static int GetNumber(int classNumber, string column) => _Numbers.TryGetValue((classNumber, column.ToLowerInvariant()), out int number) ? number : 0;
     }
 }

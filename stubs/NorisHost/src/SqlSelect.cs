@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Text.RegularExpressions;
 using NorisHost;
 
@@ -96,11 +97,111 @@ namespace Noris.Srv
         public static string GetAttributeString(int classNumber, long recordNumber, string attribute, bool entry = false, string defaultValue = null) => GetAttribute(classNumber, recordNumber, attribute, entry, defaultValue);
         public static decimal GetAttributeDecimal(int classNumber, long recordNumber, string attribute, bool entry = false, decimal defaultValue = 0m) => GetAttribute(classNumber, recordNumber, attribute, entry, defaultValue);
 
+        public static decimal GetDecimal(string sql, decimal defaultValue) => Datastore.ConvertTo(GetValue(sql), defaultValue);
+
+        /// <summary>Adds the first column of every returned row to result; returns how many were added.</summary>
+        public static int GetInt32Array(string sql, ref Int32Array result)
+        {
+            int before = result?.Count ?? 0;
+            GetInt32Array(sql, ref result, new DbParameter[0]);
+            return result.Count - before;
+        }
+
+        public static Datastore RetrieveDatastore(string sql, IEnumerable<DbParameter> parameters) => Database.Query(sql, parameters?.ToArray());
+
+        /// <summary>The first column of every returned row.</summary>
+        public static NrsArray<T> GetValues<T>(string sql, IEnumerable<DbParameter> parameters) =>
+            new NrsArray<T>(Database.Query(sql, parameters?.ToArray()).AsEnumerable().Select(r => Datastore.ConvertTo(r[0], default(T))));
+
+        /// <summary>The first column of the first row, or defaultValue when there is none.</summary>
+        public static T GetValue<T>(string sql, T defaultValue, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), defaultValue);
+
+        public static T GetAttribute<T>(RecordId record, string attribute, T defaultValue) => GetAttribute(record.ClassNumber, record.RecordNumber, attribute, false, defaultValue);
+
+        /// <summary>An attribute of the record; the stand-in keeps dynamic attributes with the record's own.</summary>
+        public static int GetAttributeInt32(RecordId record, string attribute, Noris.LCS.Shared.AttributeTypes type) => GetAttributeInt32(record.ClassNumber, record.RecordNumber, attribute);
+
+        public static T GetAttribute<T>(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, T defaultValue) =>
+            GetAttribute(classNumber, recordNumber, attribute, type == Noris.Repo.Classes.AttributeTypes.Entries, defaultValue);
+
+        public static T GetAttribute<T>(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetAttribute(classNumber, recordNumber, attribute, type, default(T));
+
+        /// <summary>The header attributes (comma-separated) of a stored record as one row; null when the record is not stored.</summary>
+        public static DataRow GetAttributes(int classNumber, long recordNumber, string attributes, Noris.Repo.Classes.AttributeTypes type)
+        {
+            Database.StoredRecord stored = Database.Load(classNumber, (int)recordNumber);
+            if (stored == null) return null;
+            Datastore result = new Datastore();
+            foreach (string attribute in attributes.Split(',').Select(a => a.Trim()))
+                result.Columns.Add(attribute, stored.Master.Columns.Contains(attribute) ? stored.Master.Columns[attribute].DataType : typeof(string));
+            DataRow row = result.NewRow();
+            foreach (DataColumn column in result.Columns)
+                row[column] = stored.Master.Columns.Contains(column.ColumnName) ? stored.Master.Rows[0][column.ColumnName] : DBNull.Value;
+            result.Rows.Add(row);
+            return row;
+        }
+
+        /// <summary>Relates the entry (object) of the document to the record through the relation.</summary>
+        public static void AddDynamicEntryRelation(int document, int entry, int related, int relationNumber) => Database.AddRelation(relationNumber, document, entry, related);
+
+        public static void AddDynamicEntryRelations(int document, int entry, Int32Array related, int relationNumber)
+        {
+            foreach (int record in related)
+                AddDynamicEntryRelation(document, entry, record, relationNumber);
+        }
+
+        /// <summary>The records related to the record through the relation (record on the side given); returns their count.</summary>
+        public static int GetRecordsForRelation(int relationNumber, int record, RelationSide side, ref Int32Array result)
+        {
+            bool left = side == RelationSide.Left;
+            result = new Int32Array(Database.Relations.Where(r => r.Relation == relationNumber && (left ? r.Record : r.Related) == record)
+                .Select(r => left ? r.Related : r.Record));
+            return result.Count;
+        }
+
         public static string GetReference(int recordNumber) => GetReference(recordNumber, Database.FindClass(recordNumber));
         public static string GetReference(int recordNumber, int classNumber) => GetAttribute<string>(classNumber, recordNumber, NrsInstance.ReferenceColumn, false, null);
         public static string GetName(int recordNumber) => GetAttribute<string>(Database.FindClass(recordNumber), recordNumber, NrsInstance.NameColumn, false, null);
         public static int GetClassNumber(int recordNumber) => Database.FindClass(recordNumber);
         public static int GetFolderNumber(int recordNumber) => Database.FindFolder(recordNumber);
+    }
+
+    /// <summary>The record number of a record of a class.</summary>
+    public partial struct RecordId
+    {
+        public int ClassNumber { get; }
+        public int RecordNumber { get; }
+
+        public RecordId(int classNumber, int recordNumber)
+        {
+            ClassNumber = classNumber;
+            RecordNumber = recordNumber;
+        }
+    }
+
+    /// <summary>SQL parameters made from values (a list becomes a comma-separated value, as NrsArray.ToDbParameter).</summary>
+    public static partial class DbParameterExtensions
+    {
+        public static DbParameter ToDbParameter(this int value, string name) => new DbParameter(name, value);
+        public static DbParameter ToDbParameter(this int? value, string name) => new DbParameter(name, value);
+        public static DbParameter ToDbParameter(this string value, string name) => new DbParameter(name, value);
+        public static DbParameter ToDbParameter(this IEnumerable<int> values, string name) => new NrsArray<int>(values).ToDbParameter(name);
+    }
+
+    /// <summary>Readers of a data row by column name.</summary>
+    public static partial class DataRowExtensions
+    {
+        public static T GetItem<T>(this DataRow row, string columnName) => Datastore.GetItem<T>(row, columnName);
+        public static int GetRelation(this DataRow row, string columnName) => Datastore.GetRelation(row, columnName);
+
+        /// <summary>Writes the value and accepts it, so the row does not count as changed.</summary>
+        public static void SetItemAcceptChanges(this DataRow row, string columnName, object value)
+        {
+            if (!row.Table.Columns.Contains(columnName))
+                row.Table.Columns.Add(columnName, value?.GetType() ?? typeof(string));
+            row[columnName] = value ?? DBNull.Value;
+            row.AcceptChanges();
+        }
     }
 
     /// <summary>An SQL reader object; it sends through the same database as SqlSelect.</summary>
