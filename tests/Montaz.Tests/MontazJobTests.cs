@@ -132,6 +132,24 @@ namespace Montaz.Tests
         }
 
         [Fact]
+        public void VyrobaMontazi_IssuesComponentsThenMakesPricesAndPostsTheFollowUpReceipt()
+        {
+            Database.AddRows("select poradac_navaznych_dokladu from lcs.sk_config where cislo_poradace =80", "p,int", new object[] { 90 });
+            Database.AddRows("select por_vyroba_montazi " + Config, "p,int", new object[] { 60 });
+            Database.AddRows("select distinct cislo_subjektu from lcs.sk_polozka where cislo_objektu in (41)", "c,int", new object[] { 40 });
+            Database.AddRows("where cislo_subjektu = 40 and cislo_objektu in (41)", "c,int", new object[] { 41 });
+            Registration.ReadLines(new[] { "folder 60 211", "folder 90 210" });
+            Record(210, 40, Header + "stav=1;organizace=9", Line, new object[] { 41, 1, 100, 2m, 2m, 5, 0m, 3 });
+
+            Host.Call("VyrobaMontaziCwl", "vyroba_montazi", new[] { 41 }, folderNumber: 80);
+
+            Assert.Contains(Database.Records, r => r.ClassNumber == 211);
+            var receipt = Database.Records.Single(r => r.ClassNumber == 210 && r.FolderNumber == 90);
+            Assert.Equal(new object[] { "1", 41, "A" }, new[] { receipt.Master.Rows[0]["typ"], receipt.Entries.Rows[0]["pohyb_polozka"], receipt.Entries.Rows[0]["zamek_ceny"] });
+            Assert.Contains("realizuj 210:" + receipt.RecordNumber, Database.Changes);
+        }
+
+        [Fact]
         public void VyrobaMontazi_NeedsTheFollowUpDocumentFolder()
         {
             Assert.Throws<NrsException>(() => Host.Call("VyrobaMontaziCwl", "vyroba_montazi", new[] { 41 }, folderNumber: 80));

@@ -139,19 +139,16 @@ namespace Noris.Srv
     /// <summary>The progress bar of a running function: the stand-in keeps its position.</summary>
     public partial class CowleyProgress
     {
-        public string Text { get; private set; }
-        public int Minimum { get; private set; }
         public int Maximum { get; private set; }
         public int Position { get; private set; }
 
-        public void Init(int minimum, int maximum) => Init(null, minimum, maximum);
-
-        public void Init(string text, int minimum, int maximum)
+        public void Init(int minimum, int maximum)
         {
-            Text = text;
-            Minimum = Position = minimum;
+            Position = minimum;
             Maximum = maximum;
         }
+
+        public void Init(string text, int minimum, int maximum) => Init(minimum, maximum);
 
         public void DoProgressRelative(int step) => Position += step;
     }

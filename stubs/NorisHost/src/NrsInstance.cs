@@ -152,7 +152,7 @@ namespace Noris.Srv
             RetrieveAfterEvent?.Invoke(this, e);
         }
 
-        /// <summary>Saves the record, giving it a record number when it is new.</summary>
+        /// <summary>Saves the record, giving it a record number when it is new and each new entry row its object number (cislo_objektu).</summary>
         public virtual void Update()
         {
             UpdateEventArgs e = new UpdateEventArgs { IsNew = RecordNumber == 0 };
@@ -162,6 +162,11 @@ namespace Noris.Srv
             UpdateBeforeEvent?.Invoke(this, e);
             if (RecordNumber == 0)
                 RecordNumber = Database.NextRecordNumber();
+            if (Entries.Rows.Count > 0 && !Entries.Columns.Contains("cislo_objektu"))
+                Entries.Columns.Add("cislo_objektu", typeof(int));
+            for (int row = 0; row < Entries.Rows.Count; row++)
+                if (Entries.IsNull(row, "cislo_objektu"))
+                    Entries.SetItem(row, "cislo_objektu", Database.NextRecordNumber());
             Database.Save(ClassNumber, RecordNumber, FolderNumber, Master, Entries, e.IsNew);
             UpdateAfter(e);
             UpdateAfterEvent?.Invoke(this, e);
