@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using Noris.Srv;
 using Noris.Clients.Common;
 using Noris.Clients.Common.Extensibility;
-using Noris.Clients.Common.Forms;
-using Noris.Clients.Win.Helpers;
 using System.Collections.ObjectModel;
 using Saraff.Twain;
 using PdfSharp;
@@ -383,7 +381,9 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
                 // Get an XGraphics object for drawing
                 XGraphics gfx = XGraphics.FromPdfPage(page);
 
-                XImage ximg = PdfSharp.Drawing.XImage.FromGdiPlusImage(_scanImages[i]);
+                System.IO.MemoryStream stream = new System.IO.MemoryStream();
+                _scanImages[i].Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                XImage ximg = PdfSharp.Drawing.XImage.FromStream(stream);
                 // Sizes are in points: A4 is about 595 x 842.
                 gfx.DrawImage(ximg, 0, 0, System.Convert.ToInt32(page.Width.Point), System.Convert.ToInt32(page.Height.Point));
             }

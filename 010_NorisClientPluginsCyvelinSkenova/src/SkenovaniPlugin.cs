@@ -2,8 +2,6 @@ using System;
 using Noris.Clients.Common.Extensibility;
 using Noris.Srv;
 using System.Windows.Forms;
-using Noris.Clients.Win.Components;
-using Noris.Clients.Win;
 using Noris.Clients.Common;
 using Saraff.Twain;
 using PdfSharp;

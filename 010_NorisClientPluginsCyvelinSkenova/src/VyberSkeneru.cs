@@ -3,9 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Noris.Clients.Common;
 using Noris.Clients.Common.Extensibility;
-using Noris.Clients.Common.Forms;
 using Noris.Srv;
-using Noris.Clients.Win.Helpers;
 using Saraff.Twain;
 
 namespace Noris.ClientPlugins.Cyvelin.Skenovani
