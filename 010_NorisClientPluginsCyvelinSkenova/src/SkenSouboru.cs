@@ -111,6 +111,7 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
             }
 
             _form.ShowDialog();
+            _form.Dispose();
         }
         private void InitializeComponent()
         {
@@ -180,6 +181,8 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
 
         private void formSkenovani_Shown(object sender, EventArgs e)
         {
+            // Under Mono, Shown comes even after Load has closed the window and released _twain.
+            if (_twain == null) return;
             _doplnNazevAktZar();
         }
         private void _doplnNazevAktZar()
@@ -421,9 +424,9 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
         }
 
         /// <summary>
-        /// Order matters: the DSM is closed before the Twain32 object is disposed and set to null,
-        /// and the form is disposed last, which raises Disposed; that handler sees null and
-        /// returns.
+        /// Order matters: the DSM is closed before the Twain32 object is disposed and set to null;
+        /// the form is disposed once ShowDialog has returned, which raises Disposed; that handler
+        /// sees null and returns.
         /// </summary>
         private void skenovatObrazek_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -440,8 +443,6 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
 
             _twain.Dispose();
             _twain = null;
-
-            _form.Dispose();
         }
         private void ReleaseScanning()
         {
