@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Base;
-using Base.App;
 using XmlCommunicator;
 using BarCodeScanner;
 

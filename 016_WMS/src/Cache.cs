@@ -7,8 +7,8 @@ namespace WMS {
     using System.Windows.Forms;
     using System.Xml;
     using Base;
-    using FFunction;
-    using XML;
+    using static WMS.FFunction;
+    using static WMS.XML;
     /// <summary>
     /// Struktura pro obsluhu XML configu
     /// </summary>

@@ -2,8 +2,6 @@ using System;
 using System.Data.SqlTypes;
 
 using Base;
-using Base.Config;
-using Base.SQL;
 
 namespace WMS
 {

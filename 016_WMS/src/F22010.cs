@@ -668,7 +668,7 @@ namespace WMS
 
         protected override bool ShowStornoOnClosing()
         {
-            using (Trace.TraceScope traceScope = Others.Trace.CreateScope("ShowStornoOnClosing", this))
+            using (Base.Trace.TraceScope traceScope = Others.Trace.CreateScope("ShowStornoOnClosing", this))
             {
                 try
                 {
@@ -1163,7 +1163,7 @@ namespace WMS
                 case "N":
                 case "T":
                     // Naložení, Přesun
-                    umisteni1 = ((FFunction.FormTabPage)tabSber).umisteni1;
+                    umisteni1 = ((FormTabPage)tabSber).umisteni1;
                     break;
 
                 // Unloading always takes from the transport device, so this assumes the document
@@ -1191,7 +1191,7 @@ namespace WMS
 
                 case "V":
                 case "T":
-                    umisteni2 = ((FFunction.FormTabPage)tabSber).umisteni2;
+                    umisteni2 = ((FormTabPage)tabSber).umisteni2;
                     break;
             }
 

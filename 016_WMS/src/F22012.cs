@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlTypes;
 
 using Base;
-using Base.Config;
 using BarCodeScanner;
 using XmlCommunicator;
 
@@ -98,7 +97,7 @@ namespace WMS
 
 		protected override void BtnOK_Click()
 		{
-			using (Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
+			using (Base.Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
 			{
 				try
 				{

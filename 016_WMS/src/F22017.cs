@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using Base;
-using Base.DataBinding;
-using Base.Forms;
-using Base.PropertyGrid;
 using System.Data.SqlTypes;
-using Base.Xc;
 using XmlCommunicator;
 
 namespace WMS

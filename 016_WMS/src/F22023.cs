@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 
-using Base.Config;
-using Base.SQL;
 using XmlCommunicator;
 using Base;
 using System.Data.SqlTypes;

@@ -3,13 +3,7 @@ using System.Collections;
 using System.Data;
 using XmlCommunicator;
 using Base;
-using Base.Forms;
-using Base.DataBinding;
-using Base.PropertyGrid;
 using Base.ExternalFunctions;
-using Base.DataGrid;
-using Base.Xc;
-using Base.XmlForms;
 
 namespace WMS
 {

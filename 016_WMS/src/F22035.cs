@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Base;
-using Base.Config;
 using BarCodeScanner;
 
 namespace WMS
@@ -379,7 +378,7 @@ namespace WMS
 		{
 			bool result = false;
 
-			using (Trace.TraceScope ts = Others.Trace.CreateScope("_ProcessBarcode", this))
+			using (Base.Trace.TraceScope ts = Others.Trace.CreateScope("_ProcessBarcode", this))
 			{
 				try
 				{

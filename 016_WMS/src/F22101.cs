@@ -118,7 +118,7 @@ namespace WMS
 
         protected override void BtnOK_Click()
         {
-            using (Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
+            using (Base.Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
             {
                 try
                 {

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Drawing;
 using Base;
-using Base.Data.Descriptions;
 using XmlCommunicator;
 
 namespace WMS
@@ -58,11 +57,11 @@ namespace WMS
             _BtnOK.Click += new EventHandler(_BtnOK_Click);
             TabSber.Controls.Add(_BtnOK);
 
-            TabSber.ProcessBarCodeZbozi += new FFunction.FormTabPage.OnProcessBarCodeZbozi(_TabSber_ProcessBarCodeZbozi);
-            TabSber.ShowTextBox += new FFunction.FormTabPage.OnShowTextBox(_TabSber_ShowTextBox);
-            TabSber.ShowCheckBox += new FFunction.FormTabPage.OnShowCheckBox(_TabSber_ShowCheckBox);
+            TabSber.ProcessBarCodeZbozi += new FormTabPage.OnProcessBarCodeZbozi(_TabSber_ProcessBarCodeZbozi);
+            TabSber.ShowTextBox += new FormTabPage.OnShowTextBox(_TabSber_ShowTextBox);
+            TabSber.ShowCheckBox += new FormTabPage.OnShowCheckBox(_TabSber_ShowCheckBox);
             TabSber.ValidatingRichBoxBefore += new FormTabPage.ValidatingEvent(TabSber_ValidatingRichBoxBefore);
-            TabSber.ValidateStateChanged += new FFunction.FormTabPage.ValidateStateChangedEvent(_TabSber_ValidateStateChanged);
+            TabSber.ValidateStateChanged += new FormTabPage.ValidateStateChangedEvent(_TabSber_ValidateStateChanged);
 
             _TabNasnimane.DoubleClickEnterKeyDownEvent += new GridTabPage.DoubleClickEnterKeyDownEventHandler(_TabNasnimane_DoubleClickEnterKeyDownEvent);
             AddEntryButtons(_TabNasnimane, true);
@@ -226,7 +225,7 @@ namespace WMS
             e.ShowCheckBox = false;
         }
 
-        private void _TabSber_ProcessBarCodeZbozi(object sender, ref FFunction.FormTabPage.ProcessBarCodeZboziEventArgs e)
+        private void _TabSber_ProcessBarCodeZbozi(object sender, ref FormTabPage.ProcessBarCodeZboziEventArgs e)
         {            
             (sender as FormTabPage).SmazDimenze();
             if (e.Result = _ProcessZbozi((FormTabPage)sender, ref e.Zbozi, e.Zdroj, 0)) (sender as FormTabPage).VykresliDimenze();

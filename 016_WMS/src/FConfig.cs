@@ -7,7 +7,6 @@ using System.Xml;
 using System.IO;
 
 using Base;
-using Cache = Base.Cache;
 using XmlCommunicator;
 using Globals = WMS.Globals;
 

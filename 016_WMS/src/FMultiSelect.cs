@@ -6,8 +6,7 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using Base;
-using Base.Others;
-using Base.Shared;
+using static Base.Others;
 using WMS;
 using BarCodeScanner;
 using Message = Base.Message;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Base;
-using Base.Cache;
 using Base.Trace;
 using XmlCommunicator;
 using BarCodeScanner;

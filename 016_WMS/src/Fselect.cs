@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Base;
 using XmlCommunicator;
-using WMS.FFunction;
+using static WMS.FFunction;
 
 namespace WMS
 {

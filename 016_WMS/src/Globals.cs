@@ -431,7 +431,7 @@ namespace WMS
         /// Silent exceptions are filtered out first, so only other exception types would reach any
         /// further handling.
         /// </summary>
-        public static void WriteEx(Exception ex, Trace.TraceScope scope)
+        public static void WriteEx(Exception ex, Base.Trace.TraceScope scope)
         {
             Type exType = ex.GetType();
             // The exact type is compared, not its hierarchy, so a class derived from
@@ -443,7 +443,7 @@ namespace WMS
         /// <summary>
         /// Shortcut that uses the exception's own message as the text shown to the user.
         /// </summary>
-        public static void CatchEx(Exception ex, Trace.TraceScope scope)
+        public static void CatchEx(Exception ex, Base.Trace.TraceScope scope)
         {
             CatchEx(ex, scope, ex.Message);
         }
@@ -453,7 +453,7 @@ namespace WMS
         /// shows a detail error dialog. FSilentException ends here without a log entry or a
         /// message, which is how a function can be cancelled quietly.
         /// </summary>
-        public static void CatchEx(Exception ex, Trace.TraceScope scope, string message)
+        public static void CatchEx(Exception ex, Base.Trace.TraceScope scope, string message)
         {
             Type exType = ex.GetType();
 

@@ -8,10 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.IO;
 using Base;
-using Base.Upgrader;
-using Base.Forms;
 using Base.ExternalFunctions;
-using Base.Upgrader.XmlForms;
 using BarCodeScanner;
 using XmlCommunicator;
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Data.SqlTypes;
 
 using Base;
-using Base.Macros.FunctionCalls;
 using Base.Trace;
 using XmlCommunicator;
 using System;

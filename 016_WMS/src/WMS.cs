@@ -67,6 +67,10 @@ namespace WMS
         MtZaskladneni = 22108,
         MtBaleniVydej = 22109,
         MtKontrolaVykresu = 22110,
+        /// <summary>
+        /// Kardex call with the parameters of the position (made as 22994 in FormTabPage).
+        /// </summary>
+        Parametry_SetParams = 22994,
     }
 
 

@@ -6,8 +6,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Base;
-using Base.Logging;
-using Base.Messages;
 using Base.Progresses;
 using Base.Trace;
 using XmlCommunicator;
