@@ -7,6 +7,7 @@ namespace WMS {
     using System.Windows.Forms;
     using System.Xml;
     using Base;
+    using Message = Base.Message;
     using static WMS.FFunction;
     using static WMS.XML;
     /// <summary>

@@ -5,6 +5,7 @@ using System.Data.SqlTypes;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 
 

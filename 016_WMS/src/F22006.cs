@@ -4,6 +4,7 @@ using System.Collections;
 using System.Linq;
 using System.Windows.Forms;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 using System.Data;
 using System.Data.SqlTypes;

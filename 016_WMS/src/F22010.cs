@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Windows.Forms;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 namespace WMS
 {

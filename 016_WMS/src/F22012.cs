@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlTypes;
 
 using Base;
+using Message = Base.Message;
 using BarCodeScanner;
 using XmlCommunicator;
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 using System.Collections;
 using System.Data;

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Base;
+using Message = Base.Message;
 using BarCodeScanner;
 
 namespace WMS

@@ -4,6 +4,7 @@ using System.Data;
 using System.Windows.Forms;
 
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 
 

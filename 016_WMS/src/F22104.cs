@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data.SqlTypes;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 
 namespace WMS

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlTypes;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 using System.Collections.Generic;
 

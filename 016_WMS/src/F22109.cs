@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using BarCodeScanner;
 using XmlCommunicator;
 using Base;
+using Message = Base.Message;
 using System.Data;
 using System.Data.SqlTypes;
 using System.Drawing;

@@ -14,6 +14,7 @@ using System.Net;
 
 
 using Base;
+using Message = Base.Message;
 using BarCodeScanner;
 using Base.Trace;
 

@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
 using Base;
+using Message = Base.Message;
 using BarCodeScanner;
 
 namespace WMS

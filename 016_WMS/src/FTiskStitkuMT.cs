@@ -6,6 +6,7 @@ namespace WMS
    using System.Drawing;
    using System.Windows.Forms;
    using Base;
+   using Message = Base.Message;
    using BarCodeScanner;
    using Process = System.Diagnostics.Process;
    using Timer = System.Windows.Forms.Timer;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 using static WMS.FFunction;
 

@@ -443,7 +443,7 @@ namespace WMS
         /// <summary>
         /// Shortcut that uses the exception's own message as the text shown to the user.
         /// </summary>
-        public static void CatchEx(Exception ex, Base.Trace.TraceScope scope)
+        public static void CatchEx(Exception ex, Base.Trace.TraceScope scope = null)
         {
             CatchEx(ex, scope, ex.Message);
         }

@@ -19,6 +19,12 @@ namespace Base
 
         private readonly MainMenu _HlavniMenu;
 
+        /// <summary>The form that was active when this one was made.</summary>
+        public readonly Form Caller;
+
+        /// <summary>Colour of this form instead of DefaultColor when set.</summary>
+        public Color CustomColor = Color.Empty;
+
         /// <summary>Scanned codes reach OnRetrievedBarCode only while this is true.</summary>
         public bool ActiveReading;
 
@@ -29,6 +35,7 @@ namespace Base
         public FBase(bool activeReading, bool showMenu)
         {
             ActiveReading = activeReading;
+            Caller = LastOpenedForm;
             if (showMenu)
             {
                 _HlavniMenu = new MainMenu();
@@ -92,7 +99,7 @@ namespace Base
         protected virtual void Barvicky(Control control)
         {
             if (!(control is TextBoxBase) && !(control is ListControl))
-                control.BackColor = DefaultColor;
+                control.BackColor = CustomColor.IsEmpty ? DefaultColor : CustomColor;
             foreach (Control c in control.Controls)
                 Barvicky(c);
         }
