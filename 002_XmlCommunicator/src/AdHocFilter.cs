@@ -216,7 +216,7 @@ namespace XmlCommunicator
                         case AHOperator.doesNotStartWith:
                         case AHOperator.startsWith:
                             wr.WriteStartElement("compareCondition");
-                            wr.WriteAttributeString("operator", item.Operator.ToString());
+                            wr.WriteAttributeString("operator", FilterCondition.OperatorName(item.Operator));
                             wr.WriteStartElement("valueToCompare");
                             // Only Value1 is used here; Value2 is ignored for compare operators.
                             wr.WriteValue(item.Value1);

@@ -14,6 +14,14 @@ namespace XmlCommunicator
         internal abstract string  ValueElementName { get; }
         public abstract string GetCondition();
 
+        /// <summary>
+        /// The operator's first declared name: aliases share its value and must not change the text sent.
+        /// </summary>
+        internal static string OperatorName(System.Enum op)
+        {
+            return System.Array.Find(op.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static), f => f.GetValue(null).Equals(op)).Name;
+        }
+
         public object FilterValue
         {
             get { return _value;}
@@ -74,7 +82,7 @@ namespace XmlCommunicator
         /// </summary>
         public override string GetCondition()
         {
-            return _op.ToString();
+            return OperatorName(_op);
         }
     }
 
@@ -119,7 +127,7 @@ namespace XmlCommunicator
             if (_op == CompareOperator.None)
                 return string.Empty;
             else 
-                return _op.ToString(); 
+                return OperatorName(_op); 
         }
     }
 }

@@ -3,13 +3,15 @@ namespace XmlCommunicator
 	public enum BrowseLookUp
 	{
 		userDefault,
-		IdDefined
+		IdDefined,
+		AdHoc = IdDefined, Browse = IdDefined
 	}
 	
 	public enum BrowseType
 	{
 		Template,
-		View
+		View,
+		DefaultBrowse = Template, Table = Template
 	}
 	
 	public enum SortDirection
@@ -24,7 +26,8 @@ namespace XmlCommunicator
 		Contains,
 		DoesNotContain,
 		StartsWith,
-		DoesNotStartWith
+		DoesNotStartWith,
+		NotContains = DoesNotContain, Begin = StartsWith, NotBegin = DoesNotStartWith
 	}
 	
 	public enum CompareOperator 
@@ -38,7 +41,8 @@ namespace XmlCommunicator
 		/// <summary>
 		/// None is -1 so the other members keep values 0 through 5.
 		/// </summary>
-		None = -1
+		None = -1,
+		Greater = GreaterThan, GreaterOrEqual = GreaterThanOrEqual, Lesser = LessThan, LesserOrEqual = LessThanOrEqual, Defined = Equal
 	}
 	
 	public enum AHLogicalOperator 
@@ -50,7 +54,8 @@ namespace XmlCommunicator
 	public enum AHRowType 
 	{
 		Master,
-		Slave
+		Slave,
+		Base = Master, Bran = Master
 	};
 	
 	public enum AHOperator 
@@ -67,7 +72,8 @@ namespace XmlCommunicator
 		doesNotStartWith,
 		startsWith,
 		notNull,
-		Null
+		Null,
+		Rovno = equal, OpEqual = equal
 	};
 	
 	public enum SlavesAction 
@@ -89,7 +95,8 @@ namespace XmlCommunicator
 	public enum RelationSide
 	{
 		Left,
-		Right
+		Right,
+		Master = Left
 	}
 	
 	/// <summary>

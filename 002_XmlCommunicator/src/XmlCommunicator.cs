@@ -15,6 +15,10 @@ namespace XmlCommunicator
         /// The XML declaration string is declared here but not used by the methods shown.
         /// </summary>
         private const string _XMLHeader = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
+        /// <summary>
+        /// Class number of the stock item card (016 Classes.KmenovaKartaZbozi).
+        /// </summary>
+        public const int C_trida_kmenova_polozka = 343;
 
         #region support conversions
 
@@ -351,7 +355,7 @@ namespace XmlCommunicator
             /// <param name="text">Exception text.</param>
             /// <param name="detail">Exception detail.</param>
             /// <param name="innerException">Inner exception.</param>
-            public UnsuccessfulXmlDataException(string text, string detail, System.Exception innerException)
+            public UnsuccessfulXmlDataException(string text, string detail, System.Exception innerException = null)
                 : base("Chyba zpracování XML zprávy: " + text, innerException)
             {
                 Text = text;

@@ -449,7 +449,8 @@ namespace XmlCommunicator
 	    {
             None,
             Logged,
-            NotLogged
+            NotLogged,
+            UserAndPassword = NotLogged, WindowsUser = Logged
 	    }
 
         public static Authentication AuthenticationState

@@ -189,7 +189,8 @@ namespace XmlCommunicator
 			Success,
 			SuccessWithWarning,
 			SuccessWithError,
-			Fail
+			Fail,
+			Information = Success, OK = Success, Warning = SuccessWithWarning, Error = Fail, XmlErrorState = Fail, ugNotOK = Fail, Question
 
 		}
 		
@@ -200,7 +201,8 @@ namespace XmlCommunicator
 		{
 
 			SUCCESS,
-			FAIL
+			FAIL,
+			OK = SUCCESS, DataOK = SUCCESS, RUN_OK = SUCCESS, Success = SUCCESS
 
 		}
 
