@@ -252,7 +252,7 @@ namespace WMS
 		{
 			XMLRunArgs par = new XMLRunArgs();
 			par.Parametry.Add("funkce_pro_presun", _FunkceProPresun.ToString());
-			par.Parametry.Add("operator", this.Cache.UserId.ToString());
+			par.Parametry.Add("operator", Cache.UserId.ToString());
 			if (_PrepravniZarizeni > 0)
 				par.Parametry.Add("prepravni_zarizeni", _PrepravniZarizeni.ToString());
 

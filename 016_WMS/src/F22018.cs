@@ -221,7 +221,7 @@ namespace WMS
                     // Read before the reset below, which clears PolozkaWMS.
                     int nonsubjekt = _TabSber.PolozkaWMS;
                     XmlResult result;
-    				this.XML.RunFunction(new XMLRunArgs(22628, 22265) {
+    				XML.RunFunction(new XMLRunArgs(22628, 22265) {
     					FolderID = 22164,
     					SubjectID = { nonsubjekt }
     				}, out result);
@@ -273,7 +273,7 @@ namespace WMS
                         args.UserData.Add(Parametry);
 
                         XmlResult xr;
-                        result = this.XML.RunFunction(args, out xr);
+                        result = XML.RunFunction(args, out xr);
 
                         if (result)
                         {

@@ -107,7 +107,7 @@ namespace WMS
                     args.SubjectID.Add(this.DokladWMSArgs.Zasilka.Value);
                     args.StoredParams.Add(new Record(1496, this._UzaviratBaleniParam));
                     XmlResult r;
-                    this.XML.RunFunction(args, out r);
+                    XML.RunFunction(args, out r);
                 }
             }
             catch (Exception ex)

@@ -114,7 +114,7 @@ namespace WMS
                     // Expiry is recomputed when empty or when the box is read-only, because a
                     // read-only expiry can only come from the production date. Example: production
                     // 1.3.2024 with 10 days gives 11.3.2024.
-                    if (arg.Validated && sender.WMSRichBoxy.ContainsKey(WMSTextBoxesEnum.exspirace) && ((sender.WMSRichBoxy[WMSTextBoxesEnum.exspirace].EditMode & RichBox.ElementEditModeEnum.ReadOnly) > 0 || string.IsNullOrEmpty(sender.WMSRichBoxy[WMSTextBoxesEnum.exspirace].TextValue)) && dnu_trvanlivosti > 0)
+                    if (arg.Validated && sender.WMSRichBoxy.ContainsKey(WMSTextBoxesEnum.exspirace) && ((sender.WMSRichBoxy[WMSTextBoxesEnum.exspirace].EditMode & RichBoxEditMode.ReadOnly) > 0 || string.IsNullOrEmpty(sender.WMSRichBoxy[WMSTextBoxesEnum.exspirace].TextValue)) && dnu_trvanlivosti > 0)
                     {
                         SqlDateTime vyroba = Others.ConvertToDateTime(sender.WMSRichBoxy[WMSTextBoxesEnum.datum_vyroby].TextValue);
                         sender.WMSRichBoxy[WMSTextBoxesEnum.exspirace].SetTextAndValidate(((DateTime)vyroba).AddDays(dnu_trvanlivosti).ToString("d.M.yyyy"));

@@ -2209,6 +2209,15 @@ namespace WMS
             return docId;
         }
 
+        /// <summary>
+        /// Opens the given WMS document in this form and resets the form to it.
+        /// </summary>
+        protected void ResetFormToNewDWMS(int documentWms)
+        {
+            ZalozDokladWMS(documentWms);
+            ResetCelehoFormulare();
+        }
+
         protected void ResetCelehoFormulare()
         {
             ResetFunction();

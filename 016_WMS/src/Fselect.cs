@@ -935,7 +935,8 @@ namespace WMS
 		{
 			Ok,
 			OkStorno,
-			OkNovyStorno
+			OkNovyStorno,
+			StornoNew = OkNovyStorno, ZalUvolnit = OkNovyStorno, ZalUvolnitOdlozit = OkNovyStorno
 		};
 
 		public class XmlRunConfig

@@ -443,7 +443,7 @@ namespace WMS
         /// <summary>
         /// Shortcut that uses the exception's own message as the text shown to the user.
         /// </summary>
-        public static void CatchEx(Exception ex, Base.Trace.TraceScope scope = null)
+        public static void CatchEx(this Exception ex, Base.Trace.TraceScope scope = null)
         {
             CatchEx(ex, scope, ex.Message);
         }
@@ -579,7 +579,7 @@ namespace WMS
         /// Funkce na zpracování obecných vychystávacích WMS funkcí.
         /// </summary>
         /// <returns>Číslo místa které se má použít.</returns>
-        public static int RetrieveMisto(string input, UserDataParams parametry)
+        public static int RetrieveMisto(string input, UserDataParams parametry = null)
         {
             // Finds a stock position by its reference. Returns its number only when exactly one
             // row matches; otherwise it shows an error and returns 0, so callers must treat 0 as
@@ -609,7 +609,7 @@ namespace WMS
         /// <param name="nadpis">Nadpis formuláře</param>
         /// <param name="reference">reference vybrané pozice pro label</param>
         /// <returns></returns>
-        public static int VyberPozice(string nadpis, out string reference, UserDataParams parametry)
+        public static int VyberPozice(string nadpis, out string reference, UserDataParams parametry = null)
         {
             // Opens a position pick dialog that also accepts a barcode scan. Returns the chosen
             // position and its reference. On cancel, or on an error that is caught and reported
@@ -1424,7 +1424,7 @@ namespace WMS
         /// Unit of measure kind sent as "typMJ"; the numeric values travel to the server, so they
         /// must not be renumbered.
         /// </summary>
-        public enum TypMerneJednotky : int { Zakladni = 0, Dodavatelska = 1, Odberatelska = 2, Dokladova = 3 };
+        public enum TypMerneJednotky : int { Zakladni = 0, Dodavatelska = 1, Odberatelska = 2, Dokladova = 3, Prodejni = Odberatelska, Nakupni = Dodavatelska, Skladova = Zakladni, Podkladu = Dokladova, Mt = Zakladni };
         /// <summary>
         /// FUnkce na zapis WMS do databáze.
         /// </summary>

@@ -62,7 +62,7 @@ namespace WMS
                     // editable unit boxes.
                     if ( DokladWMSArgs.Zdroj > 0 ) {
                         RichBox memoMJ = sender.WMSRichBoxy[ arg.Key ];
-                        if ( memoMJ != null && memoMJ.EditMode != RichBox.RichBoxEditModeEnum.Read ) {
+                        if ( memoMJ != null && memoMJ.EditMode != RichBoxEditMode.ReadOnly ) {
                             int zbozi = DokladWMSArgs.Zdroj.Value;
                             sender.GetZboziInfo( ref zbozi, zbozi, GetParamMJ( Globals.TypMerneJednotky.Zakladni ), false, DokladWMSArgs.DokladWMS, Finfo.Funkce );
                         }

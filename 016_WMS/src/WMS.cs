@@ -171,6 +171,11 @@ namespace WMS
         Note = 8
     }
     /// <summary>
+    /// Class numbers of WMS subjects: the stored run parameters are class 1496, as in the other
+    /// RUN calls of the client.
+    /// </summary>
+    public enum Subject_WMS { Parametry = 1496 }
+    /// <summary>
     /// Managment documentu.
     /// </summary>
     public enum RichBoxEditMode
@@ -191,7 +196,8 @@ namespace WMS
         /// A bit flag like ReadOnly and Confirmed, so these modes can be combined with Normal (0)
         /// as the empty set.
         /// </summary>
-        AutoConfirm = 4
+        AutoConfirm = 4,
+        MustBeType = Confirmed, CanBeOnlyDefaultOnEnterOutOfEditControl = AutoConfirm
     }
 
     /// <summary>
