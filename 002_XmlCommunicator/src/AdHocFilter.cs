@@ -79,7 +79,7 @@ namespace XmlCommunicator
         /// <param name="filterOperator">Operator of the attribute filter.</param>
         /// <param name="value1">First value to compare with filter.</param>
         /// <param name="value2">Second value to compare with the filter.</param>
-        public void AddFilterAttribute(int entityID, int classID, AHRowType rowType, string colName, AHOperator filterOperator, object value1, object value2)
+        public void AddFilterAttribute(int entityID, int classID, AHRowType rowType, string colName, AHOperator filterOperator, object value1, object value2 = null)
         {
             AHItem item = new AHItem();
             item.EntityID = entityID;

@@ -163,7 +163,7 @@ namespace WMS
 		{
 		}
 
-		public void AddButtons(WmsButton[] tlacitka)
+		public void AddButtons(params WmsButton[] tlacitka)
 		{
 			// Layout is suspended while the buttons are added so the panel lays them out once on
 			// resume.

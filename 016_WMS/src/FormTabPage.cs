@@ -2344,7 +2344,7 @@ namespace WMS
             foreach (Control ctrl in Controls)
             {
                 Type type = ctrl.GetType();
-                if (type == typeof(WmsButton) ||
+                if (type == typeof(Base.WmsButton) ||
                     type == typeof(Button) ||
                     type == typeof(Base.ControlPanel)
                     )

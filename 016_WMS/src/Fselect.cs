@@ -1113,7 +1113,7 @@ namespace WMS
 					if (_IsTemplateDefined)
 					{
 						_BrowseRequest.RowFilter = new RowFilter();
-						_BrowseRequest.SortOrder = new SortOrder();
+						_BrowseRequest.SortOrder = new XmlCommunicator.SortOrder();
 						//pokud je stranka >= 0 pak se prochazi, jinak se nastavujou natvrdo dolni a horni meze na 0 - data se pouze filtruji
 						if (page >= 0)
 						{

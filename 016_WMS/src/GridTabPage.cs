@@ -108,7 +108,14 @@ namespace WMS
 			}
 		}
 
-		public void AddButtons(WmsButton[] tlacitka)
+		/// <summary>Lets the grid select several rows at once (SelectedValues).</summary>
+		public bool SelectMoreRows
+		{
+			get { return _Grid.MultiSelect; }
+			set { _Grid.MultiSelect = value; }
+		}
+
+		public void AddButtons(params WmsButton[] tlacitka)
 		{
 			ControlPanel panControls = new ControlPanel();
 			panControls.SuspendLayout();

@@ -161,7 +161,7 @@ namespace WMS
                 try
                 {
                     // Failures are ignored so a missing native call cannot break the request.
-                    ExternalFunctions.Coredll.SystemIdleTimerReset();
+                    Base.ExternalFunctions.Coredll.SystemIdleTimerReset();
                 }
                 catch (Exception)
                 {

@@ -133,5 +133,22 @@ namespace Base
             }
             ResumeLayout();
         }
+
+        /// <summary>Adds one control after those already in the panel.</summary>
+        public void AddControl(Control control)
+        {
+            Control[] controls = new Control[Controls.Count + 1];
+            Controls.CopyTo(controls, 0);
+            controls[controls.Length - 1] = control;
+            SmazControly();
+            AddControls(controls);
+        }
+
+        /// <summary>Removes all controls from the panel.</summary>
+        public void SmazControly()
+        {
+            Controls.Clear();
+            ColumnStyles.Clear();
+        }
     }
 }

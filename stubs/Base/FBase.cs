@@ -25,6 +25,9 @@ namespace Base
         /// <summary>Colour of this form instead of DefaultColor when set.</summary>
         public Color CustomColor = Color.Empty;
 
+        /// <summary>Colour of the caption a device draws; the desktop window keeps its own caption.</summary>
+        public Color CaptionBackColor = Color.Empty;
+
         /// <summary>Scanned codes reach OnRetrievedBarCode only while this is true.</summary>
         public bool ActiveReading;
 

@@ -51,21 +51,20 @@ namespace Base
             _Show(GetMessage(text, args), null, MessageBoxIcon.Error);
         }
 
-        public static void DetailWarning(string text, string detail)
+        public static void DetailWarning(string text, string detail, params object[] args)
         {
-            _Show(GetMessage(text), detail, MessageBoxIcon.Warning);
+            _Show(GetMessage(text, args), detail, MessageBoxIcon.Warning);
         }
 
-        public static void DetailError(string text, string detail)
+        public static void DetailError(string text, string detail, params object[] args)
         {
-            _Show(GetMessage(text), detail, MessageBoxIcon.Error);
+            _Show(GetMessage(text, args), detail, MessageBoxIcon.Error);
         }
 
-        /// <summary>Asks with OK and Cancel; true when the user confirms.</summary>
-        public static bool OKCancel(string text, params object[] args)
+        /// <summary>Button captions of an OK/cancel question; index 0 is OK.</summary>
+        public static string[] OKCancel
         {
-            Auditlog.AddToAuditlog(GetMessage(text, args));
-            return MessageBox.Show(GetMessage(text, args), Application.ProductName, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK;
+            get { return new string[] { GetMessage("OK"), GetMessage("Storno") }; }
         }
 
         private static void _Show(string text, string detail, MessageBoxIcon icon)

@@ -67,6 +67,12 @@ namespace Base
     /// </summary>
     public class AdvancedDataGrid : DataGrid
     {
+        /// <summary>A column filter the rows cannot be filtered by (e.g. text for a number column).</summary>
+        public class FilterException : Exception
+        {
+            public FilterException(string message, Exception inner) : base(message, inner) { }
+        }
+
         public class RowFilterSortArgs : EventArgs
         {
             public readonly Dictionary<string, ColumnFilterItem> RowFilter;
@@ -154,7 +160,16 @@ namespace Base
             }
             item.Operator = op;
             item.FilterValue = value;
-            RedrawWithFilter();
+            try
+            {
+                RedrawWithFilter();
+            }
+            catch (FilterException)
+            {
+                item.FilterValue = null;
+                RedrawWithFilter();
+                throw;
+            }
             if (raiseEvent && OnRowFilter != null)
                 OnRowFilter(new RowFilterSortArgs(ColumnFilterItems));
         }
@@ -183,9 +198,10 @@ namespace Base
             {
                 _DView.RowFilter = string.Join(" AND ", conditions.ToArray());
             }
-            catch (EvaluateException)
+            catch (EvaluateException ex)
             {
                 _DView.RowFilter = string.Empty;
+                throw new FilterException(ex.Message, ex);
             }
             _DView.Sort = sort;
         }
