@@ -252,7 +252,7 @@ namespace WMS
 
             settingsKey = doc.CreateElement("key");
             settingsKey.SetAttribute("name", "TerminateAfterLogOUT");
-            settingsKey.SetAttribute("value", _CbxCloseAfterLogOut.Checked ? "1": "0");
+            settingsKey.SetAttribute("value", _CbxCloseAfterLogOut.Checked ? "true": "false");
             settings.AppendChild(settingsKey);
 
             configuration.AppendChild(settings);
