@@ -26,7 +26,7 @@ namespace WMS.Properties
 					ico[6] = 16; ico[7] = 16; ico[10] = 1; ico[12] = 32;
 					System.BitConverter.GetBytes(ico.Length - 22).CopyTo(ico, 14);
 					ico[18] = 22;
-					ico[22] = 40; ico[26] = 16; ico[30] = 32; ico[32] = 1; ico[34] = 32;
+					ico[22] = 40; ico[26] = 16; ico[30] = 32; ico[34] = 1; ico[36] = 32;
 					_Wms = new Icon(new System.IO.MemoryStream(ico));
 				}
 				return _Wms;
