@@ -70,7 +70,36 @@ namespace Base
         private static void _Show(string text, string detail, MessageBoxIcon icon)
         {
             Auditlog.AddToAuditlog(icon + ": " + text + (string.IsNullOrEmpty(detail) ? "" : "\r\n" + detail));
-            MessageBox.Show(string.IsNullOrEmpty(detail) ? text : text + "\r\n\r\n" + detail, Application.ProductName, MessageBoxButtons.OK, icon);
+            if (string.IsNullOrEmpty(detail))
+            {
+                MessageBox.Show(text, Application.ProductName, MessageBoxButtons.OK, icon);
+                return;
+            }
+            // With a detail the text stays on top and the detail scrolls below it.
+            using (Form form = new Form())
+            {
+                form.Text = Application.ProductName + " - " + icon;
+                form.StartPosition = FormStartPosition.CenterScreen;
+                form.ClientSize = new System.Drawing.Size(400, 300);
+                Label label = new Label();
+                label.Text = text;
+                label.Dock = DockStyle.Top;
+                label.Height = 60;
+                TextBox box = new TextBox();
+                box.Multiline = true;
+                box.ReadOnly = true;
+                box.ScrollBars = ScrollBars.Both;
+                box.WordWrap = false;
+                box.Text = detail;
+                box.Dock = DockStyle.Fill;
+                Button ok = new Button();
+                ok.Text = "OK";
+                ok.DialogResult = DialogResult.OK;
+                ok.Dock = DockStyle.Bottom;
+                form.Controls.AddRange(new Control[] { box, ok, label });
+                form.AcceptButton = ok;
+                form.ShowDialog();
+            }
         }
     }
 }
