@@ -560,9 +560,6 @@ namespace WMS
             this._TxtHeslo.LostFocus += new EventHandler(this._TxtLogin_LostFocus);
 
             this._Button.Click += new EventHandler(Button_Click);
-            // Setting this before any profile load makes the first _PrepareLoginScreen check for a
-            // client update.
-            Program.ZjistujAktualizace = true;
             base.OnLoad(e);
 
             // prvotní nastavená obrazovky
