@@ -79,7 +79,7 @@ namespace XmlCommunicator
         /// <param name="filterOperator">Operator of the attribute filter.</param>
         /// <param name="value1">First value to compare with filter.</param>
         /// <param name="value2">Second value to compare with the filter.</param>
-        public void AddFilterAttribute(int entityID, int classID, AHRowType rowType, string colName, AHOperator filterOperator, object value1, object value2)
+        public void AddFilterAttribute(int entityID, int classID, AHRowType rowType, string colName, AHOperator filterOperator, object value1, object value2 = null)
         {
             AHItem item = new AHItem();
             item.EntityID = entityID;
@@ -216,7 +216,7 @@ namespace XmlCommunicator
                         case AHOperator.doesNotStartWith:
                         case AHOperator.startsWith:
                             wr.WriteStartElement("compareCondition");
-                            wr.WriteAttributeString("operator", item.Operator.ToString());
+                            wr.WriteAttributeString("operator", FilterCondition.OperatorName(item.Operator));
                             wr.WriteStartElement("valueToCompare");
                             // Only Value1 is used here; Value2 is ignored for compare operators.
                             wr.WriteValue(item.Value1);

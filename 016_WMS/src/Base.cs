@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Base;
-using Base.App;
 using XmlCommunicator;
 using BarCodeScanner;
 
@@ -164,7 +163,7 @@ namespace WMS
 		{
 		}
 
-		public void AddButtons(WmsButton[] tlacitka)
+		public void AddButtons(params WmsButton[] tlacitka)
 		{
 			// Layout is suspended while the buttons are added so the panel lays them out once on
 			// resume.

@@ -7,8 +7,9 @@ namespace WMS {
     using System.Windows.Forms;
     using System.Xml;
     using Base;
-    using FFunction;
-    using XML;
+    using Message = Base.Message;
+    using static WMS.FFunction;
+    using static WMS.XML;
     /// <summary>
     /// Struktura pro obsluhu XML configu
     /// </summary>

@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.SqlTypes;
 
 using Base;
-using Base.Config;
+using Message = Base.Message;
 using BarCodeScanner;
 using XmlCommunicator;
 
@@ -98,7 +98,7 @@ namespace WMS
 
 		protected override void BtnOK_Click()
 		{
-			using (Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
+			using (Base.Trace.TraceScope ts = Others.Trace.CreateScope("BtnOK_Click", this))
 			{
 				try
 				{
@@ -252,7 +252,7 @@ namespace WMS
 		{
 			XMLRunArgs par = new XMLRunArgs();
 			par.Parametry.Add("funkce_pro_presun", _FunkceProPresun.ToString());
-			par.Parametry.Add("operator", this.Cache.UserId.ToString());
+			par.Parametry.Add("operator", Cache.UserId.ToString());
 			if (_PrepravniZarizeni > 0)
 				par.Parametry.Add("prepravni_zarizeni", _PrepravniZarizeni.ToString());
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
 using System.Collections;
 using System.Data;
@@ -220,7 +221,7 @@ namespace WMS
                     // Read before the reset below, which clears PolozkaWMS.
                     int nonsubjekt = _TabSber.PolozkaWMS;
                     XmlResult result;
-    				this.XML.RunFunction(new XMLRunArgs(22628, 22265) {
+    				XML.RunFunction(new XMLRunArgs(22628, 22265) {
     					FolderID = 22164,
     					SubjectID = { nonsubjekt }
     				}, out result);
@@ -272,7 +273,7 @@ namespace WMS
                         args.UserData.Add(Parametry);
 
                         XmlResult xr;
-                        result = this.XML.RunFunction(args, out xr);
+                        result = XML.RunFunction(args, out xr);
 
                         if (result)
                         {

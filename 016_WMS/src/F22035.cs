@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Base;
-using Base.Config;
+using Message = Base.Message;
 using BarCodeScanner;
 
 namespace WMS
@@ -379,7 +379,7 @@ namespace WMS
 		{
 			bool result = false;
 
-			using (Trace.TraceScope ts = Others.Trace.CreateScope("_ProcessBarcode", this))
+			using (Base.Trace.TraceScope ts = Others.Trace.CreateScope("_ProcessBarcode", this))
 			{
 				try
 				{

@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Base;
+using Message = Base.Message;
 using XmlCommunicator;
-using WMS.FFunction;
+using static WMS.FFunction;
 
 namespace WMS
 {
@@ -934,7 +935,8 @@ namespace WMS
 		{
 			Ok,
 			OkStorno,
-			OkNovyStorno
+			OkNovyStorno,
+			StornoNew = OkNovyStorno, ZalUvolnit = OkNovyStorno, ZalUvolnitOdlozit = OkNovyStorno
 		};
 
 		public class XmlRunConfig
@@ -1111,7 +1113,7 @@ namespace WMS
 					if (_IsTemplateDefined)
 					{
 						_BrowseRequest.RowFilter = new RowFilter();
-						_BrowseRequest.SortOrder = new SortOrder();
+						_BrowseRequest.SortOrder = new XmlCommunicator.SortOrder();
 						//pokud je stranka >= 0 pak se prochazi, jinak se nastavujou natvrdo dolni a horni meze na 0 - data se pouze filtruji
 						if (page >= 0)
 						{

@@ -6,8 +6,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Base;
-using Base.Logging;
-using Base.Messages;
 using Base.Progresses;
 using Base.Trace;
 using XmlCommunicator;
@@ -163,7 +161,7 @@ namespace WMS
                 try
                 {
                     // Failures are ignored so a missing native call cannot break the request.
-                    ExternalFunctions.Coredll.SystemIdleTimerReset();
+                    Base.ExternalFunctions.Coredll.SystemIdleTimerReset();
                 }
                 catch (Exception)
                 {
