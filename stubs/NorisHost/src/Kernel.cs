@@ -23,8 +23,11 @@ namespace Noris.Kernel
     {
         public List<string> Conditions { get; } = new List<string>();
 
-        /// <summary>Adds "column operator value" over the relation (relationNumber) to the filter group.</summary>
-        public void AddFilterRelation(int group, int relationNumber, string column, string op, object value) =>
+        /// <summary>Adds "column operator value" over the relation (relationNumber) to the filter group; returns the condition's index.</summary>
+        public int AddFilterRelation(int group, int relationNumber, string column, string op, object value)
+        {
             Conditions.Add(column + " " + op + " " + Format.ToSql(value) + " (relation " + relationNumber + ")");
+            return Conditions.Count - 1;
+        }
     }
 }

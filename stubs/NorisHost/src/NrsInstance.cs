@@ -227,7 +227,7 @@ namespace Noris.Srv
     public enum OpenForType { New, Edit }
 
     /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
-    public enum RelationSide { Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right }
+    public enum RelationSide { Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right }
 
     public partial class UpdateEventArgs
     {

@@ -36,7 +36,7 @@ namespace Noris.Repo
         }
 
         /// <summary>Which attributes an attribute read looks at.</summary>
-        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt }
+        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt, Standard = All }
 
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();
 
