@@ -2,17 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ASOL.Framework.Shared.Collections;
-using ASOL.Framework.Shared.SrvTunnel;
-
-using LCS.Helios;
 using Noris.Repo;
-using Noris.Srv.Convertor;
-using Noris.Srv.Documents;
-using Noris.Srv.ExternalDocument;
-using Noris.Srv.IOTunnel;
-using Noris.Srv.UserTunnel;
-using Noris.Srv.SqlCode;
 
 using System.Data;
 using System.Collections;

@@ -9,6 +9,7 @@ using Noris.Srv.Cryptography;
 using Noris.UI.DataForm;
 using Noris.Diagnostics;
 using Noris.Repo;
+using Noris.Kernel;
 using Noris.Cyvelin.VD;
 
 namespace Noris.Cyvelin.General

@@ -27,7 +27,7 @@ namespace Noris.Cyvelin.General
 
 			Int32Array rnZal = new Int32Array();
 			if (SelectedAllRows)
-				SqlSelect.GetInt32Array(RecordNumbersSelect, out rnZal);
+				SqlSelect.GetInt32Array(RecordNumbersSelect, ref rnZal);
 			else
 				rnZal = RecordNumbers;
 			// Order matters only for the warnings: a record dropped by an earlier filter is never
@@ -63,7 +63,7 @@ namespace Noris.Cyvelin.General
 				"   AND k_dispozici > 0";
 
 			Int32Array rnsOut = new Int32Array();
-			SqlSelect.GetInt32Array(sql, out rnsOut);
+			SqlSelect.GetInt32Array(sql, ref rnsOut);
 
 			// Copy of the input minus the returned rows gives the records with nothing left to
 			// draw, which are then listed in the warning.
@@ -188,7 +188,7 @@ namespace Noris.Cyvelin.General
 				"   AND FC.poradac_dan_dokladu IS NOT NULL";
 
 			Int32Array rnsOut = new Int32Array();
-			SqlSelect.GetInt32Array(sqlPoradac, out rnsOut);
+			SqlSelect.GetInt32Array(sqlPoradac, ref rnsOut);
 
 			Int32Array rnsIn = new Int32Array(rns);
 			foreach (int item in rnsOut)

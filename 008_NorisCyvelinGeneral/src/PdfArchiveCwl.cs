@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Threading;
-using Noris.LCS.Interface.Tools;
+using Noris.LCS.Base;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.Srv.Cryptography;
-using Noris.Srv.ExternalDocument;
+using static Noris.Srv.ExternalDocument;
 using Noris.Srv.PrintPages;
 using Noris.UI;
 using Noris.UI.DataForm;
@@ -92,7 +92,7 @@ public class PdfArchiveCwl : ArchiveCwl
 		PrintPagesArgs printPagesArgs = new PrintPagesArgs(num);
 		printPagesArgs.Action = PrintPagesArgs.ActionType.SaveToFile;
 		printPagesArgs.ExportType = PrintPagesArgs.FileSaveAsType.PDF;
-		ArchiveCwl.FileLocation file = default(ArchiveCwl.FileLocation);
+		ArchiveCwl.FileLocation file = new ArchiveCwl.FileLocation();
 		printPagesArgs.ActiveSide = (flag ? PrintPagesArgs.ActiveSideType.Server : PrintPagesArgs.ActiveSideType.Client);
 		file.Location = (flag ? DocumentLocationType.Server : DocumentLocationType.Client);
 		foreach (int recordNumber in base.RecordNumbers)

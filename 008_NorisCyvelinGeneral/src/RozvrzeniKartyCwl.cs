@@ -5,13 +5,9 @@ using System.Data;
 using System.Data.SqlClient;
 using Noris.UI.DataForm;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.Lookups;
-using Noris.LCS.Interface;
 using Noris.LCS.Helios;
 using Noris.Kernel;
 using Noris.Srv;
-using DevExpress.XtraPdfViewer.Localization;
 using Noris.Cyvelin.VD;
 
 namespace Noris.Cyvelin.General

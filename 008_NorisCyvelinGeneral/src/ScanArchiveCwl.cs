@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Drawing.Imaging;
 
-using ASOL.Framework.Shared.DataReader;
-
-using LCS.Helios.Dataset;
-
 using Noris.Srv;
-using Noris.Srv.SqlCode;
-using Noris.Srv.Tunnel;
+using static Noris.Srv.ExternalDocument;
 using Noris.Repo;
 
 namespace Noris.Cyvelin.General

@@ -6,6 +6,7 @@ using Noris.Repo;
 using Noris.UI.DataForm;
 using Noris.Diagnostics;
 using Noris.LCS.Base;
+using Noris.Kernel;
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
 using Path = System.IO.Path;
 using Directory = Noris.Srv.IOTunnel.Directory;
@@ -93,7 +94,7 @@ namespace Noris.Cyvelin.General
 		{
 			BigFilter bigFilter = e.Omd.BrowseData.BigFilter;
 			string sql;
-			Int32Array folders;
+			Int32Array folders = null;
 			switch (e.RelationData.RelationColumnName)
 			{
 				case "dynamicky_vztah":
@@ -106,7 +107,7 @@ namespace Noris.Cyvelin.General
                             OR (v.cislo_tridy = {2} AND p.cislo_tridy = {3})"
 						, ClassNumber, Param_UlozitDo
 						, Param_UlozitDo, ClassNumber);
-					SqlSelect.GetInt32Array(sql, out folders);
+					SqlSelect.GetInt32Array(sql, ref folders);
 					if (folders.Count == 0) folders.Add(0);
 					bigFilter.AddFilterAttribute(0, "lcs.vztahy.statdyn", "=", "D");
 					bigFilter.AddFilterExpression(0, "lcs.vztahy.cislo_vztahu", "lcs.vztahy.cislo_vztahu in (" + Format.ToSql(folders) + ")");

@@ -1,8 +1,6 @@
 using System;
 using Noris.UI.DataForm;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Interface;
 using Noris.LCS.Helios;
 using Noris.Kernel;
 using Noris.Srv;

@@ -27,19 +27,28 @@ namespace Noris.Cyvelin.General
 			PdfPages pdfPages = pdfDocument.Pages;
 			for (int i = 0; i < totalTiffPages; i++)
 			{
-				PdfPage pdfPage = new PdfPage();
+				PdfSharp.Pdf.PdfPage pdfPage = new PdfSharp.Pdf.PdfPage();
 				Image tiffPageImg = imageSplitter.getTiffImage(fileName, i, imageFormat);
-				XImage xImage = XImage.FromGdiPlusImage(tiffPageImg);
+				PdfSharp.Drawing.XImage xImage = FromImage(tiffPageImg);
 				
 				pdfPage.Width = xImage.PointWidth;
 				pdfPage.Height = xImage.PointHeight;
 				pdfPages.Add(pdfPage);
-				XGraphics xGraphics = XGraphics.FromPdfPage(pdfPage);
+				PdfSharp.Drawing.XGraphics xGraphics = PdfSharp.Drawing.XGraphics.FromPdfPage(pdfPage);
 				xGraphics.DrawImage(xImage, 0, 0);
 			}
 			pdfDocument.Save(fileName);
 			pdfDocument.Close();
 			return fileName;
+		}
+
+		/// <summary>The page image as PdfSharp reads it: saved in its own format and read back from a stream.</summary>
+		private static PdfSharp.Drawing.XImage FromImage(Image image)
+		{
+			System.IO.MemoryStream stream = new System.IO.MemoryStream();
+			image.Save(stream, image.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Png : image.RawFormat);
+			stream.Position = 0;
+			return PdfSharp.Drawing.XImage.FromStream(stream);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Noris.Srv;
-using Noris.Exceptions;
 
 namespace Noris.Cyvelin.Srv
 {

@@ -1,0 +1,37 @@
+// Stands in for the ERP application server: its printing of records through print templates (Noris.Srv.PrintPages); no template engine is to be had here.
+using System.Linq;
+using NorisHost;
+
+namespace Noris.Srv.PrintPages
+{
+    public partial class PrintPagesArgs
+    {
+        public enum ActiveSideType { Server, Client }
+        public enum ActionType { Print, SaveToFile }
+        public enum FileSaveAsType { PDF }
+
+        public PrintPagesArgs(int templateNumber) { TemplateNumber = templateNumber; }
+
+        public int TemplateNumber { get; }
+        public ActiveSideType ActiveSide { get; set; }
+        public ActionType Action { get; set; }
+        public FileSaveAsType ExportType { get; set; }
+        public string ExportPath { get; set; }
+        public string PrinterName { get; set; }
+        public int Copies { get; set; } = 1;
+        public Int32Array RecordNumbers { get; set; } = new Int32Array();
+    }
+
+    /// <summary>The host prints through its template engine; the stand-in records each request and produces no output.</summary>
+    public static partial class PrintPages
+    {
+        public static string PrintTemplate(PrintPagesArgs args, bool showResults)
+        {
+            string what = "print template " + args.TemplateNumber + " records " + string.Join(",", args.RecordNumbers.Select(r => r.ToString()))
+                + (args.Action == PrintPagesArgs.ActionType.SaveToFile ? " to " + args.ExportType + " " + args.ExportPath : " on " + args.PrinterName + " x" + args.Copies)
+                + " (" + args.ActiveSide + ")";
+            Database.Changes.Add(what);
+            return args.ExportPath;
+        }
+    }
+}
