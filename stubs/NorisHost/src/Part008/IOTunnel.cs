@@ -1,13 +1,12 @@
-// Stands in for the ERP application server: its tunnel to the client's machine (Noris.Srv.IOTunnel) and the XML strings it carries; no client is connected here.
+// Stands in for the ERP application server: its tunnel to the files, dialogs, clipboard and scanner of the client's machine (Noris.Srv.IOTunnel); none of these is at hand here.
 using System;
-using System.Collections.Generic;
 
 namespace Noris.Srv
 {
     /// <summary>
-    /// The host's channel to the files, dialogs, clipboard, scanner and plug-ins of the client that
-    /// started the function. The stand-in runs with no client connected: it says so when asked,
-    /// and every request that would reach the client ends with NrsException.
+    /// The host's channel to the files, dialogs, clipboard and scanner of the client that
+    /// started the function. The stand-in has none of these at hand: every request that
+    /// would reach them ends with NrsException. Client plug-ins: see Plugin.
     /// </summary>
     public static partial class IOTunnel
     {
@@ -41,38 +40,12 @@ namespace Noris.Srv
             public static void SetData(string format, object data) => throw NoClient("the clipboard");
         }
 
-        public static partial class Plugin
-        {
-            /// <summary>Whether the client has the plug-in (no client, so none).</summary>
-            public static bool Exists(string major, string minor) => false;
-
-            public static XmlString Call(string major, string minor, string command, XmlString data) => throw NoClient("client plug-in " + major + "." + minor);
-        }
-
         public static partial class ExternalServices
         {
             public static partial class Scanner
             {
                 public static byte[] Scan(string format, short bits, bool showUI, short pageCount, short horizontalResolution, short verticalResolution) => throw NoClient("the scanner");
             }
-        }
-    }
-
-    /// <summary>Named string values carried to and from a client plug-in.</summary>
-    [Serializable]
-    public partial class XmlString
-    {
-        private readonly Dictionary<string, string> _Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
-        public void AddXmlStr(string name)
-        {
-            if (!_Values.ContainsKey(name)) _Values[name] = null;
-        }
-
-        public string this[string name]
-        {
-            get => _Values.TryGetValue(name, out string value) ? value : null;
-            set => _Values[name] = value;
         }
     }
 }

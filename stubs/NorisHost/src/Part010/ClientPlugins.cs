@@ -34,34 +34,37 @@ namespace Noris.Clients.Common.Extensibility
     }
 }
 
-namespace Noris.Srv.IOTunnel
+namespace Noris.Srv
 {
-    /// <summary>Client plug-ins, known by group and name: the stand-in's client is this machine, and a plug-in is the assembly "group.name.dll" beside the host.</summary>
-    public static partial class Plugin
+    public static partial class IOTunnel
     {
-        public static bool Exists(string group, string name) => Find(group, name) != null;
-
-        /// <summary>Runs the command in the plug-in's IIOTunnelPlugin with a copy of the input, as the tunnel carries it to the client, and gives back the plug-in's output.</summary>
-        public static XmlString Call(string group, string name, string command, XmlString input)
+        /// <summary>Client plug-ins, known by group and name: the stand-in's client is this machine, and a plug-in is the assembly "group.name.dll" beside the host.</summary>
+        public static partial class Plugin
         {
-            Assembly assembly = Find(group, name) ?? throw new InvalidOperationException("The client has no plug-in " + group + "." + name + ".");
-            Type type = assembly.GetTypes().First(t => typeof(IIOTunnelPlugin).IsAssignableFrom(t) && !t.IsAbstract);
-            IIOTunnelPlugin plugin = (IIOTunnelPlugin)Activator.CreateInstance(type);
-            (plugin as IPluginInstance)?.Initialize(group + "." + name, new NorisHost.ClientPluginHost());
-            XmlString inp = new XmlString();
-            foreach (string key in input.Keys) inp[key] = input[key];
-            XmlString outp = new XmlString();
-            try { plugin.Execute(command, inp, outp); }
-            finally { (plugin as IDisposable)?.Dispose(); }
-            return outp;
-        }
+            public static bool Exists(string group, string name) => Find(group, name) != null;
 
-        private static Assembly Find(string group, string name)
-        {
-            string assemblyName = group + "." + name;
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName + ".dll");
-            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
-                ?? (System.IO.File.Exists(path) ? Assembly.LoadFrom(path) : null);
+            /// <summary>Runs the command in the plug-in's IIOTunnelPlugin with a copy of the input, as the tunnel carries it to the client, and gives back the plug-in's output.</summary>
+            public static XmlString Call(string group, string name, string command, XmlString input)
+            {
+                Assembly assembly = Find(group, name) ?? throw new InvalidOperationException("The client has no plug-in " + group + "." + name + ".");
+                Type type = assembly.GetTypes().First(t => typeof(IIOTunnelPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+                IIOTunnelPlugin plugin = (IIOTunnelPlugin)Activator.CreateInstance(type);
+                (plugin as IPluginInstance)?.Initialize(group + "." + name, new NorisHost.ClientPluginHost());
+                XmlString inp = new XmlString();
+                foreach (string key in input.Keys) inp[key] = input[key];
+                XmlString outp = new XmlString();
+                try { plugin.Execute(command, inp, outp); }
+                finally { (plugin as IDisposable)?.Dispose(); }
+                return outp;
+            }
+
+            private static Assembly Find(string group, string name)
+            {
+                string assemblyName = group + "." + name;
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName + ".dll");
+                return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+                    ?? (System.IO.File.Exists(path) ? Assembly.LoadFrom(path) : null);
+            }
         }
     }
 }
