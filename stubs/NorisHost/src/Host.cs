@@ -164,6 +164,15 @@ namespace NorisHost
             return Call(entry.Type, entry.ClassNumber, entry.Method, entry.Number, records, parameters, userData, folderNumber);
         }
 
+        /// <summary>Calls the function registered under the name for the class number.</summary>
+        public static NrsCowley Call(int classNumber, string functionName, IEnumerable<int> records, IDictionary<string, object> parameters, IEnumerable<Datastore> userData, int folderNumber)
+        {
+            FunctionEntry entry = _Functions.FirstOrDefault(f => f.ClassNumber == classNumber && string.Equals(f.Method, functionName, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+                throw new NrsException("No function " + functionName + " of class " + classNumber + " is registered.");
+            return Call(entry.Type, entry.ClassNumber, entry.Method, entry.Number, records, parameters, userData, folderNumber);
+        }
+
         private static NrsCowley Call(Type type, int classNumber, string method, int functionNumber, IEnumerable<int> records, IDictionary<string, object> parameters, IEnumerable<Datastore> userData, int folderNumber)
         {
             NrsCowley cowley = CreateCowley(type, classNumber, folderNumber, method, functionNumber);

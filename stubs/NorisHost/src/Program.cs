@@ -11,14 +11,19 @@ namespace NorisHost
     /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--data file]
     /// Runs the function as the host does and prints the output parameters, messages, SQL
     /// statements sent and the instances changed.
+    /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file]
+    /// Serves the ServiceGate to the client (ServiceGateServer) until stopped.
     /// </summary>
     public static partial class Program
     {
         public static int Main(string[] args)
         {
+            if (args.Length >= 2 && args[0] == "--serve")
+                return Serve(args);
             if (args.Length < 3)
             {
                 Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
+                Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file]");
                 return 2;
             }
             Host.Load(args[0]);
@@ -75,6 +80,22 @@ namespace NorisHost
             }
             Print("Licence questions (answered 'not licensed'):", Host.LicenceQuestions);
             return exit;
+        }
+
+        private static int Serve(string[] args)
+        {
+            int data = Array.IndexOf(args, "--data");
+            foreach (string assembly in args.Skip(2).Take((data < 0 ? args.Length : data) - 2))
+                Host.Load(assembly);
+            if (data > 0)
+                Registration.Read(args[data + 1]);
+            using (ServiceGateServer server = new ServiceGateServer(args[1]))
+            {
+                server.Start();
+                Console.WriteLine("ServiceGate.asmx and Data.asmx at " + args[1] + " (Ctrl+C stops)");
+                new System.Threading.ManualResetEvent(false).WaitOne();
+            }
+            return 0;
         }
 
         private static void Print(string title, IEnumerable<string> lines)
