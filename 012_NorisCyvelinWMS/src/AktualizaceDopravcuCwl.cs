@@ -1,13 +1,10 @@
 using Noris.Srv;
 using Newtonsoft.Json;
-using Noris.LCS.Interface;
-using Noris.LCS.WareHouse;
 using Noris.LCS.PrimaryVATDocument;
 
 using System.Linq;
-using Noris.LCS.Base.WorkTasks;
 using Noris.LCS.Base;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,15 +1,11 @@
 using Noris.Srv;
-using Noris.LCS.Manufacturing;
 using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.Repo;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Noris.Serialization.Xml;
 using Newtonsoft.Json;
-using Noris.Serialization.Json;
 using Swift;
 
 namespace Noris.Cyvelin.WMS

@@ -1,5 +1,4 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
 using Noris.Repo;

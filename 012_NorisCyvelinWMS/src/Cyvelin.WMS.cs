@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 
 using Noris.Clients;
-using Noris.Clients.Cache;
-using Noris.Clients.Win;
-using Noris.Common.Data;
-using Noris.LCS.Manufacturing;
-using Noris.LCS.PrimaryVATDocument.Basic;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.Basic;
-using Noris.Repo.Classes;
-using Noris.Services;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.UI.DataForm;
 

@@ -4,14 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Security.Permissions;
 using System.Xml.Serialization;
-using Cyvelin.Erridis;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
 using Swift;
 using Datastore = Noris.Srv.Datastore;
-using Noris.LCS.Base.Enums;
-using mb = Noris.Modules.MessageBoxOpener;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,6 +1,3 @@
-using Noris.LCS.Base.WorkObjects;
-using Noris.LCS.Warehouse.Managers;
-using Noris.LCS.Warehouse.Managers.Data;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS

@@ -1,29 +1,12 @@
-using Noris.LCS.Base.Interface;
-using Noris.LCS.Base.Base;
-using Noris.LCS.Base.Global;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Interface;
-using Noris.LCS.Interface.OutputDocuments;
-using Noris.LCS.Interface.Server;
-using Noris.LCS.Interface.StdReports;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.ServiceGateAdapter.Base;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Foreigns;
 using Noris.Repo;
-using Noris.Serii;
-using Noris.Serii.Engine;
 using Noris.Srv;
 using System.Linq;
 using System.Net.Http;
-using Noris.REST.Client;
 using System.Net.Http.Headers;
-using Noris.LCS.LcsGateAdapter;
 using System.Data.SqlClient;
 using static Noris.Srv.Base.Cowley;
-using Noris.LCS.StorageUnits;
-using Noris.LCS.Q4.Stockrips;
-using Noris.LCS.Q4.Stockrips.BS;
 using static Noris.Srv.NrsCowley;
 
 namespace Noris.Cyvelin.WMS

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Windows.Forms;
 
 using Noris.Srv;
-using Noris.Srv.TruantWork;
 
 using Noris;
 using Swift;
-using Noris.Cyvelin.LCS.Security;
-using Noris.Cyvelin.LCS.Misc;
-using Noris.Cyvelin.LCS;
-using Noris.Cyvelin.LCS.Faktur;
-using Noris.Cyvelin.Wms.Browse;
 
 namespace Noris.Cyvelin.WMS
 {

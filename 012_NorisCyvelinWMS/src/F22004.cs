@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS.Stores;
 
 namespace Noris.Cyvelin.WMS

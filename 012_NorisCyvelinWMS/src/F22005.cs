@@ -2,7 +2,6 @@ using Noris.Srv;
 using Swift;
 using System;
 using System.Collections.Generic;
-using Swift.DAO;
 
 namespace Noris.Cyvelin.WMS
 {

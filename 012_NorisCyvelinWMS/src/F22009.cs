@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using ASOL.Framework.Common;
 
-using Cyvelin.Common;
 
-using LCS.WareHouse.Enums;
 
-using Noris.LCS.Base.WorkingTables;
-using Noris.LCS.Base.WorkingTables.Access;
-using Noris.LCS.Base.WorkingTables.Extensions;
 
 using Swift;
 

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using ASOL.Framework.Shared;
 using Noris.Repo;
-using Noris.Repo.Classes;
-using Noris.Repo.Constants;
+using static Noris.Repo.Classes;
 using Noris.Srv;
-using Noris.SwService;
 using Swift;
-using Swift.Forms.Swift;
 using SqlSelect = Noris.Srv.SqlSelect;
 
 

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using Noris.LCS.Base.WorkTypes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -2,7 +2,7 @@ using System;
 namespace Noris.Cyvelin.WMS
 {
     using Newtonsoft.Json;
-    using Noris.Repo.Classes;
+    using static Noris.Repo.Classes;
     using Noris.Srv;
     using Swift;
     using System;

@@ -3,18 +3,6 @@ namespace Noris.Cyvelin.WMS
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using Noris.TSW.WinApplication;
-    using Noris.LCS.Base.WorkTypes;
-    using Noris.Clients.Formats;
-    using Noris.Clients.Formats.Description;
-    using Noris.Clients.Support.Application;
-    using Noris.Clients.Support.Application.Panels;
-    using Noris.Clients.Support.Controllers;
-    using Noris.Clients.Win.Components;
-    using Noris.Control;
-    using Noris.LCS.Base.Managers;
-    using Noris.LCS.Base.WorkClasses;
-    using Noris.LCS.Util;
     using Swift;
     using Noris.Srv;
 

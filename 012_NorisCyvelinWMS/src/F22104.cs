@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Noris.Srv;
 using Swift;
-using Noris.LCS.Base.WorkTypes;
-using Noris.LCS.Base.WorkGroups;
 using Noris.LCS.Base;
 
 namespace Noris.Cyvelin.WMS

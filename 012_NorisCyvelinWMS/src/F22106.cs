@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using Noris.LCS.Base.WorkTypes;
 using Noris.Srv;
 using Swift;
 

@@ -1,4 +1,3 @@
-using Noris.LCS.Base.WorkTypes;
 using Noris.Srv;
 using Noris.Cyvelin.WMS;
 using Swift;

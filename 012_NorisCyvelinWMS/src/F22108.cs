@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Swift;
-using Noris.Cyvelin.Main;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
-using DbConst = Noris.LCS.Base.WorkTables.DbConst;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using Cyvelin.Srv;
 using Noris.Srv;
 using Swift;
 using Noris.Repo;

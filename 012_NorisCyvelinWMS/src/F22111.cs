@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Noris.LCS.Base.WorkTypes;
 using Noris.Srv;
-using Noris.Srv.WareHouse;
 using Swift;
-using Swift.SelectForm;
 using static Noris.LCS.Base.WorkTypes.Codes;
 
 namespace Noris.Cyvelin.WMS

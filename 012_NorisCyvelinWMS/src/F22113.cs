@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LCS.IF;
-using LCS.WH;
 using Noris.Srv;
 using Swift;
 

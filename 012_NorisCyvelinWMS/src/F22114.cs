@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Swift;
-using Noris.Cyvelin.Main;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
-using DbConst = Noris.LCS.Base.WorkTables.DbConst;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,6 +1,4 @@
-using Noris.LCS.Manufacturing;
-using Noris.Repo.Classes;
-using Noris.Services;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Swift;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Noris.Srv;
 using Swift;
-using NRS = Noris.Services.Cowley;
 
 namespace Noris.Cyvelin.WMS
 {

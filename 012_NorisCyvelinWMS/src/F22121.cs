@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using Noris.Srv;
-using Noris.Repo.Base;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Swift;
 
 namespace Noris.Cyvelin.WMS

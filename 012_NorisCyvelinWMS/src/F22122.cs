@@ -10,14 +10,8 @@ using Swift;
 using FF = Swift.FFunction;
 using SF = Swift.SwiftForm;
 using Noris.Srv;
-using Noris.Repo.Classes;
-using Noris.Repo.Model;
-using RepoIndexes = Noris.Repo.Classes.Constants.Indexes;
+using static Noris.Repo.Classes;
 
-using Noris.Fastfunc2;
-using FFC = Noris.Fastfunc2.Constants;
-using Noris.Logging;
-using Noris.Schema.Lcs.Model;
 
 namespace Noris.Cyvelin.WMS {
 	/// <summary>

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Swift;
 using Noris.Srv;
-using Noris.Repo.Classes;
-using Noris.Repo.Interfaces;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,6 +1,5 @@
-using Noris.LCS.Logistics;
 using Noris.LCS.Warehouse;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Swift;
 using System;

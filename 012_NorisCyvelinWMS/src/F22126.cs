@@ -3,7 +3,6 @@ using Swift;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using WarehouseManagementSystem;
 
 namespace Noris.Cyvelin.WMS
 {

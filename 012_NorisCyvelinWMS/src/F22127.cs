@@ -4,7 +4,6 @@ using Swift;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Noris.LCS.Base.WorkTypes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Noris.LCS.Base.WorkClasses;
-using Noris.Procesy.Repository;
-using Noris.Procesy.BusObj;
-using Noris.Clients.Win.Components;
-using Noris.Repo.Classes;
-using Noris.Repo.Data;
-using NorisCL.Forms;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Swift;
 using System.Drawing;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Noris.Srv;
 using Swift;
-using LCS.WMS.Base.IS;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,7 +1,5 @@
-using Noris.LCS.Base.WorkTypes;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.Support;
 using Swift;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Noris.LCS.Base;
-using Noris.LCS.WareHouse;
 using Noris.Srv;
 using Swift;
 using System;

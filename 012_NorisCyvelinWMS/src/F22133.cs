@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkScheduling;
-using Noris.LCS.WareHouse;
 using Noris.Srv;
 using Swift;
 

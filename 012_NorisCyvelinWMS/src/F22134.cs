@@ -1,14 +1,9 @@
 namespace Noris.Cyvelin.WMS
 {
     #region Using
-    using Noris.LCS.Base.PartnersApi;
-    using Noris.LCS.Base.WorkingTables;
-    using Noris.LCS.Manufacturing.Funkce;
-    using Noris.LCS.Manufacturing.WorkCenters;
     using Noris.LCS.PrimaryVATDocument;
     using Noris.LCS.Warehouse;
     using Noris.Repo;
-    using Noris.Repo.WebAPI.DataFrames;
     using Noris.Srv;
     using Swift;
     using System;
@@ -18,7 +13,6 @@ namespace Noris.Cyvelin.WMS
     #endregion
 
     #region Using Services
-    using LcsNStock = Noris.LCS.Base.NStock;
     #endregion
 
     /// <summary>

@@ -1,6 +1,4 @@
 using Noris.Cyvelin.Srv;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Manufacturing;
 using Noris.Srv;
 using Swift;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Swift;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Clients;
 
 namespace Noris.Cyvelin.WMS

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
-using Noris.Srv.Providers;
-using Noris.Srv.Service;
 using Noris.LCS.Warehouse;
 using Swift;
 

@@ -1,5 +1,4 @@
-using Noris.LCS.Base.Managed;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Swift;
 using System;

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using Noris.Cyvelin.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Swift;
 

@@ -3,7 +3,6 @@ using Noris.Srv;
 using System.Data;
 using System;
 using System.Collections.Generic;
-using Lcs.ServiceGateAdapter;
 using System.Drawing;
 
 namespace Noris.Cyvelin.WMS

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Noris;
-using Noris.Cyvelin.WMS.Properties;
-using Noris.Cyvelin.Main;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
 using Swift;
-using LogicData = Noris.LCS.Base.WorkTables.LogicData;
 using System.Drawing;
 using System.IO.Ports;
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.WareHouse;
-using Noris.LCS.Manufacturing;
 
 namespace Noris.Cyvelin.WMS
 {

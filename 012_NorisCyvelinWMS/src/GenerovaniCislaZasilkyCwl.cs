@@ -1,15 +1,11 @@
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
-using Noris.Resources;
+using static Noris.Repo.Classes;
 using Noris.UI.DataForm;
-using Noris.Clients.Win;
-using Noris.Clients.Html;
 using System;
 using System.Linq;
 using System.Text;
 using System.Data;
-using Noris.Logs;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

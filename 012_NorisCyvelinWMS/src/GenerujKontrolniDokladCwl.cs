@@ -3,7 +3,6 @@ using Noris.Srv;
 using System.Data;
 using System.Linq;
 
-using Noris.LCS.WareHouse;
 using Noris.LCS.Base;
 using Noris.LCS.PrimaryVATDocument;
 

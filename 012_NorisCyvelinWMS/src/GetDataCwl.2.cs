@@ -2,22 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.Managers;
-using Noris.Repo.Services.Static;
-using DaaS = Noris.Repo.DaaS;
 using Noris.Repo;
-using Noris.Cyvelin.WMS.Managers;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Srv;
-using Noris.Srv.Documents;
-using Noris.Srv.Classes;
-using Noris.Srv.Journals;
-using Noris.Srv.Managers;
-using Noris.Srv.SharedClasses;
-using Noris.xClasses;
-using Noris.Xml;
 
 
 namespace Noris.Cyvelin.WMS

@@ -5,29 +5,11 @@ using System.Data;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Text;
-using ASOL.Framework.Shared;
-using Cyvelin.Srv;
-using Lcs.ServiceGateAdapter;
 using Noris;
-using Noris.Data;
 using Noris.LCS.Base;
-using Noris.LCS.Base.Tapi;
-using Noris.LCS.Base.WorkingTypes;
-using Noris.LCS.Interface;
-using Noris.LCS.Manufacturing.Non;
-using Noris.LCS.Manufacturing.Production;
-using Noris.LCS.PrimaryVATDocument.Events;
-using Noris.LCS.PrimaryVATDocument.Reservation.Entities;
-using Noris.LCS.PrimaryVATDocument.Reservation.Search;
-using Noris.LCS.PrimaryVATDocument.WorkingTypes;
-using Noris.LCS.WareHouse;
-using Noris.LCS.WareHouse.Stores;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.Srv.ServiceGate;
-using Noris.WS;
-using Noris.WS.CustomSerializer;
-using Noris.WS.ServiceGate;
 
 namespace Noris.Cyvelin.WMS
 {

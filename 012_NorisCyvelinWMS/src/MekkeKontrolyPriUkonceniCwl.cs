@@ -1,9 +1,7 @@
 using System;
 using Noris.Srv;
-using Noris.LCS.Base.WorkingTables;
-using Noris.Srv.Workflow;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -2,7 +2,6 @@ using System;
 using Noris.Srv;
 using Noris.Repo;
 using System.Linq;
-using Noris.Srv.Mailing;
 
 namespace Noris.Cyvelin.WMS
 {

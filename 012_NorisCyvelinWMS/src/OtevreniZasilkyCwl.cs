@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Noris.Srv;
-using Noris.LCS.Base.WorkingTables;
-using Noris.Srv.Workflow;
 using Noris.Cyvelin.Srv;
 
 namespace Noris.Cyvelin.WMS

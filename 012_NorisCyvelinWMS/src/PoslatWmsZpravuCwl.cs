@@ -1,7 +1,4 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.BaseForm;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Interface;
 using Noris.Srv;
 using Noris.UI.DataForm;
 using System;

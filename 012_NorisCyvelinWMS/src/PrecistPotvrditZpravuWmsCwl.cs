@@ -1,5 +1,4 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.BaseForm;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS

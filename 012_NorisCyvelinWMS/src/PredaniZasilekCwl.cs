@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.LCS.Base;
 using Noris.UI.DataForm;
 

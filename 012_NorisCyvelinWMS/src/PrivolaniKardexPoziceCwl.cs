@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.LCS.Base;
 using Noris.Cyvelin.WMS.Stores;
 

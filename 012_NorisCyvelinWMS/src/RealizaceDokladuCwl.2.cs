@@ -1,20 +1,10 @@
 using System;
 using System.Data;
-using Cyvelin.Srv;
-using Noris.LCS.Base.WorkGroups;
-using Noris.LCS.CommonNonsubjekt;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
-using Noris.Srv.UI.Tx;
-using Noris.Srv.Test;
-using Noris.Srv.Subject.Service;
-using Noris.LCS.Manufacturing;
-using Noris.Cyvelin.WMS.ContextFc;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Cyvelin.Srv;
-using Noris.LCS.Base.Services;
-using Noris.Cyvelin.ASOL;
 
 namespace Noris.Cyvelin.WMS
 {

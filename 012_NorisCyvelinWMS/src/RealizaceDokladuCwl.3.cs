@@ -1,6 +1,5 @@
 using System;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.StavSkRozpadSrv;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS

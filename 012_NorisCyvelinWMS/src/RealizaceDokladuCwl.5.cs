@@ -1,12 +1,7 @@
 using System;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.Managers;
-using Noris.LCS.Interface;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.Managers;
-using Noris.LCS.Manufacturing;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Manufacturing;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.StavSkRozpadSrv;
 using Noris.Srv;
 using System;
 using System.Collections.Generic;

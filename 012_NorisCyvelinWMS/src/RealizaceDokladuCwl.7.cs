@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.LCS;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.Cyvelin.WMS.Tags;
-using Noris.LCS.Manufacturing;
 
 
 namespace Noris.Cyvelin.WMS

@@ -1,7 +1,7 @@
 using System;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
 using Noris.Cyvelin.Srv;

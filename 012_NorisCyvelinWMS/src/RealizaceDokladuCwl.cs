@@ -1,18 +1,10 @@
 using System;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Manufacturing.Blocks;
-using Noris.LCS.Manufacturing.Entities;
-using Noris.LCS.Manufacturing.WorkTables;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.WorkTables;
-using Noris.WMS.Clases;
-using Noris.WMS.Interface;
 using Noris.Srv;
 using Noris.Repo;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Base;
-using Order = Noris.LCS.Interface.Order;
 
 namespace Noris.Cyvelin.WMS {
   public partial class RealizaceDokladuCwl : NrsCowley {

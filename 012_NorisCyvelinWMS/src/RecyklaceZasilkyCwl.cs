@@ -1,7 +1,5 @@
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.Warehouse;
 using Noris.Repo;
-using Noris.Serialization.Json;
 using Noris.Srv;
 using Noris.UI.DataForm;
 using System;

@@ -3,11 +3,6 @@ using System.Linq;
 using Noris.Srv;
 using Noris.Repo;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Base.Warehouse;
-using Noris.LCS.Base.WorkWare;
-using Noris.LCS.Base.BaseObjects;
-using Noris.UI.ComLib;
-using Noris.LCS.Base.PrimaryVATDocument;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -2,15 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 using Noris.Srv;
-using Noris.LCS.Base.WorkingTables;
-using Noris.LCS.Base.Global;
 using Noris.LCS.Base;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Cyvelin.Srv;
 using System.Data;
-using Noris.LCS.WareHouse.Global;
-using Noris.Cyvelin.WMS.IN;
-using Noris.LCS.Interface.Common;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,5 +1,3 @@
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.WareHouse.Entities;
 using Noris.Srv;
 using Swift;
 using System;

@@ -1,11 +1,8 @@
 using System;
 using System.Text.RegularExpressions;
 using Noris.Srv;
-using Noris.Srv.Datasets;
 using Noris.LCS.Base;
-using Noris.Cyvelin.WMS.Stores.Constraints;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Interface;
 using Swift;
 
 namespace Noris.Cyvelin.WMS

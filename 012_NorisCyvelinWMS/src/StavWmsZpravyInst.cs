@@ -1,6 +1,4 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.BaseForm;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
 using Noris.UI;
 

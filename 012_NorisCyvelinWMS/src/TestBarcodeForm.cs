@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
 using Swift;
-using Module = Noris.Srv.Module;
 
 namespace Noris.Cyvelin.WMS
 {

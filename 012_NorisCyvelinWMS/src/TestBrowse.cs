@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
 using Swift;
-using Module = Noris.Srv.Module;
 
 namespace Noris.Cyvelin.WMS
 {

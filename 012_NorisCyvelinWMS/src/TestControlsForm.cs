@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
 using Swift;
-using Module = Noris.Srv.Module;
 
 namespace Noris.Cyvelin.WMS
 {

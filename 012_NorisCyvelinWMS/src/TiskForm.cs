@@ -1,9 +1,4 @@
 using System;
-using LCS.Warehouse;
-using LCS.Base;
-using Noris.Modules.BusinessProcess.Core;
-using Noris.Modules.Interface;
-using Noris.Modules.Util;
 using Swift;
 using Noris.Srv;
 

@@ -1,13 +1,9 @@
 using System.IO;
 using System.Xml;
 using System.Text;
-using Noris.LCS.Base.WorkTables;
 using Noris.Srv;
 using Noris.UI;
 using Noris.UI.Window;
-using Noris.UI.DDE;
-using Noris.UI.Controls;
-using Noris.UI.Interfaces;
 
 namespace Noris.Cyvelin.WMS
 {

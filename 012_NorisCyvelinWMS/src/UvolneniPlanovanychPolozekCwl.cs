@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Base.Global;
-using Noris.LCS.Base.WorkingTables;
-using Noris.LCS.Interface.Common;
-using Noris.LCS.WareHouse.Global;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 

@@ -1,14 +1,11 @@
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
-using Noris.Srv.Entity;
 using Noris.Srv.ServiceGate;
-using Noris.Srv.Xsds.Xhtml;
 using Noris.UI.DataForm;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using LCS.Base;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -3,37 +3,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Noris.Repo;
-using Noris.Repo.Services;
-using Noris.Repo.TreeMenu;
 using Noris.Srv;
-using Noris.Data;
-using Noris.SQLWork;
-using LCS.Base;
-using LCS.Base.BomCalcSrv;
-using LCS.CWM.CwmTypeSrv;
-using LCS.CWM.ProductionOrder;
-using LCS.CWM.StockSrv;
-using LCS.CWM.StReqSrv;
-using LCS.LRP.MaterialDemandSrv;
-using LCS.LRP.PurchaseRequestSrv;
-using LCS.LRP.RetailDocumentSrv;
-using LCS.LRP.SalesOrderSrv;
-using LCS.LRP.SupplierOrderSrv;
-using LCS.MCS.ServiceSrv;
-using LCS.MCS.SupplierSrv;
-using LCS.MR.MrSrv;
-using LCS.MR.ToolSrv;
-using LCS.PCM.ActivitySrv;
-using LCS.POL.EmployeeSrv;
-using LCS.POL.VacationSrv;
-using LCS.PVM.PriceConditionSrv;
-using LCS.PVM.VatDocumentSrv;
-using LCS.Test.ControlPlanSrv;
-using LCS.WareHouse;
-using LCS.WareHouse.OrderSrv;
-using LCS.WareHouse.URKSrv;
 
-using Noris.LCS.Base.WorkServices;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,7 +1,5 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.Warehouse;
-using Noris.Serialization.Xml;
 using Noris.Srv;
 using System.Globalization;
 

@@ -1,9 +1,5 @@
-using Noris.LCS.Base.WorkFlowTasks;
-using Noris.LCS.Base.TaskInvokers;
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Interface;
-using Noris.LCS.Base.WorkflowTasks;
 using System.Reflection.Emit;
 
 namespace Noris.Cyvelin.WMS

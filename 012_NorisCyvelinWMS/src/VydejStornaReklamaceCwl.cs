@@ -1,5 +1,4 @@
 using System;
-using Noris.LCS.Interface.Common;
 using Noris.Srv;
 namespace Noris.Cyvelin.WMS
 {

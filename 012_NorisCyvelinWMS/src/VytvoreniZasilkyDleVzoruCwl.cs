@@ -4,13 +4,8 @@ using Noris.Srv;
 using Noris.UI.DataForm;
 using System.Data;
 using System.Xml.Serialization;
-using Noris.Clients.Win;
-using Noris.Clients.Html;
-using Noris.Resources;
-using Noris.Resources.UI;
-using Noris.Resources.Flags;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,18 +1,12 @@
 using System;
 using System.Linq;
-using Noris.Repo.Classes;
-using Noris.Repo.Attributes;
-using Noris.Repo.Html;
-using Noris.Repo.EditStyles;
+using static Noris.Repo.Classes;
 using Noris.Repo;
 using Noris.UI;
 using Noris.UI.DataForm;
-using Noris.Srv.Workflow;
-using Noris.Repo.Reports;
-using Noris.UI.Menu;
+using static Noris.UI.Menu;
 using Noris.Srv;
 using Noris.UI.Window;
-using Noris.Watchdog;
 
 
 namespace Noris.Cyvelin.WMS

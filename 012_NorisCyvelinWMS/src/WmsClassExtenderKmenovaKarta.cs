@@ -1,18 +1,9 @@
 using System;
-using Noris.Repo.Classes;
-using Noris.Repo.Attributes;
-using Noris.Repo.Html;
-using Noris.Repo.EditStyles;
+using static Noris.Repo.Classes;
 using Noris.Repo;
-using Noris.LCS.Base.WorkFlow;
-using Noris.LCS.Base.WorkingTables;
-using Noris.Repo.Reports;
 using Noris.Srv;
-using Wf = Noris.Srv.Workflow;
-using Noris.Srv.Workflow;
 using Noris.UI;
 using Noris.UI.DataForm;
-using System.Windows.Forms;
 using Swift;
 
 namespace Noris.Cyvelin.WMS

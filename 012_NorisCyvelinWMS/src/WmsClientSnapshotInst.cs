@@ -1,21 +1,12 @@
 using System;
-using Noris.Repo.Classes;
-using Noris.Repo.Attributes;
-using Noris.Repo.Html;
-using Noris.Repo.EditStyles;
+using static Noris.Repo.Classes;
 using Noris.Repo;
 using Noris.UI;
 using Noris.UI.DataForm;
-using Noris.Srv.Workflow;
-using Noris.Repo.Reports;
-using Noris.UI.Menu;
+using static Noris.UI.Menu;
 using Noris.Srv;
 using Noris.UI.Window;
-using Noris.Watchdog;
-using Noris.LCS.Base.WorkingTables;
 using Noris.Cyvelin.Srv;
-using DbDateTimeCwl = Noris.LCS.Base.WorkingTables.DbDateTimeCwl;
-using Noris.LCS.WareHouse;
 using static Noris.Cyvelin.WMS.Pomocne;
 
 namespace Noris.Cyvelin.WMS

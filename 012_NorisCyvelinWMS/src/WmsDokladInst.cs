@@ -6,7 +6,6 @@ using System.Linq;
 using Noris.Cyvelin.WMS.Stores;
 using static Noris.LCS.Warehouse.StavSkRozpadSrv;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Interface;
 
 namespace Noris.Cyvelin.WMS
 {

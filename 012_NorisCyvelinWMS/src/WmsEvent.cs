@@ -1,8 +1,6 @@
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Aps;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

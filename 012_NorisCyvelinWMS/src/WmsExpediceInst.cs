@@ -4,11 +4,8 @@ using System.Data;
 using Noris.Srv;
 
 using Noris.Repo;
-using Noris.Clients.Win;
-using Noris.Clients.Html;
-using Noris.Resources;
-using Noris.Repo.Classes;
-using Noris.Repo.Relations;
+using static Noris.Repo.Classes;
+using static Noris.Repo.Relations;
 using Noris.UI.DataForm;
 
 

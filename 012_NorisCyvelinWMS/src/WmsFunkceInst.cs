@@ -2,18 +2,11 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using Noris.Cyvelin.WMS.Tables;
-using Noris.LCS.Base.WorkTables;
 using Noris.Repo;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.DDE;
-using Noris.UI.Forms;
-using Noris.UI.Interfaces;
 using Noris.UI.Window;
-using Noris.WS.Parameters;
 using System.Xml;
 
 namespace Noris.Cyvelin.WMS

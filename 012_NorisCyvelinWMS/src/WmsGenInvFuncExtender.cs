@@ -1,5 +1,3 @@
-using Noris.LCS.Base.WorkingTables;
-using Noris.LCS.Interface.Common;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS

@@ -1,8 +1,5 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.Managers;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.WorkWave.DataStructures;
 using Noris.Srv;
 using Noris.UI.DataForm;
 using System;

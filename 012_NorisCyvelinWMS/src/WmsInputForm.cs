@@ -3,11 +3,6 @@ using Noris.Srv;
 using Noris.Repo;
 using Swift;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Base.BaseObjects;
-using Noris.LCS.Base.Project;
-using Noris.LCS.Base.WorkWare;
-using Noris.LCS.Base.Manufacturing;
-using Noris.LCS.Base.Production;
 
 namespace Noris.Cyvelin.WMS
 {

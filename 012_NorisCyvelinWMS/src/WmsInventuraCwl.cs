@@ -3,12 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Noris.LCS.Base.Managers;
-using Noris.LCS.Base.Managers.WorkObjects;
-using Noris.LCS.Base.WorkObjects;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.Managers;
-using Noris.LCS.Warehouse.Managers.Data;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Srv;
 

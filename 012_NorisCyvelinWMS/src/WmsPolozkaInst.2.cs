@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Noris.LCS.Base;
-using Noris.LCS.Interface;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Manufacturing;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.Repo;
 using Noris.Srv;

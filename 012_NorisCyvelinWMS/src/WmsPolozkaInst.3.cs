@@ -1,16 +1,9 @@
-using ASOL.Framework.Shared;
 using Noris;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.LCS.Base;
-using Noris.LCS.Base.BaseEnums;
-using Noris.LCS.Base.QueryDefs;
-using Noris.LCS.Base.Relations;
-using Noris.LCS.Base.WmsEnums;
 using Noris.LCS.Shared;
 using Noris.Srv;
-using Noris.WMS.Db;
-using Noris.WMS.Db.Queries;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,26 +1,10 @@
 #region USINGS
 using System;
 using System.Collections.Generic;
-using Noris.Ait.TypeProvider.Datasets;
-using Noris.Clients.Win.Components.AddIn;
 using Noris.LCS.Base;
-using Noris.LCS.Base.Datasource;
-using Noris.LCS.Base.Interfaces;
-using Noris.LCS.Base.WorkTypes;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.Support;
-using Noris.LCS.Manufacturing;
-using Noris.LCS.Manufacturing.Interfaces;
-using Noris.LCS.WareHouse;
-using Noris.LCS.WareHouse.Priority;
 using Noris.Srv;
-using Noris.Srv.BatchDownload;
-using Noris.Srv.DataManagement;
-using Noris.Srv.Types;
-using Noris.Ait.Datasets;
-using Noris.Ait.Controls;
 using static Noris.LCS.Warehouse.StavSkRozpadSrv;
-using Noris.Clients.Win.Components;
 using Noris.Repo;
 
 #endregion

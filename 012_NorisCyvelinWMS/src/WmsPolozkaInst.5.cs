@@ -3,8 +3,7 @@ using System.Data;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Warehouse.StavSkRozpadSrv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS

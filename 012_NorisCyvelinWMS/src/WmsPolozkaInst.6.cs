@@ -1,19 +1,12 @@
 using System;
 
-using System.Windows.Forms;
 
 
 
-using Noris.LCS.Base.WorkingTables;
-using Noris.LCS.Manufacturing.Working;
 using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.Warehouse.VATInventoryCheckSrv;
-using Noris.LCS.Warehouse.StavSkRozpadSrv;
-using Noris.LCS.Common;
-using Noris.LCS.Warehouse.StavSkSarzeWms;
 
 namespace Noris.Cyvelin.WMS
 {

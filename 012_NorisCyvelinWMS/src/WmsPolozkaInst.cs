@@ -4,15 +4,10 @@ using System.IO;
 using System.Xml;
 
 using Noris.Srv;
-using Noris.Srv.Runner;
-using Noris.LCS.WareHouse;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkplaceComponents;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS;
-using Noris.Cyvelin.WMS.Tables;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Warehouse.StavSkRozpadSrv;
 
 namespace Noris.Cyvelin.WMS
 {

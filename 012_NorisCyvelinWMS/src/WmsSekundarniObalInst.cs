@@ -1,5 +1,4 @@
 using Noris.Srv;
-using Noris.LCS.WareHouse;
 
 namespace Noris.Cyvelin.WMS
 {

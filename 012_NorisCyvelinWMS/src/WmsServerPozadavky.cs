@@ -1,14 +1,10 @@
-using Noris.LCS.PrimaryVATDocument.Lib;
 using Noris.Srv;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Interface;
-using Noris.LCS.WareHouse;
 using System.Collections.Generic;
 using System.Net.Http;
 using Noris.Cyvelin.VD;
-using Noris.LCS.Aps;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,8 +1,6 @@
-using Noris.LCS.Aps;
 using Noris.LCS.Base;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.MobileNetForms;
 using Noris.Cyvelin.WMS.Stores;
 using System.Data;
 using System.IO;

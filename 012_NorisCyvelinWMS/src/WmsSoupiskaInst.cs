@@ -1,4 +1,3 @@
-using Noris.LCS.WareHouse;
 using Noris.LCS.Base;
 using Noris.Srv;
 

@@ -1,16 +1,8 @@
-using ASOL.PlatformTools;
 using Noris.Cyvelin;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.WareHouse.Base;
-using Noris.LCS.WareHouse.WorkTables;
-using Noris.ReportTools;
 using Noris.Repo;
-using Noris.Runtime;
-using Noris.Schemas.ReportExporter.Cells;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.About;
 using Noris.UI.DataForm;
 using System;
 using System.Collections.Generic;

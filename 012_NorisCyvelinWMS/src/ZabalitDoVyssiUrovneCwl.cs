@@ -5,9 +5,8 @@ using System.Linq;
 
 using Noris.Srv;
 using Noris.UI.Window;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
-using Noris.LCS.WareHouse;
 using Noris.LCS.Base;
 
 namespace Noris.Cyvelin.WMS

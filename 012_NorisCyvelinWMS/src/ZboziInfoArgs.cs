@@ -1,9 +1,5 @@
 namespace Noris.Cyvelin.WMS
 {
-    using Noris.LCS.Base.BusinessEntities;
-    using Noris.LCS.Base.Entities;
-    using Noris.LCS.Base.WorkingTables;
-    using Noris.LCS.Interface;
     using System;
 
     /// <summary>

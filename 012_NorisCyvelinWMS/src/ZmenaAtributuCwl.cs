@@ -1,7 +1,6 @@
 using Noris.Srv;
 using System.Collections.Generic;
 using Swift;
-using Noris.LCS.Base.WorkTables;
 using Noris.Repo;
 
 namespace Noris.Cyvelin.WMS

@@ -1,22 +1,13 @@
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Base.DBClasses;
-using Noris.LCS.Common;
-using Noris.LCS.Manufacturing;
-using Noris.Logic.Authorization;
-using Noris.Repo.Classes;
-using Noris.WMS.Global;
+using static Noris.Repo.Classes;
 using Swift;
-using Swift.Net;
-using Swift.Net.Designer;
-using Swift.Net.Workflow;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Noris.WMS.Controls;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -1,7 +1,5 @@
 using System.Data;
 using System.Linq;
-using ASOL.Framework.Shared.Caching;
-using Noris.Stores;
 
 namespace Noris.Cyvelin.WMS.Stores
 {

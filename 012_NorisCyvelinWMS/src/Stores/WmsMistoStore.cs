@@ -1,6 +1,4 @@
 using System.Data;
-using ASOL.Framework.Shared.Caching;
-using Noris.Stores;
 
 namespace Noris.Cyvelin.WMS.Stores
 {

@@ -1,5 +1,3 @@
-using ASOL.Framework.Shared.Caching;
-using Noris.Stores;
 
 namespace Noris.Cyvelin.WMS.Stores
 {
