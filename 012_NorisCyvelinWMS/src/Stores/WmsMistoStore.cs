@@ -1,3 +1,4 @@
+using Noris.Stores;
 using System.Data;
 
 namespace Noris.Cyvelin.WMS.Stores

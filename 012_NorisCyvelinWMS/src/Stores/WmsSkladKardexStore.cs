@@ -1,3 +1,4 @@
+using Noris.Stores;
 
 namespace Noris.Cyvelin.WMS.Stores
 {
