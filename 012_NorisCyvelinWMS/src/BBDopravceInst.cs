@@ -53,7 +53,7 @@ namespace Noris.Cyvelin.WMS
         /// Událost volaná před resetem instance
         /// </summary>
         /// <param name="e">Parametry události</param>
-        protected override void ResetBefore(Srv.ResetEventArgs e)
+        protected override void ResetBefore(Noris.Srv.ResetEventArgs e)
         {
             // A reset is only allowed in folder CisloPoradace. Any other folder stops with an
             // error before the record is initialised.
@@ -65,7 +65,7 @@ namespace Noris.Cyvelin.WMS
         /// Událost volaná po resetu instance
         /// </summary>
         /// <param name="e">Parametry události</param>
-        protected override void ResetAfter(Srv.ResetEventArgs e)
+        protected override void ResetAfter(Noris.Srv.ResetEventArgs e)
         {
             // A freshly reset record is flagged so that its pickup points get refreshed.
             Master.SetItem(0, "aktualizovat_vydejni_mista", "A");

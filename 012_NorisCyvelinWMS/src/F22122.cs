@@ -7,7 +7,7 @@ using System.Data.Common;
 using System.Drawing;
 
 using Swift;
-using FF = Swift.FFunction;
+using FF = Noris.Cyvelin.WMS.FFunction;
 using SF = Swift.SwiftForm;
 using Noris.Srv;
 using static Noris.Repo.Classes;

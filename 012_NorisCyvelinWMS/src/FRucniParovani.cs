@@ -47,7 +47,7 @@ namespace Noris.Cyvelin.WMS
         /// ds must contain the columns "reference_subjektu", "zbyva", "navrh" and "cislo_objektu",
         /// because the split, the reordering and the row edit read them by name.
         /// </summary>
-        public FRucniParovani(int sklad, int uzivatel, Srv.Datastore ds, decimal celkMn)
+        public FRucniParovani(int sklad, int uzivatel, Noris.Srv.Datastore ds, decimal celkMn)
             : base(sklad, uzivatel)
         {
             FlowKey = "RucniParovani";

@@ -987,39 +987,6 @@ namespace Noris.Cyvelin.WMS
 
 			return b;
 		}
-
-		#region Event Handlery a Delegaty WMS Pozice
-
-		/// <summary>
-		/// Delegát pro event šarže WMS pozice
-		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="sReference"></param>
-		/// <param name="poradac"></param>
-		public delegate void SarzeReferHandler(object sender, ref string sReference, ref int poradac);
-
-		/// <summary>
-		/// Delegát pro event VC WMS Pozice
-		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="sReference"></param>
-		public delegate void VcReferHandler(object sender, ref string sReference);
-
-		/// <summary>
-		/// Delegát pro event Prenosu položek do příjmu
-		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="ps"></param>
-		public delegate void PrenosPolozkyHandler(object sender, PrenosPolozkyEventArgs ps);
-
-		/// <summary>
-		/// Delegát pro event MyUpdateBefore pro vyvolání události před uložením z DLL. 
-		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="ps"></param>
-		public delegate void MyUpdateBeforeHandler(object sender, MyUpdateBeforeEventArgs ps);
-
-		#endregion
 	}
 
 }

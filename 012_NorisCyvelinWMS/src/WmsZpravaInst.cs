@@ -100,7 +100,7 @@ namespace Noris.Cyvelin.WMS
         /// <summary>
         /// The whole master is protected against edits on every form data change.
         /// </summary>
-        protected override void FormDataChanged(Srv.FormDataChangedEventArgs e)
+        protected override void FormDataChanged(Noris.Srv.FormDataChangedEventArgs e)
         {
             Noris.LCS.Base.Globals.FormProtectDatastore(this.Master, new StringArray());
             

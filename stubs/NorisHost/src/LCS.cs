@@ -136,10 +136,8 @@ namespace Noris.LCS.PrimaryVATDocument
     /// A primary VAT document instance. The host's price arithmetic is not rebuilt: a
     /// recalculation is noted in NorisHost.Database.Changes and leaves the values as they are.
     /// </summary>
-    public partial class PvdInst : NrsInstance, IPvdInst, Noris.LCS.Warehouse.IWhdInst
+    public partial class PvdInst : Noris.LCS.Warehouse.WhdInst, IPvdInst
     {
-        public void RecalcDocument() => NorisHost.Database.Changes.Add("recalc " + ClassNumber + ":" + RecordNumber);
-
         public void RecalcEntry(int rowIndex, decimal? headerDiscount, Noris.LCS.Base.RecalcCurrencyBasedOn basedOn, string recalcCurrencyAmounts, string recalcUnitPrice, Noris.Clients.Tags.AmountType startFrom)
             => NorisHost.Database.Changes.Add("recalc " + ClassNumber + ":" + RecordNumber);
 

@@ -1,0 +1,87 @@
+// Stands in for the ERP application server: the general server members the WMS plug-ins (012) call.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Noris.Srv
+{
+    public delegate void DsGroupEventHandler(DsGroupVisitor.DsGroupEventArgs e);
+
+    /// <summary>
+    /// Walks the rows of a datastore sorted by the group columns and then the sort columns, and
+    /// calls the handler once for each run of rows with equal group values.
+    /// </summary>
+    public partial class DsGroupVisitor
+    {
+        public partial class DsGroupEventArgs : EventArgs
+        {
+            public DataView View { get; internal set; }
+            /// <summary>First and last (inclusive) index of the group in View.</summary>
+            public int StartGroup { get; internal set; }
+            public int EndGroup { get; internal set; }
+            public KeyValueList UserData { get; internal set; }
+        }
+
+        readonly DataTable _Data;
+        readonly DsGroupEventHandler _Handler;
+        readonly string[] _GroupColumns;
+        readonly string[] _SortColumns;
+        readonly KeyValueList _UserData;
+
+        public DsGroupVisitor(DataTable data, DsGroupEventHandler handler, string groupColumns, string sortColumns) : this(data, handler, groupColumns, sortColumns, null) { }
+
+        public DsGroupVisitor(DataTable data, DsGroupEventHandler handler, string groupColumns, string sortColumns, KeyValueList userData)
+        {
+            _Data = data;
+            _Handler = handler;
+            _GroupColumns = _Split(groupColumns);
+            _SortColumns = _Split(sortColumns);
+            _UserData = userData ?? new KeyValueList();
+        }
+
+        static string[] _Split(string columns) => (columns ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray();
+
+        public void Grouping()
+        {
+            DataView view = new DataView(_Data) { Sort = string.Join(",", _GroupColumns.Concat(_SortColumns)) };
+            int start = 0;
+            for (int i = 1; i <= view.Count; i++)
+            {
+                if (i < view.Count && _GroupColumns.All(c => Equals(view[i][c], view[start][c]))) continue;
+                _Handler(new DsGroupEventArgs { View = view, StartGroup = start, EndGroup = i - 1, UserData = _UserData });
+                start = i;
+            }
+        }
+    }
+
+    /// <summary>Named arguments handed to a print template.</summary>
+    [Serializable]
+    public partial class ArgumentList : Dictionary<string, object> { }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class FwProgramAttribute : Attribute { }
+
+    public partial class PrintRecordArgs : EventArgs { }
+
+    /// <summary>A class's printing of one record; names the column that counts the prints.</summary>
+    public abstract partial class NrsPrintRecordFeature
+    {
+        public abstract string GetPrintNumberName(PrintRecordArgs pra);
+    }
+
+    public partial class NrsInstance
+    {
+        protected virtual void ResetBefore(ResetEventArgs e) { }
+        protected virtual void UpdateAfterAccept(UpdateEventArgs e) { }
+        protected virtual void DeleteAfterAccept(DeleteEventArgs e) { }
+        protected virtual void RelationChangedBefore(RelationChangedEventArgs e) { }
+        protected virtual string GenerateReference() => null;
+    }
+
+    public partial class NrsCowley
+    {
+        protected virtual void ItemDoubleClicked(ItemDoubleClickedEventArgs e) { }
+        protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
+    }
+}
