@@ -155,7 +155,7 @@ and cislo_nonsubjektu <> "+Format.ToSql(this.WmsDoklad);
             return false;
         }
 
-        protected override void NastavKontext(Noris.LCS.Base.WorkTables.WMSFunkce funkce, ref System.Collections.Generic.Dictionary<KontextKeys, object> kontext, Datastore inputParams)
+        protected override void NastavKontext(WMSFunkce funkce, ref System.Collections.Generic.Dictionary<KontextKeys, object> kontext, Datastore inputParams)
         {
             switch (funkce)
             {

@@ -485,6 +485,32 @@ namespace Noris.Cyvelin.WMS
             if (upperBound < sortedDs.Rows.Count) ((DataTable)OutputParams).TableName += "...";
         }
 
+        public delegate void GetSelectEventHandler(object sender, GetSelectEventHandlerArgs e);
+
+        /// <summary>
+        /// The SQL text of a code before it runs; a function extender may change Sql.
+        /// </summary>
+        public class GetSelectEventHandlerArgs : EventArgs
+        {
+            public GetSelectEventHandlerArgs(string code, int funkceWms, string sql, int sklad, int user, Datastore userDataParams)
+            {
+                Code = code;
+                FunkceWms = funkceWms;
+                Sql = sql;
+                Sklad = sklad;
+                User = user;
+                UserDataParams = userDataParams;
+            }
+
+            public string Code { get; }
+            public int FunkceWms { get; }
+            public int FunkceWMS => FunkceWms;
+            public string Sql { get; set; }
+            public int Sklad { get; }
+            public int User { get; }
+            public Datastore UserDataParams { get; }
+        }
+
         public event GetSelectEventHandler GetSelectEvent;
 
         /// <summary>

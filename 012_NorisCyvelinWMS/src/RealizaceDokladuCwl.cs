@@ -328,5 +328,79 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
       wmsPolozky.DataContainer.SetItem(wmsPolozky.Master, 0, "stav", "R");
       wmsPolozky.Update();
     }
+      public delegate void CheckBeforeRunEventHandler(object sender, CheckBeforeRunEventArgs e);
+    public delegate void UpdateBeforeDocumentEventHandler(object sender, UpdateBeforeDocumentEventArgs e);
+
+    /// <summary>The WMS document about to be realised; a function extender may check it first.</summary>
+    public class CheckBeforeRunEventArgs : EventArgs {
+      public CheckBeforeRunEventArgs(WmsDokladInst wmsDoklad) { WmsDoklad = wmsDoklad; }
+      public WmsDokladInst WmsDoklad { get; }
+    }
+
+    /// <summary>The realised WMS document before it is saved; a function extender may change it.</summary>
+    public class UpdateBeforeDocumentEventArgs : EventArgs {
+      public UpdateBeforeDocumentEventArgs(WmsDokladInst wmsDoklad) { WmsDoklad = wmsDoklad; }
+      public WmsDokladInst WmsDoklad { get; }
+    }
+
+    public event CheckBeforeRunEventHandler CheckBeforeRunEvent;
+    public event UpdateBeforeDocumentEventHandler UpdateBeforeDocumentEvent;
+
+    /// <summary>
+    /// Realises each selected WMS document (class 22264) by the realisation of its base function,
+    /// then marks it realised (stav R) with the realisation date.
+    /// </summary>
+    public void RealizaceDokladu() {
+      foreach(int wmsDoklad in RecordNumbers) {
+        using(WmsDokladInst wmsDokladInst = (WmsDokladInst)NrsInstance.GetInstance(22264)) {
+          wmsDokladInst.Retrieve(wmsDoklad);
+          if(wmsDokladInst.Master.GetItemString(0, "stav", "") == "R")
+            continue;
+          CheckBeforeRunEvent?.Invoke(this, new CheckBeforeRunEventArgs(wmsDokladInst));
+
+          int wmsFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
+          WMSFunkce zakladniFunkce = (WMSFunkce)WmsFunkce.GetInfo(wmsFunkce).BaseFce;
+          switch((int)zakladniFunkce) {
+            case 22001: _RealizaceDokladu_22001(wmsDokladInst); break;
+            case 22008: _RealizaceDokladu_22008(wmsDokladInst); break;
+            case 22009: _RealizaceDokladu_22009(wmsDokladInst, wmsFunkce); break;
+            case 22010: _RealizaceDokladu_22010(wmsDokladInst); break;
+            case 22011: _RealizaceDokladu_22011(wmsDokladInst); break;
+            case 22012: _RealizaceDokladu_22012(wmsDokladInst); break;
+            case 22013: _RealizaceDokladu_22013(wmsDokladInst); break;
+            case 22017:
+            case 22018: _RealizaceDokladu_22017_22018(wmsDokladInst, zakladniFunkce); break;
+            case 22024: _RealizaceDokladu_22024(wmsDokladInst); break;
+            case 22029: _RealizaceDokladu_22029(wmsDokladInst); break;
+            case 22032: _RealizaceDokladu_22032(wmsDokladInst); break;
+            case 22035: _RealizaceDokladu_22035(wmsDokladInst); break;
+            case 22036: _RealizaceDokladu_22036(wmsDokladInst); break;
+            case 22104: _RealizaceDokladu_22104(wmsDokladInst); break;
+            case 22106: _RealizaceDokladu_MT_TvorbaPrijemky(wmsDokladInst); break;
+            case 22107: _RealizaceDokladu_MT_KontrolaPrijemky(wmsDokladInst); break;
+            case 22108: _RealizaceDokladu_MtZaskladneni(wmsDokladInst); break;
+            case 22109: _RealizaceDokladu_MtBaleniVydej(wmsDokladInst); break;
+            case 22111: _RealizaceDokladu_22111(wmsDokladInst); break;
+            case 22113: _RealizaceDokladu_22113(wmsDokladInst); break;
+            case 22114: _RealizaceDokladu_22114(wmsDokladInst); break;
+            case 22116: _RealizaceDokladu_22116(wmsDokladInst); break;
+            case 22117: _RealizaceDokladu_22117(wmsDokladInst); break;
+            case 22121: _RealizaceDokladu_22121(wmsDokladInst); break;
+            case 22122: _RealizaceDokladu_22122(wmsDokladInst); break;
+            case 22125: _RealizaceDokladu_22125(wmsDokladInst); break;
+            case 22126: _RealizaceDokladu_22126(wmsDokladInst); break;
+            case 22128: _RealizaceDokladu_22128(wmsDokladInst); break;
+            case 22129: _RealizaceDokladu_22129(wmsDokladInst); break;
+            case 22136: _RealizaceDokladu_22136(wmsDokladInst); break;
+          }
+
+          wmsDokladInst.Retrieve(wmsDoklad);
+          wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "stav", "R");
+          wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "datum_realizace", Noris.LCS.Base.Globals.GetDate());
+          UpdateBeforeDocumentEvent?.Invoke(this, new UpdateBeforeDocumentEventArgs(wmsDokladInst));
+          wmsDokladInst.Update();
+        }
+      }
+    }
   }
 }

@@ -6,6 +6,7 @@ using System;
 using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
+using static Noris.LCS.Warehouse.StavSkRozpadSrv;
 using Noris.LCS.PrimaryVATDocument;
 
 namespace Noris.Cyvelin.WMS

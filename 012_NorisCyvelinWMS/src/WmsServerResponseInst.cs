@@ -1,5 +1,6 @@
 using Noris.LCS.Base;
 using Noris.Srv;
+using Noris.UI.Window;
 using Noris.UI;
 using Noris.Cyvelin.WMS.Stores;
 using System.Data;
