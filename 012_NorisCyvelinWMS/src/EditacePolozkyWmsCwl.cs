@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Data.SqlClient;
-using static Noris.Srv.Base.Cowley;
 using static Noris.Srv.NrsCowley;
 
 namespace Noris.Cyvelin.WMS

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Noris.Srv;
 using Swift;
-using static Noris.LCS.Base.WorkTypes.Codes;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -9,7 +9,6 @@ using Noris.Repo;
 using System.Linq;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.Srv.Extensions;
-using static Noris.Cyvelin.Srv.Extensions.KeyValueListExtensions;
 
 namespace Noris.Cyvelin.WMS {
 

@@ -10,6 +10,7 @@ using Noris.LCS.Base;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.Srv.ServiceGate;
+using Noris.WS.ServiceGate;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -3,7 +3,6 @@ using Noris.Repo;
 using Swift;
 using Noris.LCS.Warehouse;
 using Noris.Cyvelin.WMS.Stores;
-using static Noris.Srv.UserSupport;
 using System.Collections.Generic;
 
 namespace Noris.Cyvelin.WMS

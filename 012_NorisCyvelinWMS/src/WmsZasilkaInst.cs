@@ -7,7 +7,6 @@ using Noris.UI.DataForm;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static Noris.Repo.Dsc600;
 
 
 
