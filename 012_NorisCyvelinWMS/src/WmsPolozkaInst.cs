@@ -8,6 +8,7 @@ using Noris.LCS.Base;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.WMS.Stores;
+using Noris.Cyvelin.WMS.Tables;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -2,6 +2,7 @@ using Noris.Cyvelin;
 using Noris.LCS.Base;
 using Noris.Repo;
 using Noris.Srv;
+using Noris.Cyvelin.WMS.Tables;
 using Noris.UI;
 using Noris.UI.DataForm;
 using System;
