@@ -1,0 +1,27 @@
+// Stands in for the ERP application server: its extension methods for SQL literals, references and text conversion.
+using System;
+using System.Globalization;
+
+namespace Noris.Srv
+{
+    public static partial class ValueExtensions
+    {
+        /// <summary>The value as an SQL literal (Format.ToSql).</summary>
+        public static string ToSql(this object value) => Format.ToSql(value);
+
+        /// <summary>The reference of the record (SqlSelect.GetReference).</summary>
+        public static string GetReference(this int recordNumber) => SqlSelect.GetReference(recordNumber);
+
+        /// <summary>A number written with a decimal comma or point; an invalid text throws FormatException.</summary>
+        public static decimal ConvertToDecimal(this string text) => decimal.Parse(text.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture);
+
+        /// <summary>A number written with a decimal comma or point; an empty or invalid text gives the default.</summary>
+        public static decimal ConvertToDecimal(this string text, decimal defaultValue) =>
+            decimal.TryParse((text ?? "").Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value) ? value : defaultValue;
+
+        /// <summary>A date written as d.M.yyyy (or in the invariant form); an invalid text throws FormatException.</summary>
+        public static DateTime ConvertToDateTime(this string text) =>
+            DateTime.TryParseExact(text.Trim(), new[] { "d.M.yyyy", "d.M.yyyy H:mm", "d.M.yyyy H:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+                ? date : DateTime.Parse(text, CultureInfo.InvariantCulture);
+    }
+}
