@@ -132,6 +132,10 @@ namespace Noris.Srv
     public partial interface INrsCowley
     {
         bool ParamsOK { get; set; }
+        Int32Array ResultSet { get; set; }
+        int ResultSetClass { get; set; }
+        KeyValueList UserData { get; set; }
+        Datastore OutputParams { get; set; }
         void Initialize(int recordNumber, NrsCowley parent);
         void Run();
     }

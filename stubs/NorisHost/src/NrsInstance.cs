@@ -227,7 +227,14 @@ namespace Noris.Srv
     public enum OpenForType { New, Edit }
 
     /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
-    public enum RelationSide { Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right }
+    public enum RelationSide
+    {
+        Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right,
+        Parent = Left, Primary = Left, First = Left, Role1 = Left, Src = Left, FromSource = Left, Lhs = Left, Input = Left, Masters = Left, ParentToChild = Left,
+        DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
+        Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
+        ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right
+    }
 
     public partial class UpdateEventArgs
     {
@@ -308,13 +315,21 @@ namespace Noris.Srv
         public void AddRelation(int relationNumber, int relatedRecord, RelationSide side) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
 
         /// <summary>The records related to the entry row through the relation; returns their count.</summary>
-        public int GetRelations(int relationNumber, int row, ref Int32Array result)
+        public int GetRelations(int relationNumber, int row, out Int32Array result)
         {
             int entry = _Entries ? _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0) : 0;
             result = new Int32Array(Database.Relations
                 .Where(r => r.Relation == relationNumber && r.Record == _Instance.RecordNumber && r.Entry == entry)
                 .Select(r => r.Related));
             return result.Count;
+        }
+
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public int GetRelations<T>(int relationNumber, int row, ref T result) where T : Int32Array
+        {
+            int count = GetRelations(relationNumber, row, out Int32Array found);
+            result = (T)found;
+            return count;
         }
     }
 

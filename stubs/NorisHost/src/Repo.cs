@@ -36,7 +36,12 @@ namespace Noris.Repo
         }
 
         /// <summary>Which attributes an attribute read looks at.</summary>
-        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt, Standard = All }
+        public enum AttributeTypes
+        {
+            All, Master, Entries, atKeyMasterRelInt, Standard = All,
+            List = All, Reference = All, Decimal = All, Relation = All, MasterUda = Master, String = All, Num = All, dtString = All, atInt = All, Local = Master,
+            EvidNumber = All, AtrInsertedValue = All
+        }
 
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();
 

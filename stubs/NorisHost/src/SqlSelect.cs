@@ -68,11 +68,13 @@ namespace Noris.Srv
         public static decimal GetDecimal(string sql, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), 0m);
 
         /// <summary>Fills the first column of every returned row into result.</summary>
-        public static void GetInt32Array(string sql, ref Int32Array result, params DbParameter[] parameters)
+        public static int GetInt32Array(string sql, ref Int32Array result, params DbParameter[] parameters)
         {
             if (result == null) result = new Int32Array();
+            int before = result.Count;
             foreach (DataRow row in Database.Query(sql, parameters).Rows)
                 result.Add(Datastore.ConvertTo(row[0], 0));
+            return result.Count - before;
         }
 
         public static Int32Array GetInt32Array(string sql, params DbParameter[] parameters)
@@ -80,6 +82,13 @@ namespace Noris.Srv
             Int32Array result = new Int32Array();
             GetInt32Array(sql, ref result, parameters);
             return result;
+        }
+
+        /// <summary>The first column of every returned row; returns their count.</summary>
+        public static int GetInt32Array(string sql, out Int32Array result)
+        {
+            result = new Int32Array();
+            return GetInt32Array(sql, ref result, new DbParameter[0]);
         }
 
         public static int ExecuteNonQuery(string sql, params DbParameter[] parameters) => Database.Execute(sql, parameters);
@@ -99,13 +108,6 @@ namespace Noris.Srv
 
         public static decimal GetDecimal(string sql, decimal defaultValue) => Datastore.ConvertTo(GetValue(sql), defaultValue);
 
-        /// <summary>Adds the first column of every returned row to result; returns how many were added.</summary>
-        public static int GetInt32Array(string sql, ref Int32Array result)
-        {
-            int before = result?.Count ?? 0;
-            GetInt32Array(sql, ref result, new DbParameter[0]);
-            return result.Count - before;
-        }
 
         public static Datastore RetrieveDatastore(string sql, IEnumerable<DbParameter> parameters) => Database.Query(sql, parameters?.ToArray());
 
@@ -151,12 +153,20 @@ namespace Noris.Srv
         }
 
         /// <summary>The records related to the record through the relation (record on the side given); returns their count.</summary>
-        public static int GetRecordsForRelation(int relationNumber, int record, RelationSide side, ref Int32Array result)
+        public static int GetRecordsForRelation(int relationNumber, int record, RelationSide side, out Int32Array result)
         {
             bool left = side == RelationSide.Left;
             result = new Int32Array(Database.Relations.Where(r => r.Relation == relationNumber && (left ? r.Record : r.Related) == record)
                 .Select(r => left ? r.Related : r.Record));
             return result.Count;
+        }
+
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public static int GetRecordsForRelation<T>(int relationNumber, int record, RelationSide side, ref T result) where T : Int32Array
+        {
+            int count = GetRecordsForRelation(relationNumber, record, side, out Int32Array found);
+            result = (T)found;
+            return count;
         }
 
         public static string GetReference(int recordNumber) => GetReference(recordNumber, Database.FindClass(recordNumber));

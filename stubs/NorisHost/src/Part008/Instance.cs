@@ -12,7 +12,7 @@ namespace Noris.Srv
     public partial class RelationsContainer : DynamicRelations
     {
         /// <summary>The records related to the header through the relation on the side given; returns their count.</summary>
-        public int GetRelations(int relationNumber, RelationSide side, ref Int32Array result)
+        public int GetRelations(int relationNumber, RelationSide side, out Int32Array result)
         {
             NrsInstance instance = _Instance;
             result = new Int32Array(Database.Relations
@@ -21,6 +21,14 @@ namespace Noris.Srv
             foreach (DataRow row in Rows.Cast<DataRow>().Where(r => r.RowState == DataRowState.Added && (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] < 0))
                 result.Add((int)row["cislo_vztaz_subjektu"]);
             return result.Count;
+        }
+
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public int GetRelations<T>(int relationNumber, RelationSide side, ref T result) where T : Int32Array
+        {
+            int count = GetRelations(relationNumber, side, out Int32Array found);
+            result = (T)found;
+            return count;
         }
     }
 
