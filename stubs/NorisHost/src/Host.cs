@@ -91,6 +91,10 @@ namespace NorisHost
         public static void RegisterFunction(int number, int classNumber, Type cowley, string method) =>
             _Functions.Add(new FunctionEntry { Number = number, ClassNumber = classNumber, Type = cowley, Method = method });
 
+        /// <summary>Whether a plug-in function of that name is registered for the class.</summary>
+        public static bool HasFunction(int classNumber, string method) =>
+            _Functions.Any(f => f.ClassNumber == classNumber && string.Equals(f.Method, method, StringComparison.OrdinalIgnoreCase));
+
         public static void RegisterClassExtender(int classNumber, Type extender) => Add(_ClassExtenders, classNumber, extender);
 
         /// <summary>A function extender of the Cowley type named target (full name or name).</summary>

@@ -11,7 +11,7 @@ namespace Noris.UI.DataForm
     {
         public List<Tuple<string, string, bool>> Items { get; } = new List<Tuple<string, string, bool>>();
 
-        public void AddCodeTableItem(string value, string text, bool visible) => Items.Add(Tuple.Create(value, text, visible));
+        public void AddCodeTableItem(string value, string text, bool visible = true) => Items.Add(Tuple.Create(value, text, visible));
     }
 
     public partial class CodeTableEventArgs : EventArgs

@@ -139,6 +139,14 @@ namespace Noris.Srv
     /// <summary>The application server's own folders.</summary>
     public static partial class gCache
     {
+        /// <summary>The signed-in user the function runs for (the stand-in's session has one; a test or the runner sets it).</summary>
+        public static int UserNumber { get; set; }
+        public static string UserName { get; set; }
+        /// <summary>The user's language id.</summary>
+        public static int LangID { get; set; }
+
+        public static int GetUserNumber() => UserNumber;
+
         /// <summary>The server's download folder: NorisHost in this machine's temp folder.</summary>
         public static string GetDownloadPath()
         {

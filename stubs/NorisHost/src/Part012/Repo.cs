@@ -1,0 +1,146 @@
+// Stands in for the ERP application server: its repository's named class, relation and program numbers and the edit styles (code tables) of attributes (Noris.Repo).
+using System.Collections.Generic;
+using Noris.Srv;
+using Noris.UI.DataForm;
+
+namespace Noris.Repo
+{
+    /// <summary>Named relations of the WMS document class (numbers the stand-in's repository gives them).</summary>
+    public enum ClsRel
+    {
+        wmsDokladJeExpedice_DM = 1, wmsDokladJePrijemce_DM, wmsDokladJePwmsPozice_DM, wmsDokladMaDilePoste_DM, wmsDokladMaDruhPrepravy_DM, wmsDokladMaOsobaPrijemce_DM,
+        wmsDokladMaPodkladovouOperaciVp_DM, wmsDokladMaPodkladovyDokladWms_DM, wmsDokladMaRegion_DM, wmsDokladNositWmsZasilka_DM, wmsDokladOperaceVyrobnihoPrikazu_DM,
+        wmsDokladPodrizenWmsDoklad, wmsDokladVyrobniPrikaz_EM, wmsDokladVztah1_DM
+    }
+
+    /// <summary>Program codes of classes and relations (numbers the stand-in's repository gives them).</summary>
+    public enum PrgCodeEnum
+    {
+        R_EXTSTORAGE_ACTIVEWMSPO = 1, R_PACKAGE_WMS, R_PO_AKTIVEZASILKA, R_PO_ALLZASILKA, R_PO_BATCHCREATE, R_PO_OPERATION_REALIZATION, R_PO_OP_ACTIVEMAN, R_PRODUCT_ORDER,
+        R_R_PACKAGE_ANAINDIVIDUEL, R_R_PO_MFR_OP_MFR_OP, R_WAREHOUSE, R_WAR_DOC_PROJ, R_WMSD_POLOZKY, RwmsDoklad_WmsdPolozky
+    }
+
+    /// <summary>Class numbers by name.</summary>
+    public enum ClassNumbers
+    {
+        CN111_AllocateCapacity = 111, CN151_Warehouse = 151, CN210_PrimaryVatDocument = 210, CN211_ReceiptAndIssue = 211, CN213_PurchaseOrder = 213, CN214_Batch = 214,
+        CN22265_WmsCowleyPackage = 22265, CN22300 = 22300, CN22351 = 22351, CN22526_DemandReviewForBooking = 22526
+    }
+
+    /// <summary>Class numbers named by their table.</summary>
+    public static partial class NrvNamedClassNumbers
+    {
+        public const int pocitac_13 = 13;
+        public const int odberatel_sk_hlavicka_211 = 211;
+        public const int smlouva_o_vypujcovani_214 = 214;
+        public const int wms_zasilka_22 = 22351;
+    }
+
+    /// <summary>Values of the repository's enumerated edit styles.</summary>
+    public static partial class EEditStyles
+    {
+        public enum ETypAnoNe { No, Yes }
+    }
+
+    /// <summary>
+    /// Edit styles: the code tables of attributes (value → text). The host reads them from its
+    /// repository; here a registration file or a test registers them. A value not registered shows as itself.
+    /// </summary>
+    public static partial class EditStyles
+    {
+        private static readonly Dictionary<string, CodeTable> _Styles = new Dictionary<string, CodeTable>();
+
+        public static void Register(string editStyle, string value, string text)
+        {
+            if (!_Styles.TryGetValue(editStyle, out CodeTable table)) _Styles[editStyle] = table = new CodeTable();
+            table.AddCodeTableItem(value, text, true);
+        }
+
+        /// <summary>The name the edit style of a class's attribute is registered under.</summary>
+        private static string AttributeStyle(int classNumber, string attribute) => classNumber + ":" + attribute.Substring(attribute.LastIndexOf('.') + 1);
+
+        public static void GetCodeTable(string editStyle, out CodeTable codeTable)
+        {
+            codeTable = new CodeTable();
+            if (_Styles.TryGetValue(editStyle, out CodeTable table)) codeTable.Items.AddRange(table.Items);
+        }
+
+        public static string GetDisplayValue(string editStyle, object value)
+        {
+            string text = System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            if (_Styles.TryGetValue(editStyle, out CodeTable table))
+                foreach (var item in table.Items)
+                    if (item.Item1 == text) return item.Item2;
+            return text;
+        }
+
+        /// <summary>The valuated attribute's code table of the class (the stand-in keeps one per class, whatever the folder).</summary>
+        public static void GetValuatedAttributes(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable)
+        {
+            GetCodeTable(AttributeStyle(classNumber, attribute), out CodeTable table);
+            if (codeTable == null) codeTable = new CodeTable();
+            codeTable.Items.AddRange(table.Items);
+        }
+
+        public static void GetAttributeUserStates(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable) => GetValuatedAttributes(classNumber, folderNumber, attribute, ref codeTable);
+
+        public static string GetValuatedAttributeDisplayValue(int classNumber, int folderNumber, string attribute, object value) => GetDisplayValue(AttributeStyle(classNumber, attribute), value);
+    }
+
+    public static partial class Relations
+    {
+        /// <summary>Which way a relation is read.</summary>
+        public enum Direction { In, Out, InOut }
+
+        private static readonly Dictionary<int, string> _Names = new Dictionary<int, string>();
+
+        /// <summary>Registers the name of a relation (the host reads it from its repository).</summary>
+        public static void RegisterName(int relationNumber, string name) => _Names[relationNumber] = name;
+
+        public static bool Exists(int relationNumber) => _Names.ContainsKey(relationNumber) || _Numbers.ContainsValue(relationNumber);
+
+        public static string GetName(int relationNumber, RelationSide side) => _Names.TryGetValue(relationNumber, out string name) ? name : relationNumber.ToString();
+
+        public static int GetNumber(int classNumber, string column, RelationSide side, Direction direction) => GetNumber(classNumber, column);
+
+        public static bool IsRelationColumn(int classNumber, string column) => GetNumber(classNumber, column.Substring(column.LastIndexOf('.') + 1)) != 0 || GetNumber(classNumber, column) != 0;
+    }
+
+    public static partial class Functions
+    {
+        /// <summary>What the repository knows of a function.</summary>
+        public partial class Info
+        {
+            public int Number { get; set; }
+            public int ClassNumber { get; set; }
+            public string Name { get; set; }
+            public string Action { get; set; }
+            public bool IsEntryFunction { get; set; }
+        }
+
+        private static readonly Dictionary<int, Info> _Infos = new Dictionary<int, Info>();
+
+        public static void Register(Info info) => _Infos[info.Number] = info;
+
+        public static Info GetInfo(int functionNumber)
+        {
+            if (_Infos.TryGetValue(functionNumber, out Info info)) return info;
+            throw new NrsException("Function " + functionNumber + " is not in the repository.");
+        }
+
+        public static Info GetInfo(int classNumber, string functionName)
+        {
+            foreach (Info info in _Infos.Values)
+                if (info.ClassNumber == classNumber && string.Equals(info.Action, functionName, System.StringComparison.OrdinalIgnoreCase)) return info;
+            throw new NrsException("Function " + functionName + " of class " + classNumber + " is not in the repository.");
+        }
+
+        /// <summary>Whether the class has the function: a registered plug-in function or a function in the repository.</summary>
+        public static bool Exists(int classNumber, string functionName)
+        {
+            foreach (Info info in _Infos.Values)
+                if (info.ClassNumber == classNumber && string.Equals(info.Action, functionName, System.StringComparison.OrdinalIgnoreCase)) return true;
+            return NorisHost.Host.HasFunction(classNumber, functionName);
+        }
+    }
+}
