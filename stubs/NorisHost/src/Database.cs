@@ -49,6 +49,23 @@ namespace NorisHost
             Changes.Add("relation " + relation + " " + record + (entry > 0 ? "/" + entry : "") + " -> " + related);
         }
 
+        /// <summary>Removes the dynamic relations of the record (and entry) to the related record; related 0 removes them all.</summary>
+        public static void RemoveRelation(int relation, int record, int entry, int related)
+        {
+            int removed = Relations.RemoveAll(r => r.Relation == relation && r.Record == record && r.Entry == entry && (related == 0 || r.Related == related));
+            if (removed > 0) Changes.Add("relation removed " + relation + " " + record + (entry > 0 ? "/" + entry : "") + " -> " + (related == 0 ? "all" : related.ToString()));
+        }
+
+        /// <summary>Writes a header value of a stored record; false when the record is not stored.</summary>
+        public static bool WriteAttribute(int classNumber, int recordNumber, string attribute, object value)
+        {
+            StoredRecord stored = Load(classNumber, recordNumber);
+            if (stored == null) return false;
+            stored.Master.SetItem(0, attribute, value);
+            Changes.Add("update " + classNumber + ":" + recordNumber + " " + attribute);
+            return true;
+        }
+
         private sealed class Answer
         {
             public string Sql;

@@ -63,8 +63,10 @@ namespace Noris.Srv
         }
 
         public static int GetInt32(string sql, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), 0);
-        public static int GetInt32(string sql, int defaultValue) => Datastore.ConvertTo(GetValue(sql), defaultValue);
+        public static int GetInt32(string sql, int defaultValue, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), defaultValue);
         public static string GetString(string sql, params DbParameter[] parameters) => Datastore.ConvertTo<string>(GetValue(sql, parameters), null);
+        public static string GetString(string sql, string defaultValue, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), defaultValue);
+        public static DateTime GetDateTime(string sql, DateTime defaultValue, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), defaultValue);
         public static decimal GetDecimal(string sql, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), 0m);
 
         /// <summary>Fills the first column of every returned row into result.</summary>
@@ -106,7 +108,58 @@ namespace Noris.Srv
         public static string GetAttributeString(int classNumber, long recordNumber, string attribute, bool entry = false, string defaultValue = null) => GetAttribute(classNumber, recordNumber, attribute, entry, defaultValue);
         public static decimal GetAttributeDecimal(int classNumber, long recordNumber, string attribute, bool entry = false, decimal defaultValue = 0m) => GetAttribute(classNumber, recordNumber, attribute, entry, defaultValue);
 
-        public static decimal GetDecimal(string sql, decimal defaultValue) => Datastore.ConvertTo(GetValue(sql), defaultValue);
+        public static decimal GetDecimal(string sql, decimal defaultValue, params DbParameter[] parameters) => Datastore.ConvertTo(GetValue(sql, parameters), defaultValue);
+
+        /// <summary>The first column of every returned row; returns their count.</summary>
+        public static int GetStringArray(string sql, out StringArray result)
+        {
+            result = new StringArray(Database.Query(sql, null).AsEnumerable().Select(r => Datastore.ConvertTo<string>(r[0], null)));
+            return result.Count;
+        }
+
+        public static int GetAttributeInt32(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, int defaultValue = 0) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
+        public static string GetAttributeString(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, string defaultValue = null) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
+        public static decimal GetAttributeDecimal(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, decimal defaultValue = 0m) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
+        public static DateTime GetAttributeDateTime(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, DateTime defaultValue = default(DateTime)) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
+        public static int GetAttributeInt32(RecordId record, string attribute) => GetAttributeInt32(record.ClassNumber, record.RecordNumber, attribute);
+
+        /// <summary>Writes a header attribute of a stored record (the stand-in keeps every kind of attribute with the record's own).</summary>
+        public static void SetAttribute(int classNumber, int recordNumber, string attribute, object value)
+        {
+            if (!Database.WriteAttribute(classNumber, recordNumber, attribute, value))
+                throw new NrsException("Record " + recordNumber + " of class " + classNumber + " does not exist.");
+        }
+
+        public static void SetAttribute(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, object value) => SetAttribute(classNumber, recordNumber, attribute, value);
+        public static void SetAttribute(int classNumber, int recordNumber, string attribute, bool entry, object value) => SetAttribute(classNumber, recordNumber, attribute, value);
+
+        public static void SetName(RecordId record, string name) => SetAttribute(record.ClassNumber, record.RecordNumber, NrsInstance.NameColumn, name);
+
+        /// <summary>The reference and name of a record.</summary>
+        public static void GetRefName(int recordNumber, out string reference, out string name)
+        {
+            reference = GetReference(recordNumber);
+            name = GetName(recordNumber);
+        }
+
+        /// <summary>Relates the record to the related record; side is the side the record stands on.</summary>
+        public static void AddDynamicRelation(int record, int related, int relationNumber, RelationSide side, RelationHandlingFlags flags = RelationHandlingFlags.None)
+        {
+            if (side == RelationSide.Right) Database.AddRelation(relationNumber, related, 0, record);
+            else Database.AddRelation(relationNumber, record, 0, related);
+        }
+
+        public static void AddDynamicRelations(int record, IEnumerable<int> related, int relationNumber, RelationSide side = RelationSide.Left, RelationHandlingFlags flags = RelationHandlingFlags.None)
+        {
+            foreach (int one in related)
+                AddDynamicRelation(record, one, relationNumber, side, flags);
+        }
+
+        public static void DeleteDynamicRelation(int record, int related, int relationNumber, RelationSide side = RelationSide.Left)
+        {
+            if (side == RelationSide.Right) Database.RemoveRelation(relationNumber, related, 0, record);
+            else Database.RemoveRelation(relationNumber, record, 0, related);
+        }
 
 
         public static Datastore RetrieveDatastore(string sql, IEnumerable<DbParameter> parameters) => Database.Query(sql, parameters?.ToArray());
@@ -171,10 +224,15 @@ namespace Noris.Srv
 
         public static string GetReference(int recordNumber) => GetReference(recordNumber, Database.FindClass(recordNumber));
         public static string GetReference(int recordNumber, int classNumber) => GetAttribute<string>(classNumber, recordNumber, NrsInstance.ReferenceColumn, false, null);
+        public static string GetName(int recordNumber, int classNumber) => GetAttribute<string>(classNumber, recordNumber, NrsInstance.NameColumn, false, null);
         public static string GetName(int recordNumber) => GetAttribute<string>(Database.FindClass(recordNumber), recordNumber, NrsInstance.NameColumn, false, null);
         public static int GetClassNumber(int recordNumber) => Database.FindClass(recordNumber);
         public static int GetFolderNumber(int recordNumber) => Database.FindFolder(recordNumber);
     }
+
+    /// <summary>How a relation write treats existing or invalid relations (the stand-in writes the relation as given).</summary>
+    [Flags]
+    public enum RelationHandlingFlags { None = 0, Ignore = 1, BSideInvalidOK = 2, ReplaceOldRelations = 4 }
 
     /// <summary>The record number of a record of a class.</summary>
     public partial struct RecordId
