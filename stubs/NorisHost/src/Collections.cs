@@ -45,13 +45,15 @@ namespace Noris.Srv
 
         public object Get(string key, object defaultValue) => GetValue(key) ?? defaultValue;
 
+        public object Get(string key) => GetValue(key);
+
         public T Get<T>(string key, T defaultValue) => Datastore.ConvertTo(GetValue(key), defaultValue);
 
-        public int GetInt32(string key, int defaultValue) => Get(key, defaultValue);
+        public int GetInt32(string key, int defaultValue = 0) => Get(key, defaultValue);
 
-        public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
+        public bool GetBoolean(string key, bool defaultValue = false) => Get(key, defaultValue);
 
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public string GetString(string key, string defaultValue = null) => Get(key, defaultValue);
 
         public decimal GetDecimal(string key, decimal defaultValue) => Get(key, defaultValue);
 
@@ -88,6 +90,16 @@ namespace Noris.Srv
         public Int32Array() { }
 
         public Int32Array(IEnumerable<int> items) : base(items) { }
+
+        public Int32Array(int item) : base(new[] { item }) { }
+
+        /// <summary>Leaves each number once, in the order of its first place.</summary>
+        public void RemoveDuplicity()
+        {
+            List<int> distinct = this.Distinct().ToList();
+            Clear();
+            AddRange(distinct);
+        }
     }
 
     [Serializable]

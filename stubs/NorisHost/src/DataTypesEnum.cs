@@ -3,6 +3,6 @@ namespace Noris.Srv
 {
     public enum DataTypesEnum
     {
-        AnyType, Number, Money, String, DateTime, Date, Time, Folder, Boolean, Text, Pointer
+        AnyType, Number, Money, String, DateTime, Date, Time, Folder, Boolean, Text, Pointer, Int32
     }
 }

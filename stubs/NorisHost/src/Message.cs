@@ -39,6 +39,22 @@ namespace Noris
         public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Warning(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
         public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Error(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
 
+        /// <summary>The text of a menu item (a catalogue key, shown as the key).</summary>
+        public static string GetMenuMessage(string key, params object[] args) => GetMessage(key, args);
+
+        public static void SysWarning(string text, params object[] args) => Warning(text, args);
+
+        /// <summary>Ends the function without a message, as the host does.</summary>
+        public static void StopProcess() => throw new Noris.Srv.NrsException("Process stopped.");
+
+        /// <summary>The exception's messages, inner ones included, one a line.</summary>
+        public static string BuildExceptionString(Exception ex)
+        {
+            List<string> lines = new List<string>();
+            for (Exception e = ex; e != null; e = e.InnerException) lines.Add(e.GetType().Name + ": " + e.Message);
+            return string.Join(Environment.NewLine, lines);
+        }
+
         private static string Context(int classNumber, int folderNumber, int recordNumber) => "[" + classNumber + "/" + folderNumber + "/" + recordNumber + "] ";
 
         /// <summary>Replaces %0, %1… by the arguments; arguments without a place are shown after the key.</summary>

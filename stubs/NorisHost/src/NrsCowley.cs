@@ -1,6 +1,7 @@
 // Stands in for the ERP application server: its function base class (Noris.Srv.NrsCowley) and function parameters.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Reflection;
 using NorisHost;
 
@@ -74,6 +75,8 @@ namespace Noris.Srv
         protected virtual void RelationFill(RelationFillEventArgs e) { }
 
         /// <summary>The Cowley serving the function of the class (from the registration files), ready to Initialize and Run.</summary>
+        public static NrsCowley GetCowley(int classNumber, string functionName) => GetCowley(classNumber, functionName, 0);
+
         public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber) => Host.GetCowley(classNumber, functionName, folderNumber);
 
         /// <summary>With initialize, Init runs once the records are set (Initialize), or at Run when they never are.</summary>
@@ -87,13 +90,24 @@ namespace Noris.Srv
         private bool _InitPending;
 
         /// <summary>Sets the records to work on and the calling Cowley.</summary>
-        public void Initialize(int recordNumber, NrsCowley parent) => Initialize(new Int32Array(new[] { recordNumber }), parent);
+        public void Initialize(int recordNumber, object parent = null) => Initialize(new Int32Array(new[] { recordNumber }), parent);
 
-        public void Initialize(Int32Array recordNumbers, NrsCowley parent)
+        /// <summary>The parent is the calling Cowley (callers that keep it as object hand it in so).</summary>
+        public void Initialize(Int32Array recordNumbers, object parent = null)
         {
             RecordNumbers = recordNumbers ?? new Int32Array();
-            Parent = parent;
+            Parent = parent as NrsCowley;
             if (_InitPending) InitHost();
+        }
+
+        /// <summary>As Initialize, with the parameters taken from the stored parameter record (its header values).</summary>
+        public void Initialize(Int32Array recordNumbers, object parent, RecordId parameters)
+        {
+            Database.StoredRecord stored = Database.Load(parameters.ClassNumber, parameters.RecordNumber);
+            if (stored == null) throw new NrsException("Record " + parameters.RecordNumber + " of class " + parameters.ClassNumber + " does not exist.");
+            foreach (DataColumn column in stored.Master.Columns)
+                Params.SetItem(0, column.ColumnName, stored.Master.Rows[0][column]);
+            Initialize(recordNumbers, parent);
         }
 
         internal void InitHost()
@@ -136,7 +150,9 @@ namespace Noris.Srv
         int ResultSetClass { get; set; }
         KeyValueList UserData { get; set; }
         Datastore OutputParams { get; set; }
-        void Initialize(int recordNumber, NrsCowley parent);
+        void Initialize(int recordNumber, object parent = null);
+        void Initialize(Int32Array recordNumbers, object parent = null);
+        void Initialize(Int32Array recordNumbers, object parent, RecordId parameters);
         void Run();
     }
 

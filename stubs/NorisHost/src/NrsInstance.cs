@@ -8,9 +8,15 @@ using NorisHost;
 namespace Noris.Srv
 {
     [Serializable] public partial class UpdateEventArgs : EventArgs { public bool IsNew { get; internal set; } }
-    [Serializable] public partial class DeleteEventArgs : EventArgs { }
+    /// <summary>A handler before the delete may cancel it; UserData is what Delete(KeyValueList) was given.</summary>
+    [Serializable]
+    public partial class DeleteEventArgs : EventArgs
+    {
+        public KeyValueList UserData { get; set; } = new KeyValueList(true);
+        public bool Canceled { get; set; }
+    }
     [Serializable] public partial class RetrieveEventArgs : EventArgs { }
-    [Serializable] public partial class ResetEventArgs : EventArgs { }
+    [Serializable] public partial class ResetEventArgs : EventArgs { public KeyValueList UserData { get; } = new KeyValueList(true); }
 
     /// <summary>Raised after a record was copied; SourceRecordNumber is the record copied from.</summary>
     [Serializable]
@@ -31,6 +37,8 @@ namespace Noris.Srv
     {
         public string ActualItem { get; set; }
         public int Row { get; set; }
+        public Datastore ActualDs { get; set; }
+        public int ActualRow { get => Row; set => Row = value; }
     }
 
     public delegate void UpdateEventHandler(object sender, UpdateEventArgs e);
@@ -52,6 +60,7 @@ namespace Noris.Srv
         Noris.Repo.ClassInfo ClassInfo { get; }
         InstanceConfiguration Configuration { get; }
         void Retrieve(int recordNumber);
+        void Retrieve();
         void Update();
         void Delete();
         void Duplicate(int recordNumber);
@@ -178,17 +187,25 @@ namespace Noris.Srv
             Update();
         }
 
-        public virtual void Delete()
+        public virtual void Delete() => Delete(new KeyValueList(true));
+
+        /// <summary>Deletes the record unless a handler before the delete cancels it.</summary>
+        public void Delete(KeyValueList userData)
         {
-            DeleteEventArgs e = new DeleteEventArgs();
+            DeleteEventArgs e = new DeleteEventArgs { UserData = userData };
             CheckBeforeDelete(e);
             CheckBeforeDeleteEvent?.Invoke(this, e);
+            if (e.Canceled) return;
             DeleteBefore(e);
             DeleteBeforeEvent?.Invoke(this, e);
+            if (e.Canceled) return;
             Database.Remove(ClassNumber, RecordNumber);
             DeleteAfter(e);
             DeleteAfterEvent?.Invoke(this, e);
         }
+
+        /// <summary>Reads the current record again.</summary>
+        public void Retrieve() => Retrieve(RecordNumber);
 
         /// <summary>Loads a copy of the record as a new, unsaved record.</summary>
         public void Duplicate(int recordNumber)
@@ -224,7 +241,7 @@ namespace Noris.Srv
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
     }
 
-    public enum OpenForType { New, Edit }
+    public enum OpenForType { New, Edit, NotSpecified, Update = Edit, AttributesChanged }
 
     /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
     public enum RelationSide
@@ -505,6 +522,9 @@ namespace Noris.Srv
 
     public partial class RelationDataEventArgs : EventArgs
     {
+        public int ClassNumber { get; set; }
+        /// <summary>The folder the handler wants the related record looked up in (0: any).</summary>
+        public int CustomFolder { get; set; }
         public Datastore ActualDs { get; set; }
         public string RelationColumnName { get; set; }
         public int RelationNumber { get; set; }

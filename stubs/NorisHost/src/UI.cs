@@ -17,7 +17,8 @@ namespace Noris.UI.DataForm
     public partial class CodeTableEventArgs : EventArgs
     {
         public string ActualItem { get; set; }
-        public CodeTable CodeTable { get; } = new CodeTable();
+        public CodeTable CodeTable { get; set; } = new CodeTable();
+        public Noris.Srv.Datastore ActualDS { get; set; }
     }
 }
 
@@ -104,7 +105,7 @@ namespace Noris.UI
 
     public partial class MenuItem
     {
-        public enum ItemTypes { Command, Action }
+        public enum ItemTypes { Command, Action, SubMenu, BarButton, Stock, MenuItem, COMMAND = Command }
 
         public string Name { get; set; }
         public ItemTypes ItemType { get; set; }

@@ -69,7 +69,6 @@ namespace Noris.Srv
         int RecordNumbersClassNumber { get; set; }
         Int32Array RecordNumbers { get; set; }
         bool Interactive { get; set; }
-        void Initialize(Int32Array recordNumbers, NrsCowley parent);
     }
 
     public partial class DataContainer

@@ -1,4 +1,4 @@
-// Stands in for the ERP application server: its repository's named class, relation and program numbers and the edit styles (code tables) of attributes (Noris.Repo).
+// Stands in for the ERP application server: its repository's named class, relation and program numbers (Noris.Repo) and the edit styles (code tables) of attributes (Noris.Srv).
 using System.Collections.Generic;
 using Noris.Srv;
 using Noris.UI.DataForm;
@@ -34,57 +34,6 @@ namespace Noris.Repo
         public const int odberatel_sk_hlavicka_211 = 211;
         public const int smlouva_o_vypujcovani_214 = 214;
         public const int wms_zasilka_22 = 22351;
-    }
-
-    /// <summary>Values of the repository's enumerated edit styles.</summary>
-    public static partial class EEditStyles
-    {
-        public enum ETypAnoNe { No, Yes }
-    }
-
-    /// <summary>
-    /// Edit styles: the code tables of attributes (value → text). The host reads them from its
-    /// repository; here a registration file or a test registers them. A value not registered shows as itself.
-    /// </summary>
-    public static partial class EditStyles
-    {
-        private static readonly Dictionary<string, CodeTable> _Styles = new Dictionary<string, CodeTable>();
-
-        public static void Register(string editStyle, string value, string text)
-        {
-            if (!_Styles.TryGetValue(editStyle, out CodeTable table)) _Styles[editStyle] = table = new CodeTable();
-            table.AddCodeTableItem(value, text, true);
-        }
-
-        /// <summary>The name the edit style of a class's attribute is registered under.</summary>
-        private static string AttributeStyle(int classNumber, string attribute) => classNumber + ":" + attribute.Substring(attribute.LastIndexOf('.') + 1);
-
-        public static void GetCodeTable(string editStyle, out CodeTable codeTable)
-        {
-            codeTable = new CodeTable();
-            if (_Styles.TryGetValue(editStyle, out CodeTable table)) codeTable.Items.AddRange(table.Items);
-        }
-
-        public static string GetDisplayValue(string editStyle, object value)
-        {
-            string text = System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
-            if (_Styles.TryGetValue(editStyle, out CodeTable table))
-                foreach (var item in table.Items)
-                    if (item.Item1 == text) return item.Item2;
-            return text;
-        }
-
-        /// <summary>The valuated attribute's code table of the class (the stand-in keeps one per class, whatever the folder).</summary>
-        public static void GetValuatedAttributes(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable)
-        {
-            GetCodeTable(AttributeStyle(classNumber, attribute), out CodeTable table);
-            if (codeTable == null) codeTable = new CodeTable();
-            codeTable.Items.AddRange(table.Items);
-        }
-
-        public static void GetAttributeUserStates(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable) => GetValuatedAttributes(classNumber, folderNumber, attribute, ref codeTable);
-
-        public static string GetValuatedAttributeDisplayValue(int classNumber, int folderNumber, string attribute, object value) => GetDisplayValue(AttributeStyle(classNumber, attribute), value);
     }
 
     public static partial class Relations
@@ -142,5 +91,59 @@ namespace Noris.Repo
                 if (info.ClassNumber == classNumber && string.Equals(info.Action, functionName, System.StringComparison.OrdinalIgnoreCase)) return true;
             return NorisHost.Host.HasFunction(classNumber, functionName);
         }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>Values of the repository's enumerated edit styles.</summary>
+    public static partial class EEditStyles
+    {
+        public enum ETypAnoNe { No, Yes }
+    }
+
+    /// <summary>
+    /// Edit styles: the code tables of attributes (value → text). The host reads them from its
+    /// repository; here a registration file or a test registers them. A value not registered shows as itself.
+    /// </summary>
+    public static partial class EditStyles
+    {
+        private static readonly Dictionary<string, CodeTable> _Styles = new Dictionary<string, CodeTable>();
+
+        public static void Register(string editStyle, string value, string text)
+        {
+            if (!_Styles.TryGetValue(editStyle, out CodeTable table)) _Styles[editStyle] = table = new CodeTable();
+            table.AddCodeTableItem(value, text, true);
+        }
+
+        /// <summary>The name the edit style of a class's attribute is registered under.</summary>
+        private static string AttributeStyle(int classNumber, string attribute) => classNumber + ":" + attribute.Substring(attribute.LastIndexOf('.') + 1);
+
+        public static void GetCodeTable(string editStyle, out CodeTable codeTable)
+        {
+            codeTable = new CodeTable();
+            if (_Styles.TryGetValue(editStyle, out CodeTable table)) codeTable.Items.AddRange(table.Items);
+        }
+
+        public static string GetDisplayValue(string editStyle, object value)
+        {
+            string text = System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            if (_Styles.TryGetValue(editStyle, out CodeTable table))
+                foreach (var item in table.Items)
+                    if (item.Item1 == text) return item.Item2;
+            return text;
+        }
+
+        /// <summary>The valuated attribute's code table of the class (the stand-in keeps one per class, whatever the folder).</summary>
+        public static void GetValuatedAttributes(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable)
+        {
+            GetCodeTable(AttributeStyle(classNumber, attribute), out CodeTable table);
+            if (codeTable == null) codeTable = new CodeTable();
+            codeTable.Items.AddRange(table.Items);
+        }
+
+        public static void GetAttributeUserStates(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable) => GetValuatedAttributes(classNumber, folderNumber, attribute, ref codeTable);
+
+        public static string GetValuatedAttributeDisplayValue(int classNumber, int folderNumber, string attribute, object value) => GetDisplayValue(AttributeStyle(classNumber, attribute), value);
     }
 }
