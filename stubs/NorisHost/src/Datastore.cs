@@ -18,6 +18,9 @@ namespace Noris.Srv
 
         public Datastore(string tableName) : base(tableName) { }
 
+        /// <summary>The stand-in has one database, whatever the connection.</summary>
+        public Datastore(string tableName, DbConnectionType connectionType) : base(tableName) { }
+
         /// <summary>Creates an empty data store from "name,type,name,type…" (types: string, int, decimal, datetime, bool, …).</summary>
         public static Datastore CreateDatastore(string definition)
         {
@@ -112,6 +115,61 @@ namespace Noris.Srv
         public static int GetRelation(DataRow row, string columnName) => GetItem(row, columnName, 0);
         public static T GetItem<T>(DataRow row, int columnIndex) => ConvertTo<T>(row[columnIndex], default(T));
         public static decimal GetItemDecimal(DataRow row, int columnIndex, decimal defaultValue) => ConvertTo(row[columnIndex], defaultValue);
+        public static int GetItemInt32(DataRow row, int columnIndex) => GetItem<int>(row, columnIndex);
+        public static string GetItemString(DataRow row, int columnIndex) => GetItem<string>(row, columnIndex);
+
+        /// <summary>Readers by column index.</summary>
+        public T GetItem<T>(int row, int columnIndex) => ConvertTo(Rows[row][columnIndex], default(T));
+        public int GetItemInt32(int row, int columnIndex, int defaultValue = 0) => ConvertTo(Rows[row][columnIndex], defaultValue);
+        public string GetItemString(int row, int columnIndex, string defaultValue = null) => ConvertTo(Rows[row][columnIndex], defaultValue);
+        public decimal GetItemDecimal(int row, int columnIndex, decimal defaultValue = 0m) => ConvertTo(Rows[row][columnIndex], defaultValue);
+
+        /// <summary>The data store as a plain table.</summary>
+        public DataTable Table => this;
+
+        /// <summary>Adds the row at the end and returns its index.</summary>
+        public int AddRow(DataRow row)
+        {
+            Rows.Add(row);
+            return Rows.Count - 1;
+        }
+
+        public int InsertRow(int row)
+        {
+            Rows.InsertAt(NewRow(), row);
+            return row;
+        }
+
+        public void DeleteRow(int row) => Rows.RemoveAt(row);
+
+        /// <summary>Deletes the rows matching the filter expression; returns how many.</summary>
+        public int DeleteFiltered(string filter)
+        {
+            DataRow[] rows = Select(filter);
+            foreach (DataRow row in rows) Rows.Remove(row);
+            return rows.Length;
+        }
+
+        /// <summary>The rows matching the filter expression as a view; returns their count.</summary>
+        public int SetFilter(string filter, ref DataView view)
+        {
+            view = new DataView(this, filter, null, DataViewRowState.CurrentRows);
+            return view.Count;
+        }
+
+        public int GetRowNumber(DataRow row) => Rows.IndexOf(row);
+
+        /// <summary>Writes into the first row.</summary>
+        public void SetItem(string columnName, object value) => SetItem(0, columnName, value);
+
+        [NonSerialized] private DataContainer _DataContainer;
+
+        /// <summary>The writer of the data store's values (an instance's data store gets its instance's).</summary>
+        public DataContainer DataContainer
+        {
+            get => _DataContainer ?? (_DataContainer = new DataContainer(null));
+            internal set => _DataContainer = value;
+        }
 
         /// <summary>Writes a value; a missing column is added with the value's type.</summary>
         public virtual void SetItem(int row, string columnName, object value)

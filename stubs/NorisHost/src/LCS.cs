@@ -121,6 +121,7 @@ namespace Noris.LCS.Warehouse
     public partial interface IWhdInst : INrsInstance
     {
         void RecalcDocument();
+        void RecalcMasterFromEntries();
     }
 }
 

@@ -288,6 +288,11 @@ namespace Noris.Srv
 
         public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => Relations.AddRelation(relationNumber, recordNumber, side);
 
+        public void AddDynamicRelations(int relationNumber, IEnumerable<int> recordNumbers, RelationSide side) => Relations.AddRelations(relationNumber, recordNumbers, side);
+
+        /// <summary>Saves the instance.</summary>
+        public void Update() => _Instance.Update();
+
         public void DeleteDynamicEntryRelations(int relationNumber, int row) =>
             DeleteRelations(_Instance.EntriesRelations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row);
 
@@ -330,6 +335,54 @@ namespace Noris.Srv
 
         /// <summary>Links the header to the record related; side is the side this record stands on.</summary>
         public void AddRelation(int relationNumber, int relatedRecord, RelationSide side) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
+
+        /// <summary>The stand-in writes the relation as given, whatever the flags.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side, RelationHandlingFlags flags) => AddRelation(relationNumber, relatedRecord, side);
+
+        /// <summary>Links the entry row to the record related.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, int row, RelationHandlingFlags flags = RelationHandlingFlags.None) => Rows.Add(relationNumber, (int)RelationSide.Left, row, relatedRecord);
+
+        public void AddRelations(int relationNumber, IEnumerable<int> relatedRecords, RelationSide side)
+        {
+            foreach (int record in relatedRecords) AddRelation(relationNumber, record, side);
+        }
+
+        public void AddRelations(int relationNumber, IEnumerable<int> relatedRecords, int row)
+        {
+            foreach (int record in relatedRecords) AddRelation(relationNumber, record, row);
+        }
+
+        /// <summary>Removes the relations of the entry row (not yet saved ones and stored ones).</summary>
+        public void DeleteRelations(int relationNumber, int row)
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row).ToList()) Rows.Remove(r);
+            if (_Entries) Database.RemoveRelation(relationNumber, _Instance.RecordNumber, _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0), 0);
+        }
+
+        /// <summary>Removes the header's relations on the side given.</summary>
+        public void DeleteRelations(int relationNumber, RelationSide side)
+        {
+            GetRelations(relationNumber, side, out Int32Array related);
+            foreach (int record in related) DeleteRelation(relationNumber, record, side);
+        }
+
+        public void DeleteRelation(int relationNumber, int relatedRecord, RelationSide side)
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] < 0 && (int)r["cislo_vztaz_subjektu"] == relatedRecord).ToList()) Rows.Remove(r);
+            SqlSelect.DeleteDynamicRelation(_Instance.RecordNumber, relatedRecord, relationNumber, side);
+        }
+
+        /// <summary>Removes the relation rows not matching the filter expression (not yet saved ones).</summary>
+        public int DeleteUnFiltered(string filter)
+        {
+            List<DataRow> keep = Select(filter).ToList();
+            List<DataRow> remove = Rows.Cast<DataRow>().Where(r => !keep.Contains(r)).ToList();
+            foreach (DataRow r in remove) Rows.Remove(r);
+            return remove.Count;
+        }
+
+        /// <summary>Whether relations were added since the record was last saved.</summary>
+        public bool HasChanges() => Rows.Cast<DataRow>().Any(r => r.RowState == DataRowState.Added);
 
         /// <summary>The records related to the entry row through the relation; returns their count.</summary>
         public int GetRelations(int relationNumber, int row, out Int32Array result)

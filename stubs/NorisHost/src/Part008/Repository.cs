@@ -204,7 +204,7 @@ namespace Noris.LCS.Helios
 
 namespace Noris.Srv
 {
-    public enum DbConnectionType { NrsTransaction, NewConnection }
+    public enum DbConnectionType { NrsTransaction, NewConnection, SqlClient, Sqlca }
 
     public partial class SqlSelectObject
     {
@@ -222,8 +222,6 @@ namespace Noris.Srv
 
     public partial class Datastore
     {
-        public int GetItemInt32(int row, int columnIndex, int defaultValue) => ConvertTo(Rows[row][columnIndex], defaultValue);
-
         public static void SetItem(System.Data.DataRow row, string columnName, object value)
         {
             if (!row.Table.Columns.Contains(columnName))

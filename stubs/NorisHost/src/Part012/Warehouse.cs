@@ -11,6 +11,15 @@ namespace Noris.LCS.Warehouse
     public partial class WhdInst : NrsInstance, IWhdInst
     {
         public void RecalcDocument() => NorisHost.Database.Changes.Add("recalc " + ClassNumber + ":" + RecordNumber);
+
+        public void RecalcMasterFromEntries() => NorisHost.Database.Changes.Add("recalc master " + ClassNumber + ":" + RecordNumber);
+
+        /// <summary>Sets the entry's quantity (pocet); its unit price stays, the recalculation is noted.</summary>
+        public void ChangeQuantityWithoutChangingUnitPrice(int row, decimal quantity)
+        {
+            Entries.SetItem(row, "pocet", quantity);
+            NorisHost.Database.Changes.Add("quantity " + ClassNumber + ":" + RecordNumber + " row " + row + " = " + quantity);
+        }
     }
 
     public static partial class StavSkRozpadSrv
