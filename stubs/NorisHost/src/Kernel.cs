@@ -1,4 +1,4 @@
-// Stands in for the ERP application server: the browse data of a class's folder and its filter (Noris.Kernel).
+// Stands in for the ERP application server: the browse data of a class's folder and its filter (Noris.Kernel, Noris.Srv).
 using System.Collections.Generic;
 using Noris.Srv;
 
@@ -17,11 +17,48 @@ namespace Noris.Kernel
             FolderNumber = folderNumber;
         }
     }
+}
 
+namespace Noris.Srv
+{
     /// <summary>The conditions of a browse or lookup, as "column operator value (relation n)" texts.</summary>
     public partial class BigFilter
     {
         public List<string> Conditions { get; } = new List<string>();
+
+        private static readonly Dictionary<int, string[]> _Stored = new Dictionary<int, string[]>();
+
+        /// <summary>Registers a stored filter's conditions (the host keeps them in its repository).</summary>
+        public static void Register(int filterNumber, params string[] conditions) => _Stored[filterNumber] = conditions;
+
+        public BigFilter() { }
+
+        /// <summary>The stored filter of that number.</summary>
+        public BigFilter(int filterNumber)
+        {
+            if (!_Stored.TryGetValue(filterNumber, out string[] conditions))
+                throw new NrsException("Filter " + filterNumber + " is not in the repository.");
+            Conditions.AddRange(conditions);
+        }
+
+        /// <summary>Joins the conditions into one parenthesized condition.</summary>
+        public void Parenthesize()
+        {
+            if (Conditions.Count == 0) return;
+            string joined = "(" + string.Join(" AND ", Conditions) + ")";
+            Conditions.Clear();
+            Conditions.Add(joined);
+        }
+
+        /// <summary>Adds the conditions to the statement of the parser.</summary>
+        public void Apply(SqlParser parser)
+        {
+            foreach (string condition in Conditions)
+                parser.SetFilter(condition);
+        }
+
+        /// <summary>A sub-query over the relation of the class; returns its group number.</summary>
+        public int NewRelation(int classNumber, int relationNumber, string column, RelationSide side) => NewChildRelation(0, classNumber, relationNumber, column, side);
 
         /// <summary>Adds "column operator value" over the relation (relationNumber) to the filter group; returns the condition's index.</summary>
         public int AddFilterRelation(int group, int relationNumber, string column, string op, object value)

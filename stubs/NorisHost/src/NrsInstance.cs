@@ -502,7 +502,7 @@ namespace Noris.Srv
         }
 
         /// <summary>The form asks for the lookup of a relation; returns its filter.</summary>
-        public Noris.Kernel.BigFilter FillRelation(int relationNumber)
+        public BigFilter FillRelation(int relationNumber)
         {
             RelationFillEventArgs e = new RelationFillEventArgs { RelationData = new RelationDataInfo { RelationNumber = relationNumber } };
             RelationFill(e);

@@ -66,9 +66,18 @@ namespace Noris.Kernel
         public string TitleText { get; set; }
     }
 
+}
+
+namespace Noris.Srv
+{
     public partial class BigFilter
     {
-        public void AddFilterAttribute(int group, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Noris.Srv.Format.ToSql(value));
+        /// <summary>Adds "column operator value" to the group; returns the condition's index.</summary>
+        public int AddFilterAttribute(int group, string column, string op, object value)
+        {
+            Conditions.Add(column + " " + op + " " + Noris.Srv.Format.ToSql(value));
+            return Conditions.Count - 1;
+        }
 
         public void AddFilterExpression(int group, string column, string expression) => Conditions.Add(expression);
 

@@ -161,11 +161,11 @@ namespace Noris.Srv
             return sql.ToString();
         }
 
-        /// <summary>Adds the conditions of the filters (Noris.Kernel.BigFilter) to the statement.</summary>
-        public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, Noris.Kernel.BigFilter[] filters)
+        /// <summary>Adds the conditions of the filters (BigFilter) to the statement.</summary>
+        public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, BigFilter[] filters)
         {
             var parser = new SqlParser(sql, classNumber, folderNumber);
-            foreach (var filter in filters ?? new Noris.Kernel.BigFilter[0])
+            foreach (var filter in filters ?? new BigFilter[0])
                 foreach (string condition in filter.Conditions)
                     parser.SetFilter(condition);
             sql = parser.BuildSql();
