@@ -1,5 +1,7 @@
 // Stands in for the ERP application server: its warehouse documents and stock breakdown (rozpad stavu skladu).
 using System;
+using System.Data;
+using System.Linq;
 using Noris.Srv;
 
 namespace Noris.LCS.Warehouse
@@ -32,10 +34,179 @@ namespace Noris.LCS.Warehouse
             CP = RozpadCenaJedn, RozpadCenaJednotky = RozpadCenaJedn, MJS = MjSpecial, PMJS = MjSpecial, PS = VyrobniSarze, PB = Umisteni, Ss = VyrobniSarze
         }
 
-        /// <summary>One row of the stock breakdown.</summary>
-        public partial class Rozpad { }
+        private static readonly Dimenze[] _Dimensions =
+        {
+            Dimenze.Umisteni, Dimenze.Sarze, Dimenze.VyrobniCislo, Dimenze.Exspirace, Dimenze.Jakost, Dimenze.VariantaZbozi, Dimenze.ObchodniPripad,
+            Dimenze.UzId1, Dimenze.UzId2, Dimenze.MjSpecial, Dimenze.RozpadCenaJedn, Dimenze.Vyrobek
+        };
 
-        /// <summary>Which breakdown dimensions a stock card tracks in a warehouse.</summary>
-        public partial class VlastnostiRozpadu { }
+        /// <summary>The column holding the dimension in a document's entries (the stand-in's tables all name them alike).</summary>
+        public static string GetColumnName(string table, Dimenze dimension)
+        {
+            switch (dimension)
+            {
+                case Dimenze.Vc: case Dimenze.VyrobniCislo: return "vyrobni_cislo";
+                case Dimenze.VyrobniSarze: return "vyrobni_sarze";
+                case Dimenze.DatumExspirace: case Dimenze.Exspirace: return "exspirace";
+                case Dimenze.VariantaZbozi: return "varianta_zbozi";
+                case Dimenze.ObchodniPripad: return "obchodni_pripad";
+                case Dimenze.UzId1: return "uz_id1";
+                case Dimenze.UzId2: return "uz_id2";
+                case Dimenze.MjSpecial: return "mj_special";
+                case Dimenze.RozpadCenaJedn: return "rozpad_cena_jedn";
+                case Dimenze.CenaJednotkova: return "cena_jednotkova";
+                case Dimenze.UmisteniIn: return "umisteni_in";
+                default: return dimension.ToString().ToLowerInvariant();
+            }
+        }
+
+        public static string GetColumnName(int classNumber, Dimenze dimension) => GetColumnName((string)null, dimension);
+
+        /// <summary>
+        /// One row of the stock breakdown (lcs.stav_skladu_rozpad): the values of its dimensions.
+        /// The stand-in reads the row through the database (rows registered for the statement).
+        /// </summary>
+        public partial class Rozpad
+        {
+            public int? Umisteni { get; set; }
+            public int? Sarze { get; set; }
+            public int? VyrobniCislo { get; set; }
+            public DateTime? Exspirace { get; set; }
+            public int? Jakost { get; set; }
+            public int? VariantaZbozi { get; set; }
+            public int? ObchodniPripad { get; set; }
+            public string UzId1 { get; set; }
+            public string UzId2 { get; set; }
+            public int? MjSpecial { get; set; }
+            public decimal? PrepocetSpecial { get; set; }
+            public decimal? RozpadCenaJedn { get; set; }
+            public int? Vyrobek { get; set; }
+
+            public Rozpad() { }
+
+            /// <summary>The breakdown row of that number.</summary>
+            public Rozpad(int stavSkRozpad)
+            {
+                DataRow row = SqlSelect.RetrieveDataRow("select * from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad", new DbParameter("rozpad", stavSkRozpad));
+                if (row == null) throw new NrsException("Stock breakdown " + stavSkRozpad + " does not exist.");
+                Read(row);
+            }
+
+            /// <summary>The breakdown of a row holding the dimension columns (a document entry, a browse row).</summary>
+            public Rozpad(DataRow row, int classNumber) => Read(row);
+
+            /// <summary>The breakdown of the document's entry row.</summary>
+            public Rozpad(INrsInstance document, int row) => Read(document.Entries.Rows[row]);
+
+            /// <summary>The breakdown of the stored document's entry (entry object number).</summary>
+            public Rozpad(int document, int entry)
+            {
+                NorisHost.Database.StoredRecord stored = NorisHost.Database.Load(SqlSelect.GetClassNumber(document), document);
+                DataRow row = stored?.Entries.Columns.Contains("cislo_objektu") == true
+                    ? stored.Entries.Rows.Cast<DataRow>().FirstOrDefault(r => Datastore.GetItem(r, "cislo_objektu", 0) == entry) : null;
+                if (row == null) throw new NrsException("Entry " + entry + " of record " + document + " does not exist.");
+                Read(row);
+            }
+
+            private void Read(DataRow row)
+            {
+                foreach (Dimenze dimension in _Dimensions)
+                {
+                    string column = GetColumnName((string)null, dimension);
+                    if (row.Table.Columns.Contains(column)) Set(dimension, row[column] == DBNull.Value ? null : row[column]);
+                }
+                if (row.Table.Columns.Contains("prepocet_special")) PrepocetSpecial = Datastore.ConvertTo<decimal?>(row["prepocet_special"], null);
+            }
+
+            private object Get(Dimenze dimension)
+            {
+                switch (dimension)
+                {
+                    case Dimenze.Umisteni: return Umisteni;
+                    case Dimenze.Sarze: return Sarze;
+                    case Dimenze.VyrobniCislo: return VyrobniCislo;
+                    case Dimenze.Exspirace: return Exspirace;
+                    case Dimenze.Jakost: return Jakost;
+                    case Dimenze.VariantaZbozi: return VariantaZbozi;
+                    case Dimenze.ObchodniPripad: return ObchodniPripad;
+                    case Dimenze.UzId1: return UzId1;
+                    case Dimenze.UzId2: return UzId2;
+                    case Dimenze.MjSpecial: return MjSpecial;
+                    case Dimenze.RozpadCenaJedn: return RozpadCenaJedn;
+                    default: return Vyrobek;
+                }
+            }
+
+            private void Set(Dimenze dimension, object value)
+            {
+                switch (dimension)
+                {
+                    case Dimenze.Umisteni: Umisteni = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.Sarze: Sarze = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.VyrobniCislo: VyrobniCislo = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.Exspirace: Exspirace = Datastore.ConvertTo<DateTime?>(value, null); break;
+                    case Dimenze.Jakost: Jakost = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.VariantaZbozi: VariantaZbozi = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.ObchodniPripad: ObchodniPripad = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.UzId1: UzId1 = Datastore.ConvertTo<string>(value, null); break;
+                    case Dimenze.UzId2: UzId2 = Datastore.ConvertTo<string>(value, null); break;
+                    case Dimenze.MjSpecial: MjSpecial = Datastore.ConvertTo<int?>(value, null); break;
+                    case Dimenze.RozpadCenaJedn: RozpadCenaJedn = Datastore.ConvertTo<decimal?>(value, null); break;
+                    default: Vyrobek = Datastore.ConvertTo<int?>(value, null); break;
+                }
+            }
+
+            /// <summary>Writes the dimensions into the document's entry row.</summary>
+            public void NaplnDoPolozky(INrsInstance document, int row)
+            {
+                foreach (Dimenze dimension in _Dimensions)
+                    document.Entries.SetItem(row, GetColumnName((string)null, dimension), Get(dimension));
+                document.Entries.SetItem(row, "prepocet_special", PrepocetSpecial);
+            }
+
+            /// <summary>Writes the dimensions the stock card tracks into the document's entry row.</summary>
+            public void NaplnDoPolozkySledovane(INrsInstance document, int row, VlastnostiRozpadu properties)
+            {
+                foreach (Dimenze dimension in _Dimensions.Where(properties.Tracks))
+                    document.Entries.SetItem(row, GetColumnName((string)null, dimension), Get(dimension));
+                if (properties.SledPrepocetSpecial == "A") document.Entries.SetItem(row, "prepocet_special", PrepocetSpecial);
+            }
+
+            /// <summary>Clears the dimensions the stock card does not track.</summary>
+            public void VymazatNepovinne(VlastnostiRozpadu properties)
+            {
+                foreach (Dimenze dimension in _Dimensions.Where(d => !properties.Tracks(d)))
+                    Set(dimension, null);
+                if (properties.SledPrepocetSpecial != "A") PrepocetSpecial = null;
+            }
+        }
+
+        /// <summary>
+        /// Which breakdown dimensions a stock card tracks in a warehouse ("A" tracked), from its stock
+        /// state row (lcs.stav_skladu); IsValid is false when the stock card has no state in the warehouse.
+        /// </summary>
+        public partial class VlastnostiRozpadu
+        {
+            private readonly DataRow _Row;
+
+            public VlastnostiRozpadu(int stockCard, int warehouse, bool reread)
+            {
+                _Row = SqlSelect.RetrieveDataRow("select * from lcs.stav_skladu where zdroj = @zdroj and sklad = @sklad",
+                    new DbParameter("zdroj", stockCard), new DbParameter("sklad", warehouse));
+            }
+
+            public bool IsValid => _Row != null;
+
+            private string Flag(string column) => _Row != null && _Row.Table.Columns.Contains(column) ? Datastore.ConvertTo<string>(_Row[column], "N") : "N";
+
+            public string SledUmisteni => Flag("sled_umisteni");
+            public string SledSarze => Flag("sled_sarze");
+            public string SledMjSpecial => Flag("sled_mj_special");
+            public string SledPrepocetSpecial => Flag("sled_prepocet_special");
+            public string SledRozpadCenaJedn => Flag("sled_rozpad_cena_jedn");
+
+            /// <summary>Whether the dimension is tracked (its "sled_" column is "A").</summary>
+            public bool Tracks(Dimenze dimension) => Flag("sled_" + GetColumnName((string)null, dimension)) == "A";
+        }
     }
 }
