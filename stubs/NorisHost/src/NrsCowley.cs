@@ -45,10 +45,17 @@ namespace Noris.Srv
         public partial class InitEventArgs : EventArgs { }
         public partial class CheckParamsEventArgs : EventArgs { }
         public partial class SetParamsEventArgs : EventArgs { }
-        public partial class DoneEventArgs : EventArgs { }
+        public partial class DoneEventArgs : EventArgs
+        {
+            /// <summary>What the function noted for the audit (the stand-in keeps it with the event).</summary>
+            public string AuditResult { get; set; }
+        }
         public delegate void DoneEventHandler(object sender, DoneEventArgs e);
+        public delegate void CheckParamsEventHandler(object sender, CheckParamsEventArgs e);
 
         public event DoneEventHandler DoneEvent;
+        /// <summary>Raised after CheckParams (function extenders check the parameters too).</summary>
+        public event CheckParamsEventHandler CheckParamsEvent;
 
         public int ClassNumber { get; set; }
         public int FolderNumber { get; set; }
@@ -124,7 +131,9 @@ namespace Noris.Srv
             if (_InitPending) InitHost();
             if (!ParamsOK)
             {
-                CheckParams(new CheckParamsEventArgs());
+                CheckParamsEventArgs check = new CheckParamsEventArgs();
+                CheckParams(check);
+                CheckParamsEvent?.Invoke(this, check);
                 ParamsOK = true;
             }
             MethodInfo method = GetType().GetMethod(FunctionName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);

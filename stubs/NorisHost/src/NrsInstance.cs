@@ -204,6 +204,8 @@ namespace Noris.Srv
             DeleteAfterEvent?.Invoke(this, e);
         }
 
+        public RecordId RecordId => new RecordId(ClassNumber, RecordNumber);
+
         /// <summary>Reads the current record again.</summary>
         public void Retrieve() => Retrieve(RecordNumber);
 
@@ -520,7 +522,10 @@ namespace Noris.Srv
         protected virtual void RelationData(RelationDataEventArgs e) { }
     }
 
-    public partial class FormDataChangedEventArgs : EventArgs { }
+    /// <summary>What changed the form's data.</summary>
+    public enum FormDataChangedSource { Default, Data, DataLink, DataList, Buttons, NewDataToForm, Program }
+
+    public partial class FormDataChangedEventArgs : EventArgs { public FormDataChangedSource Source { get; set; } }
 
     /// <summary>An item of the form changed; NewValue may be changed by the handler before it is stored.</summary>
     public partial class ItemChangedEventArgs : EventArgs
@@ -547,6 +552,7 @@ namespace Noris.Srv
     /// <summary>The relation a form item or a picker is about.</summary>
     public partial class RelationDataInfo
     {
+        public RelationSide Side { get; set; }
         public string RelationColumnName { get; set; }
         public int RelationNumber { get; set; }
     }
@@ -571,6 +577,10 @@ namespace Noris.Srv
         /// <summary>Whether a relation was set (true) or removed (false).</summary>
         public bool InsertMode { get; set; }
         public int NewValue { get; set; }
+        public int OldValue { get; set; }
+        /// <summary>The reference and name of the record set.</summary>
+        public string Reference { get; set; }
+        public string Name { get; set; }
     }
 
     public partial class RelationDataEventArgs : EventArgs

@@ -16,6 +16,8 @@ namespace Noris.Repo
         public bool IsSubject { get; set; } = true;
         public int? ConfigClassNumber { get; set; }
         public bool HasEntries => !string.IsNullOrEmpty(EntriesTable);
+        public bool EnabledUDA => !string.IsNullOrEmpty(MasterTableUDA);
+        public bool EnabledEntriesUDA => !string.IsNullOrEmpty(EntriesTableUDA);
         /// <summary>The key column of the master table.</summary>
         public string PrimaryKeyName => IsSubject ? "cislo_subjektu" : "cislo_nonsubjektu";
         /// <summary>The column holding a record's reference, with its table.</summary>
@@ -33,6 +35,10 @@ namespace Noris.Repo
             bool IsSubject { get; }
             string PrimaryKeyName { get; }
             string ColumnRefer { get; }
+            string MasterTableUDA { get; }
+            string EntriesTableUDA { get; }
+            bool EnabledUDA { get; }
+            bool EnabledEntriesUDA { get; }
         }
 
         /// <summary>Which attributes an attribute read looks at.</summary>

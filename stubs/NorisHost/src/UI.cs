@@ -35,6 +35,41 @@ namespace Noris.Srv
         }
     }
 
+    /// <summary>The answer buttons of a yes/no question.</summary>
+    public enum YesNo { Yes = 0, No = 1 }
+
+    /// <summary>
+    /// Questions to the user. The stand-in has no screen: it notes the question as a message and
+    /// answers with the next answer a test or the runner queued in Answers, else with the default given.
+    /// </summary>
+    public static partial class ModalWindows
+    {
+        public enum ButtonTypes { YesNo, OkCancel, StringButtons }
+
+        public partial class AskData
+        {
+            public string Text { get; set; }
+            public string Title { get; set; }
+            public ButtonTypes ButtonType { get; set; }
+            /// <summary>The button captions, comma-separated; the answer is the index of the button.</summary>
+            public string StringButtonsDefinition { get; set; }
+            public int DefaultButton { get; set; }
+        }
+
+        public static Queue<int> Answers { get; } = new Queue<int>();
+
+        private static int Answer(string text, int defaultAnswer)
+        {
+            NorisHost.Host.AddMessage("Question", text);
+            return Answers.Count > 0 ? Answers.Dequeue() : defaultAnswer;
+        }
+
+        /// <summary>Asks a yes/no question; returns YesNo (0 yes, 1 no).</summary>
+        public static int YesNo(int defaultAnswer, string text) => Answer(text, defaultAnswer);
+
+        public static int Ask(AskData data) => Answer(data.Text, data.DefaultButton);
+    }
+
     /// <summary>The host's forms; the stand-in has no screen and notes the form opened.</summary>
     public static partial class Windows
     {

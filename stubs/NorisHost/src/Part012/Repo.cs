@@ -92,7 +92,55 @@ namespace Noris.Repo
             return NorisHost.Host.HasFunction(classNumber, functionName);
         }
     }
+
+    /// <summary>Class numbers by table name (lcs.&lt;table&gt;).</summary>
+    public static partial class NrsClasses
+    {
+        public static partial class lcs
+        {
+            public const int wms_doklad_22 = 22264;
+            public const int wms_polozka_22 = 22265;
+        }
+    }
+
+    /// <summary>Class numbers of the WMS classes by name.</summary>
+    public enum ClsEnum { wmsDoklad = 22264, wmsPolozka = 22265 }
 }
+
+/// <summary>The repository's interfaces of classes (E_: number and attribute names, I_: number).</summary>
+namespace Noris.Repo.Interfaces
+{
+    public static partial class E_161 { public const string zdroj = "zdroj"; }
+
+    public static partial class E_163
+    {
+        public const string cislo_objektu = "cislo_objektu";
+        public const string lcs_uda_vyrobni_cislo_polozka_pocet = "lcs_uda_vyrobni_cislo_polozka_pocet";
+    }
+
+    public static partial class E_22351
+    {
+        public const int Class = 22351;
+        public const string zakazka = "zakazka";
+        public const string stav_zasilky = "stav_zasilky";
+        public const string primarni_obal = "primarni_obal";
+    }
+
+    public static partial class E_22352
+    {
+        public const string pocet = "pocet";
+        public const string wms_zasilka = "wms_zasilka";
+        public const string obal = "obal";
+    }
+
+    /// <summary>Relation 1610932.</summary>
+    public static partial class E_1610932 { public const int Class = 1610932; }
+
+    public static partial class I_161 { public const int CisloTridy = 161; }
+
+    public static partial class I_22351 { public const int CisloTridy = 22351; }
+}
+
 
 namespace Noris.Srv
 {
