@@ -93,16 +93,6 @@ namespace Noris.Repo
         }
     }
 
-    /// <summary>Class numbers by table name (lcs.&lt;table&gt;).</summary>
-    public static partial class NrsClasses
-    {
-        public static partial class lcs
-        {
-            public const int wms_doklad_22 = 22264;
-            public const int wms_polozka_22 = 22265;
-        }
-    }
-
     /// <summary>Class numbers of the WMS classes by name.</summary>
     public enum ClsEnum { wmsDoklad = 22264, wmsPolozka = 22265 }
 }
@@ -144,6 +134,16 @@ namespace Noris.Repo.Interfaces
 
 namespace Noris.Srv
 {
+    /// <summary>Class numbers by table name (lcs.&lt;table&gt;).</summary>
+    public static partial class NrsClasses
+    {
+        public static partial class lcs
+        {
+            public const int wms_doklad_22 = 22264;
+            public const int wms_polozka_22 = 22265;
+        }
+    }
+
     /// <summary>Values of the repository's enumerated edit styles.</summary>
     public static partial class EEditStyles
     {
