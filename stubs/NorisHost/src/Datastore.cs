@@ -157,7 +157,24 @@ namespace Noris.Srv
             return view.Count;
         }
 
-        public int GetRowNumber(DataRow row) => Rows.IndexOf(row);
+        public static int GetRowNumber(DataRow row) => row.Table.Rows.IndexOf(row);
+
+        /// <summary>Appends a copy of the row to target.</summary>
+        public static void CopyRow(DataRow row, Datastore target)
+        {
+            DataRow copy = target.NewRow();
+            foreach (DataColumn column in row.Table.Columns)
+                if (target.Columns.Contains(column.ColumnName)) copy[column.ColumnName] = row[column];
+            target.Rows.Add(copy);
+        }
+
+        /// <summary>The statement's result as a data store of that name.</summary>
+        public static Datastore CreateDatastore(string tableName, string sql)
+        {
+            Datastore ds = SqlSelect.RetrieveDatastore(sql);
+            ds.TableName = tableName;
+            return ds;
+        }
 
         /// <summary>Writes into the first row.</summary>
         public void SetItem(string columnName, object value) => SetItem(0, columnName, value);
@@ -274,6 +291,11 @@ namespace Noris.Srv
         }
 
         /// <summary>Protects (or frees) the comma-separated columns.</summary>
+        /// <summary>The code tables the form's drop-downs show, by item.</summary>
+        public Dictionary<string, Noris.UI.DataForm.CodeTable> DropDowns { get; } = new Dictionary<string, Noris.UI.DataForm.CodeTable>(StringComparer.OrdinalIgnoreCase);
+
+        public void ApplyDDLB(Noris.UI.DataForm.CodeTableEventArgs e) => DropDowns[e.ActualItem ?? ""] = e.CodeTable;
+
         public void ColumnProtect(string columns, bool protect) => Set(Protected, columns, protect);
         public void ColumnInvisible(string columns, bool invisible) => Set(Invisible, columns, invisible);
         public void ColumnStaticRelationProtect(string column, bool protect) => Set(Protected, column, protect);

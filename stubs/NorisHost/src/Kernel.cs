@@ -61,9 +61,9 @@ namespace Noris.Srv
         public int NewRelation(int classNumber, int relationNumber, string column, RelationSide side) => NewChildRelation(0, classNumber, relationNumber, column, side);
 
         /// <summary>Adds "column operator value" over the relation (relationNumber) to the filter group; returns the condition's index.</summary>
-        public int AddFilterRelation(int group, int relationNumber, string column, string op, object value)
+        public int AddFilterRelation(int group, int relationNumber, string column, string op, object value = null)
         {
-            Conditions.Add(column + " " + op + " " + Format.ToSql(value) + " (relation " + relationNumber + ")");
+            Conditions.Add(column + " " + op + (value == null ? "" : " " + Format.ToSql(value)) + " (relation " + relationNumber + ")");
             return Conditions.Count - 1;
         }
     }

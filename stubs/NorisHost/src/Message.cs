@@ -37,6 +37,9 @@ namespace Noris
 
         public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Info(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
         public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Warning(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
+        public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => InfoWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
+        public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => WarningWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
+        public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => ErrorWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
         public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Error(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
 
         /// <summary>The text of a menu item (a catalogue key, shown as the key).</summary>

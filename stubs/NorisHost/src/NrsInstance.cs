@@ -23,6 +23,7 @@ namespace Noris.Srv
     public partial class DuplicateEventArgs : EventArgs
     {
         public int SourceRecordNumber { get; internal set; }
+        public KeyValueList UserData { get; internal set; } = new KeyValueList(true);
     }
 
     /// <summary>A new record made through a relation from another record (SourceDataHandler).</summary>
@@ -121,6 +122,10 @@ namespace Noris.Srv
         public event DeleteEventHandler DeleteAfterEvent;
         public event RetrieveEventHandler RetrieveAfterEvent;
         public event DuplicateEventHandler DuplicateAfterEvent;
+        /// <summary>Raised after an item of the form changed (class extenders listen).</summary>
+        public event EventHandler<ItemChangedEventArgs> ItemChangedAfterEvent;
+        /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
+        public bool Initialized => RecordNumber > 0;
 
         private static Datastore NewStore(string name)
         {
@@ -210,11 +215,14 @@ namespace Noris.Srv
         public void Retrieve() => Retrieve(RecordNumber);
 
         /// <summary>Loads a copy of the record as a new, unsaved record.</summary>
-        public void Duplicate(int recordNumber)
+        public void Duplicate(int recordNumber) => Duplicate(recordNumber, new KeyValueList(true));
+
+        /// <summary>As Duplicate, with user data the duplicate events read.</summary>
+        public void Duplicate(int recordNumber, KeyValueList userData)
         {
             Retrieve(recordNumber);
             RecordNumber = 0;
-            DuplicateEventArgs e = new DuplicateEventArgs { SourceRecordNumber = recordNumber };
+            DuplicateEventArgs e = new DuplicateEventArgs { SourceRecordNumber = recordNumber, UserData = userData };
             DuplicateAfter(e);
             DuplicateAfterEvent?.Invoke(this, e);
         }
@@ -336,7 +344,7 @@ namespace Noris.Srv
         }
 
         /// <summary>Links the header to the record related; side is the side this record stands on.</summary>
-        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side = RelationSide.Left) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
 
         /// <summary>The stand-in writes the relation as given, whatever the flags.</summary>
         public void AddRelation(int relationNumber, int relatedRecord, RelationSide side, RelationHandlingFlags flags) => AddRelation(relationNumber, relatedRecord, side);
@@ -501,6 +509,7 @@ namespace Noris.Srv
             ItemChangedBefore(e);
             Master.SetItem(0, item, e.NewValue);
             ItemChangedAfter(e);
+            ItemChangedAfterEvent?.Invoke(this, e);
         }
 
         /// <summary>The form asks for the lookup of a relation; returns its filter.</summary>
@@ -586,12 +595,17 @@ namespace Noris.Srv
     public partial class RelationDataEventArgs : EventArgs
     {
         public int ClassNumber { get; set; }
-        /// <summary>The folder the handler wants the related record looked up in (0: any).</summary>
-        public int CustomFolder { get; set; }
+        /// <summary>The folders the handler wants the related record looked up in (a comma-separated SQL list; empty: any).</summary>
+        public CustomFolderInfo CustomFolder { get; } = new CustomFolderInfo();
         public Datastore ActualDs { get; set; }
         public string RelationColumnName { get; set; }
         public int RelationNumber { get; set; }
         /// <summary>The folder the picker offers records from.</summary>
         public int FolderNumber { get; set; }
+    }
+
+    public partial class CustomFolderInfo
+    {
+        public string Folders { get; set; }
     }
 }

@@ -116,6 +116,8 @@ namespace Noris.Repo
         public static void Register(int classNumber, string column, int relationNumber) => _Numbers[(classNumber, column.ToLowerInvariant())] = relationNumber;
 
         /// <summary>The number of the class's relation held in the column (table.column); 0 when not known.</summary>
+        public static int GetNumber(int classNumber, string column, Noris.Srv.RelationSide side) => GetNumber(classNumber, column);
+
         public static int GetNumber(int classNumber, string column) => _Numbers.TryGetValue((classNumber, column.ToLowerInvariant()), out int number) ? number : 0;
     }
 }

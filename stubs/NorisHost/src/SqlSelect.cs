@@ -121,6 +121,8 @@ namespace Noris.Srv
         public static string GetAttributeString(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, string defaultValue = null) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
         public static decimal GetAttributeDecimal(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, decimal defaultValue = 0m) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
         public static DateTime GetAttributeDateTime(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, DateTime defaultValue = default(DateTime)) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
+        public static string GetAttributeString(RecordId record, string attribute) => GetAttributeString(record.ClassNumber, record.RecordNumber, attribute);
+        public static string GetName(RecordId record) => GetName(record.RecordNumber, record.ClassNumber);
         public static int GetAttributeInt32(RecordId record, string attribute) => GetAttributeInt32(record.ClassNumber, record.RecordNumber, attribute);
 
         /// <summary>Writes a header attribute of a stored record (the stand-in keeps every kind of attribute with the record's own).</summary>

@@ -9,9 +9,15 @@ namespace Noris.UI.DataForm
     /// <summary>The choices offered for a form item.</summary>
     public partial class CodeTable
     {
-        public List<Tuple<string, string, bool>> Items { get; } = new List<Tuple<string, string, bool>>();
+        public CodeTableItems Items { get; } = new CodeTableItems();
 
         public void AddCodeTableItem(string value, string text, bool visible = true) => Items.Add(Tuple.Create(value, text, visible));
+    }
+
+    /// <summary>The items of a code table: value, text, visible.</summary>
+    public partial class CodeTableItems : List<Tuple<string, string, bool>>
+    {
+        public bool ContainsKey(string value) => this.Any(i => i.Item1 == value);
     }
 
     public partial class CodeTableEventArgs : EventArgs

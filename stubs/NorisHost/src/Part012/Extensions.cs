@@ -9,6 +9,22 @@ namespace Noris.Srv
         /// <summary>The value as an SQL literal (Format.ToSql).</summary>
         public static string ToSql(this object value) => Format.ToSql(value);
 
+        /// <summary>The first value the statement returns (SqlSelect.GetInt32).</summary>
+        public static int GetInt32(this string sql, int defaultValue = 0) => SqlSelect.GetInt32(sql, defaultValue);
+
+        public static Datastore RetrieveDatastore(this string sql) => SqlSelect.RetrieveDatastore(sql);
+
+        /// <summary>The text as a whole number; an empty or invalid text gives the default.</summary>
+        public static int ConvertToInt(this string text, int defaultValue) => int.TryParse((text ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : defaultValue;
+
+        /// <summary>The number as a literal of a data expression (row filter).</summary>
+        public static string ToDataExpression(this int value) => value.ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>An attribute of the record of the class (SqlSelect.GetAttributeInt32).</summary>
+        public static int GetAttributeInt32(this int classNumber, int recordNumber, string attribute) => SqlSelect.GetAttributeInt32(classNumber, recordNumber, attribute);
+
+        public static string GetName(this int recordNumber) => SqlSelect.GetName(recordNumber);
+
         /// <summary>The reference of the record (SqlSelect.GetReference).</summary>
         public static string GetReference(this int recordNumber) => SqlSelect.GetReference(recordNumber);
 

@@ -85,3 +85,50 @@ namespace Noris.Srv
         protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
     }
 }
+
+namespace Noris.Srv
+{
+    /// <summary>The yes/no values of flag attributes.</summary>
+    public static partial class Flag
+    {
+        public const string YES = "A";
+        public const string NO = "N";
+    }
+
+    /// <summary>Named relation numbers (the number is in the name).</summary>
+    public static partial class RELATION_SERVICEINFO
+    {
+        public const int SI23008_WMS_Podkladova_objednavka = 23008;
+        public const int SI23585_WMS_expedice = 23585;
+        public const int SI23616_WMS_Inventurni_nalezy = 23616;
+    }
+
+    public enum ServiceInfoNumbers { SI24572_Plocha_dovychystani = 24572, SI24878_primarni_obaly_objednavka = 24878 }
+}
+
+namespace Noris.LCS.PrimaryVATDocument
+{
+    /// <summary>The entry columns of a primary VAT document.</summary>
+    public static partial class PvdEntry
+    {
+        public static partial class Columns
+        {
+            public const string ObjectNumber = "cislo_objektu";
+            public const string Source = "zdroj";
+            public const string StatusDokladu = "status_dokladu";
+            public const string Stav = "stav";
+        }
+    }
+}
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>The entry columns of a warehouse document.</summary>
+    public static partial class WhdEntry
+    {
+        public static partial class Columns
+        {
+            public const string Pocet = "pocet";
+        }
+    }
+}
