@@ -296,6 +296,9 @@ namespace Noris.Srv
 
         public void ApplyDDLB(Noris.UI.DataForm.CodeTableEventArgs e) => DropDowns[e.ActualItem ?? ""] = e.CodeTable;
 
+        /// <summary>When set, the form's dynamic relations are protected but these.</summary>
+        public Int32Array DynamicRelationsProtectedExcept { get; set; }
+
         public void ColumnProtect(string columns, bool protect) => Set(Protected, columns, protect);
         public void ColumnInvisible(string columns, bool invisible) => Set(Invisible, columns, invisible);
         public void ColumnStaticRelationProtect(string column, bool protect) => Set(Protected, column, protect);

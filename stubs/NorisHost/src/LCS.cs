@@ -19,6 +19,9 @@ namespace Noris.LCS.Base
         /// <summary>The server's date and time.</summary>
         public static DateTime GetDate() => DateTime.Now;
 
+        /// <summary>Protects the instance's dynamic relations on its form, but the ones listed.</summary>
+        public static void FormProtectDynamicRelations(INrsInstance instance, Int32Array except) => instance.Master.Form.DynamicRelationsProtectedExcept = new Int32Array(except);
+
         /// <summary>Protects every column of the data store on the form except those named.</summary>
         public static void FormProtectDatastore(Datastore ds, StringArray exceptColumns)
         {

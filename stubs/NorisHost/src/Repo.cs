@@ -65,6 +65,14 @@ namespace Noris.Repo
         public static string GetMasterTable(int classNumber) => GetInfo(classNumber).MasterTable;
         public static string GetEntriesTable(int classNumber) => GetInfo(classNumber).EntriesTable;
         public static bool IsSubject(int classNumber) => GetInfo(classNumber).IsSubject;
+        public static bool HasEntries(int classNumber) => GetInfo(classNumber).HasEntries;
+
+        /// <summary>Adds the class's folders to folders (the stand-in has one volume).</summary>
+        public static void GetClassFolders(int classNumber, Noris.Srv.DbVolumeType volume, ref Noris.Srv.Int32Array folders)
+        {
+            if (folders == null) folders = new Noris.Srv.Int32Array();
+            folders.AddRange(Folders.All.Where(f => f.ClassNumber == classNumber).Select(f => f.FolderNumber).OrderBy(f => f));
+        }
 
         public static string GetName(int classNumber) => GetInfo(classNumber).Name ?? classNumber.ToString();
 

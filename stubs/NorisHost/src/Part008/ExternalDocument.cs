@@ -65,7 +65,7 @@ namespace Noris.Srv
 
     public partial class ExternalDocumentStorageCapabilities
     {
-        public enum StorageContentMode { ExternalFile, Content, Local }
+        public enum StorageContentMode { ExternalFile, Content, Local, ServerFilesystem }
 
         public StorageContentMode ContentMode { get; set; }
     }

@@ -35,6 +35,11 @@ namespace Noris.Srv
             public static void CreateDirectory(string path) => throw NoClient("client folder " + path);
         }
 
+        public static partial class Process
+        {
+            public static void Start(string fileName) => throw NoClient("a client program");
+        }
+
         public static partial class Clipboard
         {
             public static void SetData(string format, object data) => throw NoClient("the clipboard");

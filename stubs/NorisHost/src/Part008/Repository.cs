@@ -213,7 +213,7 @@ namespace Noris.LCS.Helios
 
 namespace Noris.Srv
 {
-    public enum DbConnectionType { NrsTransaction, NewConnection, SqlClient, Sqlca }
+    public enum DbConnectionType { NrsTransaction, NewConnection, SqlClient, Sqlca, ServiceGate, AdoNetTransaction }
 
     public partial class SqlSelectObject
     {
@@ -222,6 +222,8 @@ namespace Noris.Srv
         public SqlSelectObject(DbConnectionType connectionType) { ConnectionType = connectionType; }
 
         public DbConnectionType ConnectionType { get; }
+
+        public int ExecuteNonQuery(string sql, params DbParameter[] parameters) => SqlSelect.ExecuteNonQuery(sql, parameters);
     }
 
     public partial class NrsArray<T>

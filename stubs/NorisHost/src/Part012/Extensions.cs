@@ -25,6 +25,9 @@ namespace Noris.Srv
 
         public static string GetName(this int recordNumber) => SqlSelect.GetName(recordNumber);
 
+        /// <summary>The time without its seconds.</summary>
+        public static DateTime ToWholeMinutes(this DateTime time) => new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind);
+
         /// <summary>The reference of the record (SqlSelect.GetReference).</summary>
         public static string GetReference(this int recordNumber) => SqlSelect.GetReference(recordNumber);
 

@@ -103,6 +103,9 @@ namespace Noris.Srv
         public const int SI23616_WMS_Inventurni_nalezy = 23616;
     }
 
+    /// <summary>Which volume of a class's folders (the stand-in has one).</summary>
+    public enum DbVolumeType { Normal, Archive, All }
+
     public enum ServiceInfoNumbers { SI24572_Plocha_dovychystani = 24572, SI24878_primarni_obaly_objednavka = 24878 }
 }
 
