@@ -20,6 +20,8 @@ namespace Noris.Srv.PrintPages
         public string PrinterName { get; set; }
         public int Copies { get; set; } = 1;
         public Int32Array RecordNumbers { get; set; } = new Int32Array();
+        /// <summary>The arguments handed to the template.</summary>
+        public ArgumentList ArgList { get; set; }
     }
 
     /// <summary>The host prints through its template engine; the stand-in records each request and produces no output.</summary>

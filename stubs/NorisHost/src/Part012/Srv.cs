@@ -57,7 +57,16 @@ namespace Noris.Srv
 
     /// <summary>Named arguments handed to a print template.</summary>
     [Serializable]
-    public partial class ArgumentList : Dictionary<string, object> { }
+    public partial class ArgumentList : List<Argument> { }
+
+    /// <summary>An argument of a print template: name, type ("number", "string") and value.</summary>
+    [Serializable]
+    public partial class Argument
+    {
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public object Value { get; set; }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class FwProgramAttribute : Attribute { }

@@ -24,6 +24,51 @@ namespace Noris.LCS.Warehouse
         }
     }
 
+    /// <summary>
+    /// The host's posting of a warehouse document (function "realizuj"). Its stock arithmetic is not
+    /// rebuilt: each posting, with the entries it is limited to, is noted in NorisHost.Database.Changes.
+    /// </summary>
+    public partial class WhDocFncRealizeBaseCwl : NrsCowley
+    {
+        /// <summary>The entries (object numbers) to post; null posts the whole document.</summary>
+        public Int32Array EntryNumbersToRealize { get; set; }
+
+        public void realizuj()
+        {
+            foreach (int record in RecordNumbers)
+                NorisHost.Database.Changes.Add("realizuj " + ClassNumber + ":" + record + (EntryNumbersToRealize == null ? "" : " entries " + string.Join(",", EntryNumbersToRealize)));
+        }
+    }
+
+    /// <summary>
+    /// The host's function that issues a transport document from a warehouse document's entries
+    /// (RecordNumbers are entry object numbers) into the folder of the parameter cilovy_poradac; with
+    /// GenerateMasterOnly only its header is made. The new document is handed back in ResultSet.
+    /// </summary>
+    public partial class SklPohybFncVystavTransportCowley : NrsCowley
+    {
+        public bool GenerateMasterOnly { get; set; }
+
+        public void vystav_transport()
+        {
+            int folder = Params.GetItemInt32(0, "cilovy_poradac", 0);
+            INrsInstance doc = NrsInstance.GetInstance(Noris.Repo.Folders.GetClassNumber(folder), folder);
+            if (!GenerateMasterOnly)
+                foreach (int entry in RecordNumbers)
+                {
+                    int row = doc.NewEntry();
+                    foreach (string column in new[] { "zdroj", "jednotka", "pocet_jednotka", "sklad" })
+                    {
+                        object value = NorisHost.Database.ReadAttribute(ClassNumber, entry, column, true);
+                        if (value != null) doc.Entries.SetItem(row, column, value);
+                    }
+                    doc.Entries.SetItem(row, "pohyb_polozka", entry);
+                }
+            doc.Update();
+            ResultSet.Add(doc.RecordNumber);
+        }
+    }
+
     public static partial class StavSkRozpadSrv
     {
         public enum Dimenze
