@@ -134,6 +134,8 @@ namespace Noris.Srv
             return Rows.Count - 1;
         }
 
+        public int InsertRow(out int row) => row = InsertRow();
+
         public int InsertRow(int row)
         {
             Rows.InsertAt(NewRow(), row);
@@ -158,6 +160,16 @@ namespace Noris.Srv
         }
 
         public static int GetRowNumber(DataRow row) => row.Table.Rows.IndexOf(row);
+
+        /// <summary>Appends a copy of the row to target, but the columns listed; returns the new row's index.</summary>
+        public int CopyRow(int row, Datastore target, StringArray exceptColumns)
+        {
+            DataRow copy = target.NewRow();
+            foreach (DataColumn column in Columns)
+                if (target.Columns.Contains(column.ColumnName) && !exceptColumns.Contains(column.ColumnName)) copy[column.ColumnName] = Rows[row][column];
+            target.Rows.Add(copy);
+            return target.Rows.Count - 1;
+        }
 
         /// <summary>Appends a copy of the row to target.</summary>
         public static void CopyRow(DataRow row, Datastore target)
@@ -239,10 +251,11 @@ namespace Noris.Srv
         public void SetRelation(int row, string columnName, int? recordNumber) => SetItem(row, columnName, recordNumber);
 
         /// <summary>Whether the value changed since the row was loaded (accepted); a row never accepted counts each value set.</summary>
-        public bool IsModified(int row, string columnName)
+        public bool IsModified(int row, string columnName) => IsModified(Rows[row], columnName);
+
+        public static bool IsModified(DataRow r, string columnName)
         {
-            DataRow r = Rows[row];
-            if (!Columns.Contains(columnName)) return false;
+            if (!r.Table.Columns.Contains(columnName)) return false;
             if (!r.HasVersion(DataRowVersion.Original)) return r[columnName] != DBNull.Value;
             return !Equals(r[columnName, DataRowVersion.Original], r[columnName]);
         }

@@ -31,6 +31,12 @@ namespace Noris
             throw new Noris.Srv.NrsException(message);
         }
 
+        /// <summary>Ends the function with the message when the condition holds.</summary>
+        public static void Error(bool condition, string text, params object[] args)
+        {
+            if (condition) Error(text, args);
+        }
+
         public static void Info(Noris.Srv.MessageContainer messages) => Info(messages.ToString());
         public static void Warning(Noris.Srv.MessageContainer messages) => Warning(messages.ToString());
         public static void Error(Noris.Srv.MessageContainer messages) => Error(messages.ToString());

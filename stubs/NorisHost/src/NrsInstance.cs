@@ -78,6 +78,9 @@ namespace Noris.Srv
 
         /// <summary>A relation column holds the record number of the related record.</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
+
+        /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -135,13 +138,13 @@ namespace Noris.Srv
         }
 
         /// <summary>A new, empty instance of the class (the plug-in type registered for it, if any).</summary>
-        public static INrsInstance GetInstance(int classNumber) => Host.CreateInstance(classNumber, 0);
+        public static NrsInstance GetInstance(int classNumber) => (NrsInstance)Host.CreateInstance(classNumber, 0);
 
         /// <summary>A new, empty instance of the class in the folder.</summary>
-        public static INrsInstance GetInstance(int classNumber, int folderNumber)
+        public static NrsInstance GetInstance(int classNumber, int folderNumber)
         {
-            INrsInstance inst = Host.CreateInstance(classNumber, 0);
-            ((NrsInstance)inst).FolderNumber = folderNumber;
+            NrsInstance inst = (NrsInstance)Host.CreateInstance(classNumber, 0);
+            inst.FolderNumber = folderNumber;
             return inst;
         }
 

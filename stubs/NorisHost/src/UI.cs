@@ -23,7 +23,8 @@ namespace Noris.UI.DataForm
     public partial class CodeTableEventArgs : EventArgs
     {
         public string ActualItem { get; set; }
-        public CodeTable CodeTable { get; set; } = new CodeTable();
+        /// <summary>A field, as callers hand it on by ref and out.</summary>
+        public CodeTable CodeTable = new CodeTable();
         public Noris.Srv.Datastore ActualDS { get; set; }
     }
 }
