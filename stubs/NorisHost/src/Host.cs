@@ -88,6 +88,9 @@ namespace NorisHost
 
         public static void RegisterInstance(int classNumber, Type type) => _InstanceTypes[classNumber] = type;
 
+        /// <summary>The class number the instance type is registered for; 0 when none.</summary>
+        public static int GetClassNumber(Type type) => _InstanceTypes.Where(t => t.Value == type).Select(t => t.Key).FirstOrDefault();
+
         public static void RegisterFunction(int number, int classNumber, Type cowley, string method) =>
             _Functions.Add(new FunctionEntry { Number = number, ClassNumber = classNumber, Type = cowley, Method = method });
 

@@ -93,6 +93,42 @@ namespace Noris.Repo
         }
     }
 
+    /// <summary>The attributes of the classes (the host reads them from its repository; Register fills them here).</summary>
+    public static partial class Attributes
+    {
+        private static readonly Dictionary<(int, string), string> _Names = new Dictionary<(int, string), string>();
+
+        private static string Column(string attribute) => attribute.Substring(attribute.LastIndexOf('.') + 1).ToLowerInvariant();
+
+        /// <summary>Registers a header attribute of the class with its name (label).</summary>
+        public static void Register(int classNumber, string attribute, string name) => _Names[(classNumber, Column(attribute))] = name;
+
+        public static bool IsMasterAttribute(int classNumber, string attribute) => _Names.ContainsKey((classNumber, Column(attribute)));
+
+        /// <summary>The attribute's name (label); the column when it is not registered.</summary>
+        public static string GetName(int classNumber, string attribute) => _Names.TryGetValue((classNumber, Column(attribute)), out string name) ? name : Column(attribute);
+    }
+
+    /// <summary>The browse templates (the host reads them from its repository; Register fills them here).</summary>
+    public static partial class BrowseTemplate
+    {
+        public partial class Info
+        {
+            public int Number { get; set; }
+            public string Name { get; set; }
+        }
+
+        private static readonly Dictionary<int, Info> _Infos = new Dictionary<int, Info>();
+
+        public static void Register(Info info) => _Infos[info.Number] = info;
+
+        public static Info GetInfo(int templateNumber)
+        {
+            if (_Infos.TryGetValue(templateNumber, out Info info)) return info;
+            throw new NrsException("Browse template " + templateNumber + " is not in the repository.");
+        }
+    }
+
     /// <summary>Class numbers of the WMS classes by name.</summary>
     public enum ClsEnum { wmsDoklad = 22264, wmsPolozka = 22265 }
 }

@@ -97,6 +97,13 @@ namespace Noris.Srv
 
 namespace Noris.Srv
 {
+    /// <summary>The classes the instance types serve.</summary>
+    public static partial class NrsClass
+    {
+        /// <summary>The class number the instance type is registered for (registration file); 0 when none.</summary>
+        public static int GetClassNumber(Type instanceType) => NorisHost.Host.GetClassNumber(instanceType);
+    }
+
     /// <summary>The yes/no values of flag attributes.</summary>
     public static partial class Flag
     {

@@ -1,5 +1,6 @@
 // Stands in for the ERP application server: its warehouse documents and stock breakdown (rozpad stavu skladu).
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Noris.Srv;
@@ -66,6 +67,44 @@ namespace Noris.LCS.Warehouse
                 }
             doc.Update();
             ResultSet.Add(doc.RecordNumber);
+        }
+    }
+
+    /// <summary>The stock card (goods) instance.</summary>
+    public partial class ArtInst : NrsInstance { }
+
+    /// <summary>
+    /// The relations of warehouse document classes (Header: the header's, Item: the entries') to the
+    /// records of other classes, by class and target class number; the host reads them from its
+    /// repository, here Register fills them. A relation not known is 0.
+    /// </summary>
+    public partial class WarehouseRelations
+    {
+        public static WarehouseRelations Current { get; } = new WarehouseRelations();
+
+        public ClassRelationsList Header { get; } = new ClassRelationsList();
+        public ClassRelationsList Item { get; } = new ClassRelationsList();
+
+        public partial class ClassRelationsList
+        {
+            private readonly Dictionary<int, ClassRelations> _Classes = new Dictionary<int, ClassRelations>();
+
+            public ClassRelations this[int classNumber] => _Classes.TryGetValue(classNumber, out ClassRelations r) ? r : _Classes[classNumber] = new ClassRelations();
+        }
+
+        public partial class ClassRelations
+        {
+            private readonly Dictionary<int, int> _Numbers = new Dictionary<int, int>();
+
+            public void Register(int targetClassNumber, int relationNumber) => _Numbers[targetClassNumber] = relationNumber;
+
+            public int this[int targetClassNumber] => _Numbers.TryGetValue(targetClassNumber, out int number) ? number : 0;
+
+            /// <summary>The relation to the production order (class 1188).</summary>
+            public int VyrobniPrikaz => this[1188];
+
+            /// <summary>The relation to the production order operation (class 1190).</summary>
+            public int Operace => this[1190];
         }
     }
 
