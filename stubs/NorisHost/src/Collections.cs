@@ -93,6 +93,9 @@ namespace Noris.Srv
 
         public Int32Array(int item) : base(new[] { item }) { }
 
+        /// <summary>The numbers of both lists, one after the other.</summary>
+        public static Int32Array operator +(Int32Array first, Int32Array second) => new Int32Array(first.Concat(second));
+
         /// <summary>Leaves each number once, in the order of its first place.</summary>
         public void RemoveDuplicity()
         {

@@ -151,3 +151,62 @@ namespace Noris.LCS.Warehouse
         }
     }
 }
+
+namespace Noris.LCS.Base.Tables
+{
+    /// <summary>The warehouse class.</summary>
+    public static partial class cSklad { public const int ClassNumber = 151; }
+}
+
+namespace Noris.LCS.Admin
+{
+    public static partial class Globals
+    {
+        private static readonly Dictionary<int, List<(string Language, string Transformation)>> _Translations = new Dictionary<int, List<(string, string)>>();
+
+        /// <summary>Registers a language a print template is translated to, with its transformation (the host keeps them in its repository).</summary>
+        public static void RegisterTemplateTranslation(int templateNumber, string language, string transformation)
+        {
+            if (!_Translations.TryGetValue(templateNumber, out var list)) _Translations[templateNumber] = list = new List<(string, string)>();
+            list.Add((language, transformation));
+        }
+
+        /// <summary>The languages the template is translated to, with their transformations in the same order.</summary>
+        public static Noris.Srv.StringArray GetTemplateTranslateLanguages(int templateNumber, out Noris.Srv.StringArray transformations)
+        {
+            _Translations.TryGetValue(templateNumber, out var list);
+            list = list ?? new List<(string, string)>();
+            transformations = new Noris.Srv.StringArray(list.Select(t => t.Transformation));
+            return new Noris.Srv.StringArray(list.Select(t => t.Language));
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The server's configuration (the stand-in's: UTF-8 mail).</summary>
+    public partial class SystemConfig
+    {
+        public static SystemConfig CurrentInfo { get; } = new SystemConfig();
+
+        public System.Text.Encoding EmailEncoding { get; set; } = System.Text.Encoding.UTF8;
+    }
+
+    /// <summary>
+    /// The server's mail. No mail server is to be had here: the client points at the host the
+    /// NORISHOST_SMTP setting names (this machine by default), and SendMail keeps each message in Outbox
+    /// and notes it as a message instead of sending it.
+    /// </summary>
+    public static partial class MailingSupport
+    {
+        public static List<System.Net.Mail.MailMessage> Outbox { get; } = new List<System.Net.Mail.MailMessage>();
+
+        public static System.Net.Mail.SmtpClient GetSmtpClient() => new System.Net.Mail.SmtpClient(Environment.GetEnvironmentVariable("NORISHOST_SMTP") ?? "localhost");
+
+        public static void SendMail(System.Net.Mail.SmtpClient client, System.Net.Mail.MailMessage message, bool async)
+        {
+            Outbox.Add(message);
+            NorisHost.Host.AddMessage("Mail", message.To + ": " + message.Subject);
+        }
+    }
+}

@@ -15,6 +15,15 @@ namespace Noris.LCS.Warehouse
     {
         public void RecalcDocument() => NorisHost.Database.Changes.Add("recalc " + ClassNumber + ":" + RecordNumber);
 
+        /// <summary>Which way the document moves goods (the host knows it from the class; Register fills it here).</summary>
+        public enum PvdDirection { None, In, Out }
+
+        private static readonly Dictionary<int, PvdDirection> _Directions = new Dictionary<int, PvdDirection>();
+
+        public static void RegisterDirection(int classNumber, PvdDirection direction) => _Directions[classNumber] = direction;
+
+        public PvdDirection GetPvdDirection() => _Directions.TryGetValue(ClassNumber, out PvdDirection direction) ? direction : PvdDirection.None;
+
         public void RecalcMasterFromEntries() => NorisHost.Database.Changes.Add("recalc master " + ClassNumber + ":" + RecordNumber);
 
         /// <summary>Sets the entry's quantity (pocet); its unit price stays, the recalculation is noted.</summary>
