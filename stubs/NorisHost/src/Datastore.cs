@@ -134,7 +134,16 @@ namespace Noris.Srv
             return Rows.Count - 1;
         }
 
-        public int InsertRow(out int row) => row = InsertRow();
+        /// <summary>Adds an empty row at the end; returns its index.</summary>
+        public int InsertRow(out DataRow row)
+        {
+            int index = InsertRow();
+            row = Rows[index];
+            return index;
+        }
+
+        /// <summary>Writes a value by column index.</summary>
+        public void SetItem(int row, int columnIndex, object value) => Rows[row][columnIndex] = value ?? DBNull.Value;
 
         public int InsertRow(int row)
         {

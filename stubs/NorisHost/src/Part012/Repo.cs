@@ -116,11 +116,15 @@ namespace Noris.Repo
         {
             public int Number { get; set; }
             public string Name { get; set; }
+            public int ClassNumber { get; set; }
         }
 
         private static readonly Dictionary<int, Info> _Infos = new Dictionary<int, Info>();
 
         public static void Register(Info info) => _Infos[info.Number] = info;
+
+        /// <summary>The class the template browses.</summary>
+        public static int GetClassNumber(int templateNumber) => GetInfo(templateNumber).ClassNumber;
 
         public static Info GetInfo(int templateNumber)
         {
