@@ -117,6 +117,14 @@ namespace Noris.Srv
             return result.Count;
         }
 
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public static int GetStringArray<T>(string sql, ref T result) where T : StringArray
+        {
+            int count = GetStringArray(sql, out StringArray found);
+            result = (T)found;
+            return count;
+        }
+
         public static int GetAttributeInt32(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, int defaultValue = 0) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
         public static string GetAttributeString(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, string defaultValue = null) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
         public static decimal GetAttributeDecimal(int classNumber, long recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, decimal defaultValue = 0m) => GetAttribute(classNumber, recordNumber, attribute, type, defaultValue);
