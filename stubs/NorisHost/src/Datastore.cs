@@ -18,6 +18,9 @@ namespace Noris.Srv
 
         public Datastore(string tableName) : base(tableName) { }
 
+        /// <summary>The stand-in has one database, whatever the connection.</summary>
+        public Datastore(string tableName, DbConnectionType connectionType) : base(tableName) { }
+
         /// <summary>Creates an empty data store from "name,type,name,type…" (types: string, int, decimal, datetime, bool, …).</summary>
         public static Datastore CreateDatastore(string definition)
         {
@@ -112,6 +115,99 @@ namespace Noris.Srv
         public static int GetRelation(DataRow row, string columnName) => GetItem(row, columnName, 0);
         public static T GetItem<T>(DataRow row, int columnIndex) => ConvertTo<T>(row[columnIndex], default(T));
         public static decimal GetItemDecimal(DataRow row, int columnIndex, decimal defaultValue) => ConvertTo(row[columnIndex], defaultValue);
+        public static int GetItemInt32(DataRow row, int columnIndex) => GetItem<int>(row, columnIndex);
+        public static string GetItemString(DataRow row, int columnIndex) => GetItem<string>(row, columnIndex);
+
+        /// <summary>Readers by column index.</summary>
+        public T GetItem<T>(int row, int columnIndex) => ConvertTo(Rows[row][columnIndex], default(T));
+        public int GetItemInt32(int row, int columnIndex, int defaultValue = 0) => ConvertTo(Rows[row][columnIndex], defaultValue);
+        public string GetItemString(int row, int columnIndex, string defaultValue = null) => ConvertTo(Rows[row][columnIndex], defaultValue);
+        public decimal GetItemDecimal(int row, int columnIndex, decimal defaultValue = 0m) => ConvertTo(Rows[row][columnIndex], defaultValue);
+
+        /// <summary>The data store as a plain table.</summary>
+        public DataTable Table => this;
+
+        /// <summary>Adds the row at the end and returns its index.</summary>
+        public int AddRow(DataRow row)
+        {
+            Rows.Add(row);
+            return Rows.Count - 1;
+        }
+
+        /// <summary>Adds an empty row at the end; returns its index.</summary>
+        public int InsertRow(out DataRow row)
+        {
+            int index = InsertRow();
+            row = Rows[index];
+            return index;
+        }
+
+        /// <summary>Writes a value by column index.</summary>
+        public void SetItem(int row, int columnIndex, object value) => Rows[row][columnIndex] = value ?? DBNull.Value;
+
+        public int InsertRow(int row)
+        {
+            Rows.InsertAt(NewRow(), row);
+            return row;
+        }
+
+        public void DeleteRow(int row) => Rows.RemoveAt(row);
+
+        /// <summary>Deletes the rows matching the filter expression; returns how many.</summary>
+        public int DeleteFiltered(string filter)
+        {
+            DataRow[] rows = Select(filter);
+            foreach (DataRow row in rows) Rows.Remove(row);
+            return rows.Length;
+        }
+
+        /// <summary>The rows matching the filter expression as a view; returns their count.</summary>
+        public int SetFilter(string filter, ref DataView view)
+        {
+            view = new DataView(this, filter, null, DataViewRowState.CurrentRows);
+            return view.Count;
+        }
+
+        public static int GetRowNumber(DataRow row) => row.Table.Rows.IndexOf(row);
+
+        /// <summary>Appends a copy of the row to target, but the columns listed; returns the new row's index.</summary>
+        public int CopyRow(int row, Datastore target, StringArray exceptColumns)
+        {
+            DataRow copy = target.NewRow();
+            foreach (DataColumn column in Columns)
+                if (target.Columns.Contains(column.ColumnName) && !exceptColumns.Contains(column.ColumnName)) copy[column.ColumnName] = Rows[row][column];
+            target.Rows.Add(copy);
+            return target.Rows.Count - 1;
+        }
+
+        /// <summary>Appends a copy of the row to target.</summary>
+        public static void CopyRow(DataRow row, Datastore target)
+        {
+            DataRow copy = target.NewRow();
+            foreach (DataColumn column in row.Table.Columns)
+                if (target.Columns.Contains(column.ColumnName)) copy[column.ColumnName] = row[column];
+            target.Rows.Add(copy);
+        }
+
+        /// <summary>The statement's result as a data store of that name.</summary>
+        public static Datastore CreateDatastore(string tableName, string sql)
+        {
+            Datastore ds = SqlSelect.RetrieveDatastore(sql);
+            ds.TableName = tableName;
+            return ds;
+        }
+
+        /// <summary>Writes into the first row.</summary>
+        public void SetItem(string columnName, object value) => SetItem(0, columnName, value);
+
+        [NonSerialized] private DataContainer _DataContainer;
+
+        /// <summary>The writer of the data store's values (an instance's data store gets its instance's).</summary>
+        public DataContainer DataContainer
+        {
+            get => _DataContainer ?? (_DataContainer = new DataContainer(null));
+            internal set => _DataContainer = value;
+        }
 
         /// <summary>Writes a value; a missing column is added with the value's type.</summary>
         public virtual void SetItem(int row, string columnName, object value)
@@ -164,10 +260,11 @@ namespace Noris.Srv
         public void SetRelation(int row, string columnName, int? recordNumber) => SetItem(row, columnName, recordNumber);
 
         /// <summary>Whether the value changed since the row was loaded (accepted); a row never accepted counts each value set.</summary>
-        public bool IsModified(int row, string columnName)
+        public bool IsModified(int row, string columnName) => IsModified(Rows[row], columnName);
+
+        public static bool IsModified(DataRow r, string columnName)
         {
-            DataRow r = Rows[row];
-            if (!Columns.Contains(columnName)) return false;
+            if (!r.Table.Columns.Contains(columnName)) return false;
             if (!r.HasVersion(DataRowVersion.Original)) return r[columnName] != DBNull.Value;
             return !Equals(r[columnName, DataRowVersion.Original], r[columnName]);
         }
@@ -216,6 +313,14 @@ namespace Noris.Srv
         }
 
         /// <summary>Protects (or frees) the comma-separated columns.</summary>
+        /// <summary>The code tables the form's drop-downs show, by item.</summary>
+        public Dictionary<string, Noris.UI.DataForm.CodeTable> DropDowns { get; } = new Dictionary<string, Noris.UI.DataForm.CodeTable>(StringComparer.OrdinalIgnoreCase);
+
+        public void ApplyDDLB(Noris.UI.DataForm.CodeTableEventArgs e) => DropDowns[e.ActualItem ?? ""] = e.CodeTable;
+
+        /// <summary>When set, the form's dynamic relations are protected but these.</summary>
+        public Int32Array DynamicRelationsProtectedExcept { get; set; }
+
         public void ColumnProtect(string columns, bool protect) => Set(Protected, columns, protect);
         public void ColumnInvisible(string columns, bool invisible) => Set(Invisible, columns, invisible);
         public void ColumnStaticRelationProtect(string column, bool protect) => Set(Protected, column, protect);

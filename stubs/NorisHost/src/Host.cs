@@ -88,8 +88,15 @@ namespace NorisHost
 
         public static void RegisterInstance(int classNumber, Type type) => _InstanceTypes[classNumber] = type;
 
+        /// <summary>The class number the instance type is registered for; 0 when none.</summary>
+        public static int GetClassNumber(Type type) => _InstanceTypes.Where(t => t.Value == type).Select(t => t.Key).FirstOrDefault();
+
         public static void RegisterFunction(int number, int classNumber, Type cowley, string method) =>
             _Functions.Add(new FunctionEntry { Number = number, ClassNumber = classNumber, Type = cowley, Method = method });
+
+        /// <summary>Whether a plug-in function of that name is registered for the class.</summary>
+        public static bool HasFunction(int classNumber, string method) =>
+            _Functions.Any(f => f.ClassNumber == classNumber && string.Equals(f.Method, method, StringComparison.OrdinalIgnoreCase));
 
         public static void RegisterClassExtender(int classNumber, Type extender) => Add(_ClassExtenders, classNumber, extender);
 

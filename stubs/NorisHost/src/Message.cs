@@ -31,13 +31,38 @@ namespace Noris
             throw new Noris.Srv.NrsException(message);
         }
 
+        /// <summary>Ends the function with the message when the condition holds.</summary>
+        public static void Error(bool condition, string text, params object[] args)
+        {
+            if (condition) Error(text, args);
+        }
+
         public static void Info(Noris.Srv.MessageContainer messages) => Info(messages.ToString());
         public static void Warning(Noris.Srv.MessageContainer messages) => Warning(messages.ToString());
         public static void Error(Noris.Srv.MessageContainer messages) => Error(messages.ToString());
 
         public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Info(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
         public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Warning(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
+        public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => InfoWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
+        public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => WarningWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
+        public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, Noris.Srv.MessageContainer messages) => ErrorWithContext(classNumber, folderNumber, recordNumber, messages.ToString());
         public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, string text, params object[] args) => Error(Context(classNumber, folderNumber, recordNumber) + Fill(text, args));
+
+        /// <summary>The text of a menu item (a catalogue key, shown as the key).</summary>
+        public static string GetMenuMessage(string key, params object[] args) => GetMessage(key, args);
+
+        public static void SysWarning(string text, params object[] args) => Warning(text, args);
+
+        /// <summary>Ends the function without a message, as the host does.</summary>
+        public static void StopProcess() => throw new Noris.Srv.NrsException("Process stopped.");
+
+        /// <summary>The exception's messages, inner ones included, one a line.</summary>
+        public static string BuildExceptionString(Exception ex)
+        {
+            List<string> lines = new List<string>();
+            for (Exception e = ex; e != null; e = e.InnerException) lines.Add(e.GetType().Name + ": " + e.Message);
+            return string.Join(Environment.NewLine, lines);
+        }
 
         private static string Context(int classNumber, int folderNumber, int recordNumber) => "[" + classNumber + "/" + folderNumber + "/" + recordNumber + "] ";
 

@@ -1,6 +1,7 @@
 // Stands in for the ERP application server: its function base class (Noris.Srv.NrsCowley) and function parameters.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Reflection;
 using NorisHost;
 
@@ -44,10 +45,17 @@ namespace Noris.Srv
         public partial class InitEventArgs : EventArgs { }
         public partial class CheckParamsEventArgs : EventArgs { }
         public partial class SetParamsEventArgs : EventArgs { }
-        public partial class DoneEventArgs : EventArgs { }
+        public partial class DoneEventArgs : EventArgs
+        {
+            /// <summary>What the function noted for the audit (the stand-in keeps it with the event).</summary>
+            public string AuditResult { get; set; }
+        }
         public delegate void DoneEventHandler(object sender, DoneEventArgs e);
+        public delegate void CheckParamsEventHandler(object sender, CheckParamsEventArgs e);
 
         public event DoneEventHandler DoneEvent;
+        /// <summary>Raised after CheckParams (function extenders check the parameters too).</summary>
+        public event CheckParamsEventHandler CheckParamsEvent;
 
         public int ClassNumber { get; set; }
         public int FolderNumber { get; set; }
@@ -74,6 +82,8 @@ namespace Noris.Srv
         protected virtual void RelationFill(RelationFillEventArgs e) { }
 
         /// <summary>The Cowley serving the function of the class (from the registration files), ready to Initialize and Run.</summary>
+        public static NrsCowley GetCowley(int classNumber, string functionName) => GetCowley(classNumber, functionName, 0);
+
         public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber) => Host.GetCowley(classNumber, functionName, folderNumber);
 
         /// <summary>With initialize, Init runs once the records are set (Initialize), or at Run when they never are.</summary>
@@ -87,13 +97,24 @@ namespace Noris.Srv
         private bool _InitPending;
 
         /// <summary>Sets the records to work on and the calling Cowley.</summary>
-        public void Initialize(int recordNumber, NrsCowley parent) => Initialize(new Int32Array(new[] { recordNumber }), parent);
+        public void Initialize(int recordNumber, object parent = null) => Initialize(new Int32Array(new[] { recordNumber }), parent);
 
-        public void Initialize(Int32Array recordNumbers, NrsCowley parent)
+        /// <summary>The parent is the calling Cowley (callers that keep it as object hand it in so).</summary>
+        public void Initialize(Int32Array recordNumbers, object parent = null)
         {
             RecordNumbers = recordNumbers ?? new Int32Array();
-            Parent = parent;
+            Parent = parent as NrsCowley;
             if (_InitPending) InitHost();
+        }
+
+        /// <summary>As Initialize, with the parameters taken from the stored parameter record (its header values).</summary>
+        public void Initialize(Int32Array recordNumbers, object parent, RecordId parameters)
+        {
+            Database.StoredRecord stored = Database.Load(parameters.ClassNumber, parameters.RecordNumber);
+            if (stored == null) throw new NrsException("Record " + parameters.RecordNumber + " of class " + parameters.ClassNumber + " does not exist.");
+            foreach (DataColumn column in stored.Master.Columns)
+                Params.SetItem(0, column.ColumnName, stored.Master.Rows[0][column]);
+            Initialize(recordNumbers, parent);
         }
 
         internal void InitHost()
@@ -110,7 +131,9 @@ namespace Noris.Srv
             if (_InitPending) InitHost();
             if (!ParamsOK)
             {
-                CheckParams(new CheckParamsEventArgs());
+                CheckParamsEventArgs check = new CheckParamsEventArgs();
+                CheckParams(check);
+                CheckParamsEvent?.Invoke(this, check);
                 ParamsOK = true;
             }
             MethodInfo method = GetType().GetMethod(FunctionName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);
@@ -132,7 +155,13 @@ namespace Noris.Srv
     public partial interface INrsCowley
     {
         bool ParamsOK { get; set; }
-        void Initialize(int recordNumber, NrsCowley parent);
+        Int32Array ResultSet { get; set; }
+        int ResultSetClass { get; set; }
+        KeyValueList UserData { get; set; }
+        Datastore OutputParams { get; set; }
+        void Initialize(int recordNumber, object parent = null);
+        void Initialize(Int32Array recordNumbers, object parent = null);
+        void Initialize(Int32Array recordNumbers, object parent, RecordId parameters);
         void Run();
     }
 

@@ -8,15 +8,22 @@ using NorisHost;
 namespace Noris.Srv
 {
     [Serializable] public partial class UpdateEventArgs : EventArgs { public bool IsNew { get; internal set; } }
-    [Serializable] public partial class DeleteEventArgs : EventArgs { }
+    /// <summary>A handler before the delete may cancel it; UserData is what Delete(KeyValueList) was given.</summary>
+    [Serializable]
+    public partial class DeleteEventArgs : EventArgs
+    {
+        public KeyValueList UserData { get; set; } = new KeyValueList(true);
+        public bool Canceled { get; set; }
+    }
     [Serializable] public partial class RetrieveEventArgs : EventArgs { }
-    [Serializable] public partial class ResetEventArgs : EventArgs { }
+    [Serializable] public partial class ResetEventArgs : EventArgs { public KeyValueList UserData { get; } = new KeyValueList(true); }
 
     /// <summary>Raised after a record was copied; SourceRecordNumber is the record copied from.</summary>
     [Serializable]
     public partial class DuplicateEventArgs : EventArgs
     {
         public int SourceRecordNumber { get; internal set; }
+        public KeyValueList UserData { get; internal set; } = new KeyValueList(true);
     }
 
     /// <summary>A new record made through a relation from another record (SourceDataHandler).</summary>
@@ -31,6 +38,8 @@ namespace Noris.Srv
     {
         public string ActualItem { get; set; }
         public int Row { get; set; }
+        public Datastore ActualDs { get; set; }
+        public int ActualRow { get => Row; set => Row = value; }
     }
 
     public delegate void UpdateEventHandler(object sender, UpdateEventArgs e);
@@ -52,6 +61,7 @@ namespace Noris.Srv
         Noris.Repo.ClassInfo ClassInfo { get; }
         InstanceConfiguration Configuration { get; }
         void Retrieve(int recordNumber);
+        void Retrieve();
         void Update();
         void Delete();
         void Duplicate(int recordNumber);
@@ -68,6 +78,9 @@ namespace Noris.Srv
 
         /// <summary>A relation column holds the record number of the related record.</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
+
+        /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -112,6 +125,10 @@ namespace Noris.Srv
         public event DeleteEventHandler DeleteAfterEvent;
         public event RetrieveEventHandler RetrieveAfterEvent;
         public event DuplicateEventHandler DuplicateAfterEvent;
+        /// <summary>Raised after an item of the form changed (class extenders listen).</summary>
+        public event EventHandler<ItemChangedEventArgs> ItemChangedAfterEvent;
+        /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
+        public bool Initialized => RecordNumber > 0;
 
         private static Datastore NewStore(string name)
         {
@@ -121,13 +138,13 @@ namespace Noris.Srv
         }
 
         /// <summary>A new, empty instance of the class (the plug-in type registered for it, if any).</summary>
-        public static INrsInstance GetInstance(int classNumber) => Host.CreateInstance(classNumber, 0);
+        public static NrsInstance GetInstance(int classNumber) => (NrsInstance)Host.CreateInstance(classNumber, 0);
 
         /// <summary>A new, empty instance of the class in the folder.</summary>
-        public static INrsInstance GetInstance(int classNumber, int folderNumber)
+        public static NrsInstance GetInstance(int classNumber, int folderNumber)
         {
-            INrsInstance inst = Host.CreateInstance(classNumber, 0);
-            ((NrsInstance)inst).FolderNumber = folderNumber;
+            NrsInstance inst = (NrsInstance)Host.CreateInstance(classNumber, 0);
+            inst.FolderNumber = folderNumber;
             return inst;
         }
 
@@ -178,24 +195,37 @@ namespace Noris.Srv
             Update();
         }
 
-        public virtual void Delete()
+        public virtual void Delete() => Delete(new KeyValueList(true));
+
+        /// <summary>Deletes the record unless a handler before the delete cancels it.</summary>
+        public void Delete(KeyValueList userData)
         {
-            DeleteEventArgs e = new DeleteEventArgs();
+            DeleteEventArgs e = new DeleteEventArgs { UserData = userData };
             CheckBeforeDelete(e);
             CheckBeforeDeleteEvent?.Invoke(this, e);
+            if (e.Canceled) return;
             DeleteBefore(e);
             DeleteBeforeEvent?.Invoke(this, e);
+            if (e.Canceled) return;
             Database.Remove(ClassNumber, RecordNumber);
             DeleteAfter(e);
             DeleteAfterEvent?.Invoke(this, e);
         }
 
+        public RecordId RecordId => new RecordId(ClassNumber, RecordNumber);
+
+        /// <summary>Reads the current record again.</summary>
+        public void Retrieve() => Retrieve(RecordNumber);
+
         /// <summary>Loads a copy of the record as a new, unsaved record.</summary>
-        public void Duplicate(int recordNumber)
+        public void Duplicate(int recordNumber) => Duplicate(recordNumber, new KeyValueList(true));
+
+        /// <summary>As Duplicate, with user data the duplicate events read.</summary>
+        public void Duplicate(int recordNumber, KeyValueList userData)
         {
             Retrieve(recordNumber);
             RecordNumber = 0;
-            DuplicateEventArgs e = new DuplicateEventArgs { SourceRecordNumber = recordNumber };
+            DuplicateEventArgs e = new DuplicateEventArgs { SourceRecordNumber = recordNumber, UserData = userData };
             DuplicateAfter(e);
             DuplicateAfterEvent?.Invoke(this, e);
         }
@@ -224,10 +254,17 @@ namespace Noris.Srv
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
     }
 
-    public enum OpenForType { New, Edit }
+    public enum OpenForType { New, Edit, NotSpecified, Update = Edit, AttributesChanged }
 
     /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
-    public enum RelationSide { Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right }
+    public enum RelationSide
+    {
+        Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right,
+        Parent = Left, Primary = Left, First = Left, Role1 = Left, Src = Left, FromSource = Left, Lhs = Left, Input = Left, Masters = Left, ParentToChild = Left,
+        DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
+        Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
+        ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right
+    }
 
     public partial class UpdateEventArgs
     {
@@ -263,6 +300,11 @@ namespace Noris.Srv
             DeleteRelations(Relations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["strana"] == (int)side);
 
         public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => Relations.AddRelation(relationNumber, recordNumber, side);
+
+        public void AddDynamicRelations(int relationNumber, IEnumerable<int> recordNumbers, RelationSide side) => Relations.AddRelations(relationNumber, recordNumbers, side);
+
+        /// <summary>Saves the instance.</summary>
+        public void Update() => _Instance.Update();
 
         public void DeleteDynamicEntryRelations(int relationNumber, int row) =>
             DeleteRelations(_Instance.EntriesRelations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row);
@@ -305,16 +347,72 @@ namespace Noris.Srv
         }
 
         /// <summary>Links the header to the record related; side is the side this record stands on.</summary>
-        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side = RelationSide.Left) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
+
+        /// <summary>The stand-in writes the relation as given, whatever the flags.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side, RelationHandlingFlags flags) => AddRelation(relationNumber, relatedRecord, side);
+
+        /// <summary>Links the entry row to the record related.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, int row, RelationHandlingFlags flags = RelationHandlingFlags.None) => Rows.Add(relationNumber, (int)RelationSide.Left, row, relatedRecord);
+
+        public void AddRelations(int relationNumber, IEnumerable<int> relatedRecords, RelationSide side)
+        {
+            foreach (int record in relatedRecords) AddRelation(relationNumber, record, side);
+        }
+
+        public void AddRelations(int relationNumber, IEnumerable<int> relatedRecords, int row)
+        {
+            foreach (int record in relatedRecords) AddRelation(relationNumber, record, row);
+        }
+
+        /// <summary>Removes the relations of the entry row (not yet saved ones and stored ones).</summary>
+        public void DeleteRelations(int relationNumber, int row)
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row).ToList()) Rows.Remove(r);
+            if (_Entries) Database.RemoveRelation(relationNumber, _Instance.RecordNumber, _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0), 0);
+        }
+
+        /// <summary>Removes the header's relations on the side given.</summary>
+        public void DeleteRelations(int relationNumber, RelationSide side)
+        {
+            GetRelations(relationNumber, side, out Int32Array related);
+            foreach (int record in related) DeleteRelation(relationNumber, record, side);
+        }
+
+        public void DeleteRelation(int relationNumber, int relatedRecord, RelationSide side)
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] < 0 && (int)r["cislo_vztaz_subjektu"] == relatedRecord).ToList()) Rows.Remove(r);
+            SqlSelect.DeleteDynamicRelation(_Instance.RecordNumber, relatedRecord, relationNumber, side);
+        }
+
+        /// <summary>Removes the relation rows not matching the filter expression (not yet saved ones).</summary>
+        public int DeleteUnFiltered(string filter)
+        {
+            List<DataRow> keep = Select(filter).ToList();
+            List<DataRow> remove = Rows.Cast<DataRow>().Where(r => !keep.Contains(r)).ToList();
+            foreach (DataRow r in remove) Rows.Remove(r);
+            return remove.Count;
+        }
+
+        /// <summary>Whether relations were added since the record was last saved.</summary>
+        public bool HasChanges() => Rows.Cast<DataRow>().Any(r => r.RowState == DataRowState.Added);
 
         /// <summary>The records related to the entry row through the relation; returns their count.</summary>
-        public int GetRelations(int relationNumber, int row, ref Int32Array result)
+        public int GetRelations(int relationNumber, int row, out Int32Array result)
         {
             int entry = _Entries ? _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0) : 0;
             result = new Int32Array(Database.Relations
                 .Where(r => r.Relation == relationNumber && r.Record == _Instance.RecordNumber && r.Entry == entry)
                 .Select(r => r.Related));
             return result.Count;
+        }
+
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public int GetRelations<T>(int relationNumber, int row, ref T result) where T : Int32Array
+        {
+            int count = GetRelations(relationNumber, row, out Int32Array found);
+            result = (T)found;
+            return count;
         }
     }
 
@@ -414,10 +512,11 @@ namespace Noris.Srv
             ItemChangedBefore(e);
             Master.SetItem(0, item, e.NewValue);
             ItemChangedAfter(e);
+            ItemChangedAfterEvent?.Invoke(this, e);
         }
 
         /// <summary>The form asks for the lookup of a relation; returns its filter.</summary>
-        public Noris.Kernel.BigFilter FillRelation(int relationNumber)
+        public BigFilter FillRelation(int relationNumber)
         {
             RelationFillEventArgs e = new RelationFillEventArgs { RelationData = new RelationDataInfo { RelationNumber = relationNumber } };
             RelationFill(e);
@@ -435,7 +534,10 @@ namespace Noris.Srv
         protected virtual void RelationData(RelationDataEventArgs e) { }
     }
 
-    public partial class FormDataChangedEventArgs : EventArgs { }
+    /// <summary>What changed the form's data.</summary>
+    public enum FormDataChangedSource { Default, Data, DataLink, DataList, Buttons, NewDataToForm, Program }
+
+    public partial class FormDataChangedEventArgs : EventArgs { public FormDataChangedSource Source { get; set; } }
 
     /// <summary>An item of the form changed; NewValue may be changed by the handler before it is stored.</summary>
     public partial class ItemChangedEventArgs : EventArgs
@@ -462,6 +564,7 @@ namespace Noris.Srv
     /// <summary>The relation a form item or a picker is about.</summary>
     public partial class RelationDataInfo
     {
+        public RelationSide Side { get; set; }
         public string RelationColumnName { get; set; }
         public int RelationNumber { get; set; }
     }
@@ -486,14 +589,26 @@ namespace Noris.Srv
         /// <summary>Whether a relation was set (true) or removed (false).</summary>
         public bool InsertMode { get; set; }
         public int NewValue { get; set; }
+        public int OldValue { get; set; }
+        /// <summary>The reference and name of the record set.</summary>
+        public string Reference { get; set; }
+        public string Name { get; set; }
     }
 
     public partial class RelationDataEventArgs : EventArgs
     {
+        public int ClassNumber { get; set; }
+        /// <summary>The folders the handler wants the related record looked up in (a comma-separated SQL list; empty: any).</summary>
+        public CustomFolderInfo CustomFolder { get; } = new CustomFolderInfo();
         public Datastore ActualDs { get; set; }
         public string RelationColumnName { get; set; }
         public int RelationNumber { get; set; }
         /// <summary>The folder the picker offers records from.</summary>
         public int FolderNumber { get; set; }
+    }
+
+    public partial class CustomFolderInfo
+    {
+        public string Folders { get; set; }
     }
 }

@@ -16,6 +16,8 @@ namespace Noris.Repo
         public bool IsSubject { get; set; } = true;
         public int? ConfigClassNumber { get; set; }
         public bool HasEntries => !string.IsNullOrEmpty(EntriesTable);
+        public bool EnabledUDA => !string.IsNullOrEmpty(MasterTableUDA);
+        public bool EnabledEntriesUDA => !string.IsNullOrEmpty(EntriesTableUDA);
         /// <summary>The key column of the master table.</summary>
         public string PrimaryKeyName => IsSubject ? "cislo_subjektu" : "cislo_nonsubjektu";
         /// <summary>The column holding a record's reference, with its table.</summary>
@@ -33,10 +35,20 @@ namespace Noris.Repo
             bool IsSubject { get; }
             string PrimaryKeyName { get; }
             string ColumnRefer { get; }
+            string MasterTableUDA { get; }
+            string EntriesTableUDA { get; }
+            bool EnabledUDA { get; }
+            bool EnabledEntriesUDA { get; }
         }
 
         /// <summary>Which attributes an attribute read looks at.</summary>
-        public enum AttributeTypes { All, Master, Entries, atKeyMasterRelInt, Standard = All }
+        public enum AttributeTypes
+        {
+            All, Master, Entries, atKeyMasterRelInt, Standard = All,
+            List = All, Reference = All, Decimal = All, Relation = All, MasterUda = Master, String = All, Num = All, dtString = All, atInt = All, Local = Master,
+            EvidNumber = All, AtrInsertedValue = All, AtInt = All, AtrInsert = All, Classification = All, Current = All, DTDecimalNumber = All, Integer = All, NoData = All,
+            Sklad = All, Uda = Master, atRelation = All, ptMoney = All, AtInt32 = All
+        }
 
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();
 
@@ -53,6 +65,14 @@ namespace Noris.Repo
         public static string GetMasterTable(int classNumber) => GetInfo(classNumber).MasterTable;
         public static string GetEntriesTable(int classNumber) => GetInfo(classNumber).EntriesTable;
         public static bool IsSubject(int classNumber) => GetInfo(classNumber).IsSubject;
+        public static bool HasEntries(int classNumber) => GetInfo(classNumber).HasEntries;
+
+        /// <summary>Adds the class's folders to folders (the stand-in has one volume).</summary>
+        public static void GetClassFolders(int classNumber, Noris.Srv.DbVolumeType volume, ref Noris.Srv.Int32Array folders)
+        {
+            if (folders == null) folders = new Noris.Srv.Int32Array();
+            folders.AddRange(Folders.All.Where(f => f.ClassNumber == classNumber).Select(f => f.FolderNumber).OrderBy(f => f));
+        }
 
         public static string GetName(int classNumber) => GetInfo(classNumber).Name ?? classNumber.ToString();
 
@@ -104,6 +124,8 @@ namespace Noris.Repo
         public static void Register(int classNumber, string column, int relationNumber) => _Numbers[(classNumber, column.ToLowerInvariant())] = relationNumber;
 
         /// <summary>The number of the class's relation held in the column (table.column); 0 when not known.</summary>
+        public static int GetNumber(int classNumber, string column, Noris.Srv.RelationSide side) => GetNumber(classNumber, column);
+
         public static int GetNumber(int classNumber, string column) => _Numbers.TryGetValue((classNumber, column.ToLowerInvariant()), out int number) ? number : 0;
     }
 }

@@ -9,15 +9,23 @@ namespace Noris.UI.DataForm
     /// <summary>The choices offered for a form item.</summary>
     public partial class CodeTable
     {
-        public List<Tuple<string, string, bool>> Items { get; } = new List<Tuple<string, string, bool>>();
+        public CodeTableItems Items { get; } = new CodeTableItems();
 
-        public void AddCodeTableItem(string value, string text, bool visible) => Items.Add(Tuple.Create(value, text, visible));
+        public void AddCodeTableItem(string value, string text, bool visible = true) => Items.Add(Tuple.Create(value, text, visible));
+    }
+
+    /// <summary>The items of a code table: value, text, visible.</summary>
+    public partial class CodeTableItems : List<Tuple<string, string, bool>>
+    {
+        public bool ContainsKey(string value) => this.Any(i => i.Item1 == value);
     }
 
     public partial class CodeTableEventArgs : EventArgs
     {
         public string ActualItem { get; set; }
-        public CodeTable CodeTable { get; } = new CodeTable();
+        /// <summary>A field, as callers hand it on by ref and out.</summary>
+        public CodeTable CodeTable = new CodeTable();
+        public Noris.Srv.Datastore ActualDS { get; set; }
     }
 }
 
@@ -32,6 +40,41 @@ namespace Noris.Srv
             FormCodeTable(null, e);
             return e.CodeTable;
         }
+    }
+
+    /// <summary>The answer buttons of a yes/no question.</summary>
+    public enum YesNo { Yes = 0, No = 1 }
+
+    /// <summary>
+    /// Questions to the user. The stand-in has no screen: it notes the question as a message and
+    /// answers with the next answer a test or the runner queued in Answers, else with the default given.
+    /// </summary>
+    public static partial class ModalWindows
+    {
+        public enum ButtonTypes { YesNo, OkCancel, StringButtons }
+
+        public partial class AskData
+        {
+            public string Text { get; set; }
+            public string Title { get; set; }
+            public ButtonTypes ButtonType { get; set; }
+            /// <summary>The button captions, comma-separated; the answer is the index of the button.</summary>
+            public string StringButtonsDefinition { get; set; }
+            public int DefaultButton { get; set; }
+        }
+
+        public static Queue<int> Answers { get; } = new Queue<int>();
+
+        private static int Answer(string text, int defaultAnswer)
+        {
+            NorisHost.Host.AddMessage("Question", text);
+            return Answers.Count > 0 ? Answers.Dequeue() : defaultAnswer;
+        }
+
+        /// <summary>Asks a yes/no question; returns YesNo (0 yes, 1 no).</summary>
+        public static int YesNo(int defaultAnswer, string text) => Answer(text, defaultAnswer);
+
+        public static int Ask(AskData data) => Answer(data.Text, data.DefaultButton);
     }
 
     /// <summary>The host's forms; the stand-in has no screen and notes the form opened.</summary>
@@ -104,7 +147,7 @@ namespace Noris.UI
 
     public partial class MenuItem
     {
-        public enum ItemTypes { Command, Action }
+        public enum ItemTypes { Command, Action, SubMenu, BarButton, Stock, MenuItem, COMMAND = Command }
 
         public string Name { get; set; }
         public ItemTypes ItemType { get; set; }

@@ -66,9 +66,18 @@ namespace Noris.Kernel
         public string TitleText { get; set; }
     }
 
+}
+
+namespace Noris.Srv
+{
     public partial class BigFilter
     {
-        public void AddFilterAttribute(int group, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Noris.Srv.Format.ToSql(value));
+        /// <summary>Adds "column operator value" to the group; returns the condition's index.</summary>
+        public int AddFilterAttribute(int group, string column, string op, object value)
+        {
+            Conditions.Add(column + " " + op + " " + Noris.Srv.Format.ToSql(value));
+            return Conditions.Count - 1;
+        }
 
         public void AddFilterExpression(int group, string column, string expression) => Conditions.Add(expression);
 
@@ -204,7 +213,7 @@ namespace Noris.LCS.Helios
 
 namespace Noris.Srv
 {
-    public enum DbConnectionType { NrsTransaction, NewConnection }
+    public enum DbConnectionType { NrsTransaction, NewConnection, SqlClient, Sqlca, ServiceGate, AdoNetTransaction }
 
     public partial class SqlSelectObject
     {
@@ -213,6 +222,8 @@ namespace Noris.Srv
         public SqlSelectObject(DbConnectionType connectionType) { ConnectionType = connectionType; }
 
         public DbConnectionType ConnectionType { get; }
+
+        public int ExecuteNonQuery(string sql, params DbParameter[] parameters) => SqlSelect.ExecuteNonQuery(sql, parameters);
     }
 
     public partial class NrsArray<T>
@@ -222,8 +233,6 @@ namespace Noris.Srv
 
     public partial class Datastore
     {
-        public int GetItemInt32(int row, int columnIndex, int defaultValue) => ConvertTo(Rows[row][columnIndex], defaultValue);
-
         public static void SetItem(System.Data.DataRow row, string columnName, object value)
         {
             if (!row.Table.Columns.Contains(columnName))

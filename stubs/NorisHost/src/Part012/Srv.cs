@@ -57,7 +57,16 @@ namespace Noris.Srv
 
     /// <summary>Named arguments handed to a print template.</summary>
     [Serializable]
-    public partial class ArgumentList : Dictionary<string, object> { }
+    public partial class ArgumentList : List<Argument> { }
+
+    /// <summary>An argument of a print template: name, type ("number", "string") and value.</summary>
+    [Serializable]
+    public partial class Argument
+    {
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public object Value { get; set; }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class FwProgramAttribute : Attribute { }
@@ -83,5 +92,121 @@ namespace Noris.Srv
     {
         protected virtual void ItemDoubleClicked(ItemDoubleClickedEventArgs e) { }
         protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The classes the instance types serve.</summary>
+    public static partial class NrsClass
+    {
+        /// <summary>The class number the instance type is registered for (registration file); 0 when none.</summary>
+        public static int GetClassNumber(Type instanceType) => NorisHost.Host.GetClassNumber(instanceType);
+    }
+
+    /// <summary>The yes/no values of flag attributes.</summary>
+    public static partial class Flag
+    {
+        public const string YES = "A";
+        public const string NO = "N";
+    }
+
+    /// <summary>Named relation numbers (the number is in the name).</summary>
+    public static partial class RELATION_SERVICEINFO
+    {
+        public const int SI23008_WMS_Podkladova_objednavka = 23008;
+        public const int SI23585_WMS_expedice = 23585;
+        public const int SI23616_WMS_Inventurni_nalezy = 23616;
+    }
+
+    /// <summary>Which volume of a class's folders (the stand-in has one).</summary>
+    public enum DbVolumeType { Normal, Archive, All }
+
+    public enum ServiceInfoNumbers { SI24572_Plocha_dovychystani = 24572, SI24878_primarni_obaly_objednavka = 24878 }
+}
+
+namespace Noris.LCS.PrimaryVATDocument
+{
+    /// <summary>The entry columns of a primary VAT document.</summary>
+    public static partial class PvdEntry
+    {
+        public static partial class Columns
+        {
+            public const string ObjectNumber = "cislo_objektu";
+            public const string Source = "zdroj";
+            public const string StatusDokladu = "status_dokladu";
+            public const string Stav = "stav";
+        }
+    }
+}
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>The entry columns of a warehouse document.</summary>
+    public static partial class WhdEntry
+    {
+        public static partial class Columns
+        {
+            public const string Pocet = "pocet";
+        }
+    }
+}
+
+namespace Noris.LCS.Base.Tables
+{
+    /// <summary>The warehouse class.</summary>
+    public static partial class cSklad { public const int ClassNumber = 151; }
+}
+
+namespace Noris.LCS.Admin
+{
+    public static partial class Globals
+    {
+        private static readonly Dictionary<int, List<(string Language, string Transformation)>> _Translations = new Dictionary<int, List<(string, string)>>();
+
+        /// <summary>Registers a language a print template is translated to, with its transformation (the host keeps them in its repository).</summary>
+        public static void RegisterTemplateTranslation(int templateNumber, string language, string transformation)
+        {
+            if (!_Translations.TryGetValue(templateNumber, out var list)) _Translations[templateNumber] = list = new List<(string, string)>();
+            list.Add((language, transformation));
+        }
+
+        /// <summary>The languages the template is translated to, with their transformations in the same order.</summary>
+        public static Noris.Srv.StringArray GetTemplateTranslateLanguages(int templateNumber, out Noris.Srv.StringArray transformations)
+        {
+            _Translations.TryGetValue(templateNumber, out var list);
+            list = list ?? new List<(string, string)>();
+            transformations = new Noris.Srv.StringArray(list.Select(t => t.Transformation));
+            return new Noris.Srv.StringArray(list.Select(t => t.Language));
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The server's configuration (the stand-in's: UTF-8 mail).</summary>
+    public partial class SystemConfig
+    {
+        public static SystemConfig CurrentInfo { get; } = new SystemConfig();
+
+        public System.Text.Encoding EmailEncoding { get; set; } = System.Text.Encoding.UTF8;
+    }
+
+    /// <summary>
+    /// The server's mail. No mail server is to be had here: the client points at the host the
+    /// NORISHOST_SMTP setting names (this machine by default), and SendMail keeps each message in Outbox
+    /// and notes it as a message instead of sending it.
+    /// </summary>
+    public static partial class MailingSupport
+    {
+        public static List<System.Net.Mail.MailMessage> Outbox { get; } = new List<System.Net.Mail.MailMessage>();
+
+        public static System.Net.Mail.SmtpClient GetSmtpClient() => new System.Net.Mail.SmtpClient(Environment.GetEnvironmentVariable("NORISHOST_SMTP") ?? "localhost");
+
+        public static void SendMail(System.Net.Mail.SmtpClient client, System.Net.Mail.MailMessage message, bool async)
+        {
+            Outbox.Add(message);
+            NorisHost.Host.AddMessage("Mail", message.To + ": " + message.Subject);
+        }
     }
 }
