@@ -204,6 +204,13 @@ namespace Noris.Cyvelin.WMS
 		/// </summary>
 		Fotodokumentace = 22038,//Android 00_38_3
 
+		// Standard functions the code calls that the list above lacked: the next free codes after 22038.
+		ZpracovaniDokladu = 22039,
+		InfoInventura = 22040,
+		InfoRozpracovaneVydejVychystavani = 22041,
+		RozpracovaneVydejVychystavani = 22042,
+		RozpracovanePrechozi = 22043,
+
 		#region Speciální funkce pro zákazníky 
 
 		/// <summary>
@@ -410,6 +417,21 @@ namespace Noris.Cyvelin.WMS
         /// ZapisMereni
         /// </summary>
         TorraDorZapisMereni = 22141,//Android 81_41_82.cwl
+
+        // The same customer functions under the names other callers use.
+        IntelekZahajeniVychystani = PelnorixZahajeniVychystani,
+        IntelekBaleni = PelnorixBaleni,
+        IntelekBaleniRMA = PelnorixBaleniRMA,
+        IndetVychystaniKanbanu = CytenixVychystaniKanbanu,
+        ElisVychystani = EvvaraVychystani,
+        ZeppelinVychystani = ValbelorVychystani,
+        AtekPripravaExpedice = IxrivoPripravaExpedice,
+        AtekExpedice = IxrivoExpedice,
+
+        // Customer functions the code calls that the list above lacked: the next free codes after 22141.
+        MtPrijemZbozi = 22142,
+        MtVydejZbozi = 22143,
+        GORPrijem = 22144,
 
         #endregion
     }

@@ -188,7 +188,7 @@ WHERE f.cislo_subjektu = {Format.ToSql(CisloFunkceWms)}";
 					string hotKeyId = inputParams.GetItemString(0, "hotkey");
 					KeyValueList kvl = FuserData();
 					kvl.Reset("modul", Modul);
-					System.Collections.Generic.Dictionary<string, int> hotKeys = Noris.Cyvelin.WMS.Functions.FModul.HotKeysFunctions(Caller.Cowley, kvl);
+					System.Collections.Generic.Dictionary<string, int> hotKeys = FModul.HotKeysFunctions(Caller.Cowley, kvl);
 					// "ALL" opens the full hotkey list; any other id must be mapped for this
 					// module or an error is raised.
 					if (hotKeyId == "ALL") newForm = new HotKeysForm(Sklad, Uzivatel, Modul);

@@ -20,6 +20,28 @@ namespace Noris.Cyvelin.WMS
         protected Datastore UserDataDocuments;
         protected Datastore RowFilter;
         protected int UserDataParamsTrida;
+        private readonly List<string> _userDataParamList = new List<string>();
+
+        /// <summary>
+        /// The caller sent the parameter with a value.
+        /// </summary>
+        protected bool ParametrExists(string name)
+        {
+            return UserDataParams != null && UserDataParams.Columns.Contains(name) && UserDataParams.Rows.Count > 0 && !UserDataParams.IsNull(0, name);
+        }
+
+        /// <summary>
+        /// The caller sent the documents to choose from.
+        /// </summary>
+        protected bool DocumentsExists { get { return UserDataDocuments != null && UserDataDocuments.Rows.Count > 0; } }
+
+        /// <summary>
+        /// The function works on all warehouses available to the user (parameter brat_vsechny_sklady).
+        /// </summary>
+        protected bool BratVsechnySklady(int funkceWms)
+        {
+            return WmsFunkceInst.GetParametr(funkceWms, "brat_vsechny_sklady", "N") == "A";
+        }
 
         /// <summary>
         /// Varianta pro načítání Datastore z Cowley ve webových formulářích.
