@@ -570,7 +570,7 @@ namespace Noris.Cyvelin.WMS
 			
 			// Vytvoření pohybu na sklad
 			var mji = WmsGlobals.VlastnostiRozpadu(_zbozi, _skladDodavatel);
-			var rozpad = new Rozpad(rozpadNumber);
+			var rozpad = new StavSkRozpadSrv.Rozpad(rozpadNumber);
 			using (var po = (WmsPolozkaInst)NrsInstance.GetInstance(22265, 22164))
 			{
 				po.Reset();

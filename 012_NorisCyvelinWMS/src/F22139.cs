@@ -216,7 +216,7 @@ namespace Noris.Cyvelin.WMS
 						{
 							case "BUT_OK":
 								if (String.IsNullOrWhiteSpace(_mnozstviInput.Text))
-									FDoklad.Message.Error("Množství musí být zadáno.");
+									Message.Error("Množství musí být zadáno.");
 								_NactiMnozstvi(_mnozstviInput.Text);
 								_SaveData();
 								break;
@@ -309,11 +309,11 @@ namespace Noris.Cyvelin.WMS
 				mnozstvi = Services.ConvertToDecimal(mnozstviCode);
 			}
 			catch {
-				FDoklad.Message.Error("GatWMS023172", mnozstviCode); 
+				Message.Error("GatWMS023172", mnozstviCode); 
 			}
 			// A quantity of zero or less is refused. The field keeps its previous value only if
 			// Error does not return.
-			if (mnozstvi.Value <= 0) FDoklad.Message.Error("Množství musí být kladné číslo.");
+			if (mnozstvi.Value <= 0) Message.Error("Množství musí být kladné číslo.");
 			_mnozstvi = mnozstvi.Value;
 		}
 
@@ -337,7 +337,7 @@ where po.cislo_subjektu = {_vp.ToSql()} and pos.source = {_zbozi.ToSql()}";
 			if(dtVyrobniPrikaz.RowCount() != 1)
             {
 				SqlSelect.GetRefName(_zbozi, out string zboziRef, out string zboziName);
-				FDoklad.Message.Error("Načtené zboží %0 - %1 se nepodařilo jednoznačně (%2) dohledat mezi položkami kusovníku.", zboziRef, zboziName, dtVyrobniPrikaz.RowCount().ToString());
+				Message.Error("Načtené zboží %0 - %1 se nepodařilo jednoznačně (%2) dohledat mezi položkami kusovníku.", zboziRef, zboziName, dtVyrobniPrikaz.RowCount().ToString());
 			}
 			int zdroj = Datastore.GetItemInt32(dataRow, "_zdroj");
 			int zdrojTridaCislo = SqlSelect.GetClassNumber(zdroj);
@@ -352,15 +352,15 @@ where po.cislo_subjektu = {_vp.ToSql()} and pos.source = {_zbozi.ToSql()}";
 			switch (zdrojTridaCislo)
 			{
 				case 343:
-					if (sledovatBaleni) FDoklad.Message.Error("Zboží %0 musí být načteno skrze balení.", SqlSelect.GetReference(_zbozi));
+					if (sledovatBaleni) Message.Error("Zboží %0 musí být načteno skrze balení.", SqlSelect.GetReference(_zbozi));
 					// For plain goods, the stock and recipe checks run before the batch-tracking
 					// error. A stock problem is reported first.
 					_KontrolaZbozi(zdroj, skladSklad, receptura);
-					if (sledovatSarze) FDoklad.Message.Error("Zboží %0 musí být načteno skrze šarži.", SqlSelect.GetReference(_zbozi));
+					if (sledovatSarze) Message.Error("Zboží %0 musí být načteno skrze šarži.", SqlSelect.GetReference(_zbozi));
 					break;
 
 				case 161:
-					if (sledovatBaleni) FDoklad.Message.Error("Zboží %0 musí být načteno skrze balení.", SqlSelect.GetReference(_zbozi));
+					if (sledovatBaleni) Message.Error("Zboží %0 musí být načteno skrze balení.", SqlSelect.GetReference(_zbozi));
 					_KontrolaSarze(zdroj, skladSklad, receptura);
 					// The batch and package ids are kept so that _SaveData checks and issues from
 					// the matching stock split.
@@ -380,7 +380,7 @@ where po.cislo_subjektu = {_vp.ToSql()} and pos.source = {_zbozi.ToSql()}";
 					break;
 
 				default:
-					FDoklad.Message.Error("Třída číslo %0 není podporovaným zdrojem zboží.", zdrojTridaCislo.ToString());
+					Message.Error("Třída číslo %0 není podporovaným zdrojem zboží.", zdrojTridaCislo.ToString());
 					break;
 			}
 
@@ -394,15 +394,15 @@ where r.pocet_stav > 0
 and r.sklad = {sklad.ToSql()} and r.zdroj = {zbozi.ToSql()}";
 			Datastore dtStav = SqlSelect.RetrieveDatastore(sql);
 			if (dtStav.RowCount() == 0)
-				FDoklad.Message.ErrorWithContext(343, 0, zbozi, "Načtené zboží '%0' na příručním skladě '%1' není stavem.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(sklad));
+				Message.ErrorWithContext(343, 0, zbozi, "Načtené zboží '%0' na příručním skladě '%1' není stavem.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(sklad));
 			if (dtStav.RowCount() > 1)
-				FDoklad.Message.ErrorWithContext(343, 0, zbozi, "Načtené zboží '%0' na příručním skladě '%1' je stavem na více rozpadech.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(sklad));
+				Message.ErrorWithContext(343, 0, zbozi, "Načtené zboží '%0' na příručním skladě '%1' je stavem na více rozpadech.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(sklad));
 			if (receptura > 0)
 			{
 				// kontrola existence v receptuře
 				sql = $@"select cislo_objektu from lcs.receptura_a_podavace_22_polozka where cislo_subjektu = {receptura.ToSql()} and zdroj = {zbozi.ToSql()}";
 				if (SqlSelect.GetInt32(sql, 0) == 0)
-					FDoklad.Message.WarningWithContext(1188, 0, _vp, "Zboží '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(_vp));
+					Message.WarningWithContext(1188, 0, _vp, "Zboží '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(zbozi), SqlSelect.GetReference(_vp));
 			}
 			return dtStav;
 		}
@@ -415,15 +415,15 @@ where r.pocet_stav > 0
 and r.sklad = {sklad.ToSql()} and r.sarze = {sarze.ToSql()}";
 			Datastore dtStav = SqlSelect.RetrieveDatastore(sql);
 			if (dtStav.RowCount() == 0)
-				FDoklad.Message.ErrorWithContext(161, 0, sarze, "Načtená šarže '%0' na příručním skladě '%1' není stavem.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(sklad));
+				Message.ErrorWithContext(161, 0, sarze, "Načtená šarže '%0' na příručním skladě '%1' není stavem.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(sklad));
 			if (dtStav.RowCount() > 1)
-				FDoklad.Message.ErrorWithContext(161, 0, sarze, "Načtené šarže '%0' na příručním skladě '%1' je stavem na více rozpadech.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(sklad));
+				Message.ErrorWithContext(161, 0, sarze, "Načtené šarže '%0' na příručním skladě '%1' je stavem na více rozpadech.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(sklad));
 			if (receptura > 0)
 			{
 				// kontrola existence v receptuře
 				sql = $@"select cislo_objektu from lcs.receptura_a_podavace_22_polozka where cislo_subjektu = {receptura.ToSql()} and sarze = {sarze.ToSql()}";
 				if (SqlSelect.GetInt32(sql, 0) == 0) 
-					FDoklad.Message.WarningWithContext(1188, 0, _vp, "Šarže '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(_vp));
+					Message.WarningWithContext(1188, 0, _vp, "Šarže '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(sarze), SqlSelect.GetReference(_vp));
 			}
 			return dtStav;
 		}
@@ -445,21 +445,21 @@ where r.pocet_stav > 0
 and wz.cislo_subjektu = @baleni";
 			Datastore dtStav = SqlSelect.RetrieveDatastore(sql, p_baleni);
 			if (dtStav.RowCount() == 0)
-				FDoklad.Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' není stavem na rozpadech.", SqlSelect.GetReference(baleni));
+				Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' není stavem na rozpadech.", SqlSelect.GetReference(baleni));
 			if (dtStav.RowCount() > 1)
-				FDoklad.Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' je stavem na více rozpadech.", SqlSelect.GetReference(baleni));
+				Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' je stavem na více rozpadech.", SqlSelect.GetReference(baleni));
 			Int32Array expozitury;
 			// The package is accepted only when exactly one branch is linked to the screen's
 			// warehouse and that branch equals the branch of the package's warehouse.
 			if(!(1 == SqlSelect.GetRecordsForRelation(107217, this.Sklad, RelationSide.Primary, out expozitury)
 				&& dtStav.GetItemInt32(0, "expozitura", 0) == expozitury[0]))
-				FDoklad.Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' se nachází na skladě jiné expozitury '%1'.", SqlSelect.GetReference(baleni), SqlSelect.GetReference(expozitury[0]));
+				Message.ErrorWithContext(22351, 0, baleni, "Načtené balení '%0' se nachází na skladě jiné expozitury '%1'.", SqlSelect.GetReference(baleni), SqlSelect.GetReference(expozitury[0]));
 			if (receptura > 0)
 			{
 				// kontrola existence v receptuře
 				sql = $@"select mnozstvi from lcs.receptura_a_podavace_22_polozka where cislo_subjektu = {receptura.ToSql()} and baleni = {baleni.ToSql()}";
 				decimal mnoziDleReceptury = SqlSelect.GetDecimal(sql, decimal.Zero);
-				if(mnoziDleReceptury == 0) FDoklad.Message.WarningWithContext(1188, 0, _vp, "Balení '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(baleni), SqlSelect.GetReference(_vp));
+				if(mnoziDleReceptury == 0) Message.WarningWithContext(1188, 0, _vp, "Balení '%0' není součástí receptury výrobního příkazu '%1'.", SqlSelect.GetReference(baleni), SqlSelect.GetReference(_vp));
 				// pocet_receptura first comes back from SQL as a copy of pocet_stav. When a recipe
 				// exists it is overwritten with the recipe amount, which may be 0 if the package
 				// is not in the recipe.
@@ -498,14 +498,14 @@ where po.cislo_subjektu = {_vp.ToSql()} and pos.source = {_zbozi.ToSql()}";
 				// The order status is checked again at save time, because it may have changed
 				// after the page was drawn.
 				if (status != "N" && status != "J")
-                    FDoklad.Message.ErrorWithContext(1188, 0, _vp, "Výrobní příkaz '%0' není v stavu 'N' nebo 'J', ale '%1'", SqlSelect.GetReference(_vp), status);
+                    Message.ErrorWithContext(1188, 0, _vp, "Výrobní příkaz '%0' není v stavu 'N' nebo 'J', ale '%1'", SqlSelect.GetReference(_vp), status);
             }
             else
-                FDoklad.Message.ErrorWithContext(1188, 0, _vp, "K výrobnímu příkazu (%0) se nepodařilo jednoznačně (%1) dohledat vhodnou komponentu načteného zdroje (%2).", SqlSelect.GetReference(_vp), dtKomponenta.RowCount().ToString(), SqlSelect.GetReference(_zbozi));
+                Message.ErrorWithContext(1188, 0, _vp, "K výrobnímu příkazu (%0) se nepodařilo jednoznačně (%1) dohledat vhodnou komponentu načteného zdroje (%2).", SqlSelect.GetReference(_vp), dtKomponenta.RowCount().ToString(), SqlSelect.GetReference(_zbozi));
             // A default issue folder on the branch is required to create the issue document.
             int porVyd = SqlSelect.GetAttributeInt32(151, sklad, "por_vyd", AttributeTypes.Local, 0);
             if(porVyd == 0)
-                FDoklad.Message.ErrorWithContext(151, 0, sklad, "Sklad '%0' nemá definován výchozí pořadač výdejek.", SqlSelect.GetReference(sklad));
+                Message.ErrorWithContext(151, 0, sklad, "Sklad '%0' nemá definován výchozí pořadač výdejek.", SqlSelect.GetReference(sklad));
             using (WmsPolozkaInst wpi = (WmsPolozkaInst)NrsInstance.GetInstance(22265, 22164))
             {
                 wpi.Reset();
@@ -539,7 +539,7 @@ where po.cislo_subjektu = {_vp.ToSql()} and pos.source = {_zbozi.ToSql()}";
 						// The package must hold the same goods as the scanned component. Otherwise
 						// the issue would take a different source than the one recorded on the
 						// order.
-						if (baleniSkladZdroj != this._zbozi) FDoklad.Message.Error("Nekonzistence zboží a balení.");
+						if (baleniSkladZdroj != this._zbozi) Message.Error("Nekonzistence zboží a balení.");
 					}
                     else if (_sarze > 0)
                     {

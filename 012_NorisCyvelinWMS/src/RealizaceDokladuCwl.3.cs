@@ -365,7 +365,7 @@ namespace Noris.Cyvelin.WMS
           // Each scanned item takes two entry rows: row is the source line, row + 1 the target
           // line carrying the new batch and JKP; this assumes NewEntry appended row + 1 together
           // with row.
-          Rozpad rozpadSk = new Rozpad(rozpadRel);
+          StavSkRozpadSrv.Rozpad rozpadSk = new StavSkRozpadSrv.Rozpad(rozpadRel);
           rozpadSk.NaplnDoPolozky(vychstavka, row);     // zdrojova vychystavka
           rozpadSk.NaplnDoPolozky(vychstavka, row + 1); // cilova vychystavka
 

@@ -67,7 +67,7 @@ namespace Noris.Cyvelin.WMS
                         //210829 zajištění jednoduchého přenosu dimenzí
                         if (WmsFunkceInst.GetParametr(wmsFunkce, "planovat_podle_dimenze", "C") == "U")
                             rozpad = wmsPolItmInst.Master.GetItemInt32(0, "rozpad");
-                        Rozpad rozpadDoPolozky = new Rozpad(rozpad);
+                        StavSkRozpadSrv.Rozpad rozpadDoPolozky = new StavSkRozpadSrv.Rozpad(rozpad);
                         decimal pocetAVYD = wmsPolItmInst.Master.GetItemDecimal(0, "pocet", 0); // Nekrátím to o vychyštané, chci dodat celkový počet
                         int rowCisloPodkladu = -1;
 
@@ -90,7 +90,7 @@ namespace Noris.Cyvelin.WMS
                             // Dimensions not tracked for this card and store are cleared before
                             // comparison, so only tracked dimensions have to match the picked
                             // item.
-                            Rozpad rozpCiloveHledane = new Rozpad(podkladInst, podkladInstRow);
+                            StavSkRozpadSrv.Rozpad rozpCiloveHledane = new StavSkRozpadSrv.Rozpad(podkladInst, podkladInstRow);
                             // Kontrola shody čísla karty a rozpadu
 
                             rozpCiloveHledane.VymazatNesledovane(vlastnostiRozpadu);
@@ -99,7 +99,7 @@ namespace Noris.Cyvelin.WMS
                             if (cisloSkladoveKarty == cisloPolSkladove &&
                                 (WmsFunkceInst.GetParametr(wmsFunkce, "bez_kontroly_dimenzi", "N") == "A" ||
                                  rozpCiloveHledane.ShodaDimenzi(rozpadDoPolozky,
-                                     Rozpad.ShodaDimenziRozsahEnum.Cely,
+                                     StavSkRozpadSrv.Rozpad.ShodaDimenziRozsahEnum.Cely,
                                      ref dimenzePCTP)))
                             {
                                 // Chci vydat tolik, kolik zbývá
@@ -326,7 +326,7 @@ namespace Noris.Cyvelin.WMS
                         decimal pocet = wmsPolItmInst.Master.GetItemDecimal(0, "pocet", 0);
 
                         vlastnostiRozpadu = WmsGlobals.VlastnostiRozpadu(zdroj2, sklad2);
-                        Rozpad rozpadDoPolozky = new Rozpad(rozpad);
+                        StavSkRozpadSrv.Rozpad rozpadDoPolozky = new StavSkRozpadSrv.Rozpad(rozpad);
 
                         // Each picked WMS item becomes its own row; nothing is merged or split by
                         // quantity.

@@ -2023,7 +2023,7 @@ where p.typ = '4' and p.stav = '1' and p.splneno = 'N' and h.obchodni_pripad = "
 				objemPoptavky -= objemSkutPoCilPozici;
 			}
 
-			Rozpad tmpRozpad = new Rozpad(e.View[e.StartGroup].Row, 816);
+			StavSkRozpadSrv.Rozpad tmpRozpad = new StavSkRozpadSrv.Rozpad(e.View[e.StartGroup].Row, 816);
 			var rozpadVlas = WmsGlobals.VlastnostiRozpadu(zdrojCislo, sklad);
 			string n = null;
 			if (!tmpRozpad.VyplnenyPovinneDimenze(rozpadVlas, ref n))
@@ -2053,7 +2053,7 @@ where p.typ = '4' and p.stav = '1' and p.splneno = 'N' and h.obchodni_pripad = "
 			// location until the demand is covered.
 			while (objemPoptavky > 0)
 			{
-				Rozpad rs = tmpRozpad;
+				StavSkRozpadSrv.Rozpad rs = tmpRozpad;
 				int umisteni =
 					WmsGlobals.NajdiPozici(operatorCislo, zdrojCislo, sklad, ref rs, ref objemPoptavky, out tmpPocet, out blbyRozpad, 0, filtr);
 
@@ -2196,7 +2196,7 @@ where p.typ = '4' and p.stav = '1' and p.splneno = 'N' and h.obchodni_pripad = "
 					if (fPoptavka <= decimal.Zero)//nic k plnění polozky
 						continue;
 					//výchozí pozice, ty kterou zaměstnanec předvolil na začátku činnosti nebo která byla v nastavení funkce
-					Rozpad polDruhRozpad = new Rozpad(doklad, i);
+					StavSkRozpadSrv.Rozpad polDruhRozpad = new StavSkRozpadSrv.Rozpad(doklad, i);
 					StavSkRozpadSrv.VlastnostiRozpadu polDruhRozpadVlastnosti = WmsGlobals.VlastnostiRozpadu(zbozi, sklad);
 					string sledovaneDimenze = null;
 					if (WmsFunkceInst.GetParametr(wmsFunkce, "planovat_podle_dimenze", "C") == "C")
@@ -2212,7 +2212,7 @@ where p.typ = '4' and p.stav = '1' and p.splneno = 'N' and h.obchodni_pripad = "
 								_ZaplanujCilovouPozici(RecordNumber, radSubjCislo, operatorCislo, zbozi, sklad, polDruhRozpad, ref fPoptavka, cilovaPozice, filtr);
 							if (fPoptavka > 0)
 							{
-								Rozpad rs = polDruhRozpad;
+								StavSkRozpadSrv.Rozpad rs = polDruhRozpad;
 								int umisteni =
 									WmsGlobals.NajdiPozici(operatorCislo, zbozi, sklad, ref rs, ref fPoptavka, out tmpPocet, out blbyRozpad, 0, filtr);
 								if (umisteni == 0)
@@ -2400,7 +2400,7 @@ where p.typ = '2' and uda.paleta_cislo is null and p.cislo_subjektu in (" + Form
 
 					if (fPoptavka <= decimal.Zero)//nic k plnění polozky
 						continue;
-					Rozpad polDruhRozpad = new Rozpad(sklDoklad, radSubjCislo);
+					StavSkRozpadSrv.Rozpad polDruhRozpad = new StavSkRozpadSrv.Rozpad(sklDoklad, radSubjCislo);
 					var polDruhRozpadVlastnosti = WmsGlobals.VlastnostiRozpadu(zbozi, sklad);
 					string sledovaneDimenze = null;
 					if (!polDruhRozpad.VyplnenySledovaneDimenze(polDruhRozpadVlastnosti, ref sledovaneDimenze))
@@ -2460,7 +2460,7 @@ where p.typ = '2' and uda.paleta_cislo is null and p.cislo_subjektu in (" + Form
 		}
 
 		private void _ZaplanujCilovouPozici (int doklad, int objekt, int uzivatel, int zdroj, int sklad,
-			Rozpad rozpad, ref decimal pocet, int cilovaPozice, int filtr)
+			StavSkRozpadSrv.Rozpad rozpad, ref decimal pocet, int cilovaPozice, int filtr)
 		{
 			string fieldDefinition = WmsGlobals.UDARozpadStavuSkladu;
 			fieldDefinition = fieldDefinition.Replace('.', '_');

@@ -122,7 +122,7 @@ namespace Noris.Cyvelin.WMS
                                 Message.Error("GatWMS022201");
                             }
                             VlastnostiRozpadu vlastnostiRozpaduProRozpad = WmsGlobals.VlastnostiRozpadu(this.KontextInfo.Zdroj, SkladPolozka);
-                            Rozpad rozpadProRozpad = this.GetRozpad1FromPolozka();
+                            StavSkRozpadSrv.Rozpad rozpadProRozpad = this.GetRozpad1FromPolozka();
                             string errorParam = null;
                             if (!rozpadProRozpad.VyplnenyPovinneDimenze(vlastnostiRozpaduProRozpad, ref errorParam))
                             {
@@ -171,7 +171,7 @@ namespace Noris.Cyvelin.WMS
                     if (Master.GetItemString(0, "typ", "") == "P")
                     {
                         VlastnostiRozpadu vlastnostiRozpaduProRozpad = WmsGlobals.VlastnostiRozpadu(this.KontextInfo.Zdroj, SkladPolozka);
-                        Rozpad rozpadProRozpad = this.GetRozpad1FromPolozka();
+                        StavSkRozpadSrv.Rozpad rozpadProRozpad = this.GetRozpad1FromPolozka();
                         string errorParam = null;
                         if (!rozpadProRozpad.VyplnenySledovaneDimenze(vlastnostiRozpaduProRozpad, ref errorParam))
                         {
@@ -223,7 +223,7 @@ namespace Noris.Cyvelin.WMS
                             string VCnum = this.Master.GetItemString(0, "vyrobni_cislo");
                             decimal skladPocet = this.Master.GetItemDecimal(0, "pocet");
                             VlastnostiRozpadu vlastnostiRozpaduProPodklad = WmsGlobals.VlastnostiRozpadu(this.KontextInfo.Zdroj, SkladPolozka);
-                            Rozpad rozpadProPodklad = this.GetRozpad1FromPolozka();
+                            StavSkRozpadSrv.Rozpad rozpadProPodklad = this.GetRozpad1FromPolozka();
                             List<StavSkRozpadSrv.Dimenze> dimenzeProSql = new List<StavSkRozpadSrv.Dimenze>
                             {
                                 Dimenze.Vc,

@@ -170,7 +170,7 @@ namespace Noris.Cyvelin.WMS
 									doklad.DataContainer.SetRelation(doklad.Entries, entryNumber, "sklad", SkladPolozka);
 									doklad.DataContainer.SetRelation(doklad.Entries, entryNumber, "zdroj", KontextInfo.Zdroj);
 									VlastnostiRozpadu vlastnosti = WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka);
-									Rozpad rozpad;
+									StavSkRozpadSrv.Rozpad rozpad;
 									if (Master.IsNull(0, "umisteni_2"))
 									{
 										rozpad = GetRozpad1FromPolozka(vlastnosti);
@@ -251,7 +251,7 @@ JOIN lcs.nf_wms_dostupne_sklady_22(:userid) s ON s.cislo_subjektu = p.sklad
 WHERE p.typ = '1' AND p.stav = '0' AND p.zdroj = :zdroj";
 
 						VlastnostiRozpadu vlastnosti = WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka);
-						Rozpad rozpad = GetRozpad1FromPolozka();
+						StavSkRozpadSrv.Rozpad rozpad = GetRozpad1FromPolozka();
 						// coalesce makes a null dimension match a null dimension. For jednotka, a
 						// null MjSpecial falls back to p.jednotka, so any unit matches. The expiry
 						// and unit-price defaults play the same role for their columns.
@@ -505,7 +505,7 @@ WHERE p.typ = '1' AND p.stav = '0' AND p.zdroj = :zdroj";
 				if (druh_sk_pohyb != 0) doklad.DataContainer.SetRelation(doklad.Master, 0, "druh_sk_pohyb", druh_sk_pohyb);
 				int rozpad_old = Master.GetItemInt32(0, "rozpad");
 				VlastnostiRozpadu vlastnosti = WmsGlobals.VlastnostiRozpadu(zdroj, sklad1);
-				Rozpad rozpad = new Noris.LCS.Warehouse.StavSkRozpadSrv.Rozpad(rozpad_old);
+				StavSkRozpadSrv.Rozpad rozpad = new Noris.LCS.Warehouse.StavSkRozpadSrv.Rozpad(rozpad_old);
 
 				int newEntry = doklad.NewEntry();
 				doklad.DataContainer.SetRelation(doklad.Entries, newEntry, "sklad", sklad1);

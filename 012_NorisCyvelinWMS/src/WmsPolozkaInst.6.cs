@@ -379,12 +379,12 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         /// <param name="vlastnostiRozpadu">Specifikace vlastnosti Rozpadu dle kterych se bude dotazovat, co může WMS špediný zadat v API</param>
         /// <returns>Rpzpad</returns>
-        public Rozpad GetRozpad2FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
+        public StavSkRozpadSrv.Rozpad GetRozpad2FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
         {
           // The second breakdown starts as a full copy of the first one, so every tracked
           // dimension (batch, serial number, quality and the rest) is taken from the same line and
           // only the location differs.
-          Rozpad rozpad=GetRozpad1FromPolozka(vlastnostiRozpadu);
+          StavSkRozpadSrv.Rozpad rozpad=GetRozpad1FromPolozka(vlastnostiRozpadu);
           // Only the location is replaced, with the line's "umisteni_2" column from row 0 of
           // Master; the second warehouse is not swapped in here, so the breakdown keeps whatever
           // warehouse GetRozpad1FromPolozka put into it.
@@ -404,7 +404,7 @@ namespace Noris.Cyvelin.WMS
           // The parameterless overload calls GetRozpad2FromPolozka with no argument, so the
           // breakdown is built with whatever tracked properties that overload applies, not with a
           // caller's VlastnostiRozpadu.
-          Rozpad rozpad = GetRozpad2FromPolozka();
+          StavSkRozpadSrv.Rozpad rozpad = GetRozpad2FromPolozka();
           return GetRozpadId2FromPolozka(rozpad);
         }
         /// <summary>
@@ -412,7 +412,7 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         /// <param name="rozpad">Rozpad</param>
         /// <returns>id rozpadu</returns>
-        public int GetRozpadId2FromPolozka(Rozpad rozpad)
+        public int GetRozpadId2FromPolozka(StavSkRozpadSrv.Rozpad rozpad)
         {
           // The breakdown is looked up for the line's warehouse SkladPolozka and the source
           // document KontextInfo.Zdroj; the two flags passed as false and true decide the

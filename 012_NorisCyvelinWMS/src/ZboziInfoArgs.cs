@@ -4,8 +4,12 @@ using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS
 {
-    /// <summary>Whether a flag holds (A) or not (N).</summary>
-    public enum Evaluation { N, A }
+    /// <summary>Values of a flag as the data and parameters hold it: holds (A) or not (N).</summary>
+    public static class Evaluation
+    {
+        public const string N = "N";
+        public const string A = "A";
+    }
 
     /// <summary>
     /// Goods information of one item collected on a terminal: what the goods track and require, their
@@ -89,12 +93,12 @@ namespace Noris.Cyvelin.WMS
         public string String2Def = "";
         public int Umisteni1;
         public int Umisteni1Def;
-        public Evaluation Umisteni1Kardex = Evaluation.N;
+        public string Umisteni1Kardex = Evaluation.N;
         public string Umisteni1Refer = "";
         public string Umisteni1ReferDef = "";
         public int Umisteni2;
         public int Umisteni2Def;
-        public Evaluation Umisteni2Kardex = Evaluation.N;
+        public string Umisteni2Kardex = Evaluation.N;
         public string Umisteni2Refer = "";
         public string Umisteni2ReferDef = "";
         public int Utvar;
@@ -200,12 +204,12 @@ namespace Noris.Cyvelin.WMS
             if (row.Table.Columns.Contains("string_2_def") && !row.IsNull("string_2_def")) String2Def = Convert.ToString(row["string_2_def"]);
             if (row.Table.Columns.Contains("umisteni1") && !row.IsNull("umisteni1")) Umisteni1 = Convert.ToInt32(row["umisteni1"]);
             if (row.Table.Columns.Contains("umisteni1_def") && !row.IsNull("umisteni1_def")) Umisteni1Def = Convert.ToInt32(row["umisteni1_def"]);
-            if (row.Table.Columns.Contains("umisteni1_kardex")) Umisteni1Kardex = Convert.ToString(row["umisteni1_kardex"]) == "A" ? Evaluation.A : Evaluation.N;
+            if (row.Table.Columns.Contains("umisteni1_kardex")) Umisteni1Kardex = Convert.ToString(row["umisteni1_kardex"]) == Evaluation.A ? Evaluation.A : Evaluation.N;
             if (row.Table.Columns.Contains("umisteni1_refer") && !row.IsNull("umisteni1_refer")) Umisteni1Refer = Convert.ToString(row["umisteni1_refer"]);
             if (row.Table.Columns.Contains("umisteni1_refer_def") && !row.IsNull("umisteni1_refer_def")) Umisteni1ReferDef = Convert.ToString(row["umisteni1_refer_def"]);
             if (row.Table.Columns.Contains("umisteni2") && !row.IsNull("umisteni2")) Umisteni2 = Convert.ToInt32(row["umisteni2"]);
             if (row.Table.Columns.Contains("umisteni2_def") && !row.IsNull("umisteni2_def")) Umisteni2Def = Convert.ToInt32(row["umisteni2_def"]);
-            if (row.Table.Columns.Contains("umisteni2_kardex")) Umisteni2Kardex = Convert.ToString(row["umisteni2_kardex"]) == "A" ? Evaluation.A : Evaluation.N;
+            if (row.Table.Columns.Contains("umisteni2_kardex")) Umisteni2Kardex = Convert.ToString(row["umisteni2_kardex"]) == Evaluation.A ? Evaluation.A : Evaluation.N;
             if (row.Table.Columns.Contains("umisteni2_refer") && !row.IsNull("umisteni2_refer")) Umisteni2Refer = Convert.ToString(row["umisteni2_refer"]);
             if (row.Table.Columns.Contains("umisteni2_refer_def") && !row.IsNull("umisteni2_refer_def")) Umisteni2ReferDef = Convert.ToString(row["umisteni2_refer_def"]);
             if (row.Table.Columns.Contains("utvar") && !row.IsNull("utvar")) Utvar = Convert.ToInt32(row["utvar"]);
