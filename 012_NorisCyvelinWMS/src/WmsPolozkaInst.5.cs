@@ -3,6 +3,7 @@ using System.Data;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
+using static Noris.LCS.Warehouse.StavSkRozpadSrv;
 using static Noris.Repo.Classes;
 using Noris.Srv;
 

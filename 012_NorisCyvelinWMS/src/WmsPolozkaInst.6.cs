@@ -372,6 +372,102 @@ namespace Noris.Cyvelin.WMS
 
 #region Analyza
 
+        #region GetRozpad1FromPolozka
+
+        /// <summary>
+        /// 1. Rozpad položky dle vlastností rozpadu zboží na skladu položky
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad1FromPolozka()
+        {
+          return GetRozpad1FromPolozka(WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka));
+        }
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi 1 Rozpad: první umístění položky a dimenze, které karta sleduje
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad1FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
+        {
+          StavSkRozpadSrv.Rozpad rozpad = new StavSkRozpadSrv.Rozpad();
+          rozpad.Umisteni = Master.GetItem<int?>(0, Tables.cWmsPolozka.Umisteni1);
+          if (vlastnostiRozpadu.SledSarze == "A") rozpad.Sarze = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniSarzeRel);
+          if (vlastnostiRozpadu.SledVyrobek == "A") rozpad.Vyrobek = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniCisloRel);
+          if (vlastnostiRozpadu.SledVariantaZbozi == "A") rozpad.VariantaZbozi = Master.GetItem<int?>(0, Tables.cWmsPolozka.VariantaZbozi);
+          if (vlastnostiRozpadu.SledJakost == "A") rozpad.Jakost = Master.GetItem<int?>(0, Tables.cWmsPolozka.Jakost);
+          if (vlastnostiRozpadu.SledObchodniPripad == "A") rozpad.ObchodniPripad = Master.GetItem<int?>(0, Tables.cWmsPolozka.ObchodniPripad);
+          if (vlastnostiRozpadu.SledExspirace == "A") rozpad.Exspirace = Master.GetItem<DateTime?>(0, Tables.cWmsPolozka.Exspirace);
+          if (vlastnostiRozpadu.SledRozpadCenaJedn == "A") rozpad.RozpadCenaJedn = Master.GetItem<decimal?>(0, Tables.cWmsPolozka.CenaJedn);
+          if (vlastnostiRozpadu.SledUzId1 == "A") rozpad.UzId1 = Master.GetItem<int?>(0, Tables.cWmsPolozka.UzId1);
+          if (vlastnostiRozpadu.SledUzId2 == "A") rozpad.UzId2 = Master.GetItemString(0, Tables.cWmsPolozka.UzId2, string.Empty);
+          return rozpad;
+        }
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi vyhledat nebo založit a získat 1.Rozpad
+        /// </summary>
+        /// <returns>id rozpadu</returns>
+        public int GetRozpadId1FromPolozka()
+        {
+          Datastore tbl = _GetRozpadStavuSkladu(SkladPolozka, KontextInfo.Zdroj, GetRozpad1FromPolozka(), false, true);
+          return tbl.GetItemInt32(0, "rozpad", 0);
+        }
+
+        /// <summary>
+        /// 2. Rozpad položky dle vlastností rozpadu zboží na skladu položky
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad2FromPolozka()
+        {
+          return GetRozpad2FromPolozka(WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka));
+        }
+        #endregion
+
+        #region SetRozpadToPolozka
+
+        /// <summary>
+        /// Naplní do položky umístění 1 a dimenze rozpadu, které karta sleduje
+        /// </summary>
+        public void SetRozpadToPolozka(StavSkRozpadSrv.Rozpad rozpad, VlastnostiRozpadu vlastnostiRozpadu)
+        {
+          _SetRelation(Tables.cWmsPolozka.Umisteni1, rozpad.Umisteni);
+          if (vlastnostiRozpadu.SledSarze == "A") _SetRelation(Tables.cWmsPolozka.VyrobniSarzeRel, rozpad.Sarze);
+          if (vlastnostiRozpadu.SledVyrobek == "A") _SetRelation(Tables.cWmsPolozka.VyrobniCisloRel, rozpad.Vyrobek);
+          if (vlastnostiRozpadu.SledVariantaZbozi == "A") _SetRelation(Tables.cWmsPolozka.VariantaZbozi, rozpad.VariantaZbozi);
+          if (vlastnostiRozpadu.SledJakost == "A") _SetRelation(Tables.cWmsPolozka.Jakost, rozpad.Jakost);
+          if (vlastnostiRozpadu.SledObchodniPripad == "A") _SetRelation(Tables.cWmsPolozka.ObchodniPripad, rozpad.ObchodniPripad);
+          if (vlastnostiRozpadu.SledUzId1 == "A") _SetRelation(Tables.cWmsPolozka.UzId1, rozpad.UzId1);
+          if (vlastnostiRozpadu.SledExspirace == "A" && rozpad.Exspirace != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.Exspirace, rozpad.Exspirace);
+          if (vlastnostiRozpadu.SledRozpadCenaJedn == "A" && rozpad.RozpadCenaJedn != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.CenaJedn, rozpad.RozpadCenaJedn);
+          if (vlastnostiRozpadu.SledUzId2 == "A" && !string.IsNullOrEmpty(rozpad.UzId2)) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.UzId2, rozpad.UzId2);
+        }
+
+        /// <summary>
+        /// Naplní do položky rozpad stavu skladu (číslo): zboží, sklad, jeho dimenze a vztah "rozpad"
+        /// </summary>
+        public void SetRozpadIdToPolozka(int rozpadId)
+        {
+          Datastore ds = SqlSelect.RetrieveDatastore("select zdroj, sklad from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad", new DbParameter("rozpad", rozpadId));
+          int zdroj = ds.GetItemInt32(0, "zdroj", 0);
+          int sklad = ds.GetItemInt32(0, "sklad", 0);
+          DataContainer.SetRelation(Master, 0, Tables.cWmsPolozka.Zdroj, zdroj);
+          SkladPolozka = sklad;
+          SetRozpadToPolozka(new StavSkRozpadSrv.Rozpad(rozpadId), WmsGlobals.VlastnostiRozpadu(zdroj, sklad));
+          DataContainer.SetRelation(Master, 0, "rozpad", rozpadId);
+        }
+
+        private void _SetRelation(string column, int? value)
+        {
+          if (value.HasValue && value.Value != 0)
+            DataContainer.SetRelation(Master, 0, column, value.Value);
+        }
+        #endregion
+
+        /// <summary>
+        /// Vyvolá událost přenosu položky do řádku skladového dokladu
+        /// </summary>
+        public void CallPrenosPolozkyEvent(WhdInst inst, int row)
+        {
+          PrenosPolozkyEvent?.Invoke(this, inst, row);
+        }
+
         #region GetRozpad2FromPolozka
 
         /// <summary>

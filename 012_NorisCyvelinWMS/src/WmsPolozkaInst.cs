@@ -9,6 +9,7 @@ using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Cyvelin.WMS.Tables;
+using static Noris.LCS.Warehouse.StavSkRozpadSrv;
 
 namespace Noris.Cyvelin.WMS
 {
