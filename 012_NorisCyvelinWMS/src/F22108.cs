@@ -55,7 +55,7 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         protected override List<SwiftDimension> RichBoxOrderStart()
         {
-            var order = base.RichBoxOrderStart().NastavPoradiDimenzi(this);
+            var order = FFunction.NastavPoradiDimenzi(base.RichBoxOrderStart(), this);
             if (order.Contains(SwiftDimension.sdPalletPlace)) order.Remove(SwiftDimension.sdPalletPlace);
             if (order.Contains(SwiftDimension.sdSource)) order.Remove(SwiftDimension.sdSource);
             order.Add(SwiftDimension.sdPalletPlace);

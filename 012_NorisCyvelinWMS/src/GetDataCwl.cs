@@ -749,5 +749,31 @@ namespace Noris.Cyvelin.WMS
         {
             return Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "podklad", "0"));
         }
+
+        /// <summary>
+        /// The function takes documents from every folder of the class (parameter brat_celou_tridu), not only the default folder.
+        /// </summary>
+        protected bool BratCelouTridu(int funkceWms)
+        {
+            return WmsFunkceInst.GetParametr(funkceWms, "brat_celou_tridu", "N") == "A";
+        }
+
+        /// <summary>
+        /// Relation of a shipment to the document items: 22432 for delivery notes (211), 22722 for the other documents.
+        /// </summary>
+        protected int VztahZasilkaPolozka(int trida)
+        {
+            return trida == 211 ? 22432 : 22722;
+        }
+
+        /// <summary>
+        /// Applies the function's filter (parameter filtr) to the select of the class and folder.
+        /// </summary>
+        private void _FilterToSelect(int funkceWms, int trida, int poradac, ref string sql)
+        {
+            int filtr = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "filtr", "0"));
+            if (filtr > 0)
+                SqlParser.ApplyFiltersToSelect(ref sql, trida, poradac, new[] { new Noris.Kernel.BigFilter(filtr) });
+        }
     }
 }
