@@ -32,6 +32,12 @@ namespace Noris.Cyvelin.Srv
 
         private static int FindOrCreate(int classNumber, string table, string reference, int zdroj, string typ, bool create, out bool isNew)
         {
+            return FindOrCreate(classNumber, 0, table, reference, zdroj, typ, create, out isNew, null);
+        }
+
+        /// <summary>As FindOrCreate above; a new number is made in the folder (the class's first when 0) with the values of continuationData.</summary>
+        private static int FindOrCreate(int classNumber, int folderNumber, string table, string reference, int zdroj, string typ, bool create, out bool isNew, KeyValueList continuationData)
+        {
             isNew = false;
             if (!string.IsNullOrEmpty(reference))
             {
@@ -42,8 +48,12 @@ namespace Noris.Cyvelin.Srv
             }
             if (!create)
                 return 0;
-            using (INrsInstance inst = NrsInstance.GetInstance(classNumber))
+            using (INrsInstance inst = folderNumber > 0 ? NrsInstance.GetInstance(classNumber, folderNumber) : NrsInstance.GetInstance(classNumber))
             {
+                if (continuationData != null)
+                    foreach (var item in continuationData)
+                        if (item.Value != null)
+                            inst.Master.SetItem(0, item.Key, item.Value);
                 inst.Master.SetItem(0, "zdroj", zdroj);
                 inst.Master.SetItem(0, "typ", typ);
                 if (!string.IsNullOrEmpty(reference))

@@ -5,6 +5,7 @@ using static Noris.Repo.Classes;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
 using Noris.Cyvelin.Srv;
+using Globals = Noris.LCS.Base.Globals;
 
 namespace Noris.Cyvelin.WMS
 {

@@ -5,6 +5,7 @@ using Noris.Srv;
 using Noris.Repo;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Base;
+using Globals = Noris.Cyvelin.Srv.Globals;
 
 namespace Noris.Cyvelin.WMS {
   public partial class RealizaceDokladuCwl : NrsCowley {

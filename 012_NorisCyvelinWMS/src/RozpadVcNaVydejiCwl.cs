@@ -5,6 +5,7 @@ using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.Cyvelin.Srv;
+using Globals = Noris.Cyvelin.Srv.Globals;
 using System.Data;
 
 namespace Noris.Cyvelin.WMS
