@@ -1,4 +1,5 @@
 using Noris.Stores;
+using Noris.Srv;
 using System.Data;
 using System.Linq;
 
