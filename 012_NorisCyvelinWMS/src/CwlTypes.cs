@@ -470,6 +470,18 @@ namespace Noris.Cyvelin.WMS
 		/// <summary>
 		/// Technologická měrná jednotka
 		/// </summary>
-		Technologicka = 5
+		Technologicka = 5,
+
+		// The same units under the names other forms use (as the client's list names them: Skladova, Nakupni, Podkladu).
+		Skladova = Zakladni,
+		Nakup = Dodavatelska,
+		VstupniPodklad = Dokladova,
+		VOL_PODKLAD = Dokladova,
+		VOL_TAB = Zakladni,
+		JednotkaOsoby = Zakladni,
+
+		// Units the list above lacked: the units permitted on the document, the unit read from the bar code.
+		PripustneMj = 6,
+		CwlBarcode = 7
 	}
 }

@@ -89,7 +89,9 @@ namespace Noris.Cyvelin.WMS {
             Storno,
             OkStorno,
             OkNovyStorno,
-            OkCustomStorno
+            OkCustomStorno,
+            // OK and the custom button (ButtonCustomLabel) in place of Storno
+            OkNo
         }
         protected bool MultiPanel;
         private bool _alwaysShowDialog;
@@ -204,6 +206,10 @@ namespace Noris.Cyvelin.WMS {
                     case ButtonsEnum.OkCustomStorno:
                         Browse.ButtonOK = true;
                         Browse.ButtonCancel = true;
+                        Browse.ButtonCustom = true;
+                        break;
+                    case ButtonsEnum.OkNo:
+                        Browse.ButtonOK = true;
                         Browse.ButtonCustom = true;
                         break;
                 }
