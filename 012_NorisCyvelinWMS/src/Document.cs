@@ -184,7 +184,7 @@ and cislo_nonsubjektu <> "+Format.ToSql(this.WmsDoklad);
             {
                 if (this.Umisteni1 > 0)
                 {
-                    if (this.Kardex.JeSkladKardex(this.Sklad) && this.Kardex.JePoziceKardex(this.Umisteni1))
+                    if (Kardex.JeSkladKardex(this.Sklad) && Kardex.JePoziceKardex(this.Umisteni1))
                     {
                         rb.Note = "[KARDEX]";
                         rb.ValidateEmptyTextOnEnter = true;
@@ -212,7 +212,7 @@ and cislo_nonsubjektu <> "+Format.ToSql(this.WmsDoklad);
                 _validUmisteni1 = rb.IsValidated;
             // On a Kardex warehouse the marker is removed once the box validates and added back,
             // only once, while it does not.
-            if (this.Kardex.JeSkladKardex(this.Sklad))
+            if (Kardex.JeSkladKardex(this.Sklad))
             {
                 if (rb.IsValidated)
                     rb.Note = rb.Note.Replace("[KARDEX]","");

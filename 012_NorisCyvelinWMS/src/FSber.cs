@@ -14,6 +14,7 @@ namespace Noris.Cyvelin.WMS
     public abstract class FSber : FDoklad
     {
         protected FormTabPage TabSber;
+        protected TabPage TabNasnimane;
         protected TabPage TabDoklad;
         protected TabPage TabRozdil;
         protected TabPage TabPozice;
@@ -64,6 +65,10 @@ namespace Noris.Cyvelin.WMS
             TabSber.AddChildControl(buttons);
             BtnOk = new Button("BUT_OK", "OK");
             buttons.AddChildControl(BtnOk);
+
+            TabNasnimane = new TabPage("TabNasnimane", GetParametr("zalozka_0", Message.GetMessage("GatWMS022588")), true);
+            TabControl.AddChildControl(TabNasnimane);
+            TabNasnimane.AddBrowse(new WmsBrowse("browse_nasnimane", Sklad, "select_0", FuserData()) { EnableSelecting = true, EnableSorting = true });
 
             if (ShowTabDoklad())
             {
