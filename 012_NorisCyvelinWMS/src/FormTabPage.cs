@@ -32,6 +32,12 @@ namespace Noris.Cyvelin.WMS
             AddChildControl(_richBoxes);
         }
 
+        /// <summary>The function the page belongs to.</summary>
+        public FFunction FFunction => _funkce;
+
+        /// <summary>The user data of the page's function (warehouse, user, function …) for the selects the page calls.</summary>
+        public KeyValueList FuserData() => _funkce.FuserData();
+
         /// <summary>Kind of item the page collects (column typ of the WMS item).</summary>
         public string TypPolozky { get; set; }
 

@@ -59,6 +59,12 @@ namespace Noris.Cyvelin.WMS
             return ResultDatastore("GetData", caller, code, inputKeys, rowFilter, documents, out outputKeys);
         }
 
+        /// <summary>As above, with no row filter and no documents.</summary>
+        public static Datastore GetDatastore(object caller, string code, KeyValueList inputKeys, out KeyValueList outputKeys)
+        {
+            return GetDatastore(caller, code, inputKeys, null, null, out outputKeys);
+        }
+
         /// <summary>
         /// Metoda načítající data šablony prostřednictvím ServiceGate včetně informací o sloupcích.
         /// </summary>
