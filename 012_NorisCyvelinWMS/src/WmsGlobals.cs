@@ -1239,38 +1239,6 @@ namespace Noris.Cyvelin.WMS {
 
         }
 
-        /// <summary>
-        /// Popisek vstupního pole terminálu (jako v klientu)
-        /// </summary>
-        public static string WMSTextBoxName(WMSTextBoxesEnum textBoxEnum) {
-            switch (textBoxEnum) {
-                case WMSTextBoxesEnum.zbozi: return "Zboží";
-                case WMSTextBoxesEnum.pocet_jednotka: return "Množství";
-                case WMSTextBoxesEnum.umisteni1: return "Pozice 1";
-                case WMSTextBoxesEnum.umisteni2: return "Pozice 2";
-                case WMSTextBoxesEnum.vyrobni_cislo: return "Výr.Číslo";
-                case WMSTextBoxesEnum.sarze: return "Šarže";
-                case WMSTextBoxesEnum.merna_jednotka: return "MJ Spec.";
-                case WMSTextBoxesEnum.cena_jedn: return "Cena jedn.";
-                case WMSTextBoxesEnum.varianta: return "Varianta";
-                case WMSTextBoxesEnum.obchodni_pripad: return "Zakázka";
-                case WMSTextBoxesEnum.utvar: return "Útvar";
-                case WMSTextBoxesEnum.nakladovy_okruh: return "Nák.Okruh";
-                case WMSTextBoxesEnum.jakost: return "Jakost";
-                case WMSTextBoxesEnum.exspirace: return "Expirace";
-                case WMSTextBoxesEnum.uz_id1: return "Uživ.ID1";
-                case WMSTextBoxesEnum.uz_id2: return "Uživ.ID2";
-                case WMSTextBoxesEnum.string_1: return "String 1";
-                case WMSTextBoxesEnum.string_2: return "String 2";
-                case WMSTextBoxesEnum.operace_vp: return "Operace VP";
-                case WMSTextBoxesEnum.vyrobni_prikaz: return "Výr.Příkaz";
-                case WMSTextBoxesEnum.podklad: return "Podklad";
-                case WMSTextBoxesEnum.datum_vyroby: return "Dat.výroby";
-                case WMSTextBoxesEnum.baleni: return "Balení";
-                default: return "Undefined";
-            }
-        }
-
 
         #endregion
 
