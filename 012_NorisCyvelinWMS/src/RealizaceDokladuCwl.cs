@@ -403,5 +403,24 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
         }
       }
     }
+
+    /// <summary>
+    /// The source document (podklad) of the WMS document, read for change; without one a new
+    /// document in the function's default folder for the warehouse (WmsGlobals.GetVychoziPoradac).
+    /// </summary>
+    private WhdInst _GetPodkladInst(WmsDokladInst wmsDokladInst) {
+      int podklad = wmsDokladInst.Master.GetItemInt32(0, "podklad", 0);
+      if(podklad > 0) {
+        WhdInst podkladInst = (WhdInst)NrsInstance.GetInstance(SqlSelect.GetClassNumber(podklad), SqlSelect.GetFolderNumber(podklad));
+        podkladInst.Retrieve(podklad);
+        return podkladInst;
+      }
+      int sklad = wmsDokladInst.Master.GetItemInt32(0, "sklad", 0);
+      int poradac = WmsGlobals.GetVychoziPoradac(sklad, wmsDokladInst.Master.GetItemInt32(0, "wms_funkce", 0), out int _, out int _);
+      WhdInst novyInst = (WhdInst)NrsInstance.GetInstance(Folders.GetClassNumber(poradac), poradac);
+      novyInst.Reset();
+      novyInst.DataContainer.SetRelation(novyInst.Master, 0, "sklad", sklad);
+      return novyInst;
+    }
   }
 }
