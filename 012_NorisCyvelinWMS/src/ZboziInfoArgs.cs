@@ -47,7 +47,7 @@ namespace Noris.Cyvelin.WMS
         public int OperaceVp;
         public string OperaceVpRefer = "";
         public decimal PocetJednotka;
-        public decimal PocetJednotkaDef;
+        public decimal? PocetJednotkaDef;
         public decimal PocetPlan;
         public int Podklad;
         public int PodkladObjekt;
