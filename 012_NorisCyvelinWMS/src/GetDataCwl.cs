@@ -779,7 +779,7 @@ namespace Noris.Cyvelin.WMS
         {
             int filtr = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "filtr", "0"));
             if (filtr > 0)
-                SqlParser.ApplyFiltersToSelect(ref sql, trida, poradac, new[] { new Noris.Kernel.BigFilter(filtr) });
+                SqlParser.ApplyFiltersToSelect(ref sql, trida, poradac, new[] { new BigFilter(filtr) });
         }
     }
 }

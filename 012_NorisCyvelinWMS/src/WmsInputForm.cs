@@ -20,7 +20,7 @@ namespace Noris.Cyvelin.WMS
         public WmsInputForm(int sklad, int uzivatel, string flowKey, string label, string defaultValue,
             string title,
             bool required, bool multiline, bool scanonly,
-            bool confirmScannedValue, SwiftDimension dimension = SwiftDimension.undefined) :
+            bool confirmScannedValue = true, SwiftDimension dimension = SwiftDimension.undefined) :
         base(sklad, uzivatel, flowKey, label, defaultValue,
             title, required, multiline, scanonly, confirmScannedValue, dimension)
         { }

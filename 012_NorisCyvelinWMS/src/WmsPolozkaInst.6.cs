@@ -389,15 +389,15 @@ namespace Noris.Cyvelin.WMS
         {
           StavSkRozpadSrv.Rozpad rozpad = new StavSkRozpadSrv.Rozpad();
           rozpad.Umisteni = Master.GetItem<int?>(0, Tables.cWmsPolozka.Umisteni1);
-          if (vlastnostiRozpadu.SledSarze == "A") rozpad.Sarze = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniSarzeRel);
-          if (vlastnostiRozpadu.SledVyrobek == "A") rozpad.Vyrobek = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniCisloRel);
-          if (vlastnostiRozpadu.SledVariantaZbozi == "A") rozpad.VariantaZbozi = Master.GetItem<int?>(0, Tables.cWmsPolozka.VariantaZbozi);
-          if (vlastnostiRozpadu.SledJakost == "A") rozpad.Jakost = Master.GetItem<int?>(0, Tables.cWmsPolozka.Jakost);
-          if (vlastnostiRozpadu.SledObchodniPripad == "A") rozpad.ObchodniPripad = Master.GetItem<int?>(0, Tables.cWmsPolozka.ObchodniPripad);
-          if (vlastnostiRozpadu.SledExspirace == "A") rozpad.Exspirace = Master.GetItem<DateTime?>(0, Tables.cWmsPolozka.Exspirace);
-          if (vlastnostiRozpadu.SledRozpadCenaJedn == "A") rozpad.RozpadCenaJedn = Master.GetItem<decimal?>(0, Tables.cWmsPolozka.CenaJedn);
-          if (vlastnostiRozpadu.SledUzId1 == "A") rozpad.UzId1 = Master.GetItem<int?>(0, Tables.cWmsPolozka.UzId1);
-          if (vlastnostiRozpadu.SledUzId2 == "A") rozpad.UzId2 = Master.GetItemString(0, Tables.cWmsPolozka.UzId2, string.Empty);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Sarze)) rozpad.Sarze = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniSarzeRel);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Vyrobek)) rozpad.Vyrobek = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniCisloRel);
+          if (vlastnostiRozpadu.Tracks(Dimenze.VariantaZbozi)) rozpad.VariantaZbozi = Master.GetItem<int?>(0, Tables.cWmsPolozka.VariantaZbozi);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Jakost)) rozpad.Jakost = Master.GetItem<int?>(0, Tables.cWmsPolozka.Jakost);
+          if (vlastnostiRozpadu.Tracks(Dimenze.ObchodniPripad)) rozpad.ObchodniPripad = Master.GetItem<int?>(0, Tables.cWmsPolozka.ObchodniPripad);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Exspirace)) rozpad.Exspirace = Master.GetItem<DateTime?>(0, Tables.cWmsPolozka.Exspirace);
+          if (vlastnostiRozpadu.Tracks(Dimenze.RozpadCenaJedn)) rozpad.RozpadCenaJedn = Master.GetItem<decimal?>(0, Tables.cWmsPolozka.CenaJedn);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId1)) rozpad.UzId1 = Master.IsNull(0, Tables.cWmsPolozka.UzId1) ? null : Master.GetItemString(0, Tables.cWmsPolozka.UzId1);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId2)) rozpad.UzId2 = Master.GetItemString(0, Tables.cWmsPolozka.UzId2, string.Empty);
           return rozpad;
         }
 
@@ -428,15 +428,15 @@ namespace Noris.Cyvelin.WMS
         public void SetRozpadToPolozka(StavSkRozpadSrv.Rozpad rozpad, VlastnostiRozpadu vlastnostiRozpadu)
         {
           _SetRelation(Tables.cWmsPolozka.Umisteni1, rozpad.Umisteni);
-          if (vlastnostiRozpadu.SledSarze == "A") _SetRelation(Tables.cWmsPolozka.VyrobniSarzeRel, rozpad.Sarze);
-          if (vlastnostiRozpadu.SledVyrobek == "A") _SetRelation(Tables.cWmsPolozka.VyrobniCisloRel, rozpad.Vyrobek);
-          if (vlastnostiRozpadu.SledVariantaZbozi == "A") _SetRelation(Tables.cWmsPolozka.VariantaZbozi, rozpad.VariantaZbozi);
-          if (vlastnostiRozpadu.SledJakost == "A") _SetRelation(Tables.cWmsPolozka.Jakost, rozpad.Jakost);
-          if (vlastnostiRozpadu.SledObchodniPripad == "A") _SetRelation(Tables.cWmsPolozka.ObchodniPripad, rozpad.ObchodniPripad);
-          if (vlastnostiRozpadu.SledUzId1 == "A") _SetRelation(Tables.cWmsPolozka.UzId1, rozpad.UzId1);
-          if (vlastnostiRozpadu.SledExspirace == "A" && rozpad.Exspirace != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.Exspirace, rozpad.Exspirace);
-          if (vlastnostiRozpadu.SledRozpadCenaJedn == "A" && rozpad.RozpadCenaJedn != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.CenaJedn, rozpad.RozpadCenaJedn);
-          if (vlastnostiRozpadu.SledUzId2 == "A" && !string.IsNullOrEmpty(rozpad.UzId2)) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.UzId2, rozpad.UzId2);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Sarze)) _SetRelation(Tables.cWmsPolozka.VyrobniSarzeRel, rozpad.Sarze);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Vyrobek)) _SetRelation(Tables.cWmsPolozka.VyrobniCisloRel, rozpad.Vyrobek);
+          if (vlastnostiRozpadu.Tracks(Dimenze.VariantaZbozi)) _SetRelation(Tables.cWmsPolozka.VariantaZbozi, rozpad.VariantaZbozi);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Jakost)) _SetRelation(Tables.cWmsPolozka.Jakost, rozpad.Jakost);
+          if (vlastnostiRozpadu.Tracks(Dimenze.ObchodniPripad)) _SetRelation(Tables.cWmsPolozka.ObchodniPripad, rozpad.ObchodniPripad);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId1)) _SetRelation(Tables.cWmsPolozka.UzId1, string.IsNullOrEmpty(rozpad.UzId1) ? (int?)null : Convert.ToInt32(rozpad.UzId1));
+          if (vlastnostiRozpadu.Tracks(Dimenze.Exspirace) && rozpad.Exspirace != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.Exspirace, rozpad.Exspirace);
+          if (vlastnostiRozpadu.Tracks(Dimenze.RozpadCenaJedn) && rozpad.RozpadCenaJedn != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.CenaJedn, rozpad.RozpadCenaJedn);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId2) && !string.IsNullOrEmpty(rozpad.UzId2)) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.UzId2, rozpad.UzId2);
         }
 
         /// <summary>
