@@ -29,7 +29,7 @@ namespace Noris.Cyvelin.WMS
         Input _pocetKopiiInput = new Input("pocet_kopii", Message.GetMessage("GatWMS022647"));
         Input _mmnozstviInput = new Input("mnozstvi", Message.GetMessage("GatWMS000011"));
 
-        public FTiskStitkuMT(int sklad, int uzivatel, string flowKey, int sablona, string tiskarna, int pocetKopii, Int32Array records, bool tiskSarze, bool tiskSarzeChecked)
+        public FTiskStitkuMT(int sklad, int uzivatel, string flowKey, int sablona, string tiskarna, int pocetKopii, Int32Array records, bool tiskSarze = false, bool tiskSarzeChecked = false)
             : base(sklad, uzivatel)
         {
             MakePanels(false);

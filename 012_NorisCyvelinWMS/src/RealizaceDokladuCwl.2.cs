@@ -23,7 +23,7 @@ namespace Noris.Cyvelin.WMS
 			int iFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
 			int iSklad = wmsDokladInst.Master.GetItemInt32(0, "sklad", 0);
 
-			WMSFunkce funkce = WmsFunkce.GetInfo(iFunkce).BaseFce;
+			WMSFunkce funkce = (WMSFunkce)WmsFunkce.GetInfo(iFunkce).BaseFce;
 
 			WhdInst pvdDoklad = _GetPodkladInst(wmsDokladInst);
 
@@ -351,7 +351,7 @@ namespace Noris.Cyvelin.WMS
 			int iFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
 			int iSklad = wmsDokladInst.Master.GetItemInt32(0, "sklad", 0);
 
-			WMSFunkce funkce = WmsFunkce.GetInfo(iFunkce).BaseFce;
+			WMSFunkce funkce = (WMSFunkce)WmsFunkce.GetInfo(iFunkce).BaseFce;
 
 			// In the reservation variant a scanned line with a positive quantity but no source row
 			// is reported as an error, since such lines cannot be matched to a reservation row.

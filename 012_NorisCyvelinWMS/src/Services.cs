@@ -169,7 +169,7 @@ namespace Noris.Cyvelin.WMS
         /// <param name="source">Vstup</param>
         /// <param name="def">Výstup při chybě</param>
         /// <returns>Int</returns>
-        public static int ConvertToInt(object source, int def)
+        public static int ConvertToInt(object source, int def = 0)
         {
             try
             {
@@ -321,7 +321,7 @@ WHERE cjn.subjekt_cij = " + Format.ToSql(subjekt);
         public decimal Pocet;
         public decimal PocetNavic;
 
-        public ItemPocet(decimal pocet, decimal pocetNavic)
+        public ItemPocet(decimal pocet, decimal pocetNavic = 0)
         {
             this.Pocet = pocet;
             this.PocetNavic = pocetNavic;

@@ -650,7 +650,7 @@ namespace Noris.Cyvelin.WMS
         /// Downloads the label PDF and prints it. A failed download is only a warning, and the temp
         /// file is removed whatever happens.
         /// </summary>
-        public static void TiskBbStitku(string labelUrl, string printer, int pocetKopii, string nazev, int sklad, object caller)
+        public static void TiskBbStitku(string labelUrl, string printer, int pocetKopii, string nazev, int sklad, object caller = null)
         {
             bool downloaded = false;
             string localFile = Files.GetTempFileName("", "PDF", false, true);
