@@ -26,7 +26,7 @@ namespace Noris.Cyvelin.WMS
                 item.Enable = false;
         }
 
-        private WmsForm _Form = null;
+        private Swift.SwiftForm _Form = null;
         private int _ClientSnapshot = 0;
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Noris.Cyvelin.WMS
                 Message.Error("GatWMS023269");
 
             byte[] buf = SqlSelect.GetAttribute<byte[]>(WmsClientSnapshotInst.CisloTridy, _ClientSnapshot, "snapshot");
-            _Form = (WmsForm)_ByteArrayToObject(buf);
+            _Form = (Swift.SwiftForm)_ByteArrayToObject(buf);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Noris.Cyvelin.WMS
             // a) nejprve stant funkci Zpracuj udalost, ktera v kanale klienta je vzdycky CID > 0
             if (inputParams.GetItemInt32(0, "CID", 0) > 0)
             {
-                WmsForm oNewForm = null;
+                Swift.SwiftForm oNewForm = null;
                 bResult = _Form.ZpracujUdalost(inputParams, formValues, out oNewForm);
 
                 if (oNewForm != null)
@@ -108,8 +108,8 @@ namespace Noris.Cyvelin.WMS
                         // Read the flow key and parameters from the finishing form before _Form is
                         // replaced by the deserialized caller.
                         string flowKey = _Form.FlowKey;
-                        KeyValueList flowParams = _Form.FlowParams;
-                        _Form = (WmsForm)_ByteArrayToObject(buf);
+                        Swift.SwiftKeyValueList flowParams = _Form.FlowParams;
+                        _Form = (Swift.SwiftForm)_ByteArrayToObject(buf);
 
                         // If the resumed caller opens another form, it is pushed and the result is
                         // forced to false, which ends the loop.
@@ -161,7 +161,7 @@ namespace Noris.Cyvelin.WMS
         /// Saves the current form under its own snapshot, then pushes the new form as a child
         /// snapshot whose caller is the current one.
         /// </summary>
-        private void _NewForm(WmsForm newForm)
+        private void _NewForm(Swift.SwiftForm newForm)
         {
             byte[] buf = _ObjectToByteArray(_Form);
             SqlSelect.SetAttribute(WmsClientSnapshotInst.CisloTridy, _ClientSnapshot, "snapshot", buf);
@@ -181,7 +181,7 @@ namespace Noris.Cyvelin.WMS
         /// The new snapshot row is a duplicate of the current one with caller set to it;
         /// _ClientSnapshot and _Form then both point at the new form.
         /// </summary>
-        private void _NewSnapshot(WmsForm newForm)
+        private void _NewSnapshot(Swift.SwiftForm newForm)
         {
             using (INrsInstance last = NrsInstance.GetInstance(WmsClientSnapshotInst.CisloTridy, WmsClientSnapshotInst.CisloPoradace))
             {
