@@ -347,6 +347,23 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
     public event CheckBeforeRunEventHandler CheckBeforeRunEvent;
     public event UpdateBeforeDocumentEventHandler UpdateBeforeDocumentEvent;
 
+    /// <summary>What a source-document item is reversed by: the quantity, or the serial numbers when there are any.</summary>
+    public class PolozkaStorno {
+      public PolozkaStorno(decimal pocet, System.Collections.Generic.List<int> serialNumbers) { Pocet = pocet; SerialNumbers = serialNumbers; }
+      public decimal Pocet { get; set; }
+      public System.Collections.Generic.List<int> SerialNumbers { get; }
+    }
+
+    public delegate void KorekceStornoPolozekEventHandler(object sender, KorekceStornoPolozekEventArgs e);
+
+    /// <summary>The source-document items (object number) to reverse; a function extender may change or remove them.</summary>
+    public class KorekceStornoPolozekEventArgs : EventArgs {
+      public KorekceStornoPolozekEventArgs(System.Collections.Generic.Dictionary<int, PolozkaStorno> polozky) { Polozky = polozky; }
+      public System.Collections.Generic.Dictionary<int, PolozkaStorno> Polozky { get; }
+    }
+
+    public event KorekceStornoPolozekEventHandler KorekceStornoPolozekEvent;
+
     /// <summary>
     /// Realises each selected WMS document (class 22264) by the realisation of its base function,
     /// then marks it realised (stav R) with the realisation date.
