@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
+using Globals = Noris.LCS.Base.Globals;
 using Noris.Srv;
 using Swift;
 using Noris.LCS.PrimaryVATDocument;

@@ -1,5 +1,6 @@
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
+using Globals = Noris.LCS.Base.Globals;
 using Noris.Repo;
 using Noris.Srv;
 using Swift;

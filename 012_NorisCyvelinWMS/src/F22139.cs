@@ -9,6 +9,7 @@ using System.Linq;
 
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
+using Globals = Noris.LCS.Base.Globals;
 
 namespace Noris.Cyvelin.WMS
 {

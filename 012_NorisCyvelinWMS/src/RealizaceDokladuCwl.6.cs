@@ -3,6 +3,7 @@ using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.WMS.Stores;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.LCS.Warehouse;
+using Globals = Noris.Cyvelin.Srv.Globals;
 using Noris.Srv;
 using System;
 using System.Collections.Generic;
