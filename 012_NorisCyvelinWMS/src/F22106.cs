@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using Noris.Srv;
+using Globals = Noris.LCS.Base.Globals;
 using Swift;
 
 namespace Noris.Cyvelin.WMS

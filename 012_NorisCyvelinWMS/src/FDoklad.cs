@@ -4097,7 +4097,7 @@ namespace Noris.Cyvelin.WMS
             FocusToFirstNonValid(tabpage, null);
         }
 
-        protected void FocusToFirstNonValid(FormTabPage tabpage, RichBox from)
+        protected void FocusToFirstNonValid(FormTabPage tabpage, RichBox from = null)
         {
             bool focused = false;
             RichBox first = tabpage.GetFirstNonValidRb(from);

@@ -64,7 +64,7 @@ namespace Noris.Cyvelin.WMS
 
         public decimal? Pocet { get; set; }
         public decimal? PocetNavic { get; set; }
-        public decimal PocetJednotka { get; set; }
+        public decimal? PocetJednotka { get; set; }
 
         public StringArray VyrobniCisla { get; set; } = new StringArray();
         public StringArray VyrobniCislaAll { get; set; } = new StringArray();

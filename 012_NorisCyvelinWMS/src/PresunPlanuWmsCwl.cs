@@ -1,4 +1,5 @@
 using Noris.LCS.Base;
+using System;
 using Noris.Srv;
 using Noris.Cyvelin.WMS.Stores;
 

@@ -1,4 +1,5 @@
 using Noris.Stores;
+using Noris.Srv;
 using System.Data;
 
 namespace Noris.Cyvelin.WMS.Stores

@@ -1,4 +1,5 @@
 using Noris.Stores;
+using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS.Stores
 {
