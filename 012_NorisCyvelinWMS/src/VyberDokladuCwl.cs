@@ -12,7 +12,7 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         public static Datastore GetDatastore(string code, KeyValueList par, Datastore rowFilter, StringArray documents, out KeyValueList outputData)
         {
-            return GetDataCwl.ResultDatastore("VyberDokladu", code, par, rowFilter, documents, out outputData);
+            return GetDataCwl.ResultDatastore("VyberDokladu", Swift.Caller.Cowley, code, par, rowFilter, documents, out outputData);
         }
 
         /// <summary>
