@@ -204,6 +204,13 @@ namespace Noris.Cyvelin.WMS
 		/// </summary>
 		Fotodokumentace = 22038,//Android 00_38_3
 
+		// Standard functions the code calls that the list above lacked: the next free codes after 22038.
+		ZpracovaniDokladu = 22039,
+		InfoInventura = 22040,
+		InfoRozpracovaneVydejVychystavani = 22041,
+		RozpracovaneVydejVychystavani = 22042,
+		RozpracovanePrechozi = 22043,
+
 		#region Speciální funkce pro zákazníky 
 
 		/// <summary>
@@ -411,6 +418,21 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         TorraDorZapisMereni = 22141,//Android 81_41_82.cwl
 
+        // The same customer functions under the names other callers use.
+        IntelekZahajeniVychystani = PelnorixZahajeniVychystani,
+        IntelekBaleni = PelnorixBaleni,
+        IntelekBaleniRMA = PelnorixBaleniRMA,
+        IndetVychystaniKanbanu = CytenixVychystaniKanbanu,
+        ElisVychystani = EvvaraVychystani,
+        ZeppelinVychystani = ValbelorVychystani,
+        AtekPripravaExpedice = IxrivoPripravaExpedice,
+        AtekExpedice = IxrivoExpedice,
+
+        // Customer functions the code calls that the list above lacked: the next free codes after 22141.
+        MtPrijemZbozi = 22142,
+        MtVydejZbozi = 22143,
+        GORPrijem = 22144,
+
         #endregion
     }
 
@@ -448,6 +470,18 @@ namespace Noris.Cyvelin.WMS
 		/// <summary>
 		/// Technologická měrná jednotka
 		/// </summary>
-		Technologicka = 5
+		Technologicka = 5,
+
+		// The same units under the names other forms use (as the client's list names them: Skladova, Nakupni, Podkladu).
+		Skladova = Zakladni,
+		Nakup = Dodavatelska,
+		VstupniPodklad = Dokladova,
+		VOL_PODKLAD = Dokladova,
+		VOL_TAB = Zakladni,
+		JednotkaOsoby = Zakladni,
+
+		// Units the list above lacked: the units permitted on the document, the unit read from the bar code.
+		PripustneMj = 6,
+		CwlBarcode = 7
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
+using Globals = Noris.LCS.Base.Globals;
 using Noris.Srv;
 using Swift;
 using Noris.LCS.PrimaryVATDocument;
@@ -570,7 +571,7 @@ namespace Noris.Cyvelin.WMS
 			
 			// Vytvoření pohybu na sklad
 			var mji = WmsGlobals.VlastnostiRozpadu(_zbozi, _skladDodavatel);
-			var rozpad = new Rozpad(rozpadNumber);
+			var rozpad = new StavSkRozpadSrv.Rozpad(rozpadNumber);
 			using (var po = (WmsPolozkaInst)NrsInstance.GetInstance(22265, 22164))
 			{
 				po.Reset();

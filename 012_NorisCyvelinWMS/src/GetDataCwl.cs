@@ -20,6 +20,28 @@ namespace Noris.Cyvelin.WMS
         protected Datastore UserDataDocuments;
         protected Datastore RowFilter;
         protected int UserDataParamsTrida;
+        private readonly List<string> _userDataParamList = new List<string>();
+
+        /// <summary>
+        /// The caller sent the parameter with a value.
+        /// </summary>
+        protected bool ParametrExists(string name)
+        {
+            return UserDataParams != null && UserDataParams.Columns.Contains(name) && UserDataParams.Rows.Count > 0 && !UserDataParams.IsNull(0, name);
+        }
+
+        /// <summary>
+        /// The caller sent the documents to choose from.
+        /// </summary>
+        protected bool DocumentsExists { get { return UserDataDocuments != null && UserDataDocuments.Rows.Count > 0; } }
+
+        /// <summary>
+        /// The function works on all warehouses available to the user (parameter brat_vsechny_sklady).
+        /// </summary>
+        protected bool BratVsechnySklady(int funkceWms)
+        {
+            return WmsFunkceInst.GetParametr(funkceWms, "brat_vsechny_sklady", "N") == "A";
+        }
 
         /// <summary>
         /// Varianta pro načítání Datastore z Cowley ve webových formulářích.
@@ -35,6 +57,12 @@ namespace Noris.Cyvelin.WMS
         public static Datastore GetDatastore(object caller, string code, KeyValueList inputKeys, Datastore rowFilter, StringArray documents, out KeyValueList outputKeys)
         {
             return ResultDatastore("GetData", caller, code, inputKeys, rowFilter, documents, out outputKeys);
+        }
+
+        /// <summary>As above, with no row filter and no documents.</summary>
+        public static Datastore GetDatastore(object caller, string code, KeyValueList inputKeys, out KeyValueList outputKeys)
+        {
+            return GetDatastore(caller, code, inputKeys, null, null, out outputKeys);
         }
 
         /// <summary>
@@ -726,6 +754,32 @@ namespace Noris.Cyvelin.WMS
         public int GetPodklad(int funkceWms)
         {
             return Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "podklad", "0"));
+        }
+
+        /// <summary>
+        /// The function takes documents from every folder of the class (parameter brat_celou_tridu), not only the default folder.
+        /// </summary>
+        protected bool BratCelouTridu(int funkceWms)
+        {
+            return WmsFunkceInst.GetParametr(funkceWms, "brat_celou_tridu", "N") == "A";
+        }
+
+        /// <summary>
+        /// Relation of a shipment to the document items: 22432 for delivery notes (211), 22722 for the other documents.
+        /// </summary>
+        protected int VztahZasilkaPolozka(int trida)
+        {
+            return trida == 211 ? 22432 : 22722;
+        }
+
+        /// <summary>
+        /// Applies the function's filter (parameter filtr) to the select of the class and folder.
+        /// </summary>
+        private void _FilterToSelect(int funkceWms, int trida, int poradac, ref string sql)
+        {
+            int filtr = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "filtr", "0"));
+            if (filtr > 0)
+                SqlParser.ApplyFiltersToSelect(ref sql, trida, poradac, new[] { new BigFilter(filtr) });
         }
     }
 }

@@ -5,6 +5,7 @@ using Noris.Srv;
 using Noris.Repo;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Base;
+using Globals = Noris.Cyvelin.Srv.Globals;
 
 namespace Noris.Cyvelin.WMS {
   public partial class RealizaceDokladuCwl : NrsCowley {
@@ -346,6 +347,23 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
     public event CheckBeforeRunEventHandler CheckBeforeRunEvent;
     public event UpdateBeforeDocumentEventHandler UpdateBeforeDocumentEvent;
 
+    /// <summary>What a source-document item is reversed by: the quantity, or the serial numbers when there are any.</summary>
+    public class PolozkaStorno {
+      public PolozkaStorno(decimal pocet, System.Collections.Generic.List<int> serialNumbers) { Pocet = pocet; SerialNumbers = serialNumbers; }
+      public decimal Pocet { get; set; }
+      public System.Collections.Generic.List<int> SerialNumbers { get; }
+    }
+
+    public delegate void KorekceStornoPolozekEventHandler(object sender, KorekceStornoPolozekEventArgs e);
+
+    /// <summary>The source-document items (object number) to reverse; a function extender may change or remove them.</summary>
+    public class KorekceStornoPolozekEventArgs : EventArgs {
+      public KorekceStornoPolozekEventArgs(System.Collections.Generic.Dictionary<int, PolozkaStorno> polozky) { Polozky = polozky; }
+      public System.Collections.Generic.Dictionary<int, PolozkaStorno> Polozky { get; }
+    }
+
+    public event KorekceStornoPolozekEventHandler KorekceStornoPolozekEvent;
+
     /// <summary>
     /// Realises each selected WMS document (class 22264) by the realisation of its base function,
     /// then marks it realised (stav R) with the realisation date.
@@ -401,6 +419,25 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
           wmsDokladInst.Update();
         }
       }
+    }
+
+    /// <summary>
+    /// The source document (podklad) of the WMS document, read for change; without one a new
+    /// document in the function's default folder for the warehouse (WmsGlobals.GetVychoziPoradac).
+    /// </summary>
+    private WhdInst _GetPodkladInst(WmsDokladInst wmsDokladInst) {
+      int podklad = wmsDokladInst.Master.GetItemInt32(0, "podklad", 0);
+      if(podklad > 0) {
+        WhdInst podkladInst = (WhdInst)NrsInstance.GetInstance(SqlSelect.GetClassNumber(podklad), SqlSelect.GetFolderNumber(podklad));
+        podkladInst.Retrieve(podklad);
+        return podkladInst;
+      }
+      int sklad = wmsDokladInst.Master.GetItemInt32(0, "sklad", 0);
+      int poradac = WmsGlobals.GetVychoziPoradac(sklad, wmsDokladInst.Master.GetItemInt32(0, "wms_funkce", 0), out int _, out int _);
+      WhdInst novyInst = (WhdInst)NrsInstance.GetInstance(Folders.GetClassNumber(poradac), poradac);
+      novyInst.Reset();
+      novyInst.DataContainer.SetRelation(novyInst.Master, 0, "sklad", sklad);
+      return novyInst;
     }
   }
 }

@@ -372,6 +372,102 @@ namespace Noris.Cyvelin.WMS
 
 #region Analyza
 
+        #region GetRozpad1FromPolozka
+
+        /// <summary>
+        /// 1. Rozpad položky dle vlastností rozpadu zboží na skladu položky
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad1FromPolozka()
+        {
+          return GetRozpad1FromPolozka(WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka));
+        }
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi 1 Rozpad: první umístění položky a dimenze, které karta sleduje
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad1FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
+        {
+          StavSkRozpadSrv.Rozpad rozpad = new StavSkRozpadSrv.Rozpad();
+          rozpad.Umisteni = Master.GetItem<int?>(0, Tables.cWmsPolozka.Umisteni1);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Sarze)) rozpad.Sarze = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniSarzeRel);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Vyrobek)) rozpad.Vyrobek = Master.GetItem<int?>(0, Tables.cWmsPolozka.VyrobniCisloRel);
+          if (vlastnostiRozpadu.Tracks(Dimenze.VariantaZbozi)) rozpad.VariantaZbozi = Master.GetItem<int?>(0, Tables.cWmsPolozka.VariantaZbozi);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Jakost)) rozpad.Jakost = Master.GetItem<int?>(0, Tables.cWmsPolozka.Jakost);
+          if (vlastnostiRozpadu.Tracks(Dimenze.ObchodniPripad)) rozpad.ObchodniPripad = Master.GetItem<int?>(0, Tables.cWmsPolozka.ObchodniPripad);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Exspirace)) rozpad.Exspirace = Master.GetItem<DateTime?>(0, Tables.cWmsPolozka.Exspirace);
+          if (vlastnostiRozpadu.Tracks(Dimenze.RozpadCenaJedn)) rozpad.RozpadCenaJedn = Master.GetItem<decimal?>(0, Tables.cWmsPolozka.CenaJedn);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId1)) rozpad.UzId1 = Master.IsNull(0, Tables.cWmsPolozka.UzId1) ? null : Master.GetItemString(0, Tables.cWmsPolozka.UzId1);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId2)) rozpad.UzId2 = Master.GetItemString(0, Tables.cWmsPolozka.UzId2, string.Empty);
+          return rozpad;
+        }
+
+        /// <summary>
+        /// Z konkrétniho StockItem se zkusi vyhledat nebo založit a získat 1.Rozpad
+        /// </summary>
+        /// <returns>id rozpadu</returns>
+        public int GetRozpadId1FromPolozka()
+        {
+          Datastore tbl = _GetRozpadStavuSkladu(SkladPolozka, KontextInfo.Zdroj, GetRozpad1FromPolozka(), false, true);
+          return tbl.GetItemInt32(0, "rozpad", 0);
+        }
+
+        /// <summary>
+        /// 2. Rozpad položky dle vlastností rozpadu zboží na skladu položky
+        /// </summary>
+        public StavSkRozpadSrv.Rozpad GetRozpad2FromPolozka()
+        {
+          return GetRozpad2FromPolozka(WmsGlobals.VlastnostiRozpadu(KontextInfo.Zdroj, SkladPolozka));
+        }
+        #endregion
+
+        #region SetRozpadToPolozka
+
+        /// <summary>
+        /// Naplní do položky umístění 1 a dimenze rozpadu, které karta sleduje
+        /// </summary>
+        public void SetRozpadToPolozka(StavSkRozpadSrv.Rozpad rozpad, VlastnostiRozpadu vlastnostiRozpadu)
+        {
+          _SetRelation(Tables.cWmsPolozka.Umisteni1, rozpad.Umisteni);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Sarze)) _SetRelation(Tables.cWmsPolozka.VyrobniSarzeRel, rozpad.Sarze);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Vyrobek)) _SetRelation(Tables.cWmsPolozka.VyrobniCisloRel, rozpad.Vyrobek);
+          if (vlastnostiRozpadu.Tracks(Dimenze.VariantaZbozi)) _SetRelation(Tables.cWmsPolozka.VariantaZbozi, rozpad.VariantaZbozi);
+          if (vlastnostiRozpadu.Tracks(Dimenze.Jakost)) _SetRelation(Tables.cWmsPolozka.Jakost, rozpad.Jakost);
+          if (vlastnostiRozpadu.Tracks(Dimenze.ObchodniPripad)) _SetRelation(Tables.cWmsPolozka.ObchodniPripad, rozpad.ObchodniPripad);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId1)) _SetRelation(Tables.cWmsPolozka.UzId1, string.IsNullOrEmpty(rozpad.UzId1) ? (int?)null : Convert.ToInt32(rozpad.UzId1));
+          if (vlastnostiRozpadu.Tracks(Dimenze.Exspirace) && rozpad.Exspirace != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.Exspirace, rozpad.Exspirace);
+          if (vlastnostiRozpadu.Tracks(Dimenze.RozpadCenaJedn) && rozpad.RozpadCenaJedn != null) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.CenaJedn, rozpad.RozpadCenaJedn);
+          if (vlastnostiRozpadu.Tracks(Dimenze.UzId2) && !string.IsNullOrEmpty(rozpad.UzId2)) DataContainer.SetItem(Master, 0, Tables.cWmsPolozka.UzId2, rozpad.UzId2);
+        }
+
+        /// <summary>
+        /// Naplní do položky rozpad stavu skladu (číslo): zboží, sklad, jeho dimenze a vztah "rozpad"
+        /// </summary>
+        public void SetRozpadIdToPolozka(int rozpadId)
+        {
+          Datastore ds = SqlSelect.RetrieveDatastore("select zdroj, sklad from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad", new DbParameter("rozpad", rozpadId));
+          int zdroj = ds.GetItemInt32(0, "zdroj", 0);
+          int sklad = ds.GetItemInt32(0, "sklad", 0);
+          DataContainer.SetRelation(Master, 0, Tables.cWmsPolozka.Zdroj, zdroj);
+          SkladPolozka = sklad;
+          SetRozpadToPolozka(new StavSkRozpadSrv.Rozpad(rozpadId), WmsGlobals.VlastnostiRozpadu(zdroj, sklad));
+          DataContainer.SetRelation(Master, 0, "rozpad", rozpadId);
+        }
+
+        private void _SetRelation(string column, int? value)
+        {
+          if (value.HasValue && value.Value != 0)
+            DataContainer.SetRelation(Master, 0, column, value.Value);
+        }
+        #endregion
+
+        /// <summary>
+        /// Vyvolá událost přenosu položky do řádku skladového dokladu
+        /// </summary>
+        public void CallPrenosPolozkyEvent(WhdInst inst, int row)
+        {
+          PrenosPolozkyEvent?.Invoke(this, inst, row);
+        }
+
         #region GetRozpad2FromPolozka
 
         /// <summary>
@@ -379,12 +475,12 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         /// <param name="vlastnostiRozpadu">Specifikace vlastnosti Rozpadu dle kterych se bude dotazovat, co může WMS špediný zadat v API</param>
         /// <returns>Rpzpad</returns>
-        public Rozpad GetRozpad2FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
+        public StavSkRozpadSrv.Rozpad GetRozpad2FromPolozka(VlastnostiRozpadu vlastnostiRozpadu)
         {
           // The second breakdown starts as a full copy of the first one, so every tracked
           // dimension (batch, serial number, quality and the rest) is taken from the same line and
           // only the location differs.
-          Rozpad rozpad=GetRozpad1FromPolozka(vlastnostiRozpadu);
+          StavSkRozpadSrv.Rozpad rozpad=GetRozpad1FromPolozka(vlastnostiRozpadu);
           // Only the location is replaced, with the line's "umisteni_2" column from row 0 of
           // Master; the second warehouse is not swapped in here, so the breakdown keeps whatever
           // warehouse GetRozpad1FromPolozka put into it.
@@ -404,7 +500,7 @@ namespace Noris.Cyvelin.WMS
           // The parameterless overload calls GetRozpad2FromPolozka with no argument, so the
           // breakdown is built with whatever tracked properties that overload applies, not with a
           // caller's VlastnostiRozpadu.
-          Rozpad rozpad = GetRozpad2FromPolozka();
+          StavSkRozpadSrv.Rozpad rozpad = GetRozpad2FromPolozka();
           return GetRozpadId2FromPolozka(rozpad);
         }
         /// <summary>
@@ -412,7 +508,7 @@ namespace Noris.Cyvelin.WMS
         /// </summary>
         /// <param name="rozpad">Rozpad</param>
         /// <returns>id rozpadu</returns>
-        public int GetRozpadId2FromPolozka(Rozpad rozpad)
+        public int GetRozpadId2FromPolozka(StavSkRozpadSrv.Rozpad rozpad)
         {
           // The breakdown is looked up for the line's warehouse SkladPolozka and the source
           // document KontextInfo.Zdroj; the two flags passed as false and true decide the
