@@ -17,6 +17,8 @@ namespace Swift
     {
         private int _SelectedIndex;
 
+        public bool SubInitializationCompleted { get; set; }
+
         public int SelectedIndex
         {
             get
@@ -424,7 +426,7 @@ namespace Swift
             Text = text;
         }
 
-        public Label(Color textColor, bool bold)
+        public Label(Color textColor, bool bold = false)
         {
             this.TextColor = textColor;
             this.Bold = bold;
@@ -694,6 +696,8 @@ namespace Swift
             DoesNotStartWith,
             StartsWith,
             Undefined,
+            Like,
+            startsWith,
         }
 
         /// <summary>
@@ -1011,6 +1015,14 @@ namespace Swift
             }
             return back;
         }
+        /// <summary>The ref form some callers use (same as the out form).</summary>
+        public string ZpracujUdalost<T>(ref bool closed, SwiftEvent udalost, Noris.Srv.Datastore inputParams, SwiftDimension dimension, ref T novy)
+        {
+            string back = ZpracujUdalost(ref closed, udalost, inputParams, dimension, out bool found);
+            novy = (T)(object)found;
+            return back;
+        }
+
         /// <summary>
         /// The base class loads nothing and returns 0. Subclasses supply the query and set the
         /// paging fields.

@@ -27,7 +27,7 @@ namespace Swift
         /// <param name="question">Otázka, která bude zobrazena na hlavním panelu (Body -> label(bold))</param>
         /// <param name="flowKey">Klíč pro větvení</param>
         /// <param name="okCancel">Zobrazení tlačítek "OK" a "Storno", jinak "Ano" a "Ne"</param>
-        public QuestionForm(int sklad, int uzivatel, string question, string flowKey, bool okCancel) :
+        public QuestionForm(int sklad, int uzivatel, string question, string flowKey, bool okCancel = false) :
             this(sklad, uzivatel, Noris.Message.GetMessage("GatWMS022524"), question, flowKey, okCancel)
         {
         }
@@ -43,7 +43,7 @@ namespace Swift
         /// panelu (Body -> label(bold))</param>
         /// <param name="flowKey">Klíč pro větvení</param>
         /// <param name="okCancel">Zobrazení tlačítek "OK" a "Storno", jinak "Ano" a "Ne"</param>
-        public QuestionForm(int sklad, int uzivatel, string title, string question, string flowKey, bool okCancel)
+        public QuestionForm(int sklad, int uzivatel, string title, string question, string flowKey, bool okCancel = false)
             : this(sklad, uzivatel, title, question, DirectionType.Horizontal, flowKey)
         {
             // The first button added becomes the default focus, so cancel is focused in the
@@ -114,7 +114,7 @@ namespace Swift
         /// <param name="label"></param>
         /// <param name="name"></param>
         /// <param name="index"></param>
-        public void InsertButton(string label, string name, int index)
+        public void InsertButton(string label, string name, int index = -1)
         {
             // An index of -1 inserts in front of the last button, not after it. With no buttons
             // this gives -1, and Insert throws.

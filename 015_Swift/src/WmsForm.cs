@@ -72,7 +72,7 @@ namespace Swift
         /// <param name="key"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public bool GetBoolean(string key, bool defaultValue)
+        public bool GetBoolean(string key, bool defaultValue = false)
         {
             // A missing key and a key stored with null are treated alike and both return
             // defaultValue; any other value goes through Convert, which throws if it cannot be
@@ -89,7 +89,7 @@ namespace Swift
         /// <param name="key"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public int GetInt32(string key, int defaultValue)
+        public int GetInt32(string key, int defaultValue = 0)
         {
             if (!ContainsKey(key) || this[key] == null)
                 return defaultValue;
@@ -105,7 +105,7 @@ namespace Swift
         /// <param name="key"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public string GetString(string key, string defaultValue)
+        public string GetString(string key, string defaultValue = null)
         {
             if (!ContainsKey(key) || this[key] == null)
                 return defaultValue;
@@ -121,7 +121,7 @@ namespace Swift
         /// <param name="key"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public object Get(string key, object defaultValue)
+        public object Get(string key, object defaultValue = null)
         {
             // A key stored with null returns defaultValue here too, so the caller can never tell a
             // stored null from a missing key.
@@ -262,7 +262,7 @@ namespace Swift
         /// Vytvoří Head, Body (popř. TabControl), Tail a přidá je jako podřízené prvky.
         /// </summary>
         /// <param name="tabs">Zda na obrazovce zobrazit záložky (TabControl) nebo ne.</param>
-        protected void MakePanels(bool tabs)
+        protected void MakePanels(bool tabs = true)
         {
             // Head, Body or TabControl, and Tail are added in this order; the device gets the
             // children in the same order they appear in the XML.
