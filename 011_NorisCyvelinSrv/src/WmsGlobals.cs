@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Noris.Repo;
 using Noris.Srv;
@@ -36,6 +38,48 @@ namespace Noris.Cyvelin.Srv
         public static string GetUDAtableName(int classNumber)
         {
             return Classes.GetInfo(classNumber).MasterTableUDA;
+        }
+
+        /// <summary>Class of the serial-number lists (one record, its entries in lcs.seznam_vyrobnich_cisel_polozka).</summary>
+        private const int TridaSeznamVyrobnichCisel = 1480;
+
+        /// <summary>
+        /// A new list of the serial numbers (records of lcs.vyrobni_cislo) for the goods zdroj, each
+        /// entry active ("A"); a document item points at it (vyrobek) instead of one serial number.
+        /// </summary>
+        public static int CreateListOfSerialNumbers(string reference, int zdroj, List<int> serialNumbers)
+        {
+            using (INrsInstance inst = NrsInstance.GetInstance(TridaSeznamVyrobnichCisel))
+            {
+                inst.Master.SetItem(0, "zdroj", zdroj);
+                if (!string.IsNullOrEmpty(reference))
+                    inst.Reference = reference;
+                foreach (int serialNumber in serialNumbers)
+                {
+                    int row = inst.Entries.InsertRow();
+                    inst.Entries.SetItem(row, "vyrobni_cislo", serialNumber);
+                    inst.Entries.SetItem(row, "stav", "A");
+                }
+                inst.Update();
+                return inst.RecordNumber;
+            }
+        }
+
+        /// <summary>
+        /// Runs the host function with the number on the record (none when 0) in the folder, called
+        /// from the Cowley caller; returns the records the function made (its result set).
+        /// </summary>
+        public static Int32Array RunFunction(int functionNumber, int recordNumber, int folderNumber, object caller)
+        {
+            return RunFunction(functionNumber, recordNumber, folderNumber, null, caller);
+        }
+
+        /// <summary>As above, with the function's parameters.</summary>
+        public static Int32Array RunFunction(int functionNumber, int recordNumber, int folderNumber, KeyValueList parameters, object caller)
+        {
+            NrsCowley cowley = NorisHost.Host.Call(functionNumber, recordNumber > 0 ? new[] { recordNumber } : null,
+                parameters?.ToDictionary(item => item.Key, item => item.Value), null, folderNumber, caller);
+            return cowley.ResultSet;
         }
 
         /// <summary>Keeps the exception's stack trace when it is thrown again (throw;).</summary>

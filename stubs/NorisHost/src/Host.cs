@@ -162,13 +162,13 @@ namespace NorisHost
             return Call(type, entry?.ClassNumber ?? 0, entry?.Method ?? method, entry?.Number ?? 0, records, parameters, userData, folderNumber);
         }
 
-        /// <summary>Calls the function registered under the function number.</summary>
-        public static NrsCowley Call(int functionNumber, IEnumerable<int> records = null, IDictionary<string, object> parameters = null, IEnumerable<Datastore> userData = null, int folderNumber = 0)
+        /// <summary>Calls the function registered under the function number (from the calling Cowley parent, if any).</summary>
+        public static NrsCowley Call(int functionNumber, IEnumerable<int> records = null, IDictionary<string, object> parameters = null, IEnumerable<Datastore> userData = null, int folderNumber = 0, object parent = null)
         {
             FunctionEntry entry = _Functions.FirstOrDefault(f => f.Number == functionNumber);
             if (entry == null)
                 throw new NrsException("No function number " + functionNumber + " is registered.");
-            return Call(entry.Type, entry.ClassNumber, entry.Method, entry.Number, records, parameters, userData, folderNumber);
+            return Call(entry.Type, entry.ClassNumber, entry.Method, entry.Number, records, parameters, userData, folderNumber, parent);
         }
 
         /// <summary>Calls the function registered under the name for the class number.</summary>
@@ -180,10 +180,10 @@ namespace NorisHost
             return Call(entry.Type, entry.ClassNumber, entry.Method, entry.Number, records, parameters, userData, folderNumber);
         }
 
-        private static NrsCowley Call(Type type, int classNumber, string method, int functionNumber, IEnumerable<int> records, IDictionary<string, object> parameters, IEnumerable<Datastore> userData, int folderNumber)
+        private static NrsCowley Call(Type type, int classNumber, string method, int functionNumber, IEnumerable<int> records, IDictionary<string, object> parameters, IEnumerable<Datastore> userData, int folderNumber, object parent = null)
         {
             NrsCowley cowley = CreateCowley(type, classNumber, folderNumber, method, functionNumber);
-            cowley.RecordNumbers = new Int32Array(records ?? Enumerable.Empty<int>());
+            cowley.Initialize(new Int32Array(records ?? Enumerable.Empty<int>()), parent);
             if (parameters != null)
                 foreach (KeyValuePair<string, object> parameter in parameters)
                     cowley.Params.SetItem(0, parameter.Key, parameter.Value);
