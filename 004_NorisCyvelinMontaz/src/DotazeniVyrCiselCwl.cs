@@ -5,6 +5,7 @@ using Noris.Cyvelin.Montaz;
 using Noris.Cyvelin.VD;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Warehouse;
+using Globals = Noris.Cyvelin.Srv.Globals;
 using Noris.LCS.PrimaryVATDocument;
 
 namespace Noris.Cyvelin.Montaz

@@ -5,6 +5,7 @@ using System.Data;
 using Noris.Cyvelin.VD;
 using Noris.Cyvelin.Srv;
 using Noris.LCS.Warehouse;
+using Globals = Noris.Cyvelin.Srv.Globals;
 using Noris.LCS.PrimaryVATDocument;
 
 namespace Noris.Cyvelin.Montaz

@@ -5,6 +5,7 @@ using Noris.Cyvelin.Srv;
 using Noris.Srv;
 using Noris.LCS.Shared;
 using Noris.LCS.Warehouse;
+using Globals = Noris.Cyvelin.Srv.Globals;
 using Noris.LCS.PrimaryVATDocument;
 
 namespace Noris.Cyvelin.Montaz;

@@ -303,3 +303,17 @@ namespace Noris.LCS.Warehouse
         }
     }
 }
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>The host's warehouse functions the WMS calls directly.</summary>
+    public static partial class Globals
+    {
+        /// <summary>Makes the stock state row (lcs.stav_skladu) of the stock card in the warehouse.</summary>
+        public static void ZalozStavSk(int zdroj, int sklad)
+        {
+            SqlSelect.ExecuteNonQuery("insert into lcs.stav_skladu (zdroj, sklad) values (@zdroj, @sklad)",
+                new DbParameter("zdroj", zdroj), new DbParameter("sklad", sklad));
+        }
+    }
+}
