@@ -1,7 +1,7 @@
 using System;
 using Noris.LCS.Base.WorkTypes;
 using Noris.Srv;
-using Noris.Srv.PrintPages;
+using static Noris.Srv.PrintPages;
 using Noris.UI.DataForm;
 using Noris.UI;
 

@@ -6,7 +6,7 @@ using Noris.Repo;
 using Noris.Srv;
 using Noris.Srv.Cryptography;
 using static Noris.Srv.ExternalDocument;
-using Noris.Srv.PrintPages;
+using static Noris.Srv.PrintPages;
 using Noris.UI;
 using Noris.UI.DataForm;
 using Noris.UI.DynamicPage_Data;

@@ -1,7 +1,7 @@
 using System.Drawing.Printing;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.PrintPages;
+using static Noris.Srv.PrintPages;
 using Noris.UI;
 using Noris.UI.DataForm;
 using Noris.UI.DynamicPage_Data;

@@ -17,7 +17,7 @@ namespace NorisHost
     ///   classextender &lt;class&gt; &lt;type&gt;                 class extender
     ///   functionextender &lt;cowley type&gt; &lt;type&gt;        function extender
     ///   table &lt;class&gt; &lt;master&gt; &lt;entries|-&gt; subject|nonsubject [&lt;master uda|-&gt; [&lt;entries uda|-&gt;]]
-    ///   folder &lt;folder&gt; &lt;class&gt;                      a folder of a class
+    ///   folder &lt;folder&gt; &lt;class&gt; [&lt;master folder&gt;]   a folder of a class (a slave of the master folder)
     /// Data files add blocks whose "columns name,type,…" and "row v1|v2|…" lines follow them:
     ///   sql &lt;statement&gt;        rows that answer the statement
     ///   userdata &lt;name&gt;        a data store handed to the function (ServiceGate USERDATA)
@@ -81,7 +81,7 @@ namespace NorisHost
                         });
                         break;
                     case "folder":
-                        Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = Int(w[0]), ClassNumber = Int(w[1]) });
+                        Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = Int(w[0]), ClassNumber = Int(w[1]), MasterFolder = Word(w, 2) == null ? 0 : Int(w[2]) });
                         break;
                     case "config":
                         int eq = w[2].IndexOf('=');

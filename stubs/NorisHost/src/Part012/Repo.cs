@@ -140,15 +140,15 @@ namespace Noris.Repo
 /// <summary>The repository's interfaces of classes (E_: number and attribute names, I_: number).</summary>
 namespace Noris.Repo.Interfaces
 {
-    public static partial class E_161 { public const string zdroj = "zdroj"; }
+    public abstract partial class E_161 { public const string zdroj = "zdroj"; }
 
-    public static partial class E_163
+    public abstract partial class E_163
     {
         public const string cislo_objektu = "cislo_objektu";
         public const string lcs_uda_vyrobni_cislo_polozka_pocet = "lcs_uda_vyrobni_cislo_polozka_pocet";
     }
 
-    public static partial class E_22351
+    public abstract partial class E_22351
     {
         public const int Class = 22351;
         public const string zakazka = "zakazka";
@@ -156,7 +156,7 @@ namespace Noris.Repo.Interfaces
         public const string primarni_obal = "primarni_obal";
     }
 
-    public static partial class E_22352
+    public abstract partial class E_22352
     {
         public const string pocet = "pocet";
         public const string wms_zasilka = "wms_zasilka";
@@ -164,11 +164,11 @@ namespace Noris.Repo.Interfaces
     }
 
     /// <summary>Relation 1610932.</summary>
-    public static partial class E_1610932 { public const int Class = 1610932; }
+    public abstract partial class E_1610932 { public const int Class = 1610932; }
 
-    public static partial class I_161 { public const int CisloTridy = 161; }
+    public abstract partial class I_161 { public const int CisloTridy = 161; }
 
-    public static partial class I_22351 { public const int CisloTridy = 22351; }
+    public abstract partial class I_22351 { public const int CisloTridy = 22351; }
 }
 
 
@@ -233,5 +233,60 @@ namespace Noris.Srv
         public static void GetAttributeUserStates(int classNumber, int folderNumber, string attribute, ref CodeTable codeTable) => GetValuatedAttributes(classNumber, folderNumber, attribute, ref codeTable);
 
         public static string GetValuatedAttributeDisplayValue(int classNumber, int folderNumber, string attribute, object value) => GetDisplayValue(AttributeStyle(classNumber, attribute), value);
+    }
+}
+
+namespace Noris.Repo
+{
+    /// <summary>The repository's interfaces of classes, as the plug-ins name them after `using static Noris.Repo.Classes`.</summary>
+    public static partial class Classes
+    {
+        public abstract class E_161 : Interfaces.E_161 { }
+        public abstract class E_163 : Interfaces.E_163 { }
+        public abstract class E_22351 : Interfaces.E_22351 { }
+        public abstract class E_22352 : Interfaces.E_22352 { }
+        public abstract class I_161 : Interfaces.I_161 { }
+        public abstract class I_22351 : Interfaces.I_22351 { }
+
+        /// <summary>States of a WMS shipment (stav_zasilky); a new shipment starts in preparation (10).</summary>
+        public enum E_WmsStavZasilky { Mix = 10 }
+    }
+
+    /// <summary>Kinds of permission the repository grants on functions.</summary>
+    public static partial class Config
+    {
+        public enum Permissions { RunRestricted }
+    }
+
+    /// <summary>
+    /// The users' permissions. The stand-in runs as the host's administrator, who holds every
+    /// permission (a permission, not a licence: licence questions are refused elsewhere).
+    /// </summary>
+    public static partial class Permissions
+    {
+        /// <summary>Whether the user may use the function of the class in the folder in the way asked.</summary>
+        public static bool IsPermission(int classNumber, int folderNumber, Config.Permissions permission, int functionNumber) => true;
+    }
+
+    /// <summary>The folder a folder is a slave of (0 when none); registered with the folder.</summary>
+    public partial class FolderInfo
+    {
+        public int MasterFolder { get; set; }
+    }
+
+    public static partial class Relations
+    {
+        /// <summary>The slave folders of the folder, with theirs too when recursive.</summary>
+        public static Int32Array GetSlaveFolders(int folderNumber, bool recursive)
+        {
+            Int32Array result = new Int32Array();
+            foreach (FolderInfo folder in Folders.All)
+                if (folder.MasterFolder == folderNumber && folder.FolderNumber != folderNumber)
+                {
+                    result.Add(folder.FolderNumber);
+                    if (recursive) result.AddRange(GetSlaveFolders(folder.FolderNumber, true));
+                }
+            return result;
+        }
     }
 }

@@ -210,3 +210,13 @@ namespace Noris.Srv
         }
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class NrsArray<T>
+    {
+        /// <summary>The items, each between quote marks (none when empty), separated by the separator.</summary>
+        public string ToString(string separator, string quote) =>
+            string.Join(separator, this.Select(item => quote + Convert.ToString(item, System.Globalization.CultureInfo.InvariantCulture) + quote));
+    }
+}
