@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS
 {

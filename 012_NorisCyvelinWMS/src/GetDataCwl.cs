@@ -16,6 +16,8 @@ namespace Noris.Cyvelin.WMS
 {
     public partial class GetDataCwl : NrsCowley
     {
+        /// <summary>Reads through the Sqlca connection, like the browse wrapper.</summary>
+        private static readonly SqlSelectObject SqlSelectSqlca = new SqlSelectObject(DbConnectionType.Sqlca);
         protected Datastore UserDataParams;
         protected Datastore UserDataDocuments;
         protected Datastore RowFilter;
@@ -485,7 +487,7 @@ namespace Noris.Cyvelin.WMS
             int upperBound = sortedDs.Rows.Count;
             if (loadPages && sortedDs.Rows.Count > rowsPerPage)
             {
-                var outputPage = sortedDs.Clone();
+                var outputPage = (Datastore)sortedDs.Clone();
                 for (int ii = lowerBound; ii < lowerBound + rowsPerPage; ii++)
                 {
                     outputPage.ImportRow(sortedDs.Rows[ii]);

@@ -1046,7 +1046,7 @@ namespace Noris.Cyvelin.WMS {
         /// <param name="jazyk"></param>
         /// <param name="warning"></param>
         /// <param name="sklad"></param>
-        public static void TiskDokladu(object caller, Int32Array doklady, Int32 sablona, String tiskarna, Int32 kopie, String jazyk, Boolean warning, Int32 sklad) {
+        public static void TiskDokladu(object caller, Int32Array doklady, Int32 sablona, String tiskarna, Int32 kopie, String jazyk = null, Boolean warning = true, Int32 sklad = 0) {
             TiskDokladu(caller, doklady, sablona, tiskarna, kopie, jazyk, warning, sklad, null, null, false);
         }
         /// <summary>

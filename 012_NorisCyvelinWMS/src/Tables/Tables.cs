@@ -32,6 +32,12 @@ namespace Noris.Cyvelin.WMS.Tables
         public const string Zdroj = "zdroj";
     }
 
+    /// <summary>The WMS function (lcs.wms_funkce_22).</summary>
+    public static class cWmsFunkce
+    {
+        public const int ClassNumber = WmsFunkceInst.CisloTridy;
+    }
+
     /// <summary>Columns of the WMS document (lcs.wms_doklad_22).</summary>
     public static class cWmsDoklad
     {
