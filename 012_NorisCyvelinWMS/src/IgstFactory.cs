@@ -85,6 +85,7 @@ namespace Noris.Cyvelin.WMS
             Register(22018, (cislo, sklad, uzivatel, modul, kontext) => new F22018(cislo, sklad, uzivatel, modul, kontext));//Pozice zboží dle polohy 2 WMS - VS3
             Register(22020, (cislo, sklad, uzivatel, modul, kontext) => new F22020(cislo, sklad, uzivatel, modul, kontext));//Pohyby zboží dle lokace WMS - AS3
             Register(22021, (cislo, sklad, uzivatel, modul, kontext) => new F22021(cislo, sklad, uzivatel, modul, kontext));//Předvýroba
+            Register(22022, (cislo, sklad, uzivatel, modul, kontext) => new F22022(cislo, sklad, uzivatel, modul, kontext));
             Register(22023, (cislo, sklad, uzivatel, modul, kontext) => new F22023(cislo, sklad, uzivatel, modul, kontext));//Pohyby zboží WMS - AS2
             Register(22025, (cislo, sklad, uzivatel, modul, kontext) => new F22025(cislo, sklad, uzivatel, modul, kontext));//Výroba prvků na VK
             Register(22026, (cislo, sklad, uzivatel, modul, kontext) => new F22026(cislo, sklad, uzivatel, modul, kontext));//Uložení HU
@@ -125,6 +126,7 @@ namespace Noris.Cyvelin.WMS
             Register(22124, (cislo, sklad, uzivatel, modul, kontext) => new F22124(cislo, sklad, uzivatel, modul, kontext));//Uložení HU prodej
             Register(22125, (cislo, sklad, uzivatel, modul, kontext) => new F22125(cislo, sklad, uzivatel, modul, kontext));//Příjem na výdejku od výrobce
             Register(22126, (cislo, sklad, uzivatel, modul, kontext) => new F22126(cislo, sklad, uzivatel, modul, kontext));//Mimořádné naskladnění podnikové PPP
+            Register(22127, (cislo, sklad, uzivatel, modul, kontext) => new F22127(cislo, sklad, uzivatel, modul, kontext));
             Register(22128, (cislo, sklad, uzivatel, modul, kontext) => new F22128(cislo, sklad, uzivatel, modul, kontext));//Seznam dnešních skladových dokladů
             Register(22129, (cislo, sklad, uzivatel, modul, kontext) => new F22129(cislo, sklad, uzivatel, modul, kontext));//Evidence reklamací
             Register(22130, (cislo, sklad, uzivatel, modul, kontext) => new F22130(cislo, sklad, uzivatel, modul, kontext));//Výstup kontroly v dodacím listu
