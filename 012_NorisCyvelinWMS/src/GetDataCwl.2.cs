@@ -13,6 +13,24 @@ namespace Noris.Cyvelin.WMS
     public partial class GetDataCwl : NrsCowley
     {
         /// <summary>
+        /// The shared builder of the open-document list (issues, loans, plan moves of other
+        /// classes): open documents whose transport type the function allows, with no picker
+        /// assigned, in the target warehouse unless it is implicit, of the function's movement type.
+        /// </summary>
+        private void NewSqlForDoklady(out string sqlSelect, out string sqlFrom, out string sqlWhere, int funkceWms)
+        {
+            sqlSelect = @" h.reference_subjektu AS 'GatWMS000027',h.datum AS 'GatWMS000037',substring(org.nazev_subjektu,1,30) AS 'GatWMS000069',zd.nazev_subjektu AS 'GatWMS000006', h.datum_plan AS 'GatWMS000038'";
+            sqlFrom = @" LEFT OUTER JOIN lcs.vztahysubjektu vs2 ON vs2.cislo_vztahu=22688 AND vs2.cislo_vztaz_subjektu=h.cislo_subjektu LEFT OUTER JOIN lcs.organizace org ON org.cislo_subjektu =h.organizace LEFT OUTER JOIN lcs.zpusob_dopravy zd ON zd.cislo_subjektu =h.zpus_dopravy LEFT OUTER JOIN lcs.subjekty sk2 ON sk2.cislo_subjektu = h.sklad2";
+            sqlWhere = @" h.stav = '0' AND (h.zpus_dopravy IS NULL OR h.zpus_dopravy in  (select zd.cislo_subjektu from lcs.wms_funkce_22 fce left outer join lcs.vztahysubjektu vs on vs.cislo_vztahu=22752 and vs.cislo_subjektu=fce.cislo_subjektu left outer join lcs.zpusob_dopravy zd on zd.cislo_subjektu = isnull(vs.cislo_vztaz_subjektu,zd.cislo_subjektu) where fce.cislo_subjektu = :funkceWMS ))";
+            if (WmsFunkceInst.GetParametr(funkceWms, "implicitni_sklad2", "N").Equals("N"))
+                sqlWhere += " AND coalesce(h.sklad2, :sklad2, 0) = coalesce(:sklad2, h.sklad2, 0)";
+            int typPokladu = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "druh_sk_pohyb", "0"));
+            if (typPokladu > 0) sqlWhere += " AND h.druh_sk_pohyb=" + Format.ToSql(typPokladu);
+            sqlWhere += " AND vs2.cislo_subjektu IS NULL";
+            sqlWhere += " ORDER BY 2";
+        }
+
+        /// <summary>
         /// Builds the SQL text for one handheld screen or lookup code. Most branches return a fixed
         /// statement with named parameters (":sklad", ":userid", ":wms_doklad" and so on) that the
         /// caller binds; a few concatenate values through Format.ToSql. The result depends on the
