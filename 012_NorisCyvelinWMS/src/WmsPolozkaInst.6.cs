@@ -522,6 +522,74 @@ namespace Noris.Cyvelin.WMS
           return id;
         }
         #endregion
+
+        #region Rozpad stavu skladu
+
+        /// <summary>
+        /// The stock breakdown (class 816) of the warehouse and item whose dimensions equal those of
+        /// rozpad, as the column "rozpad". With pouzeSeStavem only breakdowns holding stock count;
+        /// with zalozit a missing breakdown is created first.
+        /// </summary>
+        private static Datastore _GetRozpadStavuSkladu(int sklad, int zdroj, StavSkRozpadSrv.Rozpad rozpad, bool pouzeSeStavem, bool zalozit)
+        {
+          string sql = "select r.cislo_nonsubjektu rozpad, r.pocet_stav from lcs.stav_sk_rozpad r where r.sklad=@sklad and r.zdroj=@zdroj" +
+            " and isnull(r.umisteni,0)=isnull(@umisteni,0) and isnull(r.sarze,0)=isnull(@sarze,0) and isnull(r.vyrobek,0)=isnull(@vyrobek,0)" +
+            " and isnull(r.mj_special,0)=isnull(@mj_special,0) and isnull(r.varianta_zbozi,0)=isnull(@varianta_zbozi,0)" +
+            " and isnull(r.exspirace,'1950.01.01')=isnull(@exspirace,'1950.01.01') and isnull(r.jakost,0)=isnull(@jakost,0)" +
+            " and isnull(r.rozpad_cena_jedn,0)=isnull(@rozpad_cena_jedn,0) and isnull(r.uz_id1,0)=isnull(@uz_id1,0)" +
+            " and isnull(r.uz_id2,'')=isnull(@uz_id2,'') and isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0)";
+          if (pouzeSeStavem) sql += " and r.pocet_stav > 0";
+          DbParameter[] parametry = {
+            new DbParameter("sklad", sklad), new DbParameter("zdroj", zdroj), new DbParameter("umisteni", rozpad.Umisteni),
+            new DbParameter("sarze", rozpad.Sarze), new DbParameter("vyrobek", rozpad.Vyrobek), new DbParameter("mj_special", rozpad.MjSpecial),
+            new DbParameter("varianta_zbozi", rozpad.VariantaZbozi), new DbParameter("exspirace", rozpad.Exspirace), new DbParameter("jakost", rozpad.Jakost),
+            new DbParameter("rozpad_cena_jedn", rozpad.RozpadCenaJedn), new DbParameter("uz_id1", rozpad.UzId1), new DbParameter("uz_id2", rozpad.UzId2),
+            new DbParameter("obchodni_pripad", rozpad.ObchodniPripad) };
+          Datastore tbl = SqlSelect.RetrieveDatastore(sql, parametry);
+          if (tbl.RowCount() == 0 && zalozit)
+          {
+            using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+            {
+              rozpadInst.Reset();
+              // The dimension columns carry the parameter names.
+              foreach (DbParameter parametr in parametry)
+                rozpadInst.Master.SetItem(0, parametr.Name, parametr.Value);
+              rozpadInst.Update();
+            }
+            tbl = SqlSelect.RetrieveDatastore(sql, parametry);
+          }
+          return tbl;
+        }
+
+        /// <summary>
+        /// Sets the surplus quantity (pocet_navic of the WMS attributes) of the stock breakdown.
+        /// </summary>
+        public static void SetPrebytekNaRozpadu(int rozpad, decimal pocet)
+        {
+          using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+          {
+            rozpadInst.Retrieve(rozpad);
+            rozpadInst.Master.SetItem<decimal>(0, WmsGlobals.UDARozpadStavuSkladu.Replace('.', '_') + "_pocet_navic", pocet);
+            rozpadInst.Update();
+          }
+        }
+
+        /// <summary>
+        /// Adds the surplus to the breakdown of rozpad in the warehouse, creating the breakdown
+        /// when it is missing. wmsPolozka and wmsDoklad name the task that found it.
+        /// </summary>
+        public static void Prebytek(int sklad, int zdroj, int wmsPolozka, int wmsDoklad, decimal prebytek, StavSkRozpadSrv.Rozpad rozpad)
+        {
+          int id = _GetRozpadStavuSkladu(sklad, zdroj, rozpad, false, true).GetItemInt32(0, "rozpad", 0);
+          string pole = WmsGlobals.UDARozpadStavuSkladu.Replace('.', '_') + "_pocet_navic";
+          using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+          {
+            rozpadInst.Retrieve(id);
+            rozpadInst.Master.SetItem<decimal>(0, pole, rozpadInst.Master.GetItemDecimal(0, pole, decimal.Zero) + prebytek);
+            rozpadInst.Update();
+          }
+        }
+        #endregion
 #endregion
       }
     }

@@ -32,6 +32,12 @@ namespace Noris.Cyvelin.WMS.Tables
         public const string Zdroj = "zdroj";
     }
 
+    /// <summary>The stock breakdown (lcs.stav_sk_rozpad).</summary>
+    public static class cStavSkRozpad
+    {
+        public const int ClassNumber = 816;
+    }
+
     /// <summary>The WMS function (lcs.wms_funkce_22).</summary>
     public static class cWmsFunkce
     {
