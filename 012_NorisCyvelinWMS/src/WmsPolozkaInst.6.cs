@@ -523,6 +523,41 @@ namespace Noris.Cyvelin.WMS
         }
         #endregion
 
+        #region KontrolaZaplanovani
+
+        /// <summary>
+        /// Checks the stock of the line's item at the location umisteni against the tasks already
+        /// planned from it. krizPocet is the quantity that other open planned tasks (type "P", not
+        /// yet in state "Z") take from the same breakdowns; miPocet is the stock left for this line.
+        /// With dleRozpadu only the breakdown of the line's dimensions counts, otherwise every
+        /// breakdown of the item at the location.
+        /// </summary>
+        public void KontrolaZaplanovani(bool dleRozpadu, int umisteni, out decimal krizPocet, out decimal miPocet)
+        {
+          int zdroj = Master.GetItemInt32(0, "zdroj", KontextInfo.Zdroj);
+          Datastore rozpady;
+          if (dleRozpadu)
+          {
+            StavSkRozpadSrv.Rozpad rozpad = GetRozpad1FromPolozka();
+            rozpad.Umisteni = umisteni;
+            rozpady = _GetRozpadStavuSkladu(SkladPolozka, zdroj, rozpad, false, false);
+          }
+          else
+            rozpady = SqlSelect.RetrieveDatastore("select r.cislo_nonsubjektu rozpad, r.pocet_stav from lcs.stav_sk_rozpad r where r.sklad=@sklad and r.zdroj=@zdroj and isnull(r.umisteni,0)=@umisteni",
+              new DbParameter("sklad", SkladPolozka), new DbParameter("zdroj", zdroj), new DbParameter("umisteni", umisteni));
+          decimal stav = decimal.Zero;
+          krizPocet = decimal.Zero;
+          for (int i = 0; i < rozpady.RowCount(); i++)
+          {
+            stav += rozpady.GetItemDecimal(i, "pocet_stav", decimal.Zero);
+            Datastore planovano = SqlSelect.RetrieveDatastore("select isnull(sum(p.pocet_plan - isnull(p.pocet_real,0)),0) pocet from lcs.wms_polozka_22 p where p.typ='P' and isnull(p.stav,'')<>'Z' and p.rozpad=@rozpad and p.cislo_nonsubjektu<>@polozka",
+              new DbParameter("rozpad", rozpady.GetItemInt32(i, "rozpad", 0)), new DbParameter("polozka", RecordNumber));
+            krizPocet += planovano.GetItemDecimal(0, "pocet", decimal.Zero);
+          }
+          miPocet = stav - krizPocet;
+        }
+        #endregion
+
         #region Rozpad stavu skladu
 
         /// <summary>
