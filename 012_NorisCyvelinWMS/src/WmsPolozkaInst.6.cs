@@ -523,6 +523,64 @@ namespace Noris.Cyvelin.WMS
         }
         #endregion
 
+        #region GenerujVnitroskladovyPrevod
+
+        /// <summary>
+        /// Creates an internal warehouse transfer (class 825, the warehouse's default folder) moving
+        /// pocet of the item from the breakdown rozpad to cilovaPozice, and carries it out unless
+        /// bezRealizace. With vcetnePrebytku the surplus of the source breakdown moves along. As
+        /// in the position transfer of the plug-in, the entry takes two rows: the source with the
+        /// quantity, then the target position. Returns the transfer created (none without a
+        /// quantity); the callers link it to wmsDoklad. wmsPolozka names the line moved.
+        /// </summary>
+        public static Int32Array GenerujVnitroskladovyPrevod(int sklad, int zdroj, int wmsPolozka, int wmsDoklad, decimal pocet, StavSkRozpadSrv.Rozpad rozpad, int cilovaPozice, bool bezRealizace, bool vcetnePrebytku)
+        {
+          Int32Array prevody = new Int32Array();
+          if (pocet <= decimal.Zero)
+            return prevody;
+          int porvyd = WmsGlobals.GetVychoziPoradacVnitroskladovychPrevodu(sklad);
+          using (INrsInstance vp = NrsInstance.GetInstance(825, porvyd))
+          {
+            vp.Reset();
+            vp.DataContainer.SetRelation(vp.Master, 0, "sklad", sklad);
+            int item = vp.NewEntry();
+            vp.DataContainer.SetRelation(vp.Entries, item, "zdroj", zdroj);
+            rozpad.NaplnDoPolozky(vp, item);
+            rozpad.NaplnDoPolozky(vp, item + 1);
+            int mjSpecial = SqlSelect.GetAttributeInt32(343, zdroj, "merna_jednotka", Noris.Repo.Classes.AttributeTypes.Master);
+            vp.DataContainer.SetRelation(vp.Entries, item, "mj_special", mjSpecial);
+            vp.DataContainer.SetItem(vp.Entries, item, "pocet", pocet);
+            vp.DataContainer.SetRelation(vp.Entries, item + 1, "umisteni", cilovaPozice);
+            vp.Update();
+            if (!bezRealizace)
+            {
+              using (INrsCowley prov = NrsCowley.GetCowley(825, "realizace_dokladu", porvyd))
+              {
+                prov.Initialize(vp.RecordNumber);
+                prov.Run();
+              }
+            }
+            prevody.Add(vp.RecordNumber);
+          }
+          if (vcetnePrebytku)
+          {
+            int zdrojovy = _GetRozpadStavuSkladu(sklad, zdroj, rozpad, false, false).GetItemInt32(0, "rozpad", 0);
+            if (zdrojovy != 0)
+            {
+              decimal prebytek = SqlSelect.RetrieveDatastore("select isnull(u.pocet_navic,0) pocet_navic from " + WmsGlobals.UDARozpadStavuSkladu + " u where u.cislo_nonsubjektu=@rozpad",
+                new DbParameter("rozpad", zdrojovy)).GetItemDecimal(0, "pocet_navic", decimal.Zero);
+              if (prebytek > decimal.Zero)
+              {
+                rozpad.Umisteni = cilovaPozice;
+                SetPrebytekNaRozpadu(zdrojovy, decimal.Zero);
+                Prebytek(sklad, zdroj, wmsPolozka, wmsDoklad, prebytek, rozpad);
+              }
+            }
+          }
+          return prevody;
+        }
+        #endregion
+
         #region KontrolaZaplanovani
 
         /// <summary>
