@@ -88,6 +88,27 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
       }
     }
 
+    /// <summary>
+    /// Resolves the typed batch and serial number of the receipt line to their records, as the
+    /// realisation of function 22024 does, creating them where the item allows it.
+    /// </summary>
+    void _GenerovaniVyrobnichCisel(int polozka) {
+      WmsPolozkaInst wmsPolozkaInst = (WmsPolozkaInst)NrsInstance.GetInstance(22265);
+      wmsPolozkaInst.Retrieve(polozka);
+      var zdroj = wmsPolozkaInst.KontextInfo.Zdroj;
+      if(wmsPolozkaInst.SledovatSarzi()) {
+        string vyrobniSarze = wmsPolozkaInst.Master.GetItemString(0, "vyrobni_sarze", "");
+        int nextVyrobniSarze = Globals.GetSerialNumber(vyrobniSarze, zdroj, WmsConfig.Current.poradac_sarzi, "S", wmsPolozkaInst.ZakladatNoveSarze(), out bool novaSarze);
+        wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "vyrobni_sarze_rel", nextVyrobniSarze);
+      }
+      if(wmsPolozkaInst.SledovatVyrobniCislo()) {
+        string vyrobniCislo = wmsPolozkaInst.Master.GetItemString(0, "vyrobni_cislo", "");
+        int nextVyrobniCislo = Globals.GetSerialNumber(vyrobniCislo, zdroj, WmsConfig.Current.poradac_vyrobnich_cisel, "V", wmsPolozkaInst.ZakladatNovaVyrobniCisla(), out bool nove);
+        wmsPolozkaInst.DataContainer.SetItem(wmsPolozkaInst.Master, 0, "vyrobni_cislo_rel", nextVyrobniCislo);
+      }
+      wmsPolozkaInst.Update();
+    }
+
     void _RealizaceDokladu_22024(WmsDokladInst wmsDokladInst) {
       string sql = String.Format("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad={0} order by poradi_1", Format.ToSql(wmsDokladInst.RecordNumber));
       SqlSelect.GetInt32Array(sql, out Int32Array ia);
