@@ -131,6 +131,54 @@ private void _ZpracovaniSoupisky(int soupiska, WmsDokladInst wmsDokladInst)
         e.UserData.Add("affectedRows", affectedRowss);            
     }
 
+    /// <summary>
+    /// Writes one group of WMS lines into the document row: a new row gets warehouse, item and
+    /// unit, the row gets the summed quantity unless preserve keeps it, then the tracked
+    /// breakdown (rozpad_2) and the dimensions of the first line with the serial numbers of all,
+    /// and every line raises its transfer event. Returns the row and any rows split off for
+    /// serial numbers.
+    /// </summary>
+    static Int32Array _PrenosPolozky(WhdInst podkladInst, int row, Int32Array polozkyWms, int zasilka, bool preserve, bool isNew)
+    {
+        Int32Array radky = new Int32Array(new[] { row });
+        if (polozkyWms.Count == 0) return radky;
+        using (WmsPolozkaInst wmsPolItmInst = (WmsPolozkaInst)NrsInstance.GetInstance(22265))
+        {
+            decimal pocet = decimal.Zero;
+            Dictionary<int, int> sr = new Dictionary<int, int>();
+            foreach (int polozka in polozkyWms)
+            {
+                wmsPolItmInst.Retrieve(polozka);
+                pocet += wmsPolItmInst.Master.GetItemDecimal(0, "pocet", decimal.Zero);
+                int vyrobniCislo = wmsPolItmInst.Master.GetItemInt32(0, "vyrobni_cislo_rel", 0);
+                if (vyrobniCislo > 0 && !sr.ContainsKey(vyrobniCislo)) sr.Add(vyrobniCislo, polozka);
+            }
+            wmsPolItmInst.Retrieve(polozkyWms[0]);
+            int sklad = wmsPolItmInst.Master.GetItemInt32(0, "sklad");
+            int zdroj = wmsPolItmInst.Master.GetItemInt32(0, "zdroj");
+            int wmsFunkce = SqlSelect.GetAttributeInt32(22264, wmsPolItmInst.Master.GetItemInt32(0, "wms_doklad"), "wms_funkce", false);
+            if (isNew)
+            {
+                podkladInst.DataContainer.SetRelation(podkladInst.Entries, row, "sklad", sklad);
+                podkladInst.DataContainer.SetRelation(podkladInst.Entries, row, "zdroj", zdroj);
+                podkladInst.DataContainer.SetRelation(podkladInst.Entries, row, "jednotka", WmsGlobals.GetMjZaklad(zdroj, sklad));
+                podkladInst.DataContainer.SetItem(podkladInst.Entries, row, "pocet_jednotka", pocet);
+            }
+            else if (!preserve)
+                podkladInst.ChangeQuantityWithoutChangingUnitPrice(row, pocet);
+            int rozpad = wmsPolItmInst.Master.GetItemInt32(0, "rozpad_2", 0);
+            if (rozpad != 0)
+                new StavSkRozpadSrv.Rozpad(rozpad).NaplnDoPolozkySledovane(podkladInst, row, WmsGlobals.VlastnostiRozpadu(zdroj, sklad));
+            radky.AddRange(PrenosDimenzi(wmsFunkce, podkladInst, row, wmsPolItmInst.Master, 0, polozkyWms, sr, zasilka));
+            foreach (int polozka in polozkyWms)
+            {
+                wmsPolItmInst.Retrieve(polozka);
+                wmsPolItmInst.CallPrenosPolozkyEvent(podkladInst, row);
+            }
+        }
+        return radky;
+    }
+
 static Int32Array _GetWmsPolozkyFromGroup(DsGroupVisitor.DsGroupEventArgs e) {
     Int32Array a = new Int32Array();
     for(int i=e.StartGroup; i <= e.EndGroup; i++){
