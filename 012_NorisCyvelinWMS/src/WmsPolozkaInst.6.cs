@@ -581,6 +581,30 @@ namespace Noris.Cyvelin.WMS
         }
         #endregion
 
+        #region ProcessPresun
+
+        /// <summary>
+        /// Moves the line's quantity from its breakdown on umisteni_1 to umisteni_2 by an internal
+        /// transfer linked to the WMS document, and gives the line the state stav. With doDatabaze
+        /// the state is also written to the stored line (after the line was saved); otherwise the
+        /// caller saves it.
+        /// </summary>
+        public void ProcessPresun(bool doDatabaze, string stav)
+        {
+          int umisteni1 = Master.GetItemInt32(0, "umisteni_1", 0);
+          int umisteni2 = Master.GetItemInt32(0, "umisteni_2", 0);
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (umisteni2 > 0 && umisteni2 != umisteni1 && pocet > decimal.Zero)
+          {
+            Int32Array prevody = GenerujVnitroskladovyPrevod(SkladPolozka, KontextInfo.Zdroj, RecordNumber, KontextInfo.WmsDoklad, pocet, GetRozpad1FromPolozka(), umisteni2, false, false);
+            SqlSelect.AddDynamicRelations(KontextInfo.WmsDoklad, prevody, 22730);
+          }
+          DataContainer.SetItem(Master, 0, "stav", stav);
+          if (doDatabaze)
+            SqlSelect.SetAttribute(base.ClassNumber, base.RecordNumber, "stav", false, stav);
+        }
+        #endregion
+
         #region KontrolaZaplanovani
 
         /// <summary>
