@@ -30,7 +30,7 @@ namespace Noris.Cyvelin.WMS
             prm.Reset("zasilka", zasilka);
             _Info = GetDataCwl.GetDatastore(Caller.Cowley, "wms_zasilka_info", prm, out KeyValueList operation);
             if (_Info.RowCount() == 0)
-                Message.Error("GatWMS022361");
+                Message.Error("Nepodařilo se dohledat zásilku {0}.", zasilka);
             StavZasilky = _Info.GetItemInt32(0, "stav_zasilky", 0);
             SablonaStitku = _Info.GetItemInt32(0, "sablona", 0);
             FlowParams.Reset("StavZasilky", StavZasilky);
