@@ -522,6 +522,191 @@ namespace Noris.Cyvelin.WMS
           return id;
         }
         #endregion
+
+        #region GenerujVnitroskladovyPrevod
+
+        /// <summary>
+        /// Creates an internal warehouse transfer (class 825, the warehouse's default folder) moving
+        /// pocet of the item from the breakdown rozpad to cilovaPozice, and carries it out unless
+        /// bezRealizace. With vcetnePrebytku the surplus of the source breakdown moves along. As
+        /// in the position transfer of the plug-in, the entry takes two rows: the source with the
+        /// quantity, then the target position. Returns the transfer created (none without a
+        /// quantity); the callers link it to wmsDoklad. wmsPolozka names the line moved.
+        /// </summary>
+        public static Int32Array GenerujVnitroskladovyPrevod(int sklad, int zdroj, int wmsPolozka, int wmsDoklad, decimal pocet, StavSkRozpadSrv.Rozpad rozpad, int cilovaPozice, bool bezRealizace, bool vcetnePrebytku)
+        {
+          Int32Array prevody = new Int32Array();
+          if (pocet <= decimal.Zero)
+            return prevody;
+          int porvyd = WmsGlobals.GetVychoziPoradacVnitroskladovychPrevodu(sklad);
+          using (INrsInstance vp = NrsInstance.GetInstance(825, porvyd))
+          {
+            vp.Reset();
+            vp.DataContainer.SetRelation(vp.Master, 0, "sklad", sklad);
+            int item = vp.NewEntry();
+            vp.DataContainer.SetRelation(vp.Entries, item, "zdroj", zdroj);
+            rozpad.NaplnDoPolozky(vp, item);
+            rozpad.NaplnDoPolozky(vp, item + 1);
+            int mjSpecial = SqlSelect.GetAttributeInt32(343, zdroj, "merna_jednotka", Noris.Repo.Classes.AttributeTypes.Master);
+            vp.DataContainer.SetRelation(vp.Entries, item, "mj_special", mjSpecial);
+            vp.DataContainer.SetItem(vp.Entries, item, "pocet", pocet);
+            vp.DataContainer.SetRelation(vp.Entries, item + 1, "umisteni", cilovaPozice);
+            vp.Update();
+            if (!bezRealizace)
+            {
+              using (INrsCowley prov = NrsCowley.GetCowley(825, "realizace_dokladu", porvyd))
+              {
+                prov.Initialize(vp.RecordNumber);
+                prov.Run();
+              }
+            }
+            prevody.Add(vp.RecordNumber);
+          }
+          if (vcetnePrebytku)
+          {
+            int zdrojovy = _GetRozpadStavuSkladu(sklad, zdroj, rozpad, false, false).GetItemInt32(0, "rozpad", 0);
+            if (zdrojovy != 0)
+            {
+              decimal prebytek = SqlSelect.RetrieveDatastore("select isnull(u.pocet_navic,0) pocet_navic from " + WmsGlobals.UDARozpadStavuSkladu + " u where u.cislo_nonsubjektu=@rozpad",
+                new DbParameter("rozpad", zdrojovy)).GetItemDecimal(0, "pocet_navic", decimal.Zero);
+              if (prebytek > decimal.Zero)
+              {
+                rozpad.Umisteni = cilovaPozice;
+                SetPrebytekNaRozpadu(zdrojovy, decimal.Zero);
+                Prebytek(sklad, zdroj, wmsPolozka, wmsDoklad, prebytek, rozpad);
+              }
+            }
+          }
+          return prevody;
+        }
+        #endregion
+
+        #region ProcessPresun
+
+        /// <summary>
+        /// Moves the line's quantity from its breakdown on umisteni_1 to umisteni_2 by an internal
+        /// transfer linked to the WMS document, and gives the line the state stav. With doDatabaze
+        /// the state is also written to the stored line (after the line was saved); otherwise the
+        /// caller saves it.
+        /// </summary>
+        public void ProcessPresun(bool doDatabaze, string stav)
+        {
+          int umisteni1 = Master.GetItemInt32(0, "umisteni_1", 0);
+          int umisteni2 = Master.GetItemInt32(0, "umisteni_2", 0);
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (umisteni2 > 0 && umisteni2 != umisteni1 && pocet > decimal.Zero)
+          {
+            Int32Array prevody = GenerujVnitroskladovyPrevod(SkladPolozka, KontextInfo.Zdroj, RecordNumber, KontextInfo.WmsDoklad, pocet, GetRozpad1FromPolozka(), umisteni2, false, false);
+            SqlSelect.AddDynamicRelations(KontextInfo.WmsDoklad, prevody, 22730);
+          }
+          DataContainer.SetItem(Master, 0, "stav", stav);
+          if (doDatabaze)
+            SqlSelect.SetAttribute(base.ClassNumber, base.RecordNumber, "stav", false, stav);
+        }
+        #endregion
+
+        #region KontrolaZaplanovani
+
+        /// <summary>
+        /// Checks the stock of the line's item at the location umisteni against the tasks already
+        /// planned from it. krizPocet is the quantity that other open planned tasks (type "P", not
+        /// yet in state "Z") take from the same breakdowns; miPocet is the stock left for this line.
+        /// With dleRozpadu only the breakdown of the line's dimensions counts, otherwise every
+        /// breakdown of the item at the location.
+        /// </summary>
+        public void KontrolaZaplanovani(bool dleRozpadu, int umisteni, out decimal krizPocet, out decimal miPocet)
+        {
+          int zdroj = Master.GetItemInt32(0, "zdroj", KontextInfo.Zdroj);
+          Datastore rozpady;
+          if (dleRozpadu)
+          {
+            StavSkRozpadSrv.Rozpad rozpad = GetRozpad1FromPolozka();
+            rozpad.Umisteni = umisteni;
+            rozpady = _GetRozpadStavuSkladu(SkladPolozka, zdroj, rozpad, false, false);
+          }
+          else
+            rozpady = SqlSelect.RetrieveDatastore("select r.cislo_nonsubjektu rozpad, r.pocet_stav from lcs.stav_sk_rozpad r where r.sklad=@sklad and r.zdroj=@zdroj and isnull(r.umisteni,0)=@umisteni",
+              new DbParameter("sklad", SkladPolozka), new DbParameter("zdroj", zdroj), new DbParameter("umisteni", umisteni));
+          decimal stav = decimal.Zero;
+          krizPocet = decimal.Zero;
+          for (int i = 0; i < rozpady.RowCount(); i++)
+          {
+            stav += rozpady.GetItemDecimal(i, "pocet_stav", decimal.Zero);
+            Datastore planovano = SqlSelect.RetrieveDatastore("select isnull(sum(p.pocet_plan - isnull(p.pocet_real,0)),0) pocet from lcs.wms_polozka_22 p where p.typ='P' and isnull(p.stav,'')<>'Z' and p.rozpad=@rozpad and p.cislo_nonsubjektu<>@polozka",
+              new DbParameter("rozpad", rozpady.GetItemInt32(i, "rozpad", 0)), new DbParameter("polozka", RecordNumber));
+            krizPocet += planovano.GetItemDecimal(0, "pocet", decimal.Zero);
+          }
+          miPocet = stav - krizPocet;
+        }
+        #endregion
+
+        #region Rozpad stavu skladu
+
+        /// <summary>
+        /// The stock breakdown (class 816) of the warehouse and item whose dimensions equal those of
+        /// rozpad, as the column "rozpad". With pouzeSeStavem only breakdowns holding stock count;
+        /// with zalozit a missing breakdown is created first.
+        /// </summary>
+        private static Datastore _GetRozpadStavuSkladu(int sklad, int zdroj, StavSkRozpadSrv.Rozpad rozpad, bool pouzeSeStavem, bool zalozit)
+        {
+          string sql = "select r.cislo_nonsubjektu rozpad, r.pocet_stav from lcs.stav_sk_rozpad r where r.sklad=@sklad and r.zdroj=@zdroj" +
+            " and isnull(r.umisteni,0)=isnull(@umisteni,0) and isnull(r.sarze,0)=isnull(@sarze,0) and isnull(r.vyrobek,0)=isnull(@vyrobek,0)" +
+            " and isnull(r.mj_special,0)=isnull(@mj_special,0) and isnull(r.varianta_zbozi,0)=isnull(@varianta_zbozi,0)" +
+            " and isnull(r.exspirace,'1950.01.01')=isnull(@exspirace,'1950.01.01') and isnull(r.jakost,0)=isnull(@jakost,0)" +
+            " and isnull(r.rozpad_cena_jedn,0)=isnull(@rozpad_cena_jedn,0) and isnull(r.uz_id1,0)=isnull(@uz_id1,0)" +
+            " and isnull(r.uz_id2,'')=isnull(@uz_id2,'') and isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0)";
+          if (pouzeSeStavem) sql += " and r.pocet_stav > 0";
+          DbParameter[] parametry = {
+            new DbParameter("sklad", sklad), new DbParameter("zdroj", zdroj), new DbParameter("umisteni", rozpad.Umisteni),
+            new DbParameter("sarze", rozpad.Sarze), new DbParameter("vyrobek", rozpad.Vyrobek), new DbParameter("mj_special", rozpad.MjSpecial),
+            new DbParameter("varianta_zbozi", rozpad.VariantaZbozi), new DbParameter("exspirace", rozpad.Exspirace), new DbParameter("jakost", rozpad.Jakost),
+            new DbParameter("rozpad_cena_jedn", rozpad.RozpadCenaJedn), new DbParameter("uz_id1", rozpad.UzId1), new DbParameter("uz_id2", rozpad.UzId2),
+            new DbParameter("obchodni_pripad", rozpad.ObchodniPripad) };
+          Datastore tbl = SqlSelect.RetrieveDatastore(sql, parametry);
+          if (tbl.RowCount() == 0 && zalozit)
+          {
+            using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+            {
+              rozpadInst.Reset();
+              // The dimension columns carry the parameter names.
+              foreach (DbParameter parametr in parametry)
+                rozpadInst.Master.SetItem(0, parametr.Name, parametr.Value);
+              rozpadInst.Update();
+            }
+            tbl = SqlSelect.RetrieveDatastore(sql, parametry);
+          }
+          return tbl;
+        }
+
+        /// <summary>
+        /// Sets the surplus quantity (pocet_navic of the WMS attributes) of the stock breakdown.
+        /// </summary>
+        public static void SetPrebytekNaRozpadu(int rozpad, decimal pocet)
+        {
+          using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+          {
+            rozpadInst.Retrieve(rozpad);
+            rozpadInst.Master.SetItem<decimal>(0, WmsGlobals.UDARozpadStavuSkladu.Replace('.', '_') + "_pocet_navic", pocet);
+            rozpadInst.Update();
+          }
+        }
+
+        /// <summary>
+        /// Adds the surplus to the breakdown of rozpad in the warehouse, creating the breakdown
+        /// when it is missing. wmsPolozka and wmsDoklad name the task that found it.
+        /// </summary>
+        public static void Prebytek(int sklad, int zdroj, int wmsPolozka, int wmsDoklad, decimal prebytek, StavSkRozpadSrv.Rozpad rozpad)
+        {
+          int id = _GetRozpadStavuSkladu(sklad, zdroj, rozpad, false, true).GetItemInt32(0, "rozpad", 0);
+          string pole = WmsGlobals.UDARozpadStavuSkladu.Replace('.', '_') + "_pocet_navic";
+          using (INrsInstance rozpadInst = NrsInstance.GetInstance(Tables.cStavSkRozpad.ClassNumber))
+          {
+            rozpadInst.Retrieve(id);
+            rozpadInst.Master.SetItem<decimal>(0, pole, rozpadInst.Master.GetItemDecimal(0, pole, decimal.Zero) + prebytek);
+            rozpadInst.Update();
+          }
+        }
+        #endregion
 #endregion
       }
     }
