@@ -3,6 +3,6 @@ namespace Noris.Srv
 {
     public enum DataTypesEnum
     {
-        AnyType, Number, Money, String, DateTime, Date, Time, Folder, Boolean, Text, Pointer, Int32
+        AnyType, Number, Money, String, DateTime, Date, Time, Folder, Boolean, Text, Pointer, Int32, dtInt32 = Int32
     }
 }

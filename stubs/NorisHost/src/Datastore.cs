@@ -224,6 +224,9 @@ namespace Noris.Srv
 
         public void SetNull(int row, string columnName) => SetItem(row, columnName, null);
 
+        /// <summary>Clears the column of the first row (a master's only row).</summary>
+        public void SetNull(string columnName) => SetNull(0, columnName);
+
         /// <summary>Whether writing past the last row adds rows (parameter stores do).</summary>
         protected virtual bool AddsRows => false;
 
@@ -322,7 +325,12 @@ namespace Noris.Srv
         public Int32Array DynamicRelationsProtectedExcept { get; set; }
 
         public void ColumnProtect(string columns, bool protect) => Set(Protected, columns, protect);
-        public void ColumnInvisible(string columns, bool invisible) => Set(Invisible, columns, invisible);
+        /// <summary>Hides (or shows) the comma-separated columns; returns the form for the next setting.</summary>
+        public DatastoreForm ColumnInvisible(string columns, bool invisible)
+        {
+            Set(Invisible, columns, invisible);
+            return this;
+        }
         public void ColumnStaticRelationProtect(string column, bool protect) => Set(Protected, column, protect);
         public void ColumnStaticRelationInvisible(string column, bool invisible) => Set(Invisible, column, invisible);
         public void ColumnDynamicRelationProtect(int relationNumber, RelationSide side, bool protect) => Set(Protected, relationNumber + side.ToString(), protect);

@@ -24,7 +24,7 @@ namespace NorisHost
         }
 
         private static readonly List<Assembly> _Assemblies = new List<Assembly>();
-        private static readonly Dictionary<int, Type> _InstanceTypes = new Dictionary<int, Type>();
+        private static readonly Dictionary<int, Type> _InstanceTypes = new Dictionary<int, Type> { [1480] = typeof(Noris.LCS.Warehouse.ListOfSerialNumsInst) };
         private static readonly List<FunctionEntry> _Functions = new List<FunctionEntry>();
         private static readonly Dictionary<int, List<Type>> _ClassExtenders = new Dictionary<int, List<Type>>();
         private static readonly Dictionary<string, List<Type>> _FunctionExtenders = new Dictionary<string, List<Type>>(StringComparer.OrdinalIgnoreCase);
@@ -184,6 +184,7 @@ namespace NorisHost
         {
             NrsCowley cowley = CreateCowley(type, classNumber, folderNumber, method, functionNumber);
             cowley.Initialize(new Int32Array(records ?? Enumerable.Empty<int>()), parent);
+            cowley.HasImplicitParams = parameters != null;
             if (parameters != null)
                 foreach (KeyValuePair<string, object> parameter in parameters)
                     cowley.Params.SetItem(0, parameter.Key, parameter.Value);

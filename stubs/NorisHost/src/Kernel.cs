@@ -4,6 +4,15 @@ using Noris.Srv;
 
 namespace Noris.Kernel
 {
+    /// <summary>The host's audit of a function run.</summary>
+    public static partial class Auditor
+    {
+        public enum ResultType { None, Success }
+    }
+
+    /// <summary>A system error of the host (its database or services failed).</summary>
+    public partial class SysException : System.Exception { }
+
     /// <summary>Opens a browse of a class's folder with a filter.</summary>
     public partial class OpenBrowseData
     {
@@ -59,6 +68,13 @@ namespace Noris.Srv
 
         /// <summary>A sub-query over the relation of the class; returns its group number.</summary>
         public int NewRelation(int classNumber, int relationNumber, string column, RelationSide side) => NewChildRelation(0, classNumber, relationNumber, column, side);
+
+        /// <summary>A sub-query from the class over its relation column to the target class (kind and side as the host's letters); returns its group number.</summary>
+        public int NewRelation(int classNumber, int targetClassNumber, string kind, string column, string side)
+        {
+            Conditions.Add("child " + (++_Groups) + " of 0: class " + classNumber + " over " + column + " (to class " + targetClassNumber + ", " + kind + ", " + side + ")");
+            return _Groups;
+        }
 
         /// <summary>Adds "column operator value" over the relation (relationNumber) to the filter group; returns the condition's index.</summary>
         public int AddFilterRelation(int group, int relationNumber, string column, string op, object value = null)

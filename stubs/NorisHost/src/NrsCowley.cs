@@ -47,8 +47,8 @@ namespace Noris.Srv
         public partial class SetParamsEventArgs : EventArgs { }
         public partial class DoneEventArgs : EventArgs
         {
-            /// <summary>What the function noted for the audit (the stand-in keeps it with the event).</summary>
-            public string AuditResult { get; set; }
+            /// <summary>How the function's audit ended (the stand-in raises the event only after the function succeeded).</summary>
+            public Noris.Kernel.Auditor.ResultType AuditResult { get; set; }
         }
         public delegate void DoneEventHandler(object sender, DoneEventArgs e);
         public delegate void CheckParamsEventHandler(object sender, CheckParamsEventArgs e);
@@ -58,6 +58,12 @@ namespace Noris.Srv
         public event CheckParamsEventHandler CheckParamsEvent;
 
         public int ClassNumber { get; set; }
+
+        /// <summary>Whether the function was called from a user's client (the stand-in has none: calls come from code).</summary>
+        public bool IsClient { get; set; }
+
+        /// <summary>Whether the caller handed in the parameters, so no dialog asks for them.</summary>
+        public bool HasImplicitParams { get; set; }
         public int FolderNumber { get; set; }
         /// <summary>The function (method) name the host runs.</summary>
         public string FunctionName { get; set; }
@@ -147,7 +153,7 @@ namespace Noris.Srv
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
             }
-            DoneEvent?.Invoke(this, new DoneEventArgs());
+            DoneEvent?.Invoke(this, new DoneEventArgs { AuditResult = Noris.Kernel.Auditor.ResultType.Success });
         }
     }
 

@@ -154,6 +154,13 @@ namespace Noris.Srv
                 inst.Delete();
         }
 
+        /// <summary>The data sources a retrieve has read.</summary>
+        [Flags]
+        public enum RetrieveType { None = 0, MasterDataSource = 1 }
+
+        /// <summary>The data sources the last retrieve read (the stand-in's retrieve reads the stored master).</summary>
+        public RetrieveType RetrievedDataSources { get; private set; }
+
         /// <summary>Loads the stored record; a record that is not stored raises NrsException.</summary>
         public virtual void Retrieve(int recordNumber)
         {
@@ -164,6 +171,7 @@ namespace Noris.Srv
             Entries = (Datastore)stored.Entries.Copy();
             FolderNumber = stored.FolderNumber;
             RecordNumber = recordNumber;
+            RetrievedDataSources = RetrieveType.MasterDataSource;
             RetrieveEventArgs e = new RetrieveEventArgs();
             RetrieveAfter(e);
             RetrieveAfterEvent?.Invoke(this, e);

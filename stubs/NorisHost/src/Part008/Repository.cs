@@ -165,7 +165,7 @@ namespace Noris.Srv
     {
         public static decimal GetItemDecimal(this System.Data.DataRow row, string columnName, decimal defaultValue) => Datastore.GetItemDecimal(row, columnName, defaultValue);
 
-        public static int GetItemInt32(this System.Data.DataRow row, string columnName, int defaultValue) => Datastore.GetItemInt32(row, columnName, defaultValue);
+        public static int GetItemInt32(this System.Data.DataRow row, string columnName, int defaultValue = 0) => Datastore.GetItemInt32(row, columnName, defaultValue);
     }
 
     public static partial class SqlSelect

@@ -250,6 +250,12 @@ namespace Noris.Repo
 
         /// <summary>States of a WMS shipment (stav_zasilky); a new shipment starts in preparation (10).</summary>
         public enum E_WmsStavZasilky { Mix = 10 }
+
+        /// <summary>Class numbers of the WMS classes (those the plug-in's instance classes give: shipment 22351, dispatch 22388, Balikobot 22531).</summary>
+        public const int C_WMS_ZASILKA = NrvNamedClassNumbers.wms_zasilka_22, C_EXPEDICE_WMS = 22388, C_WMS_BALIKOBOT = 22531;
+
+        /// <summary>Class, folder, relation and function numbers of the WMS no file gives (numbers the stand-in's repository gives them).</summary>
+        public const int C_WMS_PROCES = 1, C_ZASILKA_PROCES = 2, C_WMS_CLIENT_SNAPSHOT = 3, W_CLIENT_SNAPSHOT = 1, R_PROCESZONA = 1, R_SKLAD_ZONA = 2, FUNKCE_WMS_PROCES_UKONCIT = 1;
     }
 
     /// <summary>Kinds of permission the repository grants on functions.</summary>
@@ -288,5 +294,23 @@ namespace Noris.Repo
                 }
             return result;
         }
+    }
+}
+
+namespace Noris.Repo
+{
+    /// <summary>The company that owns the installation; the stand-in's installation names it here.</summary>
+    public static partial class Owner
+    {
+        public static int RecordNumber { get; set; }
+
+        public static int GetRecordNumber() => RecordNumber;
+    }
+
+    /// <summary>The record rules of the repository (rules checked on a record, with their messages).</summary>
+    public static partial class RecordRule
+    {
+        /// <summary>The rule's message in the user's language; the stand-in holds no translations, so none (the caller shows the rule's own text).</summary>
+        public static string GetMessageTranslation(int ruleNumber) => null;
     }
 }

@@ -220,3 +220,47 @@ namespace Noris.Srv
             string.Join(separator, this.Select(item => quote + Convert.ToString(item, System.Globalization.CultureInfo.InvariantCulture) + quote));
     }
 }
+
+namespace Noris.LCS
+{
+    /// <summary>The host's conversion services.</summary>
+    public static partial class Services
+    {
+        /// <summary>The number the text holds, read in the user's culture (or invariantly); zero when it holds none.</summary>
+        public static decimal ConvertToDecimal(string text)
+        {
+            if (decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out decimal value)) return value;
+            return decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0m;
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The class numbers of the host's tables, by their names.</summary>
+    public enum NazvyTabulek
+    {
+        /// <summary>Print templates (class 20, as the plug-ins read a template's attributes).</summary>
+        TiskoveSestavy = 20
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The browse templates of the repository: the select statement each one runs.</summary>
+    public static partial class Browse
+    {
+        private static readonly Dictionary<int, string> _Selects = new Dictionary<int, string>();
+
+        /// <summary>Registers a template's select statement (the host builds it from the template in its repository).</summary>
+        public static void Register(int templateNumber, string select) => _Selects[templateNumber] = select;
+
+        /// <summary>The select statement of the template; a template not in the repository raises NrsException.</summary>
+        public static string CreateSqlSelect(int templateNumber)
+        {
+            if (!_Selects.TryGetValue(templateNumber, out string select))
+                throw new NrsException("Template " + templateNumber + " is not in the repository.");
+            return select;
+        }
+    }
+}

@@ -38,6 +38,15 @@ namespace Noris.UI
         public bool UpDownButtons { get; set; }
         public DynPageCodeTable CodeTableSource { get; } = new DynPageCodeTable();
         public DynPageCodeTable CodeTableTarget { get; } = new DynPageCodeTable();
+
+        /// <summary>The codes of the chosen items, in the target list's order (the stand-in's user moves none).</summary>
+        public void FormGetSelectedItems(out Noris.Srv.StringArray selected)
+        {
+            selected = new Noris.Srv.StringArray();
+            if (CodeTableTarget.CodeTabDs == null) return;
+            foreach (DataRow row in CodeTableTarget.CodeTabDs.Rows)
+                selected.Add(Convert.ToString(row["code"]));
+        }
     }
 
     /// <summary>

@@ -272,6 +272,35 @@ namespace Noris.LCS.Warehouse
                     Set(dimension, null);
                 if (properties.SledPrepocetSpecial != "A") PrepocetSpecial = null;
             }
+
+            /// <summary>Clears the dimensions the stock card does not track (the stand-in's cards know one flag, so tracked and mandatory coincide).</summary>
+            public void VymazatNesledovane(VlastnostiRozpadu properties) => VymazatNepovinne(properties);
+
+            /// <summary>Whether every dimension the stock card requires holds a value; the empty ones are named in missing.</summary>
+            public bool VyplnenyPovinneDimenze(VlastnostiRozpadu properties, ref string missing) => VyplnenySledovaneDimenze(properties, ref missing);
+
+            /// <summary>Whether every dimension the stock card tracks holds a value; the empty ones are named in missing.</summary>
+            public bool VyplnenySledovaneDimenze(VlastnostiRozpadu properties, ref string missing)
+            {
+                string[] empty = _Dimensions.Where(properties.Tracks).Where(d => Get(d) == null).Select(d => d.ToString()).ToArray();
+                missing = string.Join(", ", empty);
+                return empty.Length == 0;
+            }
+
+            /// <summary>The value of the breakdown's CP dimension, the one a document entry's reference is compared by.</summary>
+            public decimal? RefCisloOP => RozpadCenaJedn;
+
+            /// <summary>Which dimensions a comparison covers.</summary>
+            public enum ShodaDimenziRozsahEnum { Cely }
+
+            /// <summary>Whether the dimensions agree with the other breakdown's; the differing ones are named in differing.</summary>
+            public bool ShodaDimenzi(Rozpad other, ShodaDimenziRozsahEnum range, ref string differing)
+            {
+                string[] different = _Dimensions.Where(d => !Equals(Get(d), other.Get(d))).Select(d => d.ToString()).ToArray();
+                if (!Equals(PrepocetSpecial, other.PrepocetSpecial)) different = different.Concat(new[] { "PrepocetSpecial" }).ToArray();
+                differing = string.Join(", ", different);
+                return different.Length == 0;
+            }
         }
 
         /// <summary>
