@@ -245,7 +245,7 @@ namespace Noris.Srv
     }
 }
 
-namespace Noris.Srv
+namespace Noris.UI.DataForm
 {
     /// <summary>The browse templates of the repository: the select statement each one runs.</summary>
     public static partial class Browse
@@ -259,7 +259,7 @@ namespace Noris.Srv
         public static string CreateSqlSelect(int templateNumber)
         {
             if (!_Selects.TryGetValue(templateNumber, out string select))
-                throw new NrsException("Template " + templateNumber + " is not in the repository.");
+                throw new Noris.Srv.NrsException("Template " + templateNumber + " is not in the repository.");
             return select;
         }
     }
