@@ -13,7 +13,7 @@ namespace Noris.Cyvelin.WMS
         Input _inputIdentifikator;
         Input _inputPocet;
         Button _btnOk = new Button("BUT_ok", Message.GetMessage("GatWMS023036"));
-        Button _btnCancel = new Button("BUT_cancel", Cyvelin.Main.Message.GetMessage("GatWMS023118"));
+        Button _btnCancel = new Button("BUT_cancel", Noris.Message.GetMessage("GatWMS023118"));
         TabPage _pageKeKontrole = new TabPage("Ke kontrole", true);
         TabPage _pageKontrolaOK = new TabPage("Kontrola OK", true);
         TabPage _pageKontrolaKO = new TabPage("Kontrola KO", true);

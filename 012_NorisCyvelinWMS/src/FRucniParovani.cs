@@ -208,7 +208,7 @@ namespace Noris.Cyvelin.WMS
                         {
                             if (!String.IsNullOrEmpty(ident))
                             {
-                                int area = _browse.DataStore.FindRow("cislo_objektu=" + Srv.Format.ToDataExpression(ident));
+                                int area = _browse.DataStore.FindRow("cislo_objektu=" + Noris.Srv.Format.ToDataExpression(ident));
 
                                 if (area >= 0)
                                 {

@@ -123,7 +123,7 @@ namespace Noris.Cyvelin.WMS
                     if (RecordNumbers.Count == 1)
                     {
                         Params.SetItem(0, "uzivatel", RecordNumbers[0]);
-                        Params.SetItem(0, "uzivatel_nazev", Srv.SqlSelect.GetName(RecordNumbers[0], ClassNumber));
+                        Params.SetItem(0, "uzivatel_nazev", Noris.Srv.SqlSelect.GetName(RecordNumbers[0], ClassNumber));
                     }
                 }
 

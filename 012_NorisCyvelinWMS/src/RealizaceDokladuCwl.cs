@@ -9,6 +9,8 @@ using Globals = Noris.Cyvelin.Srv.Globals;
 
 namespace Noris.Cyvelin.WMS {
   public partial class RealizaceDokladuCwl : NrsCowley {
+    /// <summary>Columns of lcs.wms_polozka_22 whose lines become one document row (warehouse, item, breakdown and the dimensions PrenosDimenzi carries over).</summary>
+    const string GroupVisitorString = "sklad,zdroj,rozpad_2,vyrobni_sarze_rel,umisteni_2,obchodni_pripad,utvar";
 
     void _RealizaceDokladu_22017_22018(WmsDokladInst wmsDokladInst, WMSFunkce standardniFunkce) {
       int wmsFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
@@ -230,7 +232,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
             for(int i = 0; i < newPrjPol.RowCount(); i++)
               _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i, "cislo_nonsubjektu"), sklad, umisteni);
 
-            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, zasilka: 0, false);
           }
           instPrj.DataContainer.SetItem(instPrj.Master, 0, "uzivatelsky_stav", uzivatelskyStav);
           instPrj.TransformRelationMasterToMaster(wmsDokladInst, new TransformRelationParams(TransformRelationType.OneMasterToOneMaster,
@@ -313,7 +315,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
             for(int i3 = 0; i3 < newPrjPol.RowCount(); i3++)
               _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i3, "cislo_nonsubjektu"), sklad, umisteni);
             // vytvoříme upravenou skupinu položek pro položku WMS
-            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, zasilka: 0, false);
             continue;
           }
           // A receipt whose every entry was deleted as unmatched is removed outright rather than

@@ -5,6 +5,7 @@ using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;
 using Noris.Repo;
 using Noris.Srv;
+using Globals = Noris.LCS.Base.Globals;
 using Dimenze = Noris.LCS.Warehouse.StavSkRozpadSrv.Dimenze;
 
 namespace Noris.Cyvelin.WMS

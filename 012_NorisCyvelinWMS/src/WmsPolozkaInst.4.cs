@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Noris.LCS.Base;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
+using Globals = Noris.LCS.Base.Globals;
 using static Noris.LCS.Warehouse.StavSkRozpadSrv;
 using Noris.Repo;
 

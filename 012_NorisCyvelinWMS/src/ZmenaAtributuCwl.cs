@@ -11,6 +11,9 @@ namespace Noris.Cyvelin.WMS
     /// </summary>
     public class ZmenaAtributuCwl : NrsCowley
     {
+        /// <summary>Keys of the two user category boxes a ValidatedEvent subscriber tells apart.</summary>
+        public const SwiftDimension CATEGORY_1 = SwiftDimension.string_1;
+        public const SwiftDimension CATEGORY_2 = SwiftDimension.string_2;
 
         /// <summary>
         /// Jedná se o určitou událost, do které je možné zasahovat.
