@@ -107,7 +107,7 @@ namespace Noris.Cyvelin.WMS
             //* vychystáno
             if (objectId == _browseVychystano.ID)
             {
-                string u = _browseVychystano.ZpracujUdalost(ref closed, udalost, inputParams, Width, out bool _);
+                string u = _browseVychystano.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PackageReference, out bool _);
                 switch (udalost)
                 {
                     // mazání
@@ -141,7 +141,7 @@ namespace Noris.Cyvelin.WMS
             }
             else if (objectId == _browsePozadovano.ID)
             {
-                _browsePozadovano.ZpracujUdalost(ref closed, udalost, inputParams, Width, out bool _);
+                _browsePozadovano.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PackageReference, out bool _);
 
                 switch (udalost)
                 {
@@ -161,7 +161,7 @@ namespace Noris.Cyvelin.WMS
                     case SwiftEvent.BarcodeData:
                         string code_value = inputParams.GetItemString(0, "code_value", "");
                         string code_type = inputParams.GetItemString(0, "code_type", "");
-                        n = ParsovaniCarovehoKoduCwl.GetCodePart(code_type, code_value, Width, Sklad, Caller.Cowley);
+                        n = ParsovaniCarovehoKoduCwl.GetCodePart(code_type, code_value, SwiftDimension.PackageReference, Sklad, Caller.Cowley);
                         break;
                     default:
                         base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
