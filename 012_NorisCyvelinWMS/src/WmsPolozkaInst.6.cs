@@ -605,6 +605,91 @@ namespace Noris.Cyvelin.WMS
         }
         #endregion
 
+        #region Procesy plánu
+
+        /// <summary>
+        /// Loading line (typ N) of a planned move: once a quantity is loaded, it moves from
+        /// umisteni_1 onto the transport equipment (umisteni_2), counts as loaded (pocet) on the
+        /// planned lines linked by 22683 and the line is realised.
+        /// </summary>
+        private void _ProcessNalozeniPlanu()
+        {
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (pocet <= decimal.Zero) return;
+          ProcessPresun(true, "R");
+          _RozpocitejNaPlan(22683, pocet, true, false);
+        }
+
+        /// <summary>
+        /// Unloading line (typ V) of a planned move: the quantity moves from the transport
+        /// equipment (umisteni_1) to umisteni_2, counts as unloaded (pocet_real) on the planned
+        /// lines linked by 22684 and the line is realised.
+        /// </summary>
+        private void _ProcessVylozeniPlanu()
+        {
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (pocet <= decimal.Zero) return;
+          ProcessPresun(true, "R");
+          _RozpocitejNaPlan(22684, pocet, false, true);
+        }
+
+        /// <summary>
+        /// Direct move line (typ T, or O without item realisation) of a plan: the quantity moves
+        /// from umisteni_1 to umisteni_2, counts as both loaded and unloaded on the planned lines
+        /// linked by 22683 and the line is realised.
+        /// </summary>
+        private void _ProcessPresunPlanu()
+        {
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (pocet <= decimal.Zero) return;
+          ProcessPresun(true, "R");
+          _RozpocitejNaPlan(22683, pocet, true, true);
+        }
+
+        /// <summary>
+        /// Issue line (typ O) of a packaging issue realised item by item: nothing moves between
+        /// locations, the quantity counts as done on the planned lines linked by 22683 and the
+        /// line is realised.
+        /// </summary>
+        private void _ProcessVydejPlanu()
+        {
+          decimal pocet = Master.GetItemDecimal(0, "pocet", decimal.Zero);
+          if (pocet <= decimal.Zero) return;
+          _RozpocitejNaPlan(22683, pocet, true, true);
+          DataContainer.SetItem(Master, 0, "stav", "R");
+          SqlSelect.SetAttribute(base.ClassNumber, base.RecordNumber, "stav", false, "R");
+        }
+
+        /// <summary>
+        /// Spreads pocet over the planned lines the relation links to this line, each up to what it
+        /// has left: loading up to pocet_plan - pocet - pocet_nenalezeno (into pocet, and with
+        /// vylozeno also pocet_real), unloading alone up to pocet - pocet_real (into pocet_real).
+        /// </summary>
+        private void _RozpocitejNaPlan(int vztah, decimal pocet, bool nalozeno, bool vylozeno)
+        {
+          if (SqlSelect.GetRecordsForRelation(vztah, RecordNumber, RelationSide.Right, out Int32Array plan) == 0) return;
+          using (INrsInstance ni = NrsInstance.GetInstance(22265, 22164))
+          {
+            foreach (int planovana in plan)
+            {
+              if (pocet <= decimal.Zero) break;
+              ni.Retrieve(planovana);
+              decimal nalozenoPlan = ni.Master.GetItemDecimal(0, "pocet", decimal.Zero);
+              decimal vylozenoPlan = ni.Master.GetItemDecimal(0, "pocet_real", decimal.Zero);
+              decimal zbyva = nalozeno
+                ? ni.Master.GetItemDecimal(0, "pocet_plan", decimal.Zero) - nalozenoPlan - ni.Master.GetItemDecimal(0, "pocet_nenalezeno", decimal.Zero)
+                : nalozenoPlan - vylozenoPlan;
+              decimal podil = Math.Min(pocet, zbyva);
+              if (podil <= decimal.Zero) continue;
+              if (nalozeno) ni.DataContainer.SetItem(ni.Master, 0, "pocet", nalozenoPlan + podil);
+              if (vylozeno) ni.DataContainer.SetItem(ni.Master, 0, "pocet_real", vylozenoPlan + podil);
+              ni.Update();
+              pocet -= podil;
+            }
+          }
+        }
+        #endregion
+
         #region KontrolaZaplanovani
 
         /// <summary>
