@@ -690,6 +690,75 @@ namespace Noris.Cyvelin.WMS
         }
         #endregion
 
+        #region Plánovaný příjem
+
+        /// <summary>
+        /// Links this receipt-check line (22118) to the line of the receipt plan document
+        /// (planDoklad, 22120) for the same item through 22683: the line it is already linked to,
+        /// else the first plan line (by poradi_1) that still has quantity left, else the first one
+        /// for the item. With prepocet the plan line's counts are recalculated at once.
+        /// </summary>
+        public void ProcesAutoPrijem(int planDoklad, bool prepocet)
+        {
+          int planPolozka = SqlSelect.GetInt32("select top 1 vs.cislo_subjektu from lcs.vztahysubjektu vs join lcs.wms_polozka_22 pp on pp.cislo_nonsubjektu = vs.cislo_subjektu" +
+            " where vs.cislo_vztahu = 22683 and vs.cislo_vztaz_subjektu = @polozka and pp.wms_doklad = @doklad", 0,
+            new DbParameter("polozka", RecordNumber), new DbParameter("doklad", planDoklad));
+          if (planPolozka == 0)
+          {
+            planPolozka = SqlSelect.GetInt32("select top 1 pp.cislo_nonsubjektu from lcs.wms_polozka_22 pp where pp.wms_doklad = @doklad and pp.zdroj = @zdroj" +
+              " order by case when isnull(pp.pocet_plan,0) > isnull((select sum(p.pocet) from lcs.vztahysubjektu vs join lcs.wms_polozka_22 p on p.cislo_nonsubjektu = vs.cislo_vztaz_subjektu" +
+              " where vs.cislo_vztahu = 22683 and vs.cislo_subjektu = pp.cislo_nonsubjektu),0) then 0 else 1 end, pp.poradi_1", 0,
+              new DbParameter("doklad", planDoklad), new DbParameter("zdroj", Master.GetItemInt32(0, "zdroj", KontextInfo.Zdroj)));
+            if (planPolozka == 0) return;
+            SqlSelect.ExecuteNonQuery("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (22683, @plan, @polozka)",
+              new DbParameter("plan", planPolozka), new DbParameter("polozka", RecordNumber));
+          }
+          if (!prepocet) return;
+          using (WmsPolozkaInst planInst = (WmsPolozkaInst)NrsInstance.GetInstance(22265, 22164))
+          {
+            planInst.Retrieve(planPolozka);
+            planInst.PrepocetAutoPrijem();
+            planInst.Update();
+          }
+        }
+
+        /// <summary>
+        /// Recalculates this receipt plan line from the check lines linked to it by 22683: pocet
+        /// is what they received, pocet_nenalezeno what is still missing of pocet_plan and
+        /// pocet_navic what came over it. The caller saves the line.
+        /// </summary>
+        public void PrepocetAutoPrijem()
+        {
+          decimal prijato = SqlSelect.GetDecimal("select isnull(sum(p.pocet),0) from lcs.vztahysubjektu vs join lcs.wms_polozka_22 p on p.cislo_nonsubjektu = vs.cislo_vztaz_subjektu" +
+            " where vs.cislo_vztahu = 22683 and vs.cislo_subjektu = @plan", decimal.Zero, new DbParameter("plan", RecordNumber));
+          decimal plan = Master.GetItemDecimal(0, "pocet_plan", decimal.Zero);
+          DataContainer.SetItem(Master, 0, "pocet", prijato);
+          DataContainer.SetItem(Master, 0, "pocet_nenalezeno", Math.Max(plan - prijato, decimal.Zero));
+          DataContainer.SetItem(Master, 0, "pocet_navic", Math.Max(prijato - plan, decimal.Zero));
+        }
+        #endregion
+
+        #region Kontrola pozice
+
+        /// <summary>
+        /// Location check (22008): the counted quantity (pocet) of the line is set against the stock
+        /// of its breakdown at umisteni_1. With provadetKorekce the breakdown's surplus
+        /// (pocet_navic) becomes what was counted over the stock, so a line counted 0 clears it.
+        /// The line is realised; returns the breakdown.
+        /// </summary>
+        public int Process_22008(bool provadetKorekce)
+        {
+          int rozpad = GetRozpadId1FromPolozka();
+          if (rozpad != 0 && provadetKorekce)
+          {
+            decimal stav = SqlSelect.GetDecimal("select isnull(pocet_stav,0) from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad", decimal.Zero, new DbParameter("rozpad", rozpad));
+            SetPrebytekNaRozpadu(rozpad, Math.Max(Master.GetItemDecimal(0, "pocet", decimal.Zero) - stav, decimal.Zero));
+          }
+          DataContainer.SetItem(Master, 0, "stav", "R");
+          return rozpad;
+        }
+        #endregion
+
         #region KontrolaZaplanovani
 
         /// <summary>
