@@ -445,6 +445,31 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
     }
 
     /// <summary>
+    /// Item-by-item realisation (polozkova_realizace) of a receipt line: the source document row
+    /// the line points to (podklad_polozka) gets the quantity of its lines realised so far with
+    /// this one and this line's dimensions, the document is saved and the line realised. A line
+    /// without a source row waits for the realisation of the whole document.
+    /// </summary>
+    public static void RealizacePolozky(WmsPolozkaInst polozka, WMSFunkce funkce) {
+      if(funkce != WMSFunkce.PrijemZbozi) return;
+      int podkladPolozka = polozka.Master.GetItemInt32(0, "podklad_polozka", 0);
+      int podklad = SqlSelect.GetAttributeInt32(22264, polozka.Master.GetItemInt32(0, "wms_doklad", 0), "podklad", false, 0);
+      if(podkladPolozka == 0 || podklad == 0) return;
+      WhdInst podkladInst = (WhdInst)NrsInstance.GetInstance(SqlSelect.GetClassNumber(podklad), SqlSelect.GetFolderNumber(podklad));
+      podkladInst.Retrieve(podklad);
+      int row = podkladInst.Entries.Find("cislo_objektu=" + podkladPolozka);
+      if(row < 0) return;
+      decimal pocet = SqlSelect.GetDecimal("select isnull(sum(pocet),0) from lcs.wms_polozka_22 where podklad_polozka = @podklad_polozka and (stav = 'R' or cislo_nonsubjektu = @polozka)",
+        decimal.Zero, new DbParameter("podklad_polozka", podkladPolozka), new DbParameter("polozka", polozka.RecordNumber));
+      podkladInst.ChangeQuantityWithoutChangingUnitPrice(row, pocet);
+      _PrenosPolozky(podkladInst, row, new Int32Array(new[] { polozka.RecordNumber }), 0, true, false);
+      podkladInst.RecalcMasterFromEntries();
+      podkladInst.Update();
+      polozka.DataContainer.SetItem(polozka.Master, 0, "stav", "R");
+      SqlSelect.SetAttribute(polozka.ClassNumber, polozka.RecordNumber, "stav", false, "R");
+    }
+
+    /// <summary>
     /// The source document (podklad) of the WMS document, read for change; without one a new
     /// document in the function's default folder for the warehouse (WmsGlobals.GetVychoziPoradac).
     /// </summary>
