@@ -9,6 +9,8 @@ using Globals = Noris.Cyvelin.Srv.Globals;
 
 namespace Noris.Cyvelin.WMS {
   public partial class RealizaceDokladuCwl : NrsCowley {
+    /// <summary>Columns of lcs.wms_polozka_22 whose lines become one document row (warehouse, item, breakdown and the dimensions PrenosDimenzi carries over).</summary>
+    const string GroupVisitorString = "sklad,zdroj,rozpad_2,vyrobni_sarze_rel,umisteni_2,obchodni_pripad,utvar";
 
     void _RealizaceDokladu_22017_22018(WmsDokladInst wmsDokladInst, WMSFunkce standardniFunkce) {
       int wmsFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
@@ -230,7 +232,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
             for(int i = 0; i < newPrjPol.RowCount(); i++)
               _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i, "cislo_nonsubjektu"), sklad, umisteni);
 
-            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, zasilka: 0, false);
           }
           instPrj.DataContainer.SetItem(instPrj.Master, 0, "uzivatelsky_stav", uzivatelskyStav);
           instPrj.TransformRelationMasterToMaster(wmsDokladInst, new TransformRelationParams(TransformRelationType.OneMasterToOneMaster,
@@ -313,7 +315,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
             for(int i3 = 0; i3 < newPrjPol.RowCount(); i3++)
               _RealizaceWMSPolozek_MT_Prijem(newPrjPol.GetItemInt32(i3, "cislo_nonsubjektu"), sklad, umisteni);
             // vytvoříme upravenou skupinu položek pro položku WMS
-            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, groupSeriovaCisla: 0, false);
+            _GroupPolozkaWMS2Podklad(wmsFunkceCn, instPrj, i2, newPrjPol, new DsGroupEventHandler(_PrenosNaPodklad), GroupVisitorString, zasilka: 0, false);
             continue;
           }
           // A receipt whose every entry was deleted as unmatched is removed outright rather than
@@ -440,6 +442,31 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
           wmsDokladInst.Update();
         }
       }
+    }
+
+    /// <summary>
+    /// Item-by-item realisation (polozkova_realizace) of a receipt line: the source document row
+    /// the line points to (podklad_polozka) gets the quantity of its lines realised so far with
+    /// this one and this line's dimensions, the document is saved and the line realised. A line
+    /// without a source row waits for the realisation of the whole document.
+    /// </summary>
+    public static void RealizacePolozky(WmsPolozkaInst polozka, WMSFunkce funkce) {
+      if(funkce != WMSFunkce.PrijemZbozi) return;
+      int podkladPolozka = polozka.Master.GetItemInt32(0, "podklad_polozka", 0);
+      int podklad = SqlSelect.GetAttributeInt32(22264, polozka.Master.GetItemInt32(0, "wms_doklad", 0), "podklad", false, 0);
+      if(podkladPolozka == 0 || podklad == 0) return;
+      WhdInst podkladInst = (WhdInst)NrsInstance.GetInstance(SqlSelect.GetClassNumber(podklad), SqlSelect.GetFolderNumber(podklad));
+      podkladInst.Retrieve(podklad);
+      int row = podkladInst.Entries.Find("cislo_objektu=" + podkladPolozka);
+      if(row < 0) return;
+      decimal pocet = SqlSelect.GetDecimal("select isnull(sum(pocet),0) from lcs.wms_polozka_22 where podklad_polozka = @podklad_polozka and (stav = 'R' or cislo_nonsubjektu = @polozka)",
+        decimal.Zero, new DbParameter("podklad_polozka", podkladPolozka), new DbParameter("polozka", polozka.RecordNumber));
+      podkladInst.ChangeQuantityWithoutChangingUnitPrice(row, pocet);
+      _PrenosPolozky(podkladInst, row, new Int32Array(new[] { polozka.RecordNumber }), 0, true, false);
+      podkladInst.RecalcMasterFromEntries();
+      podkladInst.Update();
+      polozka.DataContainer.SetItem(polozka.Master, 0, "stav", "R");
+      SqlSelect.SetAttribute(polozka.ClassNumber, polozka.RecordNumber, "stav", false, "R");
     }
 
     /// <summary>
