@@ -13,6 +13,15 @@ namespace Noris.Cyvelin.WMS
     public partial class GetDataCwl : NrsCowley
     {
         /// <summary>
+        /// Relation from a source document of the class to the open document that locks it. The
+        /// sources name no such relation, so none is known (0): no source document shows as locked.
+        /// </summary>
+        private int VztahSubjektu(int trida) => 0;
+
+        /// <summary>Line type of the source documents listed: '1', as this Cowley's other source lists filter.</summary>
+        private string PodkladTyp(int trida) => "1";
+
+        /// <summary>
         /// The shared builder of the open-document list (issues, loans, plan moves of other
         /// classes): open documents whose transport type the function allows, with no picker
         /// assigned, in the target warehouse unless it is implicit, of the function's movement type.

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.WMS
 {

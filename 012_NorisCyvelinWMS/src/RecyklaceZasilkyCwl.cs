@@ -88,7 +88,7 @@ namespace Noris.Cyvelin.WMS
                     // Only shipments with a state from 20 up to, but not including, 40 can be
                     // recycled.
                     if (stavZasilky >= 40 || stavZasilky < 20)
-                        Message.Error("GatWMS022987", Noris.Repo.EditStyles.GetDisplayValue("stav_zasilky_wms", stavZasilky));
+                        Message.Error("GatWMS022987", Noris.Srv.EditStyles.GetDisplayValue("stav_zasilky_wms", stavZasilky));
 
                     // The copy starts again in state 20. Cancel and hand-over dates are cleared
                     // and it gets an empty name, so it is not taken for the original.
