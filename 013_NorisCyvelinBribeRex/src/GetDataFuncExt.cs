@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS;
 
 

@@ -1,9 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS;
 
 
@@ -33,7 +32,7 @@ namespace Noris.Cyvelin.BribeRex
             decimal avail, avail2, availWms;   
             switch (e.FunkceWMSStandard)
             {
-                case WMSFunkce.IPZavedeniPrijemky:           // 22027
+                case WMSFunkce.VytvoreniPoptavky:          // 22027
                     // Only goods of class 343 carry the baleni attribute. The default count is 1
                     // unless baleni reads as a number.
                     if (SqlSelect.GetClassNumber(e.Zbozi) == 343)
@@ -52,10 +51,10 @@ namespace Noris.Cyvelin.BribeRex
                     }
                     break;
 
-                case WMSFunkce.IPZavedeniVyskladnitZbozi:    // 22001
+                case WMSFunkce.PrijemZbozi:   // 22001
                     break;
 
-                case WMSFunkce.IPZavedeniPresunZbozi:        // 22002
+                case WMSFunkce.VydejZbozi:       // 22002
                     break;
             }
 
@@ -189,7 +188,7 @@ namespace Noris.Cyvelin.BribeRex
                     }
                     else if (dsstock.RowCount() == 1)
                     {
-                        int umisteni1 = dsstock.GetItemInt32(0, "umisteni");
+                        umisteni1 = dsstock.GetItemInt32(0, "umisteni");
                         decimal emptyspace = dsstock.GetItemDecimal(0, "pocet_disp", 0);
 
                         e.ZboziInfo["umisteni1"] = umisteni1;

@@ -1,8 +1,6 @@
 using System;
-using Noris.LCS.Base.WorkflowTasks;
-using Noris.LCS.Base.VirtualDocuments;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS;
 
 namespace Noris.Cyvelin.BribeRex
@@ -36,7 +34,7 @@ namespace Noris.Cyvelin.BribeRex
                         pal = e.BarCode.Substring(e.BarCode.Length - 6);
 
                     if (pal != e.BarCode)
-                        e.BarCodeParts[WMSTextBoxesEnum.Zasilka] = pal;
+                        e.BarCodeParts[Swift.SwiftDimension.WAR] = pal;
                 }
                 else if (e.Type == "BCT_QRCODE" && pal.Length > 30)
                 {
@@ -45,7 +43,7 @@ namespace Noris.Cyvelin.BribeRex
                     // Only a 3 or 4 character first line counts as the shipment; the trailing "\r"
                     // stays in the line and counts in its length.
                     if (arr[0].Length == 3 || arr[0].Length == 4)
-                        e.BarCodeParts[WMSTextBoxesEnum.Zasilka] = arr[0];
+                        e.BarCodeParts[Swift.SwiftDimension.WAR] = arr[0];
                 }
             }
             else 
@@ -67,7 +65,7 @@ namespace Noris.Cyvelin.BribeRex
                     }
 
                     // The first column of the first row is the shipment number.
-                    e.BarCodeParts[WMSTextBoxesEnum.Zasilka] = ds.GetItem<string>(0, 0);
+                    e.BarCodeParts[Swift.SwiftDimension.WAR] = ds.GetItem<string>(0, 0);
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Cyvelin.WMS;
 using Noris.Srv;
 

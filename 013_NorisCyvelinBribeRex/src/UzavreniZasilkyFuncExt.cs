@@ -1,7 +1,6 @@
 using System.Linq;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.Srv;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS;
 
 namespace Noris.Cyvelin.BribeRex

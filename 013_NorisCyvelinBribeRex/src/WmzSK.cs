@@ -2,18 +2,11 @@ using System;
 using System.Data;
 using System.Text;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
-using Noris.Srv.Entries;
-using Noris.Srv.IcrLogTypes;
-using Noris.Srv.Outlook;
-using Noris.Srv.PPlus;
 using Noris.Cyvelin.WMS;
 using System.Xml.Xsl;
-using Noris.LCS.Shared.QCode;
-using Noris.XmlTransformerRepo2;
 using System.Xml.XPath;
-using Noris.Srv.Controls;
 using Noris.Cyvelin.VD;
 
 namespace Noris.Cyvelin.BribeRex
