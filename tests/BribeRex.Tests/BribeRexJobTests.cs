@@ -1,0 +1,79 @@
+using System.Linq;
+using Noris.Cyvelin.WMS;
+using NorisHost;
+using Noris.Srv;
+using Swift;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BribeRex.Tests
+{
+    public class BribeRexJobTests
+    {
+        static BribeRexJobTests()
+        {
+            Host.Load(typeof(Noris.Cyvelin.BribeRex.GetDataFuncExt).Assembly);
+            // 012's function that 013's extender hooks, as the host's repository names it.
+            Host.RegisterFunction(0, 22264, typeof(ParsovaniCarovehoKoduCwl), "ParsovaniCarovehoKodu");
+        }
+
+        public BribeRexJobTests()
+        {
+            Host.Reset();
+            // Stock card 7: goods 100 on warehouse 3; positions 50 (warehouse 3) and 60 (warehouse 4).
+            Database.Store(195, 7, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 3, ["zdroj"] = 100 });
+            Database.Store(414, 50, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 3 });
+            Database.Store(414, 60, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 4 });
+        }
+
+        private static NrsCowley Call(string method, int pozice) =>
+            Host.Call("ZmenyPoziceCwl", method, new[] { 7 }, new System.Collections.Generic.Dictionary<string, object> { ["pozice"] = pozice });
+
+        [Fact]
+        public void PridaniAlternativniPozice_LinksThePositionAsAlternative()
+        {
+            Call("PridaniAlternativniPozice", 50);
+            Assert.Contains(Database.Statements, s => s.Contains("values(11072, 100, 50)"));
+        }
+
+        [Fact]
+        public void PridaniAlternativniPozice_RefusesAPositionOfAnotherWarehouse()
+        {
+            Assert.Throws<NrsException>(() => Call("PridaniAlternativniPozice", 60));
+            Assert.DoesNotContain(Database.Statements, s => s.StartsWith("insert"));
+        }
+
+        [Fact]
+        public void OdebraniAlternativniPozice_RefusesAPositionThatIsNoAlternative()
+        {
+            Assert.Throws<NrsException>(() => Call("OdebraniAlternativniPozice", 50));
+            Assert.Contains("Error: Zadaná pozice není pro dané zboží nastavena jako alternativní.", Host.Messages);
+        }
+
+        [Fact]
+        public void ZmenaImplicitniPozice_ReplacesTheDefaultPosition()
+        {
+            Database.AddRows("where vs.cislo_vztahu = 2803 and vs.cislo_subjektu = 100", "cislo_subjektu,int", new object[] { 40 });
+            Call("ZmenaImplicitniPozice", 50);
+            Assert.Contains(Database.Statements, s => s.StartsWith("delete lcs.vztahysubjektu where cislo_vztahu = 2803") && s.EndsWith("cislo_vztaz_subjektu = 40"));
+            Assert.Contains(Database.Statements, s => s.Contains("values(2803, 100, 50)"));
+        }
+
+        [Fact]
+        public void PribalitDoPalety_RefusesAnotherRecipient()
+        {
+            Database.Store(22351, 9, 0, new System.Collections.Generic.Dictionary<string, object> { ["prijemce"] = 5 });
+            Assert.Throws<NrsException>(() => Host.Call("PribalitDoPaletyCwl", "PribalitDoPalety", new[] { 9 }, new System.Collections.Generic.Dictionary<string, object> { ["prijemce"] = 6 }));
+            Assert.Contains("Error: Příjemce na zásilce se liší od vybraného příjemce.", Host.Messages);
+        }
+
+        [Fact]
+        public void ParsovaniCarovehoKodu_TakesTheShipmentFromAPalletLabel()
+        {
+            Assert.Equal("123456", ParsovaniCarovehoKoduCwl.GetCodePart("CODE128", "CATAA00 123456", SwiftDimension.WAR, 49115345));
+            var parts = ParsovaniCarovehoKoduCwl.GetCodeParts("CODE128", "CATAA001234567", SwiftDimension.Zbozi, 49115345);
+            Assert.Equal("1234567", ParsovaniCarovehoKoduCwl.FindCodePart(SwiftDimension.WAR, parts, true));
+        }
+    }
+}
