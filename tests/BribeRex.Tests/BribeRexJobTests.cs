@@ -14,8 +14,10 @@ namespace BribeRex.Tests
         static BribeRexJobTests()
         {
             Host.Load(typeof(Noris.Cyvelin.BribeRex.GetDataFuncExt).Assembly);
-            // 012's function that 013's extender hooks, as the host's repository names it.
+            // 012 and the functions of it that 013's extenders hook, as the host's repository names them.
+            Host.Load(typeof(GetDataCwl).Assembly);
             Host.RegisterFunction(0, 22264, typeof(ParsovaniCarovehoKoduCwl), "ParsovaniCarovehoKodu");
+            Host.RegisterFunction(0, 22264, typeof(GetDataCwl), "GetData");
         }
 
         public BribeRexJobTests()
@@ -74,6 +76,18 @@ namespace BribeRex.Tests
             Assert.Equal("123456", ParsovaniCarovehoKoduCwl.GetCodePart("CODE128", "CATAA00 123456", SwiftDimension.WAR, 49115345));
             var parts = ParsovaniCarovehoKoduCwl.GetCodeParts("CODE128", "CATAA001234567", SwiftDimension.Zbozi, 49115345);
             Assert.Equal("1234567", ParsovaniCarovehoKoduCwl.FindCodePart(SwiftDimension.WAR, parts, true));
+        }
+
+        [Fact]
+        public void GetData_OffersOnlyStorablePlacesForManualPutAway()
+        {
+            Database.Store(22257, 70, 0, new System.Collections.Generic.Dictionary<string, object> { [NrsInstance.ReferenceColumn] = "cwh_zaskladneni_rucni" });
+            // The WMS configuration row (012 reads each of its columns), empty but for the zone mask.
+            string config = "maska_reference_zony oznamovat_zmeny_skladu online_inventura wms_ukoly inventurni_mez umisteni_nenalezeno inventura_funkce_1 inventura_funkce_2 inventura_funkce_3 inventura_filtr_2 inventura_filtr_3 interval_zprav_wms sablona_zprav_wms rychle_potvrzovani nactene_radky zamek_ceny podpora_kardex skryvat_kardex_police simulace_kardex prihlasovat_kardex_veze kardex_dual_tray sady_vc_od poradac_sarzi poradac_vyrobnich_cisel castecna_shoda_retezcu";
+            Database.AddRows("from lcs.wms_modul_config_22", string.Join(",", config.Split(' ').Select(c => c + ",string")), new object[] { "" });
+            Database.AddRows("where f.cislo_subjektu = 70", "std_fce,int,base_fce,int,parametry,string", new object[] { 22005, 22005, "" });
+            Host.Call("GetDataCwl", "GetData", null, new System.Collections.Generic.Dictionary<string, object> { ["code"] = "get_umisteni2", ["funkce_wms"] = 70, ["sklad"] = 3 });
+            Assert.Contains(Database.Statements, s => s.Contains("u.wms_typ in ('R', 'V') and m.sklad= 3"));
         }
     }
 }
