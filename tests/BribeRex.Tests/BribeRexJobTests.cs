@@ -18,6 +18,7 @@ namespace BribeRex.Tests
             Host.Load(typeof(GetDataCwl).Assembly);
             Host.RegisterFunction(0, 22264, typeof(ParsovaniCarovehoKoduCwl), "ParsovaniCarovehoKodu");
             Host.RegisterFunction(0, 22264, typeof(GetDataCwl), "GetData");
+            Host.RegisterFunction(0, 22264, typeof(GetZboziInfoCwl), "GetZboziInfo");
         }
 
         public BribeRexJobTests()
@@ -27,6 +28,11 @@ namespace BribeRex.Tests
             Database.Store(195, 7, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 3, ["zdroj"] = 100 });
             Database.Store(414, 50, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 3 });
             Database.Store(414, 60, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 4 });
+            // The WMS configuration row (012 reads each of its columns), empty but for the zone mask.
+            string config = "maska_reference_zony oznamovat_zmeny_skladu online_inventura wms_ukoly inventurni_mez umisteni_nenalezeno inventura_funkce_1 inventura_funkce_2 inventura_funkce_3 inventura_filtr_2 inventura_filtr_3 interval_zprav_wms sablona_zprav_wms rychle_potvrzovani nactene_radky zamek_ceny podpora_kardex skryvat_kardex_police simulace_kardex prihlasovat_kardex_veze kardex_dual_tray sady_vc_od poradac_sarzi poradac_vyrobnich_cisel castecna_shoda_retezcu";
+            Database.AddRows("from lcs.wms_modul_config_22", string.Join(",", config.Split(' ').Select(c => c + ",string")), new object[] { "" });
+            Database.AddRows("where f.cislo_subjektu = 70", "std_fce,int,base_fce,int,parametry,string", new object[] { 22005, 22005, "" });
+            Database.AddRows("where f.cislo_subjektu = 71", "std_fce,int,base_fce,int,parametry,string", new object[] { 22027, 22027, "" });
         }
 
         private static NrsCowley Call(string method, int pozice) =>
@@ -82,12 +88,17 @@ namespace BribeRex.Tests
         public void GetData_OffersOnlyStorablePlacesForManualPutAway()
         {
             Database.Store(22257, 70, 0, new System.Collections.Generic.Dictionary<string, object> { [NrsInstance.ReferenceColumn] = "cwh_zaskladneni_rucni" });
-            // The WMS configuration row (012 reads each of its columns), empty but for the zone mask.
-            string config = "maska_reference_zony oznamovat_zmeny_skladu online_inventura wms_ukoly inventurni_mez umisteni_nenalezeno inventura_funkce_1 inventura_funkce_2 inventura_funkce_3 inventura_filtr_2 inventura_filtr_3 interval_zprav_wms sablona_zprav_wms rychle_potvrzovani nactene_radky zamek_ceny podpora_kardex skryvat_kardex_police simulace_kardex prihlasovat_kardex_veze kardex_dual_tray sady_vc_od poradac_sarzi poradac_vyrobnich_cisel castecna_shoda_retezcu";
-            Database.AddRows("from lcs.wms_modul_config_22", string.Join(",", config.Split(' ').Select(c => c + ",string")), new object[] { "" });
-            Database.AddRows("where f.cislo_subjektu = 70", "std_fce,int,base_fce,int,parametry,string", new object[] { 22005, 22005, "" });
             Host.Call("GetDataCwl", "GetData", null, new System.Collections.Generic.Dictionary<string, object> { ["code"] = "get_umisteni2", ["funkce_wms"] = 70, ["sklad"] = 3 });
             Assert.Contains(Database.Statements, s => s.Contains("u.wms_typ in ('R', 'V') and m.sklad= 3"));
+        }
+
+        [Fact]
+        public void GetZboziInfo_CountsThePackageOfTheGoods()
+        {
+            Database.Store(343, 100, 0, new System.Collections.Generic.Dictionary<string, object> { ["baleni"] = "12 " });
+            Database.AddRows("select stav.cislo_nonsubjektu stav_skladu", "zdroj,int,zdroj_nazev,string", new object[] { 100, "Sroub" });
+            ZboziInfoArgs info = GetZboziInfoCwl.Run(100, 0, 0, default(TypMerneJednotky), "", 71, 0, "", 0, 3, 0, out Datastore _);
+            Assert.Equal(12m, info.PocetJednotka);
         }
     }
 }
