@@ -19,6 +19,7 @@ namespace BribeRex.Tests
             Host.RegisterFunction(0, 22264, typeof(ParsovaniCarovehoKoduCwl), "ParsovaniCarovehoKodu");
             Host.RegisterFunction(0, 22264, typeof(GetDataCwl), "GetData");
             Host.RegisterFunction(0, 22264, typeof(GetZboziInfoCwl), "GetZboziInfo");
+            Host.RegisterFunction(0, 22351, Host.FindType("Noris.Cyvelin.WMS.ZabalitDoVyssiUrovneCwl"), "ZabalitDoVyssiUrovne");
         }
 
         public BribeRexJobTests()
@@ -66,6 +67,17 @@ namespace BribeRex.Tests
             Call("ZmenaImplicitniPozice", 50);
             Assert.Contains(Database.Statements, s => s.StartsWith("delete lcs.vztahysubjektu where cislo_vztahu = 2803") && s.EndsWith("cislo_vztaz_subjektu = 40"));
             Assert.Contains(Database.Statements, s => s.Contains("values(2803, 100, 50)"));
+        }
+
+        [Fact]
+        public void PribalitDoPalety_PacksTheShipmentIntoTheRecipientsOpenPallet()
+        {
+            Database.Store(22351, 9, 0, new System.Collections.Generic.Dictionary<string, object> { ["prijemce"] = 5 });
+            Database.Store(22351, 20, 0, new System.Collections.Generic.Dictionary<string, object> { ["prijemce"] = 5 });
+            Database.AddRows("where z.stav_zasilky = 10 and z.prijemce = 5", "cislo_subjektu,int", new object[] { 20 });
+            NrsCowley job = Host.Call("PribalitDoPaletyCwl", "PribalitDoPalety", new[] { 9 }, new System.Collections.Generic.Dictionary<string, object> { ["prijemce"] = 5 });
+            Assert.Equal(20, job.ResultSet.Single());
+            Assert.Equal(20, Database.Load(22351, 9).Master.Rows[0]["nadrizena_zasilka"]);
         }
 
         [Fact]
