@@ -2,7 +2,7 @@ using Noris.Cyvelin.Srv;
 using Noris.Srv;
 using Noris.Cyvelin.VD;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using System;
 using Noris.Cyvelin.WMS;
 

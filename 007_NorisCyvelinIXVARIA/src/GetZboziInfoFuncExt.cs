@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.VD;
 using Noris.Cyvelin.Srv;

@@ -4,7 +4,7 @@ using Noris.Cyvelin.Srv;
 using Noris.Srv;
 using Noris.Cyvelin.VD;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.IXVARIA
 {

@@ -1,5 +1,5 @@
 using Noris.LCS.Warehouse;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.VD;

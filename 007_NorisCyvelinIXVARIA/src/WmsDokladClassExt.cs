@@ -1,5 +1,5 @@
 using Noris.Cyvelin.WMS;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using System;
 
