@@ -78,7 +78,7 @@ namespace Noris.Cyvelin.IXVARIA
                             Int32Array neshody = new Int32Array();
                             Int32Array ids = new Int32Array();
                             StringArray cols = new StringArray();
-                            var colsCount = parser.GetColumnsList(ref cols);
+                            var colsCount = parser.GetColumnsList(out cols);
                             string[] select = new string[colsCount];
 
                             // Keeps only the last space-separated token of each column expression,
