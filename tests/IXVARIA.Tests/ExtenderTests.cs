@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using NorisHost;
+using Noris.Cyvelin.WMS;
 using Noris.Srv;
 using Xunit;
 using static IXVARIA.Tests.Stand;
@@ -7,7 +10,16 @@ namespace IXVARIA.Tests
 {
     public class ExtenderTests
     {
-        public ExtenderTests() => Reset();
+        public ExtenderTests()
+        {
+            Reset();
+            // The WMS module configuration: no zone mask, every other setting empty.
+            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,oznamovat_zmeny_skladu,string,online_inventura,string,wms_ukoly,string,inventurni_mez,decimal,"
+                + "umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,interval_zprav_wms,int,sablona_zprav_wms,int,"
+                + "rychle_potvrzovani,string,nactene_radky,int,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,prihlasovat_kardex_veze,string,"
+                + "kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "" });
+            Database.AddRows("from lcs.wms_funkce_22 f", "std_fce,int,base_fce,int,parametry,string", new object[] { 0, 0, "" });
+        }
 
         [Fact]
         public void VnitroskladovyPrevod_SetsTheQualityOfTheScannedIdentifierOnThePairedRow()
@@ -24,6 +36,43 @@ namespace IXVARIA.Tests
             transfer.Update();
 
             Assert.Equal(new object[] { 0, 42 }, new[] { Entries(102, 1).Rows[0]["jakost"], Entries(102, 1).Rows[1]["jakost"] });
+        }
+    
+        [Fact]
+        public void RealizaceDokladu_NotesTheReceiptDifferencesAndHoldsBackAReceiptWithNonconformities()
+        {
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 210, MasterTable = "lcs.sk_hlavicka", IsSubject = true });
+            BigFilter.Register(8062, "sk_hlavicka.poznamka like 'Pozn%'");
+            Database.AddRows("sk_hlavicka.poznamka like 'Pozn%'", "pocet,int", new object[] { 1 });
+            Record(22257, 700, "reference_subjektu=IXVARIA_prijem_zbozi");
+            Record(22264, 600, "wms_funkce=700;podklad=5;stav=N");
+            Record(210, 5, "poznamka=Pozn");
+            Database.AddRows("FROM lcs.sk_polozka sp", "zdroj_refer,string,zdroj_nazev,string,pocet_jednotka,decimal,prijato,decimal,jednotka,string",
+                new object[] { "Z1", "Šroub", 5m, 3m, "ks" }, new object[] { "Z2", "Matka", 2m, 2m, "ks" });
+
+            Host.Call("RealizaceDokladuCwl", "RealizaceDokladu", new[] { 600 });
+
+            Assert.Equal(new object[] { "Pozn\r\nRozdíly při příjmu:\r\nZ1-Šroub: 5 --> 3 ks\r\n", "40" }, new[] { "poznamka", "uzivatelsky_stav" }.Select(c => Database.Load(210, 5).Master.Rows[0][c]));
+            Assert.Contains(Host.Messages, m => m.StartsWith("Warning: Příjemka neprošla filtrem na NESHODY"));
+        }
+
+        [Fact]
+        public void GetData_OffersOnlyGoodsInStockOfTheWarehouseForPutaway()
+        {
+            Record(22257, 700, "reference_subjektu=IXVARIA_zaskladneni");
+
+            Host.Call("GetDataCwl", "GetData", null, new Dictionary<string, object> { ["code"] = "get_zbozi_zdroj", ["funkce_wms"] = 700, ["sklad"] = 3 });
+
+            Assert.Contains(Database.Statements, s => s.Contains("IN (select zdroj from lcs.stav_sk where sklad = 3 and pocet_stav > 0)"));
+        }
+
+        [Fact]
+        public void ZmenaAtributu_RefusesAKeyThatIsNoTerminalField()
+        {
+            Datastore input = Datastore.CreateDatastore("key,string");
+            input.Rows.Add("no_such_field");
+
+            Assert.Throws<System.ArgumentException>(() => Host.Call("ZmenaAtributuCwl", "ZmenaAtributu", null, null, new[] { input }));
         }
     }
 }

@@ -13,9 +13,13 @@ namespace IXVARIA.Tests
     {
         static Stand()
         {
+            Host.Load(typeof(GetDataCwl).Assembly);
             Host.Load(typeof(Noris.Cyvelin.IXVARIA.GetDataFuncExt).Assembly);
             Host.RegisterInstance(WmsDokladInst.CisloTridy, typeof(WmsDokladInst));
             Host.RegisterInstance(WmsPolozkaInst.CisloTridy, typeof(WmsPolozkaInst));
+            Host.RegisterFunction(0, WmsDokladInst.CisloTridy, typeof(RealizaceDokladuCwl), "RealizaceDokladu");
+            Host.RegisterFunction(22684, 0, typeof(GetDataCwl), "GetData");
+            Host.RegisterFunction(0, 0, typeof(ZmenaAtributuCwl), "ZmenaAtributu");
         }
 
         public static void Reset() => Host.Reset();
