@@ -45,7 +45,7 @@ namespace IXVARIA.Tests
             BigFilter.Register(8062, "sk_hlavicka.poznamka like 'Pozn%'");
             Database.AddRows("sk_hlavicka.poznamka like 'Pozn%'", "pocet,int", new object[] { 1 });
             Record(22257, 700, "reference_subjektu=IXVARIA_prijem_zbozi");
-            Record(22264, 600, "wms_funkce=700;podklad=5;stav=N");
+            Record(22264, 600, "wms_funkce=700;podklad=5;stav=N;operator=9");
             Record(210, 5, "poznamka=Pozn");
             Database.AddRows("FROM lcs.sk_polozka sp", "zdroj_refer,string,zdroj_nazev,string,pocet_jednotka,decimal,prijato,decimal,jednotka,string",
                 new object[] { "Z1", "Šroub", 5m, 3m, "ks" }, new object[] { "Z2", "Matka", 2m, 2m, "ks" });
@@ -61,9 +61,13 @@ namespace IXVARIA.Tests
         {
             Record(22257, 700, "reference_subjektu=IXVARIA_zaskladneni");
 
-            Host.Call("GetDataCwl", "GetData", null, new Dictionary<string, object> { ["code"] = "get_zbozi_zdroj", ["funkce_wms"] = 700, ["sklad"] = 3 });
+            Datastore terminal = Datastore.CreateDatastore("funkceWMS,int,sklad,int");
+            terminal.TableName = "params";
+            terminal.Rows.Add(700, 3);
 
-            Assert.Contains(Database.Statements, s => s.Contains("IN (select zdroj from lcs.stav_sk where sklad = 3 and pocet_stav > 0)"));
+            Host.Call("GetDataCwl", "GetData", null, new Dictionary<string, object> { ["code"] = "get_zbozi_zdroj" }, new[] { terminal });
+
+            Assert.Contains("a.zbozi IN (select zdroj from lcs.stav_sk where sklad = 3 and pocet_stav > 0)", string.Join("\n", Database.Statements));
         }
 
         [Fact]
