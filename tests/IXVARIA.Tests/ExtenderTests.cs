@@ -78,5 +78,20 @@ namespace IXVARIA.Tests
 
             Assert.Throws<System.ArgumentException>(() => Host.Call("ZmenaAtributuCwl", "ZmenaAtributu", null, null, new[] { input }));
         }
+    
+        [Fact]
+        public void WmsDoklad_TakesTheBusinessCaseOfTheLinkedReceiptForQualityChange()
+        {
+            Record(22257, 700, "standardni_funkce=" + (int)WMSFunkce.IXVARIA_zmena_jakosti);
+            Record(22264, 600, "wms_funkce=700;operator=9");
+            Record(210, 5, "obchodni_pripad=77");
+            NrsInstance document = NrsInstance.GetInstance(22264);
+            document.Retrieve(600);
+            document.DataContainer.SetRelation(document.Master, 0, "podklad", 5);
+
+            document.ChangeRelation(new RelationChangedEventArgs { RelationData = { RelationColumnName = "podklad" }, ActualDs = document.Master, NewValue = 5 });
+
+            Assert.Equal(77, document.Master.GetItemInt32(0, "obchodni_pripad", 0));
+        }
     }
 }
