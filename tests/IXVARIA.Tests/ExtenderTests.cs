@@ -71,6 +71,17 @@ namespace IXVARIA.Tests
         }
 
         [Fact]
+        public void GetZboziInfo_TakesTheWarehouseOfTheScannedPlace()
+        {
+            Record(22257, 700, "reference_subjektu=IXVARIA_informace_o_zbozi");
+            Record(414, 800, "sklad=4");
+
+            var info = GetZboziInfoCwl.Run(0, 300, 0, default(TypMerneJednotky), null, 700, 0, null, 0, 3, 800, out Datastore data);
+
+            Assert.Equal(4, info.SkladPolozka);
+        }
+
+        [Fact]
         public void ZmenaAtributu_RefusesAKeyThatIsNoTerminalField()
         {
             Datastore input = Datastore.CreateDatastore("key,string");

@@ -19,6 +19,7 @@ namespace IXVARIA.Tests
             Host.RegisterInstance(WmsPolozkaInst.CisloTridy, typeof(WmsPolozkaInst));
             Host.RegisterFunction(0, WmsDokladInst.CisloTridy, typeof(RealizaceDokladuCwl), "RealizaceDokladu");
             Host.RegisterFunction(22684, 0, typeof(GetDataCwl), "GetData");
+            Host.RegisterFunction(0, WmsDokladInst.CisloTridy, typeof(GetZboziInfoCwl), "GetZboziInfo");
             Host.RegisterFunction(0, 0, typeof(ZmenaAtributuCwl), "ZmenaAtributu");
         }
 
