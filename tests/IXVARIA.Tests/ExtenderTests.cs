@@ -104,5 +104,17 @@ namespace IXVARIA.Tests
 
             Assert.Equal(77, document.Master.GetItemInt32(0, "obchodni_pripad", 0));
         }
+    
+        [Fact]
+        public void ObecnaVydejka_UnlinksTheShipmentsOfItemsWhoseLotDiffersAfterSaving()
+        {
+            Record(211, 8, "");
+            NrsInstance issue = NrsInstance.GetInstance(211);
+            issue.Retrieve(8);
+
+            issue.Update();
+
+            Assert.Contains(Database.Statements, s => s.StartsWith("delete lcs.objektsubjekt") && s.Contains("os.cislo_vztahu = 22432") && s.EndsWith("p.cislo_subjektu = 8"));
+        }
     }
 }
