@@ -2,7 +2,7 @@ using Noris.Cyvelin.Srv;
 using Noris.Srv;
 using Noris.Cyvelin.VD;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using System;
 using Noris.Cyvelin.WMS;
 
@@ -78,7 +78,7 @@ namespace Noris.Cyvelin.IXVARIA
                             Int32Array neshody = new Int32Array();
                             Int32Array ids = new Int32Array();
                             StringArray cols = new StringArray();
-                            var colsCount = parser.GetColumnsList(ref cols);
+                            var colsCount = parser.GetColumnsList(out cols);
                             string[] select = new string[colsCount];
 
                             // Keeps only the last space-separated token of each column expression,
