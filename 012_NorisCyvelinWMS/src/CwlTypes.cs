@@ -432,6 +432,12 @@ namespace Noris.Cyvelin.WMS
         MtPrijemZbozi = 22142,
         MtVydejZbozi = 22143,
         GORPrijem = 22144,
+        IXVARIA_zmena_jakosti = 22145,
+        IXVARIA_vychystani_vydejky = 22146,
+        Vychystani = 22147,
+        // 007 names these by the numbers its comments give.
+        VychystaniVydejky = 22017,
+        VychystaniPresunka = 22018,
 
         #endregion
     }

@@ -46,6 +46,7 @@ namespace Noris.Repo
         {
             All, Master, Entries, atKeyMasterRelInt, Standard = All,
             Synchro = All,
+            Int = All, Char = All, AtRawString = All, AtRelation = All,
             List = All, Reference = All, Decimal = All, Relation = All, MasterUda = Master, String = All, Num = All, dtString = All, atInt = All, Local = Master,
             EvidNumber = All, AtrInsertedValue = All, AtInt = All, AtrInsert = All, Classification = All, Current = All, DTDecimalNumber = All, Integer = All, NoData = All,
             Sklad = All, Uda = Master, atRelation = All, ptMoney = All, AtInt32 = All
