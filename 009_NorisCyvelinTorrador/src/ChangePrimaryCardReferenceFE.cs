@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador

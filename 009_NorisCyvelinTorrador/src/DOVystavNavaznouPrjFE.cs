@@ -1,6 +1,6 @@
 using System;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.LCS.Warehouse;
 using System.Collections.Generic;

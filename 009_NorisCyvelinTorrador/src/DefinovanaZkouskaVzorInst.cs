@@ -1,10 +1,6 @@
 using System.Data;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.Srv;
-using Noris.WS.Parameters;
-using Noris.LCS.Base.WorkObjects;
-using Noris.Basic.TextStrings;
 using Noris.Repo;
 using Noris.Cyvelin.Zkouska;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.UI;
 

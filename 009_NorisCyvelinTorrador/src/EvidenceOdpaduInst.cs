@@ -1,9 +1,6 @@
 using System;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.Srv;
-using Noris.Srv.Menu;
-using Noris.LCS.Base.WorkObjects;
 using System.Data;
 
 namespace Noris.Cyvelin.Torrador

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
-using Noris.LCS.Cowley.OsobniPracovniPomucky;
-using Noris.LCS.Base.WorkflowTasks;
-using Noris.LCS.Cowley.Generovatelstvi;
 using Noris.Cyvelin.Srv;
-using Noris.Repo.WorkflowProcesses;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador

@@ -1,24 +1,11 @@
 using System;
 
-using ASOL.Base;
 
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.ManipulationClasses;
-using Noris.LCS.Base.Containers;
-using Noris.LCS.Base.CustomAppControls;
 
-using Noris.LCS.Interface;
-using Noris.LCS.Interface.CustomAppControls;
-using Noris.LCS.Settings;
 
-using Noris.LCS.Ext.Packaging;
-using Noris.LCS.Ext.Licensing;
-using Noris.LCS.Ext.Tools;
 
 using Noris.Srv;
-using Noris.Srv.TS;
-using Noris.Srv.ServerScript;
 
 using Noris.Cyvelin.Srv;
 

@@ -1,11 +1,8 @@
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.WMS.Stores;
-using Noris.LCS.Base.WorkTypes;
 using Noris.LCS.Warehouse;
 using Noris.Repo;
-using Noris.Repo.Validators;
-using Noris.Services.Finder;
 using Noris.Srv;
 using System;
 using System.Linq;

@@ -1,11 +1,8 @@
 using System.Data;
 using System.Linq;
-using Noris.LCS.Base.WorkTypes;
-using Noris.LCS.CardGoods;
 using Noris.LCS.Warehouse;
 using Noris.Repo;
-using Noris.Repo.Classes;
-using Noris.Services.Outside.Proxy;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador

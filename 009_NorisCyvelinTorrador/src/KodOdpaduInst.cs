@@ -1,8 +1,5 @@
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.Srv;
-using Noris.Srv.Menu;
-using Noris.LCS.Base.WorkObjects;
 
 namespace Noris.Cyvelin.Torrador
 {

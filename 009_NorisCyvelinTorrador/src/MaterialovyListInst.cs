@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.Menu;
-using Noris.WS.DataContracts;
 
 namespace Noris.Cyvelin.Torrador
 {

@@ -1,5 +1,4 @@
-using Noris.LCS.WareHouse;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using System;
 using System.Linq;

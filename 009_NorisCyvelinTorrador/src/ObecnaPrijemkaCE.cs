@@ -1,22 +1,7 @@
 using System;
 
-using Noris.LCS.Base.Tasks;
-using Noris.LCS.WareHouse.Support;
-using Noris.LCS.WareHouse.Support.Update;
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkflowTasks;
-using Noris.LCS.Base.Managers.CostPriceController;
-using Noris.LCS.Interface.EPictures;
-using Noris.LCS.Base.WorkflowTasks.AppTasks;
-using Noris.Ext;
-using Noris.Srv.Functions;
-using Cyvelin.Srv.Extensions;
-using Noris.LCS.WareHouse;
-using Noris.LCS.Manufacturing;
-using LCS.Code;
-using Noris.LCS.Interface;
-using Noris.LCS.Interface.EEditStyles;
 
 namespace Noris.Cyvelin.Torrador
 {

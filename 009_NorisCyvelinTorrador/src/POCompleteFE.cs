@@ -1,7 +1,6 @@
 using Noris.Cyvelin.Srv;
 using Noris.Kernel;
 using Noris.LCS.Base;
-using Noris.LCS.Base.Managers;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using System;

@@ -1,7 +1,6 @@
 using System;
 
 using Noris.LCS.Base;
-using Noris.LCS.Interface;
 
 using Noris.Repo;
 using Noris.Srv;

@@ -2,18 +2,8 @@ namespace Noris.Cyvelin.Torrador
 {
     using Noris.Cyvelin.Srv;
     using Noris.Cyvelin.Srv.Extensions;
-    using Noris.Cyvelin.Srv.GatWebClient;
-    using Noris.LCS.Base.Interface;
-    using Noris.LCS.Base.WorkTables;
-    using Noris.LCS.Interface;
-    using Noris.Repo.Classes;
-    using Noris.Repo.WmsTransports;
+    using static Noris.Repo.Classes;
     using Noris.Srv;
-    using Noris.Srv.Swift;
-    using Noris.Srv.SWSService;
-    using Noris.Srv.WMS;
-    using Noris.WMS.Transports;
-    using Noris.WMS.Transports.Implementations;
     using System;
     using System.Data;
     using System.Linq;

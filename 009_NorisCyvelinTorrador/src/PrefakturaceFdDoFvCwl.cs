@@ -4,7 +4,7 @@ using System.Data;
 using System.Collections.Generic;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.LCS.Base;
 using Noris.LCS.Invoice;
 using Noris.LCS.PrimaryVATDocument;

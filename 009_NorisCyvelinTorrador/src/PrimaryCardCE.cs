@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.UI;
 

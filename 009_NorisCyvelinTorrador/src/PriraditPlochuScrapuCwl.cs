@@ -1,17 +1,10 @@
 using System.Linq;
 
-using ASOL.Formats;
 
 using Noris.LCS.Base;
-using Noris.LCS.Base.ManipulationClasses;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Interface;
 
 using Noris.Srv;
-using Noris.Srv.ServerScript;
 
-using Noris.LCS.Ext.Packaging;
-using Noris.LCS.WareHouse;
 
 namespace Noris.Cyvelin.Torrador
 {

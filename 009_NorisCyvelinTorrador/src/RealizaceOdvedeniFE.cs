@@ -1,4 +1,3 @@
-using Noris.LCS.Manufacturing;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador

@@ -1,5 +1,5 @@
 using Noris.Repo;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.LCS.Warehouse;
 

@@ -1,14 +1,6 @@
-using ASOL.Base;
 
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.ManipulationClasses;
-using Noris.LCS.Interface;
-using Noris.LCS.Manufacturing;
-using Noris.LCS.Settings;
 
 using Noris.Srv;
-using Noris.LCS.Ext.Packaging;
-using Noris.LCS.Ext.Tools;
 using Noris.Cyvelin.Srv;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ASOL.Framework.Shared;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Cyvelin.WMS.Stores;

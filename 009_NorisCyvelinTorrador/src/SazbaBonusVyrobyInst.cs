@@ -1,5 +1,4 @@
 using System.Data;
-using Noris.LCS.Interface;
 
 using Noris.Repo;
 using Noris.Srv;

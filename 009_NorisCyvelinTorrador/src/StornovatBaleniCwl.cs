@@ -1,6 +1,5 @@
 using Noris.LCS.Base;
-using Noris.LCS.WareHouse;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using System;
 using System.Linq;

@@ -4,7 +4,7 @@ using Noris.Srv;
 using Noris.Cyvelin.WMS;
 using Noris.Cyvelin.Srv;
 using Swift;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 namespace Noris.Cyvelin.Torrador
 {

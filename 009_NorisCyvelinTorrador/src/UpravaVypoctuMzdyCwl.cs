@@ -1,8 +1,5 @@
-using ASOL.Framework.Shared;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
-using Noris.LCS.HumanResources;
-using Noris.LCS.HumanResources.Payday;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.UI;

@@ -1,6 +1,5 @@
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.FormFactory.Controls.Dialog.SearchPanels;
 using System;
 using System.Linq;
 using static Noris.Repo.Classes;

@@ -1,7 +1,7 @@
 using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.LCS.Helios;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Cyvelin.Srv;
 using System;
 

@@ -1,7 +1,6 @@
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
-using Noris.LCS.HumanResources;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 
 using Noris.Srv;
 using System;

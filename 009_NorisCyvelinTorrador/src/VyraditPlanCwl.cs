@@ -1,7 +1,5 @@
 using Noris.Repo;
-using Noris.Repo.FormFactory.Containers;
 using Noris.Srv;
-using Noris.Srv.FormFactory.Controls.Dialog.SearchPanels;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using static Noris.Cyvelin.Srv.Globals;

@@ -1,9 +1,7 @@
 using Noris.LCS.Base;
 
 using Noris.Srv;
-using Noris.LCS.Interface;
 using Noris.UI.Window;
-using Noris.WebServices.DataTypes;
 
 namespace Noris.Cyvelin.Torrador
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Noris.LCS.Base.WorkTypes;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using Noris.Repo;

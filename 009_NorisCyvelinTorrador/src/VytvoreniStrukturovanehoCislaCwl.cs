@@ -4,7 +4,6 @@ using System.Linq;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using Noris.Repo;
-using Noris.LCS.CardGoods;
 
 namespace Noris.Cyvelin.Torrador
 {

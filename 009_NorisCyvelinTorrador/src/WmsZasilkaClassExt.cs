@@ -1,44 +1,11 @@
 using System;
 
-using Noris.Shared;
-using Noris.Interfaces;
-using Noris.Services.ExtDataServer;
-using Noris.Server;
-using Noris.Server.Functions;
-using Noris.Server.Form;
-using Noris.Common;
-using Noris.Services; 
 using Noris.Repo; 
-using Noris.Repo.Disposables;
-using Noris.Repo.Extensions;
-using Noris.Repo.Classes;
-using Noris.Repo.Database;
-using Noris.Repo.Services.Models;
+using static Noris.Repo.Classes;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.Login;
-using Noris.LCS.Base.Model;
-using Noris.LCS.Base.Helpers;
-using Noris.LCS.Base.Exceptions;
-using Noris.LCS.Base.Dialogs;
-using Noris.LCS.Base.Functions;
-using Noris.LCS.Base.Stores.Standard;
-using Noris.LCS.Banking;
-using Noris.LCS.Banking.Model;
-using Noris.LCS.Banking.WorkType;
 using Noris.LCS.Invoice;
-using Noris.LCS.Invoice.Helpers;
-using Noris.LCS.Invoice.Model;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.PrimaryVATDocument.Model;
-using Noris.LCS.WareHouse;
-using Noris.LCS.WareHouse.Helpers;
-using Noris.LCS.WareHouse.Model;
-using Noris.LCS.WareHouse.Model.FunctionDistribution;
-using Noris.LCS.WareHouse.WorkType;
 using Noris.Srv;
-using Noris.Srv.ExtDataServer;
-using Noris.Soa;
 using Noris.Cyvelin.WMS;
 
 namespace Noris.Cyvelin.Torrador

@@ -1,8 +1,6 @@
 using Noris.LCS.Base;
 
-using Noris.LCS.Interface;
 using Noris.Srv;
-using Noris.WebServices.DataTypes;
 
 namespace Noris.Cyvelin.Torrador
 {

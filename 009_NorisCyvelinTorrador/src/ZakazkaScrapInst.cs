@@ -1,10 +1,4 @@
-using Noris.LCS.Base.BankingStore;
-using Noris.LCS.Base.DelayedQueueFW;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Interface;
-using Noris.Repo.Model;
 using Noris.Srv;
-using Noris.WebServices.DataTypes;
 using System;
 
 namespace Noris.Cyvelin.Torrador

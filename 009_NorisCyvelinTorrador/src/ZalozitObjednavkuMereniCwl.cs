@@ -2,18 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Noris.Clients.Win.Components;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Cyvelin.Zkouska;
-using Noris.Cyvelin.Zkouska.Extensions;
 using Noris.Kernel;
-using Noris.Kernel.Form;
-using Noris.LCS.Base.Enums;
-using Noris.LCS.Names;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.MsCrm.Framework.DataAccess;
 using Noris.UI.DataForm;
 
 namespace Noris.Cyvelin.Torrador
