@@ -12,11 +12,7 @@ using static Noris.Repo.Classes;
 using static Noris.Repo.Functions;
 using static Noris.Repo.Attributes;
 using System.Collections.Generic;
-using IText = iTextSharp.text;
-using IPdf = iTextSharp.text.pdf;
 using Noris.Cyvelin.Srv;
-using Excel = Microsoft.Office.Interop.Excel;
-using static Cyvelin.WMS.Classes.DocumentLineBehaviors;
 
 namespace Noris.Cyvelin.Torrador
 {

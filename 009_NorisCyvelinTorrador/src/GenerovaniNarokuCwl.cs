@@ -12,7 +12,7 @@ namespace Noris.Cyvelin.Torrador
         /// <summary>Inicializační metoda</summary>
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
         }
 
         /// <summary>Nastav - nároky pracovních pomůcek</summary>

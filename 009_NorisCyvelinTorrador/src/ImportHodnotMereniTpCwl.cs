@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
@@ -223,7 +224,7 @@ namespace Noris.Cyvelin.Torrador
 
             // Exactly one active, non-standard definition must exist for the class. None or more
             // than one raises the matching message.
-            var definitionRecordNumber = Globals.GetSqlRecordOnlyOne(
+            var definitionRecordNumber = Srv.Globals.GetSqlRecordOnlyOne(
                 sql,
                 Message.GetMessage("Nepodařilo se dohledat aktivní a nestandardní definici importu pro třídu %0.", Classes.GetInfo(classNumber).Name),
                 Message.GetMessage("Dohledalo se více (@count) aktivních a nestandardních definicí importu pro třídu %0.", Classes.GetInfo(classNumber).Name),

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace Noris.Cyvelin.Torrador
 
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
         }
 
         #endregion

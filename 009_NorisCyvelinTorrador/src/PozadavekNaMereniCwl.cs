@@ -34,7 +34,7 @@ namespace Noris.Cyvelin.Torrador
 
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
             UseProgress = true;
         }
 
@@ -64,7 +64,7 @@ namespace Noris.Cyvelin.Torrador
                 {
                     // The error is reported without being thrown, so the other records are still
                     // processed.
-                    Globals.ErrorMessageWithoutException("Při zpracování záznamu '%0' došlo k chybě: %1", SqlSelect.GetReference(record), exc.Message);
+                    Srv.Globals.ErrorMessageWithoutException("Při zpracování záznamu '%0' došlo k chybě: %1", SqlSelect.GetReference(record), exc.Message);
                     if (DbTransaction.IsTransaction && DbTransaction.Current.IsNested)
                         throw;
                 }
@@ -322,7 +322,7 @@ namespace Noris.Cyvelin.Torrador
                     .ToList()
                     .ForEach(definceZkouskyInfo =>
                     {
-                        Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.",
+                        Srv.Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.",
                                                             definceZkouskyInfo);
                     });
 

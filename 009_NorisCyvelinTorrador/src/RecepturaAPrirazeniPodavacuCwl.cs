@@ -15,7 +15,7 @@ namespace Noris.Cyvelin.Torrador
     {        
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, true);
+            Srv.Globals.CheckRunable(this, true);
         }
 
         public void PrirazeniPodavacu()
@@ -74,7 +74,7 @@ namespace Noris.Cyvelin.Torrador
             // state "P".
             if (stavReceptury == HodnotaUcetniSchvalovani)
             {
-                Globals.MessageWithContext(Globals.MessageType.Error, vyrobniPrikaz,
+                Srv.Globals.MessageWithContext(Srv.Globals.MessageType.Error, vyrobniPrikaz,
                                             "Receptura a podavač pro výrobní příkaz '%0' je již ve stavu Ukončeno.",
                                             SqlSelect.GetReference(vyrobniPrikaz));
             }

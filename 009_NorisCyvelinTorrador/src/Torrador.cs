@@ -139,7 +139,7 @@ namespace Noris.Cyvelin.Torrador
                         string stavUvolneni = SqlSelect.GetAttributeString(22351, rozpadStavuSkladu.UzId1.Value, "stav_uvolneni", AttributeTypes.AtUT, "");
                         // Adds the package release state, as its display value, on a new line
                         // under the goods name.
-                        e.ZboziInfo["zdroj_nazev"] = e.ZboziInfo["zdroj_nazev"]?.ToString() + "\r\n" + Globals.GetValuaceAtributu(22351, 22300, "lcs.uda_wms_zasilka_22.stav_uvolneni", stavUvolneni);
+                        e.ZboziInfo["zdroj_nazev"] = e.ZboziInfo["zdroj_nazev"]?.ToString() + "\r\n" + Srv.Globals.GetValuaceAtributu(22351, 22300, "lcs.uda_wms_zasilka_22.stav_uvolneni", stavUvolneni);
                     }
                     break;
                 case "rp_vychystani":
@@ -178,7 +178,7 @@ namespace Noris.Cyvelin.Torrador
                     if (e.ZboziInfo["sledovat_uz_id1"].ToString() == "A" && rozpadStavuSkladu.UzId1 > 0)
                     {
                         string stavUvolneni = SqlSelect.GetAttributeString(22351, rozpadStavuSkladu.UzId1.Value, "stav_uvolneni", AttributeTypes.AtUT, "");
-                        e.ZboziInfo["zdroj_nazev"] = e.ZboziInfo["zdroj_nazev"]?.ToString() + "\r\n" + Globals.GetValuaceAtributu(22351, 22300, "lcs.uda_wms_zasilka_22.stav_uvolneni", stavUvolneni);
+                        e.ZboziInfo["zdroj_nazev"] = e.ZboziInfo["zdroj_nazev"]?.ToString() + "\r\n" + Srv.Globals.GetValuaceAtributu(22351, 22300, "lcs.uda_wms_zasilka_22.stav_uvolneni", stavUvolneni);
                     }
                     break;
                 case "rp_kontrola_pozice":

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Noris.Cyvelin.Srv;
 using Noris.Repo;
 using Noris.Srv;
@@ -14,7 +15,7 @@ namespace Noris.Cyvelin.Torrador
     {
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
         }
 
         /// <summary>

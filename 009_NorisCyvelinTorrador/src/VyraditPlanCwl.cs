@@ -14,7 +14,7 @@ namespace Noris.Cyvelin.Torrador
     {
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
         }
 
         public void VyraditPlan()

@@ -155,7 +155,7 @@ namespace Noris.Cyvelin.Torrador
             switch(Param_Zalozit)
             {
                 case "V":
-                    Globals.CheckRunable(this, false);
+                    Srv.Globals.CheckRunable(this, false);
                     break;
                 case "B":
                     if (!this.BaleniDict.Any())
@@ -400,7 +400,7 @@ namespace Noris.Cyvelin.Torrador
             if (badKmKRows.Any())
             {
                 badKmKRows.Select(x => "'" + Datastore.GetItem<string>(x, "dzh_refer") + "', řádek " + Datastore.GetItem<string>(x, "dzp_cislo_radky")).Distinct().ToList()
-                    .ForEach(definceZkouskyInfo => Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.", definceZkouskyInfo));
+                    .ForEach(definceZkouskyInfo => Srv.Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.", definceZkouskyInfo));
 
                 Message.Error("Došlo k chybě při dohledání kmenových karet.");
             }

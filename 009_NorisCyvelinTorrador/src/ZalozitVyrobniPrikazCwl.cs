@@ -19,7 +19,7 @@ namespace Noris.Cyvelin.Torrador
 
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, true);
+            Srv.Globals.CheckRunable(this, true);
             SetAOperationMods();
         }
 
@@ -71,7 +71,7 @@ namespace Noris.Cyvelin.Torrador
 
                 // The follow-up function runs only after Update, because it needs the saved record
                 // number and folder.
-                Globals.RunFunction(2899, vpInist.RecordNumber, vpInist.FolderNumber, this);
+                Srv.Globals.RunFunction(2899, vpInist.RecordNumber, vpInist.FolderNumber, this);
 
                 this.ResultSet.Add(vpInist.RecordNumber);
             }
