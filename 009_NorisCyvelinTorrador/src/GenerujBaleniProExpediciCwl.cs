@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using static Noris.Repo.Classes;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {

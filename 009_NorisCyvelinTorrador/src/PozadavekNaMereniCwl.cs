@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using static Noris.Repo.Classes;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {

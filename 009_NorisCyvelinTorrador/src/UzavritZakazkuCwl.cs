@@ -3,7 +3,6 @@ using Noris.Srv;
 using System;
 using System.Linq;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {
