@@ -1,3 +1,4 @@
+using Noris.LCS.Shared;
 using System;
 using Noris.Repo;
 using static Noris.Repo.Classes;

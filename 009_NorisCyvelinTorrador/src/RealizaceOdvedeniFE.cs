@@ -1,3 +1,4 @@
+using Noris.LCS.Manufacturing;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador

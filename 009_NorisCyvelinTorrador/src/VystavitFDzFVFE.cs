@@ -1,3 +1,4 @@
+using Noris.LCS.Invoice;
 using System;
 using System.Collections.Generic;
 using System.Collections;
