@@ -1,3 +1,4 @@
+using Noris.UI.DynamicPage_Data;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Srv;
 using RepCls = Noris.Repo.Classes;

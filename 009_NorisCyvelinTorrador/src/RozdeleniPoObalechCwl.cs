@@ -1,3 +1,4 @@
+using Noris.UI.DynamicPage_Data;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Cyvelin.WMS.Stores;

@@ -20,6 +20,12 @@ namespace Noris.Srv
         public event NrsDynamicPage.SetControlParamsEventHandler SetControlParamsEvent;
 
         protected void OnSetControlParams(NrsDynamicPage.SetControlParamsEventArgs e) => SetControlParamsEvent?.Invoke(this, e);
+
+        /// <summary>Sets up a control of the Cowley's dialog page.</summary>
+        public virtual void SetControlParams(Noris.UI.NrsDynPageControl dpc) { }
+
+        /// <summary>Names the columns of the dialog page whose changes the Cowley is told of.</summary>
+        protected virtual void RegisterItemChange(RegisterItemChangeEventArgs e) { }
     }
 
     /// <summary>How an entry was reset: added or reset in place.</summary>
