@@ -271,7 +271,15 @@ namespace Noris.Srv
         Parent = Left, Primary = Left, First = Left, Role1 = Left, Src = Left, FromSource = Left, Lhs = Left, Input = Left, Masters = Left, ParentToChild = Left,
         DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
         Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
-        ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right
+        ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right,
+        rsLeft = Left,
+        rsRight = Right,
+        RecordToCompanion = Left,
+        CompanionToRecord = Right,
+        OneToChild = Left,
+        Object = Left,
+        Base = Left,
+        Data2 = Right
     }
 
     public partial class UpdateEventArgs

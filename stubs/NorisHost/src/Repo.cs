@@ -48,7 +48,14 @@ namespace Noris.Repo
             Synchro = All,
             List = All, Reference = All, Decimal = All, Relation = All, MasterUda = Master, String = All, Num = All, dtString = All, atInt = All, Local = Master,
             EvidNumber = All, AtrInsertedValue = All, AtInt = All, AtrInsert = All, Classification = All, Current = All, DTDecimalNumber = All, Integer = All, NoData = All,
-            Sklad = All, Uda = Master, atRelation = All, ptMoney = All, AtInt32 = All
+            Sklad = All, Uda = Master, atRelation = All, ptMoney = All, AtInt32 = All,
+            Subject = Master,
+            Id = All,
+            Attribute = All,
+            AtUT = Master,
+            atEx = All,
+            Simple = All,
+            Remote = All
         }
 
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();
