@@ -34,13 +34,14 @@ namespace Noris.Srv
     public partial class ResetEntryEventArgs : EventArgs
     {
         public ResetEntryType Type { get; set; }
-        public int Row { get; set; }
+        public Datastore ActualDs { get; set; }
+        public int ActualRow { get; set; }
     }
 
     public partial class DeleteEntryEventArgs : EventArgs
     {
         public Datastore ActualDs { get; set; }
-        public int Row { get; set; }
+        public int ActualRow { get; set; }
     }
 
     public partial class NrsInstance
