@@ -335,6 +335,16 @@ namespace Swift
         subject,
         vyr_sarze_neaktivni,
         zdroj,
+        Batch,
+        BatchRel,
+        ExecutivePart,
+        LotClient,
+        Product,
+        ProductArticle,
+        ProductionNumber,
+        SSCC,
+        SupplementaryArticle,
+        TargetStorageSite,
         undefined,
     }
 
