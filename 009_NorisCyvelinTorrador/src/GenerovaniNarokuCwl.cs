@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
-using Noris.LCS.Cowley.OsobniPracovniPomucky;
-using Noris.LCS.Base.WorkflowTasks;
-using Noris.LCS.Cowley.Generovatelstvi;
 using Noris.Cyvelin.Srv;
-using Noris.Repo.WorkflowProcesses;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Torrador
@@ -16,7 +12,7 @@ namespace Noris.Cyvelin.Torrador
         /// <summary>Inicializační metoda</summary>
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
         }
 
         /// <summary>Nastav - nároky pracovních pomůcek</summary>

@@ -2,15 +2,12 @@ using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Cyvelin.Zkouska;
 using Noris.Repo;
-using Noris.Repo.FormFactory.Containers;
 using Noris.Srv;
-using Noris.Srv.FormFactory.Controls.Dialog.SearchPanels;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {
@@ -36,7 +33,7 @@ namespace Noris.Cyvelin.Torrador
 
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
             UseProgress = true;
         }
 
@@ -66,7 +63,7 @@ namespace Noris.Cyvelin.Torrador
                 {
                     // The error is reported without being thrown, so the other records are still
                     // processed.
-                    Globals.ErrorMessageWithoutException("Při zpracování záznamu '%0' došlo k chybě: %1", SqlSelect.GetReference(record), exc.Message);
+                    Srv.Globals.ErrorMessageWithoutException("Při zpracování záznamu '%0' došlo k chybě: %1", SqlSelect.GetReference(record), exc.Message);
                     if (DbTransaction.IsTransaction && DbTransaction.Current.IsNested)
                         throw;
                 }
@@ -324,7 +321,7 @@ namespace Noris.Cyvelin.Torrador
                     .ToList()
                     .ForEach(definceZkouskyInfo =>
                     {
-                        Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.",
+                        Srv.Globals.ErrorMessageWithoutException("Pro definci zkoušky %0 nebyla dohledána právě jedna kmenové karta.",
                                                             definceZkouskyInfo);
                     });
 

@@ -1,14 +1,6 @@
-using ASOL.Base;
 
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.ManipulationClasses;
-using Noris.LCS.Interface;
-using Noris.LCS.Manufacturing;
-using Noris.LCS.Settings;
 
 using Noris.Srv;
-using Noris.LCS.Ext.Packaging;
-using Noris.LCS.Ext.Tools;
 using Noris.Cyvelin.Srv;
 using System.Data;
 using System.Linq;
@@ -23,7 +15,7 @@ namespace Noris.Cyvelin.Torrador
     {        
         protected override void Init(InitEventArgs e)
         {
-            Globals.CheckRunable(this, true);
+            Srv.Globals.CheckRunable(this, true);
         }
 
         public void PrirazeniPodavacu()
@@ -82,7 +74,7 @@ namespace Noris.Cyvelin.Torrador
             // state "P".
             if (stavReceptury == HodnotaUcetniSchvalovani)
             {
-                Globals.MessageWithContext(Globals.MessageType.Error, vyrobniPrikaz,
+                Srv.Globals.MessageWithContext(Srv.Globals.MessageType.Error, vyrobniPrikaz,
                                             "Receptura a podavač pro výrobní příkaz '%0' je již ve stavu Ukončeno.",
                                             SqlSelect.GetReference(vyrobniPrikaz));
             }

@@ -1,4 +1,4 @@
-using ASOL.Framework.Shared;
+using Noris.UI.DynamicPage_Data;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.Srv.Extensions;
 using Noris.Cyvelin.WMS.Stores;

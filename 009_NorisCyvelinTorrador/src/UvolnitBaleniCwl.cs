@@ -1,11 +1,9 @@
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.FormFactory.Controls.Dialog.SearchPanels;
 using System;
 using System.Linq;
 using static Noris.Repo.Classes;
 using static Noris.Cyvelin.Srv.Globals;
-using static Noris.Cyvelin.Srv.Globals.Message;
 
 namespace Noris.Cyvelin.Torrador
 {

@@ -272,7 +272,15 @@ namespace Noris.Srv
         DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
         Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
         ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right,
-        Retrieve = Left, UpDown = Left, DownUp = Right
+        Retrieve = Left, UpDown = Left, DownUp = Right,
+        rsLeft = Left,
+        rsRight = Right,
+        RecordToCompanion = Left,
+        CompanionToRecord = Right,
+        OneToChild = Left,
+        Object = Left,
+        Base = Left,
+        Data2 = Right
     }
 
     public partial class UpdateEventArgs
