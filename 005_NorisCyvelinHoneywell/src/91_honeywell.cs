@@ -5,41 +5,18 @@ using System.Linq;
 
 using Microsoft.Win32;
 
-using Noris.Base;
 using Noris.Clients;
-using Noris.Clients.Win.MenuAndTools;
 using Noris.LCS.Base;
-using Noris.LCS.Base.Globals;
-using Noris.LCS.Base.Lookup;
-using Noris.LCS.Base.WorkObjects;
+using static Noris.LCS.Base.Globals;
 using Noris.LCS.Helios;
-using Noris.LCS.Interface;
 using Noris.LCS.Invoice;
-using Noris.LCS.MRP;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.LCS.PrimaryVATDocument.TypedDset;
-using Noris.LCS.WND;
-using Noris.LCS.WWClients2.Mdt;
-using Noris.LCS.WWClients2.Report;
-using Noris.LCS.WWClients2.Utils;
-using Noris.LCS.WarehouseRelocations;
 using Noris.Repo;
-using Noris.Req;
 
 
 using Noris.Srv;
-using Noris.Srv.ClientServices;
-using Noris.Srv.Import;
-using Noris.Srv.Report.CustomRpt;
-using Noris.Srv.Report.XMLReport;
-using Noris.Srv.Scripting;
-using Noris.Srv.Validation;
 
 using Noris.UI;
-using Noris.VATDocument;
-using Noris.WK;
-using Noris.WK.Nu;
-using Noris.Wms.Templates;
 
 
 namespace Noris.Cyvelin.Honeywell

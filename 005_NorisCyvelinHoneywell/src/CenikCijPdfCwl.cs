@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Noris.Srv.Integration;
-using Noris.Kernel.Browse;
 using Noris.Srv;
 using System.Text;
 using System.Data;

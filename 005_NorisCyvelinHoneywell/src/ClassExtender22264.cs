@@ -1,7 +1,6 @@
 using System;
 using Noris.Srv;
 using Noris.Cyvelin.WMS;
-using Noris.Srv.Data.Datastores;
 using Noris.Repo;
 
 namespace Noris.Cyvelin.Honeywell

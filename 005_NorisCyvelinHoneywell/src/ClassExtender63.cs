@@ -1,8 +1,6 @@
 using Noris.Cyvelin.Srv;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.Srv.Bindings;
-using Noris.Srv.Data.Datastores;
 
 namespace Noris.Cyvelin.Honeywell
 {

@@ -3,8 +3,7 @@ using System.Text;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 using System.IO;
-using Noris.Srv.Platforms;
-using Noris.Srv.IOTunnel;
+using static Noris.Srv.IOTunnel;
 
 namespace Noris.Cyvelin.Honeywell {
     /// <summary>

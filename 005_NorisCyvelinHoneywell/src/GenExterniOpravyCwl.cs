@@ -1,6 +1,5 @@
 using System;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.LCS.Warehouse;
-using Noris.LCS.Interface;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
 using Noris.Repo;
-using Noris.Srv.LCS;
 
 namespace Noris.Cyvelin.Honeywell {
     /// <summary>

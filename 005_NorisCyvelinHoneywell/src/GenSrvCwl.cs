@@ -1,15 +1,9 @@
 using System;
 using System.Linq;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Noris.LCS.Base;
-using Noris.LCS.Base.Base;
-using Noris.LCS.Base.WorkTables.SelektProperties;
 using Noris.LCS.Helios;
 using Noris.LCS.Invoice;
-using Noris.LCS.Interface;
-using Noris.LCS.Specific;
-using Noris.LCS.SpecificLib;
 using Noris.Srv;
 using Noris.Cyvelin.VD;
 

@@ -1,8 +1,6 @@
 using System;
-using Noris.Base.BlendData.NewsChannel;
 using Noris.Cyvelin.Srv;
-using Noris.LCS.Base.WorkingTablesExtensions;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Honeywell

@@ -1,5 +1,4 @@
 using System;
-using Noris.LCS.Base.WorkTypes;
 using Noris.Srv;
 using static Noris.Srv.PrintPages;
 using Noris.UI.DataForm;

@@ -1,16 +1,12 @@
 using System;
 using System.Data;
 using Noris.Srv;
-using Noris.Srv.Platforms;
-using Noris.Srv.IOTunnel;
+using static Noris.Srv.IOTunnel;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.VD;
 using Noris.LCS.Base;
-using Noris.WMS;
 using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;
-using Noris.Srv.LCS;
-using Noris.LCS.Interface;
 using Renci.SshNet;
 
 namespace Noris.Cyvelin.Honeywell {

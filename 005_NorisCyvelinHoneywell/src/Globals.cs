@@ -2,7 +2,6 @@ using System;
 using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.Cyvelin.Srv;
-using Noris.LCS.WareHouse;
 
 namespace Noris.Cyvelin.Honeywell
 {

@@ -1,9 +1,5 @@
 using System;
 using Noris.Srv;
-using Noris.Srv.Invoice;
-using Noris.LCS.Base.WorkTables;
-using Noris.LCS.Base.Base;
-using Noris.LCS.PrimaryVatDocument;
 
 namespace Noris.Cyvelin.Honeywell
 {

@@ -1,9 +1,5 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.Constants;
-using Noris.LCS.Base.WorkTypes;
-using Noris.LCS.SQLDB;
 using Noris.Srv;
-using Noris.Srv.Folder;
 using System;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-using LCS.Shared.CustomConfigSelect;
 using Noris.LCS.Base;
-using Noris.LCS.Helios.Common;
 using Noris.LCS.Invoice;
 using Noris.Srv;
 using System;

@@ -1,5 +1,4 @@
 using Noris.Srv;
-using Noris.UI.CowleyForm;
 using Noris.LCS.Base;
 using Noris.LCS.Invoice;
 

@@ -2,7 +2,6 @@ using System;
 using Noris.Srv;
 using Noris.Repo;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.Cyvelin.Srv;
 
 namespace Noris.Cyvelin.Honeywell

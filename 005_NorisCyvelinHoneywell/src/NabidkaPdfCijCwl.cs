@@ -5,13 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 
 using Noris.Srv;
-using Noris.Srv.Integration;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.Clients;
-using Noris.Clients.Win;
 using Global = Noris.LCS.Base.Globals;
-using Noris.LCS.Base.Logging;
 using Noris.Cyvelin.VD;
 using Noris.Cyvelin.Srv;
 

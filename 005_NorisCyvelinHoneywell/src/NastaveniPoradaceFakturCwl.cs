@@ -1,7 +1,6 @@
 using Noris.Srv;
 using Noris.Repo;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkTables;
 using Noris.Cyvelin.Srv;
 
 namespace Noris.Cyvelin.Honeywell

@@ -1,6 +1,4 @@
-using Noris.Kernel.Browse;
 using Noris.Srv;
-using Noris.Srv.Integration;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;

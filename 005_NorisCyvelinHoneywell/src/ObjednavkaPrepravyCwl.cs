@@ -1,6 +1,4 @@
 using System;
-using Noris.Base.BlendData.NewsChannel;
-using Noris.LCS.Base.WorkingTablesExtensions;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Honeywell

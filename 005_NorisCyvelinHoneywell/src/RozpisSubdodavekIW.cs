@@ -1,9 +1,7 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.WinControls;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.Treeview;
 using System;
 using System.Data;
 

@@ -5,10 +5,6 @@ using System.Text;
 using Noris.Cyvelin.Srv;
 using Noris.Cyvelin.VD;
 using Noris.Srv;
-using Noris.Srv.Blade;
-using Noris.Srv.Blade.Interfaces;
-using Noris.Srv.Look;
-using Noris.Srv.Odx;
 
 namespace Noris.Cyvelin.Honeywell
 {

@@ -3,7 +3,6 @@ using System.Data;
 using Noris.LCS.Base;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.UI.Treeview;
 using Noris.UI;
 using Noris.Cyvelin.VD;
 using NrsSystem = Noris.Srv;

@@ -3,7 +3,6 @@ using Noris.LCS.Invoice;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.Treeview;
 using System;
 using System.Data;
 using NrsSystem = Noris.Srv;

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using Noris.Srv;
 using Noris.LCS.Base;
-using Noris.LCS.Base.WorkflowObjects;
-using Noris.LCS.Base.WorkflowTasks;
 using Noris.LCS.Helios;
 using Noris.LCS.Warehouse;
 using Noris.LCS.PrimaryVATDocument;

@@ -1,4 +1,3 @@
-using Noris.LCS.Manager;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
 using System;

@@ -1,5 +1,3 @@
-using Noris.LCS.Manager;
-using Noris.LCS.Sales;
 using Noris.LCS.Warehouse;
 using Noris.Repo;
 using Noris.Srv;

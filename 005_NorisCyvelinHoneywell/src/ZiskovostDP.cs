@@ -1,7 +1,5 @@
 using Noris.Srv;
 using System.Data;
-using Noris.LCS.DataFramework;
-using Noris.LCS.Finance;
 using Noris.Repo;
 using Noris.UI;
 using System;
