@@ -31,7 +31,7 @@ namespace Noris.Cyvelin.Honeywell
 		WeakReference __Inst;
 		NrsInstance _Inst { get { return (__Inst != null && __Inst.IsAlive ? __Inst.Target : null) as NrsInstance; } }
 		//--------------------------------------------------------------------
-		public void Register(Srv.NrsInstance instance)
+		public void Register(Noris.Srv.NrsInstance instance)
 		{
 			__Inst = new WeakReference(instance);
 			_Inst.UpdateAfterEvent += _UpdateAfterEvent;
@@ -122,7 +122,7 @@ namespace Noris.Cyvelin.Honeywell
 		WeakReference __Inst;
 		NrsInstance _Inst { get { return (__Inst != null && __Inst.IsAlive ? __Inst.Target : null) as NrsInstance; } }
 		//--------------------------------------------------------------------
-		public void Register(Srv.NrsInstance instance)
+		public void Register(Noris.Srv.NrsInstance instance)
 		{
 			__Inst = new WeakReference(instance);
 			_Inst.UpdateAfterEvent += _UpdateAfterEvent;

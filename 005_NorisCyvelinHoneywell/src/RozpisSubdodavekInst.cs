@@ -11,7 +11,7 @@ namespace Noris.Cyvelin.Honeywell
         /// Breakdown records can't be created, deleted or edited from the window menu; they are
         /// managed only through the document extender.
         /// </summary>
-        public static void SetWindowParams(Window.WindowParamsEventArgs e)
+        public static void SetWindowParams(Noris.UI.Window.WindowParamsEventArgs e)
         {
             MenuItem test = null;
 
