@@ -52,7 +52,7 @@ namespace Noris.Cyvelin.Honeywell
         }
 
 
-        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Window.ActionType actionType)
+        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Noris.UI.Window.ActionType actionType)
         {
             MenuItem mEdit = new MenuItem(Message.GetMessage("Editace"), "mb_edit");
             mEdit.Items.Add(new MenuItem(Message.GetMessage("Uložit"), "SaveFnc", MenuItem.ItemTypes.Normal, gCache.PicSchemaPath + "/Menu/frmsave.gif", true, new Menu.HotKey("F2", false, true)));

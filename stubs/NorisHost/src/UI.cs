@@ -147,7 +147,8 @@ namespace Noris.UI
 
     public partial class MenuItem
     {
-        public enum ItemTypes { Command, Action, SubMenu, BarButton, Stock, MenuItem, COMMAND = Command }
+        public enum ItemTypes { Command, Action, SubMenu, BarButton, Stock, MenuItem, COMMAND = Command,
+            Normal, Pos }
 
         public string Name { get; set; }
         public ItemTypes ItemType { get; set; }
