@@ -252,7 +252,7 @@ namespace Noris.Cyvelin.Honeywell
 						"join lcs.vnitro_sk_polozka p1 on p1.cislo_objektu= os.cislo_objektu " +
 						"join lcs.vnitro_sk_polozka p2 on p2.podklad= p1.cislo_objektu " +
 						"join lcs.vztahysubjektu vs on vs.cislo_subjektu=lcs.aktivita.stav_real and vs.cislo_vztahu=7710 " +
-						"where p2.cislo_subjektu =" + Srv.Format.ToSql(_Inst.RecordNumber);
+						"where p2.cislo_subjektu =" + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
 
 				}
@@ -273,10 +273,10 @@ namespace Noris.Cyvelin.Honeywell
                                                     from lcs.sk_hlavicka sh 
                                                     join lcs.vztahysubjektu v on v.cislo_vztahu = 8562 and sh.cislo_subjektu = v.cislo_subjektu 
                                                     where v.cislo_vztaz_subjektu = lcs.vnitro_sk_hlavicka.cislo_subjektu 
-                                                    and lcs.vnitro_sk_hlavicka.cislo_subjektu =" + Srv.Format.ToSql(_Inst.RecordNumber);
+                                                    and lcs.vnitro_sk_hlavicka.cislo_subjektu =" + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
 					//nastavení kódu dokladu
-					sql = "update lcs.subjekty set nazev_subjektu = 'P2' from lcs.vnitro_sk_hlavicka vh where vh.cislo_subjektu = lcs.subjekty.cislo_subjektu and vh.obchodni_pripad is not null and vh.cislo_subjektu = " + Srv.Format.ToSql(_Inst.RecordNumber);
+					sql = "update lcs.subjekty set nazev_subjektu = 'P2' from lcs.vnitro_sk_hlavicka vh where vh.cislo_subjektu = lcs.subjekty.cislo_subjektu and vh.obchodni_pripad is not null and vh.cislo_subjektu = " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 					// This must run after the header update above, because it tests
 					// obchodni_pripad, which that statement has just filled in.
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
@@ -286,7 +286,7 @@ namespace Noris.Cyvelin.Honeywell
 					sql = "update lcs.vnitro_sk_polozka set umisteni = coalesce(hl.kont_osoba_prijemce, hl.expozitura_prijemce, hl.prijemce) " +
 									"from lcs.vnitro_sk_hlavicka  hl " +
 									"where hl.cislo_subjektu = lcs.vnitro_sk_polozka.cislo_subjektu and lcs.vnitro_sk_polozka.typ = '1' " +
-									"and lcs.vnitro_sk_polozka.cislo_subjektu = " + Srv.Format.ToSql(_Inst.RecordNumber);
+									"and lcs.vnitro_sk_polozka.cislo_subjektu = " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 					// Only items of type '1' get a location. The most specific recipient that is
 					// filled in wins: contact, then branch, then organization.
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
@@ -298,7 +298,7 @@ namespace Noris.Cyvelin.Honeywell
                             join lcs.vztahysubjektu v2 on v2.cislo_vztahu = 8562 
                             and v2.cislo_subjektu = v.cislo_subjektu 
                             where v.cislo_vztahu = 5510
-                            and v2.cislo_vztaz_subjektu = " + Srv.Format.ToSql(_Inst.RecordNumber);
+                            and v2.cislo_vztaz_subjektu = " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 					// Relation 10788 is inserted with no existence check, so each qualifying save
 					// adds the rows again.
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
@@ -590,7 +590,7 @@ namespace Noris.Cyvelin.Honeywell
 		private void _ChechForMS(int p)
         {
 			//Pokud se jedná o obchodní  případ MS, pak na něj nemůžu mít vazbu v jiné kartě OP.
-			string sql = "select top 1 s.cislo_subjektu from lcs.subjekty s join lcs.vztahysubjektu vs on s.cislo_subjektu = vs.cislo_subjektu and vs.cislo_vztahu = 3441 where left(s.reference_subjektu,2)= 'MS' and vs.cislo_vztaz_subjektu = " + Srv.Format.ToSql(p) + " and vs.cislo_subjektu <> " + Srv.Format.ToSql(_Inst.RecordNumber);
+			string sql = "select top 1 s.cislo_subjektu from lcs.subjekty s join lcs.vztahysubjektu vs on s.cislo_subjektu = vs.cislo_subjektu and vs.cislo_vztahu = 3441 where left(s.reference_subjektu,2)= 'MS' and vs.cislo_vztaz_subjektu = " + Noris.Srv.Format.ToSql(p) + " and vs.cislo_subjektu <> " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
 			// Any other card already linked to the selected case through relation 3441 blocks the
 			// link with an error.
 			int job = Noris.Srv.SqlSelect.GetInt32(sql);

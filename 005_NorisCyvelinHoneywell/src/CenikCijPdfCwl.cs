@@ -312,13 +312,13 @@ namespace Noris.Cyvelin.Honeywell
 				// The title lists the names of all related ranges, separated by commas (refernazev
 				// "N" selects names).
 				line = "<H1 ALIGN=CENTER>"
-					+ Globals.Htmlize(_ListVztahZleva(doklad, 22277, "N"))
+					+ Srv.Globals.Htmlize(_ListVztahZleva(doklad, 22277, "N"))
 					+ eol;
 				sw.Write(line);
 
 				line = "</H1>" + nl
 					+ "<H2 ALIGN=CENTER>" + f_preklad(jazyk, "PRO") + "</H2>" + nl
-					+ "<H2 ALIGN=CENTER>" + Globals.Htmlize(ds.GetItemString(0, "org_nazev")) + "</H2>" + nl
+					+ "<H2 ALIGN=CENTER>" + Srv.Globals.Htmlize(ds.GetItemString(0, "org_nazev")) + "</H2>" + nl
 					// datum
 					+ "<H3 ALIGN=CENTER>" + _ToStr(Noris.LCS.Base.Globals.GetDate()) + "</H3>" + nl
 					+ nl + nl + nl;
@@ -336,42 +336,42 @@ namespace Noris.Cyvelin.Honeywell
 				// expozitury
 				line = "<HR NOSHADE><TABLE WIDTH=\"100%\">" +
 					"<TR><TD ALIGN=LEFT>"
-					+ Globals.Htmlize(ds.GetItemString(0, "nazev_subjektu")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "nazev_subjektu")) + "</TD>" + eol
 					+ "<TD ALIGN=CENTER>"
-					+ Globals.Htmlize(ds.GetItemString(1, "nazev_subjektu")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(1, "nazev_subjektu")) + "</TD>" + eol
 					+ "<TD ALIGN=RIGHT>"
-					+ Globals.Htmlize(ds.GetItemString(2, "nazev_subjektu")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(2, "nazev_subjektu")) + "</TD></TR>" + eol
 					+ "<TR><TD ALIGN=LEFT>"
-					+ Globals.Htmlize(ds.GetItemString(0, "ulice")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "ulice")) + "</TD>" + eol
 					+ "<TD ALIGN=CENTER>"
-					+ Globals.Htmlize(ds.GetItemString(1, "ulice")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(1, "ulice")) + "</TD>" + eol
 					+ "<TD ALIGN=RIGHT>"
-					+ Globals.Htmlize(ds.GetItemString(2, "ulice")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(2, "ulice")) + "</TD></TR>" + eol
 					+ "<TR><TD ALIGN=LEFT>"
-					+ Globals.Htmlize(ds.GetItemString(0, "misto")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "misto")) + "</TD>" + eol
 					+ "<TD ALIGN=CENTER>"
-					+ Globals.Htmlize(ds.GetItemString(1, "misto")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(1, "misto")) + "</TD>" + eol
 					+ "<TD ALIGN=RIGHT>"
-					+ Globals.Htmlize(ds.GetItemString(2, "misto")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(2, "misto")) + "</TD></TR>" + eol
 					+ "<TR><TD ALIGN=LEFT>"
-					+ Globals.Htmlize(ds.GetItemString(0, "telefon")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "telefon")) + "</TD>" + eol
 					+ "<TD ALIGN=CENTER>"
-					+ Globals.Htmlize(ds.GetItemString(1, "telefon")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(1, "telefon")) + "</TD>" + eol
 					+ "<TD ALIGN=RIGHT>"
-					+ Globals.Htmlize(ds.GetItemString(2, "telefon")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(2, "telefon")) + "</TD></TR>" + eol
 					+ "<TR><TD ALIGN=LEFT>"
-					+ Globals.Htmlize(ds.GetItemString(0, "fax")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "fax")) + "</TD>" + eol
 					+ "<TD ALIGN=CENTER>"
-					+ Globals.Htmlize(ds.GetItemString(1, "fax")) + "</TD>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(1, "fax")) + "</TD>" + eol
 					+ "<TD ALIGN=RIGHT>"
-					+ Globals.Htmlize(ds.GetItemString(2, "fax")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(2, "fax")) + "</TD></TR>" + eol
 					+ "</TABLE>" + eol;
 				sw.Write(line);
 
 				line = nl
 					+ "<TABLE WIDTH=\"100%\">" + eol
 					+ "<TR><TD ALIGN=LEFT>" + f_preklad(jazyk, "ADI je obchodní značkou") + " "
-					+ Globals.Htmlize(ds.GetItemString(0, "nazev_subjektu")) + "</TD></TR>" + eol
+					+ Srv.Globals.Htmlize(ds.GetItemString(0, "nazev_subjektu")) + "</TD></TR>" + eol
 					+ "</TABLE>" + eol
 					+ nl + nl + nl;
 				sw.Write(line);
@@ -389,8 +389,8 @@ namespace Noris.Cyvelin.Honeywell
 					string poradi = ds.GetItemString(i, "poradi");
 					if (poradi == "0") // skupinu vypiseme, bezne subjekty ne
 					{
-						string skupina_refer = Globals.Htmlize(ds.GetItemString(i, "skupina_refer"));
-						string skupina_nazev = Globals.Htmlize(ds.GetItemString(i, "skupina_nazev"));
+						string skupina_refer = Srv.Globals.Htmlize(ds.GetItemString(i, "skupina_refer"));
+						string skupina_nazev = Srv.Globals.Htmlize(ds.GetItemString(i, "skupina_nazev"));
 						int s = ds.GetItemInt32(i, "s");
 						// The level s (1 to 6, taken from the group reference length) selects both
 						// the header class and how much the link is indented, so deeper groups sit
@@ -433,9 +433,9 @@ namespace Noris.Cyvelin.Honeywell
 					string grupa = ds.GetItemString(i, "grupa");
 					if (poradi == "1") // pokud nejsou subjekty, preskoci se to
 					{
-						string status = Globals.Htmlize(ds.GetItemString(i, "status"));
-						string zdroj_refer = Globals.Htmlize(ds.GetItemString(i, "zdroj_refer"));
-						string zdroj_nazev = Globals.Htmlize(ds.GetItemString(i, "zdroj_nazev"));
+						string status = Srv.Globals.Htmlize(ds.GetItemString(i, "status"));
+						string zdroj_refer = Srv.Globals.Htmlize(ds.GetItemString(i, "zdroj_refer"));
+						string zdroj_nazev = Srv.Globals.Htmlize(ds.GetItemString(i, "zdroj_nazev"));
 						decimal cena = ds.GetItemDecimal(i, "cena");
 						decimal koncova_cena_jedn = ds.GetItemDecimal(i, "koncova_cena_jedn");
 
@@ -474,9 +474,9 @@ namespace Noris.Cyvelin.Honeywell
 					else
 					{
 						// Identifikace
-						string skupina_refer = Globals.Htmlize(ds.GetItemString(i, "skupina_refer"));
-						string skupina_nazev = Globals.Htmlize(ds.GetItemString(i, "skupina_nazev"));
-						string text = Globals.Htmlize(ds.GetItemString(i, "text"));
+						string skupina_refer = Srv.Globals.Htmlize(ds.GetItemString(i, "skupina_refer"));
+						string skupina_nazev = Srv.Globals.Htmlize(ds.GetItemString(i, "skupina_nazev"));
+						string text = Srv.Globals.Htmlize(ds.GetItemString(i, "text"));
 						string s = ds.GetItemInt32(i, "s").ToString();
 
 						if (poradi == "0") // Pokud je to skupina
@@ -531,8 +531,8 @@ namespace Noris.Cyvelin.Honeywell
 				for (int i = 0; i < ds.Rows.Count; i++)
 				{
 					int num = ds.GetItemInt32(i, "number");
-					string nazev = Globals.Htmlize(ds.GetItemString(i, "subjekty_nazev_subjektu"));
-					string text = Globals.Htmlize(ds.GetItemString(i, "pomocny_text_poznamka"));
+					string nazev = Srv.Globals.Htmlize(ds.GetItemString(i, "subjekty_nazev_subjektu"));
+					string text = Srv.Globals.Htmlize(ds.GetItemString(i, "pomocny_text_poznamka"));
 					line =
 						"<tr>" +
 						"<td class=\"op_number\">" + num + ".</td>" +

@@ -395,7 +395,7 @@ namespace Noris.Cyvelin.Honeywell
       pars.Add(new DbParameter("@start", DbType.String, 1) { Value = start ? "A" : "N" });
       pars.Add(new DbParameter("@full", DbType.String, 1) { Value = Params_FullExport ? "A" : "N" });
       pars.Add(new DbParameter("@code", DbType.String, 30) { Value = Params_DataCode });
-      Globals.ExecuteNonQuerySqlProcedure(_SqlProcedure, pars);
+      Srv.Globals.ExecuteNonQuerySqlProcedure(_SqlProcedure, pars);
     }
     /// <summary>
     /// Vrátí název nového dočasného souboru.

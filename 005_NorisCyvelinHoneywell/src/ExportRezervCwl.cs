@@ -43,7 +43,7 @@ namespace Noris.Cyvelin.Honeywell {
             sw.WriteLine("<tr>");
             for (int i = 0; i < ds.Columns.Count; i++) {
                 // Header cells are the procedure's own column names, in result order.
-                sw.WriteLine("<th align=left>" + Globals.Htmlize(ds.Columns[i].ColumnName) + "</th>");
+                sw.WriteLine("<th align=left>" + Srv.Globals.Htmlize(ds.Columns[i].ColumnName) + "</th>");
             }
             sw.WriteLine("</tr>");
             for (int j = 0; j < ds.RowCount(); j++) {
@@ -78,7 +78,7 @@ namespace Noris.Cyvelin.Honeywell {
                             break;
                     }
                     sw.Write("<td align=" + align + ">");
-                    sw.Write(Globals.Htmlize(value));
+                    sw.Write(Srv.Globals.Htmlize(value));
                     sw.WriteLine("</td>");
 
                 }

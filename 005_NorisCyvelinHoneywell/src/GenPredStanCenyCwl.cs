@@ -15,7 +15,7 @@ namespace Noris.Cyvelin.Honeywell
 		bool _PocitatOstatniNaklady, _PocitatDopravu, _PocitatSazbuCla;
 		protected override void SetParams(NrsCowley.SetParamsEventArgs e)
 		{
-			Params.SetItem(0, "zadane_datum", Globals.GetDate());
+			Params.SetItem(0, "zadane_datum", Noris.LCS.Base.Globals.GetDate());
 		}
 
 		protected override void CheckParams(NrsCowley.CheckParamsEventArgs e)

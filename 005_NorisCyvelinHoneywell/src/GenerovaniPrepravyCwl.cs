@@ -22,7 +22,7 @@ namespace Noris.Cyvelin.Honeywell
         protected override void Init(NrsCowley.InitEventArgs e)
         {
             // Runs before any work is done on the selected records.
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
 
             this.Progress.Init(0, this.RecordNumbers.Length);
         }

@@ -83,7 +83,7 @@ namespace Noris.Cyvelin.Honeywell
                     inst_platby.Reset();
 
                     DateTime dat_splat = ds.GetItemDateTime(row, "dat_splat");
-                    DateTime dnes = Globals.GetDate();
+                    DateTime dnes = Noris.LCS.Base.Globals.GetDate();
                     // The due date is never earlier than today.
                     if (dat_splat < dnes)
                         dat_splat = dnes;

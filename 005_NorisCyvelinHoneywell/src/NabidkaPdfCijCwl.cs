@@ -451,7 +451,7 @@ public void nabidka_html_cij_gat()
 				{
 					string text = f_preklad(jazyk, "Pozor,  současný stav volného kreditu je nižší než hodnota objednávky. Je možné, že v požadovaný termín  dodání nebude volný kredit dostatečný na vykrytí této objednávky. Zvýšení volného kreditu můžete dosáhnout uhrazením dříve vystavených faktur.");
 					html = html
-					+ "<tr><td colspan=3>" + Globals.Htmlize(text) + "</td></tr>\r\n"
+					+ "<tr><td colspan=3>" + Srv.Globals.Htmlize(text) + "</td></tr>\r\n"
 					;
 				}
 				// Any unpaid amount past its due date triggers the second warning.
@@ -459,7 +459,7 @@ public void nabidka_html_cij_gat()
 				{
 					string text = f_preklad(jazyk, "Pozor, v současné době nelze objednávku vykrýt, protože máte neuhrazené faktury po splatnosti. Prosím, uhraďte faktury po splatnosti.");
 					html = html
-					+ "<tr><td colspan=3>" + Globals.Htmlize(text) + "</td></tr>\r\n"
+					+ "<tr><td colspan=3>" + Srv.Globals.Htmlize(text) + "</td></tr>\r\n"
 					;
 				}
 				html = html

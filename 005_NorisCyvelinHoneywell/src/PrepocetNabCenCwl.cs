@@ -17,7 +17,7 @@ namespace Noris.Cyvelin.Honeywell
 
         protected override void SetParams(SetParamsEventArgs e)
         {
-            this.Params.SetItem(0, "zadane_datum", Globals.GetDate()); 
+            this.Params.SetItem(0, "zadane_datum", Noris.LCS.Base.Globals.GetDate()); 
         }
 
         protected override void CheckParams(CheckParamsEventArgs e)

@@ -47,7 +47,7 @@ namespace Noris.Cyvelin.Honeywell
         protected override void FormDataChanged(FormDataChangedEventArgs e)
         {
             // The form is always protected, matching the disabled menu actions.
-            Globals.FormProtectInstance(this);
+            Noris.LCS.Base.Globals.FormProtectInstance(this);
         }
 
         protected override void RegisterItemChange(RegisterItemChangeEventArgs e)

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Srv
+{
+    public static partial class Globals
+    {
+        /// <summary>The text with the characters HTML gives a meaning to written as entities, to be put into an HTML page.</summary>
+        public static string Htmlize(string text) => WebUtility.HtmlEncode(text ?? "");
+
+        /// <summary>Runs a stored procedure, each parameter passed under its own name.</summary>
+        public static int ExecuteNonQuerySqlProcedure(string procedure, List<DbParameter> parameters)
+        {
+            string sql = "EXEC " + procedure + " " + string.Join(", ", parameters.Select(p => p.Name + " = " + p.Name));
+            return SqlSelect.ExecuteNonQuery(sql, parameters.ToArray());
+        }
+    }
+}
