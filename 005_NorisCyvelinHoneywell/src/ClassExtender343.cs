@@ -26,25 +26,25 @@ namespace Noris.Cyvelin.Honeywell
 		/// </summary>
 		private void _Inst_UpdateAfterAcceptEvent(object sender, UpdateEventArgs e)
 		{
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
 				this._Inst.Master.Form.CellProtect(0, "reference_subjektu", true);
 		}
 
 		private void _Inst_ResetAfterEvent(object sender, ResetEventArgs e)
 		{
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
 				this._Inst.Master.Form.CellProtect(0, "reference_subjektu", false);
 		}
 
 		public void RetrieveAfter(object sender, Noris.Srv.RetrieveEventArgs e)
 		{
-			if(Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if(Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
 			this._Inst.Master.Form.CellProtect(0, "reference_subjektu", true);
 		}
 
 		public void DuplicateAfter(object sender, Noris.Srv.DuplicateEventArgs e)
 		{
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
 				this._Inst.Master.Form.CellProtect(0, "reference_subjektu", false);
 		}
 	}

@@ -16,7 +16,7 @@ namespace Noris.Cyvelin.Honeywell
 
 		private void UpdateAfterEvent(object sender, UpdateEventArgs e)
 		{
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
             {
 				string _SqlCommand;
 

@@ -20,7 +20,7 @@ namespace Noris.Cyvelin.Honeywell
                 case 3388:
                     if (e.InsertMode == true)
                     {
-                        if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+                        if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
                         {
                             int iUtvar = 0;
 							int iOsoba = 0;
@@ -63,7 +63,7 @@ namespace Noris.Cyvelin.Honeywell
 		
 		private void UpdateAfterEvent(object sender, Noris.Srv.UpdateEventArgs e)
 		{
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "CZ")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "CZ")
             {
 				string _SqlCommand;
 

@@ -22,7 +22,7 @@ namespace Noris.Cyvelin.Honeywell
 		{
 			// Only under SK legislation, and only when a 5331 relation exists; the first related
 			// record is used.
-			if (Noris.Repo.SystemConfig.CurrentInfo.Legislation == "SK")
+			if (Noris.Srv.SystemConfig.CurrentInfo.Legislation == "SK")
 			{
 				Int32Array PoziceIds;
 				_Inst.MasterRelations.GetRelations(5331, RelationSide.Left, out PoziceIds);

@@ -22,11 +22,11 @@ namespace Noris.Cyvelin.Honeywell
         _Cwl.ParseGS1(e.BarCode, e.BarCodeParts);
 
         // A missing or blank load unit is filled from the parcel value, when one is present.
-        if (!e.BarCodeParts.ContainsKey(WMSTextBoxesEnum.LoadUnit) || string.IsNullOrWhiteSpace(e.BarCodeParts[WMSTextBoxesEnum.LoadUnit]))
+        if (!e.BarCodeParts.ContainsKey(Swift.SwiftDimension.PaletaCislo) || string.IsNullOrWhiteSpace(e.BarCodeParts[Swift.SwiftDimension.PaletaCislo]))
         {
           // Pokud není vyplněna LU, naplní se hodnotou zásilky
-          if (e.BarCodeParts.ContainsKey(WMSTextBoxesEnum.Parcel) && !string.IsNullOrWhiteSpace(e.BarCodeParts[WMSTextBoxesEnum.Parcel]))
-            e.BarCodeParts[WMSTextBoxesEnum.LoadUnit] = e.BarCodeParts[WMSTextBoxesEnum.Parcel];
+          if (e.BarCodeParts.ContainsKey(Swift.SwiftDimension.PackageReference) && !string.IsNullOrWhiteSpace(e.BarCodeParts[Swift.SwiftDimension.PackageReference]))
+            e.BarCodeParts[Swift.SwiftDimension.PaletaCislo] = e.BarCodeParts[Swift.SwiftDimension.PackageReference];
         }
 
         // musím vypnout standardní zpracovávání čárového kódu
