@@ -1,4 +1,5 @@
 using Noris.LCS.Base;
+using Noris.LCS.Helios;
 using Noris.LCS.Invoice;
 using Noris.Srv;
 using System;
