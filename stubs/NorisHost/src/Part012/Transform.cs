@@ -6,11 +6,16 @@ using NorisHost;
 
 namespace Noris.Srv
 {
-    public enum TransformInstanceMode { Store, Overwrite, UsingBlackList }
-    public enum TransformRelationType { Undefined, None, All, OneMasterToOneMaster, DeleteRelation }
-    public enum TransformRelationSide { CurrentSide, FromSource, Dest, ChildToParent }
-    public enum TransformRelationOperation { None, BlackList, SelectCondition }
-    public enum TransformRelationFillType { All, TargetOver }
+    public enum TransformInstanceMode { Store, Overwrite, UsingBlackList,
+        UpdateTarget }
+    public enum TransformRelationType { Undefined, None, All, OneMasterToOneMaster, DeleteRelation,
+        Mandatory, Ignores }
+    public enum TransformRelationSide { CurrentSide, FromSource, Dest, ChildToParent,
+        Both }
+    public enum TransformRelationOperation { None, BlackList, SelectCondition,
+        Copy }
+    public enum TransformRelationFillType { All, TargetOver,
+        FillAllItems = All }
 
     /// <summary>Which dynamic relations a transformation copies (Type None copies none; ExcludedRelations are left out).</summary>
     public partial class TransformRelationParams
