@@ -16,5 +16,8 @@ namespace Noris.Cyvelin.Srv
             string sql = "EXEC " + procedure + " " + string.Join(", ", parameters.Select(p => p.Name + " = " + p.Name));
             return SqlSelect.ExecuteNonQuery(sql, parameters.ToArray());
         }
+
+        /// <summary>Switches off the commands that create, duplicate or delete records in the window's menu.</summary>
+        public static void DisableMenu(Noris.UI.Window.WindowParamsEventArgs e) => DisableMenuItems(e, DenyMenu.NewAndDuplicate.Concat(DenyMenu.Delete).ToArray());
     }
 }

@@ -4,7 +4,8 @@ namespace Noris.Srv
     /// <summary>The host's currency settings.</summary>
     public static partial class EuroGlobals
     {
-        public enum DomesticCurrencyCodeFillingMode { Unchanged, Always }
+        public enum DomesticCurrencyCodeFillingMode { Unchanged, Always,
+            WhenItemIsBlank = Unchanged, InitFill = Always }
 
         /// <summary>The domestic currency code (a setting of the host's data site).</summary>
         public static string DomesticCurrencyCode { get; set; }

@@ -271,7 +271,7 @@ namespace Noris.Srv
         Parent = Left, Primary = Left, First = Left, Role1 = Left, Src = Left, FromSource = Left, Lhs = Left, Input = Left, Masters = Left, ParentToChild = Left,
         DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
         Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
-        Up = Left, Source = Left,
+        Up = Left, Source = Left, SourceSide = Left,
         Destination = Right,
         ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right
     }
@@ -545,7 +545,8 @@ namespace Noris.Srv
     }
 
     /// <summary>What changed the form's data.</summary>
-    public enum FormDataChangedSource { Default, Data, DataLink, DataList, Buttons, NewDataToForm, Program }
+    public enum FormDataChangedSource { Default, Data, DataLink, DataList, Buttons, NewDataToForm, Program,
+        Retrieve, SelectEntered, MenuCommand }
 
     public partial class FormDataChangedEventArgs : EventArgs { public FormDataChangedSource Source { get; set; } }
 

@@ -48,7 +48,7 @@ namespace Noris.Repo
             Synchro = All,
             List = All, Reference = All, Decimal = All, Relation = All, MasterUda = Master, String = All, Num = All, dtString = All, atInt = All, Local = Master,
             EvidNumber = All, AtrInsertedValue = All, AtInt = All, AtrInsert = All, Classification = All, Current = All, DTDecimalNumber = All, Integer = All, NoData = All,
-            Inherit = All, BasicAndCustomAndSystem = All, Real = All,
+            Inherit = All, BasicAndCustomAndSystem = All, Real = All, Std = All, Database = All,
             Sklad = All, Uda = Master, atRelation = All, ptMoney = All, AtInt32 = All
         }
 

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace Noris.Srv
 {
-    public enum MailRecipientType { To, Cc, Bcc }
+    public enum MailRecipientType { To, Cc, Bcc, Recepient = To }
 
     /// <summary>A recipient of a mail: name, address and whether To, Cc or Bcc.</summary>
     public partial class MailRecipient

@@ -64,3 +64,22 @@ namespace Noris.Srv
         public static T GetItem<T>(DataRow row, int columnIndex, T defaultValue) => ConvertTo<T>(row[columnIndex], defaultValue);
     }
 }
+
+namespace Noris.Srv
+{
+    public static partial class EuroGlobals
+    {
+        /// <summary>Whether the data site runs the euro currency pack (a setting of the host's data site).</summary>
+        public static bool EuroPackActive { get; set; }
+
+        /// <summary>Fills the domestic currency code (Unchanged: only when empty).</summary>
+        public static void SetDomesticCurrencyCode(Datastore master, DomesticCurrencyCodeFillingMode mode)
+        {
+            if (mode != DomesticCurrencyCodeFillingMode.Unchanged || master.IsNull(0, "kod_meny"))
+                master.SetItem(0, "kod_meny", DomesticCurrencyCode);
+        }
+
+        /// <summary>Fills the domestic currency code when empty and an exchange rate unit of 1.</summary>
+        public static void SetDomesticCurrencyCodeAndExchangeRateUnit(Datastore master) => SetDomesticCurrencyCodeAndExchangeRateUnit(master, DomesticCurrencyCodeFillingMode.Unchanged);
+    }
+}
