@@ -5,7 +5,8 @@ namespace Noris.Srv
     public static partial class EuroGlobals
     {
         public enum DomesticCurrencyCodeFillingMode { Unchanged, Always,
-            WhenItemIsBlank = Unchanged, InitFill = Always }
+            WhenItemIsBlank = Unchanged, InitFill = Always,
+            FillDomesticCurrencyCodeAndExchangeRateUnit = Always }
 
         /// <summary>The domestic currency code (a setting of the host's data site).</summary>
         public static string DomesticCurrencyCode { get; set; }

@@ -272,7 +272,7 @@ namespace Noris.Srv
         DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
         Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
         Up = Left, Source = Left, SourceSide = Left,
-        Destination = Right,
+        Destination = Right, Target = Right,
         ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right
     }
 

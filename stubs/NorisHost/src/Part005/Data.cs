@@ -6,6 +6,15 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
+namespace Noris.UI
+{
+    public static partial class NrsFontColor
+    {
+        public const string Black = "black";
+        public const string Yellow = "yellow";
+    }
+}
+
 namespace Noris.Srv
 {
     public enum MailRecipientType { To, Cc, Bcc, Recepient = To }
@@ -23,6 +32,9 @@ namespace Noris.Srv
         public string Name { get; set; }
         public string Address { get; set; }
         public MailRecipientType Type { get; set; }
+
+        /// <summary>The recipient as a mail header writes it: "Name <address>", or the address alone when there is no name.</summary>
+        public string GetNameAndAddress() => string.IsNullOrEmpty(Name) ? Address : Name + " <" + Address + ">";
     }
 
     public enum NrsFormatType { Date, DateOnly, DateTime, Time }
