@@ -141,3 +141,26 @@ namespace Noris.Srv
         protected void OnUpdateAfterAccept(UpdateEventArgs e) => UpdateAfterAcceptEvent?.Invoke(this, e);
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class Datastore
+    {
+        /// <summary>Writes the value into the row and accepts it, so the row does not count as changed.</summary>
+        public static void SetItemAcceptChanges(DataRow row, string columnName, object value) => DataRowExtensions.SetItemAcceptChanges(row, columnName, value);
+    }
+
+    public partial class RelationChangedEventArgs
+    {
+        /// <summary>The records chosen in the relation's lookup.</summary>
+        public Int32Array SelectedRecords { get; set; } = new Int32Array();
+    }
+
+    public partial class NrsInstance
+    {
+        /// <summary>Raised before a relation's value changes on the form.</summary>
+        public event RelationChangedEventHandler RelationChangedBeforeEvent;
+
+        protected void OnRelationChangedBefore(RelationChangedEventArgs e) => RelationChangedBeforeEvent?.Invoke(this, e);
+    }
+}
