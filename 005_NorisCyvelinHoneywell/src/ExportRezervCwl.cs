@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
+using Noris.Srv.Platforms;
 using System.IO;
 using static Noris.Srv.IOTunnel;
 

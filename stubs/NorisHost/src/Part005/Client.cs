@@ -1,0 +1,54 @@
+// Stands in for the ERP application server: the client platform, download, client file and function context members that 005 calls.
+using System.IO;
+using System.Linq;
+
+namespace Noris.Srv.Platforms
+{
+    /// <summary>The kind of client the user works in.</summary>
+    public partial class Platform { }
+
+    /// <summary>The Windows desktop client, which reaches the user's files through IOTunnel.</summary>
+    public partial class WIN32 : Platform { }
+}
+
+namespace Noris.Srv
+{
+    public static partial class Current
+    {
+        /// <summary>The client of the session: the stand-in has no Windows client, so a plain platform.</summary>
+        public static Noris.Srv.Platforms.Platform Platform { get; set; } = new Noris.Srv.Platforms.Platform();
+    }
+
+    /// <summary>Hands a server file to the user's browser as a download (the stand-in copies it into its download folder and notes it).</summary>
+    public static partial class Download
+    {
+        public static void File(string path)
+        {
+            string target = Path.Combine(gCache.GetDownloadPath(), Path.GetFileName(path));
+            if (Path.GetFullPath(target) != Path.GetFullPath(path)) System.IO.File.Copy(path, target, true);
+            NorisHost.Host.AddMessage("Download", target);
+        }
+    }
+
+    public static partial class IOTunnel
+    {
+        public static partial class File
+        {
+            public static string SaveFileDialog(string initialDirectory, string fileName, string filter, int filterIndex, bool overwritePrompt, string title) => throw NoClient("the file dialog");
+            public static void Create(string path) => throw NoClient("client file " + path);
+            public static void Append(string path, byte[] data) => throw NoClient("client file " + path);
+        }
+    }
+
+    public partial class NrsCowley
+    {
+        /// <summary>Whether the function runs inside another function (called by it, not started by the user).</summary>
+        public bool InnerCowley { get; set; }
+
+        /// <summary>Whether the records the function runs on lie in more than one folder.</summary>
+        public bool HasMoreFolders => RecordNumbers.Select(r => SqlSelect.GetFolderNumber(r)).Distinct().Count() > 1;
+
+        /// <summary>The folder the function was started in.</summary>
+        public int GetFolderNumber() => FolderNumber;
+    }
+}
