@@ -11,14 +11,17 @@ namespace Noris.Srv.Platforms
     public partial class WIN32 : Platform { }
 }
 
-namespace Noris.Srv
+namespace Noris
 {
     public static partial class Current
     {
         /// <summary>The client of the session: the stand-in has no Windows client, so a plain platform.</summary>
         public static Noris.Srv.Platforms.Platform Platform { get; set; } = new Noris.Srv.Platforms.Platform();
     }
+}
 
+namespace Noris.Srv
+{
     /// <summary>Hands a server file to the user's browser as a download (the stand-in copies it into its download folder and notes it).</summary>
     public static partial class Download
     {
