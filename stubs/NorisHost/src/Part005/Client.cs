@@ -1,4 +1,5 @@
 // Stands in for the ERP application server: the client platform, download, client file and function context members that 005 calls.
+using System;
 using System.IO;
 using System.Linq;
 
@@ -53,5 +54,29 @@ namespace Noris.Srv
 
         /// <summary>The folder the function was started in.</summary>
         public int GetFolderNumber() => FolderNumber;
+    }
+}
+
+namespace Noris.Srv
+{
+    public static partial class IOTunnel
+    {
+        public static partial class File
+        {
+            public static void Write(string path, Stream data) => throw NoClient("client file " + path);
+        }
+    }
+
+    public static partial class ModalWindows
+    {
+        /// <summary>Asks for a folder of the class; returns its number (the next queued answer, else 0: none chosen).</summary>
+        public static int SelectFolderClass(int classNumber) => Answer("Select a folder of class " + classNumber, 0);
+    }
+
+    public static partial class SqlSelect
+    {
+        public static T GetAttribute<T>(RecordId record, string attribute) => GetAttribute<T>(record.ClassNumber, record.RecordNumber, attribute);
+
+        public static DateTime GetAttributeDateTime(int classNumber, long recordNumber, string attribute, bool entry) => GetAttributeDateTime(classNumber, recordNumber, attribute, entry, default(DateTime));
     }
 }
