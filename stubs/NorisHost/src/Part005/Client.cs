@@ -80,3 +80,26 @@ namespace Noris.Srv
         public static DateTime GetAttributeDateTime(int classNumber, long recordNumber, string attribute, bool entry) => GetAttributeDateTime(classNumber, recordNumber, attribute, entry, default(DateTime));
     }
 }
+
+namespace NorisHost
+{
+    public static partial class Database
+    {
+        /// <summary>Moves the stored record into the folder.</summary>
+        public static void SetFolder(int classNumber, int recordNumber, int folderNumber)
+        {
+            if (!_Records.TryGetValue((classNumber, recordNumber), out StoredRecord record)) return;
+            record.FolderNumber = folderNumber;
+            Changes.Add("folder " + classNumber + "/" + recordNumber + " -> " + folderNumber);
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    public static partial class SqlSelect
+    {
+        /// <summary>Moves the record into the folder.</summary>
+        public static void SetFolder(RecordId record, int folderNumber) => NorisHost.Database.SetFolder(record.ClassNumber, record.RecordNumber, folderNumber);
+    }
+}
