@@ -55,3 +55,25 @@ namespace Noris.Srv
         public bool IsUda { get; set; }
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class NrsCowley
+    {
+        /// <summary>What the repository knows of the running function.</summary>
+        public Noris.Repo.Functions.Info Info => Noris.Repo.Functions.GetInfo(FunctionNumber);
+    }
+}
+
+namespace Noris.Repo
+{
+    public static partial class Owner
+    {
+        /// <summary>The data site owner's name, address and tax registration number (settings of the host's data site).</summary>
+        public static string Name { get; set; }
+        public static string Street { get; set; }
+        public static string ZipCode { get; set; }
+        public static string Town { get; set; }
+        public static string Trn { get; set; }
+    }
+}
