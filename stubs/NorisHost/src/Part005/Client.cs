@@ -103,3 +103,18 @@ namespace Noris.Srv
         public static void SetFolder(RecordId record, int folderNumber) => NorisHost.Database.SetFolder(record.ClassNumber, record.RecordNumber, folderNumber);
     }
 }
+
+namespace Noris.Srv
+{
+    /// <summary>The server's folders.</summary>
+    public static partial class Directories
+    {
+        /// <summary>The server's temporary folder for files of the name (under the stand-in's NorisHost temp folder); created when create is set.</summary>
+        public static string GetTempDirectory(string name, bool perUser, bool create)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "NorisHost", "temp", perUser ? gCache.UserNumber.ToString() : "", name);
+            if (create) System.IO.Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}
