@@ -77,3 +77,12 @@ namespace Noris.Repo
         public static string Trn { get; set; }
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class NrsCowley
+    {
+        /// <summary>The function's name as the repository shows it.</summary>
+        public string Name => Info.Name;
+    }
+}

@@ -69,16 +69,3 @@ namespace Noris.LCS.Warehouse
     /// <summary>The warehouse function that issues follow-up requisitions from documents.</summary>
     public partial class SklPohybFncVystavPopt : NrsCowley { }
 }
-
-namespace Noris.LCS.Warehouse
-{
-    /// <summary>The warehouse function that issues follow-up documents (receipts, issues) from documents.</summary>
-    public partial class SklPohybNavDokl : NrsCowley
-    {
-        /// <summary>The folder the follow-up documents are written to.</summary>
-        public int TargetFolderNumber { get; set; }
-
-        /// <summary>Per warehouse: collective document ("sberne"), target folder ("poradac"), one document ("jeden_doklad").</summary>
-        public Datastore ds_sklad_poradac { get; set; }
-    }
-}

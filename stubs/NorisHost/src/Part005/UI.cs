@@ -85,6 +85,10 @@ namespace Noris.Srv
         public object DataHandler { get; set; }
         public DataContainer DataContainer { get; set; }
         public bool Canceled { get; set; }
+        /// <summary>The change of the form field the window was opened over.</summary>
+        public ItemChangedEventArgs EventArgs { get; set; }
+        /// <summary>The value the window hands back to that field when it closes.</summary>
+        public object Value { get; set; }
 
         public virtual bool CheckValue() => true;
         public virtual void SetMenuParams(Noris.UI.Menu windowMenu, Noris.UI.Menu popMenu, Noris.UI.Window.ActionType actionType) { }
