@@ -2,9 +2,9 @@ using System;
 using System.Text;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
-using System.IO;
 using Noris.Srv.Platforms;
-using Noris.Srv.IOTunnel;
+using System.IO;
+using static Noris.Srv.IOTunnel;
 
 namespace Noris.Cyvelin.Honeywell {
     /// <summary>
@@ -44,7 +44,7 @@ namespace Noris.Cyvelin.Honeywell {
             sw.WriteLine("<tr>");
             for (int i = 0; i < ds.Columns.Count; i++) {
                 // Header cells are the procedure's own column names, in result order.
-                sw.WriteLine("<th align=left>" + Globals.Htmlize(ds.Columns[i].ColumnName) + "</th>");
+                sw.WriteLine("<th align=left>" + Srv.Globals.Htmlize(ds.Columns[i].ColumnName) + "</th>");
             }
             sw.WriteLine("</tr>");
             for (int j = 0; j < ds.RowCount(); j++) {
@@ -79,7 +79,7 @@ namespace Noris.Cyvelin.Honeywell {
                             break;
                     }
                     sw.Write("<td align=" + align + ">");
-                    sw.Write(Globals.Htmlize(value));
+                    sw.Write(Srv.Globals.Htmlize(value));
                     sw.WriteLine("</td>");
 
                 }

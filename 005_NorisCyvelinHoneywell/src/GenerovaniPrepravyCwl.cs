@@ -1,8 +1,6 @@
 using System;
-using Noris.Base.BlendData.NewsChannel;
 using Noris.Cyvelin.Srv;
-using Noris.LCS.Base.WorkingTablesExtensions;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Honeywell
@@ -24,7 +22,7 @@ namespace Noris.Cyvelin.Honeywell
         protected override void Init(NrsCowley.InitEventArgs e)
         {
             // Runs before any work is done on the selected records.
-            Globals.CheckRunable(this, false);
+            Srv.Globals.CheckRunable(this, false);
 
             this.Progress.Init(0, this.RecordNumbers.Length);
         }

@@ -1,9 +1,5 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.Constants;
-using Noris.LCS.Base.WorkTypes;
-using Noris.LCS.SQLDB;
 using Noris.Srv;
-using Noris.Srv.Folder;
 using System;
 using System.Linq;
 
@@ -87,7 +83,7 @@ namespace Noris.Cyvelin.Honeywell
                     inst_platby.Reset();
 
                     DateTime dat_splat = ds.GetItemDateTime(row, "dat_splat");
-                    DateTime dnes = Globals.GetDate();
+                    DateTime dnes = Noris.LCS.Base.Globals.GetDate();
                     // The due date is never earlier than today.
                     if (dat_splat < dnes)
                         dat_splat = dnes;

@@ -1,9 +1,7 @@
 using Noris.LCS.Base;
-using Noris.LCS.Base.WinControls;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.Treeview;
 using System;
 using System.Data;
 
@@ -54,7 +52,7 @@ namespace Noris.Cyvelin.Honeywell
         }
 
 
-        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Window.ActionType actionType)
+        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Noris.UI.Window.ActionType actionType)
         {
             MenuItem mEdit = new MenuItem(Message.GetMessage("Editace"), "mb_edit");
             mEdit.Items.Add(new MenuItem(Message.GetMessage("Uložit"), "SaveFnc", MenuItem.ItemTypes.Normal, gCache.PicSchemaPath + "/Menu/frmsave.gif", true, new Menu.HotKey("F2", false, true)));

@@ -25,10 +25,4 @@ namespace Noris.Srv
     {
         public static decimal GetItemDecimal(this DataRow row, string columnName) => Datastore.GetItemDecimal(row, columnName);
     }
-
-    public partial class Datastore
-    {
-        /// <summary>Sends the kept statement with retrieval arguments; the stand-in's statements hold their values as parameters, so the arguments bind nothing.</summary>
-        public int Retrieve(params object[] arguments) => Retrieve();
-    }
 }

@@ -11,8 +11,6 @@ namespace Noris.Srv
     {
         /// <summary>The data store whose items are being registered.</summary>
         public Datastore ActualDs { get; set; }
-
-        public void AddItemName(string name) => ItemNames.Add(name);
     }
 
     public partial class RelationDataEventArgs

@@ -5,12 +5,6 @@ namespace Noris.Srv
 {
     public partial class NrsInstance
     {
-        /// <summary>Raised after the instance was reset to a new record.</summary>
-        public event EventHandler<ResetEventArgs> ResetAfterEvent;
-
-        /// <summary>Raised before a relation's value changes on the form.</summary>
-        public event RelationChangedEventHandler RelationChangedBeforeEvent;
-
         /// <summary>Raised when the items whose changes are reported are registered.</summary>
         public event EventHandler<RegisterItemChangeEventArgs> RegisterItemChangeEvent;
 
@@ -23,8 +17,6 @@ namespace Noris.Srv
         /// <summary>Raised when a drop-down of the form asks for its code table.</summary>
         public event EventHandler<Noris.UI.DataForm.CodeTableEventArgs> FormCodeTableEvent;
 
-        protected void OnResetAfter(ResetEventArgs e) => ResetAfterEvent?.Invoke(this, e);
-        protected void OnRelationChangedBefore(RelationChangedEventArgs e) => RelationChangedBeforeEvent?.Invoke(this, e);
         protected void OnRegisterItemChange(RegisterItemChangeEventArgs e) => RegisterItemChangeEvent?.Invoke(this, e);
         protected void OnItemButtonClicked(ItemButtonClickedEventArgs e) => ItemButtonClickedEvent?.Invoke(this, e);
         protected void OnRelationData(RelationDataEventArgs e) => RelationDataEvent?.Invoke(this, e);

@@ -39,8 +39,6 @@ namespace Noris.Srv
                 if (on) set.Add(row + ":" + column); else set.Remove(row + ":" + column);
         }
 
-        /// <summary>Protects (or frees) the comma-separated columns in one row.</summary>
-        public void CellProtect(int row, string columns, bool protect) => SetCells(ProtectedCells, row, columns, protect);
         public void CellStaticRelationProtect(int row, string column, bool protect) => SetCells(ProtectedCells, row, column, protect);
         public void CellStaticRelationInvisible(int row, string column, bool invisible) => SetCells(InvisibleCells, row, column, invisible);
     }

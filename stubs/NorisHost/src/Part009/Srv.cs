@@ -23,9 +23,6 @@ namespace Noris.Srv
 
         /// <summary>Sets up a control of the Cowley's dialog page.</summary>
         public virtual void SetControlParams(Noris.UI.NrsDynPageControl dpc) { }
-
-        /// <summary>Names the columns of the dialog page whose changes the Cowley is told of.</summary>
-        protected virtual void RegisterItemChange(RegisterItemChangeEventArgs e) { }
     }
 
     /// <summary>How an entry was reset: added or reset in place.</summary>
@@ -33,9 +30,6 @@ namespace Noris.Srv
 
     public partial class ResetEntryEventArgs : EventArgs
     {
-        public ResetEntryType Type { get; set; }
-        public Datastore ActualDs { get; set; }
-        public int ActualRow { get; set; }
     }
 
     public partial class DeleteEntryEventArgs : EventArgs
@@ -46,9 +40,6 @@ namespace Noris.Srv
 
     public partial class NrsInstance
     {
-        /// <summary>Raised after an entry was added or reset.</summary>
-        public event EventHandler<ResetEntryEventArgs> ResetEntryAfterEvent;
-
         /// <summary>Raised after an entry was deleted.</summary>
         public event EventHandler<DeleteEntryEventArgs> DeleteEntryAfterEvent;
 
