@@ -78,8 +78,6 @@ namespace Noris.Srv
 
     public partial class Datastore
     {
-        public static void SetItem<T>(DataRow row, string columnName, T value) => row[columnName] = (object)value ?? DBNull.Value;
-
         /// <summary>The rows deleted since the last AcceptChanges, with their original values.</summary>
         public Datastore Deleted
         {
