@@ -1,21 +1,8 @@
-// Stands in for the ERP application server: the form, globals and string members that 005 calls.
+// Stands in for the ERP application server: the form and string members that 005 calls.
 using System;
 using System.Data;
 using System.Linq;
 using Noris.Srv;
-
-namespace Noris.LCS.Base
-{
-    public static partial class Globals
-    {
-        /// <summary>Protects every column of the record's header form against editing.</summary>
-        public static void FormProtectInstance(NrsInstance instance)
-        {
-            foreach (DataColumn column in instance.Master.Columns)
-                instance.Master.Form.ColumnProtect(column.ColumnName, true);
-        }
-    }
-}
 
 namespace Noris.Srv
 {
