@@ -133,7 +133,7 @@ namespace Noris.Cyvelin.Honeywell
 
 			// The name is built from the reference on every save. It is assigned to the instance
 			// as well as written to the database, so both stay in step.
-			string nazev = Noris.LCS.PrimaryVATDocument.Globals.VyrobVariabilniSymbol(_Inst.Reference, "N");
+			string nazev = Noris.LCS.Base.Globals.VyrobVariabilniSymbol(_Inst.Reference, "N");
 			_Inst.Name = nazev;
 			//Aktualizujeme název faktury
 			if (_Inst.RecordNumber > 0)

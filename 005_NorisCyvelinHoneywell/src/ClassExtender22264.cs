@@ -30,7 +30,7 @@ namespace Noris.Cyvelin.Honeywell
 			WMSFunkce fx = (WMSFunkce)SqlSelect.GetAttributeInt32(22257, Funkce, "standardni_funkce", false, 0);
 			switch (fx)
 			{
-				case Noris.Cyvelin.WMS.WMSFunkce.ExpedicePotvrzeniNaklad: //22032
+				case Noris.Cyvelin.WMS.WMSFunkce.BaleniZasilkyHlavickove: //22032
 					if (WmsFunkceInst.GetParametr(Funkce, "rozpocitavat_cenu", "N")=="A")
 					{
 						//Zjištění, zda je objekt WMS typu balík

@@ -290,7 +290,7 @@ namespace Noris.Cyvelin.Honeywell
                 //------------------------
                 //Vystavení příjemky
                 //-----------------------
-                SklPohybNavDokl cmdNav = (SklPohybNavDokl)NrsCowley.GetCowley(211, "vystav_navaznou_prj", Params.GetItemInt32(0, "poradac_vydejek", 0), true);// proměnný poradač
+                Noris.LCS.Shared.SklPohybNavDokl cmdNav = (Noris.LCS.Shared.SklPohybNavDokl)NrsCowley.GetCowley(211, "vystav_navaznou_prj", Params.GetItemInt32(0, "poradac_vydejek", 0), true);// proměnný poradač
                 Int32Array rec;
                 // Entry object numbers of the saved issue are the input for the follow-up receipt
                 // command.

@@ -571,11 +571,11 @@ public void nabidka_html_cij_gat()
 	 // One row per VAT rate; items with no rate are grouped under "Osvobozeno". Rounding, total
 	 // and currency are the same on every row, so row 0 supplies them.
 	 Datastore ds = _DwSkDphTab(recordNumber);
-	 if(ds.RowCount > 0)
+	 if(ds.RowCount() > 0)
 	 {
 		decimal cena_zaklad;
 		cena_zaklad = 0;
-		for (int i = 0; i < ds.RowCount; i++)
+		for (int i = 0; i < ds.RowCount(); i++)
 		{
 			cena_zaklad += ds.GetItemDecimal(i, "cena_zaklad", 0);
 			retezec = retezec 

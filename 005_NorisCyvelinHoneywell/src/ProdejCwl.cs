@@ -260,7 +260,7 @@ namespace Noris.Cyvelin.Honeywell
 			//2. navazna vydejka a jeji realizace
 			Progress.DoProgress("Vystavení návazné výdejky");
 			int poradac = _PoradacVydejek();
-			var workType_navazVydJiz = (LCS.Warehouse.SklPohybNavDokl)NrsCowley.GetCowley(214, "vystav_navaznou_vyd", FolderNumber);
+			var workType_navazVydJiz = (LCS.Shared.SklPohybNavDokl)NrsCowley.GetCowley(214, "vystav_navaznou_vyd", FolderNumber);
 
 			// Options for the follow-on action: one collective document ("A") into the given
 			// folder.

@@ -17,6 +17,10 @@ namespace Noris.Cyvelin.Srv
             return SqlSelect.ExecuteNonQuery(sql, parameters.ToArray());
         }
 
+        /// <summary>Whether the organisation lies in another country than the own organisation (lcs.organizace_vlastni).</summary>
+        public static bool IsForeignSubject(int organizace) =>
+            SqlSelect.GetInt32("select count(*) from lcs.organizace o join lcs.organizace_vlastni v on v.zeme <> o.zeme where o.cislo_subjektu = @organizace", new DbParameter("@organizace", organizace)) > 0;
+
         /// <summary>Switches off the commands that create, duplicate or delete records in the window's menu.</summary>
         public static void DisableMenu(Noris.UI.Window.WindowParamsEventArgs e) => DisableMenuItems(e, DenyMenu.NewAndDuplicate.Concat(DenyMenu.Delete).ToArray());
     }

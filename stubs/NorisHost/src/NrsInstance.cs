@@ -126,7 +126,7 @@ namespace Noris.Srv
         public event RetrieveEventHandler RetrieveAfterEvent;
         public event DuplicateEventHandler DuplicateAfterEvent;
         /// <summary>Raised after an item of the form changed (class extenders listen).</summary>
-        public event EventHandler<ItemChangedEventArgs> ItemChangedAfterEvent;
+        public event ItemChangedEventHandler ItemChangedAfterEvent;
         /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
         public bool Initialized => RecordNumber > 0;
 
@@ -282,7 +282,8 @@ namespace Noris.Srv
         OneToChild = Left,
         Object = Left,
         Base = Left,
-        Data2 = Right
+        Data2 = Right,
+        Attributes = Left, Relations = Left
     }
 
     public partial class UpdateEventArgs
@@ -530,6 +531,7 @@ namespace Noris.Srv
         {
             ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = Master, ActualItem = item, NewValue = value };
             ItemChangedBefore(e);
+            ItemChangedBeforeEvent?.Invoke(this, e);
             Master.SetItem(0, item, e.NewValue);
             ItemChangedAfter(e);
             ItemChangedAfterEvent?.Invoke(this, e);
@@ -561,11 +563,8 @@ namespace Noris.Srv
     public partial class FormDataChangedEventArgs : EventArgs { public FormDataChangedSource Source { get; set; } }
 
     /// <summary>An item of the form changed; NewValue may be changed by the handler before it is stored.</summary>
-    public partial class ItemChangedEventArgs : EventArgs
+    public partial class ItemChangedEventArgs : DataContainerEventArgs
     {
-        public Datastore ActualDs { get; set; }
-        public int ActualRow { get; set; }
-        public string ActualItem { get; set; }
         public string NewValue { get; set; }
     }
 

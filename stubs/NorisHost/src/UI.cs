@@ -94,7 +94,11 @@ namespace Noris.Srv
 
         public TabbedMdiOpenStyle TabbedMdiOpenStyle { get; set; }
 
-        public void Open() => NorisHost.Host.AddMessage("Browse", "class " + _Data.ClassNumber + " folder " + _Data.FolderNumber + " where " + string.Join(" AND ", _Data.BigFilter.Conditions));
+        public void Open()
+        {
+            if (_Data == null) OpenTemplate();
+            else NorisHost.Host.AddMessage("Browse", "class " + _Data.ClassNumber + " folder " + _Data.FolderNumber + " where " + string.Join(" AND ", _Data.BigFilter.Conditions));
+        }
     }
 }
 

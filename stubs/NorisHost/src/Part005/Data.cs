@@ -8,10 +8,18 @@ using System.Text.RegularExpressions;
 
 namespace Noris.UI
 {
-    public static partial class NrsFontColor
+    /// <summary>A font colour of form cells, by its name; it reads as that name where a name is asked for.</summary>
+    public partial class NrsFontColor
     {
         public const string Black = "black";
         public const string Yellow = "yellow";
+
+        private readonly string _Name;
+
+        private NrsFontColor(string name) { _Name = name; }
+
+        public static implicit operator NrsFontColor(string name) => new NrsFontColor(name);
+        public static implicit operator string(NrsFontColor color) => color?._Name;
     }
 }
 

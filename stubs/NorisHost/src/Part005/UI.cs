@@ -83,7 +83,6 @@ namespace Noris.Srv
 
         /// <summary>The record of the form the window was opened from.</summary>
         public object DataHandler { get; set; }
-        public DataContainer DataContainer { get; set; }
         public bool Canceled { get; set; }
         /// <summary>The change of the form field the window was opened over.</summary>
         public ItemChangedEventArgs EventArgs { get; set; }

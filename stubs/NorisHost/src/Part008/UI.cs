@@ -13,7 +13,7 @@ namespace Noris.UI.DataForm
 namespace Noris.UI
 {
     /// <summary>Font colours of form cells.</summary>
-    public static partial class NrsFontColor
+    public partial class NrsFontColor
     {
         public const string Red = "red";
     }

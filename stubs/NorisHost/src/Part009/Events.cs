@@ -6,7 +6,7 @@ namespace Noris.Srv
     public partial class NrsInstance
     {
         /// <summary>Raised when the items whose changes are reported are registered.</summary>
-        public event EventHandler<RegisterItemChangeEventArgs> RegisterItemChangeEvent;
+        public event RegisterItemChangeEventHandler RegisterItemChangeEvent;
 
         /// <summary>Raised when a button of an item is clicked on the form.</summary>
         public event EventHandler<ItemButtonClickedEventArgs> ItemButtonClickedEvent;

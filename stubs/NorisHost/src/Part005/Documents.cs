@@ -1,0 +1,78 @@
+// Stands in for the ERP application server: the document, price record, grouping, relation and client print members that 005 calls.
+using System.Data;
+using System.Linq;
+using Noris.Srv;
+using NorisHost;
+
+namespace Noris.LCS.Base
+{
+    public static partial class Globals
+    {
+        /// <summary>The variable symbol of a document reference: its digits, at most the last ten (a payment's variable symbol holds ten). The stand-in knows the numeric mode ("N") only.</summary>
+        public static string VyrobVariabilniSymbol(string reference, string mode)
+        {
+            string digits = new string((reference ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length > 10 ? digits.Substring(digits.Length - 10) : digits;
+        }
+    }
+}
+
+namespace Noris.Base
+{
+    /// <summary>The host's messages (Noris.Message) under their older namespace.</summary>
+    public partial class Message : Noris.Message
+    {
+        protected Message() { }
+    }
+}
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>The record of a predetermined standard price (class 783).</summary>
+    public partial class uo_predem_stanovena_cena_inst : NrsInstance { }
+}
+
+namespace Noris.LCS.Invoice
+{
+    public partial interface IInvoiceInst : INrsInstance
+    {
+        void RecalcDocument();
+    }
+
+    /// <summary>An invoice or credit note, a primary VAT document.</summary>
+    public partial class InvoiceInst : Noris.LCS.PrimaryVATDocument.PvdInst, IInvoiceInst { }
+}
+
+namespace Noris.Srv
+{
+    public partial class DsGroupVisitor
+    {
+        /// <summary>Groups rows that are already in order (no further sort columns).</summary>
+        public DsGroupVisitor(DataTable data, DsGroupEventHandler handler, string groupColumns) : this(data, handler, groupColumns, "") { }
+    }
+
+    public static partial class SqlSelect
+    {
+        /// <summary>Marks the record as changed now (the host stamps its change time); noted in Database.Changes.</summary>
+        public static void TouchRecord(int recordNumber) => Database.Changes.Add("touch " + GetClassNumber(recordNumber) + ":" + recordNumber);
+    }
+
+    public static partial class IOTunnel
+    {
+        public static partial class PrintSupport
+        {
+            public static string[] GetPrinterList() => throw NoClient("the client's printers");
+        }
+    }
+
+    public partial class RelationsContainer
+    {
+        /// <summary>Removes the entry row's relation to the record (not yet saved or stored).</summary>
+        public void DeleteRelation(int relationNumber, int relatedRecord, int row)
+        {
+            foreach (DataRow r in Rows.Cast<DataRow>().Where(r => (int)r["cislo_vztahu"] == relationNumber && (int)r["radek"] == row && (int)r["cislo_vztaz_subjektu"] == relatedRecord).ToList())
+                Rows.Remove(r);
+            Database.RemoveRelation(relationNumber, _Instance.RecordNumber, _Instance.Entries.GetItemInt32(row, "cislo_objektu", 0), relatedRecord);
+        }
+    }
+}
