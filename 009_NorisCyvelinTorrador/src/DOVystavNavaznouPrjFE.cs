@@ -6,6 +6,7 @@ using Noris.Srv;
 using Noris.LCS.Warehouse;
 using System.Collections.Generic;
 using Noris.UI;
+using AttributeTypes = Noris.Repo.Classes.AttributeTypes;
 
 
 namespace Noris.Cyvelin.Torrador

@@ -40,7 +40,7 @@ namespace Noris.Cyvelin.Torrador
         /// <summary>Inicializační metoda, která je volána při vytvoření dynamické stránky</summary>
         public override void InitDynamicPage(InitDynamicPageEventArgs e)
         {
-            this.ChildControls.Get<UI.DataForm>("Entries").EnableSelect = false;
+            this.ChildControls.Get<DataForm>("Entries").EnableSelect = false;
             e.OnCloseQuery = false;
 
             MasterDs.Retrieve(MasterRecordNumber);

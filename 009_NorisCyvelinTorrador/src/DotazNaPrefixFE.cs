@@ -4,6 +4,7 @@ using Noris.Repo;
 using static Noris.Repo.Classes;
 using Noris.Srv;
 using Noris.UI;
+using Noris.UI.DynamicPage_Data;
 
 namespace Noris.Cyvelin.Torrador
 {

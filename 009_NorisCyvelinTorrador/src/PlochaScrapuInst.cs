@@ -40,7 +40,7 @@ namespace Noris.Cyvelin.Torrador
                     // State 1 needs an assigned item; setting 0 on an area already at 0 only
                     // warns.
                     if (dbValue == 1 && Master.IsNull(0, "aktualni_polozka"))
-                        Message.Error("Ploše scrapu bez přiřazené položky nezle nastavit stav '%0'", Noris.Repo.EditStyles.GetDisplayValue("stav_zaplneni_22", dbValue));
+                        Message.Error("Ploše scrapu bez přiřazené položky nezle nastavit stav '%0'", Noris.Srv.EditStyles.GetDisplayValue("stav_zaplneni_22", dbValue));
                     if (dbValue == 0 && Master.GetItemInt32(0, "stav_zaplneni") == 0)
                         Message.Warning("Ploše scrapu již byla prázdná.");
                     break;
@@ -105,11 +105,11 @@ namespace Noris.Cyvelin.Torrador
             {
                 case 0:
                     if (!Master.IsNull(0, "aktualni_polozka"))
-                        Message.Error("Plocha ve stavu '%0' nemůže mít přiřazenu aktuální položku.", Noris.Repo.EditStyles.GetDisplayValue("stav_zaplneni_22", stavZaplneni));
+                        Message.Error("Plocha ve stavu '%0' nemůže mít přiřazenu aktuální položku.", Noris.Srv.EditStyles.GetDisplayValue("stav_zaplneni_22", stavZaplneni));
                     break;
                 default:
                     if (Master.IsNull(0, "aktualni_polozka"))
-                        Message.Error("Plocha ve stavu '%0' musí mít přiřazenu aktuální položku.", Noris.Repo.EditStyles.GetDisplayValue("stav_zaplneni_22", stavZaplneni));
+                        Message.Error("Plocha ve stavu '%0' musí mít přiřazenu aktuální položku.", Noris.Srv.EditStyles.GetDisplayValue("stav_zaplneni_22", stavZaplneni));
                     break;
             }
         }

@@ -7,6 +7,7 @@ namespace Noris.Cyvelin.Torrador
     using System;
     using System.Data;
     using System.Linq;
+    using Cyvelin = global::Cyvelin;
 
 
     /// <summary>

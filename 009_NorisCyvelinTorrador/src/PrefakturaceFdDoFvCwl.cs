@@ -86,7 +86,7 @@ namespace Noris.Cyvelin.Torrador
             e.Omd.BrowseData.BigFilter.AddFilterAttribute(
               0,
               "LIKE",
-              e.NewValue, "", "lcs.bankovni_spojeni_cizi.cislo_uctu", Repo.Classes.DataTypesEnum.String, "");
+              e.NewValue, "", "lcs.bankovni_spojeni_cizi.cislo_uctu", DataTypesEnum.String, "");
           e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.bankovni_spojeni_cizi.zamek", "ISNULL(lcs.bankovni_spojeni_cizi.zamek, 'N') = 'N'");
         }
       }
@@ -235,7 +235,7 @@ namespace Noris.Cyvelin.Torrador
       faInst.Reset();
 
       //----- udaje hlavicky:
-      if (Repo.SystemConfig.CurrentInfo.IsUnicompany)
+      if (SystemConfig.CurrentInfo.IsUnicompany)
         faInst.DataContainer.SetRelation(faInst.Master, 0, "company_id", fdInst.Master.GetRelation(0, "company_id"));
       faInst.DataContainer.SetRelation(faInst.Master, 0, "organizace", organizace);
       faInst.DataContainer.SetItem(faInst.Master, 0, "datum_porizeni", fdInst.Master.GetItem<DateTime?>(0, "datum_porizeni"));

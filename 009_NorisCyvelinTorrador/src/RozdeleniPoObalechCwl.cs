@@ -236,7 +236,7 @@ where p.cislo_objektu = " + Format.ToSql(RecordNumbers[0]);
                                     insOrder.DataContainer.SetRelation(insOrder.Master, 0, "dodavatel", dodavatelId);
                                     insOrder.DataContainer.SetRelation(insOrder.Master, 0, "sarze", sarzeId);
                                     insOrder.DataContainer.SetItem(insOrder.Master, 0, "pocet_jednotka", EntriesDs.GetItemDecimal(i, "pocet", 0));
-                                    insOrder.DataContainer.SetRelation(insOrder.Master, 0, "merna_jednotka", Master.GetItemInt32(0, "jednotka", 0));
+                                    insOrder.DataContainer.SetRelation(insOrder.Master, 0, "merna_jednotka", MasterDs.GetItemInt32(0, "jednotka", 0));
                                     insOrder.Update();
                                     orderId = insOrder.RecordNumber;
                                 }

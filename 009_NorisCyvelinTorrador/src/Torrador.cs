@@ -167,9 +167,9 @@ namespace Noris.Cyvelin.Torrador
                     {
                         //dolož požadovanou hodnotu v celotovarním bloku, která se počítá se podkladu
                         var doplneni = "select sum(p.pocet) from lcs.sk_polozka p where p.zdroj = " + Format.ToSql(e.Zbozi) + " and p.cislo_subjektu = " + Format.ToSql(e.Podklad);
-                        decimal skPocet = SqlSelect.GetDecimal(doplneni, 0);
+                        skPocet = SqlSelect.GetDecimal(doplneni, 0);
                         doplneni = "select sum(p.pocet) from lcs.wms_polozka_22 p where p.zdroj = " + Format.ToSql(e.Zbozi) + " and p.wms_doklad = " + Format.ToSql(e.DokladWms);
-                        decimal wmsPocet = SqlSelect.GetDecimal(doplneni, 0);
+                        wmsPocet = SqlSelect.GetDecimal(doplneni, 0);
                         decimal pocet = skPocet - wmsPocet;
                         if (pocet > 0) e.ZboziInfo["pocet_jednotka_def"] = pocet / Datastore.GetItemDecimal(e.ZboziInfo, "prepocet_mj", 1);
                         

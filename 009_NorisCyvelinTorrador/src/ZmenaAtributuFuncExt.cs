@@ -42,7 +42,7 @@ namespace Noris.Cyvelin.Torrador
 			int polozkaSkladu = tabPage.SkladPolozka;
 			int zdrojPolozky = tabPage.ZIA.CisloSubjektu;
 
-			int vydejkaVychystani = tabPage.FFunction.WmsDoklad; // cislo dokladu
+			int vydejkaVychystani = ((FDoklad)tabPage.FFunction).WmsDoklad; // cislo dokladu
 			int polozkaVychystani = tabPage.PolozkaWms;
 			int funkceWms = tabPage.FFunction.CisloFunkceWms; 
 			Noris.Cyvelin.WMS.WMSFunkce funkce = (Noris.Cyvelin.WMS.WMSFunkce)Noris.Cyvelin.WMS.Stores.WmsFunkce.GetInfo(funkceWms).BaseFce;
@@ -90,7 +90,7 @@ namespace Noris.Cyvelin.Torrador
 						case SwiftDimension.TargetStorageSite:
 							// Storing material to the same location it came from is an error,
 							// which stops the entry.
-							if (subject == tabPage.FFunction.Umisteni1)
+							if (subject == ((FDoklad)tabPage.FFunction).Umisteni1)
                             {
 								Message.Error("Cílové umístění se musí lišit od zdrojového umístění.");
                             }

@@ -435,6 +435,8 @@ namespace Noris.Cyvelin.WMS
         IXVARIA_zmena_jakosti = 22145,
         IXVARIA_vychystani_vydejky = 22146,
         Vychystani = 22147,
+        // 009 names this automatic picking; no file gives its number, so it takes the next free one.
+        RpVychystaniAutomat = 22148,
         // 007 names these by the numbers its comments give.
         VychystaniVydejky = 22017,
         VychystaniPresunka = 22018,

@@ -440,6 +440,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
           wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "datum_realizace", Noris.LCS.Base.Globals.GetDate());
           UpdateBeforeDocumentEvent?.Invoke(this, new UpdateBeforeDocumentEventArgs(wmsDokladInst));
           wmsDokladInst.Update();
+          UpdateAfterDocumentEvent?.Invoke(this, new UpdateAfterDocumentEventArgs(wmsDokladInst));
         }
       }
     }

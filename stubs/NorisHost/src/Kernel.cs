@@ -7,7 +7,7 @@ namespace Noris.Kernel
     /// <summary>The host's audit of a function run.</summary>
     public static partial class Auditor
     {
-        public enum ResultType { None, Success }
+        public enum ResultType { None, Success, Failed }
     }
 
     /// <summary>A system error of the host (its database or services failed).</summary>
@@ -16,7 +16,7 @@ namespace Noris.Kernel
     /// <summary>Opens a browse of a class's folder with a filter.</summary>
     public partial class OpenBrowseData
     {
-        public int ClassNumber { get; }
+        public int ClassNumber { get; set; }
         public int FolderNumber { get; }
         public BigFilter BigFilter { get; } = new BigFilter();
 

@@ -110,6 +110,7 @@ namespace Noris.Srv
         {
             RecordNumbers = recordNumbers ?? new Int32Array();
             Parent = parent as NrsCowley;
+            Caller = parent;
             if (_InitPending) InitHost();
         }
 
@@ -185,7 +186,7 @@ namespace Noris.Srv
 
         public void Init(string text, int minimum, int maximum) => Init(minimum, maximum);
 
-        public void DoProgressRelative(int step) => Position += step;
+        public bool DoProgressRelative(int step) { Position += step; return Canceled; }
     }
 
     public partial class NrsCowley : INrsCowley

@@ -262,7 +262,7 @@ namespace Noris.Srv
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
     }
 
-    public enum OpenForType { New, Edit, NotSpecified, Update = Edit, AttributesChanged }
+    public enum OpenForType { New, Edit, NotSpecified, Update = Edit, AttributesChanged, InsertNew = New, ModifyCurrent = Edit }
 
     /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
     public enum RelationSide
@@ -556,7 +556,7 @@ namespace Noris.Srv
 
     /// <summary>What changed the form's data.</summary>
     public enum FormDataChangedSource { Default, Data, DataLink, DataList, Buttons, NewDataToForm, Program,
-        Retrieve, SelectEntered, MenuCommand }
+        Retrieve, SelectEntered, MenuCommand, Load, Save, FormAppeared }
 
     public partial class FormDataChangedEventArgs : EventArgs { public FormDataChangedSource Source { get; set; } }
 

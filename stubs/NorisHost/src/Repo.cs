@@ -57,7 +57,8 @@ namespace Noris.Repo
             AtUT = Master,
             atEx = All,
             Simple = All,
-            Remote = All
+            Remote = All,
+            Position = All, Normal = All, DeclaredOnly = All, AT_REFERENCE = All, String2 = All
         }
 
         private static readonly Dictionary<int, ClassInfo> _Infos = new Dictionary<int, ClassInfo>();

@@ -242,7 +242,7 @@ namespace Noris.Srv
 
     /// <summary>How a relation write treats existing or invalid relations (the stand-in writes the relation as given).</summary>
     [Flags]
-    public enum RelationHandlingFlags { None = 0, Ignore = 1, BSideInvalidOK = 2, ReplaceOldRelations = 4 }
+    public enum RelationHandlingFlags { None = 0, Ignore = 1, BSideInvalidOK = 2, ReplaceOldRelations = 4, InsertOrUpdate = 8 }
 
     /// <summary>The record number of a record of a class.</summary>
     public partial struct RecordId

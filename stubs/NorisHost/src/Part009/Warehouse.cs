@@ -17,7 +17,7 @@ namespace Noris.LCS.Warehouse
 
         public partial class ActionsAfterRealizeEventArgs : EventArgs
         {
-            public INrsInstance Inst { get; set; }
+            public IWhdInst Inst { get; set; }
             public DocumentToRealize DocToReal { get; set; }
         }
 
