@@ -7,6 +7,7 @@ using Noris.Cyvelin.Srv;
 using Noris.LCS.Warehouse;
 using Globals = Noris.Cyvelin.Srv.Globals;
 using Noris.LCS.PrimaryVATDocument;
+using Noris.LCS.Base;
 
 namespace Noris.Cyvelin.Montaz
 {

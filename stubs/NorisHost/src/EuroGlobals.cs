@@ -1,5 +1,7 @@
-// Stands in for the ERP application server: its currency settings (Noris.Srv.EuroGlobals).
-namespace Noris.Srv
+// Stands in for the ERP application server: its currency settings (Noris.LCS.Base.EuroGlobals).
+using Noris.Srv;
+
+namespace Noris.LCS.Base
 {
     /// <summary>The host's currency settings.</summary>
     public static partial class EuroGlobals

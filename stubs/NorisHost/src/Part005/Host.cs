@@ -65,8 +65,10 @@ namespace Noris.Srv
     }
 }
 
-namespace Noris.Srv
+namespace Noris.LCS.Base
 {
+    using Noris.Srv;
+
     public static partial class EuroGlobals
     {
         /// <summary>Whether the data site runs the euro currency pack (a setting of the host's data site).</summary>
