@@ -11,8 +11,9 @@ namespace NorisHost
     /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--data file]
     /// Runs the function as the host does and prints the output parameters, messages, SQL
     /// statements sent and the instances changed.
-    /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file]
-    /// Serves the ServiceGate to the client (ServiceGateServer) until stopped.
+    /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file] [--update folder]
+    /// Serves the ServiceGate to the client (ServiceGateServer) until stopped, and the folder's files as
+    /// the client's update (ClientUpdateServer).
     /// </summary>
     public static partial class Program
     {
@@ -23,7 +24,7 @@ namespace NorisHost
             if (args.Length < 3)
             {
                 Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
-                Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file]");
+                Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file] [--update folder]");
                 return 2;
             }
             Host.Load(args[0]);
@@ -85,14 +86,17 @@ namespace NorisHost
         private static int Serve(string[] args)
         {
             int data = Array.IndexOf(args, "--data");
-            foreach (string assembly in args.Skip(2).Take((data < 0 ? args.Length : data) - 2))
+            int update = Array.IndexOf(args, "--update");
+            foreach (string assembly in args.Skip(2).TakeWhile(a => !a.StartsWith("--")))
                 Host.Load(assembly);
             if (data > 0)
                 Registration.Read(args[data + 1]);
+            if (update > 0)
+                ClientUpdateServer.Folder = args[update + 1];
             using (ServiceGateServer server = new ServiceGateServer(args[1]))
             {
                 server.Start();
-                Console.WriteLine("ServiceGate.asmx and Data.asmx at " + args[1] + " (Ctrl+C stops)");
+                Console.WriteLine("ServiceGate.asmx, Data.asmx and ClientUpdate.asmx at " + args[1] + " (Ctrl+C stops)");
                 new System.Threading.ManualResetEvent(false).WaitOne();
             }
             return 0;

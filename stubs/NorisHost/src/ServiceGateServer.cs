@@ -72,6 +72,7 @@ namespace NorisHost
         private void Answer(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath.ToLowerInvariant();
+            if (path.EndsWith("/clientupdate.asmx")) { ClientUpdateServer.Answer(context); return; }
             XElement response;
             try
             {
