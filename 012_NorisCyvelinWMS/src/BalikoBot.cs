@@ -10,12 +10,18 @@ namespace Noris.Cyvelin.WMS
         const string BASE_ADDRESS = "https://apiv2.balikobot.cz/";
 
         /// <summary>
+        /// The setting (environment variable) that points the calls at another address than
+        /// BASE_ADDRESS, e.g. http://127.0.0.1:8090/ for the carrier stand-in.
+        /// </summary>
+        public const string ADDRESS_SETTING = "BALIKOBOT_ADDRESS";
+
+        /// <summary>
         /// Sends a JSON POST with Basic authentication and returns the raw response body whatever
-        /// the status code; service is relative to BASE_ADDRESS.
+        /// the status code; service is relative to BASE_ADDRESS (or the ADDRESS_SETTING address).
         /// </summary>
         public static string PostCommand(string user, string password, string service, string request)
         {
-            Uri address = new Uri(BASE_ADDRESS);
+            Uri address = new Uri(Environment.GetEnvironmentVariable(ADDRESS_SETTING) ?? BASE_ADDRESS);
             string result = "";
 
             using (HttpClient httpClient = new HttpClient())
