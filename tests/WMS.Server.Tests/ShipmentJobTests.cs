@@ -80,6 +80,10 @@ namespace WMS.Server.Tests
         /// <summary>Whether the statement was sent (spaces not counted).</summary>
         private static bool Sent(string sql) => Database.Statements.Any(s => System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ").Trim() == sql);
 
+        /// <summary>Whether the two records are linked through the relation (on whichever side each stands).</summary>
+        private static bool Linked(int relation, int one, int other) =>
+            Database.Relations.Any(r => r.Relation == relation && (r.Record == one && r.Related == other || r.Record == other && r.Related == one));
+
         private static object Stored(int classNumber, int record, string column) => Database.Load(classNumber, record).Master.Rows[0][column];
 
         [Fact]
@@ -198,7 +202,7 @@ namespace WMS.Server.Tests
             int plan = Assert.Single(cowley.ResultSet);
             Assert.Equal(new object[] { "cp", 30 }, new[] { "bb_dopravce", "stav_expedice" }.Select(c => Stored(22388, plan, c)));
             Assert.Equal(new object[] { 30, 30 }, new[] { Stored(22351, 100, "stav_zasilky"), Stored(22351, 101, "stav_zasilky") });
-            Assert.Contains(Database.Relations, r => r.Relation == 23582 && r.Record == plan && r.Related == 101);
+            Assert.True(Linked(23582, plan, 100) && Linked(23582, plan, 101));
             Assert.Contains("update lcs.wms_zasilka_22 set bb_order_id = '1' where cislo_subjektu in (100,101)", Database.Statements);
             Assert.Contains(Database.Statements, s => s.Contains("bb_handover_url = '" + _Carrier.BaseUrl + "files/handover/1.pdf'"));
             Assert.Contains(Database.Changes, c => c.StartsWith("print pdf (") && c.EndsWith(" on Expedice x1"));
@@ -289,6 +293,328 @@ namespace WMS.Server.Tests
 
             Assert.Contains("Error: [22351/22300/100] GatWMS023012 (404, zásilka neexistuje, nebo již byla zpracována.)", Host.Messages);
             Assert.Equal(DBNull.Value, Stored(22351, 100, "bb_pod_url"));
+        }
+
+        [Fact]
+        public void PoslatWMSZpravu_SendsTheMessageToEveryUserOfTheCategory()
+        {
+            Database.AddRows("where k.cislo_kategorie =5", "uzivatel,int", new object[] { 7 }, new object[] { 8 });
+
+            Host.Call("PoslatWmsZpravuCwl", "PoslatWMSZpravu", null, new Dictionary<string, object> { ["prepinac"] = "K", ["kategorie"] = 5,
+                ["zprava"] = "Inventura v 10:00", ["platnost"] = 12, ["potvrzovat_jednotlive"] = "N" });
+
+            Database.StoredRecord message = Assert.Single(Database.Records, r => r.ClassNumber == 22323);
+            Assert.Equal(new object[] { "Inventura v 10:00", 12, "N", "N" }, new[] { "zprava", "platnost", "potvrzovat_jednotlive", "stav" }.Select(c => message.Master.Rows[0][c]));
+            Assert.Equal(new[] { "7 N", "8 N" }, Database.Records.Where(r => r.ClassNumber == 22322)
+                .Where(r => (int)r.Master.Rows[0]["zprava_wms"] == message.RecordNumber).Select(r => r.Master.Rows[0]["uzivatel"] + " " + r.Master.Rows[0]["stav"]));
+        }
+
+        [Fact]
+        public void PoslatWMSZpravu_RefusesAnEmptyMessage()
+        {
+            Assert.Throws<NrsException>(() => Host.Call("PoslatWmsZpravuCwl", "PoslatWMSZpravu", null, new Dictionary<string, object> { ["prepinac"] = "U", ["uzivatel"] = 7 }));
+
+            Assert.Contains("Error: GatWMS022302", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22323);
+        }
+
+        private static void StoreMessageState(int record, int message, string state)
+        {
+            Datastore master = Datastore.CreateDatastore("uzivatel,int,zprava_wms,int,stav,string,datum_precteni,datetime,datum_potvrzeni,datetime");
+            master.TableName = "master";
+            master.Rows.Add(7, message, state, null, null);
+            Database.Save(22322, record, 22264, master, null, false);
+        }
+
+        [Fact]
+        public void Precist_MarksTheUsersMessageRead()
+        {
+            StoreMessageState(50, 60, "N");
+
+            Host.Call(22815, new[] { 50 }, folderNumber: 22264);
+
+            Assert.Equal("D", Stored(22322, 50, "stav"));
+            Assert.IsType<DateTime>(Stored(22322, 50, "datum_precteni"));
+        }
+
+        [Fact]
+        public void Potvrdit_ConfirmsForAllWhenTheMessageIsNotConfirmedOneByOne()
+        {
+            Database.Store(22323, 60, 22263, new Dictionary<string, object> { ["zprava"] = "Inventura", ["potvrzovat_jednotlive"] = "N", ["stav"] = "N" });
+            StoreMessageState(50, 60, "N");
+
+            Host.Call(22816, new[] { 50 }, folderNumber: 22264);
+
+            Assert.Equal(new object[] { "C", true, true }, new[] { Stored(22322, 50, "stav"), Stored(22322, 50, "datum_precteni") is DateTime, Stored(22322, 50, "datum_potvrzeni") is DateTime });
+            Assert.True(Sent("UPDATE lcs.stav_wms_zpravy_22 SET stav = 'O',datum_potvrzeni = GETDATE() WHERE zprava_wms = 60 and cislo_nonsubjektu<>50"));
+            Assert.Equal("C", Stored(22323, 60, "stav"));
+        }
+
+        [Fact]
+        public void PrecistPotvrdit_RefuseToRunWithoutAMessage()
+        {
+            Assert.Throws<NrsException>(() => Host.Call(22816, null, folderNumber: 22264));
+
+            Assert.Contains("Error: GatWMS022380", Host.Messages);
+        }
+
+        [Fact]
+        public void OdeslatReport_PutsTheMailForEveryRecipientInTheOutbox()
+        {
+            Host.Call("OdeslatReportCwl", "OdeslatReport", null, new Dictionary<string, object> { ["from"] = "sklad@firma.cz", ["email_to"] = "jana@firma.cz, petr@firma.cz;",
+                ["email_cc"] = "vedouci@firma.cz", ["subject"] = "Uzávěrka", ["body"] = " <html><body>Hotovo</body></html>" });
+
+            System.Net.Mail.MailMessage mail = Assert.Single(MailingSupport.Outbox);
+            Assert.Equal(new object[] { "sklad@firma.cz", "jana@firma.cz,petr@firma.cz", "vedouci@firma.cz", "Uzávěrka", true },
+                new object[] { mail.From.Address, string.Join(",", mail.To.Select(a => a.Address)), mail.CC[0].Address, mail.Subject, mail.IsBodyHtml });
+        }
+
+        [Fact]
+        public void OdeslatReport_RefusesAnInvalidSender()
+        {
+            Assert.Throws<NrsException>(() => Host.Call("OdeslatReportCwl", "OdeslatReport", null, new Dictionary<string, object> { ["from"] = "sklad", ["email_to"] = "jana@firma.cz" }));
+
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: GatWMS022928 (sklad, FormatException"));
+            Assert.Empty(MailingSupport.Outbox);
+        }
+
+        [Fact]
+        public void GenerovaniCislaZasilky_GivesTheShipmentTheNextSsccNumber()
+        {
+            StoreShipment(100, 10);
+            Database.AddRows("where cislo_poradace =22300 and nazev_subjektu like '38591234[0-9]", "nazev_subjektu,string", new object[] { "385912340000000418" });
+
+            Host.Call("GenerovaniCislaZasilkyCwl", "GenerovaniCislaZasilky", new[] { 100 }, new Dictionary<string, object> { ["zpusob"] = "SSCC",
+                ["sscc_extension_digit"] = "3", ["sscc_company_code"] = "8591234", ["sscc_start"] = "000000001" }, folderNumber: 22300);
+
+            Assert.Equal("385912340000000421", Stored(22351, 100, "nazev_subjektu"));
+        }
+
+        [Fact]
+        public void GenerovaniCislaZasilky_RefusesAnSsccOfOtherThan17Digits()
+        {
+            StoreShipment(100, 10);
+
+            Assert.Throws<NrsException>(() => Host.Call("GenerovaniCislaZasilkyCwl", "GenerovaniCislaZasilky", new[] { 100 }, new Dictionary<string, object> { ["zpusob"] = "SSCC",
+                ["sscc_extension_digit"] = "3", ["sscc_company_code"] = "859123", ["sscc_start"] = "000000001" }, folderNumber: 22300));
+
+            Assert.Contains("Error: GatWMS022921", Host.Messages);
+            Assert.Equal(DBNull.Value, Stored(22351, 100, "nazev_subjektu"));
+        }
+
+        [Fact]
+        public void WmsZasilkaInst_ANewTransportKindNumbersTheShipmentByTheKindsParameters()
+        {
+            StoreShipment(100, 10);
+            Database.Store(1496, 5, 0, new Dictionary<string, object> { ["zpusob"] = "REF" });
+            Database.AddRows("where p.params_function_number = 22928 and vs.cislo_subjektu = 3", "cislo_nonsubjektu,int", new object[] { 5 });
+            NrsInstance shipment = NrsInstance.GetInstance(22351);
+            shipment.Retrieve(100);
+
+            shipment.DataContainer.SetRelation(shipment.Master, 0, "druh_prepravy", 3);
+            shipment.Update();
+
+            Assert.Equal("Z100", Stored(22351, 100, "nazev_subjektu"));
+        }
+
+        [Fact]
+        public void WmsZasilkaInst_CancellingDropsThePackageAtTheCarrier()
+        {
+            StoreShipment(100, 20, ("bb_package_id", AddPackage("100")), ("nazev_subjektu", "CP00000001"));
+            NrsInstance shipment = NrsInstance.GetInstance(22351);
+            shipment.Retrieve(100);
+
+            shipment.Master.SetItem(0, "stav_zasilky", 40);
+            shipment.Update();
+
+            Assert.Empty(_Carrier.Packages);
+            Assert.Equal(new object[] { 40, DBNull.Value, DBNull.Value }, new[] { "stav_zasilky", "bb_package_id", "nazev_subjektu" }.Select(c => Stored(22351, 100, c)));
+        }
+
+        [Fact]
+        public void WmsZasilkaInst_RefusesToDeleteAClosedShipment()
+        {
+            StoreShipment(100, 20);
+
+            Assert.Throws<NrsException>(() => NrsInstance.Delete(22351, 100));
+
+            Assert.Contains("Error: [22351/22300/100] GatWMS022304", Host.Messages);
+            Assert.NotNull(Database.Load(22351, 100));
+        }
+
+        [Fact]
+        public void NavazatZasilku_LinksTheDocumentToANewShipmentInPlaceOfTheOldOne()
+        {
+            // The module configuration and the document's WMS function, which saving the document reads.
+            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
+                + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
+                + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 100, "N" });
+            Database.AddRows("from lcs.wms_funkce_22 f join lcs.wms_funkce_standard_22 s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = 900",
+                "std_fce,int,base_fce,int,parametry,string", new object[] { 22010, 22010, "" });
+            Database.Store(22264, 5, 22163, new Dictionary<string, object> { ["wms_funkce"] = 900, ["stav"] = "N", ["podklad"] = 0, ["operator"] = 7 });
+            StoreShipment(99, 10);
+            StoreShipment(100, 10);
+            Database.AddRelation(22694, 99, 0, 5);
+
+            Host.Call(22264, "NavazatZasilku", new[] { 5 }, new Dictionary<string, object> { ["zasilka"] = 100, ["navazovat_baleni"] = "A" }, null, 22163);
+
+            Assert.Single(Database.Relations, r => r.Relation == 22694);
+            Assert.True(Linked(22694, 5, 100));
+        }
+
+        [Fact]
+        public void NavazatZasilku_TakesOneDocumentOnly()
+        {
+            Assert.Throws<NrsException>(() => Host.Call(22264, "NavazatZasilku", new[] { 5, 6 }, null, null, 22163));
+
+            Assert.Contains("Error: GatWMS022008", Host.Messages);
+        }
+
+        [Fact]
+        public void VytvoreniZasilkyDleVzoru_CopiesTheTemplateDocumentsRecipientAndTransport()
+        {
+            Database.Store(211, 500, 2100, new Dictionary<string, object> { ["reference_subjektu"] = "DL500" });
+            Database.AddRows("where vzor.cislo_subjektu = 500", "druh_prepravy,int,typ_uhrady,string,sklad,int,prijemce,int,osoba_prijemce,int,expozitura_vlastni,int,bb_vydejni_misto,int",
+                new object[] { 3, "D", 40, 12, null, 2, null });
+
+            NrsCowley cowley = Host.Call("VytvoreniZasilkyDleVzoruCwl", "VytvoreniZasilkyDleVzoru", null, new Dictionary<string, object> { ["vzor"] = 500 }, folderNumber: 22300);
+
+            int shipment = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 3, 12, 40, 2, 1 }, new[] { "druh_prepravy", "prijemce", "sklad", "expozitura_vlastni", "typ_ciselne_rady" }.Select(c => Stored(22351, shipment, c)));
+            Assert.Equal(22300, Database.Load(22351, shipment).FolderNumber);
+        }
+
+        [Fact]
+        public void ZabalitDoVyssiUrovne_BundlesTheShipmentsUnderANewClosedParent()
+        {
+            StoreShipment(100, 10, ("druh_prepravy", 3));
+            StoreShipment(101, 10, ("druh_prepravy", 3));
+
+            NrsCowley cowley = Host.Call("ZabalitDoVyssiUrovneCwl", "ZabalitDoVyssiUrovne", new[] { 100, 101 }, new Dictionary<string, object> { ["prenaset_prepravu"] = "A", ["uzavrit"] = "A" });
+
+            int parent = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 3, 20 }, new[] { "druh_prepravy", "stav_zasilky" }.Select(c => Stored(22351, parent, c)));
+            Assert.Equal(new object[] { parent, parent }, new[] { Stored(22351, 100, "nadrizena_zasilka"), Stored(22351, 101, "nadrizena_zasilka") });
+        }
+
+        [Fact]
+        public void ZabalitDoVyssiUrovne_RefusesShipmentsOfAnotherTransportKind()
+        {
+            StoreShipment(100, 10, ("druh_prepravy", 3));
+            StoreShipment(101, 10, ("druh_prepravy", 4));
+
+            Host.Call("ZabalitDoVyssiUrovneCwl", "ZabalitDoVyssiUrovne", new[] { 100, 101 }, new Dictionary<string, object> { ["prenaset_prepravu"] = "A" });
+
+            Assert.Contains("Error: GatWMS023294", Host.Messages);
+            Assert.Equal(new[] { 100, 101 }, Database.Records.Where(r => r.ClassNumber == 22351).Select(r => r.RecordNumber).OrderBy(n => n));
+            Assert.Equal(DBNull.Value, Stored(22351, 100, "nadrizena_zasilka"));
+        }
+
+        [Fact]
+        public void PredaniZasilek_HandsTheShipmentsOverOnANewPlanWithTheirWeight()
+        {
+            StoreShipment(100, 20, ("hmotnost", 12.5m));
+            StoreShipment(101, 20, ("hmotnost", 7.5m));
+
+            NrsCowley cowley = Host.Call("PredaniZasilekCwl", "PredaniZasilek", new[] { 100, 101 }, new Dictionary<string, object> { ["druh_prepravy"] = 3 });
+
+            int plan = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 30, 3, 20m }, new[] { "stav_expedice", "druh_prepravy", "celkova_hmotnost" }.Select(c => Stored(22388, plan, c)));
+            Assert.Equal(new[] { "30 3", "30 3" }, new[] { 100, 101 }.Select(z => Stored(22351, z, "stav_zasilky") + " " + Stored(22351, z, "druh_prepravy")));
+            Assert.True(Linked(23583, plan, 100) && Linked(23583, plan, 101));
+        }
+
+        [Fact]
+        public void PredaniZasilek_RefusesAShipmentNotClosed()
+        {
+            StoreShipment(100, 10);
+
+            Host.Call("PredaniZasilekCwl", "PredaniZasilek", new[] { 100 });
+
+            Assert.Contains("Error: [22351/22300/100] GatWMS022291 (Z100, 20)", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22388);
+            Assert.Equal(10, Stored(22351, 100, "stav_zasilky"));
+        }
+
+        [Fact]
+        public void RecyklaceZasilky_ReplacesTheShipmentByACopyRegisteredAnewAtTheCarrier()
+        {
+            StoreShipment(100, 20, ("bb_package_id", AddPackage("100")), ("nazev_subjektu", "CP00000001"));
+
+            NrsCowley cowley = Host.Call("RecyklaceZasilkyCwl", "RecyklaceZasilky", new[] { 100 }, new Dictionary<string, object> { ["prevazat_doklady"] = "A" });
+
+            int copy = Assert.Single(cowley.ResultSet);
+            CarrierService.Package package = Assert.Single(_Carrier.Packages);
+            Assert.Equal(copy.ToString(), package.Eid);
+            Assert.Equal(new object[] { 50, DBNull.Value }, new[] { "stav_zasilky", "bb_package_id" }.Select(c => Stored(22351, 100, c)));
+            Assert.Equal(new object[] { 20, package.PackageId, package.CarrierId }, new[] { "stav_zasilky", "bb_package_id", "nazev_subjektu" }.Select(c => Stored(22351, copy, c)));
+            Assert.True(Linked(23590, copy, 100));
+            Assert.True(Sent("update lcs.vztahysubjektu set cislo_vztaz_subjektu = " + copy + " where cislo_vztahu in (22721,22431) and cislo_vztaz_subjektu = 100"));
+        }
+
+        [Fact]
+        public void RecyklaceZasilky_RefusesAShipmentNotYetClosed()
+        {
+            StoreShipment(100, 10);
+
+            Host.Call("RecyklaceZasilkyCwl", "RecyklaceZasilky", new[] { 100 });
+
+            Assert.Contains("Error: GatWMS022987 (10)", Host.Messages);
+            Assert.Equal(new[] { 100 }, Database.Records.Where(r => r.ClassNumber == 22351).Select(r => r.RecordNumber));
+        }
+
+        [Fact]
+        public void GenerovaniExpedicnihoPlanu_PlansTheDeliveriesAndSetsTheirUserState()
+        {
+            DateTime plan = new DateTime(2024, 5, 6);
+            foreach (int delivery in new[] { 500, 501 })
+                Database.Store(211, delivery, 2100, new Dictionary<string, object> { ["druh_prepravy"] = 3, ["datum_plan"] = plan, ["uzivatelsky_stav"] = "N" });
+
+            NrsCowley cowley = Host.Call(211, "GenerovaniExpedicnihoPlanu", new[] { 500, 501 }, new Dictionary<string, object> { ["nova_expedice"] = "A", ["uzivatelsky_stav"] = "E" }, null, 2100);
+
+            int expedice = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 10, 3, plan }, new[] { "stav_expedice", "druh_prepravy", "datum_plan" }.Select(c => Stored(22388, expedice, c)));
+            Assert.True(Linked(23582, expedice, 500) && Linked(23582, expedice, 501));
+            Assert.Equal(new object[] { "E", "E" }, new[] { Stored(211, 500, "uzivatelsky_stav"), Stored(211, 501, "uzivatelsky_stav") });
+        }
+
+        [Fact]
+        public void GenerovaniExpedicnihoPlanu_AskForThePlanToExtend()
+        {
+            Database.Store(211, 500, 2100, new Dictionary<string, object> { ["druh_prepravy"] = 3 });
+
+            Assert.Throws<NrsException>(() => Host.Call(211, "GenerovaniExpedicnihoPlanu", new[] { 500 }, new Dictionary<string, object> { ["nova_expedice"] = "N" }, null, 2100));
+
+            Assert.Contains("Error: GatWMS022922", Host.Messages);
+        }
+
+        [Fact]
+        public void GenerovaniVydejky_IssuesOneDocumentWithAnEntryForEveryKanbanCard()
+        {
+            Database.AddRows("from lcs.sk_sklad s", "poradac,int", new object[] { 2100 });
+            foreach ((int card, int goods) in new[] { (60, 300), (61, 301) })
+                Database.Store(22393, card, 22360, new Dictionary<string, object> { ["sklad"] = 40, ["druh_skladoveho_pohybu"] = 7, ["zdroj"] = goods, ["merna_jednotka"] = 9,
+                    ["misto"] = 70, ["utvar"] = null, ["pocet_jednotka"] = 4m });
+
+            NrsCowley cowley = Host.Call(22393, "GenerovaniVydejky", new[] { 60, 61 }, null, null, 22360);
+
+            Database.StoredRecord issue = Database.Load(211, Assert.Single(cowley.ResultSet));
+            Assert.Equal(new object[] { 2100, 40, 7 }, new object[] { issue.FolderNumber, issue.Master.Rows[0]["sklad"], issue.Master.Rows[0]["druh_sk_pohyb"] });
+            Assert.Equal(new[] { "300 9 70 4", "301 9 70 4" }, issue.Entries.Rows.Cast<DataRow>().Select(r => r["zdroj"] + " " + r["jednotka"] + " " + r["umisteni"] + " " + r["pocet_jednotka"]));
+            Assert.Equal(new[] { 60, 61 }, Database.Relations.Where(r => r.Relation == 23654).Select(r => r.Related));
+            Assert.True(Linked(23653, issue.RecordNumber, 60) && Linked(23653, issue.RecordNumber, 61));
+        }
+
+        [Fact]
+        public void GenerovaniVydejky_RefusesCardsOfSeveralWarehouses()
+        {
+            Database.AddRows("SELECT distinct sklad FROM lcs.wms_kanbanova_karta_22 WHERE cislo_subjektu in(60,61)", "sklad,int", new object[] { 40 }, new object[] { 41 });
+
+            Assert.Throws<NrsException>(() => Host.Call(22393, "GenerovaniVydejky", new[] { 60, 61 }, null, null, 22360));
+
+            Assert.Contains("Error: GatWMS022248", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
         }
     }
 }

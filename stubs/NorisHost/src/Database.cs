@@ -28,7 +28,7 @@ namespace NorisHost
         public partial class Snapshot
         {
             internal Dictionary<(int, int), StoredRecord> Records;
-            internal int RelationCount;
+            internal List<RelationRow> Relations;
         }
 
         /// <summary>A dynamic relation: record (and its entry, or 0) related to another record.</summary>
@@ -220,14 +220,15 @@ namespace NorisHost
             return values;
         }
 
-        internal static Snapshot TakeSnapshot() => new Snapshot { Records = new Dictionary<(int, int), StoredRecord>(_Records), RelationCount = Relations.Count };
+        internal static Snapshot TakeSnapshot() => new Snapshot { Records = new Dictionary<(int, int), StoredRecord>(_Records), Relations = new List<RelationRow>(Relations) };
 
         internal static void Restore(Snapshot snapshot)
         {
             foreach (var key in _Records.Keys.Except(snapshot.Records.Keys).ToList())
                 Changes.Add("rolled back " + key.Item1 + ":" + key.Item2);
             _Records = snapshot.Records;
-            Relations.RemoveRange(snapshot.RelationCount, Relations.Count - snapshot.RelationCount);
+            Relations.Clear();
+            Relations.AddRange(snapshot.Relations);
         }
     }
 }

@@ -368,8 +368,12 @@ namespace Noris.Srv
         /// <summary>Links the header to the record related; side is the side this record stands on.</summary>
         public void AddRelation(int relationNumber, int relatedRecord, RelationSide side = RelationSide.Left) => Rows.Add(relationNumber, (int)side, -1, relatedRecord);
 
-        /// <summary>The stand-in writes the relation as given, whatever the flags.</summary>
-        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side, RelationHandlingFlags flags) => AddRelation(relationNumber, relatedRecord, side);
+        /// <summary>With ReplaceOldRelations the header's earlier relations of the number are removed first; other flags write the relation as given.</summary>
+        public void AddRelation(int relationNumber, int relatedRecord, RelationSide side, RelationHandlingFlags flags)
+        {
+            if ((flags & RelationHandlingFlags.ReplaceOldRelations) != 0) DeleteRelations(relationNumber, side);
+            AddRelation(relationNumber, relatedRecord, side);
+        }
 
         /// <summary>Links the entry row to the record related.</summary>
         public void AddRelation(int relationNumber, int relatedRecord, int row, RelationHandlingFlags flags = RelationHandlingFlags.None) => Rows.Add(relationNumber, (int)RelationSide.Left, row, relatedRecord);
