@@ -616,5 +616,116 @@ namespace WMS.Server.Tests
             Assert.Contains("Error: GatWMS022248", Host.Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
         }
+
+        [Fact]
+        public void CloseTransportPackage_ClosesThePackageAndThePackagesItWasBuiltFrom()
+        {
+            foreach (int package in new[] { 700, 701 })
+                Database.Store(445, package, 4450, new Dictionary<string, object> { ["reference_subjektu"] = "TB" + package, ["stav"] = "0", ["lcs_uda_transportni_baleni_22_wms_stav_baleni"] = "Z" });
+            Database.AddRows("select distinct isnull(sklad,0) from lcs.transport_polozka where cislo_subjektu =", "sklad,int", new object[] { 40 });
+            Database.AddRows("isnull(u.wms_stav_baleni,'Z') = 'Z' and tp.cislo_subjektu =700", "zdroj,int,cislo_poradace,int", new object[] { 701, 4450 });
+
+            Host.Call(445, "close_transport_package", new[] { 700 }, new Dictionary<string, object> { ["spoustet_zabaleni"] = "N" }, null, 4450);
+
+            Assert.Equal(new object[] { "U", "U" }, new[] { 700, 701 }.Select(p => Stored(445, p, "lcs_uda_transportni_baleni_22_wms_stav_baleni")));
+        }
+
+        [Fact]
+        public void CloseTransportPackage_AsksForThePrinterOfEveryTemplate()
+        {
+            Assert.Throws<NrsException>(() => Host.Call(445, "close_transport_package", new[] { 700 }, new Dictionary<string, object> { ["sablona_vydejka"] = 5, ["pocet_kopii_vydejka"] = 1 }, null, 4450));
+
+            Assert.Contains("Error: Tiskárna u šablony pro výdejku není zadána.", Host.Messages);
+        }
+
+        /// <summary>A print template of the class (the host's repository), and whether it counts the prints (evidovane_tisky).</summary>
+        private static void Template(int number, int classNumber, string counted = "N")
+        {
+            Noris.Repo.BrowseTemplate.Register(new Noris.Repo.BrowseTemplate.Info { Number = number, Name = "Šablona " + number, ClassNumber = classNumber });
+            Database.Store(20, number, 0, new Dictionary<string, object> { ["evidovane_tisky"] = counted });
+        }
+
+        // The printer Expedice is one the machine has installed (.ci/run adds it to the print spooler).
+        [Fact]
+        public void TiskDokladu_PrintsEachShipmentOnTheServerPrinterAndCountsThePrint()
+        {
+            Template(900, 22351, "A");
+            StoreShipment(100, 20, ("pocet_tisku", 0));
+
+            Host.Call(22264, "TiskDokladu", new[] { 100 }, new Dictionary<string, object> { ["sablona"] = 900, ["trida"] = 22351, ["tiskarna"] = "Expedice", ["pocet_kopie"] = 2 }, null, 22163);
+
+            Assert.Contains("print template 900 records 100 on Expedice x2 (LeftSide)", Database.Changes);
+            Assert.Equal(1, Stored(22351, 100, "pocet_tisku"));
+        }
+
+        [Fact]
+        public void TiskDokladu_WarnsOfAPrinterTheServerDoesNotHave()
+        {
+            Template(900, 22351);
+            StoreShipment(100, 20);
+
+            Host.Call(22264, "TiskDokladu", new[] { 100 }, new Dictionary<string, object> { ["sablona"] = 900, ["trida"] = 22351, ["tiskarna"] = "Nikde" }, null, 22163);
+
+            Assert.Contains("Error: GatWMS022423 (Šablona 900, 900, Nikde)", Host.Messages);
+            Assert.Contains("Warning: [22351/0/100] GatWMS022328", Host.Messages);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("print template"));
+        }
+
+        [Fact]
+        public void TiskDokladuPolozkove_PrintsTheDocumentsEntries()
+        {
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 211, MasterTable = "lcs.sk_hlavicka", EntriesTable = "lcs.sk_polozka", IsSubject = true });
+            Template(901, 211);
+
+            Host.Call(22264, "TiskDokladuPolozkove", new[] { 500 }, new Dictionary<string, object> { ["sablona"] = 901, ["trida"] = 211, ["tiskarna"] = "Expedice" }, null, 22163);
+
+            Assert.Contains("print template 901 records -500 on Expedice x1 (LeftSide)", Database.Changes);
+        }
+
+        [Fact]
+        public void TiskPredvychystani_PrintsThePrePickingListOfTheSelection()
+        {
+            Host.Call("TiskPredvychystaniCwl", "TiskPredvychystani", new[] { 5, 6 });
+
+            Assert.Contains(Database.Changes, c => c.StartsWith("print template 22_wms.pbl/dw_predvychystani of class 0 records 0 "));
+        }
+
+        /// <summary>The host's pick list (class 479) as a new one starts in the test's folder: of type V.</summary>
+        private sealed class SoupiskaInst : NrsInstance
+        {
+            protected override void ResetAfter(ResetEventArgs e) => Master.SetItem(0, "typ", "V");
+        }
+
+        [Fact]
+        public void VystaveniSoupisky_IssuesThePickListOfTheWarehouseWithTheDocumentsLines()
+        {
+            Host.RegisterInstance(479, typeof(SoupiskaInst));
+            Database.AddRows("SELECT distinct sklad FROM lcs.sk_hlavicka WHERE cislo_subjektu in(500)", "sklad,int", new object[] { 40 });
+            Database.AddRelation(23018, 40, 0, 800);
+            Datastore master = Datastore.CreateDatastore("sklad,int");
+            master.Rows.Add(40);
+            Datastore entries = Datastore.CreateDatastore("cislo_objektu,int,zdroj,int,pocet,decimal");
+            entries.Rows.Add(5001, 300, 2m);
+            entries.Rows.Add(5002, 301, 1m);
+            Database.Save(211, 500, 2100, master, entries, false);
+
+            NrsCowley cowley = Host.Call(211, "VystaveniSoupisky", new[] { 500 }, null, null, 2100);
+
+            Database.StoredRecord list = Database.Load(479, Assert.Single(cowley.ResultSet));
+            Assert.Equal(40, list.Master.Rows[0]["sklad"]);
+            Assert.Equal(new[] { "500 5001 1 V", "500 5002 2 V" }, list.Entries.Rows.Cast<DataRow>().Select(r => r["pohyb"] + " " + r["pohyb_polozka"] + " " + r["cislo_radky"] + " " + r["typ"]));
+            Assert.True(Linked(23020, list.RecordNumber, 500));
+        }
+
+        [Fact]
+        public void VystaveniSoupisky_NeedsOneDefaultListOfTheWarehouse()
+        {
+            Database.AddRows("SELECT distinct sklad FROM lcs.sk_hlavicka WHERE cislo_subjektu in(500)", "sklad,int", new object[] { 40 });
+
+            Host.Call(211, "VystaveniSoupisky", new[] { 500 }, null, null, 2100);
+
+            Assert.Contains("Error: [0/0/40] GatWMS022006 (23018)", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 479);
+        }
     }
 }
