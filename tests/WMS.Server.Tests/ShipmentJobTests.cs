@@ -727,5 +727,70 @@ namespace WMS.Server.Tests
             Assert.Contains("Error: [0/0/40] GatWMS022006 (23018)", Host.Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 479);
         }
+
+        [Theory]
+        [InlineData(22538, 22533)]
+        [InlineData(22540, 22534)]
+        [InlineData(22541, 22535)]
+        [InlineData(22542, 22536)]
+        [InlineData(22560, 22555)]
+        public void CarrierRegisterRecords_AreMadeOnlyInTheirOwnFolder(int classNumber, int folder)
+        {
+            NrsInstance record = NrsInstance.GetInstance(classNumber, 1);
+
+            Assert.Throws<NrsException>(() => record.Reset());
+
+            Assert.Contains("Error: GatWMS022915 (" + classNumber + ", " + folder + ")", Host.Messages);
+        }
+
+        [Fact]
+        public void WmsExpediceInst_RefusesShipmentsOfSeveralClasses()
+        {
+            Database.Store(22388, 80, 22352, new Dictionary<string, object> { ["stav_expedice"] = 10 });
+            Database.AddRelation(23122, 80, 0, 100);
+            Database.AddRelation(23122, 80, 0, 500);
+            Database.AddRows("select count(distinct p.cislo_tridy) from lcs.poradace p", "pocet,int", new object[] { 2 });
+            NrsInstance plan = NrsInstance.GetInstance(22388);
+            plan.Retrieve(80);
+
+            Assert.Throws<NrsException>(() => plan.Update());
+
+            Assert.Contains("Error: GatWMS023006 (23122)", Host.Messages);
+        }
+
+        [Fact]
+        public void WmsKanbanovaKartaInst_KeepsAnActiveCard()
+        {
+            Database.Store(22393, 60, 22360, new Dictionary<string, object> { ["reference_subjektu"] = "K60", ["aktivni"] = "A" });
+
+            NrsInstance.Delete(22393, 60);
+
+            Assert.Contains("Warning: [22393/22360/60] GatWMS022451 (K60)", Host.Messages);
+            Assert.NotNull(Database.Load(22393, 60));
+        }
+
+        [Fact]
+        public void WmsZpravaInst_DeletingAnExpiredMessageDeletesItsStates()
+        {
+            Database.Store(22323, 60, 22263, new Dictionary<string, object> { ["zprava"] = "Inventura", ["datum_vzniku"] = DateTime.Now.AddHours(-30), ["platnost"] = 24 });
+
+            NrsInstance.Delete(22323, 60);
+
+            Assert.True(Sent("delete from lcs.stav_wms_zpravy_22 where zprava_wms =60"));
+            Assert.Null(Database.Load(22323, 60));
+        }
+
+        [Fact]
+        public void WMSBalikobotSluzbaInst_AnotherCarrierClearsAServiceItDoesNotOffer()
+        {
+            Database.AddRows("d.reference_subjektu = 'ppl'", "reference_subjektu,string,nazev_subjektu,string,aktivni,string,zruseno,string", new object[] { "1", "PPL Parcel", "A", "N" });
+            Database.Store(22532, 90, 22526, new Dictionary<string, object> { ["wms_balikobot"] = 1, ["bb_dopravce"] = "cp", ["bb_service_type"] = "NP" });
+            NrsInstance service = NrsInstance.GetInstance(22532);
+            service.Retrieve(90);
+
+            service.ChangeItem("bb_dopravce", "ppl");
+
+            Assert.Equal(new object[] { "ppl", DBNull.Value }, new[] { service.Master.Rows[0]["bb_dopravce"], service.Master.Rows[0]["bb_service_type"] });
+        }
     }
 }
