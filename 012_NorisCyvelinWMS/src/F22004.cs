@@ -196,7 +196,7 @@ namespace Noris.Cyvelin.WMS
         protected override void ZpracujUdalostBody(ref bool closed, Swift.SwiftEvent udalost, string objectId, Dictionary<string, Swift.Control> dic,
             Datastore inputParams, ref Swift.SwiftKeyValueList outputParams, ref Swift.SwiftForm newForm)
         {
-            if (udalost == Swift.SwiftEvent.Click)
+            if (udalost == Swift.SwiftEvent.button_clicked)
             {
                 switch (objectId)
                 {

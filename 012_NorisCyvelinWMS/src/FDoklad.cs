@@ -1725,7 +1725,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.FormClosing:
+                case SwiftEvent.form_closed:
 
                     closed = true;
 
@@ -1793,7 +1793,7 @@ namespace Noris.Cyvelin.WMS
 
                     break;
 
-                case SwiftEvent.DataInput:
+                case SwiftEvent.code_scanned:
                     FormTabPage tabPage = (TabControl.Controls[TabControl.SelectedIndex]) as FormTabPage;
 
                     if (tabPage != null)
@@ -1823,7 +1823,7 @@ namespace Noris.Cyvelin.WMS
 
                     break;
 
-                case SwiftEvent.ControlValidating:
+                case SwiftEvent.rb_changed:
 
                     RichBox rb1 = (RichBox)dic[objectId];
                     FormTabPage ftp1 = GetFormTabPage();
@@ -1854,7 +1854,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.ValidatationMissingDimension:
+                case SwiftEvent.rb_pin_changed:
 
                     FormTabPage ftp2 = (TabControl.Controls[TabControl.SelectedIndex]) as FormTabPage;
                     RichBox rb2 = dic[objectId] as RichBox;
@@ -1872,7 +1872,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.TabControlChange:
+                case SwiftEvent.tab_changed:
 
                     base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
 
@@ -1881,7 +1881,7 @@ namespace Noris.Cyvelin.WMS
 
                     break;
 
-                case SwiftEvent.ButtonClick:
+                case SwiftEvent.button_clicked:
 
                     switch (objectId)
                     {

@@ -184,7 +184,7 @@ WHERE f.cislo_subjektu = {Format.ToSql(CisloFunkceWms)}";
 		{
 			switch (udalost)
 			{
-				case SwiftEvent.InvokeHotkeys:
+				case SwiftEvent.hotkey_pressed:
 					string hotKeyId = inputParams.GetItemString(0, "hotkey");
 					KeyValueList kvl = FuserData();
 					kvl.Reset("modul", Modul);
@@ -204,7 +204,7 @@ WHERE f.cislo_subjektu = {Format.ToSql(CisloFunkceWms)}";
 					}
 					else Message.Error("GatWMS023178", hotKeyId);
 					break;
-				case SwiftEvent.WindowClosing:
+				case SwiftEvent.form_closed:
 					// Before tab initialization completes the form closes at once, without the
 					// closing dialog.
 					if (TabControl == null || !TabControl.SubInitializationCompleted)
@@ -218,7 +218,7 @@ WHERE f.cislo_subjektu = {Format.ToSql(CisloFunkceWms)}";
 						closed = true;
 					}
 					break;
-				case SwiftEvent.TabIndexChanged:
+				case SwiftEvent.tab_changed:
 					// For TabIndexChanged the objectId carries the new tab index as text.
 					int newIndex = Convert.ToInt32(objectId);
 					TabControl.SelectedIndex = newIndex; 

@@ -228,7 +228,7 @@ namespace Noris.Cyvelin.WMS
 		{
 			switch (udalost)
 			{
-				case SwiftEvent.Preload:
+				case SwiftEvent.form_closed:
 					// On preload, an existing WMS document is marked with state R and the current
 					// date as its realization date.
 					if (WmsDoklad > 0)
@@ -240,7 +240,7 @@ namespace Noris.Cyvelin.WMS
 					base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams,
 											ref outputParams, ref newForm);
 					break;
-				case SwiftEvent.ChangedInput:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_box":
@@ -259,7 +259,7 @@ namespace Noris.Cyvelin.WMS
 							break;
 					}
 					break;
-				case SwiftEvent.FromMobilePanel:
+				case SwiftEvent.code_scanned:
 					{
 						string sourceCode = inputParams.GetItemString(0, "code_value", "");
 						string sourceCodeType = inputParams.GetItemString(0, "code_type", "");
@@ -286,7 +286,7 @@ namespace Noris.Cyvelin.WMS
 						}
 					}
 					break;
-				case SwiftEvent.Clicked:
+				case SwiftEvent.button_clicked:
 					switch (objectId)
 					{
 						case "BUT_cancel":

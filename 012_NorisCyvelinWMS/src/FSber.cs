@@ -97,7 +97,7 @@ namespace Noris.Cyvelin.WMS
 
         protected override void ZpracujUdalostBody(ref bool closed, SwiftEvent udalost, string objectId, Dictionary<string, Control> dic, Datastore inputParams, ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
         {
-            if (udalost == SwiftEvent.ButtonClick && objectId == "BUT_OK")
+            if (udalost == SwiftEvent.button_clicked && objectId == "BUT_OK")
                 newForm = NewEntryCreateStart(TabSber);
             else
                 base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);

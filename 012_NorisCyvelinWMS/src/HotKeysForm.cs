@@ -33,7 +33,7 @@ namespace Noris.Cyvelin.WMS
 
         protected override void ZpracujUdalostBody(ref bool closed, SwiftEvent udalost, string objectId, Dictionary<string, Control> dic, Datastore inputParams, ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
         {
-            if (udalost == SwiftEvent.ButtonClicked && objectId != null && objectId.StartsWith(PrefixFunkce))
+            if (udalost == SwiftEvent.button_clicked && objectId != null && objectId.StartsWith(PrefixFunkce))
             {
                 outputParams.Reset("funkce", Convert.ToInt32(objectId.Substring(PrefixFunkce.Length)));
                 closed = true;

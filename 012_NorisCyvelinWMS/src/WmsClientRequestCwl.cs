@@ -30,9 +30,9 @@ namespace Noris.Cyvelin.WMS
 
             //iniciální seznam cowleyů, jejichž ustřižení bude odloženo na HTTP response
             var seznamCwl = new List<INrsCowley>();
-            // Add throws if the key is already there, so the key is always removed at the end; it
-            // is in no finally, so an exception in ClientRequest leaves it in place.
-            Current.Session.UserData.Add("WmsOdlozeneTisky", seznamCwl);
+            // The key is removed at the end; a request that ended with a message left it in place,
+            // so it is set anew here.
+            Current.Session.UserData.Reset("WmsOdlozeneTisky", seznamCwl);
 
             base.ClientRequest();
 

@@ -11,7 +11,7 @@ namespace Swift
     /// A request without a session form signs the user on (GetLogonInfo) and shows the start form
     /// (GetStartForm); otherwise the event (parameter datastore "inputParams", the device's values in
     /// "formValues") goes to the top form; a new form is put on the stack, a closed form comes off it and
-    /// its parent handles the come-back. The answer (output parameter "form") is the top form as XML.
+    /// its parent handles the come-back; a new form's ChildForm (the dialog it asks for) goes on top of it. The answer (output parameter "form") is the top form as XML.
     /// </summary>
     public abstract class ClientRequestCwl : NrsCowley
     {
@@ -24,10 +24,20 @@ namespace Swift
         /// <summary>Whether the terminal is told of stock changes.</summary>
         public virtual bool OznamovatZmenySkladu() => false;
 
-        private static Datastore _UserDatastore(string name)
+        /// <summary>A data store the terminal sent with the request (ServiceGate user data), by its name; empty when not sent.</summary>
+        private Datastore _RequestDatastore(string name)
         {
-            object value = ((KeyValueList)Noris.Current.Session.UserData).Get(name, null);
-            return value as Datastore ?? new Datastore();
+            foreach (Datastore store in ServiceGateInputUserData?.GetDatastores() ?? new List<Datastore>())
+                if (store.TableName == name)
+                    return store;
+            return new Datastore();
+        }
+
+        private static void Push(Stack<SwiftForm> forms, SwiftForm form)
+        {
+            forms.Push(form);
+            if (form.ChildForm != null)
+                forms.Push(form.ChildForm);
         }
 
         public void ClientRequest()
@@ -35,15 +45,15 @@ namespace Swift
             KeyValueList session = (KeyValueList)Noris.Current.Session.UserData;
             session.Reset("SwiftCallerCowley", this);
             Stack<SwiftForm> forms = session.Get(FormsKey, null) as Stack<SwiftForm>;
-            Datastore inputParams = UserData.ContainsKey("inputParams") ? (Datastore)UserData["inputParams"] : new Datastore();
-            Datastore formValues = UserData.ContainsKey("formValues") ? (Datastore)UserData["formValues"] : new Datastore();
+            Datastore inputParams = _RequestDatastore("inputParams");
+            Datastore formValues = _RequestDatastore("formValues");
 
             if (forms == null || forms.Count == 0)
             {
                 forms = new Stack<SwiftForm>();
                 session.Reset(FormsKey, forms);
                 Datastore logonInfo = GetLogonInfo(inputParams.GetItemString(0, "login", ""), inputParams.GetItemString(0, "domain", ""));
-                forms.Push(GetStartForm(logonInfo));
+                Push(forms, GetStartForm(logonInfo));
             }
             else
             {
@@ -53,7 +63,7 @@ namespace Swift
                 {
                     if (newForm != null)
                     {
-                        forms.Push(newForm);
+                        Push(forms, newForm);
                         break;
                     }
                     if (!closed || forms.Count == 1)

@@ -47,24 +47,29 @@ namespace NorisHost
             NrsCowley cowley = null;
             int exit = 0;
             Console.WriteLine("Function " + args[1] + "." + args[2] + (records.Count > 0 ? " on records " + string.Join(",", records) : ""));
-            try
+            // A user data store whose name repeats starts the next call in the same session (a terminal's next request).
+            foreach (List<Datastore> request in Requests(userData))
             {
-                cowley = Host.Call(args[1], args[2], records, parameters, userData, folder);
-                Console.WriteLine("Result: SUCCESS");
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("Result: FAIL (" + ex.GetType().Name + ": " + ex.Message + ")");
-                exit = 1;
-            }
-            if (cowley != null)
-            {
-                Console.WriteLine("Output parameters:");
-                foreach (DataRow row in cowley.OutputParams.Rows)
-                    foreach (DataColumn column in cowley.OutputParams.Columns)
-                        Console.WriteLine("  " + column.ColumnName + " = " + row[column]);
-                if (cowley.ResultSet.Count > 0)
-                    Console.WriteLine("Result set (class " + cowley.ResultSetClass + "): " + string.Join(",", cowley.ResultSet));
+                cowley = null;
+                try
+                {
+                    cowley = Host.Call(args[1], args[2], records, parameters, request, folder);
+                    Console.WriteLine("Result: SUCCESS");
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Result: FAIL (" + ex.GetType().Name + ": " + ex.Message + ")");
+                    exit = 1;
+                }
+                if (cowley != null)
+                {
+                    Console.WriteLine("Output parameters:");
+                    foreach (DataRow row in cowley.OutputParams.Rows)
+                        foreach (DataColumn column in cowley.OutputParams.Columns)
+                            Console.WriteLine("  " + column.ColumnName + " = " + row[column]);
+                    if (cowley.ResultSet.Count > 0)
+                        Console.WriteLine("Result set (class " + cowley.ResultSetClass + "): " + string.Join(",", cowley.ResultSet));
+                }
             }
             Print("Messages:", Host.Messages);
             Print("SQL statements sent:", Database.Statements);
