@@ -247,7 +247,7 @@ namespace Noris.Cyvelin.WMS
                     res = wmsBrowse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.Mnozstvi, ref pocFce);
                     switch (udalost)
                     {
-                        case SwiftEvent.RowDoubleClick:
+                        case SwiftEvent.row_selected:
                             if (!String.IsNullOrEmpty(res))
                             {
                                 // The browse returns the selected item id as text; an empty result

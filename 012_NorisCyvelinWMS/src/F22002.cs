@@ -165,7 +165,7 @@ namespace Noris.Cyvelin.WMS
             string ret = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.BROWSE_SPCL_SALDO, ref cancel);
             switch (udalost)
             {
-              case SwiftEvent.UDALOST_ZPRACUJ_RADEK:
+              case SwiftEvent.row_selected:
                 if (!string.IsNullOrEmpty(ret))
                 {
                   int subjekt = Convert.ToInt32(ret);

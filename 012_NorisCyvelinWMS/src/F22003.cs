@@ -42,7 +42,7 @@ namespace Noris.Cyvelin.WMS
                        Dictionary<string, Control> dic, Datastore inputParams,
                        ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
         {
-            if (udalost == SwiftEvent.Clicked && objectId == "BUT_katalog")
+            if (udalost == SwiftEvent.button_clicked && objectId == "BUT_katalog")
                 newForm = new WmsInputForm(Sklad, Uzivatel, "KatalogoveCislo", Message.GetMessage("Zadejte katalogové číslo"), "",
                     Message.GetMessage("Nové kat. číslo"), true, false, false);
             else

@@ -299,7 +299,7 @@ namespace Noris.Cyvelin.WMS
 
                         switch (udalost)
                         {
-                            case SwiftEvent.OnClose:
+                            case SwiftEvent.form_closed:
                                 if (!string.IsNullOrEmpty(browse1Line))
                                 {
                                     // A line from the position browse is parsed as a record
@@ -315,7 +315,7 @@ namespace Noris.Cyvelin.WMS
                 default:
                     switch (udalost)
                     {
-                        case SwiftEvent.OnScan:
+                        case SwiftEvent.code_scanned:
                             {
                                 // A scan made while a list or info tab is shown is sent to the
                                 // goods box of the collection tab, if it exists, so scanning works
@@ -352,7 +352,7 @@ namespace Noris.Cyvelin.WMS
 
                                 break;
                             }
-                        case SwiftEvent.OnClick:
+                        case SwiftEvent.button_clicked:
                             switch (objectId)
                             {
                                 case "BUT_OK":
@@ -363,7 +363,7 @@ namespace Noris.Cyvelin.WMS
                                     break;
                             }
                             break;
-                        case SwiftEvent.OnCustom:
+                        case SwiftEvent.row_customed:
                             switch (objectId)
                             {
                                 case "browse_presunuto":

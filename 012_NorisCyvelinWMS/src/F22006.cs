@@ -258,12 +258,12 @@ namespace Noris.Cyvelin.WMS
                     WmsBrowse browse = (WmsBrowse)dic[objectId];
                     string value = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PolN, out bool isAde);
                     FormTabPage tabPage = objectId == "browse_pozice" ? _tabNaloz : _tabVyloz;
-                    if (udalost == SwiftEvent.Change && !string.IsNullOrEmpty(value))
+                    if (udalost == SwiftEvent.input_changed && !string.IsNullOrEmpty(value))
                     {
                         VyberTabPage(tabPage);
                         newForm = NactiPolozkuWmSkUlozeni(tabPage, Convert.ToInt32(value), WmsDoklad, CisloFunkceWms);
                     }
-                    else if (udalost == SwiftEvent.ButtonCustomClicked && browse.DataStore.RowCount() > 0)
+                    else if (udalost == SwiftEvent.row_customed && browse.DataStore.RowCount() > 0)
                     {
                         // Nothing to move when the list is empty.
                         FlowValues.Reset("vylozeni", tabPage == _tabVyloz);

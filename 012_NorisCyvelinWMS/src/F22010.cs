@@ -875,7 +875,7 @@ namespace Noris.Cyvelin.WMS
           string value = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PolN, out isAde);
           switch (udalost)
           {
-            case SwiftEvent.ButtonCustomClicked:
+            case SwiftEvent.row_customed:
               if (!String.IsNullOrEmpty(value))
               {
                 // The custom button returns the line id from the plan browse and loads that line
@@ -884,7 +884,7 @@ namespace Noris.Cyvelin.WMS
                 _NactiDalsiPolozku(_tabPresun, starter);
               }
               break;
-            case SwiftEvent.Change:
+            case SwiftEvent.input_changed:
               if (!String.IsNullOrEmpty(value))
               {
                 SelectForm.Config config = new SelectForm.Config("get_umisteni", SelectForm.ButtonsEnum.OkStorno, true, true, true, Message.GetMessage("GatWMS023027")) {UserData = FuserData()};
@@ -902,7 +902,7 @@ namespace Noris.Cyvelin.WMS
         default:
           switch (udalost)
           {
-            case SwiftEvent.ButtonClicked:
+            case SwiftEvent.button_clicked:
 
               switch (objectId)
               {

@@ -142,7 +142,7 @@ namespace Noris.Cyvelin.WMS
                        Dictionary<string, Control> dic, Datastore inputParams,
                        ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
         {
-            if (udalost == SwiftEvent.Clicked && objectId == "BUT_ok")
+            if (udalost == SwiftEvent.button_clicked && objectId == "BUT_ok")
             {
                 newForm = _Zahajeni(ref closed);
             }

@@ -123,7 +123,7 @@ namespace Noris.Cyvelin.WMS
                 case "browse_plan":
                 case "browse_nasnimane":
                     string value = ((WmsBrowse)dic[objectId]).ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PolN, out bool isAde);
-                    if (udalost == SwiftEvent.Change && !string.IsNullOrEmpty(value))
+                    if (udalost == SwiftEvent.input_changed && !string.IsNullOrEmpty(value))
                     {
                         // A plan row becomes the next item; a scanned row is opened for editing.
                         if (objectId == "browse_plan")

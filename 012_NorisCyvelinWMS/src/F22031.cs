@@ -69,7 +69,7 @@ namespace Noris.Cyvelin.WMS
 		{
 			switch (udalost)
 			{
-				case SwiftEvent.ButtonClicked: //Kliknuto na tlačítko
+				case SwiftEvent.button_clicked: //Kliknuto na tlačítko
 					switch (objectId)
 					{
 						case "BUT_cancel":
@@ -80,7 +80,7 @@ namespace Noris.Cyvelin.WMS
 							break;
 					}
 					break;
-				case SwiftEvent.FormCanceled: //Formulář uživatelsky odmítnut
+				case SwiftEvent.form_closed: //Formulář uživatelsky odmítnut
 					closed = true;
 					break;
 				default:

@@ -129,8 +129,8 @@ namespace Noris.Cyvelin.WMS
 
             switch (udalost)
             {
-                case SwiftEvent.Page:
-                case SwiftEvent.Vstup:
+                case SwiftEvent.button_pictured:
+                case SwiftEvent.canvas_captured:
 
                     string pictureData = inputParams.GetItemString(0, "picture", "");
 
@@ -146,7 +146,7 @@ namespace Noris.Cyvelin.WMS
 
                     break;
 
-                case SwiftEvent.Buttons:
+                case SwiftEvent.button_clicked:
 
                     switch (objectId)
                     {

@@ -63,7 +63,7 @@ namespace Noris.Cyvelin.WMS
 
         protected override void ZpracujUdalostBody(ref bool closed, SwiftEvent udalost, string objectId, Dictionary<string, Control> dic, Datastore inputParams, ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
         {
-            if (udalost == SwiftEvent.Clicked && objectId == "BUT_ok")
+            if (udalost == SwiftEvent.button_clicked && objectId == "BUT_ok")
             {
                 if (Subjekt > 0 && _Pozice > 0) newForm = _Vychystani();
                 return;

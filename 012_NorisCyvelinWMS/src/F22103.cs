@@ -130,7 +130,7 @@ namespace Noris.Cyvelin.WMS
                 case "browse_zasilky":
                     WmsBrowse browse_zasilky = (WmsBrowse)dic[objectId];
                     string ret_browse_zasilky = browse_zasilky.ZpracujUdalost(ref closed, udalost, inputParams, (SwiftDimension)25, ref showAll);
-                    if (udalost == SwiftEvent.Navigate || udalost == SwiftEvent.DoubleClick)
+                    if (udalost == SwiftEvent.row_customed || udalost == SwiftEvent.row_selected)
                     {
                         // An empty selection is ignored. A non-numeric value would make
                         // Convert.ToInt32 throw.

@@ -130,7 +130,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.Enter:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_PridatOdebrat":
@@ -169,7 +169,7 @@ namespace Noris.Cyvelin.WMS
                 // must match.
                 if (this.Selected.DataStore != null && this.Selected.DataStore.RowCount() == 0)
                     Vzor = 0;
-                else if (udalost == SwiftEvent.Changed || objectId == "available")
+                else if (udalost == SwiftEvent.input_changed || objectId == "available")
                 {
                     object values;
                     if (outputParams.TryGetValue("values", out values))
@@ -206,7 +206,7 @@ namespace Noris.Cyvelin.WMS
                 }
                 switch (udalost)
                 {
-                    case SwiftEvent.Enter:
+                    case SwiftEvent.button_clicked:
                         switch (objectId)
                         {
                             case "BtnSelectedOK":

@@ -204,7 +204,7 @@ namespace Noris.Cyvelin.WMS
                             // A double click prints labels for the selected items instead of
                             // passing the event to the base handler. With nothing selected, the
                             // double click does nothing.
-                            case SwiftEvent.Double:
+                            case SwiftEvent.row_selected:
                                 {
                                     if (polozky.Count > 0)
                                     {

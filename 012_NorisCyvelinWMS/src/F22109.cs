@@ -530,7 +530,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     switch (udalost)
                     {
-                        case SwiftEvent.ButtonCustom:
+                        case SwiftEvent.row_customed:
                             // Labels are printed only when at least one row is selected.
                             if (wmsPolozky.Count > 0)
                             {
@@ -551,7 +551,7 @@ namespace Noris.Cyvelin.WMS
                     string planIds = bpv.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.NoDimension, ref handledHere);
                     switch (udalost)
                     {
-                        case SwiftEvent.DoubleClick:
+                        case SwiftEvent.row_selected:
                             int starter;
                             if (!string.IsNullOrEmpty(planIds))
                             {
@@ -566,7 +566,7 @@ namespace Noris.Cyvelin.WMS
 				default:
 					switch (udalost)
 					{
-						case SwiftEvent.PreviewBarCode:
+						case SwiftEvent.code_scanned:
 
 							FormTabPage pg = TabControl.Controls[TabControl.SelectedIndex] as FormTabPage;
 							if (pg != null)
@@ -640,7 +640,7 @@ namespace Noris.Cyvelin.WMS
 							}
 							else base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
 							break;
-						case SwiftEvent.Button:
+						case SwiftEvent.button_clicked:
 
 							switch (objectId)
 							{

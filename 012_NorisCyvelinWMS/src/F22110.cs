@@ -137,7 +137,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.BUTTON_CLICK:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_OK":

@@ -111,8 +111,8 @@ namespace Noris.Cyvelin.WMS
                 switch (udalost)
                 {
                     // mazání
-                    case SwiftEvent.DeleteItem:
-                    case SwiftEvent.DeleteAllItems:
+                    case SwiftEvent.row_deleted:
+                    case SwiftEvent.row_edited:
                         if (!string.IsNullOrEmpty(u)) // u je reference polozky
                         {
                             int item = Convert.ToInt32(u);
@@ -145,7 +145,7 @@ namespace Noris.Cyvelin.WMS
 
                 switch (udalost)
                 {
-                    case SwiftEvent.CustomButton:
+                    case SwiftEvent.row_customed:
                         newForm = GetCloseDialog();
                         break;
                 }
@@ -155,10 +155,10 @@ namespace Noris.Cyvelin.WMS
                 string n = "";
                 switch (udalost)
                 {
-                    case SwiftEvent.InputChanged:
+                    case SwiftEvent.input_changed:
                         if (objectId == _inputBox.ID) n = _inputBox.Text;
                         break;
-                    case SwiftEvent.BarcodeData:
+                    case SwiftEvent.code_scanned:
                         string code_value = inputParams.GetItemString(0, "code_value", "");
                         string code_type = inputParams.GetItemString(0, "code_type", "");
                         n = ParsovaniCarovehoKoduCwl.GetCodePart(code_type, code_value, SwiftDimension.PackageReference, Sklad, Caller.Cowley);

@@ -146,7 +146,7 @@ namespace Noris.Cyvelin.WMS
             string identifikator = "";
             switch (udalost)
             {
-                case SwiftEvent.INPUT_CHANGED:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_identifikator":
@@ -160,7 +160,7 @@ namespace Noris.Cyvelin.WMS
                             break;
                     }
                     break;
-                case SwiftEvent.CODE_SCANNED:
+                case SwiftEvent.code_scanned:
                     string codeValue = inputParams.GetItemString(0, "code_value", "");
                     string codeType = inputParams.GetItemString(0, "code_type", "");
                     // Only the batch-number part of the scanned code is used as the identifier,
@@ -168,7 +168,7 @@ namespace Noris.Cyvelin.WMS
                     identifikator = ParsovaniCarovehoKoduCwl.GetCodePart(codeType, codeValue, SwiftDimension.sdBatchNumber, Sklad, Caller.Cowley);
                     _inputIdentifikator.Text = identifikator;
                     break;
-                case SwiftEvent.BUTTON_CLICK:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_ok":

@@ -200,7 +200,7 @@ namespace Noris.Cyvelin.WMS
 			var vstupniTyp = "";
 			switch (udalost)
 			{
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_box":
@@ -208,11 +208,11 @@ namespace Noris.Cyvelin.WMS
 							break;
 					}
 					break;
-				case SwiftEvent.CodeScanned:
+				case SwiftEvent.code_scanned:
 					vstupniHodnota = inputParams.GetItemString(0, "code_value", "");
 					vstupniTyp = inputParams.GetItemString(0, "code_type", "");
 					break;
-                case SwiftEvent.Clicked:
+                case SwiftEvent.button_clicked:
 					switch (objectId)
 					{
 						case "BUT_Nenalezeno":
@@ -780,7 +780,7 @@ namespace Noris.Cyvelin.WMS
 			{
 				switch (udalost)
 				{
-					case SwiftEvent.Clicked:
+					case SwiftEvent.button_clicked:
 						switch (objectId)
 						{
 							case "BUT_ok":
@@ -805,7 +805,7 @@ namespace Noris.Cyvelin.WMS
 								break;
 						}
 						break;
-				    case SwiftEvent.InputChanged:
+				    case SwiftEvent.input_changed:
 				    {
 				        switch (objectId)
 				        {
@@ -832,7 +832,7 @@ namespace Noris.Cyvelin.WMS
 
 				        break;
 				    }
-				    case SwiftEvent.CodeScanned:
+				    case SwiftEvent.code_scanned:
 					{
 						var value = inputParams.GetItemString(0, "code_value", "");
 						var type = inputParams.GetItemString(0, "code_type", "");
@@ -852,7 +852,7 @@ namespace Noris.Cyvelin.WMS
 						}
 						break;
 					}
-					case SwiftEvent.Cancelled:
+					case SwiftEvent.form_closed:
 						closed = true;
 						outputParams.Reset("canceled", true);
 						break;

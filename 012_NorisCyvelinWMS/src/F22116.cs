@@ -175,7 +175,7 @@ where p.cislo_nonsubjektu = " + _polozka.ToSql();
         bool handled = false;
         switch(udalost)
         {
-            case SwiftEvent.DblClick:
+            case SwiftEvent.row_selected:
                 {
                     var ctrl = (WmsBrowse)dic[objectId];
                     var fldr = ctrl.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.File, ref handled);
@@ -188,7 +188,7 @@ where p.cislo_nonsubjektu = " + _polozka.ToSql();
                     }
                     break;
                 }
-            case SwiftEvent.InputChanged:
+            case SwiftEvent.input_changed:
                 switch(objectId)
                 {
                     case "input_box":
@@ -212,7 +212,7 @@ where p.cislo_nonsubjektu = " + _polozka.ToSql();
                 }
                 break;
 
-            case SwiftEvent.BarcodeReceived:
+            case SwiftEvent.code_scanned:
                 {
                     code = inputParams.GetItemString(0, "code_value", "");
                     codeType = inputParams.GetItemString(0, "code_type", "");

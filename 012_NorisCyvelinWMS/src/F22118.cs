@@ -313,7 +313,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 			bool isMarkChanged = false;
 			switch (udalost)
 			{
-				case SwiftEvent.BrowseChanged: 
+				case SwiftEvent.row_selected: 
 					var browse = (WmsBrowse)dic[objectId];
 					string selectedDoklad = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.Row, ref isMarkChanged);
 					if (!string.IsNullOrEmpty(selectedDoklad))
@@ -323,7 +323,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 					}
 					break;
 
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_box":
@@ -354,7 +354,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 							break;
 					}
 					break;
-				case SwiftEvent.Message:
+				case SwiftEvent.code_scanned:
 					kontextRefer = inputParams.GetItemString(0, "code_value", "");
 					gtinNazevPole = inputParams.GetItemString(0, "code_type", "");
 					_inputBox.Text = kontextRefer;
@@ -706,7 +706,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 			bool isMarkChanged = false;
 			switch (udalost)
 			{
-				case SwiftEvent.BrowseChanged:
+				case SwiftEvent.row_selected:
 					var browse = (WmsBrowse)dic[objectId];
 					string selectedPolozka = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.Row, ref isMarkChanged);
 					if (!string.IsNullOrEmpty(selectedPolozka))
@@ -716,7 +716,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 					}
 					break;
 
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_box":
@@ -737,7 +737,7 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 							break;
 					}
 					break;
-				case SwiftEvent.Message:
+				case SwiftEvent.code_scanned:
 					kontextRefer = inputParams.GetItemString(0, "code_value", "");
 					gtinNazevPole = inputParams.GetItemString(0, "code_type", "");
 					_inputBox.Text = kontextRefer;

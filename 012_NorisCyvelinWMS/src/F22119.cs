@@ -127,7 +127,7 @@ namespace Noris.Cyvelin.WMS
                     {
                         // A double click removes the position. Keys are split on '~', so one call
                         // can handle several positions, for example "12~15" handles two.
-                        case SwiftEvent.BrowseDoubleClick:
+                        case SwiftEvent.row_selected:
                             if (!string.IsNullOrEmpty(_USR_OnlyValue))
                             {
                                 var _USR_Values = _USR_OnlyValue.Split('~');

@@ -446,7 +446,7 @@ namespace Noris.Cyvelin.WMS
             switch (udalost)
             {
                 // tlačítka
-                case SwiftEvent.Button:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_VnejsiObal":
@@ -470,7 +470,7 @@ namespace Noris.Cyvelin.WMS
                     break;
 
                 // browse
-                case SwiftEvent.BrowseRowChange:
+                case SwiftEvent.row_selected:
                     browse = (WmsBrowse) dic[objectId];
                     message = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.PieceId, ref rowCardSelected);
                     if (!string.IsNullOrEmpty(message))
@@ -485,7 +485,7 @@ namespace Noris.Cyvelin.WMS
                     break;
 
                 // změna hodnoty vstupu
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_box":
@@ -539,7 +539,7 @@ namespace Noris.Cyvelin.WMS
                     break;
 
                 // DMX kódy
-                case SwiftEvent.InitDMX:
+                case SwiftEvent.code_scanned:
                     // Scanning is refused once nothing is left to split.
                     if (this._pocetZbyva <= decimal.Zero)
                         Message.Error("Vše již bylo rozděleno.");

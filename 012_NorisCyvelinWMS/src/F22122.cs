@@ -419,7 +419,7 @@ and r.uz_id1 = " + _baleni.ToSql();
 
 			switch (udalost)
 			{
-				case SwiftEvent.Button:
+				case SwiftEvent.button_clicked:
 					switch (objectId)
 					{
 						case "BUT_Zrusit":
@@ -446,7 +446,7 @@ and r.uz_id1 = " + _baleni.ToSql();
 							break;
 					}
 					break;
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_baleni":
@@ -457,7 +457,7 @@ and r.uz_id1 = " + _baleni.ToSql();
 							break;
 					}
 					break;
-				case SwiftEvent.BarCode:
+				case SwiftEvent.code_scanned:
 					string barcode = inputParams.GetItemString(0, "code_value", "");
 					string barcodetype = inputParams.GetItemString(0, "code_type", "");
 

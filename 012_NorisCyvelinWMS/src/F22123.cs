@@ -323,7 +323,7 @@ WHERE p.cislo_objektu = @polozka";
             string pkId;
             switch (udalost)
             {
-                case SwiftEvent.AfterItemSelected:
+                case SwiftEvent.row_selected:
                     if (objectId == "browse_polozky")
                     {
                         browse = (WmsBrowse)dic[objectId];
@@ -337,7 +337,7 @@ WHERE p.cislo_objektu = @polozka";
                     else
                         base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
                     break;
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_obal":
@@ -366,7 +366,7 @@ WHERE p.cislo_objektu = @polozka";
                             break;
                     }
                     break;
-                case SwiftEvent.BarCode2:
+                case SwiftEvent.code_scanned:
                     aVnitrniObalReference = inputParams.GetItemString(0, "code_value", "");
                     // The scanned code is written into the input field so the user can see it, and
                     // it is then resolved below the same way as typed text.

@@ -201,7 +201,7 @@ namespace Noris.Cyvelin.WMS
 
             switch (udalost)
             {
-                case SwiftEvent.CLICK:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_zaskladnit":
@@ -218,7 +218,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.INPUTCHANGED:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_zbozi":
@@ -257,7 +257,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.BARCODERECEIVED:
+                case SwiftEvent.code_scanned:
                     // The scanned code is assigned by the focused input: position, then customer,
                     // and any other focus is treated as an item.
                     if (FocusedObject == _inputPozice)

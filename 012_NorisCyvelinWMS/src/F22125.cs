@@ -457,8 +457,8 @@ namespace Noris.Cyvelin.WMS
 
       switch (udalost)
       {
-        case SwiftEvent.ivChilds:
-        case SwiftEvent.ivStreaming:
+        case SwiftEvent.row_edited:
+        case SwiftEvent.row_selected:
           if (objectId == "browse_zbyva")
           {
             WmsBrowse browse_zbyva = (WmsBrowse)dic[objectId];
@@ -475,7 +475,7 @@ namespace Noris.Cyvelin.WMS
 
               // A row selection starts picking that goods; the custom button event offers a
               // substitute instead.
-              if (udalost == SwiftEvent.ivChilds)
+              if (udalost == SwiftEvent.row_edited)
               {
                 _zdroj = infoPolozka.GetItemInt32(0, "zdroj");
                 _uzId = infoPolozka.GetItemInt32(0, "uz_id1", 0);
@@ -496,7 +496,7 @@ namespace Noris.Cyvelin.WMS
             base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
           break;
 
-        case SwiftEvent.ivPressed:
+        case SwiftEvent.button_clicked:
           switch (objectId)
           {
             case "BUT_vychystat":
@@ -512,7 +512,7 @@ namespace Noris.Cyvelin.WMS
           }
           break;
 
-        case SwiftEvent.ivInputChanged:
+        case SwiftEvent.input_changed:
           switch (objectId)
           {
             case "input_zbozi":
@@ -568,7 +568,7 @@ namespace Noris.Cyvelin.WMS
           }
           break;
 
-        case SwiftEvent.ivBarcodeRead:
+        case SwiftEvent.code_scanned:
           if (FocusedObject == _inputPozice)
           {
             string code_value = inputParams.GetItemString(0, "code_value", "");

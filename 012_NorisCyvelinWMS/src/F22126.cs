@@ -245,7 +245,7 @@ namespace Noris.Cyvelin.WMS
             string cislaParse = "";
             switch (udalost)
             {
-                case SwiftEvent.OnMenuChoiceSelected:
+                case SwiftEvent.row_selected:
                     // rowEvent zdroje kontextu
                     WmsBrowse b = (WmsBrowse)dic[objectId];
                     bool zpracovano = false;
@@ -274,7 +274,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.OnInputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_box":
@@ -308,7 +308,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case SwiftEvent.OnBarCodeRead:
+                case SwiftEvent.code_scanned:
                     value = inputParams.GetItemString(0, "code_value", "");
                     cislaParse = inputParams.GetItemString(0, "code_type", "");
                     _inputBox.Text = value;

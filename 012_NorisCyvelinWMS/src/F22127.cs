@@ -153,7 +153,7 @@ namespace Noris.Cyvelin.WMS
                     string deleteId = browser.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.pictures, ref zoomChanged);
                     switch (udalost)
                     {
-                        case SwiftEvent.DoDialogu:
+                        case SwiftEvent.row_deleted:
                             if (!string.IsNullOrEmpty(deleteId))
                             {
                                 int zasilka = Convert.ToInt32(deleteId);
@@ -171,7 +171,7 @@ namespace Noris.Cyvelin.WMS
             switch (udalost)
             {
                 // event VALIDATE after LOSE FOCUSE
-                case SwiftEvent.VypadekFokusu:
+                case SwiftEvent.input_changed:
 
                     switch (objectId)
                     {
@@ -198,7 +198,7 @@ namespace Noris.Cyvelin.WMS
                     break;
 
                 // AFTER scanning.
-                case SwiftEvent.OdectenKod:
+                case SwiftEvent.code_scanned:
 
                     string id = inputParams.GetItemString(0, "code_value", "");
                     string type = inputParams.GetItemString(0, "code_type", "");

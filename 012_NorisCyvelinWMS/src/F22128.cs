@@ -295,7 +295,7 @@ namespace Noris.Cyvelin.WMS {
         {
             switch (udalost)
             {
-                case SwiftEvent.InputRescan:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_glt_ext":
@@ -308,7 +308,7 @@ namespace Noris.Cyvelin.WMS {
                             break;
                     }
                     break;
-                case SwiftEvent.InputDecoded:
+                case SwiftEvent.code_scanned:
                     var code = inputParams.GetItemString(0, "code_value", "");
                     var codeType = inputParams.GetItemString(0, "code_type", "");
                     var id = "";
@@ -405,7 +405,7 @@ namespace Noris.Cyvelin.WMS {
                     }
                     else _LogError("Žádný objekt na formuláři nepodporuje načítání čárového kódu.");
                     break;
-                case SwiftEvent.ButtonPressed:
+                case SwiftEvent.button_clicked:
                     _LogWriteInfo("Stisknuto tlačítko", "ID: " + objectId, null);
                     switch(objectId)
                     {
@@ -439,7 +439,7 @@ namespace Noris.Cyvelin.WMS {
                             break;
                     }
                     break;
-                case SwiftEvent.End:
+                case SwiftEvent.form_closed:
                     _LogWriteInfo("Konec");
                     base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
                     break;

@@ -124,7 +124,7 @@ ORDER BY 2";
         {
             switch (udalost)
             {
-                case SwiftEvent.Keyboard:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         // Typing into the input box is rejected; packages are accepted only
@@ -135,7 +135,7 @@ ORDER BY 2";
                     }
                     break;
 
-                case SwiftEvent.Button:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_ukoncit":
@@ -172,7 +172,7 @@ ORDER BY 2";
                     break;
 
                 // QRCode načtený
-                case SwiftEvent.QrCode:
+                case SwiftEvent.code_scanned:
                     {
                         string gltboxreference = inputParams.GetItemString(0, "code_value", "");
                         string CodeType = inputParams.GetItemString(0, "code_type", "");

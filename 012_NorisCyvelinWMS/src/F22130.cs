@@ -260,7 +260,7 @@ namespace Noris.Cyvelin.WMS
 			string mnozstvi = null;
 			switch (udalost)
 			{
-					case SwiftEvent.OnButtonClick: {
+					case SwiftEvent.button_clicked: {
 					switch (objectId)
 					{
 						case "BUT_OK": {
@@ -274,7 +274,7 @@ namespace Noris.Cyvelin.WMS
 					}
 					break;
 				}
-					case SwiftEvent.OnInputChanged: {
+					case SwiftEvent.input_changed: {
 					switch (objectId)
 					{
 						case "input_zbozi": {
@@ -292,7 +292,7 @@ namespace Noris.Cyvelin.WMS
 					}
 					break;
 				}
-					case SwiftEvent.OnDataRecieved: {
+					case SwiftEvent.code_scanned: {
 					string code_value = inputParams.GetItemString(0, "code_value", "");
 					string code_type = inputParams.GetItemString(0, "code_type", "");
 					// A scanned code goes to whichever field has focus. Item and position codes

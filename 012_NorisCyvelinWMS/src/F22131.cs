@@ -151,7 +151,7 @@ namespace Noris.Cyvelin.WMS
 
             switch (udalost)
             {
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_klec":
@@ -165,7 +165,7 @@ namespace Noris.Cyvelin.WMS
                             break;
                     }
                     break;
-                case SwiftEvent.BarReader:
+                case SwiftEvent.code_scanned:
                     string code_value = inputParams.GetItemString(0, "code_value", "");
                     string code_type = inputParams.GetItemString(0, "code_type", "");
                     // A scanned code is read as packaging only while the packaging input has
@@ -175,7 +175,7 @@ namespace Noris.Cyvelin.WMS
                     else
                         input_klec = ParsovaniCarovehoKoduCwl.GetCodePart(code_type, code_value, SwiftDimension.Case, Sklad, Caller.Cowley);
                     break;
-                case SwiftEvent.ButtonClose:
+                case SwiftEvent.form_closed:
                     // Placeholder holds the weight loaded from the record, so a text that differs
                     // from it is a weight typed but not yet saved; closing then asks first and the
                     // answer comes back under the "DotazUkonceni" flow key.

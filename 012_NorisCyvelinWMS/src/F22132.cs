@@ -384,7 +384,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                     var result = _browseZam.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.Cowley, ref zero);
                     switch (udalost)
                     {
-                        case SwiftEvent.SelectButton:
+                        case SwiftEvent.row_deleted:
                             // Pressing select on a row removes that worker from the list, so the
                             // grid works as a removal list.
                             if (!String.IsNullOrEmpty(result))
@@ -395,7 +395,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                 default:
                     switch (udalost)
                     {
-                        case SwiftEvent.Return:
+                        case SwiftEvent.form_closed:
                             // Reload first so the Save button state is current before deciding
                             // whether to warn about unsaved data.
                             this._ReLoad();
@@ -408,7 +408,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                                 base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
                             }
                             break;
-                        case SwiftEvent.ButtonPressed:
+                        case SwiftEvent.input_changed:
                             switch (objectId)
                             {
                                 case "input_zamestnanec":
@@ -468,7 +468,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                                     break;
                             }
                             break;
-                        case SwiftEvent.BarcodeScanned:
+                        case SwiftEvent.code_scanned:
                             string value = inputParams.GetItemString(0, "code_value", "");
                             string type = inputParams.GetItemString(0, "code_type", "");
                             string kontextRefer = ParsovaniCarovehoKoduCwl.GetCodePart(type, value, SwiftDimension.Cowley, this.Sklad, Caller.Cowley);
@@ -484,7 +484,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                             else
                                 Message.Error("Vyberte pole pro načtení čárového kódu.");
                             break;
-                        case SwiftEvent.Click:
+                        case SwiftEvent.button_clicked:
                             switch (objectId)
                             {
                                 case "BUT_reset":
@@ -526,7 +526,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
                     if (!inputParams.GetBoolean("canceled"))
                     {
                         SwiftEvent udalost = (SwiftEvent)inputParams.Get("udalost");
-                        if (udalost != SwiftEvent.SkippedButton)
+                        if (udalost != SwiftEvent.row_customed)
                             _vp = inputParams.GetInt32("value");
                         // Part of the first-run wizard chain: order, then activity, then workers,
                         // each step only if still empty.

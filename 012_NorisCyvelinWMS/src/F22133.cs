@@ -241,7 +241,7 @@ where isnull(ukzv.evidence_cinnosti, 'A') = 'A' and kz.uzivatel = " + Uzivatel.T
     {
       switch (udalost)
       {
-        case SwiftEvent.InputChanged:
+        case SwiftEvent.input_changed:
           switch (objectId)
           {
             case KEY_ZAMESTNANEC_INPUT:
@@ -259,7 +259,7 @@ where isnull(ukzv.evidence_cinnosti, 'A') = 'A' and kz.uzivatel = " + Uzivatel.T
           }
           break;
 
-        case SwiftEvent.CodeInput:
+        case SwiftEvent.code_scanned:
           {
             string code_value = inputParams.GetItemString(0, "code_value", "");
             string code_type = inputParams.GetItemString(0, "code_type", "");
@@ -270,7 +270,7 @@ where isnull(ukzv.evidence_cinnosti, 'A') = 'A' and kz.uzivatel = " + Uzivatel.T
           }
           break;
 
-        case SwiftEvent.Button:
+        case SwiftEvent.button_clicked:
           switch (objectId)
           {
             case KEY_VZAD_BUT:
@@ -291,7 +291,7 @@ where isnull(ukzv.evidence_cinnosti, 'A') = 'A' and kz.uzivatel = " + Uzivatel.T
           }
           break;
 
-        case SwiftEvent.IndexChanged:
+        case SwiftEvent.tab_changed:
           // The offset's unit depends on the tab, so it is reset when the tab changes. Otherwise 3
           // days could turn into 3 months.
           _posun = 0;

@@ -497,7 +497,7 @@ and wz.cislo_subjektu = @baleni";
 
             switch (udalost)
             {
-                case SwiftEvent.BUTTON_CLICKED: // 5
+                case SwiftEvent.button_clicked: // 5
                     switch (objectId)
                     {
                         case "BUT_OK":
@@ -519,7 +519,7 @@ and wz.cislo_subjektu = @baleni";
 
                     break;
 
-                case SwiftEvent.INPUT_ENTER_PRESSED: // 7
+                case SwiftEvent.input_changed: // 7
                     switch (objectId)
                     {
                         case "input_baleni":
@@ -533,7 +533,7 @@ and wz.cislo_subjektu = @baleni";
 
                     break;
 
-                case SwiftEvent.INSTR_READ_FROM_GUN: // 8
+                case SwiftEvent.code_scanned: // 8
                     string code_value = inputParams.GetItemString(0, "code_value", "");
                     string code_type = inputParams.GetItemString(0, "code_type", "");
 

@@ -204,7 +204,7 @@ ORDER BY 2";
         {
             switch (udalost)
             {
-                case SwiftEvent.Click:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_bez_zavad":

@@ -554,7 +554,7 @@ where p.cislo_nonsubjektu is null and d.cislo_nonsubjektu = " + Noris.Srv.Format
 
             switch (udalost)
             {
-                case SwiftEvent.ActionCommand1:
+                case SwiftEvent.row_deleted:
 
                     WmsBrowse browse = (WmsBrowse)dic[objectId];
                     bool refresh = false;
@@ -569,7 +569,7 @@ where p.cislo_nonsubjektu is null and d.cislo_nonsubjektu = " + Noris.Srv.Format
                     }
                     break;
 
-                case SwiftEvent.Click:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_Ulozit":
@@ -583,7 +583,7 @@ where p.cislo_nonsubjektu is null and d.cislo_nonsubjektu = " + Noris.Srv.Format
                     }
                     break;
 
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_klec":
@@ -604,7 +604,7 @@ where p.cislo_nonsubjektu is null and d.cislo_nonsubjektu = " + Noris.Srv.Format
                     }
                     break;
 
-                case SwiftEvent.ReadCode:
+                case SwiftEvent.code_scanned:
 
                     string readedCode = inputParams.GetItemString(0, "code_value");
                     string codeType = inputParams.GetItemString(0, "code_type");

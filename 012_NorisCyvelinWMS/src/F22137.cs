@@ -200,7 +200,7 @@ namespace Noris.Cyvelin.WMS
             switch (udalost)
             {
                 #region SwiftButtonEvent
-                case SwiftEvent.SwiftButtonEvent:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_Presun":
@@ -219,7 +219,7 @@ namespace Noris.Cyvelin.WMS
                 #endregion SwiftButtonEvent
 
                 #region SwiftTextBoxChangedEvent
-                case SwiftEvent.SwiftTextBoxChangedEvent:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_zdroj":
@@ -241,8 +241,8 @@ namespace Noris.Cyvelin.WMS
                     break;
                 #endregion SwiftTextBoxChangedEvent
 
-                #region case SwiftEvent.SwiftControlFullbarcodeEvent:
-                case SwiftEvent.SwiftControlFullbarcodeEvent:
+                #region case SwiftEvent.code_scanned:
+                case SwiftEvent.code_scanned:
                     {
                         string codeValue = inputParams.GetItemString(0, "code_value", "");
                         string codeType = inputParams.GetItemString(0, "code_type", "");
@@ -260,7 +260,7 @@ namespace Noris.Cyvelin.WMS
                             Message.Error("Vyberte pole pro načtení čárového kódu.");
                     }
                     break;
-                #endregion case SwiftEvent.SwiftControlFullbarcodeEvent:
+                #endregion case SwiftEvent.code_scanned:
 
                 default:
                     base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);

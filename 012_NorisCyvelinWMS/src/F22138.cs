@@ -393,7 +393,7 @@ and sklad.cislo_subjektu = {Format.ToSql(Sklad)}";
 
             switch (udalost)
             {
-                case SwiftEvent.Button:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_OK":
@@ -422,7 +422,7 @@ and sklad.cislo_subjektu = {Format.ToSql(Sklad)}";
                     }
                     break;
 
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_klec":
@@ -444,7 +444,7 @@ and sklad.cislo_subjektu = {Format.ToSql(Sklad)}";
                     break;
 
                 // Event BarCodeRead
-                case SwiftEvent.BarCodeRead:
+                case SwiftEvent.code_scanned:
 
                     String codeValue = inputParams.GetItemString(0, "code_value", "");
                     String codeType = inputParams.GetItemString(0, "code_type", "");

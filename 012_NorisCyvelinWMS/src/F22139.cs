@@ -211,7 +211,7 @@ namespace Noris.Cyvelin.WMS
 			string mnozstviCode = null;
 			switch (udalost)
 			{
-				case SwiftEvent.Clicked:
+				case SwiftEvent.button_clicked:
 					{
 						switch (objectId)
 						{
@@ -228,7 +228,7 @@ namespace Noris.Cyvelin.WMS
 						}
 						break;
 					}
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					{
 						switch (objectId)
 						{
@@ -242,7 +242,7 @@ namespace Noris.Cyvelin.WMS
 						}
 						break;
 					}
-				case SwiftEvent.InputParsed:
+				case SwiftEvent.code_scanned:
                     {
 						// Parsovani inputu z cariveho kodu
 						string inputValue = inputParams.GetItemString(0, "code_value", "");

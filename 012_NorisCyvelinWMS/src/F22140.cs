@@ -255,7 +255,7 @@ namespace Noris.Cyvelin.WMS
         string objectId, Dictionary<string, Control> dic, Datastore inputParams,
         ref SwiftKeyValueList outputParams, ref Swift.SwiftForm newForm)
       { switch (udalost)
-        {case Swift.SwiftEvent.ButtonClick:
+        {case Swift.SwiftEvent.button_clicked:
            closed = true;
            switch (objectId)
            { case BUT_OK:
@@ -308,7 +308,7 @@ namespace Noris.Cyvelin.WMS
               // The custom button ("Vynechat") skips linking and starts new packaging. Any other
               // confirmation links the scanned packaging to the order through relations 24938 and
               // 24937, and the dialog then closes.
-              if (udalost != Swift.SwiftEvent.CustomBtn)
+              if (udalost != Swift.SwiftEvent.button_clicked)
               {
               SqlSelect.AddDynamicRelation(_vp, nvWms, 24938, RelationSide.Slave);
               SqlSelect.AddDynamicRelation(_vp, nvWms, 24937, RelationSide.Slave);

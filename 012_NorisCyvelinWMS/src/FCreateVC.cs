@@ -134,7 +134,7 @@ namespace Noris.Cyvelin.WMS {
         string id = browse.ZpracujUdalost(ref closed, udalost, inputParams, SwiftDimension.A3, out generovatSufix);
 
         switch (udalost) {
-          case SwiftEvent.BrowseDeleteRow:
+          case SwiftEvent.row_deleted:
             // smazaný řádek
             if (!string.IsNullOrEmpty(id)) {
               int row;
@@ -153,7 +153,7 @@ namespace Noris.Cyvelin.WMS {
             }
             break;
 
-          case SwiftEvent.BrowseCustom:
+          case SwiftEvent.row_customed:
             // otevření formuláře pro generování suffixu
             newForm = new FMaskSelectVC(Sklad, Uzivatel, _browse.DataStore.GetItemString(0, "serial_number"));
             break;
@@ -161,19 +161,19 @@ namespace Noris.Cyvelin.WMS {
       } else {
         string input = "";
         switch (udalost) {
-          case SwiftEvent.ControlValueChanged:
+          case SwiftEvent.input_changed:
             if (objectId == (_inputBox).ID) {
               input = _inputBox.Text;
             }
             break;
-          case SwiftEvent.OpeningOfBarcodeReader:
+          case SwiftEvent.code_scanned:
             // načtení čárového kódu
             string code_value = inputParams.GetItemString(0, "code_value", "");
             string code_type = inputParams.GetItemString(0, "code_type", "");
             input = ParsovaniCarovehoKoduCwl.GetCodePart(code_type, code_value, SwiftDimension.S3, Sklad, Caller.Cowley);
             break;
 
-          case SwiftEvent.ButtonClick:
+          case SwiftEvent.button_clicked:
             // Any button click closes the form. Unknown buttons are still passed to the base
             // handler.
             closed = true;

@@ -204,7 +204,7 @@ namespace Noris.Cyvelin.WMS
 
                 switch (udalost)
                 {
-                    case (SwiftEvent.ButtonClicked):
+                    case (SwiftEvent.button_clicked):
                         {
                             if (!String.IsNullOrEmpty(ident))
                             {
@@ -231,7 +231,7 @@ namespace Noris.Cyvelin.WMS
             {
                 switch (udalost)
                 {
-                    case (SwiftEvent.CodeScannedOK):
+                    case (SwiftEvent.code_scanned):
                         {
                             string identCode = inputParams.GetItemString(0, "code_value"); ;
 
@@ -242,14 +242,14 @@ namespace Noris.Cyvelin.WMS
 
                         }
                         break;
-                    case SwiftEvent.InputChanged:
+                    case SwiftEvent.input_changed:
                         {
                             if (objectId == _inputBoxObjednavka.ID)
                                 _PreskladejDataTable();
 
                         }
                         break;
-                    case (SwiftEvent.ButtonClicked):
+                    case (SwiftEvent.button_clicked):
                         {
 
                             // Closes the form on any button, then hands the result to the caller:

@@ -106,7 +106,7 @@ namespace Noris.Cyvelin.WMS
 
             switch (udalost)
             {
-                case (SwiftEvent.CodeScannedOK):
+                case (SwiftEvent.code_scanned):
                     {
                         string identCode = inputParams.GetItemString(0, "code_value"); ;
 
@@ -116,7 +116,7 @@ namespace Noris.Cyvelin.WMS
                     }
                     break;
 
-                case (SwiftEvent.ButtonClicked):
+                case (SwiftEvent.button_clicked):
 
                     switch (objectId)
                     {
@@ -141,7 +141,7 @@ namespace Noris.Cyvelin.WMS
                             break;
                     }
                     break;
-                case (SwiftEvent.ReturnPressed):
+                case (SwiftEvent.input_changed):
                     {
                         // Enter in a non-empty quantity field prints at once, but only when
                         // tiskSarze is false; in that case, the checked state decides whether

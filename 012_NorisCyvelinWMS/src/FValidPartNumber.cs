@@ -100,7 +100,7 @@ namespace Noris.Cyvelin.WMS
             switch (udalost)
             {
                 #region SE_CODE_SCANNED
-                case SwiftEvent.CODE_SCANNED:
+                case SwiftEvent.code_scanned:
                     {
                         string cv = inputParams.GetItemString(0, "code_value", "");
                         // A scan fills whichever input has focus, then moves focus to the other
@@ -132,7 +132,7 @@ namespace Noris.Cyvelin.WMS
                     }
                 #endregion
                 #region SE_INPUT_CHANGED
-                case SwiftEvent.INPUT_CHANGED:
+                case SwiftEvent.input_changed:
                     {
                         switch (objectId)
                         {

@@ -100,7 +100,7 @@ namespace Noris.Cyvelin.WMS
 
                 switch (udalost)
                 {
-                    case SwiftEvent.SelectButton:
+                    case SwiftEvent.button_clicked:
                         if (!String.IsNullOrEmpty(hodinyStr))
                             outputParams.Reset("hodiny", hodinyStr);
 

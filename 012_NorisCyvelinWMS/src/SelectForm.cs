@@ -229,7 +229,7 @@ namespace Noris.Cyvelin.WMS {
             Audio = "";
             // Every response carries the event, so the caller can tell how the form ended.
             outputParams.Add("udalost", udalost);
-            if (udalost == SwiftEvent.CodeScan) {
+            if (udalost == SwiftEvent.code_scanned) {
                 string codeValue = inputParams.GetItemString(0, "code_value", "");
                 string codeType = inputParams.GetItemString(0, "code_type", "");
                 // The scanned code is reduced to the part relevant for the configured dimension
@@ -293,7 +293,7 @@ namespace Noris.Cyvelin.WMS {
                     case "browse":
                         // In scan-only mode the New button reports an error instead of creating a
                         // record.
-                        if (_onlyBarCodeRead && udalost == SwiftEvent.ButtonNew) Message.Error("GatWMS023249");
+                        if (_onlyBarCodeRead && udalost == SwiftEvent.browse_new) Message.Error("GatWMS023249");
                         string value1 = Browse.ZpracujUdalost(ref closed, udalost, inputParams, _dimension, ref newButtonClicked);
                         // New closes the form and returns the "new" flag, leaving creation of the
                         // record to the caller.
@@ -305,7 +305,7 @@ namespace Noris.Cyvelin.WMS {
                             string codeValue = "";
                             if (inputParams.ColumnsContains("code_value")) codeValue = inputParams.GetItemString(0, "code_value", "");
                             // Pokud se tlacitkem klikne na OK a browse ma jeden zaznam, vezmem ten jeden zaznam
-                            if (string.IsNullOrEmpty(value1) && udalost == SwiftEvent.ButtonOK && Browse.DataStore.RowCount() == 1) {
+                            if (string.IsNullOrEmpty(value1) && udalost == SwiftEvent.row_selected && Browse.DataStore.RowCount() == 1) {
                                 value1 = Browse.DataStore.Rows[0][0].ToString();
                                 rowNumber = 0;
                                 if (!string.IsNullOrEmpty(codeValue)) outputParams.Reset("code_scanned", true);
@@ -341,7 +341,7 @@ namespace Noris.Cyvelin.WMS {
                                     outputParams.Add("reference", Browse.DataStore.GetItemString(rowNumber, 1, ""));
                                     outputParams.Add("datarow", Browse.DataStore.Rows[rowNumber]);
                                 }
-                            } else if (udalost == SwiftEvent.ButtonCancel) closed = true;
+                            } else if (udalost == SwiftEvent.form_closed) closed = true;
                         }
                         break;
                     case "available":
@@ -365,8 +365,8 @@ namespace Noris.Cyvelin.WMS {
                         if (_onlyBarCodeRead) Message.Error("GatWMS023249");
                         string value3=Selected.ZpracujUdalost(ref closed, udalost, inputParams, _dimension, ref okButtonClicked);
                         switch (udalost) {
-                            case SwiftEvent.ButtonNew:
-                            case SwiftEvent.ButtonCustom:
+                            case SwiftEvent.browse_new:
+                            case SwiftEvent.row_customed:
                                 // On the selected tab, New and Custom remove the chosen record
                                 // from the selection; other events change nothing here.
                                 if (!string.IsNullOrEmpty(value3)) {
@@ -378,13 +378,13 @@ namespace Noris.Cyvelin.WMS {
                         break;
                     default:
                         switch (udalost) {
-                            case SwiftEvent.Back:
+                            case SwiftEvent.form_closed:
                                 // Back and Cancel both report "canceled" so the caller can tell
                                 // them apart from an empty choice.
                                 outputParams.Reset("canceled", true);
                                 closed = true;
                                 break;
-                            case SwiftEvent.TabChange:
+                            case SwiftEvent.tab_changed:
                                 // For a tab change the object ID carries the index of the new tab
                                 // as text.
                                 int index = Convert.ToInt32(objectId);
@@ -395,7 +395,7 @@ namespace Noris.Cyvelin.WMS {
 
                                 TabControl.SelectedIndex = index;
                                 break;
-                            case SwiftEvent.Click: //po kliknuti na tlacitko
+                            case SwiftEvent.button_clicked: //po kliknuti na tlacitko
                                 switch (objectId) {   
                                     case "BtnSelectedOK":
                                         // OK returns all selected IDs once each, converted to

@@ -44,7 +44,7 @@ namespace Noris.Cyvelin.WMS
 		{
 			switch (udalost)
 			{
-				case SwiftEvent.CodeScanned: //Nacetli jsme Barcode
+				case SwiftEvent.code_scanned: //Nacetli jsme Barcode
 					{
 						//Zpracujeme načtení Barcode
 						var _barcode = inputParams.GetItemString(0, "code_value", "");

@@ -50,7 +50,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_rgb":

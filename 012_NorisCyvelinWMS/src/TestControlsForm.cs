@@ -76,7 +76,7 @@ namespace Noris.Cyvelin.WMS
         {
 			switch (udalost)
 			{
-				case SwiftEvent.ButtonClicked:
+				case SwiftEvent.button_clicked:
 					switch (objectId)
 					{
                         case "BUT_smazat":
@@ -100,7 +100,7 @@ namespace Noris.Cyvelin.WMS
 					}
 
 					break;
-				case SwiftEvent.InputChanged:
+				case SwiftEvent.input_changed:
 					switch (objectId)
 					{
 						case "input_2":

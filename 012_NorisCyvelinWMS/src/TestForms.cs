@@ -68,7 +68,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.Button:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_vibrate":
@@ -294,9 +294,9 @@ namespace Noris.Cyvelin.WMS
 
             switch (udalost)
             {
-                case SwiftEvent.CodeScanned:
-                case SwiftEvent.Button:
-                case SwiftEvent.InputOk:
+                case SwiftEvent.code_scanned:
+                case SwiftEvent.button_clicked:
+                case SwiftEvent.button_pictured:
                     // The photo arrives as a base64 string in the "picture" column of row 0; an
                     // empty value means no photo was taken, and the current picture is kept.
                     string picture_in_base64 = inputParams.GetItemString(0, "picture", "");
@@ -465,7 +465,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.InputChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "pocet_radku":
@@ -505,7 +505,7 @@ namespace Noris.Cyvelin.WMS
                             break;
                     }
                     break;
-                case SwiftEvent.Button:
+                case SwiftEvent.button_clicked:
                     // Every button ends the form unless a branch below resets closed; only
                     // BUT_next keeps it open, because it opens the next level in newForm.
                     closed = true;

@@ -56,7 +56,7 @@ namespace Noris.Cyvelin.WMS
 		{
 			switch (udalost)
 			{
-                case SwiftEvent.ButtonClicked:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
 			            case "BUT_play":

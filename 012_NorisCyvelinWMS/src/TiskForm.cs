@@ -78,7 +78,7 @@ namespace Noris.Cyvelin.WMS
 			string ok = "ko";
 			switch (udalost)
 			{
-				case SwiftEvent.CodeScanned:
+				case SwiftEvent.code_scanned:
 					string codeValue = inputParams.GetItemString(0, "code_value");
 					int tmpCopyCount = 0;
 					// Non-numeric scans leave tmpCopyCount at 0 so they fall through to the
@@ -98,7 +98,7 @@ namespace Noris.Cyvelin.WMS
 						dic["tiskarna"].Text = codeValue;
 					}
 					break;
-				case SwiftEvent.ButtonClicked:
+				case SwiftEvent.button_clicked:
 					switch (objectId)
 					{
 						case "BUT_ok":

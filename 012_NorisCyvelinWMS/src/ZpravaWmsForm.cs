@@ -56,7 +56,7 @@ namespace Noris.Cyvelin.WMS
         {
             switch (udalost)
             {
-                case SwiftEvent.ObjectSystemEvent:
+                case SwiftEvent.new_message:
                     // In list mode a system event reloads the list so new messages show up; if
                     // none remain, the form closes.
                     if(_cisloZpravy == 0)
@@ -71,7 +71,7 @@ namespace Noris.Cyvelin.WMS
                         base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
                     }
                     break;
-                case SwiftEvent.ButtonClicked:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         case "BUT_odlozit":

@@ -316,7 +316,7 @@ where mv.cislo_nonsubjektu = @zapis";
             string report;
             switch (udalost)
             {
-                case SwiftEvent.Back:
+                case SwiftEvent.form_closed:
 
                     // Unsaved input only counts when its field is visible, so stale text in a
                     // hidden field does not trigger the exit question.
@@ -328,7 +328,7 @@ where mv.cislo_nonsubjektu = @zapis";
                     if (newForm == null) base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
                     break;
 
-                case SwiftEvent.ButtonPress:
+                case SwiftEvent.button_clicked:
                     switch (objectId)
                     {
                         #region Button          
@@ -395,7 +395,7 @@ where mv.cislo_nonsubjektu = @zapis";
                     }
                     break;
 
-                case SwiftEvent.RowSelected:
+                case SwiftEvent.row_selected:
                     switch (objectId)
                     {
                         #region Browse1
@@ -427,7 +427,7 @@ where mv.cislo_nonsubjektu = @zapis";
                     }
                     break;
                 
-                case SwiftEvent.ItemInvoked:
+                case SwiftEvent.row_edited:
                     switch (objectId)
                     {
                         #region Browse2
@@ -476,7 +476,7 @@ where mv.cislo_nonsubjektu = @zapis";
                     }
                     break;
 
-                case SwiftEvent.DeleteRow:
+                case SwiftEvent.row_deleted:
                     switch (objectId)
                     {
                         #region Browse2
@@ -513,7 +513,7 @@ where mv.cislo_nonsubjektu = @zapis";
                     }
                     break;
 
-                case SwiftEvent.InputTextChanged:
+                case SwiftEvent.input_changed:
                     switch (objectId)
                     {
                         case "input_hodnota":

@@ -132,7 +132,7 @@ namespace Noris.Srv
 
         private static Datastore NewStore(string name)
         {
-            Datastore ds = new Datastore(name);
+            Datastore ds = name == "master" ? new InstanceMaster() : new Datastore(name);
             if (name == "master") ds.InsertRow();
             return ds;
         }
@@ -167,7 +167,7 @@ namespace Noris.Srv
             Database.StoredRecord stored = Database.Load(ClassNumber, recordNumber);
             if (stored == null)
                 throw new NrsException("Record " + recordNumber + " of class " + ClassNumber + " does not exist.");
-            Master = (Datastore)stored.Master.Copy();
+            Master = InstanceMaster.From(stored.Master);
             Entries = (Datastore)stored.Entries.Copy();
             FolderNumber = stored.FolderNumber;
             RecordNumber = recordNumber;
