@@ -58,6 +58,109 @@ namespace WMS.Server.Tests
         private static string Attr(XElement form, string id, string attribute) =>
             (string)form.Descendants().Single(e => (string)e.Attribute("ID") == id).Attribute(attribute);
 
+        /// <summary>
+        /// Each registered form opens from FModul's menu: its own screen, or the selection of what it works on (a source
+        /// document, position, order …) when its code asks for one first. Forms that list a source document by
+        /// a configured select get one (select_podklad).
+        /// </summary>
+        [Theory]
+        [InlineData(22001, false, "GatWMS022772 (0)")]
+        [InlineData(22002, false, "GatWMS022772 (0)")]
+        [InlineData(22003, true, "Funkce")]
+        [InlineData(22004, false, "Funkce")]
+        [InlineData(22005, false, "Funkce")]
+        [InlineData(22006, false, "GatWMS022757 (0)")]
+        [InlineData(22007, false, "GatWMS022772 (0)")]
+        [InlineData(22008, false, "Funkce")]
+        [InlineData(22009, false, "GatWMS022772 (0)")]
+        [InlineData(22010, false, "GatWMS022772 (0)")]
+        [InlineData(22012, true, "GatWMS022786 (0)")]
+        [InlineData(22013, true, "GatWMS022786 (0)")]
+        [InlineData(22014, true, "Funkce")]
+        [InlineData(22015, false, "GatWMS022782 (0)")]
+        [InlineData(22020, false, "GatWMS023066 (0)")]
+        [InlineData(22021, false, "Funkce")]
+        [InlineData(22022, true, "Funkce")]
+        [InlineData(22023, false, "GatWMS022737 (0)")]
+        [InlineData(22025, false, "Funkce")]
+        [InlineData(22026, false, "GatWMS022772 (0)")]
+        [InlineData(22027, false, "Funkce")]
+        [InlineData(22028, false, "GatWMS022772 (0)")]
+        [InlineData(22030, false, "GatWMS023065 (0)")]
+        [InlineData(22031, false, "Funkce")]
+        [InlineData(22032, false, "GatWMS022772 (0)")]
+        [InlineData(22033, true, "Funkce")]
+        [InlineData(22034, false, "Výběr implicitního umístění (0)")]
+        [InlineData(22035, false, "Funkce")]
+        [InlineData(22036, false, "Funkce")]
+        [InlineData(22101, false, "Výběr dokladů (0)")]
+        [InlineData(22102, false, "GatWMS022772 (0)")]
+        [InlineData(22103, false, "Funkce")]
+        [InlineData(22104, false, "GatWMS022786 (0)")]
+        [InlineData(22105, false, "Funkce")]
+        [InlineData(22106, false, "Funkce")]
+        [InlineData(22107, false, "Funkce")]
+        [InlineData(22108, false, "Funkce")]
+        [InlineData(22111, false, "GatWMS023097 (0)")]
+        [InlineData(22112, false, "GatWMS022772 (0)")]
+        [InlineData(22113, false, "GatWMS022778 (0)")]
+        [InlineData(22114, false, "GatWMS023119 (0)")]
+        [InlineData(22115, false, "Vychystání")]
+        [InlineData(22116, false, "Výběr invnetury (0)")]
+        [InlineData(22117, false, "GatWMS022783 (0)")]
+        [InlineData(22118, false, "Výběr kumulovaného dokladu (0)")]
+        [InlineData(22119, false, "Funkce")]
+        [InlineData(22121, false, "GatWMS023065 (0)")]
+        [InlineData(22122, false, "GatWMS022524")]
+        [InlineData(22123, false, "Výběr balení (0)")]
+        [InlineData(22124, false, "Funkce")]
+        [InlineData(22126, false, "Výběr invnetury (0)")]
+        [InlineData(22127, false, "Funkce")]
+        [InlineData(22128, false, "Výběr výdejky (0)")]
+        [InlineData(22129, false, "Výběr expediční zásilky (0)")]
+        [InlineData(22130, false, "Výběr VP (0)")]
+        [InlineData(22131, false, "Funkce")]
+        [InlineData(22132, false, "Výběr výr. příkazu (0)")]
+        [InlineData(22133, false, "Výběr zaměstnance (0)")]
+        [InlineData(22134, false, "Funkce: ")]
+        [InlineData(22135, false, "Načti kód balení (0)")]
+        [InlineData(22137, false, "Funkce")]
+        [InlineData(22138, false, "Výběr zakázky (0)")]
+        [InlineData(22139, false, "Funkce: ")]
+        [InlineData(22140, false, "Výběr výrobního příkazu (0)")]
+        [InlineData(22141, false, "Výběr vzorku (0)")]
+        public void Form_OpensFromTheMenu(int funkce, bool selectPodklad, string title)
+        {
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 20365, MasterTable = "lcs.uda_misto" });
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 23439, ClassNumber = 195, Name = "Tisk" });
+            Noris.Repo.Relations.RegisterName((int)Noris.Repo.ClsRel.wmsDokladVyrobniPrikaz_EM, "Výrobní příkazy");
+            Database.AddRows("select select_", "s,string", new object[] { "select 1 as hodnota" });
+            Database.AddRows("select 1 as hodnota", "hodnota,int", new object[] { 1 });
+
+            XElement form = Open(funkce, funkce, "<p><podklad>211</podklad><source_folder>100</source_folder><zalozka_1>Zbývá</zalozka_1>"
+                + (selectPodklad ? "<select_podklad>select 1 as hodnota</select_podklad>" : "") + "</p>");
+
+            Assert.Equal(title, (string)form.Attribute("Title"));
+        }
+
+        /// <summary>A form whose configuration lacks what it needs says so; the menu stays the terminal's form and answers.</summary>
+        [Theory]
+        [InlineData(22017, "GatWMS023035")]
+        [InlineData(22018, "GatWMS023035")]
+        [InlineData(22037, "V konfiguraci funkce není navázán pořadač.")]
+        [InlineData(22038, "GatWMS023358")]
+        [InlineData(22110, "GatWMS022533")]
+        [InlineData(22120, "Zavedené doklady funkce")]
+        [InlineData(22125, "Nepodporovaná podkladová třída: 211")]
+        [InlineData(22136, "Funkce je chybně nakonfigurována (1).")]
+        public void Form_MissingConfiguration_ShowsItsMessageAndTheMenuStaysUsable(int funkce, string message)
+        {
+            NrsException error = Assert.Throws<NrsException>(() => Open(funkce, funkce, "<p><podklad>211</podklad><source_folder>100</source_folder></p>"));
+
+            Assert.StartsWith(message, error.Message);
+            Assert.Contains("FCE_" + funkce, Send("hotkey_pressed", "").ToString());
+        }
+
         [Fact]
         public void F22004_ScannedPositionIsShownInItsInfoTab()
         {
