@@ -27,9 +27,9 @@ namespace WMS.Server.Tests
         /// <summary>One terminal request; the top form that comes back.</summary>
         private static XElement Send(string eventType, string objectId, string code = null, params string[] values)
         {
-            Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string,code_value,string,code_type,string,hotkey,string");
+            Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string,code_value,string,code_type,string,hotkey,string,row_value,string");
             input.TableName = "inputParams";
-            input.Rows.Add(1, eventType, objectId, code, "CODE128", code);
+            input.Rows.Add(1, eventType, objectId, code, "CODE128", code, code);
             Datastore formValues = Datastore.CreateDatastore("object_id,string,text,string");
             formValues.TableName = "formValues";
             for (int i = 0; i + 1 < values.Length; i += 2)
@@ -173,6 +173,18 @@ namespace WMS.Server.Tests
 
             Assert.Equal("Pozice: P-01", (string)form.Attribute("Title"));
             Assert.Contains("Regál 1", Attr(form, "html_0", "Content"));
+        }
+
+        [Fact]
+        public void F22001_DeliveryNoteChosenFromTheListOpensItsCollection()
+        {
+            Database.AddRows("from lcs.sk_hlavicka h", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "DL-1" });
+            Assert.Equal("GatWMS022772 (1-1)", (string)Open(22001, 22001, "<p><podklad>211</podklad><source_folder>100</source_folder></p>").Attribute("Title"));
+
+            Assert.Contains("DL-1", Send("row_selected", "available", "9001").Descendants("Browse").Single(b => (string)b.Attribute("ID") == "selected").ToString());
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("BUT_OK", (string)form.Descendants("Panel").Single(p => (string)p.Attribute("ID") == "TabSber").Element("Buttons").Element("Button").Attribute("ID"));
         }
     }
 }
