@@ -176,6 +176,17 @@ namespace WMS.Server.Tests
         }
 
         [Fact]
+        public void F22004_UnknownPositionOpensAnEmptyChoiceWithAWarningAndClosingItReturnsToTheForm()
+        {
+            Open(22004, 22004, nazev: "Pozice");
+
+            XElement choice = Send("code_scanned", "input_box", "X-99");
+
+            Assert.Equal(new[] { "GatWMS022756 (0)", "Warning" }, new[] { (string)choice.Attribute("Title"), (string)choice.Attribute("Audio") });
+            Assert.Equal("Pozice", (string)Send("form_closed", "").Attribute("Title"));
+        }
+
+        [Fact]
         public void F22001_DeliveryNoteChosenFromTheListOpensItsCollection()
         {
             Database.AddRows("from lcs.sk_hlavicka h", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "DL-1" });
