@@ -29,7 +29,7 @@ namespace WMS.Server.Tests
         }
 
         /// <summary>A WMS function and its standard function, as the WmsFunkce store reads them.</summary>
-        private static void Funkce(int funkce, int standardni, string parametry = null) =>
+        private static void Funkce(int funkce, int standardni, string parametry = "<p><f><a>A</a></f></p>") =>
             Database.AddRows("join lcs.wms_funkce_standard_22 s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = " + funkce,
                 "std_fce,int,base_fce,int,parametry,string", new object[] { standardni, standardni, parametry });
 
@@ -147,6 +147,97 @@ namespace WMS.Server.Tests
             Doklad(5, "wms_funkce", 901, "stav", "Z");
             Assert.Throws<NrsException>(() => Host.Call(22585, new[] { 5 }, folderNumber: 22163));
             Assert.Contains(Host.Messages, m => m.StartsWith("Error: BelneTia022012"));
+        }
+
+        /// <summary>A WMS item (class 22265, folder 22164) with the header values given.</summary>
+        private static void Polozka(int record, params object[] values) => Database.Store(22265, record, 22164, V(values));
+
+        [Fact]
+        public void Delete_DeletesTheItemsNotYetHandled()
+        {
+            Funkce(900, 22008);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40);
+            Polozka(32, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40);
+
+            Host.Call("DeleteCwl", "Delete", new[] { 31, 32 });
+
+            Assert.Null(Database.Load(22265, 31));
+            Assert.Null(Database.Load(22265, 32));
+        }
+
+        [Fact]
+        public void Delete_KeepsEveryItemWhenOneIsHandled()
+        {
+            Funkce(900, 22008);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40);
+            Polozka(32, "wms_doklad", 5, "stav", "R", "typ", "P", "sklad", 40);
+
+            Host.Call("DeleteCwl", "Delete", new[] { 31, 32 });
+
+            Assert.Contains("Error: [22265/0/32] GatWMS022194 (R)", Host.Messages);
+            Assert.NotNull(Database.Load(22265, 31));
+        }
+
+        [Fact]
+        public void DoplnInventurniNalezy_AddsTheFoundGoodsAndPositionsToTheStockTaking()
+        {
+            Database.Store(455, 80, 0, V("aktualni", "A", "stav", "N"));
+            Database.AddRows("where wd.kolo = 2 and wd.podklad = 80", "zdroj,int,umisteni,int", new object[] { 8, 50 }, new object[] { 9, 51 });
+
+            Host.Call("DoplnInventurniNalezyCwl", "DoplnInventurniNalezy", new[] { 80 }, V("kolo_inventury", 2));
+
+            DataTable entries = Database.Load(455, 80).Entries;
+            Assert.Equal(new[] { "8 50 0 1", "9 51 0 1" }, entries.Rows.Cast<DataRow>().Select(r => r["zdroj"] + " " + r["umisteni"] + " " + r["pocet"] + " " + r["vznik"]).ToArray());
+        }
+
+        [Fact]
+        public void DoplnInventurniNalezy_RefusesAnApprovedStockTaking()
+        {
+            Database.Store(455, 80, 0, V("aktualni", "A", "stav", "S"));
+            Database.AddRows("where wd.kolo = 1 and wd.podklad = 80", "zdroj,int,umisteni,int", new object[] { 8, 50 });
+
+            Assert.Throws<NrsException>(() => Host.Call("DoplnInventurniNalezyCwl", "DoplnInventurniNalezy", new[] { 80 }));
+
+            Assert.Contains("Error: LCSWH003867", Host.Messages);
+            Assert.Empty(Database.Load(455, 80).Entries.Rows);
+        }
+
+        [Fact]
+        public void DoplneniPozic_OpensTheReplenishmentPage()
+        {
+            Host.Call("DoplneniPozicCwl", "DoplneniPozic", folderNumber: 7);
+
+            Assert.Contains(Host.Messages, m => m.StartsWith("Browse: class 0 folder 7"));
+        }
+
+        [Fact]
+        public void EditacePolozkyWms_SetsTheNewPlanAndPositionAndDropsTheSplitOffItems()
+        {
+            Funkce(900, 22010);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40, "operator", 7, "pocet", 3m, "pocet_nenalezeno", 2m, "pocet_plan", 8m, "umisteni_1", 50, "umisteni_2", 55);
+            Polozka(36, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40, "operator", 7);
+            Database.AddRows("and vs.cislo_vztahu = 22683 and vs.cislo_subjektu =31", "cislo_vztaz_subjektu,int", new object[] { 36 });
+
+            Host.Call(22265, "EditacePolozkyWms", new[] { 31 }, V("mnozstvi", 5m, "pozice", 51), null, 22164);
+
+            DataTable item = Database.Load(22265, 31).Master;
+            Assert.Equal(new object[] { 5m, 51 }, new[] { item.Rows[0]["pocet_plan"], item.Rows[0]["umisteni_1"] });
+            Assert.Null(Database.Load(22265, 36));
+        }
+
+        [Fact]
+        public void EditacePolozkyWms_RefusesAQuantityBelowWhatIsFound_AndAnItemOtherThanPlanned()
+        {
+            Polozka(31, "stav", "Z", "typ", "P", "pocet", 3m, "pocet_nenalezeno", 2m, "pocet_plan", 8m, "umisteni_1", 50);
+            Assert.Throws<NrsException>(() => Host.Call(22265, "EditacePolozkyWms", new[] { 31 }, V("mnozstvi", 4m), null, 22164));
+            Assert.Contains("Error: GatWMS022035", Host.Messages);
+
+            Polozka(32, "stav", "Z", "typ", "I");
+            Assert.Throws<NrsException>(() => Host.Call(22265, "EditacePolozkyWms", new[] { 32 }, V("mnozstvi", 4m), null, 22164));
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: GatWMS022030"));
         }
     }
 }

@@ -192,6 +192,10 @@ namespace NorisHost
                 cowley.ServiceGateInputUserData = new Noris.Srv.ServiceGate.ServiceGateUserData(userData);
             cowley.InitHost();
             cowley.SetParamsHost();
+            // The defaults SetParams fills give way to the values the caller handed in.
+            if (parameters != null)
+                foreach (KeyValuePair<string, object> parameter in parameters)
+                    cowley.Params.SetItem(0, parameter.Key, parameter.Value);
             cowley.Run();
             return cowley;
         }
