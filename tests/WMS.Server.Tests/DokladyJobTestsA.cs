@@ -239,5 +239,101 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Host.Call(22265, "EditacePolozkyWms", new[] { 32 }, V("mnozstvi", 4m), null, 22164));
             Assert.Contains(Host.Messages, m => m.StartsWith("Error: GatWMS022030"));
         }
+
+        [Fact]
+        public void GenerujKontrolniDoklad_MakesOneCheckItemPerGoodsOfTheSelectedStockDocuments()
+        {
+            Noris.Srv.gCache.UserNumber = 7;
+            Database.AddRows("select cislo_subjektu from lcs.wms_funkce_22 where standardni_funkce = 22120", "cislo_subjektu,int", new object[] { 910 });
+            Funkce(910, 22120);
+            Database.AddRows("SELECT DISTINCT p.sklad FROM lcs.sk_polozka p WHERE p.cislo_subjektu in (61,62)", "sklad,int", new object[] { 40 });
+            Database.AddRows("SELECT p.cislo_subjektu, p.cislo_objektu, p.zdroj, p.pocet FROM lcs.sk_polozka p WHERE p.cislo_subjektu in (61,62)", "cislo_subjektu,int,cislo_objektu,int,zdroj,int,pocet,decimal",
+                new object[] { 61, 611, 8, 2m }, new object[] { 61, 612, 9, 1m }, new object[] { 62, 621, 8, 3.5m });
+            // The items read the new document (record 1, the stand-in's next number) through SQL.
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu = 1", "stav,string,wms_funkce,int,sklad,int,operator,int", new object[] { "Z", 910, 40, 7 });
+
+            NrsCowley cowley = Host.Call("GenerujKontrolniDokladCwl", "GenerujKontrolniDoklad", new[] { 61, 62 });
+
+            int doklad = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 910, 7, 40 }, new[] { "wms_funkce", "operator", "sklad" }.Select(c => Database.Load(22264, doklad).Master.Rows[0][c]).ToArray());
+            Assert.Equal(new[] { 61, 62 }, Related(23008, doklad).Distinct().OrderBy(r => r).ToArray());
+            Assert.Equal(new[] { "8 I 5.5", "9 I 1" }, Database.Records.Where(r => r.ClassNumber == 22265).Select(r => r.Master.Rows[0])
+                .Select(r => r["zdroj"] + " " + r["typ"] + " " + ((decimal)r["pocet_plan"]).ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+            Assert.Contains(Database.Statements, q => q.StartsWith("insert lcs.objektsubjekt (cislo_vztahu, cislo_subjektu, cislo_dokladu, cislo_objektu) values (23559") && q.EndsWith(", 62, 621)"));
+        }
+
+        [Fact]
+        public void GenerujKontrolniDoklad_RefusesStockDocumentsOfTwoWarehouses()
+        {
+            Database.AddRows("select cislo_subjektu from lcs.wms_funkce_22 where standardni_funkce = 22120", "cislo_subjektu,int", new object[] { 910 });
+            Funkce(910, 22120);
+            Database.AddRows("SELECT DISTINCT p.sklad FROM lcs.sk_polozka p WHERE p.cislo_subjektu in (61,62)", "sklad,int", new object[] { 40 }, new object[] { 41 });
+
+            Assert.Throws<NrsException>(() => Host.Call("GenerujKontrolniDokladCwl", "GenerujKontrolniDoklad", new[] { 61, 62 }));
+
+            Assert.Contains("Error: GatWMS023331", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22264);
+        }
+
+        [Fact]
+        public void GenerujPolozkyWms_MakesAnItemOfEachLineOfTheSourceDocument()
+        {
+            Funkce(900, 22001);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7, "podklad", 70);
+            Dokument(211, 70, 3, "cislo_objektu,int,cislo_radky,int,zdroj,int,sklad,int,jednotka,int,pocet,decimal,pocet_jednotka,decimal",
+                new object[] { 71, 1, 8, 40, 3, 10m, 10m }, new object[] { 72, 2, 9, 40, 3, 4m, 4m });
+            // Each item pairs itself with the source line that still lacks its quantity.
+            Database.AddRows("p.zdroj= 8 and p.cislo_subjektu = 70", "objekt,int,zbyva_1,decimal,zbyva_2,decimal", new object[] { 71, 10m, 0m });
+            Database.AddRows("p.zdroj= 9 and p.cislo_subjektu = 70", "objekt,int,zbyva_1,decimal,zbyva_2,decimal", new object[] { 72, 4m, 0m });
+
+            NrsCowley cowley = Host.Call(22264, "GenerujPolozkyWms", new[] { 5 }, null, null, 22163);
+
+            Assert.Equal(new[] { "5 71 8 10", "5 72 9 4" }, cowley.ResultSet.Select(p => Database.Load(22265, p).Master.Rows[0])
+                .Select(r => r["wms_doklad"] + " " + r["podklad_polozka"] + " " + r["zdroj"] + " " + r["pocet"]).ToArray());
+        }
+
+        [Fact]
+        public void GenerujPolozkyWms_GeneratesOnlyOnce_AndNotForEveryFunction()
+        {
+            Funkce(900, 22001);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7, "podklad", 70);
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 31 });
+            Assert.Throws<NrsException>(() => Host.Call(22264, "GenerujPolozkyWms", new[] { 5 }, null, null, 22163));
+            Assert.Contains("Error: [22264/22163/5] GatWMS022051", Host.Messages);
+
+            Funkce(901, 22010);
+            Doklad(6, "wms_funkce", 901, "stav", "Z");
+            Assert.Throws<NrsException>(() => Host.Call(22264, "GenerujPolozkyWms", new[] { 6 }, null, null, 22163));
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: GatWMS022052"));
+        }
+
+        [Fact]
+        public void GenerujPolozkyZRozpadu_MakesAnItemOfTheStockAtThePositionChecked()
+        {
+            Funkce(900, 22008);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7, "umisteni_1", 50);
+            Database.AddRows("where sklad=40 and isnull(umisteni,0)=50", "rozpad,int,pocet_stav,decimal", new object[] { 91, 4m });
+            Database.AddRows("from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad", "zdroj,int,sklad,int", new object[] { 8, 40 });
+            Database.AddRows("from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad", "umisteni,int", new object[] { 50 });
+            Database.AddRows("select r.cislo_nonsubjektu rozpad, r.pocet_stav from lcs.stav_sk_rozpad r where r.sklad=@sklad", "rozpad,int,pocet_stav,decimal", new object[] { 91, 4m });
+
+            NrsCowley cowley = Host.Call(22264, "GenerujPolozkyZRozpadu", new[] { 5 }, null, null, 22163);
+
+            DataRow item = Database.Load(22265, Assert.Single(cowley.ResultSet)).Master.Rows[0];
+            Assert.Equal(new object[] { 5, 8, 40, 91, 4m }, new[] { "wms_doklad", "zdroj", "sklad", "rozpad", "pocet" }.Select(c => item[c]).ToArray());
+        }
+
+        [Fact]
+        public void GenerujPolozkyZRozpadu_NeedsAPosition_AndWarnsOfAnEmptyOne()
+        {
+            Doklad(5, "stav", "Z", "sklad", 40);
+            Assert.Throws<NrsException>(() => Host.Call(22264, "GenerujPolozkyZRozpadu", new[] { 5 }, null, null, 22163));
+            Assert.Contains("Error: GatWMS022053", Host.Messages);
+
+            Doklad(6, "stav", "Z", "sklad", 40, "umisteni_1", 50);
+            NrsCowley cowley = Host.Call(22264, "GenerujPolozkyZRozpadu", new[] { 6 }, null, null, 22163);
+            Assert.Contains("Warning: [22264/22163/6] GatWMS022054", Host.Messages);
+            Assert.Empty(cowley.ResultSet);
+        }
     }
 }
