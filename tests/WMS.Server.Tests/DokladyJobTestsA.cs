@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using NorisHost;
 using Noris.Srv;
+using XmlCommunicator;
 using Xunit;
 
 namespace WMS.Server.Tests
@@ -334,6 +335,76 @@ namespace WMS.Server.Tests
             NrsCowley cowley = Host.Call(22264, "GenerujPolozkyZRozpadu", new[] { 6 }, null, null, 22163);
             Assert.Contains("Warning: [22264/22163/6] GatWMS022054", Host.Messages);
             Assert.Empty(cowley.ResultSet);
+        }
+
+        [Fact]
+        public void GetStoredSelectData_RunsTheFunctionsStoredSelectWithTheCallersValues()
+        {
+            Funkce(900, 22001, "<p><f><select_1>SELECT zdroj, pocet FROM lcs.stav_skladu WHERE sklad = :sklad</select_1></f></p>");
+            Database.AddRows("SELECT zdroj, pocet FROM lcs.stav_skladu WHERE sklad = 40", "zdroj,int,pocet,decimal", new object[] { 8, 3m });
+            Datastore parameters = Datastore.CreateDatastore("sklad,int");
+            parameters.TableName = "params";
+            parameters.Rows.Add(40);
+
+            NrsCowley cowley = Host.Call("GetStoredSelectDataCwl", "GetStoredSelectData", new[] { 900 }, V("id_selectu", "select_1"), new[] { parameters });
+
+            Assert.Equal(new object[] { 8, 3m }, cowley.OutputParams.Rows[0].ItemArray);
+        }
+
+        [Fact]
+        public void GetStoredSelectData_RefusesASelectTheFunctionDoesNotHold()
+        {
+            Funkce(900, 22001);
+
+            Assert.Throws<NrsException>(() => Host.Call("GetStoredSelectDataCwl", "GetStoredSelectData", new[] { 900 }, V("id_selectu", "select_3")));
+
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: [22257/0/900] GatWMS022175 (select_3)"));
+        }
+
+        private static DataTable Tabulka(string name, string columns, params object[][] rows)
+        {
+            Datastore table = Datastore.CreateDatastore(columns);
+            table.TableName = name;
+            foreach (object[] row in rows) table.Rows.Add(row);
+            return table;
+        }
+
+        [Fact]
+        public void InsertUpdate_MakesTheWmsDocumentTheClientSends()
+        {
+            Funkce(900, 22001);
+            // The client's Globals.InsertUpdateDokladWMS: RUN FUNCTIONID=22985 CLASSID=22264.
+            XMLRunArgs args = new XMLRunArgs(22985, 22264)
+            {
+                UserData =
+                {
+                    Tabulka("StaticRelations", "name,string,value,int,trigger_item_changed,boolean", new object[] { "wms_funkce", 900, true }, new object[] { "operator", 7, true }, new object[] { "sklad", 40, true }),
+                    Tabulka("DynamicRelations", "number,int,value,int,side,string", new object[] { 23008, 70, "L" }),
+                    Tabulka("Attributes", "name,string,value,string,trigger_item_changed,boolean", new object[] { "string_1", "A-12", false })
+                }
+            };
+
+            XmlResult result = new XmlResult(ServiceGateServer.Process(new XmlRun(args).GetXML()));
+
+            Assert.Equal(XmlResult.ResultState.SUCCESS, result.STATE);
+            int doklad = System.Convert.ToInt32(Assert.Single(result.ResultedRecords.Cast<object>()));
+            Assert.Equal(new object[] { 900, 7, 40, "A-12" }, new[] { "wms_funkce", "operator", "sklad", "string_1" }.Select(c => Database.Load(22264, doklad).Master.Rows[0][c]).ToArray());
+            Assert.Equal(new[] { 70 }, Related(23008, doklad));
+        }
+
+        [Fact]
+        public void InsertUpdate_ReportsAnItemItCouldNotSave()
+        {
+            Funkce(900, 22001);
+            Doklad(5, "wms_funkce", 900, "stav", "R", "sklad", 40, "operator", 7);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40, "operator", 7, "pocet", 1m);
+            XMLRunArgs args = new XMLRunArgs(22982, 22265) { SubjectID = { 31 }, UserData = { Tabulka("Attributes", "name,string,value,string,trigger_item_changed,boolean", new object[] { "string_1", "A-12", false }) } };
+
+            XmlResult result = new XmlResult(ServiceGateServer.Process(new XmlRun(args).GetXML()));
+
+            Assert.NotEqual(XmlResult.ResultState.SUCCESS, result.STATE);
+            Assert.Contains(Host.Messages, m => m.StartsWith("Info: GatWMS022276") && m.Contains("GatWMS022195"));
+            Assert.False(Database.Load(22265, 31).Master.Columns.Contains("string_1"));
         }
     }
 }
