@@ -406,5 +406,65 @@ namespace WMS.Server.Tests
             Assert.Contains(Host.Messages, m => m.StartsWith("Info: GatWMS022276") && m.Contains("GatWMS022195"));
             Assert.False(Database.Load(22265, 31).Master.Columns.Contains("string_1"));
         }
+
+        [Fact]
+        public void InventuraPlanuWms_HandsTheClientTheNextItemToCountFromItsStarter()
+        {
+            Funkce(900, 22018);
+            Doklad(5, "wms_funkce", 900, "stav", "Z");
+            Database.AddRows("lcs.wms_polozka_22 s on s.cislo_nonsubjektu = 33 and s.poradi_1 <= p.poradi_1 where p.typ = 'Q' and p.stav = 'Z' and p.wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 34 });
+            // The client's F22018: RUN FUNCTIONID=22599 with the item it stands on as "starter".
+            XMLRunArgs args = new XMLRunArgs(22599, 22264) { SubjectID = { 5 }, UserData = { Tabulka("params", "starter,int", new object[] { 33 }) } };
+
+            XmlResult result = new XmlResult(ServiceGateServer.Process(new XmlRun(args).GetXML()));
+
+            Assert.Equal(XmlResult.ResultState.SUCCESS, result.STATE);
+            Assert.Equal(34, System.Convert.ToInt32(Assert.Single(result.ResultedRecords.Cast<object>())));
+        }
+
+        [Fact]
+        public void InventuraPlanuWms_WarnsWhenNothingIsLeft_AndServesOnlyStockTakingOfGoods()
+        {
+            Funkce(900, 22018);
+            Doklad(5, "wms_funkce", 900, "stav", "Z");
+            NrsCowley cowley = Host.Call(22599, new[] { 5 }, folderNumber: 22163);
+            Assert.Contains("Warning: [22264/22163/5] BelneTia022069", Host.Messages);
+            Assert.Empty(cowley.ResultSet);
+
+            Funkce(901, 22010);
+            Doklad(6, "wms_funkce", 901, "stav", "Z");
+            Assert.Throws<NrsException>(() => Host.Call(22599, new[] { 6 }, folderNumber: 22163));
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: BelneTia022068"));
+        }
+
+        [Fact]
+        public void KontrolaZboziImplPozice_MakesACheckOfEachStockAtItsDefaultPosition()
+        {
+            Funkce(900, 22015);
+            Database.Store(22257, 900, 0, V("nazev_subjektu", "Kontrola zboží"));
+            Database.AddRows("WHERE ss.cislo_nonsubjektu = 101", "zdroj,int,sklad,int,pozice,int,operator,int", new object[] { 8, 40, 50, 7 });
+            Database.AddRows("WHERE ss.cislo_nonsubjektu = 102", "zdroj,int,sklad,int,pozice,int,operator,int", new object[] { 9, 40, 51, 6 });
+
+            NrsCowley cowley = Host.Call("KontrolaZboziImplPoziceCwl", "KontrolaZboziImplPozice", new[] { 101, 102 }, V("wms_funkce", 900, "prirazeni_operatora", "I"));
+
+            int inventura = Assert.Single(cowley.ResultSet);
+            Assert.Equal("Kontrola zboží", Database.Load(22685, inventura).Master.Rows[0]["nazev_subjektu"]);
+            Assert.Equal(new[] { "900 40 8 50 7", "900 40 9 51 6" }, Database.Relations.Where(r => r.Relation == 25042 && r.Related == inventura)
+                .Select(r => Database.Load(22264, r.Record).Master.Rows[0]).Select(d => d["wms_funkce"] + " " + d["sklad"] + " " + d["zdroj"] + " " + d["umisteni_1"] + " " + d["operator"]).ToArray());
+        }
+
+        [Fact]
+        public void KontrolaZboziImplPozice_MakesNothingWhenAGoodsHasNoSingleDefaultPosition_OrTheOperatorIsMissing()
+        {
+            Funkce(900, 22015);
+            Database.AddRows("WHERE ss.cislo_nonsubjektu = 101", "zdroj,int,sklad,int,pozice,int,operator,int", new object[] { 8, 40, 50, 7 });
+            Database.AddRows("WHERE ss.cislo_nonsubjektu = 102", "zdroj,int,sklad,int,pozice,int,operator,int", new object[] { 9, 40, 51, 6 }, new object[] { 9, 40, 52, 6 });
+            Host.Call("KontrolaZboziImplPoziceCwl", "KontrolaZboziImplPozice", new[] { 101, 102 }, V("wms_funkce", 900, "prirazeni_operatora", "I"));
+            Assert.Contains(Host.Messages, m => m.StartsWith("Error: [343/0/9] Kmenová karta"));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22264 || r.ClassNumber == 22685);
+
+            Assert.Throws<NrsException>(() => Host.Call("KontrolaZboziImplPoziceCwl", "KontrolaZboziImplPozice", new[] { 101 }, V("wms_funkce", 900, "prirazeni_operatora", "E")));
+            Assert.Contains("Error: GatWMS023387", Host.Messages);
+        }
     }
 }
