@@ -83,7 +83,7 @@ namespace Noris.Srv
             return Rows[row][columnName];
         }
 
-        public T GetItem<T>(int row, string columnName) => ConvertTo<T>(GetValue(row, columnName), default(T));
+        public T GetItem<T>(int row, string columnName) => GetItem(row, columnName, default(T));
 
         public T GetItem<T>(int row, string columnName, T defaultValue)
         {
@@ -170,12 +170,14 @@ namespace Noris.Srv
 
         public static int GetRowNumber(DataRow row) => row.Table.Rows.IndexOf(row);
 
-        /// <summary>Appends a copy of the row to target, but the columns listed; returns the new row's index.</summary>
+        /// <summary>Appends a copy of the row to target, but the columns listed (a column target lacks is added); returns the new row's index.</summary>
         public int CopyRow(int row, Datastore target, StringArray exceptColumns)
         {
+            foreach (DataColumn column in Columns)
+                if (!target.Columns.Contains(column.ColumnName) && !exceptColumns.Contains(column.ColumnName)) target.Columns.Add(column.ColumnName, column.DataType);
             DataRow copy = target.NewRow();
             foreach (DataColumn column in Columns)
-                if (target.Columns.Contains(column.ColumnName) && !exceptColumns.Contains(column.ColumnName)) copy[column.ColumnName] = Rows[row][column];
+                if (!exceptColumns.Contains(column.ColumnName)) copy[column.ColumnName] = Rows[row][column];
             target.Rows.Add(copy);
             return target.Rows.Count - 1;
         }

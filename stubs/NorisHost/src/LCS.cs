@@ -87,7 +87,8 @@ namespace Noris.LCS.Shared
         private void Vystav()
         {
             int folder = TargetFolderNumber > 0 ? TargetFolderNumber : ds_sklad_poradac?.GetItemInt32(0, "poradac", 0) ?? 0;
-            INrsInstance doc = NrsInstance.GetInstance(Noris.Repo.Folders.GetClassNumber(folder), folder);
+            // Without a folder the follow-up receipt is a receipt (210), the follow-up issue an issue (211).
+            INrsInstance doc = NrsInstance.GetInstance(folder > 0 ? Noris.Repo.Folders.GetClassNumber(folder) : FunctionName == "vystav_navaznou_prj" ? 210 : 211, folder);
             if (typ_dokladu != null) doc.Master.SetItem(0, "typ", typ_dokladu);
             foreach (int entry in RecordNumbers)
             {
@@ -106,7 +107,7 @@ namespace Noris.LCS.Shared
 
     /// <summary>
     /// The host's posting of warehouse documents. Its stock arithmetic is not rebuilt: each
-    /// posted document is noted in NorisHost.Database.Changes.
+    /// posted document is noted in NorisHost.Database.Changes and handed back in ResultSet.
     /// </summary>
     public partial class SklPohybRealizace : NrsCowley
     {
@@ -114,6 +115,7 @@ namespace Noris.LCS.Shared
         {
             foreach (int record in RecordNumbers)
                 NorisHost.Database.Changes.Add("realizuj " + ClassNumber + ":" + record);
+            ResultSet.AddRange(RecordNumbers);
         }
     }
 }

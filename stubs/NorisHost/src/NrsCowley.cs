@@ -71,7 +71,7 @@ namespace Noris.Srv
         public Int32Array RecordNumbers { get; set; } = new Int32Array();
         public int MasterRecordNumber => RecordNumbers.Count > 0 ? RecordNumbers[0] : 0;
         public Datastore Params { get; set; } = new CowleyParams();
-        public Datastore OutputParams { get; set; } = new CowleyParams();
+        public Datastore OutputParams { get; set; } = new CowleyParams(false);
         public KeyValueList UserData { get; set; } = new KeyValueList(true);
         public Noris.Srv.ServiceGate.ServiceGateUserData ServiceGateInputUserData { get; set; }
         /// <summary>Records the function hands back, of class ResultSetClass.</summary>

@@ -510,6 +510,8 @@ namespace Noris.Srv
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
             Entries.SetItem(row, "cislo_radky", number + 1);
+            // An entry of an internal transfer (class 825) takes two rows: the source, then the target.
+            if (ClassNumber == 825) Entries.InsertRow();
             return row;
         }
 

@@ -36,7 +36,8 @@ namespace Noris.LCS.Warehouse
 
     /// <summary>
     /// The host's posting of a warehouse document (function "realizuj"). Its stock arithmetic is not
-    /// rebuilt: each posting, with the entries it is limited to, is noted in NorisHost.Database.Changes.
+    /// rebuilt: each posting, with the entries it is limited to, is noted in NorisHost.Database.Changes,
+    /// and the posted documents are handed back in ResultSet.
     /// </summary>
     public partial class WhDocFncRealizeBaseCwl : NrsCowley
     {
@@ -47,6 +48,7 @@ namespace Noris.LCS.Warehouse
         {
             foreach (int record in RecordNumbers)
                 NorisHost.Database.Changes.Add("realizuj " + ClassNumber + ":" + record + (EntryNumbersToRealize == null ? "" : " entries " + string.Join(",", EntryNumbersToRealize)));
+            ResultSet.AddRange(RecordNumbers);
         }
     }
 
@@ -149,6 +151,9 @@ namespace Noris.LCS.Warehouse
                 case Dimenze.RozpadCenaJedn: return "rozpad_cena_jedn";
                 case Dimenze.CenaJednotkova: return "cena_jednotkova";
                 case Dimenze.UmisteniIn: return "umisteni_in";
+                // Named here, as their aliases (PB, JK) would name them otherwise.
+                case Dimenze.Umisteni: return "umisteni";
+                case Dimenze.Jakost: return "jakost";
                 default: return dimension.ToString().ToLowerInvariant();
             }
         }

@@ -1,0 +1,290 @@
+using System.Data;
+using System.Linq;
+using NorisHost;
+using Noris.Srv;
+using Xunit;
+
+namespace WMS.Server.Tests
+{
+    /// <summary>012's document, item, plan and position jobs (part B of issue 9) through the host stand-in.</summary>
+    public class DokladyJobTestsB
+    {
+        public DokladyJobTestsB()
+        {
+            Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
+            Host.Reset();
+            // The stores (WMS functions, configuration) load again from this test's rows.
+            Noris.Stores.Manager.Clear();
+            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
+                + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
+                + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string",
+                new object[] { "", 100, "N", "N", "N", 0m, 0, 0, 0, 0, 0, 0, 0, 0, "N", "N", "N", "N", "N", "N", "N", 0, 0, 0, "N" });
+        }
+
+        /// <summary>Stores a record: header columns "name,type,…" with their values, and entry rows.</summary>
+        static void Zaznam(int trida, int cislo, int poradac, string sloupce, object[] hlavicka, string sloupcePolozek = null, params object[][] polozky)
+        {
+            Datastore master = Datastore.CreateDatastore(sloupce);
+            master.TableName = "master";
+            master.Rows.Add(hlavicka);
+            Datastore entries = sloupcePolozek == null ? null : Datastore.CreateDatastore(sloupcePolozek);
+            if (entries != null)
+                foreach (object[] p in polozky) entries.Rows.Add(p);
+            Database.Save(trida, cislo, poradac, master, entries, false);
+            Database.Changes.Clear();
+        }
+
+        /// <summary>A WMS function: its standard and base function and its parameters (name=value…).</summary>
+        static void Funkce(int cislo, int zakladni, params string[] parametry)
+        {
+            string xml = "<p><r><aktivni>A</aktivni>" + string.Concat(parametry.Select(p => p.Split('=')).Select(p => "<" + p[0] + ">" + p[1] + "</" + p[0] + ">")) + "</r></p>";
+            Database.AddRows("join lcs.wms_funkce_standard_22 s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = " + cislo,
+                "std_fce,int,base_fce,int,parametry,string", new object[] { zakladni, zakladni, xml });
+        }
+
+        /// <summary>A WMS document (open, operator 7, warehouse 40) and its row as the items' context query reads it.</summary>
+        static void WmsDoklad(int cislo, int funkce, string sloupce = null, params object[] hodnoty)
+        {
+            string vsechny = "wms_funkce,int,stav,string,operator,int,sklad,int" + (sloupce == null ? "" : "," + sloupce);
+            object[] radek = new object[] { funkce, "Z", 7, 40 }.Concat(hodnoty).ToArray();
+            Zaznam(22264, cislo, 22163, vsechny, radek);
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu = " + cislo, vsechny, radek);
+        }
+
+        /// <summary>An open item of the WMS document (warehouse 40, operator 7).</summary>
+        static void WmsPolozka(int cislo, int doklad, string sloupce, params object[] hodnoty) =>
+            Zaznam(22265, cislo, 22164, "wms_doklad,int,sklad,int,operator,int,stav,string," + sloupce, new object[] { doklad, 40, 7, "Z" }.Concat(hodnoty).ToArray());
+
+        static Datastore Hlavicka(int trida, int cislo) => Database.Load(trida, cislo).Master;
+
+        [Fact]
+        public void PreskladneniPrijemky_IssuesTheReceiptToTheOtherWarehouseAndReceivesItThere()
+        {
+            Registration.ReadLines(new[] { "folder 311 211" });
+            Zaznam(151, 40, 0, "por_vydp,int", new object[] { 311 });
+            Zaznam(210, 10, 300, "stav,string,company_id,int", new object[] { "1", 1 },
+                "cislo_objektu,int,cislo_radky,int,zdroj,int,jednotka,int,pocet_jednotka,decimal,sklad,int,umisteni,int", new object[] { 11, 1, 500, 3, 2m, 40, 61 });
+            Database.AddRows("join lcs.misto m on m.cislo_subjektu = umisteni.prevest_na and m.sklad <> p.sklad",
+                "cislo_subjektu,int,cislo_objektu,int,zdroj,int,pocet_jednotka,decimal,jednotka,int,sklad,int,sklad2,int", new object[] { 10, 11, 500, 2m, 3, 40, 41 });
+            Database.AddRows("select umisteni.prevest_na from lcs.sk_polozka p", "prevest_na,int", new object[] { 71 });
+            // The issue made is record 41, its entry 42.
+            Database.AddRows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =41", "cislo_objektu,int", new object[] { 42 });
+
+            NrsCowley cowley = Host.Call("PreskladneniPrijemkyCwl", "PreskladneniPrijemky", new[] { 10 });
+
+            int vydejka = Database.Relations.Single(r => r.Relation == 188 && r.Related == 10).Record;
+            DataRow radek = Database.Load(211, vydejka).Entries.Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { 40, 41, 500, 10, 11, "2" }, new[] { Database.Load(211, vydejka).Master.Rows[0]["sklad"], Database.Load(211, vydejka).Master.Rows[0]["sklad2"], radek["zdroj"], radek["pohyb"], radek["pohyb_polozka"], radek["typ"] });
+            int prijemka = Assert.Single(cowley.ResultSet);
+            Assert.Equal(71, Database.Load(210, prijemka).Entries.Rows[0]["umisteni"]);
+            Assert.Contains("realizuj 211:" + vydejka, Database.Changes);
+            Assert.Contains("realizuj 210:" + prijemka, Database.Changes);
+        }
+            [Fact]
+        public void PreskladneniPrijemky_RefusesAReceiptNotPostedAndOneAlreadyMoved()
+        {
+            Zaznam(210, 10, 300, "stav,string", new object[] { "0" });
+            Zaznam(210, 12, 300, "stav,string", new object[] { "1" });
+            Database.AddRelation(188, 12, 0, 99);
+
+            Host.Call("PreskladneniPrijemkyCwl", "PreskladneniPrijemky", new[] { 10, 12 });
+
+            Assert.Contains("Error: [210/0/10] GatWMS022945", Host.Messages);
+            Assert.Contains("Error: GatWMS022946", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
+        }
+
+        [Fact]
+        public void PreskladneniPolozky_IssuesTheSelectedEntries()
+        {
+            Registration.ReadLines(new[] { "folder 311 211" });
+            Zaznam(151, 40, 0, "por_vydp,int", new object[] { 311 });
+            Zaznam(210, 10, 300, "stav,string", new object[] { "1" },
+                "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet_jednotka,decimal,sklad,int", new object[] { 11, 1, 500, 2m, 40 }, new object[] { 13, 2, 501, 1m, 40 });
+            Database.AddRows("join lcs.misto m on m.cislo_subjektu = umisteni.prevest_na and m.sklad <> p.sklad where p.pocet > 0 and p.cislo_objektu in (13)",
+                "cislo_subjektu,int,cislo_objektu,int,zdroj,int,sklad,int,sklad2,int", new object[] { 10, 13, 501, 40, 41 });
+            Database.AddRows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =41", "cislo_objektu,int", new object[] { 42 });
+
+            NrsCowley cowley = Host.Call("PreskladneniPrijemkyCwl", "PreskladneniPolozky", new[] { 13 });
+
+            DataRow radek = Assert.Single(Database.Load(211, 41).Entries.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { 501, 13 }, new[] { radek["zdroj"], radek["pohyb_polozka"] });
+            Assert.Contains("realizuj 210:" + Assert.Single(cowley.ResultSet), Database.Changes);
+        }
+
+        [Fact]
+        public void PresunPlanuWms_MakesOneTransferItemOfThePlanRowsOfTheSameBreakdown()
+        {
+            Funkce(901, 22010);
+            WmsDoklad(5, 901);
+            WmsPolozka(20, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "P", 500, 3m, 60, 61);
+            Database.AddRows("FROM lcs.wms_polozka_22 p LEFT OUTER JOIN lcs.wms_polozka_22 s on s.cislo_nonsubjektu = 0", "polozka,int,rozpad,int,rozpad_2,int,pocet_zbyva,decimal",
+                new object[] { 20, 800, 801, 3m }, new object[] { 21, 800, 801, 2m }, new object[] { 22, 802, 801, 4m });
+
+            NrsCowley cowley = Host.Call(22264, "PresunPlanuWms", new[] { 5 }, null, null, 22163);
+
+            int presun = Assert.Single(cowley.ResultSet);
+            Assert.Equal(22265, cowley.ResultSetClass);
+            Assert.Equal(new object[] { "T", 5m, "Z" }, new[] { Hlavicka(22265, presun).Rows[0]["typ"], Hlavicka(22265, presun).Rows[0]["pocet_plan"], Hlavicka(22265, presun).Rows[0]["stav"] });
+            Assert.Equal(new[] { 20, 21 }, Database.Relations.Where(r => r.Relation == 22683 && r.Related == presun).Select(r => r.Record));
+        }
+
+        [Fact]
+        public void PresunPlanuWms_RefusesTwoDocumentsAndAFunctionThatMovesNoPlan()
+        {
+            Funkce(902, 22001);
+            WmsDoklad(5, 902);
+
+            Assert.Throws<NrsException>(() => Host.Call(22264, "PresunPlanuWms", new[] { 5, 6 }, null, null, 22163));
+            Host.Call(22264, "PresunPlanuWms", new[] { 5 }, null, null, 22163);
+
+            Assert.Equal(new[] { "Error: BelneTia022008", "Error: BelneTia022068" }, Host.Messages.Select(m => m.Split(' ').Take(2).Aggregate((a, b) => a + " " + b)));
+        }
+
+        [Fact]
+        public void PresunPolozkyPlanu_MakesTheItemOfOnePlanRowInPlaceOfTheFreeOne()
+        {
+            Funkce(901, 22010);
+            WmsDoklad(5, 901);
+            WmsPolozka(20, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "P", 500, 3m, 60, 61);
+            WmsPolozka(25, 5, "typ,string,zdroj,int", "T", 500);
+            Database.AddRows("typ = 'T' and stav = 'Z' and wms_doklad=5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 25 });
+            Database.AddRows("FROM lcs.wms_polozka_22 p LEFT OUTER JOIN lcs.wms_polozka_22 s on s.cislo_nonsubjektu = 0", "polozka,int,rozpad,int,rozpad_2,int,pocet_zbyva,decimal",
+                new object[] { 20, 800, 801, 3m });
+
+            NrsCowley cowley = Host.Call(22265, "PresunPolozkyPlanu", new[] { 20 }, null, null, 22164);
+
+            int presun = Assert.Single(cowley.ResultSet);
+            Assert.Equal(3m, Hlavicka(22265, presun).Rows[0]["pocet_plan"]);
+            Assert.Contains(Database.Relations, r => r.Relation == 22683 && r.Record == 20 && r.Related == presun);
+            Assert.Null(Database.Load(22265, 25));
+        }
+
+        [Fact]
+        public void PresunPozice_MovesTheStockOfThePositionByAnInternalTransfer()
+        {
+            Zaznam(414, 60, 0, "sklad,int", new object[] { 40 });
+            Zaznam(414, 61, 0, "sklad,int", new object[] { 40 });
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            Database.AddRows("FROM lcs.stav_sk_rozpad r LEFT OUTER JOIN lcs.wms_uda_stav_sk_rozpad_22 ur on ur.cislo_nonsubjektu = r.cislo_nonsubjektu WHERE r.umisteni = 60",
+                "cislo_nonsubjektu,int,zdroj,int,pocet_stav,decimal,pocet_navic,decimal", new object[] { 800, 500, 3m, 0m });
+            Database.AddRows("select * from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad", "umisteni,int,sarze,int", new object[] { 60, 77 });
+
+            NrsCowley cowley = Host.Call(414, "PresunPozice", new[] { 60 }, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 61 } }, null, 0);
+
+            int prevod = Assert.Single(cowley.ResultSet);
+            DataRow[] radky = Database.Load(825, prevod).Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new object[] { 500, 3m, 60, 77, 61, 77 }, new[] { radky[0]["zdroj"], radky[0]["pocet"], radky[0]["umisteni"], radky[0]["sarze"], radky[1]["umisteni"], radky[1]["sarze"] });
+            Assert.Equal(40, Hlavicka(825, prevod).Rows[0]["sklad"]);
+            Assert.Contains("realizuj 825:" + prevod, Database.Changes);
+        }
+
+        [Fact]
+        public void PresunPozice_RefusesTheSamePositionAndOneOfAnotherWarehouse()
+        {
+            Zaznam(414, 60, 0, "sklad,int", new object[] { 40 });
+            Zaznam(414, 62, 0, "sklad,int", new object[] { 41 });
+
+            Host.Call(414, "PresunPozice", new[] { 60 }, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 60 } }, null, 0);
+            Host.Call(414, "PresunPozice", new[] { 60 }, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 62 } }, null, 0);
+
+            Assert.Equal(new[] { "Error: GatWMS022375", "Error: GatWMS022374" }, Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 825);
+        }
+
+        [Fact]
+        public void PresunStornaNaJinySklad_IssuesTheReversedGoodsToTheOtherWarehouseAndReceivesThem()
+        {
+            Registration.ReadLines(new[] { "folder 311 211" });
+            Zaznam(151, 40, 0, "por_vydp,int", new object[] { 311 });
+            Zaznam(211, 70, 311, "korekce,string,sklad,int", new object[] { "A", 40 },
+                "cislo_objektu,int,zdroj,int,sklad,int,jednotka,int,pocet_jednotka,decimal", new object[] { 71, 500, 40, 3, -2m });
+            Database.AddRows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =71", "cislo_objektu,int", new object[] { 72 });
+
+            NrsCowley cowley = Host.Call(211, "PresunStornaNaJinySklad", new[] { 70 }, new System.Collections.Generic.Dictionary<string, object> { { "sklad2", 41 } }, null, 311);
+
+            Assert.Equal(new object[] { 40, 41 }, new[] { Hlavicka(211, 71).Rows[0]["sklad"], Hlavicka(211, 71).Rows[0]["sklad2"] });
+            Assert.Equal(2m, Database.Load(211, 71).Entries.Rows[0]["pocet_jednotka"]);
+            Assert.Contains(Database.Relations, r => r.Relation == 23260 && r.Record == 71 && r.Related == 70);
+            Assert.Contains("realizuj 211:71", Database.Changes);
+            Assert.Equal(72, Database.Load(210, Assert.Single(cowley.ResultSet)).Entries.Rows[0]["pohyb_polozka"]);
+        }
+
+        [Fact]
+        public void PresunStorna_RefusesADocumentThatIsNoReversalOrWasMovedBefore()
+        {
+            Zaznam(211, 70, 311, "korekce,string", new object[] { "N" });
+            Zaznam(211, 74, 311, "korekce,string", new object[] { "A" });
+            Database.AddRelation(23260, 75, 0, 74);
+
+            Assert.Throws<NrsException>(() => Host.Call(211, "PresunStornaNaJinySklad", new[] { 70 }, null, null, 311));
+            Assert.Throws<NrsException>(() => Host.Call(211, "PresunStornaNaVychoziPozici", new[] { 74 }, null, null, 311));
+
+            Assert.Equal(new[] { "Error: [211/311/70] GatWMS022269", "Error: [211/311/74] GatWMS022272" }, Host.Messages);
+        }
+
+        [Fact]
+        public void PresunStornaNaVychoziPozici_MovesTheReversedGoodsToTheWarehousesDefaultPosition()
+        {
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int,implicitni_umisteni,int", new object[] { 321, 65 });
+            Zaznam(211, 70, 311, "korekce,string,sklad,int", new object[] { "A", 40 },
+                "cislo_objektu,int,zdroj,int,sklad,int,pocet,decimal,umisteni,int", new object[] { 71, 500, 40, -2m, 60 }, new object[] { 72, 501, 40, -1m, 60 });
+            Database.AddRows("select * from lcs.stav_skladu where zdroj = @zdroj and sklad = @sklad", "sled_umisteni,string", new object[] { "R" });
+
+            NrsCowley cowley = Host.Call(211, "PresunStornaNaVychoziPozici", new[] { 70 }, new System.Collections.Generic.Dictionary<string, object> { { "implicitni_umisteni", "S" } }, null, 311);
+
+            int prevod = Assert.Single(cowley.ResultSet);
+            DataRow[] radky = Database.Load(825, prevod).Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new object[] { 500, 2m, 60, 65, 501, 1m }, new[] { radky[0]["zdroj"], radky[0]["pocet"], radky[0]["umisteni"], radky[1]["umisteni"], radky[2]["zdroj"], radky[2]["pocet"] });
+            Assert.Contains(Database.Relations, r => r.Relation == 101283 && r.Record == prevod && r.Related == 70);
+            Assert.Contains("realizuj 825:" + prevod, Database.Changes);
+        }
+
+        [Fact]
+        public void PrevzetiUkolu_HandsTheTaskToTheOperatorAndFillsItFromItsDocument()
+        {
+            Registration.ReadLines(new[] { "table 211 lcs.sk_hlavicka lcs.sk_polozka subject" });
+            Noris.Repo.Relations.Register(211, "sklad", 1234);
+            Noris.Repo.Attributes.Register(211, "priorita", "Priorita");
+            Zaznam(211, 90, 311, "sklad,int,priorita,int", new object[] { 40, 3 });
+            Zaznam(22342, 80, 22287, "podklad,int,operator,int,wms_funkce,int", new object[] { 90, 0, 901 });
+            Database.AddRows("from lcs.wms_ukol_22 u left outer join lcs.subjekty sklad on sklad.cislo_subjektu = u.sklad where u.cislo_nonsubjektu = 80",
+                "cislo_nonsubjektu,int,wms_funkce,int,podklad,int,sklad,int", new object[] { 80, 901, 90, 40 });
+
+            NrsCowley cowley = Host.Call(22342, "PrevzetiUkolu", new[] { 80 }, new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 } }, null, 22287);
+
+            Assert.Equal(new object[] { 7, 40, 3 }, new[] { Hlavicka(22342, 80).Rows[0]["operator"], Hlavicka(22342, 80).Rows[0]["sklad"], Hlavicka(22342, 80).Rows[0]["priorita"] });
+            Assert.Equal(901, cowley.OutputParams.GetItemInt32(0, "wms_funkce"));
+        }
+
+        [Fact]
+        public void PrevzetiUkolu_RefusesASubtaskAndATaskHeldByAnotherOperator()
+        {
+            Zaznam(22342, 80, 22287, "operator,int", new object[] { 8 });
+            Zaznam(22342, 81, 22287, "operator,int", new object[] { 0 });
+            Database.AddRows("left outer join lcs.vztahysubjektu vs on vs.cislo_vztahu = 23285 and vs.cislo_subjektu = u.cislo_nonsubjektu where u.cislo_nonsubjektu =81", "cislo_vztaz_subjektu,int", new object[] { 85 });
+
+            Host.Call(22342, "PrevzetiUkolu", new[] { 80, 81 }, new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 } }, null, 22287);
+
+            Assert.Equal(new[] { "Error: [22342/22287/80] GatWMS022349 ()", "Error: [22342/0/81] GatWMS022347 (85)" }, Host.Messages);
+            Assert.Equal(8, Hlavicka(22342, 80).Rows[0]["operator"]);
+        }
+
+        [Fact]
+        public void PrivolaniKardexPozice_WithoutTheLiftsFunctionsFindsNoKardexPosition()
+        {
+            Database.AddRows("where m.cislo_subjektu = 60", "kardex_vez,int", new object[] { 90 });
+            Database.AddRows("where m.cislo_subjektu = 0", "kardex_vez,int", new object[] { 90 });
+            var pozice = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "pozice", 60 } };
+            var zbozi = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "sklad", 40 }, { "zbozi", 500 } };
+
+            Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 60 } }, null, 22164));
+            Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, pozice, null, 22164));
+            NrsCowley hledani = Host.Call(22265, "PrivolaniKardexPozice", null, zbozi, null, 22164);
+
+            Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344", "Warning: GatWMS022424" }, Host.Messages);
+            Assert.Equal("NOTFOUND", hledani.OutputParams.GetItemString(0, "status"));
+        }
+    }
+}
