@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Srv
@@ -87,7 +88,7 @@ namespace Noris.Cyvelin.Srv
 
         /// <summary>
         /// Copies the entry row to a new row right after it (without its object number, so it is
-        /// saved as a new entry); returns the new row's index.
+        /// saved as a new entry, and with the next line number); returns the new row's index.
         /// </summary>
         public static int DuplicateEntry(INrsInstance inst, int row)
         {
@@ -95,6 +96,8 @@ namespace Noris.Cyvelin.Srv
             copy.ItemArray = inst.Entries.Rows[row].ItemArray;
             if (inst.Entries.Columns.Contains("cislo_objektu"))
                 copy["cislo_objektu"] = System.DBNull.Value;
+            if (inst.Entries.Columns.Contains("cislo_radky"))
+                copy["cislo_radky"] = inst.Entries.Rows.Cast<DataRow>().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) + 1;
             inst.Entries.Rows.InsertAt(copy, row + 1);
             return row + 1;
         }

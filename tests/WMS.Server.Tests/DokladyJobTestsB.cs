@@ -286,5 +286,95 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344", "Warning: GatWMS022424" }, Host.Messages);
             Assert.Equal("NOTFOUND", hledani.OutputParams.GetItemString(0, "status"));
         }
+            [Fact]
+        public void RealizaceSmlouvy_SplitsTheSourceEntryPostsTheContractAndItsTransfer()
+        {
+            Zaznam(214, 100, 330, "sklad,int", new object[] { 40 },
+                "cislo_objektu,int,cislo_radky,int,pohyb_polozka,int,zdroj,int,pocet,decimal,pocet_rezervace,decimal", new object[] { 101, 1, 111, 500, 2m, 2m });
+            Zaznam(214, 110, 330, "sklad,int", new object[] { 40 },
+                "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal,pocet_jednotka,decimal,pocet_rezervace,decimal", new object[] { 111, 1, 500, 5m, 5m, 5m });
+            Database.AddRelation(22695, 110, 0, 100);
+            Database.AddRows("join lcs.vztahysubjektu vs1 on vs1.cislo_vztahu=22709", "pocet,int", new object[] { 1 });
+            Database.AddRows("on vs1.cislo_vztahu=22703 and vs1.cislo_subjektu=sh.sklad where sh.cislo_subjektu=100", "poradac,int", new object[] { 821 });
+
+            Host.Call(214, "RealizaceSmlouvy", new[] { 100 }, null, null, 330);
+
+            Assert.Equal(new[] { "1:2:0", "2:3:3" }, Database.Load(214, 110).Entries.Rows.Cast<DataRow>().Select(r => r["cislo_radky"] + ":" + r["pocet"] + ":" + r["pocet_rezervace"]));
+            int prevod = Database.Records.Single(r => r.ClassNumber == 825).RecordNumber;
+            Assert.Equal(500, Database.Load(825, prevod).Entries.Rows[0]["zdroj"]);
+            Assert.Equal(new[] { "splneno 214 entries 111", "realizuj 214:100", "rezervace_pop 214:100", "realizuj 825:" + prevod },
+                Database.Changes.Where(c => c.StartsWith("splneno") || c.StartsWith("realizuj") || c.StartsWith("rezervace")));
+        }
+
+        [Fact]
+        public void RealizaceSmlouvy_RefusesContractLinesWithoutAPosition()
+        {
+            Database.AddRows("where z.typ_kmen_karta not in ('U','S') and p.umisteni is null and p.cislo_subjektu in (100)", "cislo_radky,int", new object[] { 3 });
+
+            Assert.Throws<NrsException>(() => Host.Call(214, "RealizaceSmlouvy", new[] { 100 }, null, null, 330));
+
+            Assert.Equal(new[] { "Error: GatWMS022127 (3)" }, Host.Messages);
+        }
+
+        [Fact]
+        public void RealizaceVydejek_PostsTheOpenIssuesOfTheShipments()
+        {
+            Zaznam(211, 130, 311, "stav,string", new object[] { "0" });
+            Database.AddRows("from lcs.sk_polozka_baleni_22 sp where sp.baleni in (120)", "cislo_subjektu,int", new object[] { 130 });
+            Database.AddRows("select cislo_subjektu from lcs.sk_hlavicka where stav = '0' and cislo_subjektu in (130)", "cislo_subjektu,int", new object[] { 130 });
+
+            NrsCowley cowley = Host.Call(22351, "RealizaceVydejek", new[] { 120 }, null, null, 0);
+
+            Assert.Equal(new[] { 130 }, cowley.ResultSet);
+            Assert.Contains("realizuj 211:130", Database.Changes);
+        }
+
+        [Fact]
+        public void RealizaceVydejek_RefusesNoShipmentAndIssuesWithItemsInOtherShipments()
+        {
+            Database.AddRows("from lcs.sk_polozka_baleni_22 sp where sp.baleni in (120)", "cislo_subjektu,int", new object[] { 130 });
+            Database.AddRows("and sp.stav = '0' and sp.cislo_subjektu in (130)", "cislo_subjektu,int", new object[] { 130 });
+
+            Assert.Throws<NrsException>(() => Host.Call(22351, "RealizaceVydejek", new int[0], null, null, 0));
+            Host.Call(22351, "RealizaceVydejek", new[] { 120 }, null, null, 0);
+
+            Assert.Equal(new[] { "Error: GatWMS022290", "Error: GatWMS022985" }, Host.Messages);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("realizuj"));
+        }
+
+        [Fact]
+        public void RozdelitPoPohybech_MovesTheRowsOfEachMovementButTheLastToANewDocument()
+        {
+            Registration.ReadLines(new[] { "table 211 lcs.sk_hlavicka lcs.sk_polozka subject - lcs.uda_sk_polozka" });
+            Zaznam(211, 140, 311, "nazev_subjektu,string,sklad,int", new object[] { "Výdejka", 40 },
+                "cislo_objektu,int,zdroj,int,pohyb,int", new object[] { 141, 500, 150 }, new object[] { 142, 501, 151 });
+            Zaznam(210, 151, 300, "nazev_subjektu,string", new object[] { "Pohyb 151" });
+            Database.AddRelation(192, 151, 0, 140);
+            Database.AddRows("SELECT distinct pohyb FROM lcs.sk_polozka WHERE pohyb is not null AND cislo_subjektu = 140", "pohyb,int", new object[] { 150 }, new object[] { 151 });
+
+            NrsCowley cowley = Host.Call(211, "RozdelitPoPohybech", new[] { 140 }, null, null, 311);
+
+            int novy = cowley.ResultSet[1];
+            Assert.Equal(new[] { 140, novy }, cowley.ResultSet);
+            Assert.Equal(new object[] { 40, 0 }, new object[] { Hlavicka(211, novy).Rows[0]["sklad"], Database.Load(211, novy).Entries.Rows.Count });
+            Assert.Contains(Database.Statements, t => t.StartsWith("UPDATE lcs.sk_polozka SET cislo_subjektu = " + novy) && t.Contains("WHERE pohyb = 150 and cislo_subjektu = 140"));
+            Assert.Contains(Database.Statements, t => t.StartsWith("UPDATE lcs.uda_sk_polozka SET cislo_subjektu = " + novy));
+            Assert.Equal("Pohyb 151", Hlavicka(211, 140).Rows[0]["nazev_subjektu"]);
+        }
+
+        [Fact]
+        public void RozpadVcNaVydeji_SplitsTheLineOfTrackedGoodsIntoSinglePiecesWithTheSerialNumber()
+        {
+            Zaznam(211, 160, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet_jednotka,decimal,vyrobek,int", new object[] { 161, 1, 500, 3m, 0 });
+            Database.AddRows("isnull(stav.sledovat_vyrobek,kks.sledovat_vyrobek) sledovat_vyrobek", "sledovat_sarze,string,sledovat_vyrobek,string", new object[] { "N", "A" });
+
+            Host.Call(211, "RozpadVcNaVydeji", new[] { 160 }, new System.Collections.Generic.Dictionary<string, object> { { "vyrobni_cislo", "VC1" } }, null, 311);
+
+            int vc = Database.Records.Single(r => r.ClassNumber == 161).RecordNumber;
+            Assert.Equal("VC1", Hlavicka(161, vc).Rows[0]["reference_subjektu"]);
+            Assert.Equal(new[] { "1:1:" + vc, "2:1:" + vc, "3:1:" + vc }, Database.Load(211, 160).Entries.Rows.Cast<DataRow>().Select(r => r["cislo_radky"] + ":" + r["pocet_jednotka"] + ":" + r["vyrobek"]).OrderBy(r => r));
+            Assert.Throws<NrsException>(() => Host.Call(211, "RozpadVcNaVydeji", new[] { 160, 161 }, null, null, 311));
+            Assert.Equal("Error: GatWMS022008", Host.Messages.Last());
+        }
     }
 }
