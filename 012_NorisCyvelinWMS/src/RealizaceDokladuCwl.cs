@@ -389,7 +389,7 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
 
     /// <summary>
     /// Realises each selected WMS document (class 22264) by the realisation of its base function,
-    /// then marks it realised (stav R) with the realisation date.
+    /// then saves it marked realised (stav R) with the realisation date.
     /// </summary>
     public void RealizaceDokladu() {
       foreach(int wmsDoklad in RecordNumbers) {
@@ -402,7 +402,12 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
           int wmsFunkce = wmsDokladInst.Master.GetItemInt32(0, "wms_funkce");
           WMSFunkce zakladniFunkce = (WMSFunkce)WmsFunkce.GetInfo(wmsFunkce).BaseFce;
           switch((int)zakladniFunkce) {
-            case 22001: _RealizaceDokladu_22001(wmsDokladInst); break;
+            // The realisation of 22001 serves the issue, loan, transfer and demand functions too (its own switch).
+            case 22001:
+            case 22002:
+            case 22020:
+            case 22023:
+            case 22027: _RealizaceDokladu_22001(wmsDokladInst); break;
             case 22008: _RealizaceDokladu_22008(wmsDokladInst); break;
             case 22009: _RealizaceDokladu_22009(wmsDokladInst, wmsFunkce); break;
             case 22010: _RealizaceDokladu_22010(wmsDokladInst); break;
@@ -435,9 +440,12 @@ left outer join lcs.wms_doklad_22 wms on wms.cislo_nonsubjektu = vs.cislo_subjek
             case 22136: _RealizaceDokladu_22136(wmsDokladInst); break;
           }
 
-          wmsDokladInst.Retrieve(wmsDoklad);
-          wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "stav", "R");
-          wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "datum_realizace", Noris.LCS.Base.Globals.GetDate());
+          // What the realisation set on the document (its source, relations) is saved with it; a document
+          // turned into its transfer (22011) is handed back open for that transfer.
+          if(zakladniFunkce != WMSFunkce.VytvoreniPlanu) {
+            wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "stav", "R");
+            wmsDokladInst.DataContainer.SetItem(wmsDokladInst.Master, 0, "datum_realizace", Noris.LCS.Base.Globals.GetDate());
+          }
           UpdateBeforeDocumentEvent?.Invoke(this, new UpdateBeforeDocumentEventArgs(wmsDokladInst));
           wmsDokladInst.Update();
         }

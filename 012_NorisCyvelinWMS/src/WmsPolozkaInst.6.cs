@@ -763,8 +763,8 @@ namespace Noris.Cyvelin.WMS
 
         /// <summary>
         /// Checks the stock of the line's item at the location umisteni against the tasks already
-        /// planned from it. krizPocet is the quantity that other open planned tasks (type "P", not
-        /// yet in state "Z") take from the same breakdowns; miPocet is the stock left for this line.
+        /// planned from it. krizPocet is the quantity that other open planned tasks (type "P", state
+        /// "Z") have still to take from the same breakdowns; miPocet is the stock left for this line.
         /// With dleRozpadu only the breakdown of the line's dimensions counts, otherwise every
         /// breakdown of the item at the location.
         /// </summary>
@@ -786,7 +786,7 @@ namespace Noris.Cyvelin.WMS
           for (int i = 0; i < rozpady.RowCount(); i++)
           {
             stav += rozpady.GetItemDecimal(i, "pocet_stav", decimal.Zero);
-            Datastore planovano = SqlSelect.RetrieveDatastore("select isnull(sum(p.pocet_plan - isnull(p.pocet_real,0)),0) pocet from lcs.wms_polozka_22 p where p.typ='P' and isnull(p.stav,'')<>'Z' and p.rozpad=@rozpad and p.cislo_nonsubjektu<>@polozka",
+            Datastore planovano = SqlSelect.RetrieveDatastore("select isnull(sum(isnull(p.pocet_plan,0)-isnull(p.pocet,0)-isnull(p.pocet_nenalezeno,0)),0) pocet from lcs.wms_polozka_22 p where p.typ='P' and p.stav='Z' and p.rozpad=@rozpad and p.cislo_nonsubjektu<>@polozka",
               new DbParameter("rozpad", rozpady.GetItemInt32(i, "rozpad", 0)), new DbParameter("polozka", RecordNumber));
             krizPocet += planovano.GetItemDecimal(0, "pocet", decimal.Zero);
           }

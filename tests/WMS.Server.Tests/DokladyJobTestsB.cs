@@ -58,6 +58,16 @@ namespace WMS.Server.Tests
 
         static Datastore Hlavicka(int trida, int cislo) => Database.Load(trida, cislo).Master;
 
+        static NrsCowley Realizace(int doklad) => Host.Call(22264, "RealizaceDokladu", new[] { doklad }, null, null, 22163);
+
+        /// <summary>The WMS item rows the realisation reads for the source entry (as select * of lcs.wms_polozka_22).</summary>
+        static void PolozkyPodkladu(int doklad, int podkladPolozka, params int[] polozky)
+        {
+            Database.AddRows("SELECT top 1 cislo_nonsubjektu FROM lcs.wms_polozka_22 WHERE wms_doklad=" + doklad + " and podklad_polozka=" + podkladPolozka + " order by poradi_1", "cislo_nonsubjektu,int", new object[] { polozky[0] });
+            Database.AddRows("SELECT * FROM lcs.wms_polozka_22 WHERE wms_doklad=" + doklad + " and podklad_polozka=" + podkladPolozka + " order by poradi_1", "cislo_nonsubjektu,int,sklad,int,zdroj,int,poradi_1,int,rozpad_2,int,vyrobni_sarze_rel,int,umisteni_2,int,obchodni_pripad,int,utvar,int",
+                polozky.Select((p, i) => new object[] { p, 40, 500, i + 1 }).ToArray());
+        }
+
         [Fact]
         public void PreskladneniPrijemky_IssuesTheReceiptToTheOtherWarehouseAndReceivesItThere()
         {
@@ -244,7 +254,6 @@ namespace WMS.Server.Tests
         [Fact]
         public void PrevzetiUkolu_HandsTheTaskToTheOperatorAndFillsItFromItsDocument()
         {
-            Registration.ReadLines(new[] { "table 211 lcs.sk_hlavicka lcs.sk_polozka subject" });
             Noris.Repo.Relations.Register(211, "sklad", 1234);
             Noris.Repo.Attributes.Register(211, "priorita", "Priorita");
             Zaznam(211, 90, 311, "sklad,int,priorita,int", new object[] { 40, 3 });
@@ -345,7 +354,6 @@ namespace WMS.Server.Tests
         [Fact]
         public void RozdelitPoPohybech_MovesTheRowsOfEachMovementButTheLastToANewDocument()
         {
-            Registration.ReadLines(new[] { "table 211 lcs.sk_hlavicka lcs.sk_polozka subject - lcs.uda_sk_polozka" });
             Zaznam(211, 140, 311, "nazev_subjektu,string,sklad,int", new object[] { "Výdejka", 40 },
                 "cislo_objektu,int,zdroj,int,pohyb,int", new object[] { 141, 500, 150 }, new object[] { 142, 501, 151 });
             Zaznam(210, 151, 300, "nazev_subjektu,string", new object[] { "Pohyb 151" });
@@ -375,6 +383,154 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "1:1:" + vc, "2:1:" + vc, "3:1:" + vc }, Database.Load(211, 160).Entries.Rows.Cast<DataRow>().Select(r => r["cislo_radky"] + ":" + r["pocet_jednotka"] + ":" + r["vyrobek"]).OrderBy(r => r));
             Assert.Throws<NrsException>(() => Host.Call(211, "RozpadVcNaVydeji", new[] { 160, 161 }, null, null, 311));
             Assert.Equal("Error: GatWMS022008", Host.Messages.Last());
+        }
+            [Fact]
+        public void RealizaceDokladu_PrijemZbozi_SetsTheReceivedQuantityOnTheReceiptAndPostsIt()
+        {
+            Funkce(903, 22001, "realizovat_prijemku=A");
+            Zaznam(343, 500, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            WmsDoklad(5, 903, "podklad,int", 30);
+            Zaznam(210, 30, 300, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal,stav,string", new object[] { 31, 1, 500, 5m, "0" });
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,podklad_polozka,int,poradi_1,int", 500, 4m, 31, 1);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad=5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+            PolozkyPodkladu(5, 31, 35);
+
+            NrsCowley cowley = Realizace(5);
+
+            Assert.Equal(new[] { 30 }, cowley.ResultSet);
+            Assert.Contains("quantity 210:30 row 0 = 4", Database.Changes);
+            Assert.Contains("realizuj 210:30", Database.Changes);
+            Assert.Equal("R", Hlavicka(22264, 5).Rows[0]["stav"]);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_MeziskladovyPrevod_PostsTheIssueAndReceivesItInTheOtherWarehouse()
+        {
+            Funkce(904, 22023);
+            Zaznam(343, 500, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            WmsDoklad(5, 904, "podklad,int,sklad2,int", 30, 41);
+            Zaznam(211, 30, 311, "sklad,int,sklad2,int", new object[] { 40, 41 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal,stav,string", new object[] { 31, 1, 500, 5m, "0" });
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,podklad_polozka,int,poradi_1,int", 500, 2m, 31, 1);
+            PolozkyPodkladu(5, 31, 35);
+            Database.AddRows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =30", "cislo_objektu,int", new object[] { 31 });
+
+            Realizace(5);
+
+            Assert.Contains("quantity 211:30 row 0 = 2", Database.Changes);
+            Assert.Contains("realizuj 211:30", Database.Changes);
+            Database.StoredRecord prijemka = Database.Records.Single(r => r.ClassNumber == 210);
+            Assert.Equal(31, prijemka.Entries.Rows[0]["pohyb_polozka"]);
+            Assert.Equal("R", Hlavicka(22264, 5).Rows[0]["stav"]);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_KontrolaPozice_SetsTheSurplusCountedAndClearsTheBreakdownsNotCounted()
+        {
+            Funkce(905, 22008);
+            WmsDoklad(5, 905, "umisteni_1,int", 60);
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,umisteni_1,int,poradi_1,int", 500, 5m, 60, 1);
+            Zaznam(816, 800, 0, "pocet_stav,decimal", new object[] { 3m });
+            Zaznam(816, 801, 0, "pocet_stav,decimal", new object[] { 1m });
+            Database.AddRows("select r.cislo_nonsubjektu rozpad, 0 zpracovano from lcs.stav_sk_rozpad r", "rozpad,int,zpracovano,int", new object[] { 800, 0 }, new object[] { 801, 0 });
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad = 5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+            Database.AddRows("select zdroj, sklad from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad -- rozpad=801", "zdroj,int,sklad,int", new object[] { 501, 40 });
+            Database.AddRows("select * from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad -- rozpad=801", "umisteni,int", new object[] { 60 });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500", "rozpad,int,pocet_stav,decimal", new object[] { 800, 3m });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=501", "rozpad,int,pocet_stav,decimal", new object[] { 801, 1m });
+            Database.AddRows("select isnull(pocet_stav,0) from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad -- rozpad=800", "pocet_stav,decimal", new object[] { 3m });
+            Database.AddRows("select isnull(pocet_stav,0) from lcs.stav_sk_rozpad where cislo_nonsubjektu = @rozpad -- rozpad=801", "pocet_stav,decimal", new object[] { 1m });
+
+            Realizace(5);
+
+            Assert.Equal(new object[] { 2m, 0m }, new[] { Hlavicka(816, 800).Rows[0]["lcs_wms_uda_stav_sk_rozpad_22_pocet_navic"], Hlavicka(816, 801).Rows[0]["lcs_wms_uda_stav_sk_rozpad_22_pocet_navic"] });
+            Assert.Equal("R", Hlavicka(22265, 35).Rows[0]["stav"]);
+            DataRow nova = Database.Records.Single(r => r.ClassNumber == 22265 && r.RecordNumber != 35).Master.Rows[0];
+            Assert.Equal(new object[] { 5, 501, 60, 0, "R", 7 }, new[] { nova["wms_doklad"], nova["zdroj"], nova["umisteni_1"], nova["pocet"], nova["stav"], nova["operator"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_StornoDokladu_ReversesTheSourceEntryByTheItemsQuantities()
+        {
+            Funkce(906, 22009);
+            WmsDoklad(5, 906, "podklad,int", 30);
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int,pocet,decimal", new object[] { 31, 500, 3m });
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,podklad_polozka,int", 500, 1m, 31);
+            WmsPolozka(36, 5, "zdroj,int,pocet,decimal,podklad_polozka,int", 500, 1m, 31);
+            Database.AddRows("SELECT * FROM lcs.wms_polozka_22 WHERE wms_doklad = 5", "cislo_nonsubjektu,int,podklad_polozka,int,pocet,decimal,vyrobni_cislo_rel,int",
+                new object[] { 35, 31, 1m, null }, new object[] { 36, 31, 1m, null });
+
+            Realizace(5);
+
+            Database.StoredRecord storno = Database.Records.Single(r => r.ClassNumber == 211 && r.RecordNumber != 30);
+            Assert.Equal(new object[] { "A", 500, -2m, 31 }, new[] { storno.Master.Rows[0]["korekce"], storno.Entries.Rows[0]["zdroj"], storno.Entries.Rows[0]["pocet"], storno.Entries.Rows[0]["pohyb_polozka"] });
+            Assert.Equal(new object[] { "R", "R", "R" }, new[] { Hlavicka(22265, 35).Rows[0]["stav"], Hlavicka(22265, 36).Rows[0]["stav"], Hlavicka(22264, 5).Rows[0]["stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_PresunPodlePlanu_FinishesThePlanCoveredByWhatWasFoundOrNot()
+        {
+            Funkce(907, 22010);
+            WmsDoklad(5, 907);
+            WmsPolozka(36, 5, "typ,string,zdroj,int,pocet_plan,decimal,pocet,decimal,pocet_real,decimal,pocet_nenalezeno,decimal,umisteni_2,int", "P", 500, 5m, 3m, 3m, 2m, 61);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ ='P' and wms_doklad = 5", "cislo_nonsubjektu,int", new object[] { 36 });
+
+            Realizace(5);
+
+            Assert.Equal(new object[] { "R", "R" }, new[] { Hlavicka(22265, 36).Rows[0]["stav"], Hlavicka(22264, 5).Rows[0]["stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_VytvoreniPlanu_TurnsTheDocumentIntoItsTransferAndRefusesOneWithoutOperator()
+        {
+            Funkce(908, 22011, "funkce_pro_presun=907");
+            Funkce(907, 22010);
+            WmsDoklad(5, 908, "podklad,int", 30);
+            Zaznam(22264, 6, 22163, "wms_funkce,int,stav,string,operator,int,sklad,int", new object[] { 908, "Z", 0, 40 });
+
+            NrsCowley cowley = Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal(new[] { 5 }, cowley.ResultSet);
+            Assert.Equal(new object[] { 907, 0, "Z" }, new[] { Hlavicka(22264, 5).Rows[0]["wms_funkce"], Hlavicka(22264, 5).Rows[0]["podklad"], Hlavicka(22264, 5).Rows[0]["stav"] });
+            Assert.Equal("Error: GatWMS022010", Host.Messages.Last());
+        }
+
+        [Fact]
+        public void RealizaceDokladu_ZahajeniVychystani_LinksTheSourceToTheOperatorOnceAndStartsItsTransfer()
+        {
+            Funkce(909, 22012, "funkce_pro_presun=907");
+            Funkce(907, 22010);
+            WmsDoklad(5, 909, "podklad,int,umisteni_2,int", 30, 62);
+            Zaznam(22264, 6, 22163, "wms_funkce,int,stav,string,operator,int,sklad,int,podklad,int,umisteni_2,int", new object[] { 909, "Z", 8, 40, 30, 62 });
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int", new object[] { 31, 500 });
+
+            NrsCowley cowley = Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            DataRow novy = Hlavicka(22264, Assert.Single(cowley.ResultSet)).Rows[0];
+            Assert.Equal(new object[] { 907, 7, 30, 62, "Z" }, new[] { novy["wms_funkce"], novy["operator"], novy["podklad"], novy["umisteni_2"], novy["stav"] });
+            Assert.Equal(new[] { 7 }, Database.Relations.Where(r => r.Relation == 22688 && r.Related == 30).Select(r => r.Record));
+            Assert.Equal(62, Database.Load(211, 30).Entries.Rows[0]["umisteni"]);
+            Assert.Equal("Error: GatWMS022115", Host.Messages.Last());
+        }
+
+        [Fact]
+        public void RealizaceDokladu_ZahajeniKooperace_UnlinksTheOperatorOnlyFromALinkedSource()
+        {
+            Funkce(910, 22013, "funkce_pro_presun=907");
+            Funkce(907, 22010);
+            WmsDoklad(5, 910, "podklad,int,umisteni_2,int", 30, 62);
+            Zaznam(22264, 6, 22163, "wms_funkce,int,stav,string,operator,int,sklad,int,podklad,int,umisteni_2,int", new object[] { 910, "Z", 7, 40, 32, 62 });
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 });
+            Zaznam(211, 32, 311, "sklad,int", new object[] { 40 });
+            Database.AddRelation(22688, 7, 0, 30);
+
+            NrsCowley cowley = Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal(new object[] { 907, 30 }, new[] { Hlavicka(22264, Assert.Single(cowley.ResultSet)).Rows[0]["wms_funkce"], Hlavicka(22264, cowley.ResultSet[0]).Rows[0]["podklad"] });
+            Assert.Contains(Database.Relations, r => r.Relation == 22689 && r.Record == 7 && r.Related == 30);
+            Assert.Equal("Error: GatWMS022116", Host.Messages.Last());
         }
     }
 }

@@ -99,7 +99,8 @@ namespace NorisHost
         /// <summary>
         /// Registers the rows that answer a statement. A statement is answered by the answer whose
         /// text equals it, or failing that by the first whose text it contains (spaces and letter
-        /// case not counted). rowsAffected is what ExecuteNonQuery returns for it.
+        /// case not counted); an answer registered with parameter values as Statements records them
+        /// ("text -- name=value, …") comes first. rowsAffected is what ExecuteNonQuery returns for it.
         /// </summary>
         public static void AddRows(string sql, DataTable rows, int rowsAffected = 0)
         {
@@ -123,22 +124,30 @@ namespace NorisHost
             return _Answers.FirstOrDefault(a => a.Sql == text) ?? _Answers.FirstOrDefault(a => a.Sql.Length > 0 && text.Contains(a.Sql));
         }
 
+        private static Answer Find(string sql, DbParameter[] parameters)
+        {
+            string recorded = Normalize(Recorded(sql, parameters));
+            return _Answers.FirstOrDefault(a => a.Sql.Contains(" -- ") && recorded.Contains(a.Sql)) ?? Find(sql);
+        }
+
         public static void Record(string statement) => Statements.Add(statement);
 
-        private static void Record(string sql, DbParameter[] parameters)
+        private static string Recorded(string sql, DbParameter[] parameters)
         {
             string text = sql.Trim();
             if (parameters != null && parameters.Length > 0)
                 text += "  -- " + string.Join(", ", parameters.Select(p => p.Name + "=" + Format.ToSql(p.Value)));
-            Record(text);
+            return text;
         }
+
+        private static void Record(string sql, DbParameter[] parameters) => Record(Recorded(sql, parameters));
 
         /// <summary>Records a query and returns a copy of its registered rows (none when nothing is registered).</summary>
         public static Datastore Query(string sql, DbParameter[] parameters)
         {
             Record(sql, parameters);
             Datastore result = new Datastore();
-            Answer answer = Find(sql);
+            Answer answer = Find(sql, parameters);
             if (answer != null)
                 result.Merge(answer.Rows.Copy(), false, MissingSchemaAction.Add);
             result.TableName = answer?.Rows.TableName ?? "";
@@ -150,7 +159,7 @@ namespace NorisHost
         public static int Execute(string sql, DbParameter[] parameters)
         {
             Record(sql, parameters);
-            return Find(sql)?.Affected ?? 0;
+            return Find(sql, parameters)?.Affected ?? 0;
         }
 
         public static int NextRecordNumber() => ++_LastRecordNumber;

@@ -76,8 +76,14 @@ namespace Noris.Srv
 
         public void SetItem(Datastore ds, int row, string columnName, object value) => ds.SetItem(row, columnName, value);
 
-        /// <summary>A relation column holds the record number of the related record.</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
+        /// <summary>A relation column holds the record number of the related record; written into the instance's own data, it raises the instance's relation-changed events as the host does.</summary>
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber)
+        {
+            ds.SetItem(row, columnName, recordNumber);
+            if (_Instance != null && (ds == _Instance.Master || ds == _Instance.Entries))
+                _Instance.ChangeRelation(new RelationChangedEventArgs { RelationData = new RelationDataInfo { RelationColumnName = columnName }, ActualDs = ds, ActualRow = row,
+                    ActualDataRowNumber = row, InsertMode = (recordNumber ?? 0) != 0, NewValue = recordNumber ?? 0, Reference = (recordNumber ?? 0) != 0 ? SqlSelect.GetReference(recordNumber.Value) : null });
+        }
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);

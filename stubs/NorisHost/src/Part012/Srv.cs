@@ -44,6 +44,8 @@ namespace Noris.Srv
 
         public void Grouping()
         {
+            // No rows, no groups (an empty result need not name its columns).
+            if (_Data.Rows.Count == 0) return;
             DataView view = new DataView(_Data) { Sort = string.Join(",", _GroupColumns.Concat(_SortColumns)) };
             int start = 0;
             for (int i = 1; i <= view.Count; i++)
