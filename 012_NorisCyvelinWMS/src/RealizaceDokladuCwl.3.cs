@@ -127,9 +127,8 @@ namespace Noris.Cyvelin.WMS
         if (vyuzitiPodkladu > 0 && podklad == 0)
           Message.ErrorWithContext(wmsDokladInst.ClassNumber, wmsDokladInst.FolderNumber, wmsDokladInst.RecordNumber, "GatWMS022960");
 
-        // The query above has no column named integer_1 (it is aliased poradac_pvnd), so this read
-        // relies on its default of 0.
-        int idObchod = ds.GetItemInt32(0, "integer_1", 0);
+        // The query names the document's integer_1 poradac_pvnd, as the 211 model above reads it.
+        int idObchod = ds.GetItemInt32(0, "poradac_pvnd", 0);
 
         // Required fields and the realize/invoice flags are set only when the document has no
         // podklad; otherwise the podklad supplies them.

@@ -532,5 +532,359 @@ namespace WMS.Server.Tests
             Assert.Contains(Database.Relations, r => r.Relation == 22689 && r.Record == 7 && r.Related == 30);
             Assert.Equal("Error: GatWMS022116", Host.Messages.Last());
         }
+            [Fact]
+        public void RealizaceDokladu_InventuraPozice_WritesTheCountsAsInventoryFindingsAndRefusesAmbiguousFindings()
+        {
+            Funkce(911, 22017);
+            WmsDoklad(5, 911, "podklad,int,kolo,int,umisteni_1,int", 95, 1, 60);
+            WmsDoklad(6, 911, "podklad,int,kolo,int,umisteni_1,int", 96, 1, 60);
+            WmsPolozka(35, 5, "zdroj,int,pocet_jednotka,decimal,pocet,decimal,umisteni_1,int", 500, 2m, 2m, 60);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad = 5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+            Database.AddRows("where inh.inventura = 96", "cislo_subjektu,int", new object[] { 1 }, new object[] { 2 });
+
+            Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Database.StoredRecord nalez = Database.Records.Single(r => r.ClassNumber == 1351);
+            Assert.Equal(new object[] { 95, 1, 40 }, new[] { nalez.Master.Rows[0]["inventura"], nalez.Master.Rows[0]["kolo_inventury"], nalez.Master.Rows[0]["sklad"] });
+            Assert.Equal(new object[] { 500, 2m, 60 }, new[] { nalez.Entries.Rows[0]["zdroj"], nalez.Entries.Rows[0]["mnozstvi_nalezeno"], nalez.Entries.Rows[0]["umisteni"] });
+            Assert.Contains(Database.Relations, r => r.Relation == 23616 && r.Record == 5 && r.Related == nalez.RecordNumber);
+            Assert.Equal(new object[] { "R", "R" }, new[] { Hlavicka(22265, 35).Rows[0]["stav"], Hlavicka(22264, 5).Rows[0]["stav"] });
+            Assert.Equal("Error: GatWMS022095 (2)", Host.Messages.Last());
+        }
+
+        [Fact]
+        public void RealizaceDokladu_ImportVCaSarzi_GivesTheItemsTheirBatchRecords()
+        {
+            Funkce(912, 22024, "evidovat_vc=A");
+            WmsDoklad(5, 912);
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,vyrobni_sarze,string", 500, 2m, "S1");
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad=5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+            Database.AddRows("isnull(stav.sledovat_vyrobek,kks.sledovat_vyrobek) sledovat_vyrobek", "typ_kmen_karta,string,sledovat_sarze,string,sledovat_vyrobek,string", new object[] { "Z", "V", "N" });
+
+            Realizace(5);
+
+            int sarze = Database.Records.Single(r => r.ClassNumber == 161).RecordNumber;
+            Assert.Equal(new object[] { "S1", "S" }, new[] { Hlavicka(161, sarze).Rows[0]["reference_subjektu"], Hlavicka(161, sarze).Rows[0]["typ"] });
+            Assert.Equal(new object[] { sarze, "R" }, new[] { Hlavicka(22265, 35).Rows[0]["vyrobni_sarze_rel"], Hlavicka(22265, 35).Rows[0]["stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_BaleniVyssiUrovne_PutsTheShipmentsIntoThePackaging()
+        {
+            Funkce(913, 22029);
+            WmsDoklad(5, 913);
+            Zaznam(445, 140, 450, "stav,string", new object[] { "0" });
+            Database.AddRelation(22694, 140, 0, 5);
+            Database.AddRelation(23122, 122, 0, 5);
+            Database.AddRelation(23122, 123, 0, 5);
+
+            Realizace(5);
+
+            Assert.Equal(new[] { "122:1", "123:1" }, Database.Load(445, 140).Entries.Rows.Cast<DataRow>().Select(r => r["zdroj"] + ":" + r["pocet_jednotka"]));
+        }
+
+        [Fact]
+        public void RealizaceDokladu_BaleniZasilkyHlavickove_LinksTheShipmentsToTheDocuments()
+        {
+            Funkce(914, 22032, "realizovat_doklady=A");
+            WmsDoklad(5, 914);
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 });
+            Zaznam(22351, 122, 0, "stav_zasilky,int", new object[] { 20 });
+            Registration.ReadLines(new[] { "folder 311 211" });
+            Database.AddRelation(23008, 30, 0, 5);
+            Database.AddRelation(23122, 122, 0, 5);
+
+            Realizace(5);
+
+            Assert.Contains(Database.Relations, r => r.Relation == 22431 && r.Record == 122 && r.Related == 30);
+            Assert.Contains("realizuj 211:30", Database.Changes);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_ExpediceZasilek_PostsTheShipmentsIssuesAndRefusesADocumentWithoutShipments()
+        {
+            Funkce(915, 22035, "navazovat_wms_expedice=N");
+            WmsDoklad(5, 915);
+            WmsDoklad(6, 915);
+            Zaznam(22351, 122, 0, "stav_zasilky,int", new object[] { 20 });
+            Zaznam(211, 130, 311, "stav,string", new object[] { "0" });
+            Database.AddRelation(23122, 122, 0, 5);
+            Database.AddRows("from lcs.sk_polozka_baleni_22 sp where sp.baleni in (122)", "cislo_subjektu,int", new object[] { 130 });
+            Database.AddRows("select cislo_subjektu from lcs.sk_hlavicka where stav = '0' and cislo_subjektu in (130)", "cislo_subjektu,int", new object[] { 130 });
+
+            NrsCowley cowley = Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal(new[] { 130 }, (Int32Array)cowley.UserData.Get("realizovane_vydejky", null));
+            Assert.Contains("realizuj 211:130", Database.Changes);
+            Assert.Equal("Error: GatWMS022334", Host.Messages.Last());
+        }
+
+        [Fact]
+        public void RealizaceDokladu_VydejRezervace_WarnsWhenNothingWasPickedAndRefusesAPickWithoutReservation()
+        {
+            Funkce(916, 22036);
+            WmsDoklad(5, 916, "podklad,int", 30);
+            WmsDoklad(6, 916, "podklad,int", 30);
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 where podklad_polozka is null and pocet > 0 and wms_doklad = 6", "cislo_nonsubjektu,int", new object[] { 36 });
+
+            Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal(new[] { "Warning: [22264/22163/5] GatWMS022440", "Error: [22264/22163/6] GatWMS022439" }, Host.Messages);
+            Assert.Equal(new object[] { "R", "Z" }, new[] { Hlavicka(22264, 5).Rows[0]["stav"], Hlavicka(22264, 6).Rows[0]["stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_TiskDokumentu_PutsTheDocumentsEntriesIntoThePackaging()
+        {
+            Funkce(917, 22104);
+            WmsDoklad(5, 917);
+            Zaznam(445, 140, 450, "stav,string,wms_stav_baleni,string", new object[] { "0", "Z" });
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int", new object[] { 31, 500 });
+            Database.AddRelation(22694, 140, 0, 5);
+            Database.AddRelation(23008, 30, 0, 5);
+
+            Realizace(5);
+
+            Assert.Contains(Database.Relations, r => r.Relation == 22432 && r.Record == 30 && r.Entry == 31 && r.Related == 140);
+            Assert.Contains(Database.Relations, r => r.Relation == 22431 && r.Record == 140 && r.Related == 30);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_MtTvorbaPrijemky_ReceivesTheOrderByTheItemsQuantities()
+        {
+            Funkce(918, 22106);
+            WmsDoklad(5, 918, "organizace,int", 600);
+            Zaznam(213, 30, 340, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int,pocet_jednotka,decimal", new object[] { 31, 500, 5m });
+            WmsPolozka(35, 5, "zdroj,int,pocet,decimal,podklad_polozka,int", 500, 4m, 31);
+            Database.AddRows("select distinct podklad_polozka from lcs.wms_polozka_22 where wms_doklad=5", "podklad_polozka,int", new object[] { 31 });
+            Database.AddRows("select sum(pocet) from lcs.wms_polozka_22 where wms_doklad=5 and podklad_polozka=31", "pocet,decimal", new object[] { 4m });
+            PolozkyPodkladu(5, 31, 35);
+
+            Realizace(5);
+
+            Database.StoredRecord prijemka = Database.Records.Single(r => r.ClassNumber == 210);
+            Assert.Equal(31, prijemka.Entries.Rows[0]["pohyb_polozka"]);
+            Assert.Contains("quantity 210:" + prijemka.RecordNumber + " row 0 = 4", Database.Changes);
+            Assert.Equal("R", Hlavicka(22265, 35).Rows[0]["stav"]);
+            Assert.Contains(Database.Relations, r => r.Relation == 23008 && r.Record == 5 && r.Related == prijemka.RecordNumber);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_MtKontrolaPrijemky_KeepsTheCheckedEntriesAndDropsTheOthers()
+        {
+            Funkce(919, 22107);
+            WmsDoklad(5, 919, "organizace,int", 600);
+            Zaznam(343, 500, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            Zaznam(343, 501, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            Zaznam(210, 30, 300, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal",
+                new object[] { 31, 1, 500, 5m }, new object[] { 33, 2, 501, 1m });
+            // The realisation reads the receipt on the document's side, the document's check on the other.
+            Database.AddRelation(23008, 5, 0, 30);
+            Database.AddRelation(23008, 30, 0, 5);
+            Database.AddRows("select count(*) from lcs.wms_polozka_22 where wms_doklad=5", "pocet,int", new object[] { 1 });
+            Database.AddRows("SELECT sum(pocet) FROM lcs.wms_polozka_22 WHERE wms_doklad=5 and podklad_polozka=31", "pocet,decimal", new object[] { 4m });
+
+            Realizace(5);
+
+            Assert.Equal(new[] { 31 }, Database.Load(210, 30).Entries.Rows.Cast<DataRow>().Select(r => (int)r["cislo_objektu"]));
+            Assert.Contains("quantity 210:30 row 0 = 4", Database.Changes);
+            Assert.Contains("Info: [22264/22163/5] GatWMS022097 (2)", Host.Messages);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_FamiliesThatOnlyCloseTheDocument_CloseItAndRefuseOpenItemsWhereTheyCheck()
+        {
+            Funkce(920, 22108);
+            Funkce(921, 22117);
+            Funkce(922, 22122);
+            WmsDoklad(5, 920);
+            WmsDoklad(6, 921);
+            WmsDoklad(7, 922);
+            Database.AddRows("Select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 where stav = 'Z' and wms_doklad = 7", "cislo_nonsubjektu,int", new object[] { 37 });
+
+            Realizace(5);
+            Realizace(6);
+            Assert.Throws<NrsException>(() => Realizace(7));
+
+            Assert.Equal(new object[] { "R", "R", "Z" }, new[] { Hlavicka(22264, 5).Rows[0]["stav"], Hlavicka(22264, 6).Rows[0]["stav"], Hlavicka(22264, 7).Rows[0]["stav"] });
+            Assert.Contains("update lcs.wms_polozka_22 set stav = 'R' where wms_doklad = 6", Database.Statements);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_MtBaleniVydej_FinishesThePlanItemsCovered()
+        {
+            Funkce(923, 22109);
+            WmsDoklad(5, 923);
+            WmsPolozka(36, 5, "typ,string,zdroj,int,pocet_plan,decimal,pocet,decimal,pocet_real,decimal,pocet_nenalezeno,decimal", "P", 500, 5m, 4m, 4m, 1m);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ ='P' and wms_doklad = 5", "cislo_nonsubjektu,int", new object[] { 36 });
+
+            Realizace(5);
+
+            Assert.Equal(new object[] { "R", "R" }, new[] { Hlavicka(22265, 36).Rows[0]["stav"], Hlavicka(22264, 5).Rows[0]["stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_CytenixVychystaniKanbanu_IssuesThePackagesToTheOtherWarehouseAndFinishesTheRequest()
+        {
+            Funkce(924, 22111);
+            WmsDoklad(5, 924);
+            Zaznam(151, 40, 0, "por_vydp,int", new object[] { 311 });
+            Zaznam(22459, 170, 0, "umisteni_cil,int", new object[] { 62 }, "pocet_realizovano,int,pocet_baleni,int,zdroj,int", new object[] { 2, 2, 500 });
+            Database.AddRows("LEFT OUTER JOIN lcs.uroven_baleni_22 ub ON ub.cislo_nonsubjektu = vs.cislo_vztaz_subjektu WHERE d.cislo_nonsubjektu = 5",
+                "sklad,int,umisteni_2,int,sklad_2,int,wms_polozka,int,zdroj,int,pocet,int,podklad_polozka,int,uroven_baleni,int,ekk_stav,string,ekk_pozadavek,int",
+                new object[] { 40, 62, 41, 35, 500, 2, 171, 180, "Z", 170 });
+            Database.AddRows("FROM lcs.stav_sk_rozpad r JOIN lcs.uzivatelske_baleni_22 baleni", "rozpad,int,zdroj,int,sklad,int,pocet_disp,decimal", new object[] { 800, 500, 40, 2m });
+            Database.AddRows("select * from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad", "umisteni,int", new object[] { 60 });
+            Database.AddRows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =171", "cislo_objektu,int", new object[] { 172 });
+            Database.AddRows("SELECT DISTINCT ekk.cislo_subjektu FROM lcs.ekk_pozadavek_22_polozka ekk", "cislo_subjektu,int", new object[] { 170 });
+
+            Realizace(5);
+
+            Assert.Equal(new object[] { 500, 2m, 60 }, new[] { Database.Load(211, 171).Entries.Rows[0]["zdroj"], Database.Load(211, 171).Entries.Rows[0]["pocet_jednotka"], Database.Load(211, 171).Entries.Rows[0]["umisteni"] });
+            int prijemka = Database.Records.Single(r => r.ClassNumber == 210).RecordNumber;
+            Assert.Equal(62, Database.Load(210, prijemka).Entries.Rows[0]["umisteni"]);
+            Assert.Equal(new[] { "realizuj 211:171", "realizuj 210:" + prijemka }, Database.Changes.Where(c => c.StartsWith("realizuj")));
+            Assert.Equal("R", Hlavicka(22459, 170).Rows[0]["stav"]);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_AutomobileVydejZbozi_RefusesADocumentWithoutItsOrderFolderOrItems()
+        {
+            Funkce(925, 22113);
+            WmsDoklad(5, 925);
+            WmsDoklad(6, 925);
+            Database.AddRows("left outer join lcs.subjekty s on s.cislo_subjektu = d.podklad where d.cislo_nonsubjektu = 5",
+                "zakazka,int,uzivatel,int,osoba_prijemce,int,realizovat,string,poradac_pvnd,int,organizace,int,fakturovat,string,rada_zakazek,int", new object[] { 190, 7, null, "N", 0, null, "N", null });
+            Database.AddRows("left outer join lcs.subjekty s on s.cislo_subjektu = d.podklad where d.cislo_nonsubjektu = 6",
+                "zakazka,int,uzivatel,int,osoba_prijemce,int,realizovat,string,poradac_pvnd,int,organizace,int,fakturovat,string,rada_zakazek,int", new object[] { 190, 7, null, "N", 350, null, "N", null });
+
+            Assert.Throws<NrsException>(() => Realizace(5));
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal(new[] { "Error: [22264/22163/5] GatWMS022962", "Error: [22264/22163/6] GatWMS022963" }, Host.Messages);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_APOInventura_WritesTheCountsAsFirstRoundFindings()
+        {
+            Funkce(926, 22116);
+            WmsDoklad(5, 926, "podklad,int,string_1,string", 95, "Hala A");
+            WmsPolozka(35, 5, "zdroj,int,pocet_jednotka,decimal,pocet,decimal,umisteni_1,int", 500, 3m, 3m, 60);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad = 5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+
+            Realizace(5);
+
+            Database.StoredRecord nalez = Database.Records.Single(r => r.ClassNumber == 1351);
+            Assert.Equal(new object[] { "Hala A", 95, 1, 40 }, new[] { nalez.Master.Rows[0]["nazev_subjektu"], nalez.Master.Rows[0]["inventura"], nalez.Master.Rows[0]["kolo_inventury"], nalez.Master.Rows[0]["sklad"] });
+            Assert.Equal(new object[] { 500, 3m }, new[] { nalez.Entries.Rows[0]["zdroj"], nalez.Entries.Rows[0]["mnozstvi_nalezeno"] });
+            Assert.Contains(Database.Relations, r => r.Relation == 23616 && r.Record == 5 && r.Related == nalez.RecordNumber);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_IXVARIAPrebaleniPalety_MovesTheBatchOntoTheNewPalletsBatches()
+        {
+            Funkce(927, 22121);
+            WmsDoklad(5, 927, "podklad,int", 190);
+            Zaznam(161, 190, 0, "zdroj,int", new object[] { 500 });
+            Zaznam(161, 191, 0, "zdroj,int", new object[] { 500 });
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            Zaznam(816, 800, 0, "pocet_stav,decimal", new object[] { 0m });
+            Database.AddRows("select cislo_nonsubjektu, vyrobni_sarze_rel, uz_id1, pocet from lcs.wms_polozka_22 where wms_doklad = 5", "cislo_nonsubjektu,int,vyrobni_sarze_rel,int,uz_id1,int,pocet,decimal",
+                new object[] { 35, 191, 0, 2m });
+            Database.AddRows("select cislo_nonsubjektu, pocet_stav from lcs.stav_sk_rozpad where pocet_stav > 0 and sarze = 190", "cislo_nonsubjektu,int,pocet_stav,decimal", new object[] { 800, 2m });
+            Database.AddRows("select * from lcs.stav_skladu_rozpad where cislo_nonsubjektu = @rozpad", "umisteni,int,sarze,int", new object[] { 60, 190 });
+
+            Realizace(5);
+
+            Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
+            DataRow[] radky = prevod.Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new object[] { 500, 2m, 190, 60, 191 }, new[] { radky[0]["zdroj"], radky[0]["pocet"], radky[0]["sarze"], radky[1]["umisteni"], radky[1]["sarze"] });
+            Assert.Equal(new object[] { 11, 3 }, new[] { Hlavicka(161, 190).Rows[0]["wms_procesni_stav"], Hlavicka(161, 191).Rows[0]["wms_procesni_stav"] });
+            Assert.Contains("realizuj 825:" + prevod.RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_ValbelorVychystani_IssuesWhatWasPickedForTheOrderAndMarksItReady()
+        {
+            Funkce(928, 22125);
+            WmsDoklad(5, 928);
+            Zaznam(214, 200, 330, "stav_vychystani,string", new object[] { "200" }, "cislo_objektu,int,zdroj,int,pocet_jednotka,decimal", new object[] { 201, 500, 2m });
+            Database.AddRelation(23008, 5, 0, 200);
+            Database.AddRows("WHERE h.cislo_subjektu = 200 AND p.pocet_rezervace > 0",
+                "cislo_subjektu,int,reference_subjektu,string,kompletni_vybaveni,string,stav_vychystani,string,cislo_objektu,int,sklad,int,cislo_radky_vychozi,int,cislo_radky,int",
+                new object[] { 200, "OBJ1", "N", "200", 201, 40, 1, 1 });
+
+            Realizace(5);
+
+            Database.StoredRecord vydejka = Database.Records.Single(r => r.ClassNumber == 211);
+            Assert.Equal(201, vydejka.Entries.Rows[0]["pohyb_polozka"]);
+            Assert.Equal("300", Hlavicka(214, 200).Rows[0]["stav_vychystani"]);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_AutomobileInventura_WritesTheCountsIntoTheRoundsFindings()
+        {
+            Funkce(929, 22126);
+            WmsDoklad(5, 929, "podklad,int,kolo,int", 95, 2);
+            Zaznam(1351, 99, 0, "inventura,int,kolo_inventury,int,sklad,int", new object[] { 95, 2, 40 });
+            WmsPolozka(35, 5, "zdroj,int,pocet_jednotka,decimal,pocet,decimal", 500, 4m, 4m);
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where wms_doklad = 5 order by poradi_1", "cislo_nonsubjektu,int", new object[] { 35 });
+            Database.AddRows("where inh.inventura = 95 and inh.sklad = 40 and inh.kolo_inventury = 2", "cislo_subjektu,int", new object[] { 99 });
+
+            Realizace(5);
+
+            Assert.Equal(new object[] { 500, 4m }, new[] { Database.Load(1351, 99).Entries.Rows[0]["zdroj"], Database.Load(1351, 99).Entries.Rows[0]["mnozstvi_nalezeno"] });
+            Assert.Contains(Database.Relations, r => r.Relation == 23616 && r.Record == 5 && r.Related == 99);
+        }
+
+        [Fact]
+        public void RealizaceDokladu_IxrivoPripravaExpedice_SplitsTheIssueEntryByTheScannedBatches()
+        {
+            Funkce(930, 22128);
+            WmsDoklad(5, 930, "podklad,int", 30);
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal", new object[] { 31, 1, 500, 10m });
+            Database.AddRows("select cislo_nonsubjektu, vyrobni_sarze_rel, uz_id1, pocet from lcs.wms_polozka_22 where wms_doklad = 5 order by poradi_1",
+                "cislo_nonsubjektu,int,vyrobni_sarze_rel,int,uz_id1,int,pocet,decimal", new object[] { 35, 191, null, 6m }, new object[] { 36, 192, null, 4m });
+
+            Realizace(5);
+
+            Assert.Equal(new[] { "quantity 211:30 row 1 = 4", "quantity 211:30 row 0 = 6" }, Database.Changes.Where(c => c.StartsWith("quantity")));
+            Assert.Equal(new object[] { 191, 192, "30" }, new[] { Database.Load(211, 30).Entries.Rows[0]["vyrobni_cislo"], Database.Load(211, 30).Entries.Rows[1]["vyrobni_cislo"], Hlavicka(211, 30).Rows[0]["uzivatelsky_stav"] });
+        }
+
+        [Fact]
+        public void RealizaceDokladu_IxrivoExpedice_MarksTheDispatchSentAndRefusesADocumentWithoutShipments()
+        {
+            Funkce(931, 22129);
+            WmsDoklad(5, 931);
+            WmsDoklad(6, 931);
+            Zaznam(22526, 210, 0, "stav,string", new object[] { "14" });
+            Database.AddRelation(23122, 5, 0, 122);
+            Database.AddRelation(23585, 5, 0, 210);
+
+            Realizace(5);
+            Assert.Throws<NrsException>(() => Realizace(6));
+
+            Assert.Equal("16", Hlavicka(22526, 210).Rows[0]["stav"]);
+            Assert.Equal("Error: GatWMS022334", Host.Messages.Last());
+        }
+
+        [Fact]
+        public void RealizaceDokladu_TorraDorPrijemScrapu_MakesAPalletOfEachPackage()
+        {
+            Funkce(932, 22136, "bez_objednavky=A");
+            WmsDoklad(5, 932);
+            WmsPolozka(35, 5, "zdroj,int,integer_2,int,string_1,string", 500, 300, "PAL1");
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where stav ='Z' and wms_doklad = 5", "cislo_nonsubjektu,int", new object[] { 35 });
+
+            Realizace(5);
+
+            int paleta = Database.Records.Single(r => r.ClassNumber == 22351).RecordNumber;
+            Assert.Equal(new object[] { "PAL1", 300 }, new[] { Hlavicka(22351, paleta).Rows[0]["reference_subjektu"], Hlavicka(22351, paleta).Rows[0]["primarni_obal"] });
+            Assert.Equal(new object[] { paleta, "R" }, new[] { Hlavicka(22265, 35).Rows[0]["uz_id1"], Hlavicka(22265, 35).Rows[0]["stav"] });
+        }
     }
 }

@@ -485,8 +485,8 @@ namespace Noris.Srv
         /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
         public OpenForType OpenFor => _OpenFor;
 
-        /// <summary>Whether a header value or an entry changed since the record was retrieved or saved (or was set on a new record).</summary>
-        public bool HasChanges => Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
+        /// <summary>Whether a header value, an entry or a dynamic relation changed since the record was retrieved or saved (or was set on a new record).</summary>
+        public bool HasChanges => MasterRelations.HasChanges() || EntriesRelations.HasChanges() || Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
             || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))));
 
         public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
