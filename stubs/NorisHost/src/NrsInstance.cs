@@ -90,7 +90,7 @@ namespace Noris.Srv
         {
             int old = ds.GetItem(row, columnName, 0), value = recordNumber ?? 0;
             ds.SetItem(row, columnName, recordNumber);
-            if (_Instance != null && old != value)
+            if (_Instance != null && old != value && (ds == _Instance.Master || ds == _Instance.Entries))
                 _Instance.ChangeRelation(new RelationChangedEventArgs
                 {
                     RelationData = { RelationColumnName = columnName }, ActualDs = ds, ActualRow = row, ActualDataRowNumber = row,
@@ -513,8 +513,8 @@ namespace Noris.Srv
         /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
         public OpenForType OpenFor => _OpenFor;
 
-        /// <summary>Whether a header value or an entry changed since the record was retrieved or saved (or was set on a new record).</summary>
-        public bool HasChanges => Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
+        /// <summary>Whether a header value, an entry or a dynamic relation changed since the record was retrieved or saved (or was set on a new record).</summary>
+        public bool HasChanges => MasterRelations.HasChanges() || EntriesRelations.HasChanges() || Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
             || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))));
 
         public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
@@ -545,6 +545,8 @@ namespace Noris.Srv
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
             Entries.SetItem(row, "cislo_radky", number + 1);
+            // An entry of an internal transfer (class 825) takes two rows: the source, then the target.
+            if (ClassNumber == 825) Entries.InsertRow();
             return row;
         }
 
