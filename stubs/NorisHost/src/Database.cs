@@ -192,10 +192,10 @@ namespace NorisHost
             return removed;
         }
 
-        /// <summary>A header value of a stored record, or of the entry with that object number when entry is true.</summary>
+        /// <summary>A header value of a stored record, or of the entry with that object number when entry is true or no such record is stored.</summary>
         public static object ReadAttribute(int classNumber, int recordNumber, string attribute, bool entry)
         {
-            if (entry)
+            if (entry || Load(classNumber, recordNumber) == null)
             {
                 foreach (StoredRecord r in _Records.Values.Where(r => r.ClassNumber == classNumber && r.Entries.Columns.Contains("cislo_objektu")))
                     foreach (DataRow row in r.Entries.Rows)

@@ -195,6 +195,7 @@ namespace Noris.Srv
             Database.Save(ClassNumber, RecordNumber, FolderNumber, Master, Entries, e.IsNew);
             UpdateAfter(e);
             UpdateAfterEvent?.Invoke(this, e);
+            UpdateAfterAcceptEvent?.Invoke(this, e);
         }
 
         public void Insert()
@@ -495,7 +496,9 @@ namespace Noris.Srv
             Entries = NewStore("entries");
             MasterRelations.Clear();
             EntriesRelations.Clear();
-            ResetAfter(new ResetEventArgs());
+            ResetEventArgs e = new ResetEventArgs();
+            ResetAfter(e);
+            ResetAfterEvent?.Invoke(this, e);
         }
 
         /// <summary>Saves with user data that the update events read from UpdateEventArgs.UserData.</summary>
@@ -506,11 +509,12 @@ namespace Noris.Srv
         }
 
         /// <summary>Adds an entry row numbered after the last one (cislo_radky); returns its index.</summary>
-        public int NewEntry()
+        public virtual int NewEntry()
         {
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
             Entries.SetItem(row, "cislo_radky", number + 1);
+            ResetEntryAfterEvent?.Invoke(this, new ResetEntryEventArgs(row));
             return row;
         }
 

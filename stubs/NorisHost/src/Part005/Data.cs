@@ -142,9 +142,6 @@ namespace Noris.Srv
         public event ResetEventHandler ResetAfterEvent;
         /// <summary>Raised after a save has been accepted (committed).</summary>
         public event UpdateEventHandler UpdateAfterAcceptEvent;
-
-        protected void OnResetAfter(ResetEventArgs e) => ResetAfterEvent?.Invoke(this, e);
-        protected void OnUpdateAfterAccept(UpdateEventArgs e) => UpdateAfterAcceptEvent?.Invoke(this, e);
     }
 }
 
@@ -166,7 +163,5 @@ namespace Noris.Srv
     {
         /// <summary>Raised before a relation's value changes on the form.</summary>
         public event RelationChangedEventHandler RelationChangedBeforeEvent;
-
-        protected void OnRelationChangedBefore(RelationChangedEventArgs e) => RelationChangedBeforeEvent?.Invoke(this, e);
     }
 }

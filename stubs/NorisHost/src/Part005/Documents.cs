@@ -76,3 +76,55 @@ namespace Noris.Srv
         }
     }
 }
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>An internal warehouse document (class 825): the host makes each of its items as a pair, the issue side and then the receipt side.</summary>
+    public partial class InternalWhdInst : WhdInst
+    {
+        public override int NewEntry()
+        {
+            int row = base.NewEntry();
+            base.NewEntry();
+            return row;
+        }
+    }
+
+    /// <summary>
+    /// The host's function that issues follow-up requisitions from documents: the stand-in makes a
+    /// copy of each selected document (class 214) and hands the copies back in ResultSet.
+    /// </summary>
+    public partial class SklPohybFncVystavPopt
+    {
+        public void vystav_poptavku()
+        {
+            foreach (int record in RecordNumbers)
+            {
+                NrsInstance copy = NrsInstance.GetInstance(214, FolderNumber);
+                copy.Duplicate(record);
+                copy.Update();
+                ResultSet.Add(copy.RecordNumber);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The host's additional-cost function: makes one additional-cost document (class 394) in the
+    /// folder of the parameter "ocn" over the selected entries (RecordNumbers are entry object
+    /// numbers), with the parameters' way (zpusob), amount (castka), cost type (typ_dn) and card
+    /// (kartadn), and hands it back in ResultSet.
+    /// </summary>
+    public partial class DodatecneNakladyCwl : NrsCowley
+    {
+        public void vygenerovani_ocn()
+        {
+            NrsInstance doc = NrsInstance.GetInstance(394, Params.GetItemInt32(0, "ocn", 0));
+            foreach (string column in new[] { "zpusob", "castka", "typ_dn", "kartadn" })
+                if (Params.Columns.Contains(column)) doc.Master.SetItem(0, column, Params.Rows[0][column]);
+            foreach (int entry in RecordNumbers)
+                doc.Entries.SetItem(doc.NewEntry(), "pohyb_polozka", entry);
+            doc.Update();
+            ResultSet.Add(doc.RecordNumber);
+        }
+    }
+}

@@ -19,8 +19,6 @@ namespace Noris.Srv
     {
         /// <summary>Raised after a new entry row has been created and reset to its defaults.</summary>
         public event ResetEntryEventHandler ResetEntryAfterEvent;
-
-        protected void OnResetEntryAfter(int actualRow) => ResetEntryAfterEvent?.Invoke(this, new ResetEntryEventArgs(actualRow));
     }
 
     public partial class ApplyParametersEventArgs : EventArgs

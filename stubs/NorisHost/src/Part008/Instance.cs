@@ -67,6 +67,7 @@ namespace Noris.Srv
         /// <summary>Changes a relation's value as the form does: writes it, then RelationChangedAfter and the extenders.</summary>
         public void ChangeRelation(RelationChangedEventArgs e)
         {
+            RelationChangedBeforeEvent?.Invoke(this, e);
             RelationChangedAfter(e);
             RelationChangedAfterEvent?.Invoke(this, e);
         }
