@@ -153,5 +153,175 @@ namespace Honeywell.Tests
             Assert.Throws<NrsException>(() => Host.Call("VystaveniPrijemkyCwl", "vystaveni_prijemky", new[] { 201 }));
             Assert.Contains("Error: Pořadač musí být zadán", Host.Messages);
         }
+    
+        [Fact]
+        public void ExportRezerv_WritesTheDepartmentsReservationsAsAnHtmlTableAndOffersItForDownload()
+        {
+            Record(160, 5, "reference_subjektu=U1");
+            Rows("execute lcs.usp_reserve_gat_new", "zbozi,string,pocet,decimal,kusu,int,datum,DateTime", new object[] { "A<B", 2.5m, 3, new DateTime(2024, 2, 1) });
+
+            Host.Call("ExportRezervCwl", "reserve_html", null, Params("utvar=5"));
+
+            string html = File.ReadAllText(Path.Combine(gCache.PhysicalPath, "Download", "rezervy_U1.html"), System.Text.Encoding.Default);
+            Assert.Contains("<th align=left>zbozi</th>", html);
+            Assert.Contains("<td align=left>A&lt;B</td>", html);
+            Assert.Contains("<td align=right>3</td>", html);
+            Assert.Contains("execute lcs.usp_reserve_gat_new  -- @utvar=5", Database.Statements);
+            Assert.True(Said("Download: "));
+        }
+
+        [Fact]
+        public void ExportRezerv_RefusesAColumnTypeItCannotWrite()
+        {
+            Rows("execute lcs.usp_reserve_gat_new", "hotovo,bool", new object[] { true });
+            Assert.Throws<NrsException>(() => Host.Call("ExportRezervCwl", "reserve_html", null, Params("utvar=5")));
+            Assert.True(Said("Error: GatHoney000061 (Boolean)"));
+        }
+
+        /// <summary>The service configuration of function 0 in folder 0 (lcs.pomocny_text in folder 10890).</summary>
+        private static void ServiceConfiguration(string folders) => Rows("WHERE s.cislo_poradace = 10890", "poznamka,string", new object[] { folders });
+
+        private const string Activities = "aktivita,int,sklad,int,organizace,int,expozitura,int,kmen,int,vyr_cis,int,sarze,int,vydejka,int,prijemka,int,pocet,decimal,pocet_jednotka,decimal,jednotka,int,zakazka,int,varianta,int,stav_real,int,poznamka,string,zpus_dopravy,int,kos,int";
+
+        [Fact]
+        public void GenExterniOpravy_LendsTheActivitysGoodsToTheRecipientAsAnItemPair()
+        {
+            Registration.ReadLines(new[] { "folder 90 825" });
+            ServiceConfiguration("90");
+            Rows("WHERE A.cislo_subjektu IN (61)", Activities, new object[] { 61, 3, 9, null, 501, null, null, null, null, 1m, 1m, 7, 111, null, 0, "vadný displej\nvíc", null, null });
+            Rows("and cislo_vztahu=10804", "cislo_objektu,int", new object[] { 701 });
+            Rows("from lcs.vnitro_sk_polozka where cislo_objektu=701", "pocet,decimal,umisteni,int,zdroj,int,sarze,int,vyrobek,int,varianta_zbozi,int", new object[] { 2m, 15, 501, null, 88, null });
+
+            NrsCowley job = Host.Call("GenExterniOpravyCwl", "gen_externi_opravy", new[] { 61 }, Params("organizace=9"));
+
+            int loan = job.ResultSet.Single();
+            Assert.Equal(90, ParamsOf(job)["por_zapujcky"]);
+            Datastore items = Entries(825, loan);
+            Assert.Equal(new object[] { 501, 501 }, items.Rows.Cast<DataRow>().Select(r => r["zdroj"]));
+            Assert.Equal(new object[] { 15, 9 }, items.Rows.Cast<DataRow>().Select(r => r["umisteni"]));
+            Assert.Equal(new object[] { DBNull.Value, "A" }, items.Rows.Cast<DataRow>().Select(r => r["zapujcka"]));
+            Assert.Equal(new object[] { 3, 9 }, new[] { "sklad", "prijemce" }.Select(c => Master(825, loan, c)));
+            Assert.Contains(Database.Relations, r => r.Relation == 22317 && r.Record == loan && r.Related == 61);
+        }
+
+        private static System.Collections.Generic.Dictionary<string, object> ParamsOf(NrsCowley job) =>
+            job.Params.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => job.Params.Rows[0][c]);
+
+        [Fact]
+        public void GenExterniOpravy_NeedsARecipient()
+        {
+            ServiceConfiguration("");
+            Assert.Throws<NrsException>(() => Host.Call("GenExterniOpravyCwl", "gen_externi_opravy", new[] { 61 }, Params("por_zapujcky=90")));
+            Assert.Contains("Error: GatHoney000053", Host.Messages);
+        }
+
+        [Fact]
+        public void GenOcOdchylky_RunsTheAdditionalCostFunctionWithTheIssuesAmountAndLinksItsDocument()
+        {
+            Record(211, 20, "", "cislo_objektu,int", new object[] { 201 });
+            Rows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu = 20", "cislo_objektu,int", new object[] { 201 });
+            Rows("isnull(fv.zaklad3,0)+isnull(fv.zaklad4,0) + sh.cena_evid_celkem end", "castka,decimal", new object[] { 170m });
+            Rows("where cislo_poradace = 1351 and reference_subjektu ='ZBOŽÍ'", "cislo_subjektu,int", new object[] { 81 });
+            Rows("from lcs.karta_dn where reference_subjektu ='ODCHYLKA'", "cislo_subjektu,int", new object[] { 82 });
+            Rows("where f.cislo_tridy = 394", "cislo_poradace,int", new object[] { 94 });
+            Registration.ReadLines(new[] { "folder 94 394" });
+
+            NrsCowley job = Host.Call("GenOcOdchylkyCwl", "vygenerovani_ocn_gat", new[] { 20 });
+
+            int costs = job.ResultSet.Single();
+            Assert.Equal(new object[] { "2", 170m, 81, 82 }, new[] { "zpusob", "castka", "typ_dn", "kartadn" }.Select(c => Master(394, costs, c)));
+            Assert.Equal(201, Entries(394, costs).Rows[0]["pohyb_polozka"]);
+            Assert.Contains(Database.Relations, r => r.Relation == 22357 && r.Record == costs && r.Related == 20);
+        }
+
+        [Fact]
+        public void GenPredStanCeny_PresetsThePriceFromTheListPriceRateDutyAndFormula()
+        {
+            Rows("where cp.cislo_objektu= 300", "cislo_subjektu,int,cislo_radky,int,zdroj,int,merna_jednotka,int,cena,decimal,koncova_cena_jedn,decimal,ostatni_naklady,decimal,doprava,decimal,kod_meny,string",
+                new object[] { 50, 1, 501, 7, 10m, 0m, 0m, 0m, "EUR" });
+            Rows("from lcs.nc_vzorec v", "pocetni_vyraz,string,typ_aktualizovane_ceny,string,vychozi_cenova_uroven,int", new object[] { "vychozi_cena*2", "1", 1 });
+            Rows("from lcs.koeficient k", "koef1,decimal,koef2,decimal,koef3,decimal,koef4,decimal,koef5,decimal", new object[] { 1m, 1m, 0m, 0m, 0m });
+            Rows("from lcs.kurzovy_listek k", "kurz,decimal", new object[] { 25m });
+            Rows("isnull(csa.smluvni_sazba_cla,0)", "sazba,decimal", new object[] { 5m });
+            Rows("select merna_jednotka from lcs.kmenova_karta_skladu where cislo_subjektu = 501", "mj,int", new object[] { 7 });
+
+            Host.Call("GenPredStanCenyCwl", "VypocetPSC", new[] { 300 });
+
+            // 10 × rate 25 × (1 + 5 % duty) = 262.50, doubled by the formula; the price record's extender rounds it
+            Database.StoredRecord price = Database.Records.Single(r => r.ClassNumber == 783);
+            Assert.Equal(501, price.Master.Rows[0]["zdroj"]);
+            Assert.Contains(Database.Statements, s => s.Contains("cena = round(262.50*2,2) where cislo_nonsubjektu= " + price.RecordNumber));
+            Assert.Contains("update lcs.predem_stanovena_cena set cena = round(cena,2) where cislo_nonsubjektu = " + price.RecordNumber, Database.Statements);
+            Assert.Contains("Info: Přepočteno 1 položek z 1 vybraných.", Host.Messages);
+        }
+
+        [Fact]
+        public void GenPredStanCeny_WarnsAndGoesOnWhenThePriceListHasNoFormula()
+        {
+            Rows("where cp.cislo_objektu= 300", "cislo_subjektu,int,cislo_radky,int,zdroj,int,merna_jednotka,int,cena,decimal,kod_meny,string", new object[] { 50, 4, 501, 7, 10m, "" });
+
+            Host.Call("GenPredStanCenyCwl", "VypocetPSC", new[] { 300 });
+
+            Assert.True(Said("Error: [214/0/50] Nepodařilo se načíst právě jeden vzorec"));
+            Assert.True(Said("Warning: [214/0/0] Došlo k chybě při výpočtu předem stanovené ceny pro řádek 4."));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 783);
+        }
+
+        [Fact]
+        public void GenSrvVydejek_IssuesTheActivitiesGoodsPerOrganisationAndWarehouse()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 0, Name = "Výdejky" });
+            ServiceConfiguration("44");
+            Record(210, 70, "nazev_subjektu=P1");
+            Rows("WHERE A.cislo_subjektu IN (61,62)", Activities,
+                new object[] { 61, 3, 9, null, 501, null, null, null, 70, 1m, 2m, 7, 111, null, 0, null, null, null },
+                new object[] { 62, 4, 9, null, 502, null, null, null, null, 1m, 1m, 7, 112, null, 0, null, null, null });
+
+            NrsCowley job = Host.Call("GenSrvVydejekCwl", "GenSrvVydejek", new[] { 61, 62 });
+
+            Assert.Equal(2, job.ResultSet.Count);
+            int first = job.ResultSet[0];
+            Assert.Equal(new object[] { 3, 9, "P1" }, new[] { "sklad", "organizace", "nazev_subjektu" }.Select(c => Master(211, first, c)));
+            Assert.Equal(new object[] { 501, 2m, 7 }, new[] { "zdroj", "pocet_jednotka", "jednotka" }.Select(c => Entries(211, first).Rows[0][c]));
+            Assert.Contains(Database.Relations, r => r.Relation == 10747 && r.Record == first && r.Related == 61);
+            Assert.Contains(Database.Relations, r => r.Relation == 10750 && r.Record == first && r.Related == 111);
+        }
+
+        [Fact]
+        public void GenSrvVydejek_RefusesActivitiesThatDoNotAllReadBack()
+        {
+            ServiceConfiguration("44");
+            Assert.Throws<NrsException>(() => Host.Call("GenSrvVydejekCwl", "GenSrvVydejek", new[] { 61 }));
+            Assert.Contains("Error: GatHoney000009 (0, 1)", Host.Messages);
+        }
+
+        [Fact]
+        public void GenSrvPrevodek_IssuesTheActivitiesToTheReceiptWarehouseAndReceivesThemThere()
+        {
+            ServiceConfiguration("44,45,46");
+            Registration.ReadLines(new[] { "folder 44 211", "folder 45 210", "folder 46 37" });
+            Rows("SELECT sklad FROM lcs.sk_config WHERE cislo_poradace = 45", "sklad,int", new object[] { 8 });
+            // the issue is record 1, its item object 2
+            Rows("select cislo_objektu from lcs.sk_polozka where cislo_subjektu=1", "cislo_objektu,int", new object[] { 2 });
+            Rows("WHERE A.cislo_subjektu IN (61)", Activities, new object[] { 61, 3, 9, null, 501, null, null, null, null, 1m, 2m, 7, 111, null, 0, null, null, null });
+
+            NrsCowley job = Host.Call("GenSrvPrevodekCwl", "GenSrvPrevodek", new[] { 61 });
+
+            Database.StoredRecord issue = Database.Records.Single(r => r.ClassNumber == 211);
+            Assert.Equal(new object[] { 3, 8 }, new[] { "sklad", "sklad2" }.Select(c => issue.Master.Rows[0][c]));
+            Assert.Equal(111, issue.Entries.Rows[0]["obchodni_pripad"]);
+            Assert.Contains("realizuj 211:" + issue.RecordNumber, Database.Changes);
+            Database.StoredRecord receipt = Database.Records.Single(r => r.ClassNumber == 210);
+            Assert.Equal(new object[] { 501, 2m }, new[] { "zdroj", "pocet_jednotka" }.Select(c => receipt.Entries.Rows[0][c]));
+        }
+
+        [Fact]
+        public void GenSrvPrevodek_NeedsAllThreeFolders()
+        {
+            ServiceConfiguration("44");
+            Registration.ReadLines(new[] { "folder 44 211" });
+            Assert.Throws<NrsException>(() => Host.Call("GenSrvPrevodekCwl", "GenSrvPrevodek", new[] { 61 }));
+            Assert.Equal(new[] { "Warning: GatHoney000066 (0, 0)", "Warning: GatHoney000014 (0, 0)", "Error: GatHoney000065" }, Host.Messages);
+        }
     }
 }

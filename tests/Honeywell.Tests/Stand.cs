@@ -56,7 +56,7 @@ namespace Honeywell.Tests
         }
 
         /// <summary>Whether a message starts with the text.</summary>
-        public static bool Said(string text) => Host.Messages.Any(m => m.StartsWith(text));
+        public static bool Said(string text) => Host.Messages.Any(m => m.StartsWith(text, System.StringComparison.Ordinal));
 
         /// <summary>The statement sent that contains the text.</summary>
         public static string Sent(string text) => Database.Statements.Single(s => s.Contains(text));

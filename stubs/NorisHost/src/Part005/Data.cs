@@ -130,8 +130,16 @@ namespace Noris.Srv
     {
         /// <summary>The server's folder of pictures the menus show.</summary>
         public static string PicSchemaPath => "pic";
-        /// <summary>The server's root folder: NorisHost in this machine's temp folder.</summary>
-        public static string PhysicalPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NorisHost");
+        /// <summary>The server's root folder, with its Download folder: NorisHost in this machine's temp folder.</summary>
+        public static string PhysicalPath
+        {
+            get
+            {
+                string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NorisHost");
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Download"));
+                return path;
+            }
+        }
     }
 
     public delegate void ResetEventHandler(object sender, ResetEventArgs e);
