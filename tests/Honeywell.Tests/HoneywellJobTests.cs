@@ -323,5 +323,179 @@ namespace Honeywell.Tests
             Assert.Throws<NrsException>(() => Host.Call("GenSrvPrevodekCwl", "GenSrvPrevodek", new[] { 61 }));
             Assert.Equal(new[] { "Warning: GatHoney000066 (0, 0)", "Warning: GatHoney000014 (0, 0)", "Error: GatHoney000065" }, Host.Messages);
         }
+    
+        [Fact]
+        public void GenSrvZakAkt_MakesAServiceOrderAndAnActivityPerReceiptLine()
+        {
+            ServiceConfiguration("120,135");
+            Registration.ReadLines(new[] { "folder 120 111", "folder 135 37" });
+            Record(343, 501, "reference_subjektu=PUMP;nazev_subjektu=Čerpadlo");
+            Record(210, 20, "stav=1;organizace=9;expozitura=;sklad=3;datum=2024-03-01;datum_plan_do=2024-03-08;reference_subjektu=SP-1;nazev_subjektu=Zák", "cislo_objektu,int,zdroj,int,vyrobni_cislo,int,pocet_jednotka,decimal,varianta_zbozi,int,vyrobek,int,lcs_udapol_sk_polozka_poznamka,string",
+                new object[] { 201, 501, null, 1m, null, null, "bliká" });
+            Rows("where s.reference_subjektu='3'", "cislo_subjektu,int", new object[] { 333 });
+            Database.AddRelation(10717, 501, 0, 601);
+
+            Host.Call("GenSrvZakAktCwl", "GenSrvZakAkt", new[] { 20 });
+
+            Database.StoredRecord order = Database.Records.Single(r => r.ClassNumber == 111);
+            Database.StoredRecord activity = Database.Records.Single(r => r.ClassNumber == 37);
+            Assert.Equal(new object[] { 120, 9 }, new object[] { order.FolderNumber, order.Master.Rows[0]["organizace"] });
+            Assert.Equal(new object[] { "PUMP - Čerpadlo", order.RecordNumber, 333, "bliká", "Zák" },
+                new[] { "nazev_subjektu", "zakazka", "stav_real", "lcs_uda_aktivita_poznamka", "externi_cislo" }.Select(c => activity.Master.Rows[0][c]));
+            Assert.Equal(601, activity.Entries.Rows[0]["zdroj"]);
+            Assert.Contains(Database.Relations, r => r.Relation == 10749 && r.Record == 20 && r.Related == order.RecordNumber);
+            Assert.Contains(Database.Relations, r => r.Relation == 10746 && r.Record == 20 && r.Related == activity.RecordNumber);
+        }
+
+        [Fact]
+        public void GenSrvZakAkt_SkipsADocumentThatIsNotInProgress()
+        {
+            ServiceConfiguration("120,135");
+            Registration.ReadLines(new[] { "folder 120 111", "folder 135 37" });
+            Record(210, 20, "stav=2");
+
+            Host.Call("GenSrvZakAktCwl", "GenSrvZakAkt", new[] { 20 });
+
+            Assert.True(Said("Error: [210/0/20] TaldeZo000016"));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 111);
+        }
+
+        private static NrsCowley RunBehindCheck(int classNumber, string function, params int[] records)
+        {
+            NrsCowley cowley = NrsCowley.GetCowley(classNumber, function, 0);
+            cowley.Initialize(new Int32Array(records), null);
+            cowley.Run();
+            return cowley;
+        }
+
+        [Fact]
+        public void GenerovaniPrepravy_AsksForTheTransportOfTheReceiptsWithTheirWeight()
+        {
+            Registration.ReadLines(new[] { "folder 22069 22219" });
+            Record(211, 20, "organizace=9;datum_plan=2030-05-02");
+            Rows("FROM lcs.sk_polozka sp JOIN lcs.kmenova_karta_skladu kks ON kks.cislo_subjektu=sp.zdroj WHERE sp.cislo_subjektu=20", "h,decimal", new object[] { 13m });
+            Rows("on v.cislo_vztahu = 10820 and sh.sklad = v.cislo_vztaz_subjektu where sh.cislo_subjektu =20", "a,int", new object[] { 77 });
+            Database.AddRelation(10708, 55, 0, 9);
+
+            NrsCowley job = RunBehindCheck(211, "generovani_prepravy", 20);
+
+            int request = job.ResultSet.Single();
+            Assert.Equal(new object[] { "0", "GatHoney000101" + "13.0 kg", new DateTime(2030, 5, 2) }, new[] { "typ", "hmotnost", "plan_dodavka" }.Select(c => Master(22219, request, c)));
+            Assert.Contains(Database.Relations, r => r.Relation == 22626 && r.Record == 20 && r.Related == request);
+            Assert.Contains(Database.Relations, r => r.Relation == 22292 && r.Record == 55 && r.Related == request);
+            Assert.Contains(Database.Relations, r => r.Relation == 22269 && r.Record == 77 && r.Related == request);
+        }
+
+        [Fact]
+        public void GenerovaniPrepravy_TheLicenceCheckRefusesIt()
+        {
+            Assert.Throws<NrsException>(() => Host.Call("GenerovaniPrepravyCwl", "generovani_prepravy", new[] { 20 }));
+            Assert.True(Said("Error: Funkce GenerovaniPrepravyCwl není pro toto datové místo licencována."));
+            Assert.Empty(Database.Changes);
+        }
+
+        [Fact]
+        public void GenerovaniProjektu_RefusesItemsOfSeveralInquiries()
+        {
+            Rows("SELECT DISTINCT cislo_subjektu FROM lcs.sk_polozka", "cislo_subjektu,int", new object[] { 1 }, new object[] { 2 });
+
+            Host.Call("GenerovaniProjektuCwl", "vyst_projekt", new[] { 11, 12 }, Params("poradac_zakazek=120"));
+
+            Assert.Contains("Error: Jsou označený položky náležející k více dokladům!", Host.Messages);
+            Assert.Empty(Database.Changes);
+        }
+
+        [Fact]
+        public void ImportyMezd_StopsAtItsStartAsNotYetImplemented()
+        {
+            Assert.Throws<NrsException>(() => Host.Call("ImportyMezdCwl", "impomzd_pp", new[] { 1 }, Params("obdobi=2024-01", "poradac=5")));
+            Assert.Equal(new[] { "Error: Funkce zatím není zcela implementovaná." }, Host.Messages);
+            Assert.Empty(Database.Statements);
+        }
+
+        [Fact]
+        public void ObjednavkaPrepravy_OrdersTheTransportOfTheRequestsFromTheirOrderer()
+        {
+            Registration.ReadLines(new[] { "folder 66 213" });
+            Database.AddRelation(22292, 55, 0, 30);
+            Database.AddRelation(10713, 55, 0, 56);
+            Rows("WHERE cislo_poradace=22076 and reference_subjektu='01'", "cislo_subjektu,int", new object[] { 71 });
+
+            Host.Call("ObjednavkaPrepravyCwl", "objednavka_prepravy", new[] { 30 }, Params("poradac=66"));
+
+            Database.StoredRecord order = Database.Records.Single(r => r.ClassNumber == 213);
+            Assert.Equal(new object[] { 55, 0 }, new[] { "organizace", "priorita" }.Select(c => order.Master.Rows[0][c]));
+            Assert.Contains(Database.Relations, r => r.Relation == 22240 && r.Record == order.RecordNumber && r.Related == 30);
+            Assert.Contains(Database.Relations, r => r.Relation == 10781 && r.Record == 56 && r.Related == order.RecordNumber);
+            Assert.Contains(Database.Relations, r => r.Relation == 22266 && r.Record == 71 && r.Related == 30);
+        }
+
+        [Fact]
+        public void ObjednavkaPrepravy_RefusesARequestAlreadyOrdered()
+        {
+            Registration.ReadLines(new[] { "folder 66 213" });
+            Database.AddRelation(22292, 55, 0, 30);
+            Database.AddRelation(22240, 99, 0, 30);
+
+            Host.Call("ObjednavkaPrepravyCwl", "objednavka_prepravy", new[] { 30 }, Params("poradac=66"));
+
+            Assert.Contains("Error: GatHoney000085", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 213);
+        }
+
+        private static void PriceListItem(string where)
+        {
+            Rows(where, "cislo_subjektu,int,cislo_radky,int,zdroj,int,merna_jednotka,int,cena,decimal,koncova_cena_jedn,decimal,kod_meny,string", new object[] { 50, 1, 501, 7, 10m, 0m, "" });
+            Rows("from lcs.nc_vzorec v join", "pocetni_vyraz,string,typ_aktualizovane_ceny,string,vychozi_cenova_uroven,int", new object[] { "vychozi_cena+1", "2", 4 });
+            Rows("from lcs.koeficient k", "koef1,decimal,koef2,decimal,koef3,decimal,koef4,decimal,koef5,decimal", new object[] { 2m, 1m, 0m, 0m, 0m });
+            Rows("from lcs.nabidkova_cena nc where nc.zdroj = 501", "cislo_subjektu,int,merna_jednotka,int", new object[] { 900, 7 });
+        }
+
+        [Fact]
+        public void PrepocetNabCen4_RecalculatesTheOfferPriceOfBothLevelsWithDuty()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 0, IsEntryFunction = true });
+            PriceListItem("where cp.cislo_objektu= 300");
+            Rows("isnull(csa.smluvni_sazba_cla,0)", "sazba,decimal", new object[] { 5m });
+
+            Host.Call("PrepocetNabCenCwl", "prepocet_nab_cen4", new[] { 300 });
+
+            // 10 × (2 × 1 + 5 % duty) = 20.5, plus 1 from the formula, once per level
+            Assert.Equal(2, Database.Statements.Count(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^update lcs.nabidkova_cena set cena=20\.50*\+1 where cislo_subjektu= 900$")));
+            Assert.Contains(Database.Statements, s => s.Contains("v.druha_vychozi_cen_uroven") && s.Contains("vs.cislo_vztahu=22244"));
+            Assert.Contains("touch 0:900", Database.Changes);
+        }
+
+        [Fact]
+        public void PrepocetNabCen2_RefusesAFunctionNotMarkedAsAnEntryFunction()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 0, IsEntryFunction = false });
+            Assert.Throws<NrsException>(() => Host.Call("PrepocetNabCenCwl", "prepocet_nab_cen2", new[] { 300 }));
+            Assert.Contains("Error: Funkce je chybně zavedena v repozitory - musí být označena jako položková.", Host.Messages);
+        }
+
+        [Fact]
+        public void Prodej_PostsTheIssueAndInvoicesItPrintingBoth()
+        {
+            Registration.ReadLines(new[] { "folder 65 65", "folder 40 211" });
+            Rows("select poradac_faktur, poradac_pokladna from lcs.sk_config where cislo_poradace=40", "poradac_faktur,int,poradac_pokladna,int", new object[] { 65, null });
+            Record(211, 20, 40, "stav=0;organizace=9;platebni_podminka=", "cislo_objektu,int,zdroj,int,pocet_jednotka,decimal,cena_jedn,decimal", new object[] { 201, 501, 2m, 50m });
+
+            NrsCowley job = Host.Call(211, "prodej_za_hotove", new[] { 20 }, Params("typ_dokladu=F", "tiskarna=PRN1"), null, 40);
+
+            Database.StoredRecord invoice = Database.Records.Single(r => r.ClassNumber == 65);
+            Assert.Equal(new object[] { 501, 2m, 50m }, new[] { "zdroj", "pocet_jednotka", "cena_jedn" }.Select(c => invoice.Entries.Rows[0][c]));
+            Assert.Equal(new[] { "realizuj 211:20", "print template 10611 records 20 on PRN1 x2 (Server)", "insert 65:" + invoice.RecordNumber, "print template 10613 records " + invoice.RecordNumber + " on PRN1 x2 (Server)" },
+                Database.Changes.Where(c => !c.StartsWith("recalc")));
+            Assert.Equal(new[] { 20 }, job.ResultSet);
+        }
+
+        [Fact]
+        public void Prodej_RefusesADocumentThatIsNotJustEntered()
+        {
+            Record(211, 20, "stav=1");
+            Assert.Throws<NrsException>(() => Host.Call(211, "prodej_za_hotove", new[] { 20 }, Params("typ_dokladu=F"), null, 0));
+            Assert.Contains("Error: [211/0/20] Funkce lze spustit pouze pro doklad ve stavu zavedeno.", Host.Messages);
+        }
     }
 }

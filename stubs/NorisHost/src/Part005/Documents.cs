@@ -128,3 +128,39 @@ namespace Noris.LCS.Warehouse
         }
     }
 }
+
+namespace Noris.LCS.Warehouse
+{
+    /// <summary>
+    /// The host's functions that issue an invoice or a cash document from an issue: the stand-in
+    /// makes one document (state "0", in progress) of the class of the folder in the parameter
+    /// "poradac_faktur", with the issue's organisation and its entries (goods, unit, quantity, unit
+    /// price), and hands it back in ResultSet.
+    /// </summary>
+    public partial class SklPohybFncVystavDoklad : NrsCowley
+    {
+        public void vystav_fakturu_vyd() => Vystav();
+
+        public void vystav_pokladnu() => Vystav();
+
+        private void Vystav()
+        {
+            int folder = Params.GetItemInt32(0, "poradac_faktur", 0);
+            NrsInstance doc = NrsInstance.GetInstance(Noris.Repo.Folders.GetClassNumber(folder), folder);
+            doc.Master.SetItem(0, "stav", "0");
+            foreach (int record in RecordNumbers)
+            {
+                NorisHost.Database.StoredRecord issue = NorisHost.Database.Load(ClassNumber, record);
+                if (issue.Master.Columns.Contains("organizace")) doc.Master.SetItem(0, "organizace", issue.Master.Rows[0]["organizace"]);
+                foreach (System.Data.DataRow entry in issue.Entries.Rows)
+                {
+                    int row = doc.NewEntry();
+                    foreach (string column in new[] { "zdroj", "jednotka", "pocet_jednotka", "cena_jedn" })
+                        if (issue.Entries.Columns.Contains(column)) doc.Entries.SetItem(row, column, entry[column]);
+                }
+            }
+            doc.Update();
+            ResultSet.Add(doc.RecordNumber);
+        }
+    }
+}
