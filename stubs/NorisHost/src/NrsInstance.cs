@@ -224,6 +224,7 @@ namespace Noris.Srv
             Database.Save(ClassNumber, RecordNumber, FolderNumber, Master, Entries, e.IsNew);
             UpdateAfter(e);
             UpdateAfterEvent?.Invoke(this, e);
+            UpdateAfterAcceptEvent?.Invoke(this, e);
         }
 
         public void Insert()
@@ -529,7 +530,9 @@ namespace Noris.Srv
             Entries = NewStore("entries");
             MasterRelations.Clear();
             EntriesRelations.Clear();
-            ResetAfter(new ResetEventArgs());
+            ResetEventArgs e = new ResetEventArgs();
+            ResetAfter(e);
+            ResetAfterEvent?.Invoke(this, e);
         }
 
         /// <summary>Saves with user data that the update events read from UpdateEventArgs.UserData.</summary>
@@ -540,13 +543,14 @@ namespace Noris.Srv
         }
 
         /// <summary>Adds an entry row numbered after the last one (cislo_radky); returns its index.</summary>
-        public int NewEntry()
+        public virtual int NewEntry()
         {
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
             Entries.SetItem(row, "cislo_radky", number + 1);
             // An entry of an internal transfer (class 825) takes two rows: the source, then the target.
             if (ClassNumber == 825) Entries.InsertRow();
+            ResetEntryAfterEvent?.Invoke(this, new ResetEntryEventArgs(row));
             return row;
         }
 

@@ -130,8 +130,16 @@ namespace Noris.Srv
     {
         /// <summary>The server's folder of pictures the menus show.</summary>
         public static string PicSchemaPath => "pic";
-        /// <summary>The server's root folder: NorisHost in this machine's temp folder.</summary>
-        public static string PhysicalPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NorisHost");
+        /// <summary>The server's root folder, with its Download folder: NorisHost in this machine's temp folder.</summary>
+        public static string PhysicalPath
+        {
+            get
+            {
+                string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NorisHost");
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Download"));
+                return path;
+            }
+        }
     }
 
     public delegate void ResetEventHandler(object sender, ResetEventArgs e);
@@ -142,9 +150,6 @@ namespace Noris.Srv
         public event ResetEventHandler ResetAfterEvent;
         /// <summary>Raised after a save has been accepted (committed).</summary>
         public event UpdateEventHandler UpdateAfterAcceptEvent;
-
-        protected void OnResetAfter(ResetEventArgs e) => ResetAfterEvent?.Invoke(this, e);
-        protected void OnUpdateAfterAccept(UpdateEventArgs e) => UpdateAfterAcceptEvent?.Invoke(this, e);
     }
 }
 
@@ -166,7 +171,5 @@ namespace Noris.Srv
     {
         /// <summary>Raised before a relation's value changes on the form.</summary>
         public event RelationChangedEventHandler RelationChangedBeforeEvent;
-
-        protected void OnRelationChangedBefore(RelationChangedEventArgs e) => RelationChangedBeforeEvent?.Invoke(this, e);
     }
 }
