@@ -10,8 +10,8 @@ namespace Noris.Cyvelin.Torrador
         public const string GenerujWmsExpediciKod = "generuj_wms_expedici";
         public const string VymazNulovychPolozekVydejkyKod = "vymaz_nulovych_polozek_vydejky";
         public const string PotvrditPlanKod = "potvrdit_plan";
-        /// <summary>Class of the work aids (lcs.prac_pom) the issue slips are generated for; its number is not known from the sources.</summary>
-        public const int CwlTridaPracPomVydej = 0;
+        /// <summary>Class of the work aids (lcs.prac_pom) the issue slips are generated for (GenerovaniNarokuCwl makes them in class 543).</summary>
+        public const int CwlTridaPracPomVydej = 543;
     }
 
     /// <summary>

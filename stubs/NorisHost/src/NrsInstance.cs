@@ -74,10 +74,10 @@ namespace Noris.Srv
 
         internal DataContainer(NrsInstance instance) { _Instance = instance; }
 
-        public void SetItem(Datastore ds, int row, string columnName, object value) => ds.SetItem(row, columnName, value);
+        public void SetItem(Datastore ds, int row, string columnName, object value) => Write(ds, row, columnName, value, false);
 
         /// <summary>A relation column holds the record number of the related record.</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => Write(ds, row, columnName, recordNumber, true);
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
@@ -108,8 +108,10 @@ namespace Noris.Srv
         public int ClassNumber { get; internal set; }
         public int FolderNumber { get; set; }
         public int RecordNumber { get; internal set; }
-        public Datastore Master { get; private set; } = NewStore("master");
-        public Datastore Entries { get; private set; } = NewStore("entries");
+        private Datastore _Master = NewStore("master"), _Entries = NewStore("entries");
+        /// <summary>The header and the entries; the instance's DataContainer writes into them.</summary>
+        public Datastore Master { get => _Master; private set { _Master = value; value.DataContainer = DataContainer; } }
+        public Datastore Entries { get => _Entries; private set { _Entries = value; value.DataContainer = DataContainer; } }
         public DataContainer DataContainer { get; }
         public Noris.Repo.ClassInfo ClassInfo => Noris.Repo.Classes.GetInfo(ClassNumber);
         public InstanceConfiguration Configuration => new InstanceConfiguration(Database.GetConfiguration(ClassNumber, FolderNumber));
@@ -464,6 +466,7 @@ namespace Noris.Srv
         public NrsInstance()
         {
             DataContainer = new DataContainer(this);
+            _Master.DataContainer = _Entries.DataContainer = DataContainer;
             RetrieveAfterEvent += (sender, e) => Accept();
             UpdateAfterEvent += (sender, e) => Accept();
             DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;

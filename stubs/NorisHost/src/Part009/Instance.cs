@@ -340,3 +340,60 @@ namespace Noris.Srv
         public Noris.UI.DynPageControls ChildControls { get; } = new Noris.UI.DynPageControls();
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class DataContainer
+    {
+        /// <summary>
+        /// Writes a value as the host's DataContainer does: into the instance's header or entries it
+        /// raises the change events (an item's only when the instance registered it), elsewhere it writes only.
+        /// </summary>
+        private void Write(Datastore ds, int row, string columnName, object value, bool relation)
+        {
+            if (_Instance == null || (ds != _Instance.Master && ds != _Instance.Entries)) ds.SetItem(row, columnName, value);
+            else if (relation) _Instance.WriteRelation(ds, row, columnName, (int?)value);
+            else _Instance.WriteItem(ds, row, columnName, value);
+        }
+    }
+
+    public partial class NrsInstance
+    {
+        private readonly HashSet<string> _Writing = new HashSet<string>();
+
+        /// <summary>Runs write with the events around it, unless the same cell is already being written (an event handler writing it again).</summary>
+        private void Raise(Datastore ds, int row, string columnName, Action before, Action write, Action after)
+        {
+            string key = ds.TableName + ":" + row + ":" + columnName;
+            if (!_Writing.Add(key)) { write(); return; }
+            try { before(); write(); after(); }
+            finally { _Writing.Remove(key); }
+        }
+
+        internal void WriteItem(Datastore ds, int row, string columnName, object value)
+        {
+            RegisterItemChangeEventArgs registered = new RegisterItemChangeEventArgs { ActualDs = ds };
+            RegisterItemChange(registered);
+            OnRegisterItemChange(registered);
+            if (!registered.ItemNames.Contains(columnName, StringComparer.OrdinalIgnoreCase)) { ds.SetItem(row, columnName, value); return; }
+            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = ds, ActualRow = row, ActualItem = columnName, NewValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), NewDbValue = value };
+            Raise(ds, row, columnName, () => ItemChangedBefore(e), () => ds.SetItem(row, columnName, value), () => { ItemChangedAfter(e); ItemChangedAfterEvent?.Invoke(this, e); });
+        }
+
+        internal void WriteRelation(Datastore ds, int row, string columnName, int? recordNumber)
+        {
+            RelationChangedEventArgs e = new RelationChangedEventArgs
+            {
+                RelationData = new RelationDataInfo { RelationColumnName = columnName },
+                ActualDs = ds,
+                ActualRow = row,
+                ActualDataRowNumber = row,
+                InsertMode = (recordNumber ?? 0) > 0,
+                NewValue = recordNumber ?? 0,
+                OldValue = ds.GetItemInt32(row, columnName, 0)
+            };
+            Raise(ds, row, columnName, () => { RelationChangedBefore(e); OnRelationChangedBefore(e); }, () => ds.SetItem(row, columnName, recordNumber),
+                () => { RelationChangedAfter(e); RelationChangedAfterEvent?.Invoke(this, e); });
+        }
+    }
+}
