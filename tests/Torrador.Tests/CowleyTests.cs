@@ -10,7 +10,7 @@ using static Torrador.Tests.Stand;
 namespace Torrador.Tests
 {
     /// <summary>The Cowley functions of 009, called as the host calls them (Host.Call), or behind the licence check (RunBehindCheck).</summary>
-    public class CowleyTests
+    public partial class CowleyTests
     {
         public CowleyTests() => Reset();
 
@@ -23,6 +23,10 @@ namespace Torrador.Tests
         [InlineData("DoplnitPoziciBaleniCwl", "DoplnitPoziciBaleni")]
         [InlineData("GenerovaniNarokuCwl", "GenerovaniNaroku")]
         [InlineData("GenerovaniNarokuDoVydejekCwl", "GenerovaniVydejek")]
+        [InlineData("PotvrditPlanCwl", "PotvrditPlan")]
+        [InlineData("PozadavekNaMereniCwl", "PozadavekNaMereni")]
+        [InlineData("PrefakturaceFdDoFvCwl", "PrefakturaceFdDoFv")]
+        [InlineData("RecepturaAPrirazeniPodavacuCwl", "PrirazeniPodavacu")]
         public void TheLicenceCheckRefusesTheJob(string cowley, string function)
         {
             Assert.Throws<NrsException>(() => Host.Call(cowley, function, new[] { 1 }));

@@ -78,9 +78,10 @@ namespace Noris.Srv
 
         public static bool IsNull(DataRow row, string columnName) => row[columnName] == DBNull.Value;
 
+        /// <summary>A column the data store does not hold reads as empty, as a record's unset attribute does (see IsNull).</summary>
         protected virtual object GetValue(int row, string columnName)
         {
-            return Rows[row][columnName];
+            return Columns.Contains(columnName) ? Rows[row][columnName] : DBNull.Value;
         }
 
         public T GetItem<T>(int row, string columnName) => ConvertTo<T>(GetValue(row, columnName), default(T));

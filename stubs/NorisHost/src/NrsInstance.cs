@@ -80,7 +80,7 @@ namespace Noris.Srv
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => Write(ds, row, columnName, recordNumber, true);
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => SetRelation(ds, row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>

@@ -243,7 +243,7 @@ namespace Noris.Srv
 
     public partial class DataContainer
     {
-        public void SetItem<T>(Datastore ds, int row, string columnName, T value) => ds.SetItem(row, columnName, value);
+        public void SetItem<T>(Datastore ds, int row, string columnName, T value) => SetItem(ds, row, columnName, (object)value);
     }
 
     public static partial class SqlSelect
