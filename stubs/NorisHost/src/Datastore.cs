@@ -105,8 +105,9 @@ namespace Noris.Srv
         /// <summary>A relation column holds the related record number; empty reads as 0.</summary>
         public int GetRelation(int row, string columnName) => GetItem(row, columnName, 0);
 
-        public static T GetItem<T>(DataRow row, string columnName) => ConvertTo<T>(row[columnName], default(T));
-        public static T GetItem<T>(DataRow row, string columnName, T defaultValue) => ConvertTo<T>(row[columnName], defaultValue);
+        public static T GetItem<T>(DataRow row, string columnName) => GetItem(row, columnName, default(T));
+        /// <summary>A column the row does not hold reads as empty (see GetValue).</summary>
+        public static T GetItem<T>(DataRow row, string columnName, T defaultValue) => ConvertTo<T>(row.Table.Columns.Contains(columnName) ? row[columnName] : DBNull.Value, defaultValue);
         public static int GetItemInt32(DataRow row, string columnName) => GetItem<int>(row, columnName);
         public static int GetItemInt32(DataRow row, string columnName, int defaultValue) => GetItem(row, columnName, defaultValue);
         public static string GetItemString(DataRow row, string columnName) => GetItem<string>(row, columnName);

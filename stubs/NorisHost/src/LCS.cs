@@ -99,6 +99,7 @@ namespace Noris.LCS.Shared
                 }
                 doc.Entries.SetItem(row, "pohyb_polozka", entry);
             }
+            OnRelatedDocumentUpdateBefore(new RelatedDocumentUpdateEventArgs { RelatedDocumentInst = doc });
             doc.Update();
             ResultSet.Add(doc.RecordNumber);
         }

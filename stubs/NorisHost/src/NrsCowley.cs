@@ -127,7 +127,9 @@ namespace Noris.Srv
         internal void InitHost()
         {
             _InitPending = false;
-            Init(new InitEventArgs());
+            InitEventArgs e = new InitEventArgs();
+            Init(e);
+            OnInit(e);
         }
 
         internal void SetParamsHost() => SetParams(new SetParamsEventArgs());

@@ -16,7 +16,7 @@ namespace NorisHost
     ///   function &lt;number|-&gt; &lt;class|-&gt; &lt;type&gt; &lt;method&gt;  Cowley function
     ///   classextender &lt;class&gt; &lt;type&gt;                 class extender
     ///   functionextender &lt;cowley type&gt; &lt;type&gt;        function extender
-    ///   table &lt;class&gt; &lt;master&gt; &lt;entries|-&gt; subject|nonsubject [&lt;master uda|-&gt; [&lt;entries uda|-&gt;]]
+    ///   table &lt;class&gt; &lt;master&gt; &lt;entries|-&gt; subject|nonsubject [&lt;master uda|-&gt; [&lt;entries uda|-&gt; [&lt;config class&gt;]]]
     ///   folder &lt;folder&gt; &lt;class&gt; [&lt;master folder&gt;]   a folder of a class (a slave of the master folder)
     /// Data files add blocks whose "columns name,type,…" and "row v1|v2|…" lines follow them:
     ///   sql &lt;statement&gt;        rows that answer the statement
@@ -62,6 +62,7 @@ namespace NorisHost
                         break;
                     case "function":
                         Host.RegisterFunction(Int(w[0]), Int(w[1]), Host.FindType(w[2]), w[3]);
+                        if (Int(w[0]) > 0) Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = Int(w[0]), ClassNumber = Int(w[1]), Name = w[3], Action = w[3] });
                         break;
                     case "classextender":
                         Host.RegisterClassExtender(Int(w[0]), Host.FindType(w[1]));
@@ -77,7 +78,8 @@ namespace NorisHost
                             EntriesTable = Word(w, 2),
                             IsSubject = Word(w, 3) != "nonsubject",
                             MasterTableUDA = Word(w, 4),
-                            EntriesTableUDA = Word(w, 5)
+                            EntriesTableUDA = Word(w, 5),
+                            ConfigClassNumber = Word(w, 6) == null ? (int?)null : Int(w[6])
                         });
                         break;
                     case "folder":

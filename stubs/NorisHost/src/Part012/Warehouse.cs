@@ -46,7 +46,10 @@ namespace Noris.LCS.Warehouse
         public void realizuj()
         {
             foreach (int record in RecordNumbers)
+            {
                 NorisHost.Database.Changes.Add("realizuj " + ClassNumber + ":" + record + (EntryNumbersToRealize == null ? "" : " entries " + string.Join(",", EntryNumbersToRealize)));
+                if (ActionsAfterRealizeAfterEvent != null) AfterRealize(record);
+            }
         }
     }
 
