@@ -27,6 +27,12 @@ namespace Torrador.Tests
         [InlineData("PozadavekNaMereniCwl", "PozadavekNaMereni")]
         [InlineData("PrefakturaceFdDoFvCwl", "PrefakturaceFdDoFv")]
         [InlineData("RecepturaAPrirazeniPodavacuCwl", "PrirazeniPodavacu")]
+        [InlineData("VymazNulovychPolozekVydejkyCwl", "VymazNulovychPolozek")]
+        [InlineData("VyraditPlanCwl", "VyraditPlan")]
+        [InlineData("VystavitSouvisejiciExpediciCwl", "VystavitSouvisejiciExpedici")]
+        [InlineData("VytvoreniBaleniCwl", "VytvoreniBaleni")]
+        [InlineData("ZalozitAtestCwl", "ZalozitAtest")]
+        [InlineData("ZalozitVyrobniPrikazCwl", "ZalozitVyrobniPrikaz")]
         public void TheLicenceCheckRefusesTheJob(string cowley, string function)
         {
             Assert.Throws<NrsException>(() => Host.Call(cowley, function, new[] { 1 }));
