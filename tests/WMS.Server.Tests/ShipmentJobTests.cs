@@ -674,7 +674,6 @@ namespace WMS.Server.Tests
         [Fact]
         public void TiskDokladuPolozkove_PrintsTheDocumentsEntries()
         {
-            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 211, MasterTable = "lcs.sk_hlavicka", EntriesTable = "lcs.sk_polozka", IsSubject = true });
             Template(901, 211);
 
             Host.Call(22264, "TiskDokladuPolozkove", new[] { 500 }, new Dictionary<string, object> { ["sablona"] = 901, ["trida"] = 211, ["tiskarna"] = "Expedice" }, null, 22163);

@@ -74,30 +74,10 @@ namespace Noris.Srv
 
         internal DataContainer(NrsInstance instance) { _Instance = instance; }
 
-        /// <summary>Writes the value; a changed value raises the instance's item-changed events, as the host's data container does.</summary>
-        public void SetItem(Datastore ds, int row, string columnName, object value)
-        {
-            object old = ds.IsNull(row, columnName) ? null : ds.Rows[row][columnName];
-            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
-            if (_Instance == null || Convert.ToString(old, invariant) == Convert.ToString(value is DBNull ? null : value, invariant))
-                ds.SetItem(row, columnName, value);
-            else
-                _Instance.ChangeItem(ds, row, columnName, value);
-        }
+        public void SetItem(Datastore ds, int row, string columnName, object value) => Write(ds, row, columnName, value, false);
 
-        /// <summary>A relation column holds the record number of the related record; a changed value raises the instance's relation-changed events, as the host's data container does.</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber)
-        {
-            int old = ds.GetItem(row, columnName, 0), value = recordNumber ?? 0;
-            ds.SetItem(row, columnName, recordNumber);
-            if (_Instance != null && old != value && (ds == _Instance.Master || ds == _Instance.Entries))
-                _Instance.ChangeRelation(new RelationChangedEventArgs
-                {
-                    RelationData = { RelationColumnName = columnName }, ActualDs = ds, ActualRow = row, ActualDataRowNumber = row,
-                    InsertMode = value != 0, NewValue = value, OldValue = old,
-                    Reference = value != 0 ? SqlSelect.GetReference(value) : null, Name = value != 0 ? SqlSelect.GetName(value) : null
-                });
-        }
+        /// <summary>A relation column holds the record number of the related record.</summary>
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => Write(ds, row, columnName, recordNumber, true);
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => SetRelation(ds, row, columnName, recordNumber);
@@ -128,8 +108,10 @@ namespace Noris.Srv
         public int ClassNumber { get; internal set; }
         public int FolderNumber { get; set; }
         public int RecordNumber { get; internal set; }
-        public Datastore Master { get; private set; } = NewStore("master");
-        public Datastore Entries { get; private set; } = NewStore("entries");
+        private Datastore _Master = NewStore("master"), _Entries = NewStore("entries");
+        /// <summary>The header and the entries; the instance's DataContainer writes into them.</summary>
+        public Datastore Master { get => _Master; private set { _Master = value; value.DataContainer = DataContainer; } }
+        public Datastore Entries { get => _Entries; private set { _Entries = value; value.DataContainer = DataContainer; } }
         public DataContainer DataContainer { get; }
         public Noris.Repo.ClassInfo ClassInfo => Noris.Repo.Classes.GetInfo(ClassNumber);
         public InstanceConfiguration Configuration => new InstanceConfiguration(Database.GetConfiguration(ClassNumber, FolderNumber));
@@ -499,6 +481,7 @@ namespace Noris.Srv
         public NrsInstance()
         {
             DataContainer = new DataContainer(this);
+            _Master.DataContainer = _Entries.DataContainer = DataContainer;
             RetrieveAfterEvent += (sender, e) => Accept();
             UpdateAfterEvent += (sender, e) => Accept();
             DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;
@@ -573,17 +556,6 @@ namespace Noris.Srv
             ItemChangedBefore(e);
             ItemChangedBeforeEvent?.Invoke(this, e);
             Master.SetItem(0, item, e.NewValue);
-            ItemChangedAfter(e);
-            ItemChangedAfterEvent?.Invoke(this, e);
-        }
-
-        /// <summary>A value written through the data container: the item-changed events run as when the user changes it.</summary>
-        internal void ChangeItem(Datastore ds, int row, string item, object value)
-        {
-            string text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
-            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = ds, ActualRow = row, ActualItem = item, NewValue = text };
-            ItemChangedBefore(e);
-            ds.SetItem(row, item, e.NewValue == text ? value : e.NewValue);
             ItemChangedAfter(e);
             ItemChangedAfterEvent?.Invoke(this, e);
         }
