@@ -886,5 +886,49 @@ namespace WMS.Server.Tests
             Assert.Equal(new object[] { "PAL1", 300 }, new[] { Hlavicka(22351, paleta).Rows[0]["reference_subjektu"], Hlavicka(22351, paleta).Rows[0]["primarni_obal"] });
             Assert.Equal(new object[] { paleta, "R" }, new[] { Hlavicka(22265, 35).Rows[0]["uz_id1"], Hlavicka(22265, 35).Rows[0]["stav"] });
         }
+            [Fact]
+        public void WmsPolozkaInst_ARapidMoveItemMovesItsQuantityByAnInternalTransferOnSave()
+        {
+            Funkce(933, 22005);
+            WmsDoklad(5, 933);
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            Zaznam(343, 500, 0, "merna_jednotka,int", new object[] { 3 });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=60", "rozpad,int,pocet_stav,decimal", new object[] { 800, 5m });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=61", "rozpad,int,pocet_stav,decimal", new object[] { 801, 0m });
+
+            NrsInstance polozka = NrsInstance.GetInstance(22265, 22164);
+            polozka.Reset();
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "wms_doklad", 5);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "zdroj", 500);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "umisteni_1", 60);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "umisteni_2", 61);
+            polozka.DataContainer.SetItem(polozka.Master, 0, "pocet", 2m);
+            polozka.Update();
+
+            Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
+            DataRow[] radky = prevod.Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new[] { "500", "2", "3", "60", "61" }, new[] { radky[0]["zdroj"], radky[0]["pocet"], radky[0]["mj_special"], radky[0]["umisteni"], radky[1]["umisteni"] }.Select(v => v.ToString()));
+            Assert.Contains(Database.Relations, r => r.Relation == 22730 && r.Record == 5 && r.Related == prevod.RecordNumber);
+            Assert.Equal(new object[] { "R", 800, 801, 7 }, new[] { Hlavicka(22265, polozka.RecordNumber).Rows[0]["stav"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["rozpad"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["rozpad_2"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["operator"] });
+            Assert.Contains("realizuj 825:" + prevod.RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void WmsDokladInst_AktualizacePlanu_WarnsWhenOtherOpenTasksTakeTheStockOfThePosition()
+        {
+            Funkce(907, 22010, "planovat_podle_dimenze=S");
+            WmsDoklad(5, 907, "podklad,int,umisteni_2,int", 30, 62);
+            Zaznam(343, 500, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,sklad,int,pocet,decimal,jednotka,int,umisteni,int", new object[] { 31, 1, 500, 40, 5m, 3, 60 });
+            Database.AddRows("select * from lcs.stav_skladu where zdroj = @zdroj and sklad = @sklad", "sled_umisteni,string", new object[] { "A" });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500", "rozpad,int,pocet_stav,decimal", new object[] { 800, 6m });
+            Database.AddRows("from lcs.wms_polozka_22 p where p.typ='P' and p.stav='Z' and p.rozpad=@rozpad", "pocet,decimal", new object[] { 4m });
+
+            NrsCowley cowley = Host.Call(22264, "AktualizacePlanuWms", new[] { 5 }, null, null, 22163);
+
+            DataRow ukol = Hlavicka(22265, Assert.Single(cowley.ResultSet)).Rows[0];
+            Assert.Equal(new object[] { "P", 5m, 60, 62, 800 }, new[] { ukol["typ"], ukol["pocet_plan"], ukol["umisteni_1"], ukol["umisteni_2"], ukol["rozpad"] });
+            Assert.Contains("Warning: [211/311/30] GatWMS022352 (1)", Host.Messages);
+        }
     }
 }
