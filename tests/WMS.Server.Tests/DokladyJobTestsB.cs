@@ -930,5 +930,26 @@ namespace WMS.Server.Tests
             Assert.Equal(new object[] { "P", 5m, 60, 62, 800 }, new[] { ukol["typ"], ukol["pocet_plan"], ukol["umisteni_1"], ukol["umisteni_2"], ukol["rozpad"] });
             Assert.Contains("Warning: [211/311/30] GatWMS022352 (1)", Host.Messages);
         }
+            [Fact]
+        public void WmsPolozkaInst_ATransferItemOfAPlanMovesItsQuantityAndCountsItOnThePlan()
+        {
+            Funkce(907, 22010);
+            WmsDoklad(5, 907);
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            WmsPolozka(20, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "P", 500, 3m, 60, 61);
+            WmsPolozka(25, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "T", 500, 3m, 60, 61);
+            Database.AddRelation(22683, 20, 0, 25);
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=60", "rozpad,int,pocet_stav,decimal", new object[] { 800, 5m });
+
+            NrsInstance presun = NrsInstance.GetInstance(22265, 22164);
+            presun.Retrieve(25);
+            presun.DataContainer.SetItem(presun.Master, 0, "pocet", 3m);
+            presun.Update();
+
+            Assert.Equal(new object[] { 3m, 3m }, new[] { Hlavicka(22265, 20).Rows[0]["pocet"], Hlavicka(22265, 20).Rows[0]["pocet_real"] });
+            Assert.Equal("R", Hlavicka(22265, 25).Rows[0]["stav"]);
+            Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
+            Assert.Equal(new object[] { 3m, 61 }, new[] { prevod.Entries.Rows[0]["pocet"], prevod.Entries.Rows[1]["umisteni"] });
+        }
     }
 }
