@@ -2,6 +2,7 @@ using System.Data;
 using System.Linq;
 using NorisHost;
 using Noris.Srv;
+using XmlCommunicator;
 using Xunit;
 
 namespace WMS.Server.Tests
@@ -261,10 +262,11 @@ namespace WMS.Server.Tests
             Database.AddRows("from lcs.wms_ukol_22 u left outer join lcs.subjekty sklad on sklad.cislo_subjektu = u.sklad where u.cislo_nonsubjektu = 80",
                 "cislo_nonsubjektu,int,wms_funkce,int,podklad,int,sklad,int", new object[] { 80, 901, 90, 40 });
 
-            NrsCowley cowley = Host.Call(22342, "PrevzetiUkolu", new[] { 80 }, new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 } }, null, 22287);
+            // The client's request (016 Globals.PrevzetiUkolu).
+            XmlResult result = new XmlResult(ServiceGateServer.Process(new XmlRun(new XMLRunArgs(22899, 22342) { SubjectID = { 80 }, Parametry = { { "operator", "7" } } }).GetXML()));
 
             Assert.Equal(new object[] { 7, 40, 3 }, new[] { Hlavicka(22342, 80).Rows[0]["operator"], Hlavicka(22342, 80).Rows[0]["sklad"], Hlavicka(22342, 80).Rows[0]["priorita"] });
-            Assert.Equal(901, cowley.OutputParams.GetItemInt32(0, "wms_funkce"));
+            Assert.Equal(new[] { "901", "90", "40" }, new[] { result.OutputParams.Rows[0]["wms_funkce"], result.OutputParams.Rows[0]["podklad"], result.OutputParams.Rows[0]["sklad"] }.Select(v => v.ToString()));
         }
 
         [Fact]
@@ -286,14 +288,15 @@ namespace WMS.Server.Tests
             Database.AddRows("where m.cislo_subjektu = 60", "kardex_vez,int", new object[] { 90 });
             Database.AddRows("where m.cislo_subjektu = 0", "kardex_vez,int", new object[] { 90 });
             var pozice = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "pozice", 60 } };
-            var zbozi = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "sklad", 40 }, { "zbozi", 500 } };
 
             Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 60 } }, null, 22164));
             Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, pozice, null, 22164));
-            NrsCowley hledani = Host.Call(22265, "PrivolaniKardexPozice", null, zbozi, null, 22164);
+            Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344" }, Host.Messages);
+            // The client's request (016 FormTabPage._PrivolejPozici) for goods.
+            XmlResult hledani = new XmlResult(ServiceGateServer.Process(new XmlRun(new XMLRunArgs(22994, 22265) { Parametry = { { "operator", "7" }, { "sklad", "40" }, { "zbozi", "500" } } }).GetXML()));
 
-            Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344", "Warning: GatWMS022424" }, Host.Messages);
-            Assert.Equal("NOTFOUND", hledani.OutputParams.GetItemString(0, "status"));
+            Assert.Equal("NOTFOUND", hledani.OutputParams.Rows[0]["status"]);
+            Assert.Equal(new[] { "Warning: GatWMS022424" }, Host.Messages);
         }
             [Fact]
         public void RealizaceSmlouvy_SplitsTheSourceEntryPostsTheContractAndItsTransfer()
