@@ -954,5 +954,25 @@ namespace WMS.Server.Tests
             Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
             Assert.Equal(new object[] { 3m, 61 }, new[] { prevod.Entries.Rows[0]["pocet"], prevod.Entries.Rows[1]["umisteni"] });
         }
+            [Fact]
+        public void WmsPolozkaInst_AReceiptItemRealisedItemByItemSetsItsQuantityOnTheReceiptLine()
+        {
+            Funkce(934, 22001, "polozkova_realizace=A");
+            WmsDoklad(5, 934, "podklad,int", 30);
+            Zaznam(210, 30, 300, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal", new object[] { 31, 1, 500, 5m });
+            WmsPolozka(35, 5, "zdroj,int,podklad_polozka,int", 500, 31);
+            Database.AddRows("select isnull(sum(pocet),0) from lcs.wms_polozka_22 where podklad_polozka = @podklad_polozka and (stav = 'R' or cislo_nonsubjektu = @polozka)", "pocet,decimal", new object[] { 4m });
+            // The item's pairing to the receipt line it takes.
+            Database.AddRows("FROM lcs.sk_polozka p LEFT OUTER JOIN lcs.wms_polozka_22 wp on wp.podklad_polozka=p.cislo_objektu and wp.wms_doklad= 5", "objekt,int,zbyva_1,decimal,zbyva_2,decimal", new object[] { 31, 5m, 0m });
+
+            NrsInstance polozka = NrsInstance.GetInstance(22265, 22164);
+            polozka.Retrieve(35);
+            polozka.DataContainer.SetItem(polozka.Master, 0, "pocet", 4m);
+            polozka.Update();
+
+            Assert.Equal(new[] { "quantity 210:30 row 0 = 4" }, Database.Changes.Where(c => c.StartsWith("quantity")));
+            Assert.Contains("update 210:30", Database.Changes);
+            Assert.Equal("R", Hlavicka(22265, 35).Rows[0]["stav"]);
+        }
     }
 }
