@@ -2,6 +2,7 @@ using System.Data;
 using System.Linq;
 using NorisHost;
 using Noris.Srv;
+using XmlCommunicator;
 using Xunit;
 
 namespace WMS.Server.Tests
@@ -261,10 +262,11 @@ namespace WMS.Server.Tests
             Database.AddRows("from lcs.wms_ukol_22 u left outer join lcs.subjekty sklad on sklad.cislo_subjektu = u.sklad where u.cislo_nonsubjektu = 80",
                 "cislo_nonsubjektu,int,wms_funkce,int,podklad,int,sklad,int", new object[] { 80, 901, 90, 40 });
 
-            NrsCowley cowley = Host.Call(22342, "PrevzetiUkolu", new[] { 80 }, new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 } }, null, 22287);
+            // The client's request (016 Globals.PrevzetiUkolu).
+            XmlResult result = new XmlResult(ServiceGateServer.Process(new XmlRun(new XMLRunArgs(22899, 22342) { SubjectID = { 80 }, Parametry = { { "operator", "7" } } }).GetXML()));
 
             Assert.Equal(new object[] { 7, 40, 3 }, new[] { Hlavicka(22342, 80).Rows[0]["operator"], Hlavicka(22342, 80).Rows[0]["sklad"], Hlavicka(22342, 80).Rows[0]["priorita"] });
-            Assert.Equal(901, cowley.OutputParams.GetItemInt32(0, "wms_funkce"));
+            Assert.Equal(new[] { "901", "90", "40" }, new[] { result.OutputParams.Rows[0]["wms_funkce"], result.OutputParams.Rows[0]["podklad"], result.OutputParams.Rows[0]["sklad"] }.Select(v => v.ToString()));
         }
 
         [Fact]
@@ -286,14 +288,15 @@ namespace WMS.Server.Tests
             Database.AddRows("where m.cislo_subjektu = 60", "kardex_vez,int", new object[] { 90 });
             Database.AddRows("where m.cislo_subjektu = 0", "kardex_vez,int", new object[] { 90 });
             var pozice = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "pozice", 60 } };
-            var zbozi = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "sklad", 40 }, { "zbozi", 500 } };
 
             Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 60 } }, null, 22164));
             Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, pozice, null, 22164));
-            NrsCowley hledani = Host.Call(22265, "PrivolaniKardexPozice", null, zbozi, null, 22164);
+            Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344" }, Host.Messages);
+            // The client's request (016 FormTabPage._PrivolejPozici) for goods.
+            XmlResult hledani = new XmlResult(ServiceGateServer.Process(new XmlRun(new XMLRunArgs(22994, 22265) { Parametry = { { "operator", "7" }, { "sklad", "40" }, { "zbozi", "500" } } }).GetXML()));
 
-            Assert.Equal(new[] { "Error: GatWMS022010", "Error: GatWMS022344", "Warning: GatWMS022424" }, Host.Messages);
-            Assert.Equal("NOTFOUND", hledani.OutputParams.GetItemString(0, "status"));
+            Assert.Equal("NOTFOUND", hledani.OutputParams.Rows[0]["status"]);
+            Assert.Equal(new[] { "Warning: GatWMS022424" }, Host.Messages);
         }
             [Fact]
         public void RealizaceSmlouvy_SplitsTheSourceEntryPostsTheContractAndItsTransfer()
@@ -885,6 +888,91 @@ namespace WMS.Server.Tests
             int paleta = Database.Records.Single(r => r.ClassNumber == 22351).RecordNumber;
             Assert.Equal(new object[] { "PAL1", 300 }, new[] { Hlavicka(22351, paleta).Rows[0]["reference_subjektu"], Hlavicka(22351, paleta).Rows[0]["primarni_obal"] });
             Assert.Equal(new object[] { paleta, "R" }, new[] { Hlavicka(22265, 35).Rows[0]["uz_id1"], Hlavicka(22265, 35).Rows[0]["stav"] });
+        }
+            [Fact]
+        public void WmsPolozkaInst_ARapidMoveItemMovesItsQuantityByAnInternalTransferOnSave()
+        {
+            Funkce(933, 22005);
+            WmsDoklad(5, 933);
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            Zaznam(343, 500, 0, "merna_jednotka,int", new object[] { 3 });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=60", "rozpad,int,pocet_stav,decimal", new object[] { 800, 5m });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=61", "rozpad,int,pocet_stav,decimal", new object[] { 801, 0m });
+
+            NrsInstance polozka = NrsInstance.GetInstance(22265, 22164);
+            polozka.Reset();
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "wms_doklad", 5);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "zdroj", 500);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "umisteni_1", 60);
+            polozka.DataContainer.SetRelation(polozka.Master, 0, "umisteni_2", 61);
+            polozka.DataContainer.SetItem(polozka.Master, 0, "pocet", 2m);
+            polozka.Update();
+
+            Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
+            DataRow[] radky = prevod.Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new[] { "500", "2", "3", "60", "61" }, new[] { radky[0]["zdroj"], radky[0]["pocet"], radky[0]["mj_special"], radky[0]["umisteni"], radky[1]["umisteni"] }.Select(v => v.ToString()));
+            Assert.Contains(Database.Relations, r => r.Relation == 22730 && r.Record == 5 && r.Related == prevod.RecordNumber);
+            Assert.Equal(new object[] { "R", 800, 801, 7 }, new[] { Hlavicka(22265, polozka.RecordNumber).Rows[0]["stav"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["rozpad"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["rozpad_2"], Hlavicka(22265, polozka.RecordNumber).Rows[0]["operator"] });
+            Assert.Contains("realizuj 825:" + prevod.RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void WmsDokladInst_AktualizacePlanu_WarnsWhenOtherOpenTasksTakeTheStockOfThePosition()
+        {
+            Funkce(907, 22010, "planovat_podle_dimenze=S");
+            WmsDoklad(5, 907, "podklad,int,umisteni_2,int", 30, 62);
+            Zaznam(343, 500, 0, "typ_kmen_karta,string", new object[] { "Z" });
+            Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,sklad,int,pocet,decimal,jednotka,int,umisteni,int", new object[] { 31, 1, 500, 40, 5m, 3, 60 });
+            Database.AddRows("select * from lcs.stav_skladu where zdroj = @zdroj and sklad = @sklad", "sled_umisteni,string", new object[] { "A" });
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500", "rozpad,int,pocet_stav,decimal", new object[] { 800, 6m });
+            Database.AddRows("from lcs.wms_polozka_22 p where p.typ='P' and p.stav='Z' and p.rozpad=@rozpad", "pocet,decimal", new object[] { 4m });
+
+            NrsCowley cowley = Host.Call(22264, "AktualizacePlanuWms", new[] { 5 }, null, null, 22163);
+
+            DataRow ukol = Hlavicka(22265, Assert.Single(cowley.ResultSet)).Rows[0];
+            Assert.Equal(new object[] { "P", 5m, 60, 62, 800 }, new[] { ukol["typ"], ukol["pocet_plan"], ukol["umisteni_1"], ukol["umisteni_2"], ukol["rozpad"] });
+            Assert.Contains("Warning: [211/311/30] GatWMS022352 (1)", Host.Messages);
+        }
+            [Fact]
+        public void WmsPolozkaInst_ATransferItemOfAPlanMovesItsQuantityAndCountsItOnThePlan()
+        {
+            Funkce(907, 22010);
+            WmsDoklad(5, 907);
+            Zaznam(151, 40, 0, "por_vnitroskl_prevodu,int", new object[] { 321 });
+            WmsPolozka(20, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "P", 500, 3m, 60, 61);
+            WmsPolozka(25, 5, "typ,string,zdroj,int,pocet_plan,decimal,umisteni_1,int,umisteni_2,int", "T", 500, 3m, 60, 61);
+            Database.AddRelation(22683, 20, 0, 25);
+            Database.AddRows("isnull(r.obchodni_pripad,0)=isnull(@obchodni_pripad,0) -- sklad=40, zdroj=500, umisteni=60", "rozpad,int,pocet_stav,decimal", new object[] { 800, 5m });
+
+            NrsInstance presun = NrsInstance.GetInstance(22265, 22164);
+            presun.Retrieve(25);
+            presun.DataContainer.SetItem(presun.Master, 0, "pocet", 3m);
+            presun.Update();
+
+            Assert.Equal(new object[] { 3m, 3m }, new[] { Hlavicka(22265, 20).Rows[0]["pocet"], Hlavicka(22265, 20).Rows[0]["pocet_real"] });
+            Assert.Equal("R", Hlavicka(22265, 25).Rows[0]["stav"]);
+            Database.StoredRecord prevod = Database.Records.Single(r => r.ClassNumber == 825);
+            Assert.Equal(new object[] { 3m, 61 }, new[] { prevod.Entries.Rows[0]["pocet"], prevod.Entries.Rows[1]["umisteni"] });
+        }
+            [Fact]
+        public void WmsPolozkaInst_AReceiptItemRealisedItemByItemSetsItsQuantityOnTheReceiptLine()
+        {
+            Funkce(934, 22001, "polozkova_realizace=A");
+            WmsDoklad(5, 934, "podklad,int", 30);
+            Zaznam(210, 30, 300, "sklad,int", new object[] { 40 }, "cislo_objektu,int,cislo_radky,int,zdroj,int,pocet,decimal", new object[] { 31, 1, 500, 5m });
+            WmsPolozka(35, 5, "zdroj,int,podklad_polozka,int", 500, 31);
+            Database.AddRows("select isnull(sum(pocet),0) from lcs.wms_polozka_22 where podklad_polozka = @podklad_polozka and (stav = 'R' or cislo_nonsubjektu = @polozka)", "pocet,decimal", new object[] { 4m });
+            // The item's pairing to the receipt line it takes.
+            Database.AddRows("FROM lcs.sk_polozka p LEFT OUTER JOIN lcs.wms_polozka_22 wp on wp.podklad_polozka=p.cislo_objektu and wp.wms_doklad= 5", "objekt,int,zbyva_1,decimal,zbyva_2,decimal", new object[] { 31, 5m, 0m });
+
+            NrsInstance polozka = NrsInstance.GetInstance(22265, 22164);
+            polozka.Retrieve(35);
+            polozka.DataContainer.SetItem(polozka.Master, 0, "pocet", 4m);
+            polozka.Update();
+
+            Assert.Equal(new[] { "quantity 210:30 row 0 = 4" }, Database.Changes.Where(c => c.StartsWith("quantity")));
+            Assert.Contains("update 210:30", Database.Changes);
+            Assert.Equal("R", Hlavicka(22265, 35).Rows[0]["stav"]);
         }
     }
 }
