@@ -22,6 +22,7 @@ namespace NorisHost
     ///   sql &lt;statement&gt;        rows that answer the statement
     ///   userdata &lt;name&gt;        a data store handed to the function (ServiceGate USERDATA)
     ///   record &lt;class&gt; &lt;number&gt; [&lt;folder&gt;]   a stored record (its first row is the header)
+    ///   entries                 after a record block: the record's entry rows
     ///   config &lt;class&gt; &lt;folder&gt; &lt;name&gt;=&lt;value&gt;   a configuration value of a folder
     /// </summary>
     public static partial class Registration
@@ -34,7 +35,7 @@ namespace NorisHost
         public static List<Datastore> ReadLines(IEnumerable<string> lines)
         {
             List<Datastore> userData = new List<Datastore>();
-            Datastore block = null;
+            Datastore block = null, entries = null;
             Action finish = null;
             foreach (string raw in lines)
             {
@@ -48,6 +49,9 @@ namespace NorisHost
                 {
                     case "columns":
                         foreach (DataColumn c in Datastore.CreateDatastore(rest).Columns) block.Columns.Add(c.ColumnName, c.DataType);
+                        continue;
+                    case "entries":
+                        block = entries;
                         continue;
                     case "row":
                         block.Rows.Add(rest.Split('|').Select((v, i) => v.Length == 0 ? DBNull.Value : Datastore.ToColumn(v, block.Columns[i].DataType)).ToArray());
@@ -96,9 +100,13 @@ namespace NorisHost
                         userData.Add(block);
                         break;
                     case "record":
-                        Datastore master = block = new Datastore("master");
-                        finish = () => Database.Store(Int(w[0]), Int(w[1]), w.Length > 2 ? Int(w[2]) : 0,
-                            master.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => master.Rows.Count > 0 ? master.Rows[0][c] : null));
+                        Datastore master = block = new Datastore("master"), rows = entries = new Datastore("entries");
+                        finish = () =>
+                        {
+                            Database.Store(Int(w[0]), Int(w[1]), w.Length > 2 ? Int(w[2]) : 0,
+                                master.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => master.Rows.Count > 0 ? master.Rows[0][c] : null));
+                            Database.Load(Int(w[0]), Int(w[1])).Entries = rows;
+                        };
                         break;
                     default:
                         throw new FormatException("Unknown entry: " + line);
