@@ -41,7 +41,7 @@ namespace DevExpress.XtraPdfViewer
             _FileName = fileName;
         }
 
-        /// <summary>lp -d printer -n copies [-o landscape|portrait] [-o print-scaling=none|fit] [-o ColorModel=Gray] file</summary>
+        /// <summary>lp -d printer -n copies [-o landscape|portrait] [-o print-scaling=none|fit] [-o ColorModel=Gray] file (the setting PRINT_SPOOLER names another spooler command).</summary>
         public void Print(PdfPrinterSettings settings)
         {
             if (_FileName == null) throw new InvalidOperationException("No document is loaded.");
@@ -50,7 +50,7 @@ namespace DevExpress.XtraPdfViewer
             args.AddRange(new[] { "-o", settings.ScaleMode == PdfPrintScaleMode.ActualSize ? "print-scaling=none" : "fit-to-page" });
             if (settings.PrintInGrayscale) args.AddRange(new[] { "-o", "ColorModel=Gray" });
             args.Add(Quote(_FileName));
-            using (Process lp = Process.Start(new ProcessStartInfo("lp", string.Join(" ", args)) { UseShellExecute = false, RedirectStandardError = true }))
+            using (Process lp = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("PRINT_SPOOLER") ?? "lp", string.Join(" ", args)) { UseShellExecute = false, RedirectStandardError = true }))
             {
                 string error = lp.StandardError.ReadToEnd();
                 lp.WaitForExit();
