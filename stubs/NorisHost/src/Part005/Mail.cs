@@ -72,10 +72,10 @@ namespace Noris.Srv
         public void Send()
         {
             System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
-            string sender = string.IsNullOrEmpty(MailMessage.SenderAddress)
-                ? new MailRecipient(gCache.UserName, SqlSelect.GetCurrentUserEmailAddress(), MailRecipientType.To).GetNameAndAddress()
-                : MailMessage.SenderAddress;
-            if (!string.IsNullOrEmpty(sender)) mail.From = new MailAddress(sender);
+            string address = SqlSelect.GetCurrentUserEmailAddress();
+            string sender = !string.IsNullOrEmpty(MailMessage.SenderAddress) ? MailMessage.SenderAddress
+                : string.IsNullOrEmpty(address) ? null : new MailRecipient(gCache.UserName, address, MailRecipientType.To).GetNameAndAddress();
+            if (sender != null) mail.From = new MailAddress(sender);
             foreach (MailRecipient recipient in Recipients.Where(r => !string.IsNullOrEmpty(r.Address)))
             {
                 MailAddressCollection list = recipient.Type == MailRecipientType.Bcc ? mail.Bcc : recipient.Type == MailRecipientType.Cc ? mail.CC : mail.To;
@@ -88,7 +88,7 @@ namespace Noris.Srv
                 if (string.IsNullOrEmpty(attachment.File))
                     NorisHost.Host.AddMessage("Mail", "no print of record " + attachment.RecordNumber + " attached (the stand-in has no print engine)");
                 else
-                    mail.Attachments.Add(new Attachment(attachment.File));
+                    mail.Attachments.Add(new Attachment(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(attachment.File)), System.IO.Path.GetFileName(attachment.File)));
             MailingSupport.SendMail(MailingSupport.GetSmtpClient(), mail, false);
         }
     }
