@@ -454,8 +454,8 @@ namespace Noris.Srv
         public RelationsContainer MasterRelations => _MasterRelations ?? (_MasterRelations = new RelationsContainer(this, false));
         public RelationsContainer EntriesRelations => _EntriesRelations ?? (_EntriesRelations = new RelationsContainer(this, true));
 
-        /// <summary>Whether the instance is shown in a form (the stand-in has no forms).</summary>
-        public bool IsForm => false;
+        /// <summary>Whether the instance is shown in a form (the stand-in shows none; a caller that plays the form sets it).</summary>
+        public bool IsForm { get; set; }
 
         private OpenForType _OpenFor = OpenForType.New;
 
