@@ -302,13 +302,14 @@ namespace Noris.Srv
 
         public string GetSqlSelect() => _SqlText;
 
-        /// <summary>Sends the kept statement again and replaces the rows; returns the row count.</summary>
+        /// <summary>Sends the kept statement again and replaces the rows, which count as unchanged; returns the row count.</summary>
         public virtual int Retrieve()
         {
             Clear();
             if (_SqlText == null) return 0;
             Datastore result = Database.Query(_SqlText, _SqlParameters);
             Merge(result, false, MissingSchemaAction.Add);
+            AcceptChanges();
             return Rows.Count;
         }
     }

@@ -173,3 +173,12 @@ namespace Noris.Srv
         public event RelationChangedEventHandler RelationChangedBeforeEvent;
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class NrsArray<T>
+    {
+        /// <summary>The items separated by commas (as a select's IN list takes them).</summary>
+        public override string ToString() => ToString(",");
+    }
+}
