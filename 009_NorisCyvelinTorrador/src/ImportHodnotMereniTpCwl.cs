@@ -80,7 +80,7 @@ namespace Noris.Cyvelin.Torrador
             }
             finally
             {
-                ImportDefinitions.ForEach(def => def.End());
+                ImportDefinitions.ForEach(def => def?.End());
                 ReleaseDefinitions();
             }
         }

@@ -99,7 +99,8 @@ namespace NorisHost
         /// <summary>
         /// Registers the rows that answer a statement. A statement is answered by the answer whose
         /// text equals it, or failing that by the first whose text it contains (spaces and letter
-        /// case not counted). rowsAffected is what ExecuteNonQuery returns for it.
+        /// case not counted); the text may end with the parameters as recorded ("  -- name=value").
+        /// rowsAffected is what ExecuteNonQuery returns for it.
         /// </summary>
         public static void AddRows(string sql, DataTable rows, int rowsAffected = 0)
         {
@@ -125,12 +126,15 @@ namespace NorisHost
 
         public static void Record(string statement) => Statements.Add(statement);
 
-        private static void Record(string sql, DbParameter[] parameters)
+        private static void Record(string sql, DbParameter[] parameters) => Record(WithParameters(sql, parameters));
+
+        /// <summary>The statement as recorded: its text, then "  -- name=value, …" of its parameters.</summary>
+        private static string WithParameters(string sql, DbParameter[] parameters)
         {
             string text = sql.Trim();
             if (parameters != null && parameters.Length > 0)
                 text += "  -- " + string.Join(", ", parameters.Select(p => p.Name + "=" + Format.ToSql(p.Value)));
-            Record(text);
+            return text;
         }
 
         /// <summary>Records a query and returns a copy of its registered rows (none when nothing is registered).</summary>
@@ -138,7 +142,8 @@ namespace NorisHost
         {
             Record(sql, parameters);
             Datastore result = new Datastore();
-            Answer answer = Find(sql);
+            // An answer registered with the parameters' part ("  -- name=value") answers only those values.
+            Answer answer = Find(WithParameters(sql, parameters)) ?? Find(sql);
             if (answer != null)
                 result.Merge(answer.Rows.Copy(), false, MissingSchemaAction.Add);
             result.TableName = answer?.Rows.TableName ?? "";
