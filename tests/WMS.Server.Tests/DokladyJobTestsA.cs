@@ -466,5 +466,59 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Host.Call("KontrolaZboziImplPoziceCwl", "KontrolaZboziImplPozice", new[] { 101 }, V("wms_funkce", 900, "prirazeni_operatora", "E")));
             Assert.Contains("Error: GatWMS023387", Host.Messages);
         }
+
+        [Fact]
+        public void MekkeKontrolyPriUkonceni_ListsTheSoftChecksTheDocumentFails()
+        {
+            Doklad(5, "stav", "Z", "sklad", 40);
+            Database.AddRows("WHERE lcs.iom.cislo_tridy = 22264", "cislo_nonsubjektu,int,filtr_podminka,int,filtr_tvrzeni,int,hlaska,string",
+                new object[] { 501, 0, 601, "Chybí přepravce" }, new object[] { 502, 0, 602, "Jiný sklad" });
+            Noris.Srv.BigFilter.Register(601, "lcs.wms_doklad_22.zpusob_dopravy is not null");
+            Noris.Srv.BigFilter.Register(602, "lcs.wms_doklad_22.sklad = 40");
+            Database.AddRows("(lcs.wms_doklad_22.sklad = 40)", "pocet,int", new object[] { 1 });
+
+            NrsCowley cowley = Host.Call(22264, "MekkeKontrolyPriUkonceni", new[] { 5 }, null, null, 22163);
+
+            Assert.Equal(new object[] { "IOM 501: Chybí přepravce" }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r["hlaska"]).ToArray());
+            Assert.Contains(Database.Statements, q => q.Contains("(lcs.wms_doklad_22.zpusob_dopravy is not null)") && q.EndsWith("lcs.wms_doklad_22.cislo_nonsubjektu=5"));
+        }
+
+        [Fact]
+        public void MekkeKontrolyPriUkonceni_ChecksOneDocumentAtATime()
+        {
+            Assert.Throws<NrsException>(() => Host.Call(22264, "MekkeKontrolyPriUkonceni", new[] { 5, 6 }, null, null, 22163));
+
+            Assert.Contains("Error: GatWMS022008", Host.Messages);
+        }
+
+        [Fact]
+        public void NalozeniPlanuWms_LoadsTheFirstBreakdownOfThePlanOntoTheTransport()
+        {
+            Funkce(900, 22010);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7, "prepravni_zarizeni", 60);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40, "operator", 7, "zdroj", 8, "rozpad", 91, "pocet_plan", 3m, "umisteni_1", 50, "umisteni_2", 55);
+            Database.AddRows("from lcs.wms_polozka_22 where typ = 'P' and stav = 'Z' and isnull(pocet_plan,0)-isnull(pocet,0)-isnull(pocet_nenalezeno,0) > 0 and wms_doklad=5",
+                "polozka,int,rozpad,int,pocet_zbyva,decimal", new object[] { 31, 91, 3m }, new object[] { 32, 91, 2m }, new object[] { 33, 92, 4m });
+
+            NrsCowley cowley = Host.Call(22264, "NalozeniPlanuWms", new[] { 5 }, null, null, 22163);
+
+            int nalozeni = Assert.Single(cowley.ResultSet);
+            DataRow line = Database.Load(22265, nalozeni).Master.Rows[0];
+            Assert.Equal(new object[] { "N", 60, 5m }, new[] { line["typ"], line["umisteni_2"], line["pocet_plan"] });
+            Assert.Equal(new[] { 31, 32 }, Database.Relations.Where(r => r.Relation == 22683 && r.Related == nalozeni).Select(r => r.Record).ToArray());
+        }
+
+        [Fact]
+        public void NalozeniPlanu_ReusesAnOpenLoadingLine_AndNeedsATransport()
+        {
+            Doklad(5, "stav", "Z");
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 p where typ = 'N' and stav = 'Z' and wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 40 });
+            NrsCowley cowley = Host.Call(22264, "NalozeniPlanu", new[] { 5 }, null, null, 22163);
+            Assert.Equal(new[] { 40 }, cowley.ResultSet.ToArray());
+
+            Doklad(6, "stav", "Z");
+            Assert.Throws<NrsException>(() => Host.Call(22264, "NalozeniPlanu", new[] { 6 }, null, null, 22163));
+            Assert.Contains("Error: [22264/22163/6] GatWMS022078", Host.Messages);
+        }
     }
 }

@@ -254,8 +254,12 @@ namespace Noris.Repo
         /// <summary>Class numbers of the WMS classes (those the plug-in's instance classes give: shipment 22351, dispatch 22388, Balikobot 22531).</summary>
         public const int C_WMS_ZASILKA = NrvNamedClassNumbers.wms_zasilka_22, C_EXPEDICE_WMS = 22388, C_WMS_BALIKOBOT = 22531;
 
-        /// <summary>Class, folder, relation and function numbers of the WMS no file gives (numbers the stand-in's repository gives them).</summary>
-        public const int C_WMS_PROCES = 1, C_ZASILKA_PROCES = 2, C_WMS_CLIENT_SNAPSHOT = 3, W_CLIENT_SNAPSHOT = 1, R_PROCESZONA = 1, R_SKLAD_ZONA = 2, FUNKCE_WMS_PROCES_UKONCIT = 1;
+        /// <summary>
+        /// Class, folder, relation and function numbers of the WMS no file gives (numbers the stand-in's repository gives them),
+        /// but the class and folder of the WMS process, whose soft checks MekkeKontrolyPriUkonceniCwl runs on the WMS document its
+        /// only caller (FDoklad) hands it: class 22264, folder 22163.
+        /// </summary>
+        public const int C_WMS_PROCES = 22264, C_ZASILKA_PROCES = 22163, C_WMS_CLIENT_SNAPSHOT = 3, W_CLIENT_SNAPSHOT = 1, R_PROCESZONA = 1, R_SKLAD_ZONA = 2, FUNKCE_WMS_PROCES_UKONCIT = 1;
     }
 
     /// <summary>Kinds of permission the repository grants on functions.</summary>
