@@ -19,7 +19,7 @@ namespace WMS.Server.Tests
             Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
                 + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
-                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 100, "N" });
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 2, "N" });
         }
 
         private static Dictionary<string, object> V(params object[] pairs)
@@ -519,6 +519,158 @@ namespace WMS.Server.Tests
             Doklad(6, "stav", "Z");
             Assert.Throws<NrsException>(() => Host.Call(22264, "NalozeniPlanu", new[] { 6 }, null, null, 22163));
             Assert.Contains("Error: [22264/22163/6] GatWMS022078", Host.Messages);
+        }
+
+        /// <summary>GetData as the client's Retrieve calls it: code, warehouse 40 and user 7, with the user data given.</summary>
+        private static NrsCowley GetData(string code, params DataTable[] userData) =>
+            Host.Call(22684, null, V("code", code, "sklad", 40, "userid", 7), userData.Select(t => (Datastore)t));
+
+        private static string Sent(string fragment) => Database.Statements.LastOrDefault(q => q.Contains(fragment));
+
+        [Fact]
+        public void GetData_FillsTheWarehouseUserAndCallersValuesIntoAFixedSelect()
+        {
+            Database.AddRows("FROM lcs.wms_modul_22_polozka p", "cislo_radky,int,funkce,int", new object[] { 1, 101 });
+
+            NrsCowley cowley = GetData("create_menu", Tabulka("params", "modul,int", new object[] { 30 }));
+
+            Assert.Equal(101, cowley.OutputParams.Rows[0]["funkce"]);
+            string sql = Sent("FROM lcs.wms_modul_22_polozka p");
+            Assert.Contains("isnull(os.cislo_subjektu, 40) = 40", sql);
+            Assert.Contains("lcs.nf_wms_dostupne_funkce_22 (7)", sql);
+            Assert.Contains("p.cislo_subjektu = 30", sql);
+        }
+
+        [Fact]
+        public void GetData_TakesAMissingParameterFromTheWmsDocument_AndRefusesItWithoutOne()
+        {
+            Doklad(5, "prepravni_zarizeni", 60);
+            GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int,wms_doklad,int", new object[] { null, 5 }));
+            Assert.EndsWith("WHERE m.cislo_subjektu= 60", Sent("FROM lcs.stav_sk_rozpad stav"));
+
+            Assert.Throws<NrsException>(() => GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int", new object[] { null })));
+            Assert.Contains("Error: GatWMS022151 (prepravni_zarizeni)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ReadsThePageAskedFor()
+        {
+            Database.AddRows("FROM lcs.nf_wms_dostupne_sklady_22(7) sk", "cislo_subjektu,int", new object[] { 40 }, new object[] { 41 }, new object[] { 42 });
+
+            NrsCowley cowley = GetData("sklad", Tabulka("params", "page,int", new object[] { 1 }));
+
+            Assert.StartsWith("SELECT TOP 5  sk.cislo_subjektu", Sent("FROM lcs.nf_wms_dostupne_sklady_22(7) sk"));
+            Assert.Equal(new object[] { 42 }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
+            Assert.Equal(new object[] { 3, 3, 1, true }, new[] { "rows_count", "lower_bound", "page_number", "last_page" }.Select(k => cowley.UserData[k]).ToArray());
+        }
+
+        [Fact]
+        public void GetData_FiltersTheRowsByWhatTheUserTyped_ExactFirst()
+        {
+            DataTable filter = Tabulka("rowFilter", "f_index,int,f_value,string,type,string,f_operator,string", new object[] { 1, "S0", "System.String", "Undefined" });
+            Database.AddRows("s.reference_subjektu like 'S0%'", "cislo_subjektu,int,reference,string", new object[] { 40, "S01" }, new object[] { 41, "S02" });
+
+            NrsCowley cowley = GetData("sklad", filter);
+
+            Assert.EndsWith("where s.reference_subjektu ='S0' order by 2", Sent("s.reference_subjektu ='S0'"));
+            Assert.Equal(new object[] { "S01", "S02" }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r["reference"]).ToArray());
+        }
+
+        [Fact]
+        public void GetData_SelectSlotsComeFromTheFunctionOrItsStandardFunction_OrAreRefused()
+        {
+            Funkce(900, 22008, "<p><f><select_1>SELECT a FROM t1</select_1></f></p>");
+            Database.AddRows("select select_2 from lcs.wms_funkce_22 f", "select_2,string", new object[] { "SELECT b FROM t2 WHERE s = :sklad" });
+
+            GetData("select_1", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+            GetData("select_2", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+            Assert.NotNull(Sent("SELECT a FROM t1"));
+            Assert.NotNull(Sent("SELECT b FROM t2 WHERE s = 40"));
+
+            Database.AddRows("select select_3 from lcs.wms_funkce_22 f", "select_3,string", new object[] { null });
+            Assert.Throws<NrsException>(() => GetData("select_3", Tabulka("params", "funkceWMS,int", new object[] { 900 })));
+            Assert.Contains("Error: [0/0/900] GatWMS022175 (select_3)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ListsTheSourceDocumentsOfTheFunctionsStandardFunction()
+        {
+            Funkce(900, 22001, "<p><f><podklad>211</podklad><source_folder>3</source_folder></f></p>");
+
+            GetData("podklad", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            string sql = Sent("FROM lcs.sk_hlavicka h");
+            Assert.Contains("AND nf.cislo_tridy = 211 AND h.cislo_poradace = 3 AND h.sklad= 40", sql);
+            Assert.Contains("h.stav='0' AND", sql);
+            Assert.Contains("not exists (select * from lcs.wms_doklad_22 d where d.podklad =h.cislo_subjektu and d.wms_funkce=900 )", sql.ToLowerInvariant());
+        }
+
+        [Fact]
+        public void GetData_RefusesSourceDocumentsWithoutAFunctionOrAFolder()
+        {
+            Assert.Throws<NrsException>(() => GetData("podklad"));
+            Assert.Contains("Error: GatWMS022148", Host.Messages);
+
+            Funkce(900, 22001, "<p><f><podklad>211</podklad></f></p>");
+            Assert.Throws<NrsException>(() => GetData("podklad", Tabulka("params", "funkceWMS,int", new object[] { 900 })));
+            Assert.Contains("Error: GatWMS022149", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ListsTheUsersOpenDocumentsOfTheFunction()
+        {
+            Funkce(900, 22016);
+
+            GetData("rozpracovane", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            Assert.Contains("WHERE d.stav = 'Z' AND d.wms_funkce = 900 AND d.operator = 7 AND d.sklad = 40 ORDER BY d.cislo_nonsubjektu", Sent("FROM lcs.wms_doklad_22 d"));
+        }
+
+        [Fact]
+        public void GetData_ListsTheSourceDocumentsToChooseFromWithTheirLock()
+        {
+            Funkce(900, 22001, "<p><f><podklad>211</podklad><source_folder>3</source_folder></f></p>");
+
+            GetData("vyber_podkladu", Tabulka("params", "funkceWMS,int,trida,int", new object[] { 900, 211 }));
+
+            string sql = Sent("FROM lcs.sk_hlavicka h JOIN lcs.sk_polozka p");
+            Assert.Contains("end as 'Zámek'", sql);
+            Assert.Contains("nf.cislo_tridy=211", sql);
+            Assert.Contains("WHERE p.typ='1' AND p.stav ='1' AND (p.pocet_rezervace > 0 OR p.splneno='N') AND sklad2.cislo_subjektu = 40 AND h.cislo_poradace= 3", sql);
+        }
+
+        [Fact]
+        public void GetData_GivesAPositionInfoFunctionThePositionsOfEveryWarehouse()
+        {
+            Funkce(900, 22004, "<p><f><brat_vsechny_sklady>A</brat_vsechny_sklady></f></p>");
+
+            GetData("get_umisteni", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            string sql = Sent("FROM lcs.misto m");
+            Assert.Contains("s.reference_subjektu as 'GatWMS000005'", sql);
+            Assert.DoesNotContain("m.sklad = 40", sql);
+        }
+
+        [Fact]
+        public void GetData_RefusesAnUnknownCode()
+        {
+            Assert.Throws<NrsException>(() => GetData("neznamy_kod"));
+
+            Assert.Contains("Error: GatWMS022055 (neznamy_kod)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_RunsTheSelectASwiftFormHandsIn()
+        {
+            // F22121 hands its own select (GetDataCwl.GetDatastore) with the values of its parameters.
+            Database.AddRows("WHERE sarze.cislo_subjektu = 9", "obal,int", new object[] { 77 });
+            KeyValueList keys = new KeyValueList(true);
+            keys.Add("podklad", 9);
+
+            Datastore result = Noris.Cyvelin.WMS.GetDataCwl.GetDatastore(this, "SELECT p.obal FROM lcs.ixvaria_predpis_obalu_pro_vydej p JOIN lcs.vyrobni_cislo sarze ON sarze.zdroj = p.zdroj WHERE sarze.cislo_subjektu = :podklad", keys, out KeyValueList output);
+
+            Assert.Equal(77, result.Rows[0]["obal"]);
+            Assert.Equal(1, output["rows_count"]);
         }
     }
 }
