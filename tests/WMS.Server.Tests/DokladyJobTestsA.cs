@@ -16,10 +16,11 @@ namespace WMS.Server.Tests
             Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
             Host.Reset();
             Noris.Stores.Manager.Clear();
+            ModalWindows.Answers.Clear();
             Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
                 + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
-                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 2, "N" });
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 2, "N", "N", "N", 0m, 90 });
         }
 
         private static Dictionary<string, object> V(params object[] pairs)
@@ -671,6 +672,65 @@ namespace WMS.Server.Tests
 
             Assert.Equal(77, result.Rows[0]["obal"]);
             Assert.Equal(1, output["rows_count"]);
+        }
+
+        [Fact]
+        public void WmsGenInvMazaniPolozekFE_DropsTheEmptyLinesOfTheGeneratedStockTaking()
+        {
+            Database.Store(195, 101, 0, V("sklad", 40, "zdroj", 8, "pocet", 5m));
+            Database.Store(195, 102, 0, V("sklad", 40, "zdroj", 9, "pocet", 0m));
+            Database.AddRows("SELECT cislo_nonsubjektu FROM lcs.stav_sk WHERE zdroj =9 AND sklad =40", "cislo_nonsubjektu,int", new object[] { 102 });
+            Database.AddRows("AND ip.zdroj =9 AND ih.sklad =40", "datum,dateTime", new object[] { new System.DateTime(2024, 3, 1) });
+
+            NrsCowley cowley = Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101, 102 });
+
+            DataTable entries = Database.Load(455, Assert.Single(cowley.ResultSet)).Entries;
+            Assert.Equal(new object[] { 8 }, entries.Rows.Cast<DataRow>().Select(r => r["zdroj"]).ToArray());
+            Assert.Equal(new System.DateTime(2024, 3, 1), Database.Load(195, 102).Master.Rows[0]["datum_posledni_inventury"]);
+        }
+
+        [Fact]
+        public void WmsGenInvFuncExtender_OffersToMoveTheLoansAtNotFound_AndLooksThemUpWhenAccepted()
+        {
+            Database.Store(195, 101, 0, V("sklad", 40, "zdroj", 8, "pocet", 5m));
+            Database.AddRows("select sk.sledovat_umisteni from lcs.stav_sk ss join lcs.sk_sklad sk on sk.cislo_subjektu=ss.sklad where ss.cislo_nonsubjektu=101", "sledovat_umisteni,string", new object[] { "R" });
+            Database.AddRows("select sklad from lcs.stav_sk where cislo_nonsubjektu = 101", "sklad,int", new object[] { 40 });
+            Database.AddRows("and um.wms_typ = 'N' and m.sklad = 40", "cislo_subjektu,int", new object[] { 91 });
+
+            ModalWindows.Answers.Enqueue(1);
+            Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101 });
+            Assert.Contains(Host.Messages, m => m.StartsWith("Question: Převést zboží ze zápůjčkového umístění Nenalezeno"));
+            Assert.Null(Sent("pocet_zapujceno > 0"));
+
+            ModalWindows.Answers.Enqueue(0);
+            Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101 });
+            Assert.EndsWith("where pocet_zapujceno > 0 and umisteni=90 and sklad=40", Sent("pocet_zapujceno > 0"));
+        }
+
+        [Fact]
+        public void WmsSchvInvFuncExtender_ClearsTheSurplusOfTheWarehouseOnceApproved()
+        {
+            Database.Store(455, 80, 0, V("sklad", 40, "stav", "N"));
+
+            Host.Call("SchvaleniInventuryCwl", "schval_inventuru", new[] { 80 });
+
+            Assert.Equal("S", Database.Load(455, 80).Master.Rows[0]["stav"]);
+            Assert.EndsWith("where r.sklad=40", Sent("update lcs.wms_uda_stav_sk_rozpad_22 set pocet_navic = 0"));
+        }
+
+        [Fact]
+        public void WmsClassExtenders_NarrowThePickersOfPlacesAndWarehouses()
+        {
+            NrsInstance misto = NrsInstance.GetInstance(414);
+            misto.Master.SetItem(0, "sklad", 40);
+            RelationFillEventArgs zona = new RelationFillEventArgs { RelationData = { RelationNumber = Noris.Repo.Classes.R_PROCESZONA } };
+            misto.FillRelation(zona);
+            Assert.Equal(new[] { "lcs.wms_zona_22.sklad = 40 (relation 2)" }, zona.Omd.BrowseData.BigFilter.Conditions);
+
+            NrsInstance sklad = NrsInstance.GetInstance(151);
+            RelationFillEventArgs prijem = new RelationFillEventArgs { RelationData = { RelationNumber = 22658 } };
+            sklad.FillRelation(prijem);
+            Assert.Equal(new[] { "lcs.poradace.cislo_tridy = 802 (relation 6259)" }, prijem.Omd.BrowseData.BigFilter.Conditions);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace Noris.Srv
             return Rows[row][columnName];
         }
 
-        public T GetItem<T>(int row, string columnName) => ConvertTo<T>(GetValue(row, columnName), default(T));
+        public T GetItem<T>(int row, string columnName) => GetItem(row, columnName, default(T));
 
         public T GetItem<T>(int row, string columnName, T defaultValue)
         {

@@ -74,33 +74,21 @@ namespace Noris.Srv
 
         internal DataContainer(NrsInstance instance) { _Instance = instance; }
 
-        /// <summary>Writes the value; a changed value raises the instance's item-changed events, as the host's data container does.</summary>
-        public void SetItem(Datastore ds, int row, string columnName, object value)
-        {
-            object old = ds.IsNull(row, columnName) ? null : ds.Rows[row][columnName];
-            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
-            if (_Instance == null || Convert.ToString(old, invariant) == Convert.ToString(value is DBNull ? null : value, invariant))
-                ds.SetItem(row, columnName, value);
-            else
-                _Instance.ChangeItem(ds, row, columnName, value);
-        }
+        public void SetItem(Datastore ds, int row, string columnName, object value) => ds.SetItem(row, columnName, value);
 
-        /// <summary>A relation column holds the record number of the related record; a changed value raises the instance's relation-changed events, as the host's data container does.</summary>
+        /// <summary>A relation column holds the record number of the related record; written into the instance's own data, it raises the instance's relation-changed events as the host does.</summary>
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber)
         {
-            int old = ds.GetItem(row, columnName, 0), value = recordNumber ?? 0;
+            int old = ds.GetItem(row, columnName, 0);
             ds.SetItem(row, columnName, recordNumber);
-            if (_Instance != null && old != value)
-                _Instance.ChangeRelation(new RelationChangedEventArgs
-                {
-                    RelationData = { RelationColumnName = columnName }, ActualDs = ds, ActualRow = row, ActualDataRowNumber = row,
-                    InsertMode = value != 0, NewValue = value, OldValue = old,
-                    Reference = value != 0 ? SqlSelect.GetReference(value) : null, Name = value != 0 ? SqlSelect.GetName(value) : null
-                });
+            if (_Instance != null && (ds == _Instance.Master || ds == _Instance.Entries))
+                _Instance.ChangeRelation(new RelationChangedEventArgs { RelationData = new RelationDataInfo { RelationColumnName = columnName }, ActualDs = ds, ActualRow = row,
+                    ActualDataRowNumber = row, InsertMode = (recordNumber ?? 0) != 0, NewValue = recordNumber ?? 0, OldValue = old, Reference = (recordNumber ?? 0) != 0 ? SqlSelect.GetReference(recordNumber.Value) : null,
+                    Name = (recordNumber ?? 0) != 0 ? SqlSelect.GetName(recordNumber.Value) : null });
         }
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => SetRelation(ds, row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -150,20 +138,11 @@ namespace Noris.Srv
         /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
         public bool Initialized => RecordNumber > 0;
 
-        private static Datastore NewStore(string name, Datastore stored = null)
+        private static Datastore NewStore(string name)
         {
-            Datastore ds = new RecordStore(name);
-            if (stored != null) ds.Merge(stored);
-            else if (name == "master") ds.InsertRow();
+            Datastore ds = new Datastore(name);
+            if (name == "master") ds.InsertRow();
             return ds;
-        }
-
-        /// <summary>A record's data store: a column not yet set reads as empty, as the host's records hold every column of their class.</summary>
-        private sealed class RecordStore : Datastore
-        {
-            public RecordStore(string name) : base(name) { }
-            protected override object GetValue(int row, string columnName) => Columns.Contains(columnName) ? base.GetValue(row, columnName) : DBNull.Value;
-            protected override DataTable CreateInstance() => new RecordStore(TableName);
         }
 
         /// <summary>A new, empty instance of the class (the plug-in type registered for it, if any).</summary>
@@ -196,8 +175,8 @@ namespace Noris.Srv
             Database.StoredRecord stored = Database.Load(ClassNumber, recordNumber);
             if (stored == null)
                 throw new NrsException("Record " + recordNumber + " of class " + ClassNumber + " does not exist.");
-            Master = NewStore("master", stored.Master);
-            Entries = NewStore("entries", stored.Entries);
+            Master = (Datastore)stored.Master.Copy();
+            Entries = (Datastore)stored.Entries.Copy();
             FolderNumber = stored.FolderNumber;
             RecordNumber = recordNumber;
             RetrievedDataSources = RetrieveType.MasterDataSource;
@@ -502,15 +481,20 @@ namespace Noris.Srv
         {
             Master.AcceptChanges();
             Entries.AcceptChanges();
+            _EntriesAccepted = Entries.Rows.Count;
             _OpenFor = OpenForType.Edit;
         }
+
+        /// <summary>The entry rows the record held when retrieved or saved: fewer now means rows were deleted, a change.</summary>
+        private int _EntriesAccepted;
 
         /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
         public OpenForType OpenFor => _OpenFor;
 
         /// <summary>Whether a header value or an entry changed since the record was retrieved or saved (or was set on a new record).</summary>
         public bool HasChanges => Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
-            || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))));
+            || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))))
+            || Entries.Rows.Count < _EntriesAccepted;
 
         public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
 
@@ -560,17 +544,6 @@ namespace Noris.Srv
             ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = Master, ActualItem = item, NewValue = value };
             ItemChangedBefore(e);
             Master.SetItem(0, item, e.NewValue);
-            ItemChangedAfter(e);
-            ItemChangedAfterEvent?.Invoke(this, e);
-        }
-
-        /// <summary>A value written through the data container: the item-changed events run as when the user changes it.</summary>
-        internal void ChangeItem(Datastore ds, int row, string item, object value)
-        {
-            string text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
-            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = ds, ActualRow = row, ActualItem = item, NewValue = text };
-            ItemChangedBefore(e);
-            ds.SetItem(row, item, e.NewValue == text ? value : e.NewValue);
             ItemChangedAfter(e);
             ItemChangedAfterEvent?.Invoke(this, e);
         }
