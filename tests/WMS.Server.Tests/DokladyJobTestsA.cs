@@ -17,10 +17,18 @@ namespace WMS.Server.Tests
             Host.Reset();
             Noris.Stores.Manager.Clear();
             ModalWindows.Answers.Clear();
-            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
+            Database.AddRows("from lcs.wms_modul_config_22", Konfigurace(2));
+        }
+
+        /// <summary>The WMS module configuration (the WmsConfig store reads it): rows loaded per page, the place of goods not found 90.</summary>
+        private static Datastore Konfigurace(int nacteneRadky)
+        {
+            Datastore config = Datastore.CreateDatastore("maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
                 + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
-                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 2, "N", "N", "N", 0m, 90 });
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string");
+            config.Rows.Add("", nacteneRadky, "N", "N", "N", 0m, 90);
+            return config;
         }
 
         private static Dictionary<string, object> V(params object[] pairs)
@@ -731,6 +739,83 @@ namespace WMS.Server.Tests
             RelationFillEventArgs prijem = new RelationFillEventArgs { RelationData = { RelationNumber = 22658 } };
             sklad.FillRelation(prijem);
             Assert.Equal(new[] { "lcs.poradace.cislo_tridy = 802 (relation 6259)" }, prijem.Omd.BrowseData.BigFilter.Conditions);
+        }
+
+        [Fact]
+        public void WmsUkolInst_TakesWarehouseAndPriorityFromItsSourceDocument()
+        {
+            Database.Store(211, 70, 3, V("sklad", 40, "priorita", 3));
+            Noris.Repo.Relations.Register(211, "sklad", 1);
+            Noris.Repo.Attributes.Register(211, "priorita", "Priorita");
+
+            NrsInstance ukol = NrsInstance.GetInstance(22342);
+            ukol.DataContainer.SetRelation(ukol.Master, 0, "podklad", 70);
+
+            Assert.Equal(new object[] { 40, 3 }, new[] { ukol.Master.Rows[0]["sklad"], ukol.Master.Rows[0]["priorita"] });
+        }
+
+        [Fact]
+        public void WmsFunkceInst_IsNamedAfterItsStandardFunction_AndNeedsOne()
+        {
+            Database.Store(22256, 22001, 0, V("nazev_subjektu", "Příjem zboží"));
+            NrsInstance funkce = NrsInstance.GetInstance(22257);
+            funkce.Reset();
+            Assert.Equal("A", funkce.Master.Rows[0]["aktivni"]);
+            Assert.Throws<NrsException>(() => funkce.Update());
+            Assert.Contains("Error: GatWMS022002", Host.Messages);
+
+            funkce.DataContainer.SetRelation(funkce.Master, 0, "standardni_funkce", 22001);
+            funkce.Update();
+            Assert.Equal("Příjem zboží", Database.Load(22257, funkce.RecordNumber).Master.Rows[0]["nazev_subjektu"]);
+        }
+
+        [Fact]
+        public void WmsFunkceStandardInst_AndWmsModulConfigInst_WindowsOfferNoNewOrDelete()
+        {
+            foreach (int trida in new[] { 22256, 22255 })
+                Assert.All(ClassMenu(trida), item => Assert.False(item.Enable));
+        }
+
+        private static IEnumerable<Noris.UI.MenuItem> ClassMenu(int trida) => Windows.OpenClassWindow(trida).MenuBar[0].Items;
+
+        [Fact]
+        public void WmsModulConfigInst_ReloadsTheConfigurationOnSave_AndHidesTheUnlicensedMessages()
+        {
+            Database.Store(22255, 1, 0, V("nactene_radky", 50));
+            Assert.Equal(2, Noris.Cyvelin.WMS.Stores.WmsConfig.Current.nactene_radky);
+            NrsInstance config = NrsInstance.GetInstance(22255);
+            config.Retrieve(1);
+            Database.AddRows("select top 1 * from lcs.wms_modul_config_22 order by cislo_nonsubjektu", Konfigurace(50));
+
+            config.Update();
+            config.ShowForm();
+
+            Assert.Equal(50, Noris.Cyvelin.WMS.Stores.WmsConfig.Current.nactene_radky);
+            Assert.Contains("interval_zprav_wms", config.Master.Form.Invisible);
+            Assert.Contains("wms_ukoly", config.Master.Form.Invisible);
+            Assert.NotEmpty(Host.LicenceQuestions);
+        }
+
+        [Fact]
+        public void WmsModulConfigInst_RefusesASecondConfiguration()
+        {
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_modul_config_22", "cislo_nonsubjektu,int", new object[] { 1 });
+
+            Assert.Throws<NrsException>(() => NrsInstance.GetInstance(22255).Reset());
+
+            Assert.Contains("Error: GatWMS022189", Host.Messages);
+        }
+
+        [Fact]
+        public void WmsModulInst_StartsActive_AndStartsOnlyOneOfItsOwnFunctions()
+        {
+            NrsInstance modul = NrsInstance.GetInstance(22258);
+            modul.Reset();
+            Assert.Equal("A", modul.Master.Rows[0]["aktivni"]);
+
+            modul.Master.SetItem(0, "spustit_pri_startu", 101);
+            Assert.Throws<NrsException>(() => modul.Update());
+            Assert.Contains("Error: GatWMS023380", Host.Messages);
         }
     }
 }

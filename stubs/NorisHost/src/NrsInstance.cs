@@ -501,6 +501,7 @@ namespace Noris.Srv
         /// <summary>Empties the instance to a new, unsaved record of its class and folder.</summary>
         public void Reset()
         {
+            ResetBefore(new ResetEventArgs());
             RecordNumber = 0;
             _OpenFor = OpenForType.New;
             Master = NewStore("master");
