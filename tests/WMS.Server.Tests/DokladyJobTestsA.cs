@@ -20,14 +20,15 @@ namespace WMS.Server.Tests
             Database.AddRows("from lcs.wms_modul_config_22", Konfigurace(2));
         }
 
-        /// <summary>The WMS module configuration (the WmsConfig store reads it): rows loaded per page, the place of goods not found 90.</summary>
-        private static Datastore Konfigurace(int nacteneRadky)
+        /// <summary>The WMS module configuration (the WmsConfig store reads it): rows loaded per page, the place of goods not found 90, Kardex support.</summary>
+        private static Datastore Konfigurace(int nacteneRadky, string podporaKardex = "N")
         {
             Datastore config = Datastore.CreateDatastore("maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
                 + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
                 + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string");
             config.Rows.Add("", nacteneRadky, "N", "N", "N", 0m, 90);
+            config.SetItem(0, "podpora_kardex", podporaKardex);
             return config;
         }
 
@@ -816,6 +817,19 @@ namespace WMS.Server.Tests
             modul.Master.SetItem(0, "spustit_pri_startu", 101);
             Assert.Throws<NrsException>(() => modul.Update());
             Assert.Contains("Error: GatWMS023380", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_TellsAPositionIsNoKardexOneWhileTheLiftsFunctionsAreMissing()
+        {
+            Database.AddRows("select top 1 * from lcs.wms_modul_config_22 order by cislo_nonsubjektu", Konfigurace(2, "A"));
+            Database.Store(414, 50, 0, V("sklad", 40));
+            Database.AddRows("where vs.cislo_vztahu = 23796 and m.sklad = 40", "kardex_vez,int", new object[] { 5 });
+
+            GetData("je_pozice_kardex", Tabulka("params", "pozice,int", new object[] { 50 }));
+
+            Assert.EndsWith("and m.sklad = 40", Sent("select top 1 kp.kardex_vez"));
+            Assert.Equal("SELECT 'N' as kardex", Sent("as kardex"));
         }
     }
 }
