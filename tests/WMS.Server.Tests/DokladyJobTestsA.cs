@@ -732,7 +732,7 @@ namespace WMS.Server.Tests
         {
             NrsInstance misto = NrsInstance.GetInstance(414);
             misto.Master.SetItem(0, "sklad", 40);
-            RelationFillEventArgs zona = new RelationFillEventArgs { RelationData = { RelationNumber = Noris.Repo.Classes.R_PROCESZONA } };
+            RelationFillEventArgs zona = new RelationFillEventArgs { RelationData = { RelationNumber = 23690 } };
             misto.FillRelation(zona);
             Assert.Equal(new[] { "lcs.wms_zona_22.sklad = 40 (relation 2)" }, zona.Omd.BrowseData.BigFilter.Conditions);
 

@@ -257,9 +257,10 @@ namespace Noris.Repo
         /// <summary>
         /// Class, folder, relation and function numbers of the WMS no file gives (numbers the stand-in's repository gives them),
         /// but the class and folder of the WMS process, whose soft checks MekkeKontrolyPriUkonceniCwl runs on the WMS document its
-        /// only caller (FDoklad) hands it: class 22264, folder 22163.
+        /// only caller (FDoklad) hands it: class 22264, folder 22163; and the place's process zone, the relation 23690 of zones
+        /// and places (VnaClientRequestCwl reads a place's zones through it, WmsZonaInst picks a zone's places by it).
         /// </summary>
-        public const int C_WMS_PROCES = 22264, C_ZASILKA_PROCES = 22163, C_WMS_CLIENT_SNAPSHOT = 3, W_CLIENT_SNAPSHOT = 1, R_PROCESZONA = 1, R_SKLAD_ZONA = 2, FUNKCE_WMS_PROCES_UKONCIT = 1;
+        public const int C_WMS_PROCES = 22264, C_ZASILKA_PROCES = 22163, C_WMS_CLIENT_SNAPSHOT = 3, W_CLIENT_SNAPSHOT = 1, R_PROCESZONA = 23690, R_SKLAD_ZONA = 2, FUNKCE_WMS_PROCES_UKONCIT = 1;
     }
 
     /// <summary>Kinds of permission the repository grants on functions.</summary>
