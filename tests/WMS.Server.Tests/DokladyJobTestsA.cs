@@ -16,10 +16,20 @@ namespace WMS.Server.Tests
             Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
             Host.Reset();
             Noris.Stores.Manager.Clear();
-            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
+            ModalWindows.Answers.Clear();
+            Database.AddRows("from lcs.wms_modul_config_22", Konfigurace(2));
+        }
+
+        /// <summary>The WMS module configuration (the WmsConfig store reads it): rows loaded per page, the place of goods not found 90, Kardex support.</summary>
+        private static Datastore Konfigurace(int nacteneRadky, string podporaKardex = "N")
+        {
+            Datastore config = Datastore.CreateDatastore("maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
                 + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
-                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string", new object[] { "", 100, "N" });
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string");
+            config.Rows.Add("", nacteneRadky, "N", "N", "N", 0m, 90);
+            config.SetItem(0, "podpora_kardex", podporaKardex);
+            return config;
         }
 
         private static Dictionary<string, object> V(params object[] pairs)
@@ -465,6 +475,361 @@ namespace WMS.Server.Tests
 
             Assert.Throws<NrsException>(() => Host.Call("KontrolaZboziImplPoziceCwl", "KontrolaZboziImplPozice", new[] { 101 }, V("wms_funkce", 900, "prirazeni_operatora", "E")));
             Assert.Contains("Error: GatWMS023387", Host.Messages);
+        }
+
+        [Fact]
+        public void MekkeKontrolyPriUkonceni_ListsTheSoftChecksTheDocumentFails()
+        {
+            Doklad(5, "stav", "Z", "sklad", 40);
+            Database.AddRows("WHERE lcs.iom.cislo_tridy = 22264", "cislo_nonsubjektu,int,filtr_podminka,int,filtr_tvrzeni,int,hlaska,string",
+                new object[] { 501, 0, 601, "Chybí přepravce" }, new object[] { 502, 0, 602, "Jiný sklad" });
+            Noris.Srv.BigFilter.Register(601, "lcs.wms_doklad_22.zpusob_dopravy is not null");
+            Noris.Srv.BigFilter.Register(602, "lcs.wms_doklad_22.sklad = 40");
+            Database.AddRows("(lcs.wms_doklad_22.sklad = 40)", "pocet,int", new object[] { 1 });
+
+            NrsCowley cowley = Host.Call(22264, "MekkeKontrolyPriUkonceni", new[] { 5 }, null, null, 22163);
+
+            Assert.Equal(new object[] { "IOM 501: Chybí přepravce" }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r["hlaska"]).ToArray());
+            Assert.Contains(Database.Statements, q => q.Contains("(lcs.wms_doklad_22.zpusob_dopravy is not null)") && q.EndsWith("lcs.wms_doklad_22.cislo_nonsubjektu=5"));
+        }
+
+        [Fact]
+        public void MekkeKontrolyPriUkonceni_ChecksOneDocumentAtATime()
+        {
+            Assert.Throws<NrsException>(() => Host.Call(22264, "MekkeKontrolyPriUkonceni", new[] { 5, 6 }, null, null, 22163));
+
+            Assert.Contains("Error: GatWMS022008", Host.Messages);
+        }
+
+        [Fact]
+        public void NalozeniPlanuWms_LoadsTheFirstBreakdownOfThePlanOntoTheTransport()
+        {
+            Funkce(900, 22010);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "operator", 7, "prepravni_zarizeni", 60);
+            Polozka(31, "wms_doklad", 5, "stav", "Z", "typ", "P", "sklad", 40, "operator", 7, "zdroj", 8, "rozpad", 91, "pocet_plan", 3m, "umisteni_1", 50, "umisteni_2", 55);
+            Database.AddRows("from lcs.wms_polozka_22 where typ = 'P' and stav = 'Z' and isnull(pocet_plan,0)-isnull(pocet,0)-isnull(pocet_nenalezeno,0) > 0 and wms_doklad=5",
+                "polozka,int,rozpad,int,pocet_zbyva,decimal", new object[] { 31, 91, 3m }, new object[] { 32, 91, 2m }, new object[] { 33, 92, 4m });
+
+            NrsCowley cowley = Host.Call(22264, "NalozeniPlanuWms", new[] { 5 }, null, null, 22163);
+
+            int nalozeni = Assert.Single(cowley.ResultSet);
+            DataRow line = Database.Load(22265, nalozeni).Master.Rows[0];
+            Assert.Equal(new object[] { "N", 60, 5m }, new[] { line["typ"], line["umisteni_2"], line["pocet_plan"] });
+            Assert.Equal(new[] { 31, 32 }, Database.Relations.Where(r => r.Relation == 22683 && r.Related == nalozeni).Select(r => r.Record).ToArray());
+        }
+
+        [Fact]
+        public void NalozeniPlanu_ReusesAnOpenLoadingLine_AndNeedsATransport()
+        {
+            Doklad(5, "stav", "Z");
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_polozka_22 p where typ = 'N' and stav = 'Z' and wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 40 });
+            NrsCowley cowley = Host.Call(22264, "NalozeniPlanu", new[] { 5 }, null, null, 22163);
+            Assert.Equal(new[] { 40 }, cowley.ResultSet.ToArray());
+
+            Doklad(6, "stav", "Z");
+            Assert.Throws<NrsException>(() => Host.Call(22264, "NalozeniPlanu", new[] { 6 }, null, null, 22163));
+            Assert.Contains("Error: [22264/22163/6] GatWMS022078", Host.Messages);
+        }
+
+        /// <summary>GetData as the client's Retrieve calls it: code, warehouse 40 and user 7, with the user data given.</summary>
+        private static NrsCowley GetData(string code, params DataTable[] userData) =>
+            Host.Call(22684, null, V("code", code, "sklad", 40, "userid", 7), userData.Select(t => (Datastore)t));
+
+        private static string Sent(string fragment) => Database.Statements.LastOrDefault(q => q.Contains(fragment));
+
+        [Fact]
+        public void GetData_FillsTheWarehouseUserAndCallersValuesIntoAFixedSelect()
+        {
+            Database.AddRows("FROM lcs.wms_modul_22_polozka p", "cislo_radky,int,funkce,int", new object[] { 1, 101 });
+
+            NrsCowley cowley = GetData("create_menu", Tabulka("params", "modul,int", new object[] { 30 }));
+
+            Assert.Equal(101, cowley.OutputParams.Rows[0]["funkce"]);
+            string sql = Sent("FROM lcs.wms_modul_22_polozka p");
+            Assert.Contains("isnull(os.cislo_subjektu, 40) = 40", sql);
+            Assert.Contains("lcs.nf_wms_dostupne_funkce_22 (7)", sql);
+            Assert.Contains("p.cislo_subjektu = 30", sql);
+        }
+
+        [Fact]
+        public void GetData_TakesAMissingParameterFromTheWmsDocument_AndRefusesItWithoutOne()
+        {
+            Doklad(5, "prepravni_zarizeni", 60);
+            GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int,wms_doklad,int", new object[] { null, 5 }));
+            Assert.EndsWith("WHERE m.cislo_subjektu= 60", Sent("FROM lcs.stav_sk_rozpad stav"));
+
+            Assert.Throws<NrsException>(() => GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int", new object[] { null })));
+            Assert.Contains("Error: GatWMS022151 (prepravni_zarizeni)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ReadsThePageAskedFor()
+        {
+            Database.AddRows("FROM lcs.nf_wms_dostupne_sklady_22(7) sk", "cislo_subjektu,int", new object[] { 40 }, new object[] { 41 }, new object[] { 42 });
+
+            NrsCowley cowley = GetData("sklad", Tabulka("params", "page,int", new object[] { 1 }));
+
+            Assert.StartsWith("SELECT TOP 5  sk.cislo_subjektu", Sent("FROM lcs.nf_wms_dostupne_sklady_22(7) sk"));
+            Assert.Equal(new object[] { 42 }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
+            Assert.Equal(new object[] { 3, 3, 1, true }, new[] { "rows_count", "lower_bound", "page_number", "last_page" }.Select(k => cowley.UserData[k]).ToArray());
+        }
+
+        [Fact]
+        public void GetData_FiltersTheRowsByWhatTheUserTyped_ExactFirst()
+        {
+            DataTable filter = Tabulka("rowFilter", "f_index,int,f_value,string,type,string,f_operator,string", new object[] { 1, "S0", "System.String", "Undefined" });
+            Database.AddRows("s.reference_subjektu like 'S0%'", "cislo_subjektu,int,reference,string", new object[] { 40, "S01" }, new object[] { 41, "S02" });
+
+            NrsCowley cowley = GetData("sklad", filter);
+
+            Assert.EndsWith("where s.reference_subjektu ='S0' order by 2", Sent("s.reference_subjektu ='S0'"));
+            Assert.Equal(new object[] { "S01", "S02" }, cowley.OutputParams.Rows.Cast<DataRow>().Select(r => r["reference"]).ToArray());
+        }
+
+        [Fact]
+        public void GetData_SelectSlotsComeFromTheFunctionOrItsStandardFunction_OrAreRefused()
+        {
+            Funkce(900, 22008, "<p><f><select_1>SELECT a FROM t1</select_1></f></p>");
+            Database.AddRows("select select_2 from lcs.wms_funkce_22 f", "select_2,string", new object[] { "SELECT b FROM t2 WHERE s = :sklad" });
+
+            GetData("select_1", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+            GetData("select_2", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+            Assert.NotNull(Sent("SELECT a FROM t1"));
+            Assert.NotNull(Sent("SELECT b FROM t2 WHERE s = 40"));
+
+            Database.AddRows("select select_3 from lcs.wms_funkce_22 f", "select_3,string", new object[] { null });
+            Assert.Throws<NrsException>(() => GetData("select_3", Tabulka("params", "funkceWMS,int", new object[] { 900 })));
+            Assert.Contains("Error: [0/0/900] GatWMS022175 (select_3)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ListsTheSourceDocumentsOfTheFunctionsStandardFunction()
+        {
+            Funkce(900, 22001, "<p><f><podklad>211</podklad><source_folder>3</source_folder></f></p>");
+
+            GetData("podklad", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            string sql = Sent("FROM lcs.sk_hlavicka h");
+            Assert.Contains("AND nf.cislo_tridy = 211 AND h.cislo_poradace = 3 AND h.sklad= 40", sql);
+            Assert.Contains("h.stav='0' AND", sql);
+            Assert.Contains("not exists (select * from lcs.wms_doklad_22 d where d.podklad =h.cislo_subjektu and d.wms_funkce=900 )", sql.ToLowerInvariant());
+        }
+
+        [Fact]
+        public void GetData_RefusesSourceDocumentsWithoutAFunctionOrAFolder()
+        {
+            Assert.Throws<NrsException>(() => GetData("podklad"));
+            Assert.Contains("Error: GatWMS022148", Host.Messages);
+
+            Funkce(900, 22001, "<p><f><podklad>211</podklad></f></p>");
+            Assert.Throws<NrsException>(() => GetData("podklad", Tabulka("params", "funkceWMS,int", new object[] { 900 })));
+            Assert.Contains("Error: GatWMS022149", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_ListsTheUsersOpenDocumentsOfTheFunction()
+        {
+            Funkce(900, 22016);
+
+            GetData("rozpracovane", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            Assert.Contains("WHERE d.stav = 'Z' AND d.wms_funkce = 900 AND d.operator = 7 AND d.sklad = 40 ORDER BY d.cislo_nonsubjektu", Sent("FROM lcs.wms_doklad_22 d"));
+        }
+
+        [Fact]
+        public void GetData_ListsTheSourceDocumentsToChooseFromWithTheirLock()
+        {
+            Funkce(900, 22001, "<p><f><podklad>211</podklad><source_folder>3</source_folder></f></p>");
+
+            GetData("vyber_podkladu", Tabulka("params", "funkceWMS,int,trida,int", new object[] { 900, 211 }));
+
+            string sql = Sent("FROM lcs.sk_hlavicka h JOIN lcs.sk_polozka p");
+            Assert.Contains("end as 'Zámek'", sql);
+            Assert.Contains("nf.cislo_tridy=211", sql);
+            Assert.Contains("WHERE p.typ='1' AND p.stav ='1' AND (p.pocet_rezervace > 0 OR p.splneno='N') AND sklad2.cislo_subjektu = 40 AND h.cislo_poradace= 3", sql);
+        }
+
+        [Fact]
+        public void GetData_GivesAPositionInfoFunctionThePositionsOfEveryWarehouse()
+        {
+            Funkce(900, 22004, "<p><f><brat_vsechny_sklady>A</brat_vsechny_sklady></f></p>");
+
+            GetData("get_umisteni", Tabulka("params", "funkceWMS,int", new object[] { 900 }));
+
+            string sql = Sent("FROM lcs.misto m");
+            Assert.Contains("s.reference_subjektu as 'GatWMS000005'", sql);
+            Assert.DoesNotContain("m.sklad = 40", sql);
+        }
+
+        [Fact]
+        public void GetData_RefusesAnUnknownCode()
+        {
+            Assert.Throws<NrsException>(() => GetData("neznamy_kod"));
+
+            Assert.Contains("Error: GatWMS022055 (neznamy_kod)", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_RunsTheSelectASwiftFormHandsIn()
+        {
+            // F22121 hands its own select (GetDataCwl.GetDatastore) with the values of its parameters.
+            Database.AddRows("WHERE sarze.cislo_subjektu = 9", "obal,int", new object[] { 77 });
+            KeyValueList keys = new KeyValueList(true);
+            keys.Add("podklad", 9);
+
+            Datastore result = Noris.Cyvelin.WMS.GetDataCwl.GetDatastore(this, "SELECT p.obal FROM lcs.ixvaria_predpis_obalu_pro_vydej p JOIN lcs.vyrobni_cislo sarze ON sarze.zdroj = p.zdroj WHERE sarze.cislo_subjektu = :podklad", keys, out KeyValueList output);
+
+            Assert.Equal(77, result.Rows[0]["obal"]);
+            Assert.Equal(1, output["rows_count"]);
+        }
+
+        [Fact]
+        public void WmsGenInvMazaniPolozekFE_DropsTheEmptyLinesOfTheGeneratedStockTaking()
+        {
+            Database.Store(195, 101, 0, V("sklad", 40, "zdroj", 8, "pocet", 5m));
+            Database.Store(195, 102, 0, V("sklad", 40, "zdroj", 9, "pocet", 0m));
+            Database.AddRows("SELECT cislo_nonsubjektu FROM lcs.stav_sk WHERE zdroj =9 AND sklad =40", "cislo_nonsubjektu,int", new object[] { 102 });
+            Database.AddRows("AND ip.zdroj =9 AND ih.sklad =40", "datum,dateTime", new object[] { new System.DateTime(2024, 3, 1) });
+
+            NrsCowley cowley = Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101, 102 });
+
+            DataTable entries = Database.Load(455, Assert.Single(cowley.ResultSet)).Entries;
+            Assert.Equal(new object[] { 8 }, entries.Rows.Cast<DataRow>().Select(r => r["zdroj"]).ToArray());
+            Assert.Equal(new System.DateTime(2024, 3, 1), Database.Load(195, 102).Master.Rows[0]["datum_posledni_inventury"]);
+        }
+
+        [Fact]
+        public void WmsGenInvFuncExtender_OffersToMoveTheLoansAtNotFound_AndLooksThemUpWhenAccepted()
+        {
+            Database.Store(195, 101, 0, V("sklad", 40, "zdroj", 8, "pocet", 5m));
+            Database.AddRows("select sk.sledovat_umisteni from lcs.stav_sk ss join lcs.sk_sklad sk on sk.cislo_subjektu=ss.sklad where ss.cislo_nonsubjektu=101", "sledovat_umisteni,string", new object[] { "R" });
+            Database.AddRows("select sklad from lcs.stav_sk where cislo_nonsubjektu = 101", "sklad,int", new object[] { 40 });
+            Database.AddRows("and um.wms_typ = 'N' and m.sklad = 40", "cislo_subjektu,int", new object[] { 91 });
+
+            ModalWindows.Answers.Enqueue(1);
+            Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101 });
+            Assert.Contains(Host.Messages, m => m.StartsWith("Question: Převést zboží ze zápůjčkového umístění Nenalezeno"));
+            Assert.Null(Sent("pocet_zapujceno > 0"));
+
+            ModalWindows.Answers.Enqueue(0);
+            Host.Call("GenerovaniInventuryCwl", "generuj_inventuru", new[] { 101 });
+            Assert.EndsWith("where pocet_zapujceno > 0 and umisteni=90 and sklad=40", Sent("pocet_zapujceno > 0"));
+        }
+
+        [Fact]
+        public void WmsSchvInvFuncExtender_ClearsTheSurplusOfTheWarehouseOnceApproved()
+        {
+            Database.Store(455, 80, 0, V("sklad", 40, "stav", "N"));
+
+            Host.Call("SchvaleniInventuryCwl", "schval_inventuru", new[] { 80 });
+
+            Assert.Equal("S", Database.Load(455, 80).Master.Rows[0]["stav"]);
+            Assert.EndsWith("where r.sklad=40", Sent("update lcs.wms_uda_stav_sk_rozpad_22 set pocet_navic = 0"));
+        }
+
+        [Fact]
+        public void WmsClassExtenders_NarrowThePickersOfPlacesAndWarehouses()
+        {
+            NrsInstance misto = NrsInstance.GetInstance(414);
+            misto.Master.SetItem(0, "sklad", 40);
+            RelationFillEventArgs zona = new RelationFillEventArgs { RelationData = { RelationNumber = 23690 } };
+            misto.FillRelation(zona);
+            Assert.Equal(new[] { "lcs.wms_zona_22.sklad = 40 (relation 2)" }, zona.Omd.BrowseData.BigFilter.Conditions);
+
+            NrsInstance sklad = NrsInstance.GetInstance(151);
+            RelationFillEventArgs prijem = new RelationFillEventArgs { RelationData = { RelationNumber = 22658 } };
+            sklad.FillRelation(prijem);
+            Assert.Equal(new[] { "lcs.poradace.cislo_tridy = 802 (relation 6259)" }, prijem.Omd.BrowseData.BigFilter.Conditions);
+        }
+
+        [Fact]
+        public void WmsUkolInst_TakesWarehouseAndPriorityFromItsSourceDocument()
+        {
+            Database.Store(211, 70, 3, V("sklad", 40, "priorita", 3));
+            Noris.Repo.Relations.Register(211, "sklad", 1);
+            Noris.Repo.Attributes.Register(211, "priorita", "Priorita");
+
+            NrsInstance ukol = NrsInstance.GetInstance(22342);
+            ukol.DataContainer.SetRelation(ukol.Master, 0, "podklad", 70);
+
+            Assert.Equal(new object[] { 40, 3 }, new[] { ukol.Master.Rows[0]["sklad"], ukol.Master.Rows[0]["priorita"] });
+        }
+
+        [Fact]
+        public void WmsFunkceInst_IsNamedAfterItsStandardFunction_AndNeedsOne()
+        {
+            Database.Store(22256, 22001, 0, V("nazev_subjektu", "Příjem zboží"));
+            NrsInstance funkce = NrsInstance.GetInstance(22257);
+            funkce.Reset();
+            Assert.Equal("A", funkce.Master.Rows[0]["aktivni"]);
+            Assert.Throws<NrsException>(() => funkce.Update());
+            Assert.Contains("Error: GatWMS022002", Host.Messages);
+
+            funkce.DataContainer.SetRelation(funkce.Master, 0, "standardni_funkce", 22001);
+            funkce.Update();
+            Assert.Equal("Příjem zboží", Database.Load(22257, funkce.RecordNumber).Master.Rows[0]["nazev_subjektu"]);
+        }
+
+        [Fact]
+        public void WmsFunkceStandardInst_AndWmsModulConfigInst_WindowsOfferNoNewOrDelete()
+        {
+            foreach (int trida in new[] { 22256, 22255 })
+                Assert.All(ClassMenu(trida), item => Assert.False(item.Enable));
+        }
+
+        private static IEnumerable<Noris.UI.MenuItem> ClassMenu(int trida) => Windows.OpenClassWindow(trida).MenuBar[0].Items;
+
+        [Fact]
+        public void WmsModulConfigInst_ReloadsTheConfigurationOnSave_AndHidesTheUnlicensedMessages()
+        {
+            Database.Store(22255, 1, 0, V("nactene_radky", 50));
+            Assert.Equal(2, Noris.Cyvelin.WMS.Stores.WmsConfig.Current.nactene_radky);
+            NrsInstance config = NrsInstance.GetInstance(22255);
+            config.Retrieve(1);
+            Database.AddRows("select top 1 * from lcs.wms_modul_config_22 order by cislo_nonsubjektu", Konfigurace(50));
+
+            config.Update();
+            config.ShowForm();
+
+            Assert.Equal(50, Noris.Cyvelin.WMS.Stores.WmsConfig.Current.nactene_radky);
+            Assert.Contains("interval_zprav_wms", config.Master.Form.Invisible);
+            Assert.Contains("wms_ukoly", config.Master.Form.Invisible);
+            Assert.NotEmpty(Host.LicenceQuestions);
+        }
+
+        [Fact]
+        public void WmsModulConfigInst_RefusesASecondConfiguration()
+        {
+            Database.AddRows("select top 1 cislo_nonsubjektu from lcs.wms_modul_config_22", "cislo_nonsubjektu,int", new object[] { 1 });
+
+            Assert.Throws<NrsException>(() => NrsInstance.GetInstance(22255).Reset());
+
+            Assert.Contains("Error: GatWMS022189", Host.Messages);
+        }
+
+        [Fact]
+        public void WmsModulInst_StartsActive_AndStartsOnlyOneOfItsOwnFunctions()
+        {
+            NrsInstance modul = NrsInstance.GetInstance(22258);
+            modul.Reset();
+            Assert.Equal("A", modul.Master.Rows[0]["aktivni"]);
+
+            modul.Master.SetItem(0, "spustit_pri_startu", 101);
+            Assert.Throws<NrsException>(() => modul.Update());
+            Assert.Contains("Error: GatWMS023380", Host.Messages);
+        }
+
+        [Fact]
+        public void GetData_TellsAPositionIsNoKardexOneWhileTheLiftsFunctionsAreMissing()
+        {
+            Database.AddRows("select top 1 * from lcs.wms_modul_config_22 order by cislo_nonsubjektu", Konfigurace(2, "A"));
+            Database.Store(414, 50, 0, V("sklad", 40));
+            Database.AddRows("where vs.cislo_vztahu = 23796 and m.sklad = 40", "kardex_vez,int", new object[] { 5 });
+
+            GetData("je_pozice_kardex", Tabulka("params", "pozice,int", new object[] { 50 }));
+
+            Assert.EndsWith("and m.sklad = 40", Sent("select top 1 kp.kardex_vez"));
+            Assert.Equal("SELECT 'N' as kardex", Sent("as kardex"));
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Noris.Srv
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => Write(ds, row, columnName, recordNumber, true);
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => SetRelation(ds, row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -132,20 +132,11 @@ namespace Noris.Srv
         /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
         public bool Initialized => RecordNumber > 0;
 
-        private static Datastore NewStore(string name, Datastore stored = null)
+        private static Datastore NewStore(string name)
         {
-            Datastore ds = new RecordStore(name);
-            if (stored != null) ds.Merge(stored);
-            else if (name == "master") ds.InsertRow();
+            Datastore ds = new Datastore(name);
+            if (name == "master") ds.InsertRow();
             return ds;
-        }
-
-        /// <summary>A record's data store: a column not yet set reads as empty, as the host's records hold every column of their class.</summary>
-        private sealed class RecordStore : Datastore
-        {
-            public RecordStore(string name) : base(name) { }
-            protected override object GetValue(int row, string columnName) => Columns.Contains(columnName) ? base.GetValue(row, columnName) : DBNull.Value;
-            protected override DataTable CreateInstance() => new RecordStore(TableName);
         }
 
         /// <summary>A new, empty instance of the class (the plug-in type registered for it, if any).</summary>
@@ -178,8 +169,8 @@ namespace Noris.Srv
             Database.StoredRecord stored = Database.Load(ClassNumber, recordNumber);
             if (stored == null)
                 throw new NrsException("Record " + recordNumber + " of class " + ClassNumber + " does not exist.");
-            Master = NewStore("master", stored.Master);
-            Entries = NewStore("entries", stored.Entries);
+            Master = (Datastore)stored.Master.Copy();
+            Entries = (Datastore)stored.Entries.Copy();
             FolderNumber = stored.FolderNumber;
             RecordNumber = recordNumber;
             RetrievedDataSources = RetrieveType.MasterDataSource;
@@ -491,15 +482,20 @@ namespace Noris.Srv
         {
             Master.AcceptChanges();
             Entries.AcceptChanges();
+            _EntriesAccepted = Entries.Rows.Count;
             _OpenFor = OpenForType.Edit;
         }
+
+        /// <summary>The entry rows the record held when retrieved or saved: fewer now means rows were deleted, a change.</summary>
+        private int _EntriesAccepted;
 
         /// <summary>New until the record is retrieved or saved, then Edit; a duplicate is New.</summary>
         public OpenForType OpenFor => _OpenFor;
 
         /// <summary>Whether a header value, an entry or a dynamic relation changed since the record was retrieved or saved (or was set on a new record).</summary>
         public bool HasChanges => MasterRelations.HasChanges() || EntriesRelations.HasChanges() || Master.Columns.Cast<DataColumn>().Any(c => Master.IsModified(0, c.ColumnName))
-            || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))));
+            || Entries.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged && (r.RowState != DataRowState.Modified || Entries.Columns.Cast<DataColumn>().Any(c => Datastore.IsModified(r, c.ColumnName))))
+            || Entries.Rows.Count < _EntriesAccepted;
 
         public void SetFolder(int folderNumber) => FolderNumber = folderNumber;
 

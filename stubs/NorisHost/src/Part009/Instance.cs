@@ -380,7 +380,9 @@ namespace Noris.Srv
                 ActualDataRowNumber = row,
                 InsertMode = (recordNumber ?? 0) > 0,
                 NewValue = recordNumber ?? 0,
-                OldValue = ds.GetItemInt32(row, columnName, 0)
+                OldValue = ds.GetItemInt32(row, columnName, 0),
+                Reference = (recordNumber ?? 0) != 0 ? SqlSelect.GetReference(recordNumber.Value) : null,
+                Name = (recordNumber ?? 0) != 0 ? SqlSelect.GetName(recordNumber.Value) : null
             };
             Raise(ds, row, columnName, () => { RelationChangedBefore(e); RelationChangedBeforeEvent?.Invoke(this, e); }, () => ds.SetItem(row, columnName, recordNumber),
                 () => { RelationChangedAfter(e); RelationChangedAfterEvent?.Invoke(this, e); });
