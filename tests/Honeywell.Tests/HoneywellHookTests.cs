@@ -171,5 +171,27 @@ namespace Honeywell.Tests
             Assert.Equal("V-20", isdoc.SelectSingleNode("//i:Item/i:CatalogueItemIdentification/i:ID", m).InnerText);
             Assert.Contains("Warning: Nepodařilo se dohledat záznam třídy 'Konfigurace zakázková' s Major key = 'ISDOC' a Minor Key = 'BuyersItemID'.", Host.Messages);
         }
+    
+        [Fact]
+        public void ClassExtender22264_SplitsTheShipmentAndCashOnDeliveryPriceOverThePackages()
+        {
+            string config = "maska_reference_zony oznamovat_zmeny_skladu online_inventura wms_ukoly inventurni_mez umisteni_nenalezeno inventura_funkce_1 inventura_funkce_2 inventura_funkce_3 inventura_filtr_2 inventura_filtr_3 interval_zprav_wms sablona_zprav_wms rychle_potvrzovani nactene_radky zamek_ceny podpora_kardex skryvat_kardex_police simulace_kardex prihlasovat_kardex_veze kardex_dual_tray sady_vc_od poradac_sarzi poradac_vyrobnich_cisel castecna_shoda_retezcu";
+            Rows("from lcs.wms_modul_config_22", string.Join(",", config.Split(' ').Select(c => c + ",string")), new object[] { "" });
+            Rows("where f.cislo_subjektu = 7032", "std_fce,int,base_fce,int,parametry,string", new object[] { 22032, 22032, "<p><rozpocitavat_cenu>A</rozpocitavat_cenu></p>" });
+            Record(22257, 7032, "standardni_funkce=22032");
+            Record(22264, 5, "wms_funkce=7032;operator=7");
+            Record(22351, 31, "typ_ciselne_rady=1;cena_zasilky=0;cena_dobirky=0");
+            Record(22351, 32, "typ_ciselne_rady=2;cena_zasilky=0;cena_dobirky=0");
+            Database.AddRelation(23122, 5, 0, 32);
+            Database.AddRelation(23122, 5, 0, 31);
+            Rows("then h.cena_celkem else 30000.0 end", "c,decimal", new object[] { 1000.4m });
+            Rows("a.fakturovat * (1.0", "d,decimal", new object[] { 500.2m });
+
+            Instance(22264, 5).Update();
+
+            // 1001 over 2 packages: 500 each, the remainder to the first; cash on delivery (501: 250, first 251) only on series "1"
+            Assert.Equal(new object[] { "501", "251" }, new[] { "cena_zasilky", "cena_dobirky" }.Select(c => Master(22351, 31, c).ToString()));
+            Assert.Equal(new object[] { "500", "0" }, new[] { "cena_zasilky", "cena_dobirky" }.Select(c => Master(22351, 32, c).ToString()));
+        }
     }
 }
