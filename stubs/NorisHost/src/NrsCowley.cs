@@ -127,6 +127,7 @@ namespace Noris.Srv
         internal void InitHost()
         {
             _InitPending = false;
+            _InitDone = true;
             InitEventArgs e = new InitEventArgs();
             Init(e);
             OnInit(e);

@@ -197,6 +197,7 @@ namespace Noris.Srv
             Database.Save(ClassNumber, RecordNumber, FolderNumber, Master, Entries, e.IsNew);
             UpdateAfter(e);
             UpdateAfterEvent?.Invoke(this, e);
+            Accept();
         }
 
         public void Insert()
@@ -320,7 +321,7 @@ namespace Noris.Srv
         public void DeleteDynamicRelations(int relationNumber, RelationSide side) =>
             DeleteRelations(Relations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["strana"] == (int)side);
 
-        public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => Relations.AddRelation(relationNumber, recordNumber, side);
+        public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => AddDynamicRelation(relationNumber, recordNumber, side, null);
 
         public void AddDynamicRelations(int relationNumber, IEnumerable<int> recordNumbers, RelationSide side) => Relations.AddRelations(relationNumber, recordNumbers, side);
 
@@ -461,14 +462,13 @@ namespace Noris.Srv
 
         /// <summary>
         /// As the host does, a retrieved or saved record's values count as unchanged from then on
-        /// (Datastore.IsModified), and the record is open for Edit.
+        /// (Datastore.IsModified; a save once its after-update handlers ran), and the record is open for Edit.
         /// </summary>
         public NrsInstance()
         {
             DataContainer = new DataContainer(this);
             _Master.DataContainer = _Entries.DataContainer = DataContainer;
             RetrieveAfterEvent += (sender, e) => Accept();
-            UpdateAfterEvent += (sender, e) => Accept();
             DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;
         }
 
@@ -497,7 +497,9 @@ namespace Noris.Srv
             Entries = NewStore("entries");
             MasterRelations.Clear();
             EntriesRelations.Clear();
-            ResetAfter(new ResetEventArgs());
+            ResetEventArgs reset = new ResetEventArgs();
+            ResetAfter(reset);
+            OnResetAfter(reset);
         }
 
         /// <summary>Saves with user data that the update events read from UpdateEventArgs.UserData.</summary>
@@ -513,10 +515,15 @@ namespace Noris.Srv
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
             Entries.SetItem(row, "cislo_radky", number + 1);
+            OnResetEntryAfter(new ResetEntryEventArgs(row) { Type = ResetEntryType.Add });
             return row;
         }
 
-        public void DeleteEntry(int row) => Entries.Rows.RemoveAt(row);
+        public void DeleteEntry(int row)
+        {
+            Entries.Rows.RemoveAt(row);
+            OnDeleteEntryAfter(new DeleteEntryEventArgs { ActualDs = Entries, ActualRow = row });
+        }
 
         /// <summary>Makes the loaded record a new, unsaved copy of itself.</summary>
         public void Duplicate()

@@ -38,6 +38,7 @@ namespace Noris.Srv
         {
             Noris.UI.DataForm.CodeTableEventArgs e = new Noris.UI.DataForm.CodeTableEventArgs { ActualItem = item };
             FormCodeTable(null, e);
+            OnFormCodeTable(e);
             return e.CodeTable;
         }
     }

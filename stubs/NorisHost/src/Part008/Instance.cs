@@ -76,7 +76,7 @@ namespace Noris.Srv
     {
         /// <summary>userData is handed to the relation-changed events the host raises for the write.</summary>
         public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side, KeyValueList userData) =>
-            Raise(relationNumber, recordNumber, -1, userData, () => AddDynamicRelation(relationNumber, recordNumber, side));
+            Raise(relationNumber, recordNumber, -1, userData, () => Relations.AddRelation(relationNumber, recordNumber, side));
 
         public void AddDynamicEntryRelation(int relationNumber, int recordNumber, int row, KeyValueList userData) =>
             Raise(relationNumber, recordNumber, row, userData, () => AddDynamicEntryRelation(relationNumber, recordNumber, row));

@@ -22,6 +22,8 @@ namespace Noris.Srv
 
     public partial class NrsCowley
     {
+        private bool _InitDone;
+
         /// <summary>The object the function was started from (Initialize's parent: a Cowley or an instance).</summary>
         public object Caller { get; private set; }
 
@@ -40,17 +42,24 @@ namespace Noris.Srv
         /// <summary>As GetCowley; the stand-in checks no permissions, whatever the settings.</summary>
         public static NrsCowley GetCowley(int classNumber, string functionName, int folderNumber, bool initialize, NrsCowleySettings settings) => GetCowley(classNumber, functionName, folderNumber, initialize);
 
+        /// <summary>The user changed a relation on the function's dialog, as the host's dialog reports it.</summary>
+        public void ChangeRelation(RelationChangedEventArgs e)
+        {
+            RelationChangedAfter(e);
+            OnRelationChangedAfter(e);
+        }
+
         /// <summary>The function runs on the instance's record, started from the instance.</summary>
         public void Initialize(INrsInstance instance) => Initialize(new Int32Array(instance?.RecordNumber ?? 0), instance);
 
         /// <summary>
-        /// Shows the function's dialog, then runs it. The stand-in has no screen: the dialog is noted and
+        /// Initialises the function (once), shows its dialog, then runs it. The stand-in has no screen: the dialog is noted and
         /// answered from ModalWindows.Answers (0 OK, else cancel; OK when none is queued); cancel leaves
         /// ParamsOK false and runs nothing.
         /// </summary>
         public void RunDialog()
         {
-            if (_InitPending) InitHost();
+            if (!_InitDone) InitHost();
             SetParamsHost();
             ParamsOK = false;
             if (ModalWindows.Dialog("function " + FunctionName, 0) != 0) return;

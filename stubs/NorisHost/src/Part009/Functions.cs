@@ -23,6 +23,12 @@ namespace Noris.LCS.Warehouse
         }
     }
 
+    /// <summary>The host's posting of receipts (class 210).</summary>
+    public partial class WhReceiptFncRealizeCwl : WhDocFncRealizeBaseCwl { }
+
+    /// <summary>The host's posting of issue slips (class 211).</summary>
+    public partial class WhIssueFncRealizeCwl : WhDocFncRealizeBaseCwl { }
+
     public partial class WhIntTransFncRealizeCwl
     {
         /// <summary>Posts internal transfers (noted), each followed by RealizeAfterEvent.</summary>

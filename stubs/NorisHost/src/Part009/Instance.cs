@@ -397,3 +397,33 @@ namespace Noris.Srv
         }
     }
 }
+
+namespace Noris.Srv
+{
+    public partial class NrsInstance
+    {
+        /// <summary>The user clicked the button of an item of the form, as the host's form reports it.</summary>
+        public void ClickItemButton(string item, Datastore ds, int row)
+        {
+            ItemButtonClickedEventArgs e = new ItemButtonClickedEventArgs { ActualItem = item, ActualDs = ds, ActualRow = row };
+            ItemButtonClicked(e);
+            OnItemButtonClicked(e);
+        }
+    }
+}
+
+namespace Noris.LCS.Invoice
+{
+    public partial class InvoiceInInst
+    {
+        /// <summary>As the host does, a line's picked goods bring their name and VAT code (the card's nazev_subjektu, kod_dph).</summary>
+        protected override void RelationChangedAfter(RelationChangedEventArgs e)
+        {
+            if (e.ActualDs == Entries && e.RelationData.RelationColumnName == "zdroj" && e.InsertMode)
+            {
+                Entries.SetItem(e.ActualRow, "nazev", SqlSelect.GetName(e.NewValue, 343));
+                Entries.SetItem(e.ActualRow, "kod_dph", SqlSelect.GetAttributeString(343, e.NewValue, "kod_dph"));
+            }
+        }
+    }
+}
