@@ -197,6 +197,7 @@ namespace Noris.Srv
             Database.Save(ClassNumber, RecordNumber, FolderNumber, Master, Entries, e.IsNew);
             UpdateAfter(e);
             UpdateAfterEvent?.Invoke(this, e);
+            Accept();
             UpdateAfterAcceptEvent?.Invoke(this, e);
         }
 
@@ -322,7 +323,7 @@ namespace Noris.Srv
         public void DeleteDynamicRelations(int relationNumber, RelationSide side) =>
             DeleteRelations(Relations, r => (int)r["cislo_vztahu"] == relationNumber && (int)r["strana"] == (int)side);
 
-        public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => Relations.AddRelation(relationNumber, recordNumber, side);
+        public void AddDynamicRelation(int relationNumber, int recordNumber, RelationSide side) => AddDynamicRelation(relationNumber, recordNumber, side, null);
 
         public void AddDynamicRelations(int relationNumber, IEnumerable<int> recordNumbers, RelationSide side) => Relations.AddRelations(relationNumber, recordNumbers, side);
 
@@ -467,14 +468,13 @@ namespace Noris.Srv
 
         /// <summary>
         /// As the host does, a retrieved or saved record's values count as unchanged from then on
-        /// (Datastore.IsModified), and the record is open for Edit.
+        /// (Datastore.IsModified; a save once its after-update handlers ran), and the record is open for Edit.
         /// </summary>
         public NrsInstance()
         {
             DataContainer = new DataContainer(this);
             _Master.DataContainer = _Entries.DataContainer = DataContainer;
             RetrieveAfterEvent += (sender, e) => Accept();
-            UpdateAfterEvent += (sender, e) => Accept();
             DuplicateAfterEvent += (sender, e) => _OpenFor = OpenForType.New;
         }
 
@@ -529,11 +529,15 @@ namespace Noris.Srv
             Entries.SetItem(row, "cislo_radky", number + 1);
             // An entry of an internal transfer (class 825) takes two rows: the source, then the target.
             if (ClassNumber == 825) Entries.InsertRow();
-            ResetEntryAfterEvent?.Invoke(this, new ResetEntryEventArgs(row));
+            OnResetEntryAfter(new ResetEntryEventArgs(row) { Type = ResetEntryType.Add });
             return row;
         }
 
-        public void DeleteEntry(int row) => Entries.Rows.RemoveAt(row);
+        public void DeleteEntry(int row)
+        {
+            Entries.Rows.RemoveAt(row);
+            OnDeleteEntryAfter(new DeleteEntryEventArgs { ActualDs = Entries, ActualRow = row });
+        }
 
         /// <summary>Makes the loaded record a new, unsaved copy of itself.</summary>
         public void Duplicate()
