@@ -1,0 +1,324 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using NorisHost;
+using Noris.Srv;
+using Xunit;
+
+namespace WMS.Server.Tests
+{
+    /// <summary>012's plan, source document, stock-taking, position and VNA terminal jobs through the host stand-in.</summary>
+    public class DokladyJobTestsC
+    {
+        public DokladyJobTestsC()
+        {
+            Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
+            Host.Reset();
+            // The stores cache what earlier tests registered.
+            Noris.Stores.Manager.Clear();
+            // The module configuration: round 1 and 2 stock-taking functions 910 and 920, round 2 items chosen by filter 30.
+            Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
+                + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
+                + "interval_zprav_wms,int,sablona_zprav_wms,int,rychle_potvrzovani,string,zamek_ceny,string,podpora_kardex,string,skryvat_kardex_police,string,simulace_kardex,string,"
+                + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string",
+                new object[] { "", 100, "N", "N", "N", null, null, 910, 920, null, 30 });
+        }
+
+        /// <summary>Registers the WMS function with its base (standard) function, as the WmsFunkce store reads it.</summary>
+        private static void Funkce(int funkce, int zakladni, string parametry = "<parametry><funkce><evidovat_vc>N</evidovat_vc></funkce></parametry>") =>
+            Database.AddRows("where f.cislo_subjektu = " + funkce, "std_fce,int,base_fce,int,parametry,string", new object[] { zakladni, zakladni, parametry });
+
+        private static void Store(int classNumber, int record, int folder, params (string Column, object Value)[] values) =>
+            Database.Store(classNumber, record, folder, values.GroupBy(v => v.Column).ToDictionary(v => v.Key, v => v.Last().Value));
+
+        private static object Stored(int classNumber, int record, string column) => Database.Load(classNumber, record).Master.Rows[0][column];
+
+        /// <summary>Stores an open WMS document of warehouse 40 and operator 7 with its function; its items read it by SQL.</summary>
+        private static void Doklad(int doklad, int funkce, params (string Column, object Value)[] values)
+        {
+            Store(22264, doklad, 22163, new[] { ("stav", (object)"Z"), ("wms_funkce", funkce), ("sklad", 40), ("operator", 7) }.Concat(values).ToArray());
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu = " + doklad, "sklad,int,stav,string,wms_funkce,int,operator,int", new object[] { 40, "Z", funkce, 7 });
+        }
+
+        /// <summary>Stores an item of WMS document 5, open unless the values say otherwise, whose goods go to place 60.</summary>
+        private static void Polozka(int polozka, params (string Column, object Value)[] values) =>
+            Store(22265, polozka, 22164, new[] { ("wms_doklad", (object)5), ("sklad", 40), ("operator", 7), ("stav", "Z"), ("umisteni_2", 60) }.Concat(values).ToArray());
+
+        [Fact]
+        public void TestRychlosti_ReturnsTheTestDataWithTheServerTime()
+        {
+            Datastore vstup = Datastore.CreateDatastore("test_data,string");
+            vstup.Rows.Add("ping");
+
+            NrsCowley cowley = Host.Call("TestRychlostiCwl", "TestRychlosti", userData: new[] { vstup });
+
+            Assert.Equal("ping", cowley.OutputParams.GetItemString(0, "test_data"));
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}$", cowley.OutputParams.GetItemString(0, "server_time"));
+            Assert.Throws<NrsException>(() => Host.Call("TestRychlostiCwl", "TestRychlosti"));
+            Assert.Contains("Error: GatWMS022992", Host.Messages);
+        }
+
+        [Fact]
+        public void SetWmsAtributy_WritesTheFilledAttributesOfEachPosition()
+        {
+            Store(414, 50, 0, ("lcs_uda_misto_wms_typ", "A"), ("lcs_uda_misto_wms_druh", "X"), ("skladovatelne_misto", "N"));
+            Store(414, 51, 0, ("lcs_uda_misto_wms_typ", "P"), ("lcs_uda_misto_wms_druh", "Y"), ("skladovatelne_misto", "N"));
+
+            // Position 52 is not stored: it is passed over and the others are still written.
+            Host.Call("SetWmsAtributyCwl", "SetWmsAtributy", new[] { 50, 52, 51 }, new Dictionary<string, object> { ["wms_typ"] = "E", ["skladovatelne_misto"] = "A" });
+
+            foreach (int misto in new[] { 50, 51 })
+            {
+                Assert.Equal("E", Stored(414, misto, "lcs_uda_misto_wms_typ"));
+                Assert.Equal("A", Stored(414, misto, "skladovatelne_misto"));
+                Assert.Contains("Info: [414/0/" + misto + "] GatWMS022003", Host.Messages);
+            }
+            Assert.Equal(new object[] { "X", "Y" }, new[] { 50, 51 }.Select(m => Stored(414, m, "lcs_uda_misto_wms_druh")));
+            Assert.DoesNotContain("Info: [414/0/52] GatWMS022003", Host.Messages);
+        }
+
+        [Fact]
+        public void SmazaniPodkladu_DeletesTheWorkDocumentOfARealizedDocumentOnly()
+        {
+            Funkce(900, 22001);
+            Store(22264, 5, 22163, ("stav", "R"), ("podklad", 60), ("wms_funkce", 900));
+            Store(22264, 6, 22163, ("stav", "Z"), ("podklad", 61), ("wms_funkce", 900));
+            Store(825, 60, 0, ("reference_subjektu", "P60"));
+            Store(825, 61, 0, ("reference_subjektu", "P61"));
+
+            Host.Call("SmazaniPodkladuCwl", "SmazaniPodkladu", new[] { 5, 6 }, folderNumber: 22163);
+
+            Assert.Null(Database.Load(825, 60));
+            Assert.True(Stored(22264, 5, "podklad") is System.DBNull);
+            Assert.NotNull(Database.Load(825, 61));
+            Assert.Equal(61, Stored(22264, 6, "podklad"));
+            Assert.Equal(new[] { "Error: [22264/22163/6] GatWMS022134", "Warning: [22264/22163/6] GatWMS022136" }, Host.Messages.Where(m => m.Contains("/6]")));
+        }
+        [Fact]
+        public void ZmenaOperatora_HandsOpenDocumentsToTheOperator()
+        {
+            Funkce(900, 22001);
+            Store(22264, 5, 22163, ("stav", "Z"), ("wms_funkce", 900), ("operator", 7));
+            Store(22264, 6, 22163, ("stav", "R"), ("wms_funkce", 900), ("operator", 7));
+
+            Host.Call("ZmenaOperatoraCwl", "ZmenaOperatora", new[] { 5, 6 }, new Dictionary<string, object> { ["operator"] = 8 });
+
+            Assert.Equal(new object[] { 8, 7 }, new[] { 5, 6 }.Select(d => Stored(22264, d, "operator")));
+            Assert.Contains("Info: [22264/0/5] GatWMS022234", Host.Messages);
+            Assert.Contains("Warning: [22264/0/6] GatWMS022233", Host.Messages);
+            Assert.Throws<NrsException>(() => Host.Call("ZmenaOperatoraCwl", "ZmenaOperatora", new[] { 5 }, new Dictionary<string, object> { ["operator"] = 0 }));
+            Assert.Contains("Error: GatWMS022010", Host.Messages);
+        }
+
+        /// <summary>Registers the WMS item's places: their order in the warehouse is that of their references.</summary>
+        private static void Misto(int misto, string reference) =>
+            Database.AddRows("where m.cislo_subjektu = " + misto, "zona,string,priorita_sklad,string,priorita_misto,string,misto,string,pruchod_skladem,string", new object[] { "", "", "", reference, "" });
+
+        [Fact]
+        public void SetrideniPlanuWms_NumbersTheOpenTasksInTheOrderOfTheirPlaces()
+        {
+            Funkce(900, 22010);
+            Doklad(5, 900);
+            Store(22265, 70, 22164, ("umisteni_1", 51), ("umisteni_2", 0), ("zdroj", 1));
+            Store(22265, 71, 22164, ("umisteni_1", 50), ("umisteni_2", 0), ("zdroj", 2));
+            Misto(50, "A-01");
+            Misto(51, "A-02");
+            Database.AddRows("select max(poradi_1) from lcs.wms_polozka_22 where typ in ('P','Q') and stav <> 'Z' and wms_doklad=5", "max,int", new object[] { 3 });
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ in ('P','Q') and stav = 'Z' and wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 70 }, new object[] { 71 });
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ in ('P','Q') and stav <> 'R' and wms_doklad=5", "cislo_nonsubjektu,int", new object[] { 70 }, new object[] { 71 });
+
+            Host.Call(22264, "SetrideniPlanuWms", new[] { 5 }, null, null, 22163);
+
+            // Picking goes by place after the three tasks already handed out; with no put-away places the goods decide.
+            Assert.Equal(new object[] { 5, 4 }, new[] { 70, 71 }.Select(p => Stored(22265, p, "poradi_1")));
+            Assert.Equal(new object[] { 1, 2 }, new[] { 70, 71 }.Select(p => Stored(22265, p, "poradi_2")));
+
+            Funkce(901, 22001);
+            Store(22256, 22001, 0, ("nazev_subjektu", "Příjem zboží"));
+            Store(22264, 6, 22163, ("stav", "Z"), ("wms_funkce", 901));
+            Assert.Throws<NrsException>(() => Host.Call(22264, "SetrideniPlanuWms", new[] { 6 }, null, null, 22163));
+            Assert.Contains("Error: GatWMS022133 (Příjem zboží)", Host.Messages);
+        }
+
+        [Fact]
+        public void VylozeniPlanuWms_MakesOneUnloadingTaskForTheFirstGroupOfPlannedLines()
+        {
+            Funkce(900, 22010);
+            Doklad(5, 900, ("prepravni_zarizeni", 80));
+            Polozka(70, ("typ", "P"), ("zdroj", 1), ("umisteni_1", 50), ("pocet_plan", 3m), ("pocet", 3m), ("rozpad_2", 300));
+            Database.AddRows("select cislo_nonsubjektu polozka, rozpad_2, isnull(pocet,0)-isnull(pocet_real,0) pocet_zbyva from lcs.wms_polozka_22 where typ = 'P' and stav = 'Z' and isnull(pocet,0)-isnull(pocet_real,0) > 0 and wms_doklad=5",
+                "polozka,int,rozpad_2,int,pocet_zbyva,decimal", new object[] { 70, 300, 3m }, new object[] { 71, 300, 2m }, new object[] { 72, 301, 4m });
+
+            NrsCowley cowley = Host.Call(22264, "VylozeniPlanuWms", new[] { 5 }, null, null, 22163);
+
+            int vylozeni = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { "V", 80, 5m }, new[] { "typ", "umisteni_1", "pocet_plan" }.Select(c => Stored(22265, vylozeni, c)));
+            Assert.Equal(new[] { 70, 71 }, Database.Relations.Where(r => r.Relation == 22684).Select(r => r.Record == vylozeni ? r.Related : r.Record).OrderBy(p => p));
+
+            Store(22264, 6, 22163, ("stav", "Z"), ("wms_funkce", 900));
+            Assert.Throws<NrsException>(() => Host.Call(22264, "VylozeniPlanuWms", new[] { 6 }, null, null, 22163));
+            Assert.Contains("Error: [22264/22163/6] GatWMS022078", Host.Messages);
+        }
+
+        [Fact]
+        public void UvolneniPlanovanychPolozek_CutsThePlanToWhatWasPickedAndDropsTheRest()
+        {
+            Funkce(900, 22010);
+            Doklad(5, 900);
+            Polozka(70, ("typ", "P"), ("pocet_plan", 10m), ("pocet", 6m), ("pocet_nenalezeno", 1m));
+            Polozka(71, ("typ", "P"), ("pocet_plan", 4m));
+            Polozka(73, ("typ", "T"));
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ <> 'P' and stav = 'Z' and wms_doklad =5", "cislo_nonsubjektu,int", new object[] { 73 });
+            Database.AddRows("select cislo_nonsubjektu from lcs.wms_polozka_22 where typ = 'P' and isnull(pocet_plan,0)>(isnull(pocet,0)+isnull(pocet_nenalezeno,0)) and wms_doklad =5",
+                "cislo_nonsubjektu,int", new object[] { 70 }, new object[] { 71 });
+
+            // The terminal's call (016 F22109): function 22614 on the WMS document.
+            Host.Call(22614, new[] { 5 }, folderNumber: 22163);
+
+            Assert.Equal(7m, Stored(22265, 70, "pocet_plan"));
+            Assert.Null(Database.Load(22265, 71));
+            Assert.Null(Database.Load(22265, 73));
+            Assert.Contains("Info: [22264/22163/5] GatWMS022138", Host.Messages);
+        }
+
+        [Fact]
+        public void UvolneniPlanovanychPolozek_RefusesADocumentWithoutAPlan()
+        {
+            Funkce(900, 22001);
+            Store(22256, 22001, 0, ("nazev_subjektu", "Příjem zboží"));
+            Doklad(5, 900);
+
+            Host.Call(22614, new[] { 5 }, folderNumber: 22163);
+
+            Assert.Contains("Error: [22264/22163/5] GatWMS022137 (Příjem zboží)", Host.Messages);
+            Assert.DoesNotContain(Database.Statements, s => s.Contains("lcs.wms_polozka_22"));
+        }
+
+        [Theory]
+        [InlineData(22010, "pocet_nenalezeno", 4, "Z")]
+        [InlineData(22018, "pocet_jednotka", 0, "R")]
+        public void Nenalezeno_MarksTheItemNotFoundAsItsDocumentsFunctionSays(int zakladni, string column, int value, string stav)
+        {
+            Funkce(900, zakladni);
+            Doklad(5, 900);
+            Polozka(70, ("typ", "T"), ("pocet_plan", 4m), ("pocet", 0m));
+
+            Host.Call(22628, new[] { 70 }, folderNumber: 22164);
+
+            Assert.Equal(value, System.Convert.ToInt32(Stored(22265, 70, column)));
+            Assert.Equal(stav, Stored(22265, 70, "stav"));
+        }
+
+        [Fact]
+        public void Nenalezeno_RefusesAFinishedItem()
+        {
+            Funkce(900, 22010);
+            Doklad(5, 900);
+            Polozka(70, ("typ", "T"), ("stav", "R"), ("pocet_plan", 4m));
+
+            Assert.Throws<NrsException>(() => Host.Call(22628, new[] { 70 }, folderNumber: 22164));
+
+            Assert.Contains("Error: GatWMS022140", Host.Messages);
+            Assert.DoesNotContain("update 22265:70", Database.Changes);
+        }
+
+        [Fact]
+        public void UvolnitPlanMnozstvi_ReleasesThePlanBehindAnItemAndZeroesItsUnits()
+        {
+            Funkce(900, 22010);
+            Doklad(5, 900);
+            Polozka(70, ("typ", "P"), ("pocet_plan", 10m), ("pocet", 6m));
+            Polozka(71, ("typ", "T"), ("pocet_plan", 2m), ("pocet", 0m), ("pocet_jednotka", 2m));
+            Polozka(72, ("typ", "V"));
+            Database.AddRows("and p.stav='Z' and p.typ='P' and vs.cislo_vztaz_subjektu =71", "cislo_subjektu,int", new object[] { 70 });
+            Database.AddRows("and p.stav='Z' and vs.cislo_subjektu =70", "cislo_vztaz_subjektu,int", new object[] { 71 });
+
+            Host.Call(22629, new[] { 71 }, folderNumber: 22164);
+
+            Assert.Equal(6m, Stored(22265, 70, "pocet_plan"));
+            Assert.Equal(0, System.Convert.ToInt32(Stored(22265, 71, "pocet_jednotka")));
+            Assert.Throws<NrsException>(() => Host.Call(22629, new[] { 72 }, folderNumber: 22164));
+            Assert.Contains("Error: GatWMS022143", Host.Messages);
+        }
+
+        [Fact]
+        public void ZmenaAtributu_HandsTheTerminalsValuesToItsSubscribersAndReturnsTheirRow()
+        {
+            Datastore vstup = Datastore.CreateDatastore("key,string,text_value,string");
+            vstup.Rows.Add("string_1", "X");
+
+            NrsCowley cowley = Host.Call(22265, "ZmenaAtributu", null, null, new[] { vstup }, 22164);
+
+            Assert.Equal(1, cowley.OutputParams.RowCount());
+            Assert.Throws<NrsException>(() => Host.Call(22265, "ZmenaAtributu", null, null, null, 22164));
+            Assert.Contains("Error: GatWMS023014", Host.Messages);
+        }
+
+        [Fact]
+        public void VyberDokladu_AnswersTheCodeAsGetDataDoes()
+        {
+            Database.AddRows("SELECT isnull(p.cislo_tridy,0) as 'trida' FROM lcs.sk_hlavicka sh LEFT OUTER JOIN lcs.poradace p on p.cislo_poradace = sh.cislo_poradace WHERE sh.cislo_subjektu =60",
+                "trida,int", new object[] { 211 });
+            Datastore parametry = Datastore.CreateDatastore("podklad,int");
+            parametry.TableName = "params";
+            parametry.Rows.Add(60);
+
+            NrsCowley cowley = Host.Call(22264, "VyberDokladu", null, new Dictionary<string, object> { ["code"] = "trida_from_podklad" }, new[] { parametry }, 22163);
+
+            Assert.Equal(211, cowley.OutputParams.GetItemInt32(0, "trida"));
+        }
+
+        [Fact]
+        public void VydejStornaReklamace_CopiesAComplaintIssueWithTheQuantitiesReversed()
+        {
+            Datastore master = Datastore.CreateDatastore("korekce,string,sklad,int");
+            master.TableName = "master";
+            master.Rows.Add("A", 40);
+            Datastore polozky = Datastore.CreateDatastore("zdroj,int,pocet,decimal");
+            polozky.Rows.Add(1, 3m);
+            polozky.Rows.Add(2, 2m);
+            Database.Save(211, 90, 300, master, polozky, false);
+
+            Host.Call("VydejStornaReklamaceCwl", "VydejStornaReklamace", new[] { 90 }, folderNumber: 300);
+
+            Database.StoredRecord storno = Assert.Single(Database.Records, r => r.ClassNumber == 211 && r.RecordNumber != 90);
+            Assert.Equal(new[] { -3, -2 }, storno.Entries.Rows.Cast<DataRow>().Select(r => System.Convert.ToInt32(r["pocet"])));
+            Assert.Contains("Form: class 211, record " + storno.RecordNumber, Host.Messages);
+
+            master.Rows[0]["korekce"] = "N";
+            Database.Save(211, 91, 300, master, polozky, false);
+            Assert.Throws<NrsException>(() => Host.Call("VydejStornaReklamaceCwl", "VydejStornaReklamace", new[] { 91 }, folderNumber: 300));
+            Assert.Contains("Error: GatWMS022152", Host.Messages);
+        }
+
+        [Fact]
+        public void WmsModulConfig_OpensTheModulesConfiguration()
+        {
+            const string sql = "select top 1 cislo_nonsubjektu from lcs.wms_modul_config_22 order by cislo_nonsubjektu";
+            Database.AddRows(sql, "cislo_nonsubjektu,int", new object[] { 3 });
+
+            Host.Call("WmsModulConfigCwl", "WmsModulConfig");
+
+            Assert.Equal("Form: class 22255, record 3", Assert.Single(Host.Messages));
+            Host.Reset();
+            Database.AddRows(sql, "cislo_nonsubjektu,int");
+            Assert.Throws<NrsException>(() => Host.Call("WmsModulConfigCwl", "WmsModulConfig"));
+            Assert.Equal("Error: GatWMS022001", Assert.Single(Host.Messages));
+        }
+
+        [Fact]
+        public void ZalozeniKatalogovehoCisla_MakesTheGoodsCatalogueNumber()
+        {
+            Store(343, 20, 0, ("reference_subjektu", "Z20"));
+
+            // The terminal's call (016 F22003): function 22780 on the goods.
+            NrsCowley cowley = Host.Call(22780, new[] { 20 }, new Dictionary<string, object> { ["kat_cislo"] = "K-1", ["typ_cisla"] = "E" });
+
+            int cislo = Assert.Single(cowley.ResultSet);
+            Assert.Equal(1345, Database.Load(392, cislo).FolderNumber);
+            Assert.Equal(new object[] { "K-1", "E", 20 }, new[] { "reference_subjektu", "typ_katalogoveho_cisla", "zdroj" }.Select(c => Stored(392, cislo, c)));
+            Assert.Throws<NrsException>(() => Host.Call(22780, new[] { 20 }, new Dictionary<string, object> { ["typ_cisla"] = "E" }));
+            Assert.Contains("Error: GatWMS022235", Host.Messages);
+        }
+    }
+}
