@@ -320,5 +320,38 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Host.Call(22780, new[] { 20 }, new Dictionary<string, object> { ["typ_cisla"] = "E" }));
             Assert.Contains("Error: GatWMS022235", Host.Messages);
         }
+        [Fact]
+        public void ZahajeniVychystani_OpensAWmsDocumentPickingTheIssueToItsTargetPlace()
+        {
+            Funkce(900, 22010);
+            Store(211, 90, 300, ("sklad", 40));
+            gCache.UserNumber = 7;
+
+            // The terminal's call (016 F22012): by name on the issue's class.
+            NrsCowley cowley = Host.Call(211, "ZahajeniVychystani", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900, ["operator"] = 7, ["umisteni_2"] = 55 }, null, 300);
+
+            int doklad = Assert.Single(cowley.ResultSet);
+            Assert.Equal(22163, Database.Load(22264, doklad).FolderNumber);
+            Assert.Equal(new object[] { 900, 7, 90, 55, "zahajeni_vychystani" }, new[] { "wms_funkce", "operator", "podklad", "umisteni_2", "kontext" }.Select(c => Stored(22264, doklad, c)));
+            Assert.Throws<NrsException>(() => Host.Call(211, "ZahajeniVychystani", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900 }, null, 300));
+            Assert.Contains("Error: GatWMS022114", Host.Messages);
+        }
+
+        [Fact]
+        public void ZahajeniKooperace_OpensAWmsDocumentOnTheIssueWithTheTransportDeviceItsFunctionAsks()
+        {
+            Funkce(900, 22010, "<parametry><funkce><prepravni_zarizeni>A</prepravni_zarizeni></funkce></parametry>");
+            Store(211, 90, 300, ("sklad", 40));
+            // Place 80 is a transport device (WMS type T).
+            Database.AddRows("select wms_typ from lcs.uda_misto where cislo_subjektu =80", "wms_typ,string", new object[] { "T" });
+            gCache.UserNumber = 7;
+
+            NrsCowley cowley = Host.Call(211, "ZahajeniKooperace", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900, ["prepravni_zarizeni"] = 80 }, null, 300);
+
+            int doklad = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { 900, 7, 90, 80, "zahajeni_kooperace" }, new[] { "wms_funkce", "operator", "podklad", "prepravni_zarizeni", "kontext" }.Select(c => Stored(22264, doklad, c)));
+            Assert.Throws<NrsException>(() => Host.Call(211, "ZahajeniKooperace", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900 }, null, 300));
+            Assert.Contains("Error: GatWMS022113", Host.Messages);
+        }
     }
 }
