@@ -353,5 +353,67 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Host.Call(211, "ZahajeniKooperace", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900 }, null, 300));
             Assert.Contains("Error: GatWMS022113", Host.Messages);
         }
+        /// <summary>Stock record 30 (class 195) of goods 1 (Z1) in warehouse 40 (S40), places 50 and 55 of that warehouse.</summary>
+        private static void StavSkladu()
+        {
+            Store(195, 30, 0, ("sklad", 40), ("zdroj", 1));
+            Store(343, 1, 0, ("reference_subjektu", "Z1"), ("nazev_subjektu", "Šroub"));
+            Store(151, 40, 0, ("reference_subjektu", "S40"));
+            Store(414, 50, 0, ("sklad", 40), ("reference_subjektu", "A-01"));
+            Store(414, 55, 0, ("sklad", 40), ("reference_subjektu", "A-05"));
+        }
+
+        private static Dictionary<string, object> NovaPozice(int pozice) => new Dictionary<string, object> { ["nova_pozice"] = pozice };
+
+        [Fact]
+        public void PridaniAlternativniPozice_AddsThePlaceAsTheGoodsAlternative()
+        {
+            StavSkladu();
+
+            Host.Call("ZmenaImplicitniPoziceCwl", "PridaniAlternativniPozice", new[] { 30 }, NovaPozice(55));
+
+            Assert.Contains("insert lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values(24973, 1, 55)", Database.Statements);
+            Assert.Contains("Info: [343/0/1] Pro KKZM 'Z1' byla přidána nová alternativní pozice 'A-05'.", Host.Messages);
+            // The goods' default place cannot be its alternative too.
+            Database.AddRows("where vs.cislo_vztahu = 2803 and vs.cislo_subjektu = 1 and vs.cislo_vztaz_subjektu = 50", "cislo_subjektu,int", new object[] { 1 });
+            Assert.Throws<NrsException>(() => Host.Call("ZmenaImplicitniPoziceCwl", "PridaniAlternativniPozice", new[] { 30 }, NovaPozice(50)));
+            Assert.DoesNotContain(Database.Statements, t => t.EndsWith("values(24973, 1, 50)"));
+        }
+
+        [Fact]
+        public void OdebraniAlternativniPozice_RemovesOnlyAnAlternativePlace()
+        {
+            StavSkladu();
+            Database.AddRows("where vs.cislo_vztahu = 24973 and vs.cislo_subjektu = 1 and vs.cislo_vztaz_subjektu = 55", "cislo_subjektu,int", new object[] { 1 });
+
+            Host.Call("ZmenaImplicitniPoziceCwl", "OdebraniAlternativniPozice", new[] { 30 }, NovaPozice(55));
+
+            Assert.Contains("delete lcs.vztahysubjektu where cislo_vztahu = 24973 and cislo_subjektu = 1 and cislo_vztaz_subjektu = 55", Database.Statements);
+            Assert.Throws<NrsException>(() => Host.Call("ZmenaImplicitniPoziceCwl", "OdebraniAlternativniPozice", new[] { 30 }, NovaPozice(50)));
+            Assert.Contains("Error: Zadaná pozice není pro dané zboží nastavena jako alternativní.", Host.Messages);
+        }
+
+        [Fact]
+        public void ZmenaImplicitniPozice_SetsTheNewDefaultAndLeavesStockSpreadOverPlacesWhereItIs()
+        {
+            StavSkladu();
+            Database.AddRows("where vs.cislo_vztahu = 2803 and vs.cislo_subjektu = 1", "cislo_subjektu,int", new object[] { 50 });
+            Database.AddRows("SELECT distinct umisteni FROM lcs.stav_sk_rozpad WHERE stav_skladu = 30 and pocet_stav > 0", "umisteni,int", new object[] { 50 }, new object[] { 51 });
+
+            Host.Call("ZmenaImplicitniPoziceCwl", "ZmenaImplicitniPozice", new[] { 30 }, NovaPozice(55));
+
+            Assert.Equal(new[] {
+                "delete lcs.vztahysubjektu where cislo_vztahu = 24973 and cislo_subjektu = 1 and cislo_vztaz_subjektu = 55",
+                "delete lcs.vztahysubjektu where cislo_vztahu = 2803 and cislo_subjektu = 1 and cislo_vztaz_subjektu = 50",
+                "insert lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values(2803, 1, 55)" },
+                Database.Statements.Where(t => t.StartsWith("delete") || t.StartsWith("insert")));
+            Assert.Contains("Warning: [343/0/1] Zboží 'Z1' se nachází na více umístěních skladu 'S40'.", Host.Messages);
+            Assert.Contains("Info: [343/0/1] Pro zboží 'Z1 - Šroub' byla na skladě 'S40'nastavena nová implicitní pozici 'A-05'.", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 825);
+
+            // The new default must differ from the old one.
+            Assert.Throws<NrsException>(() => Host.Call("ZmenaImplicitniPoziceCwl", "ZmenaImplicitniPozice", new[] { 30 }, NovaPozice(50)));
+            Assert.Contains("Error: Nová implicitní pozice se musí lišit od původní implicitní pozice.", Host.Messages);
+        }
     }
 }
