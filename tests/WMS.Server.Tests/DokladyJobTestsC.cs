@@ -415,5 +415,57 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Host.Call("ZmenaImplicitniPoziceCwl", "ZmenaImplicitniPozice", new[] { 30 }, NovaPozice(50)));
             Assert.Contains("Error: Nová implicitní pozice se musí lišit od původní implicitní pozice.", Host.Messages);
         }
+        /// <summary>The VNA terminal's request: its InputParams row.</summary>
+        private static Datastore[] Vna(string command, params (string Column, object Value)[] values)
+        {
+            Datastore input = new Datastore("InputParams");
+            input.InsertRow();
+            foreach ((string column, object value) in new[] { ("command_key", (object)command), ("vozik", 3) }.Concat(values))
+                input.SetItem(0, column, value);
+            return new[] { input };
+        }
+
+        [Fact]
+        public void VnaClientRequest_TakesANewStockTakingTaskAndStartsCountingIt()
+        {
+            Store(22548, 3, 22551, ("transportni_pozice", 70));
+            Store(22547, 20, 22550, ("stav_ukolu_vna", "P"), ("typ_operace_vna", "I"), ("odkud", 60));
+            Database.AddRows("select stav_ukolu_vna, vna_vozik from lcs.vna_ukol_22 with (updlock, rowlock) where cislo_nonsubjektu = 20", "stav_ukolu_vna,string,vna_vozik,int", new object[] { "P", null });
+            // The task as the request reads it once taken.
+            Database.AddRows("select stav_ukolu_vna, vna_vozik, typ_operace_vna, odkud, kam, sarze, baleni from lcs.vna_ukol_22 with (updlock, rowlock) where cislo_nonsubjektu = 20",
+                "stav_ukolu_vna,string,vna_vozik,int,typ_operace_vna,string,odkud,int,kam,int,sarze,int,baleni,int", new object[] { "Z", 3, "I", 60, null, null, null });
+
+            Host.Call("VnaClientRequestCwl", "VnaClientRequest", userData: Vna("default_click", ("novy_ukol_vna", 20)));
+
+            Assert.Equal(new object[] { "K", 3 }, new[] { "stav_ukolu_vna", "vna_vozik" }.Select(c => Stored(22547, 20, c)));
+            Assert.Contains("Info: [22548/22551/3] Command Key: default_click", Host.Messages);
+            Assert.Contains("COMMIT TRANSACTION", Database.Statements);
+        }
+
+        [Fact]
+        public void VnaClientRequest_PairsAFreeTruckWithTheDevice()
+        {
+            Database.AddRows("select sparovano, sid from lcs.vna_vozik with (updlock, rowlock) where cislo_subjektu = 3", "sparovano,string,sid,string", new object[] { "N", null });
+            Database.AddRows("where vna.cislo_subjektu = 3", "vna,int,vna_refer,string,sklad_refer,string", new object[] { 3, "VNA3", "S40" });
+
+            NrsCowley cowley = Host.Call("VnaClientRequestCwl", "VnaClientRequest", userData: Vna("kontrola_sparovani", ("new_sid", "D-1")));
+
+            Assert.Contains("update lcs.vna_vozik set sparovano = 'A', sid = 'D-1' where cislo_subjektu = 3", Database.Statements);
+            Assert.Equal("VNA3", cowley.OutputParams.GetItemString(0, "vna_refer"));
+        }
+
+        [Fact]
+        public void VnaClientRequest_RefusesATaskAnotherTruckTookMeanwhile()
+        {
+            Store(22548, 3, 22551, ("transportni_pozice", 70));
+            Store(22547, 20, 22550, ("stav_ukolu_vna", "Z"), ("typ_operace_vna", "I"), ("odkud", 60), ("vna_vozik", 4));
+            Database.AddRows("select stav_ukolu_vna, vna_vozik from lcs.vna_ukol_22 with (updlock, rowlock) where cislo_nonsubjektu = 20", "stav_ukolu_vna,string,vna_vozik,int", new object[] { "Z", 4 });
+
+            Assert.Throws<NrsException>(() => Host.Call("VnaClientRequestCwl", "VnaClientRequest", userData: Vna("default_click", ("novy_ukol_vna", 20))));
+
+            Assert.Contains("Error: [22547/22550/20] Nový úkol již byl přebrán jiným uživatelem.", Host.Messages);
+            Assert.Equal(4, Stored(22547, 20, "vna_vozik"));
+            Assert.DoesNotContain("COMMIT TRANSACTION", Database.Statements);
+        }
     }
 }
