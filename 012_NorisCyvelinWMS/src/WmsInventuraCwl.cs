@@ -388,6 +388,10 @@ AND p.cislo_subjektu = " + Format.ToSql(_dokladInventury);
 
 				polozka.Reset();
 				polozka.DataContainer.SetRelation(polozka.Master, 0, "wms_doklad", dokladWms);
+				// The item is of the document's warehouse and operator, which its save requires (the
+				// warehouse before its goods are set).
+				polozka.DataContainer.SetRelation(polozka.Master, 0, "sklad", _sklad);
+				polozka.DataContainer.SetRelation(polozka.Master, 0, "operator", operatori);
 				polozka.DataContainer.SetRelation(polozka.Master, 0, "zdroj", zdroj);
 				polozka.DataContainer.SetRelation(polozka.Master, 0, "merna_jednotka", dr.GetItemInt32("mj", 0));
 				polozka.DataContainer.SetRelation(polozka.Master, 0, "umisteni_1", dr.GetItemInt32("umisteni", 0));

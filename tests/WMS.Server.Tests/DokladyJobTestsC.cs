@@ -33,6 +33,8 @@ namespace WMS.Server.Tests
 
         private static object Stored(int classNumber, int record, string column) => Database.Load(classNumber, record).Master.Rows[0][column];
 
+        private static bool Linked(int relation, int record, int related) => Database.Relations.Any(r => r.Relation == relation && r.Record == record && r.Related == related);
+
         /// <summary>Stores an open WMS document of warehouse 40 and operator 7 with its function; its items read it by SQL.</summary>
         private static void Doklad(int doklad, int funkce, params (string Column, object Value)[] values)
         {
@@ -466,6 +468,73 @@ namespace WMS.Server.Tests
             Assert.Contains("Error: [22547/22550/20] Nový úkol již byl přebrán jiným uživatelem.", Host.Messages);
             Assert.Equal(4, Stored(22547, 20, "vna_vozik"));
             Assert.DoesNotContain("COMMIT TRANSACTION", Database.Statements);
+        }
+        /// <summary>Stock-taking document 100 (class 455, type D, open) of warehouse 40 with items 101 and 102 (counted in round kolo, if any).</summary>
+        private static void Inventura(int? kolo)
+        {
+            Datastore master = Datastore.CreateDatastore("typ,string,stav,string,sklad,int");
+            master.TableName = "master";
+            master.Rows.Add("D", "Z", 40);
+            Datastore polozky = Datastore.CreateDatastore("cislo_objektu,int,cislo_radky,int,zdroj,int,umisteni,int,kolo_inventury,int,kolo_napoctu,int");
+            polozky.Rows.Add(101, 1, 1, 50, kolo, kolo);
+            polozky.Rows.Add(102, 2, 2, 51, kolo, kolo);
+            Database.Save(455, 100, 4550, master, polozky, false);
+            Misto(50, "A-01");
+            Misto(51, "A-02");
+        }
+
+        [Fact]
+        public void WmsInventura1_GivesEachPlaceItsOperatorsCountingDocumentAndAutomatedPlacesAVnaTask()
+        {
+            Inventura(null);
+            Funkce(910, 22017);
+            Database.AddRows("from lcs.inventura_hlavicka ih join lcs.misto m on m.sklad = ih.sklad", "operator,int,misto,int,misto_refer,string,wms_typ,string",
+                new object[] { 8, 51, "A-02", "" }, new object[] { 7, 50, "A-01", "" }, new object[] { null, 52, "A-03", "A" });
+
+            Host.Call(455, "WmsInventura1", new[] { 100 }, null, null, 4550);
+
+            Assert.All(Database.Load(455, 100).Entries.Rows.Cast<DataRow>(), r => Assert.Equal(new object[] { 1, "A" }, new[] { r["kolo_inventury"], r["prepocitat"] }));
+            Database.StoredRecord[] doklady = Database.Records.Where(r => r.ClassNumber == 22264).OrderBy(r => r.RecordNumber).ToArray();
+            Assert.Equal(new[] { "910 7 50 1", "910 8 51 1" }, doklady.Select(d => string.Join(" ", new[] { "wms_funkce", "operator", "umisteni_1", "kolo" }.Select(c => d.Master.Rows[0][c]))));
+            Assert.All(doklady, d => Assert.Equal(new object[] { 40, 100 }, new[] { d.Master.Rows[0]["sklad"], d.Master.Rows[0]["podklad"] }));
+            Database.StoredRecord ukol = Assert.Single(Database.Records, r => r.ClassNumber == 22547);
+            Assert.Equal(new object[] { "I", "P", 52, 1 }, new[] { "typ_operace_vna", "stav_ukolu_vna", "odkud", "kolo_inventury" }.Select(c => ukol.Master.Rows[0][c]));
+            Assert.True(Linked(24557, 100, ukol.RecordNumber));
+        }
+
+        [Fact]
+        public void WmsInventura2_RecountsTheFilteredItemsInADocumentForEachOperator()
+        {
+            Inventura(1);
+            Funkce(920, 22018);
+            Noris.Srv.BigFilter.Register(30, "lcs.inventura_polozka.rozdil <> 0");
+            Database.AddRows("lcs.inventura_polozka.rozdil <> 0", "cislo_objektu,int", new object[] { 102 });
+            Database.AddRelation(22702, 100, 102, 8);
+            Database.AddRows("SELECT os.cislo_subjektu 'operator', mj.cislo_subjektu mj, p.*", "operator,int,mj,int,zdroj,int,umisteni,int,vyrobek,int,sarze,int,varianta_zbozi,int,"
+                + "obchodni_pripad,int,jakost,int,uz_id1,int,exspirace,datetime,uz_id2,string,rozpad_cena_jedn,decimal,mj_special,int",
+                new object[] { 8, 9, 2, 51, null, null, null, null, null, null, null, null, null, null });
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu =", "sklad,int,stav,string,wms_funkce,int,operator,int", new object[] { 40, "Z", 920, 8 });
+
+            NrsCowley cowley = Host.Call(455, "WmsInventura2", new[] { 100 }, null, null, 4550);
+
+            DataRow[] polozky = Database.Load(455, 100).Entries.Rows.Cast<DataRow>().ToArray();
+            Assert.Equal(new object[] { 1, 2 }, polozky.Select(r => r["kolo_inventury"]));
+            Assert.Equal("A", polozky[1]["prepocitat"]);
+            Database.StoredRecord doklad = Assert.Single(Database.Records, r => r.ClassNumber == 22264);
+            Assert.Equal(new object[] { 920, 8, 100, 2 }, new[] { "wms_funkce", "operator", "podklad", "kolo" }.Select(c => doklad.Master.Rows[0][c]));
+            int polozka = Assert.Single(cowley.ResultSet);
+            Assert.Equal(new object[] { doklad.RecordNumber, 2, 9, 51, "Q" }, new[] { "wms_doklad", "zdroj", "merna_jednotka", "umisteni_1", "typ" }.Select(c => Stored(22265, polozka, c)));
+        }
+
+        [Fact]
+        public void WmsInventura2_RefusesARecountBeforeTheFirstCount()
+        {
+            Inventura(null);
+
+            Assert.Throws<NrsException>(() => Host.Call(455, "WmsInventura2", new[] { 100 }, null, null, 4550));
+
+            Assert.Contains("Error: GatWMS022183", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22264);
         }
     }
 }
