@@ -536,5 +536,40 @@ namespace WMS.Server.Tests
             Assert.Contains("Error: GatWMS022183", Host.Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22264);
         }
+        [Fact]
+        public void VraceniVydej_ReturnsTheLoansAndIssuesTheReturnedGoodsPerWarehouse()
+        {
+            Datastore master = Datastore.CreateDatastore("sklad,int");
+            master.TableName = "master";
+            master.Rows.Add(41);
+            Datastore polozky = Datastore.CreateDatastore("cislo_objektu,int,zdroj,int,sklad,int,umisteni,int,pocet,decimal,mnozstvi_vraceno,decimal,zapujcka,string");
+            polozky.Rows.Add(81, 1, 40, 50, 10m, 3.5m, "A");
+            Database.Save(825, 80, 8250, master, polozky, false);
+            Database.AddRows("FROM lcs.vnitro_sk_polozka WHERE typ='1' and zapujcka = 'A' and (pocet - mnozstvi_vraceno) > 0 and cislo_subjektu = 80", "cislo_objektu,int,mnozstvi_zapujceno,decimal", new object[] { 81, 6.5m });
+            // The returned goods as the returns hold them, and the folder of issues to warehouse 40.
+            Database.AddRows("SELECT * FROM lcs.vnitro_sk_polozka WHERE typ='1' and zapujcka = 'N' and cislo_subjektu in (", "sklad,int,zdroj,int,umisteni,int,pocet,decimal", new object[] { 40, 1, 50, 6.5m });
+            Database.AddRows("select por_vyd from lcs.sk_sklad where cislo_subjektu = 40", "por_vyd,int", new object[] { 3110 });
+
+            NrsCowley cowley = Host.Call("VraceniVydejCwl", "VraceniVydej", new[] { 80 }, folderNumber: 8250);
+
+            Assert.Contains("update lcs.vnitro_sk_polozka set mnozstvi_vratit=6.5 where cislo_objektu=81", Database.Statements);
+            Database.StoredRecord vracenka = Assert.Single(Database.Records, r => r.ClassNumber == 825 && r.RecordNumber != 80);
+            Assert.Equal(8250, vracenka.FolderNumber);
+            Assert.Contains("realizuj 825:" + vracenka.RecordNumber, Database.Changes);
+            Database.StoredRecord vydejka = Database.Load(211, Assert.Single(cowley.ResultSet));
+            Assert.Equal(new object[] { 3110, 40 }, new object[] { vydejka.FolderNumber, vydejka.Master.Rows[0]["sklad"] });
+            Assert.Equal(new object[] { 1, 6.5m }, new[] { "zdroj", "pocet" }.Select(c => vydejka.Entries.Rows[0][c]));
+        }
+
+        [Fact]
+        public void VraceniVydej_RefusesDocumentsWithoutLoans()
+        {
+            Store(825, 80, 8250, ("sklad", 41));
+
+            Host.Call("VraceniVydejCwl", "VraceniVydej", new[] { 80 }, folderNumber: 8250);
+
+            Assert.Contains("Error: GatWMS022999", Host.Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
+        }
     }
 }
