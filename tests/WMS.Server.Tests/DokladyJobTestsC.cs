@@ -571,5 +571,64 @@ namespace WMS.Server.Tests
             Assert.Contains("Error: GatWMS022999", Host.Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
         }
+        [Fact]
+        public void WmsGS1MapovaniInst_SavesAnApplicationIdentifierOnce()
+        {
+            NrsInstance mapovani = NrsInstance.GetInstance(22321, 22262);
+            mapovani.Reset();
+            mapovani.Master.SetItem(0, "ai", "10");
+
+            // A missing length only warns.
+            mapovani.Update();
+
+            Assert.Equal("10", Stored(22321, mapovani.RecordNumber, "ai"));
+            Assert.Equal(new[] { "Warning: GatWMS022388" }, Host.Messages);
+            Database.AddRows("SELECT cislo_nonsubjektu FROM lcs.wms_gs1_mapovani_22 WHERE ai='10' and cislo_nonsubjektu<>0", "cislo_nonsubjektu,int", new object[] { mapovani.RecordNumber });
+            foreach (string ai in new[] { "10", "" })
+            {
+                NrsInstance dalsi = NrsInstance.GetInstance(22321, 22262);
+                dalsi.Reset();
+                dalsi.Master.SetItem(0, "ai", ai);
+                dalsi.Master.SetItem(0, "delka", 20);
+                Assert.Throws<NrsException>(() => dalsi.Update());
+            }
+            Assert.Equal(new[] { "Error: GatWMS022389 (10)", "Error: GatWMS022387" }, Host.Messages.Skip(1));
+            Assert.Single(Database.Records, r => r.ClassNumber == 22321);
+        }
+
+        [Fact]
+        public void WmsServerResponseInst_KeepsTheTerminalsFormsAsSnapshotsAndPushesTheFormAMenuButtonOpens()
+        {
+            // What the terminal's request does first: the calling function in the session, the forms of the functions registered.
+            if (!Noris.Current.Session.UserData.ContainsKey("SwiftCallerCowley"))
+                Noris.Current.Session.UserData.Reset("SwiftCallerCowley", new Noris.Cyvelin.WMS.GetDataCwl());
+            Noris.Cyvelin.WMS.FFunctionFactory.RegisterCyvelinWmsFunctions();
+            Database.AddRows("from lcs.wms_modul_22_polozka p", "funkce,int,funkce_nazev,string,hotkey,string,zobrazit_v_menu,string,zobrazit_na_sklade,string", new object[] { 901, "Pozice", "", "A", "A" });
+            Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = 901", "nazev,string,standardni_funkce,int,parametry,string", new object[] { "Pozice", 22004, "<p><x>0</x></p>" });
+            Funkce(901, 22004, "<p><x>0</x></p>");
+            Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string");
+            input.Rows.Add(0, null, null);
+
+            // A new response starts the module's menu on a new root snapshot.
+            Noris.Cyvelin.WMS.WmsServerResponseInst odpoved = (Noris.Cyvelin.WMS.WmsServerResponseInst)NrsInstance.GetInstance(22429, 22408);
+            odpoved.Reset();
+            Assert.False(odpoved.ZpracujParametry(input, new Datastore()));
+            odpoved.Update();
+            Database.StoredRecord koren = Assert.Single(Database.Records, r => r.ClassNumber == 3);
+            Assert.False(koren.Master.Rows[0]["datum_vzniku"] is System.DBNull);
+            Assert.Contains("FCE_901", Stored(22429, odpoved.RecordNumber, "form").ToString());
+
+            // The next request restores the menu from its snapshot; its button opens the function's form on a child snapshot.
+            Noris.Cyvelin.WMS.WmsServerResponseInst dalsi = (Noris.Cyvelin.WMS.WmsServerResponseInst)NrsInstance.GetInstance(22429, 22408);
+            dalsi.Duplicate(odpoved.RecordNumber);
+            input.Rows[0].ItemArray = new object[] { 1, "button_clicked", "FCE_901" };
+            Assert.False(dalsi.ZpracujParametry(input, new Datastore()));
+
+            int potomek = dalsi.Master.GetItemInt32(0, "wms_client_snapshot");
+            Assert.Equal(koren.RecordNumber, Stored(3, potomek, "caller"));
+            Assert.DoesNotContain("FCE_901", dalsi.Master.GetItemString(0, "form"));
+            Assert.Contains("Pozice", dalsi.Master.GetItemString(0, "form"));
+            Assert.IsType<byte[]>(Stored(3, potomek, "snapshot"));
+        }
     }
 }
