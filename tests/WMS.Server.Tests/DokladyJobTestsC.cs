@@ -8,7 +8,7 @@ using Xunit;
 namespace WMS.Server.Tests
 {
     /// <summary>012's plan, source document, stock-taking, position and VNA terminal jobs through the host stand-in.</summary>
-    public class DokladyJobTestsC
+    public class DokladyJobTestsC : System.IDisposable
     {
         public DokladyJobTestsC()
         {
@@ -23,6 +23,9 @@ namespace WMS.Server.Tests
                 + "prihlasovat_kardex_veze,string,kardex_dual_tray,string,sady_vc_od,int,poradac_sarzi,int,poradac_vyrobnich_cisel,int,castecna_shoda_retezcu,string",
                 new object[] { "", 100, "N", "N", "N", null, null, 910, 920, null, 30 });
         }
+
+        /// <summary>The signed-in user some tests set is not left to the next test.</summary>
+        public void Dispose() => gCache.UserNumber = 0;
 
         /// <summary>Registers the WMS function with its base (standard) function, as the WmsFunkce store reads it.</summary>
         private static void Funkce(int funkce, int zakladni, string parametry = "<parametry><funkce><evidovat_vc>N</evidovat_vc></funkce></parametry>") =>
