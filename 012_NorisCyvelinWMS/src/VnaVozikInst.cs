@@ -4,6 +4,8 @@ namespace Noris.Cyvelin.WMS
 {
     /// <summary>
     /// Třída pro vozík VNA (tabulka lcs.vna_vozik)
+    /// No source names its class or folder number (the code reaches it through these constants only);
+    /// they are numbers no other class of the installation uses.
     /// </summary>
     internal class VnaVozikInst : NrsInstance
     {
