@@ -28,6 +28,19 @@ namespace Noris.Cyvelin.WMS
         }
 
         /// <summary>
+        /// The scanned or typed code is looked up among the goods (their stock cards), unless a
+        /// "select_podklad" is configured.
+        /// </summary>
+        protected override int PrepareSelect(SelectForm.Config cf, out string reference)
+        {
+            reference = "";
+            cf.Nadpis = Message.GetMessage("GatWMS022782");
+            if (cf.Code != "select_podklad")
+                cf.Code = "get_zdroj_zbozi";
+            return 0;
+        }
+
+        /// <summary>
         /// Any value of katalogova_cisla other than "N" shows the button. It is added before the
         /// base buttons, so the button strip is placed in the tail.
         /// </summary>

@@ -43,6 +43,15 @@ namespace Noris.Cyvelin.WMS
             return "podklad";
         }
 
+        /// <summary>The document is chosen among the source documents of the function ("podklad"), unless a "select_podklad" is configured.</summary>
+        protected override int PrepareSelect(SelectForm.Config cf, out string reference)
+        {
+            reference = "";
+            if (cf.Code != "select_podklad")
+                cf.Code = "podklad";
+            return 0;
+        }
+
         protected override void ZpracujKontext(out int kontextSubjekt, out string kontextRefer)
         {
             base.ZpracujKontext(out kontextSubjekt, out kontextRefer);

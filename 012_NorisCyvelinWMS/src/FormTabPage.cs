@@ -87,7 +87,8 @@ namespace Noris.Cyvelin.WMS
             if (WmsRichBoxy.TryGetValue(key, out RichBox existing))
                 return existing;
 
-            RichBox rb = new RichBox(key, "RB");
+            // Goods and quantity are always entered; the function decides on the other boxes.
+            RichBox rb = new RichBox(key, "RB") { HasText = key == SwiftDimension.richBoxZbozi || key == SwiftDimension.richBoxPocet };
             SetRichBoxEvent?.Invoke(this, rb);
             // A box shows when it takes a value or has something to show.
             rb.Invisible = !rb.HasText && string.IsNullOrEmpty(rb.Text) && string.IsNullOrEmpty(rb.DefaultText);

@@ -46,7 +46,8 @@ namespace Noris.Cyvelin.WMS
                     BarCode = codeValue ?? "",
                     Type = codeType,
                     Sklad = sklad,
-                    CodePart = dimension,
+                    // The goods part of a code is the goods number (richBoxvycisloPortin), under which the goods box reads it.
+                    CodePart = dimension == SwiftDimension.richBoxZbozi ? SwiftDimension.richBoxvycisloPortin : dimension,
                     IsGS1 = (codeType ?? "").IndexOf("GS1", StringComparison.OrdinalIgnoreCase) >= 0 || (codeValue ?? "").StartsWith("]C1") || (codeValue ?? "").IndexOf(GroupSeparator) >= 0
                 };
                 cowley.Initialize(0, caller as NrsCowley);

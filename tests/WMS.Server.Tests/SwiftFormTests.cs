@@ -25,7 +25,7 @@ namespace WMS.Server.Tests
         }
 
         /// <summary>One terminal request; the top form that comes back.</summary>
-        private static XElement Send(string eventType, string objectId, string code = null, params string[] values)
+        internal static XElement Send(string eventType, string objectId, string code = null, params string[] values)
         {
             Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string,code_value,string,code_type,string,hotkey,string,row_value,string");
             input.TableName = "inputParams";
@@ -37,10 +37,10 @@ namespace WMS.Server.Tests
             return Form(Host.Call("WmsClientRequestCwl", "WmsClientRequest", null, null, new[] { input, formValues }));
         }
 
-        private static XElement Form(NrsCowley cowley) => XElement.Parse(cowley.OutputParams.GetItemString(0, "form"));
+        internal static XElement Form(NrsCowley cowley) => XElement.Parse(cowley.OutputParams.GetItemString(0, "form"));
 
         /// <summary>Signs on and opens WMS function funkce (standard function stdFce, parameters as XML) from FModul's menu.</summary>
-        private static XElement Open(int funkce, int stdFce, string parametry = "<p><x>0</x></p>", string nazev = "Funkce")
+        internal static XElement Open(int funkce, int stdFce, string parametry = "<p><x>0</x></p>", string nazev = "Funkce")
         {
             Database.AddRows("from lcs.wms_modul_22_polozka p", "funkce,int,funkce_nazev,string,hotkey,string,zobrazit_v_menu,string,zobrazit_na_sklade,string",
                 new object[] { funkce, nazev, "", "A", "A" });
@@ -55,7 +55,7 @@ namespace WMS.Server.Tests
             return Send("button_clicked", "FCE_" + funkce);
         }
 
-        private static string Attr(XElement form, string id, string attribute) =>
+        internal static string Attr(XElement form, string id, string attribute) =>
             (string)form.Descendants().Single(e => (string)e.Attribute("ID") == id).Attribute(attribute);
 
         /// <summary>

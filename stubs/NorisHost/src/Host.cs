@@ -48,6 +48,7 @@ namespace NorisHost
         public static void Reset()
         {
             Database.Clear();
+            Noris.Stores.Manager.Clear();
             Messages.Clear();
             LicenceQuestions.Clear();
         }

@@ -146,7 +146,8 @@ namespace Noris.Srv
             return items.Count;
         }
 
-        public string GetOrder() => _Order.Length > 0 ? "order by " + _Order : "";
+        /// <summary>The ORDER BY clause (with a leading space), which BuildSql leaves out: callers append it after the rebuilt statement.</summary>
+        public string GetOrder() => _Order.Length > 0 ? " order by " + _Order : "";
 
         /// <summary>Drops the period condition; the stand-in keeps no periods.</summary>
         public void ClearPeriod() { }
@@ -157,7 +158,6 @@ namespace Noris.Srv
             if (_From.Length > 0) sql.Append(" from " + _From);
             if (_Where.Length > 0) sql.Append(" where " + _Where);
             if (_Rest.Length > 0) sql.Append(" " + _Rest.Trim());
-            if (_Order.Length > 0) sql.Append(" order by " + _Order);
             return sql.ToString();
         }
 
