@@ -53,7 +53,7 @@ namespace Noris.Cyvelin.WMS
                 _PridejBrowse("TabPozice", Message.GetMessage("Pozice %0", SqlSelect.GetReference(Umisteni1)), "browse_pozice", "select_1", Message.GetMessage("Nalož vše"));
             _PridejBrowse("TabVozik", Message.GetMessage("Na vozíku"), "browse_vozik", "select_0", Message.GetMessage("Vylož vše"));
 
-            _tabVyloz = new FormTabPage(Message.GetMessage("Vyložit"), this, "V", true);
+            _tabVyloz = new FormTabPage(Message.GetMessage("Vyložit"), this, "V", true) { PageId = "TabVyloz" };
             _tabVyloz.SetRichBoxEvent += _TabVyloz_SetRichBoxEvent;
             TabControl.AddChildControl(_tabVyloz);
             _tabVyloz.RichBoxOrder = FFunction.NastavPoradiDimenzi(new List<SwiftDimension> { SwiftDimension.richBoxZbozi }, this);

@@ -52,6 +52,11 @@ namespace Noris.Cyvelin.WMS
 
         public List<SwiftDimension> RichBoxOrder { get; set; } = new List<SwiftDimension>();
 
+        private string _boxIdPrefix = "RB";
+
+        /// <summary>A second collecting page of a form needs IDs of its own (IDs are unique in a form): the page's ID, which its boxes' IDs begin with.</summary>
+        public string PageId { set { ID = value; _boxIdPrefix = value; } }
+
         public Dictionary<SwiftDimension, RichBox> WmsRichBoxy { get; } = new Dictionary<SwiftDimension, RichBox>();
 
         public ZboziInfoArgs ZIA { get; set; } = new ZboziInfoArgs();
@@ -88,7 +93,7 @@ namespace Noris.Cyvelin.WMS
                 return existing;
 
             // Goods and quantity are always entered; the function decides on the other boxes.
-            RichBox rb = new RichBox(key, "RB") { HasText = key == SwiftDimension.richBoxZbozi || key == SwiftDimension.richBoxPocet };
+            RichBox rb = new RichBox(key, _boxIdPrefix) { HasText = key == SwiftDimension.richBoxZbozi || key == SwiftDimension.richBoxPocet };
             SetRichBoxEvent?.Invoke(this, rb);
             // A box shows when it takes a value or has something to show.
             rb.Invisible = !rb.HasText && string.IsNullOrEmpty(rb.Text) && string.IsNullOrEmpty(rb.DefaultText);

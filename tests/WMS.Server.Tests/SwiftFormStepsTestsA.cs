@@ -96,8 +96,6 @@ namespace WMS.Server.Tests
         [InlineData(22002)]
         [InlineData(22005)]
         [InlineData(22007)]
-        [InlineData(22008)]
-        [InlineData(22009)]
         [InlineData(22026)]
         [InlineData(22027)]
         [InlineData(22028)]
@@ -124,6 +122,69 @@ namespace WMS.Server.Tests
             Assert.Equal("GatWMS022782 (0)", (string)Send("code_scanned", GoodsBox, "X-9").Attribute("Title"));
 
             Assert.Equal(GoodsBox, (string)Send("form_closed", "").Attribute("FocusedObject"));
+        }
+
+        /// <summary>
+        /// Forms that first ask what they work on (a position, goods, a warehouse, a source or loan
+        /// document, a transport device): the one record S-1 scanned in that choice is taken and the form
+        /// goes on to its next choice, or to its collecting page with the new WMS document.
+        /// </summary>
+        [Theory]
+        [InlineData(22006, "", "case when v.stav > 0", "(S-1) Funkce")]
+        [InlineData(22008, "", "from lcs.misto m", "Funkce")]
+        [InlineData(22009, "", "from lcs.sk_hlavicka h", "(S-1) Funkce")]
+        [InlineData(22010, "<podklad>211</podklad>", "from lcs.sk_hlavicka h", "GatWMS022736 (0)")]
+        [InlineData(22015, "", "from lcs.misto m", "GatWMS022782 (0)")]
+        [InlineData(22020, "<select_2>select 1 as x</select_2>", "from lcs.sk_hlavicka h", "(S-1) Funkce")]
+        [InlineData(22023, "", "from lcs.sk_sklad sk", "GatWMS022772 (0)")]
+        [InlineData(22030, "<select_2>select 1 as x</select_2>", "from lcs.vnitro_sk_h", "(S-1) Funkce")]
+        public void OpeningChoice_ScannedRecordLeadsToTheNextStep(int funkce, string parametry, string seznam, string title)
+        {
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 414, MasterTable = "lcs.misto", MasterTableUDA = "lcs.uda_misto" });
+            Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
+            Database.AddRows(seznam, "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
+            Database.AddRows("select wms_typ from lcs.uda_misto where cislo_subjektu =1001", "wms_typ,string", new object[] { "T" });
+            Database.AddRows("as 'pocet_stav'", "pocet_stav,decimal,pocet_navic,decimal,pocet_sk_dokladu,int,pocet_wms_dokladu,int", new object[] { 0m, 0m, 0, 0 });
+            Open(funkce, funkce, "<p><source_folder>100</source_folder>" + parametry + "</p>");
+
+            Assert.Equal(title, (string)Send("code_scanned", "browse", "S-1").Attribute("Title"));
+        }
+
+        /// <summary>
+        /// Inventories by plan work only on their unfinished WMS documents: the document scanned in that
+        /// list opens its collecting page (22017 with the document's position fixed) and waits for goods.
+        /// </summary>
+        [Theory]
+        [InlineData(22017, "P-01")]
+        [InlineData(22018, null)]
+        public void Inventory_UnfinishedDocumentScannedOpensItsCollection(int funkce, string pozice)
+        {
+            Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
+            Database.Store(414, 501, 0, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "P-01" } });
+            Database.Store(22264, 3001, 22163, new System.Collections.Generic.Dictionary<string, object> {
+                { "wms_funkce", funkce }, { "operator", 7 }, { "sklad", 40 }, { "umisteni_1", 501 }, { "podklad", 1001 }, { "kolo", 1 }, { "stav", "Z" } });
+            Database.AddRows("from lcs.wms_doklad_22 d", "cislo,int,reference,string", new object[] { 3001, "INV-1" });
+            Assert.Equal("GatWMS022762 (1-1)", (string)Open(funkce, funkce, "<p><select_1>select 1 as x</select_1></p>").Attribute("Title"));
+
+            XElement form = Send("code_scanned", "browse", "INV-1");
+
+            Assert.Equal(new[] { "(S-1) Funkce", GoodsBox }, new[] { (string)form.Attribute("Title"), (string)form.Attribute("FocusedObject") });
+            Assert.Equal(pozice, (string)form.Descendants("RichBox").SingleOrDefault(b => (string)b.Attribute("ID") == "RB_" + SwiftDimension.richBoxUmisteni1)?.Attribute("Text"));
+        }
+
+        /// <summary>A place that is no transport device is refused with its message; the form then answers, offering to close.</summary>
+        [Fact]
+        public void F22006_PlaceThatIsNoTransportDeviceIsRefused()
+        {
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 414, MasterTable = "lcs.misto", MasterTableUDA = "lcs.uda_misto" });
+            Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
+            Database.AddRows("case when v.stav > 0", "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
+            Database.AddRows("as 'pocet_stav'", "pocet_stav,decimal,pocet_navic,decimal,pocet_sk_dokladu,int,pocet_wms_dokladu,int", new object[] { 0m, 0m, 0, 0 });
+            Open(22006, 22006, "<p><x>0</x></p>");
+
+            Assert.Equal("GatWMS022168", Assert.Throws<NrsException>(() => Send("code_scanned", "browse", "S-1")).Message);
+
+            Assert.Equal("GatWMS022715 ((S-1) Funkce)", (string)Send("form_closed", "").Attribute("Title"));
         }
 
         private static readonly string GoodsBox = "RB_" + SwiftDimension.richBoxZbozi;

@@ -127,8 +127,10 @@ namespace Noris.Srv
         public event DuplicateEventHandler DuplicateAfterEvent;
         /// <summary>Raised after an item of the form changed (class extenders listen).</summary>
         public event ItemChangedEventHandler ItemChangedAfterEvent;
-        /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
-        public bool Initialized => RecordNumber > 0;
+        /// <summary>Whether the instance holds a record (retrieved or saved) or was reset for a new one.</summary>
+        public bool Initialized => RecordNumber > 0 || _New;
+
+        private bool _New;
 
         private static Datastore NewStore(string name)
         {
@@ -495,6 +497,7 @@ namespace Noris.Srv
         {
             ResetBefore(new ResetEventArgs());
             RecordNumber = 0;
+            _New = true;
             _OpenFor = OpenForType.New;
             Master = NewStore("master");
             Entries = NewStore("entries");
