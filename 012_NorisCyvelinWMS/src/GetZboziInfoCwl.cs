@@ -52,20 +52,7 @@ namespace Noris.Cyvelin.WMS
         {
             using (GetZboziInfoCwl cowley = (GetZboziInfoCwl)NrsCowley.GetCowley(22264, "GetZboziInfo", 0))
             {
-                cowley._args = new GetZboziInfoArgs
-                {
-                    Zbozi = zbozi > 0 ? zbozi : zdroj,
-                    Zdroj = zdroj,
-                    CisloObjektu = objekt,
-                    PolozkaWms = polozkaWms,
-                    WmsDoklad = wmsDoklad,
-                    FunkceWms = wmsFunkce,
-                    FunkceWmsStandard = wmsFunkce > 0 && WmsFunkce.TryGetInfo(wmsFunkce, out WmsFunkceInfo info) ? (WMSFunkce)info.BaseFce : WMSFunkce.None,
-                    Sklad = sklad,
-                    Misto = umisteni1,
-                    TypMj = mj,
-                    TypPolozky = typPolozky
-                };
+                cowley._args = _Args(zbozi, zdroj, objekt, mj, typPolozky, wmsFunkce, polozkaWms, wmsDoklad, sklad, umisteni1);
                 cowley.Initialize(wmsDoklad, null);
                 cowley.ParamsOK = true;
                 cowley.Run();
@@ -74,11 +61,38 @@ namespace Noris.Cyvelin.WMS
             }
         }
 
+        private static GetZboziInfoArgs _Args(int zbozi, int zdroj, int objekt, TypMerneJednotky mj, string typPolozky, int wmsFunkce, int polozkaWms,
+            int wmsDoklad, int sklad, int umisteni1) => new GetZboziInfoArgs
+        {
+            Zbozi = zbozi > 0 ? zbozi : zdroj,
+            Zdroj = zdroj,
+            CisloObjektu = objekt,
+            PolozkaWms = polozkaWms,
+            WmsDoklad = wmsDoklad,
+            FunkceWms = wmsFunkce,
+            FunkceWmsStandard = wmsFunkce > 0 && WmsFunkce.TryGetInfo(wmsFunkce, out WmsFunkceInfo info) ? (WMSFunkce)info.BaseFce : WMSFunkce.None,
+            Sklad = sklad,
+            Misto = umisteni1,
+            TypMj = mj,
+            TypPolozky = typPolozky
+        };
+
         public void GetZboziInfo()
         {
+            // The terminal client's RUN (the WMS item as record; zbozi, zdroj, objekt, typMJ, typ_polozky, wms_doklad,
+            // funkce_wms, sklad, misto) gets the row it reads as its output.
+            bool klient = _args == null;
+            if (klient)
+                _args = _Args(Params.GetItemInt32(0, "zbozi", 0), Params.GetItemInt32(0, "zdroj", 0), Params.GetItemInt32(0, "objekt", 0),
+                    (TypMerneJednotky)Params.GetItemInt32(0, "typMJ", 0), Params.GetItemString(0, "typ_polozky", ""), Params.GetItemInt32(0, "funkce_wms", 0),
+                    MasterRecordNumber, Params.GetItemInt32(0, "wms_doklad", 0), Params.GetItemInt32(0, "sklad", 0), Params.GetItemInt32(0, "misto", 0));
             GetZboziInfoArgs e = _args;
             int skladPolozka = e.Sklad;
             DataRow polozka = null;
+            // Goods scanned on a WMS document with a source document (couple_podklad A) are its line of those goods.
+            if (klient && e.PolozkaWms == 0 && e.CisloObjektu == 0 && Params.GetItemString(0, "couple_podklad", "N") == "A")
+                e.CisloObjektu = SqlSelect.GetInt32("select cislo_objektu from lcs.sk_polozka where cislo_subjektu = @podklad and zdroj = @zbozi",
+                    new DbParameter("@podklad", SqlSelect.GetAttributeInt32(22264, e.WmsDoklad, "podklad")), new DbParameter("@zbozi", e.Zbozi));
 
             if (e.PolozkaWms > 0)
             {
@@ -124,6 +138,14 @@ namespace Noris.Cyvelin.WMS
             _result.SkladPolozka = skladPolozka;
             _result.PodkladObjekt = e.CisloObjektu;
             _result.Podklad = e.Podklad;
+            if (klient)
+            {
+                Datastore output = new Datastore("zbozi_info");
+                output.Merge(e.ZboziInfo.Table.Clone());
+                output.ImportRow(e.ZboziInfo);
+                if (output.Columns.Contains("podklad_objekt")) output.Rows[0]["podklad_objekt"] = e.CisloObjektu;
+                OutputParams = output;
+            }
         }
     }
 }

@@ -41,25 +41,31 @@ namespace Noris.Cyvelin.WMS
         {
             using (ParsovaniCarovehoKoduCwl cowley = (ParsovaniCarovehoKoduCwl)NrsCowley.GetCowley(22264, "ParsovaniCarovehoKodu", 0))
             {
-                cowley._args = new BeforeBarCodeParseArgs
-                {
-                    BarCode = codeValue ?? "",
-                    Type = codeType,
-                    Sklad = sklad,
-                    CodePart = dimension,
-                    IsGS1 = (codeType ?? "").IndexOf("GS1", StringComparison.OrdinalIgnoreCase) >= 0 || (codeValue ?? "").StartsWith("]C1") || (codeValue ?? "").IndexOf(GroupSeparator) >= 0
-                };
+                cowley._args = _Args(codeType, codeValue, dimension, sklad);
                 cowley.Initialize(0, caller as NrsCowley);
                 cowley.ParamsOK = true;
                 cowley.Run();
-
-                DataTable parts = new DataTable("code_parts");
-                parts.Columns.Add("partName", typeof(string));
-                parts.Columns.Add("value", typeof(string));
-                foreach (KeyValuePair<SwiftDimension, string> part in cowley._args.BarCodeParts)
-                    parts.Rows.Add(part.Key.ToString(), part.Value);
-                return parts;
+                return cowley._Parts();
             }
+        }
+
+        private static BeforeBarCodeParseArgs _Args(string codeType, string codeValue, SwiftDimension dimension, int sklad) => new BeforeBarCodeParseArgs
+        {
+            BarCode = codeValue ?? "",
+            Type = codeType,
+            Sklad = sklad,
+            CodePart = dimension,
+            IsGS1 = (codeType ?? "").IndexOf("GS1", StringComparison.OrdinalIgnoreCase) >= 0 || (codeValue ?? "").StartsWith("]C1") || (codeValue ?? "").IndexOf(GroupSeparator) >= 0
+        };
+
+        private Datastore _Parts()
+        {
+            Datastore parts = new Datastore("code_parts");
+            parts.Columns.Add("partName", typeof(string));
+            parts.Columns.Add("value", typeof(string));
+            foreach (KeyValuePair<SwiftDimension, string> part in _args.BarCodeParts)
+                parts.Rows.Add(part.Key.ToString(), part.Value);
+            return parts;
         }
 
         /// <summary>The part of the code for the dimension; the whole code when it has no such part.</summary>
@@ -83,11 +89,18 @@ namespace Noris.Cyvelin.WMS
 
         public void ParsovaniCarovehoKodu()
         {
+            // The terminal client's RUN (barcode with tabs for group separators, typ, sklad) asks for every part of the
+            // code, a code without parts being the undefined one; the parts are its output rows.
+            bool klient = _args == null;
+            if (klient)
+                _args = _Args(Params.GetItemString(0, "typ", ""), Params.GetItemString(0, "barcode", "").Replace('\t', GroupSeparator), SwiftDimension.undefined, Params.GetItemInt32(0, "sklad", 0));
             BeforeBarCodeParseEvent?.Invoke(this, _args);
             if (_args.ContinueParse && _args.IsGS1)
                 ParseGS1(_args.BarCode, _args.BarCodeParts);
             if (_args.BarCodeParts.Count == 0 && !string.IsNullOrEmpty(_args.BarCode))
                 _args.BarCodeParts[_args.CodePart] = _args.BarCode;
+            if (klient)
+                OutputParams = _Parts();
         }
 
         /// <summary>Splits a GS1 code by the application identifiers of the GS1 mapping.</summary>

@@ -141,6 +141,16 @@ namespace NorisHost
             Answer answer = Find(sql);
             if (answer != null)
                 result.Merge(answer.Rows.Copy(), false, MissingSchemaAction.Add);
+            else if (Regex.IsMatch(sql ?? "", @"^\s*select\b", RegexOptions.IgnoreCase))
+            {
+                // As a database does: no rows, the columns the select list names.
+                new SqlParser(sql).GetColumnsList(out StringArray columns);
+                foreach (string column in columns)
+                {
+                    string expression = column, name = SqlParser.GetColumnAlias(ref expression);
+                    if (!name.EndsWith("*") && !result.Columns.Contains(name)) result.Columns.Add(name);
+                }
+            }
             result.TableName = answer?.Rows.TableName ?? "";
             result.SetSqlSelect(sql, parameters);
             return result;

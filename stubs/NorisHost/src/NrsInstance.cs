@@ -74,13 +74,14 @@ namespace Noris.Srv
 
         internal DataContainer(NrsInstance instance) { _Instance = instance; }
 
-        public void SetItem(Datastore ds, int row, string columnName, object value) => ds.SetItem(row, columnName, value);
+        /// <summary>Writes an item and raises the form's change events, as the form does.</summary>
+        public void SetItem(Datastore ds, int row, string columnName, object value) => _Instance.WriteItem(ds, row, columnName, value);
 
-        /// <summary>A relation column holds the record number of the related record.</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => ds.SetItem(row, columnName, recordNumber);
+        /// <summary>A relation column holds the record number of the related record; the form's change events follow.</summary>
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber) => _Instance.WriteRelation(ds, row, columnName, recordNumber);
 
         /// <summary>As SetRelation, with the folder of the related record (the column holds the record number only).</summary>
-        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => ds.SetItem(row, columnName, recordNumber);
+        public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, int folderNumber) => SetRelation(ds, row, columnName, recordNumber);
     }
 
     /// <summary>The configuration record of the instance's folder (NorisHost.Database.SetConfiguration).</summary>
@@ -132,7 +133,7 @@ namespace Noris.Srv
 
         private static Datastore NewStore(string name)
         {
-            Datastore ds = new Datastore(name);
+            Datastore ds = new FormStore(name);
             if (name == "master") ds.InsertRow();
             return ds;
         }
@@ -167,8 +168,8 @@ namespace Noris.Srv
             Database.StoredRecord stored = Database.Load(ClassNumber, recordNumber);
             if (stored == null)
                 throw new NrsException("Record " + recordNumber + " of class " + ClassNumber + " does not exist.");
-            Master = (Datastore)stored.Master.Copy();
-            Entries = (Datastore)stored.Entries.Copy();
+            Master = FormStore.From(stored.Master);
+            Entries = FormStore.From(stored.Entries);
             FolderNumber = stored.FolderNumber;
             RecordNumber = recordNumber;
             RetrievedDataSources = RetrieveType.MasterDataSource;

@@ -143,6 +143,14 @@ namespace NorisHost
                     return new ServiceGateProcessor().ProcessRequest(inputXml);
                 case "RUN":
                     return Run(request).ToString();
+                case "BROWSE":
+                    return Browse(request).ToString();
+                case "PRINT":
+                    // Recorded, not printed: no printer is at hand.
+                    Printed.Add("report " + request.Attribute("reportId")?.Value + " of class " + request.Attribute("CLASSID")?.Value + " records "
+                        + string.Join(",", request.Descendants("RECORD").Select(r => (string)r.Attribute("SUBJECTID"))) + " to " + request.Attribute("target")?.Value
+                        + " " + request.Attribute("printerName")?.Value + " x" + request.Attribute("copies")?.Value);
+                    return new XElement("PRINTRESULT", new XAttribute("STATE", "SUCCESS")).ToString();
                 default:
                     return Fail(request.Name.LocalName + "RESULT", "SYSTEM", "The host stand-in serves no " + request.Name.LocalName + " requests.").ToString();
             }
@@ -177,6 +185,46 @@ namespace NorisHost
                     Host.Messages.Select(m => new XElement("entry", new XAttribute("level", "application"),
                         new XAttribute("severity", m.Substring(0, m.IndexOf(':')).ToLowerInvariant()), new XElement("text", m.Substring(m.IndexOf(':') + 2))))));
             return result;
+        }
+
+        /// <summary>The PRINT requests answered, one line each (report, class, records, target, copies).</summary>
+        public static List<string> Printed { get; } = new List<string>();
+
+        /// <summary>
+        /// A BROWSE of a template or view is answered with the rows the data registered for
+        /// "browse template|view NUMBER" (sql block), filtered by the rowFilter's Equal/NotEqual and
+        /// like conditions and cut to the bounds (lower > 0: rows lower…upper).
+        /// </summary>
+        private static XElement Browse(XElement request)
+        {
+            XElement id = request.Element("browseId");
+            Datastore rows = Database.Query("browse " + (string)id?.Attribute("type") + " " + (string)id?.Attribute("number") + " folder " + (string)request.Attribute("folderId"), null);
+            List<DataRow> found = rows.Rows.Cast<DataRow>().Where(row => request.Elements("rowFilter").Elements("items").Elements("item").All(item =>
+            {
+                XElement condition = item.Elements().Skip(1).First();
+                string value = Convert.ToString(row[(string)item.Element("column").Attribute("name")], CultureInfo.InvariantCulture), wanted = condition.Elements().First().Value;
+                switch ((string)condition.Attribute("operator"))
+                {
+                    case "Equal": return value == wanted;
+                    case "NotEqual": return value != wanted;
+                    case "StartsWith": return value.StartsWith(wanted, StringComparison.OrdinalIgnoreCase);
+                    case "Contains": return value.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0;
+                    default: throw new NotSupportedException("The host stand-in does not filter browses by " + (string)condition.Attribute("operator") + ".");
+                }
+            })).ToList();
+            int lower = Int(request.Element("bounds") ?? request, "lower"), upper = Int(request.Element("bounds") ?? request, "upper");
+            if (lower > 0) found = found.Skip(lower - 1).Take(Math.Max(upper - lower + 1, 0)).ToList();
+            DataTable answer = rows.Clone();
+            found.ForEach(row => answer.ImportRow(row));
+            XElement datastore = WriteDatastore(answer);
+            foreach (XElement row in datastore.Descendants("DataRow"))
+                row.ReplaceAll(row.Elements().Select(cell => new XAttribute(cell.Name, cell.Value)));
+            return new XElement("BROWSERESULT", new XAttribute("STATE", "SUCCESS"),
+                new XElement("browse", new XAttribute("id", (string)id?.Attribute("number") ?? ""), new XAttribute("folderId", (string)request.Attribute("folderId") ?? ""),
+                    new XElement("rowsInfo", new XAttribute("totalIndexCount", answer.Rows.Count)),
+                    new XElement("columnsInfo", answer.Columns.Cast<DataColumn>().Select(c => new XElement("column",
+                        new XAttribute("name", XmlConvert.EncodeName(c.ColumnName)), new XAttribute("headerText", c.ColumnName), new XAttribute("visible", "true")))),
+                    new XElement("data", datastore)));
         }
 
         private static XElement Fail(string name, string level, string text) =>

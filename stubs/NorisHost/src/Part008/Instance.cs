@@ -82,7 +82,7 @@ namespace Noris.Srv
             Raise(relationNumber, recordNumber, row, userData, () => AddDynamicEntryRelation(relationNumber, recordNumber, row));
 
         public void SetRelation(Datastore ds, int row, string columnName, int? recordNumber, KeyValueList userData) =>
-            Raise(0, recordNumber ?? 0, row, userData, () => SetRelation(ds, row, columnName, recordNumber), ds, columnName);
+            Raise(0, recordNumber ?? 0, row, userData, () => ds.SetItem(row, columnName, recordNumber), ds, columnName);
 
         private void Raise(int relationNumber, int recordNumber, int row, KeyValueList userData, Action write, Datastore ds = null, string columnName = null)
         {

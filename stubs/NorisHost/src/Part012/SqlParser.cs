@@ -146,18 +146,18 @@ namespace Noris.Srv
             return items.Count;
         }
 
-        public string GetOrder() => _Order.Length > 0 ? "order by " + _Order : "";
+        public string GetOrder() => _Order.Length > 0 ? " order by " + _Order : "";
 
         /// <summary>Drops the period condition; the stand-in keeps no periods.</summary>
         public void ClearPeriod() { }
 
+        /// <summary>The statement without its ORDER BY (GetOrder gives it, to be appended).</summary>
         public string BuildSql()
         {
             var sql = new StringBuilder(_Head + " " + _Columns);
             if (_From.Length > 0) sql.Append(" from " + _From);
             if (_Where.Length > 0) sql.Append(" where " + _Where);
             if (_Rest.Length > 0) sql.Append(" " + _Rest.Trim());
-            if (_Order.Length > 0) sql.Append(" order by " + _Order);
             return sql.ToString();
         }
 
@@ -168,7 +168,7 @@ namespace Noris.Srv
             foreach (var filter in filters ?? new BigFilter[0])
                 foreach (string condition in filter.Conditions)
                     parser.SetFilter(condition);
-            sql = parser.BuildSql();
+            sql = parser.BuildSql() + parser.GetOrder();
         }
     }
 }
