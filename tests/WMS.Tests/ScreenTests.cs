@@ -77,7 +77,7 @@ namespace WMS.Tests
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
-        static string Texts(Control c) => c.Text + "\n" + string.Join("\n", c.Controls.Cast<Control>().Select(Texts));
+        static string Texts(Control c) => string.Join("\n", new[] { c.Text }.Concat(c.Controls.Cast<Control>().Select(Texts)).Where(t => t.Length > 0));
 
         /// <summary>Hands a scanned code to the screen's scan handler.</summary>
         static void Scan(Form screen, string code)
@@ -145,5 +145,25 @@ namespace WMS.Tests
             Assert.Contains("Zadaná hodnota není platné číslo.", _Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
         }
+
+        [Fact]
+        public void FInfo_ShowsTheStockOnTheScannedPosition()
+        {
+            string shown = null;
+            Open(104, f => Scan(f, "A-01-01"), f => shown = Texts(f));
+
+            Assert.Contains("Šroub M8\nMnozstvi:\n120", shown);
+        }
+
+        [Fact]
+        public void F22025_FindsTheScannedSubjectThroughTheBrowseTemplate()
+        {
+            string shown = null;
+            Open(125, f => Scan(f, "VC-0001"), f => shown = Texts(f));
+
+            Assert.Contains("Cislo:\nVC-0001\nZbozi:\nŠroub M8", shown);
+            Assert.Contains(Database.Statements, s => s.StartsWith("browse template 22500 folder 1601"));
+        }
+
     }
 }

@@ -56,7 +56,13 @@ namespace NorisHost
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Dispose() => _Listener.Close();
+        private volatile bool _Disposed;
+
+        public void Dispose()
+        {
+            _Disposed = true;
+            _Listener.Close();
+        }
 
         private void Serve()
         {
@@ -64,7 +70,7 @@ namespace NorisHost
             {
                 HttpListenerContext context;
                 try { context = _Listener.GetContext(); }
-                catch (Exception) when (!_Listener.IsListening) { return; }
+                catch (Exception) when (_Disposed || !_Listener.IsListening) { return; }
                 Answer(context);
             }
         }
@@ -192,8 +198,8 @@ namespace NorisHost
 
         /// <summary>
         /// A BROWSE of a template or view is answered with the rows the data registered for
-        /// "browse template|view NUMBER" (sql block), filtered by the rowFilter's Equal/NotEqual and
-        /// like conditions and cut to the bounds (lower > 0: rows lower…upper).
+        /// "browse template|view NUMBER folder FOLDER" (sql block), filtered by the rowFilter's
+        /// Equal/NotEqual/StartsWith/Contains conditions and cut to the 1-based bounds (upper 0 or -1: to the end).
         /// </summary>
         private static XElement Browse(XElement request)
         {
@@ -213,7 +219,7 @@ namespace NorisHost
                 }
             })).ToList();
             int lower = Int(request.Element("bounds") ?? request, "lower"), upper = Int(request.Element("bounds") ?? request, "upper");
-            if (lower > 0) found = found.Skip(lower - 1).Take(Math.Max(upper - lower + 1, 0)).ToList();
+            found = found.Skip(Math.Max(lower - 1, 0)).Take(upper > 0 ? Math.Max(upper - Math.Max(lower, 1) + 1, 0) : int.MaxValue).ToList();
             DataTable answer = rows.Clone();
             found.ForEach(row => answer.ImportRow(row));
             XElement datastore = WriteDatastore(answer);
