@@ -66,19 +66,19 @@ namespace WMS.Server.Tests
         [Fact]
         public void SetWmsAtributy_WritesTheFilledAttributesOfEachPosition()
         {
-            Store(414, 50, 0, ("lcs_uda_misto_wms_typ", "A"), ("lcs_uda_misto_wms_druh", "X"), ("skladovatelne_misto", "N"));
-            Store(414, 51, 0, ("lcs_uda_misto_wms_typ", "P"), ("lcs_uda_misto_wms_druh", "Y"), ("skladovatelne_misto", "N"));
+            Store(414, 50, 0, ("lcs_wms_uda_misto_22_wms_typ", "A"), ("lcs_wms_uda_misto_22_wms_druh", "X"), ("skladovatelne_misto", "N"));
+            Store(414, 51, 0, ("lcs_wms_uda_misto_22_wms_typ", "P"), ("lcs_wms_uda_misto_22_wms_druh", "Y"), ("skladovatelne_misto", "N"));
 
             // Position 52 is not stored: it is passed over and the others are still written.
             Host.Call("SetWmsAtributyCwl", "SetWmsAtributy", new[] { 50, 52, 51 }, new Dictionary<string, object> { ["wms_typ"] = "E", ["skladovatelne_misto"] = "A" });
 
             foreach (int misto in new[] { 50, 51 })
             {
-                Assert.Equal("E", Stored(414, misto, "lcs_uda_misto_wms_typ"));
+                Assert.Equal("E", Stored(414, misto, "lcs_wms_uda_misto_22_wms_typ"));
                 Assert.Equal("A", Stored(414, misto, "skladovatelne_misto"));
                 Assert.Contains("Info: [414/0/" + misto + "] GatWMS022003", Host.Messages);
             }
-            Assert.Equal(new object[] { "X", "Y" }, new[] { 50, 51 }.Select(m => Stored(414, m, "lcs_uda_misto_wms_druh")));
+            Assert.Equal(new object[] { "X", "Y" }, new[] { 50, 51 }.Select(m => Stored(414, m, "lcs_wms_uda_misto_22_wms_druh")));
             Assert.DoesNotContain("Info: [414/0/52] GatWMS022003", Host.Messages);
         }
 
@@ -348,7 +348,7 @@ namespace WMS.Server.Tests
             Funkce(900, 22010, "<parametry><funkce><prepravni_zarizeni>A</prepravni_zarizeni></funkce></parametry>");
             Store(211, 90, 300, ("sklad", 40));
             // Place 80 is a transport device (WMS type T).
-            Database.AddRows("select wms_typ from lcs.uda_misto where cislo_subjektu =80", "wms_typ,string", new object[] { "T" });
+            Database.AddRows("select wms_typ from lcs.wms_uda_misto_22 where cislo_subjektu =80", "wms_typ,string", new object[] { "T" });
             gCache.UserNumber = 7;
 
             NrsCowley cowley = Host.Call(211, "ZahajeniKooperace", new[] { 90 }, new Dictionary<string, object> { ["funkce_pro_presun"] = 900, ["prepravni_zarizeni"] = 80 }, null, 300);
