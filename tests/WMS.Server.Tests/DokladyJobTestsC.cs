@@ -24,8 +24,12 @@ namespace WMS.Server.Tests
                 new object[] { "", 100, "N", "N", "N", null, null, 910, 920, null, 30 });
         }
 
-        /// <summary>The signed-in user some tests set is not left to the next test.</summary>
-        public void Dispose() => gCache.UserNumber = 0;
+        /// <summary>The signed-in user some tests set and the functions and places the stores cached are not left to the next test.</summary>
+        public void Dispose()
+        {
+            gCache.UserNumber = 0;
+            Noris.Stores.Manager.Clear();
+        }
 
         /// <summary>Registers the WMS function with its base (standard) function, as the WmsFunkce store reads it.</summary>
         private static void Funkce(int funkce, int zakladni, string parametry = "<parametry><funkce><evidovat_vc>N</evidovat_vc></funkce></parametry>") =>
