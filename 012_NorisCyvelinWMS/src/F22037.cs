@@ -37,7 +37,10 @@ namespace Noris.Cyvelin.WMS
             if (kontext) ZpracujKontext(out zasilka, out reference);
             if (zasilka > 0) return _Potvrzeni(zasilka);
 
-            SelectForm.Config config = new SelectForm.Config("uzavreni_zasilky", SelectForm.ButtonsEnum.OkStorno, true, true, true, Message.GetMessage("Výběr zásilky"));
+            // The shipments are listed by the function's overview template in its folder.
+            SelectForm.Config config = new SelectForm.Config("", SelectForm.ButtonsEnum.OkStorno, true, true, true, Message.GetMessage("Výběr zásilky"));
+            config.Template = Convert.ToInt32(GetParametr("uzavreni_zasilky_sablona", "0"));
+            config.Folder = Convert.ToInt32(GetParametr("uzavreni_zasilky_sablona_poradac", "0"));
             config.UserData = FuserData();
             config.Reference = reference;
             return new SelectForm(Sklad, Uzivatel, "VyberZasilky", config);

@@ -96,7 +96,6 @@ namespace WMS.Server.Tests
         [InlineData(22002)]
         [InlineData(22005)]
         [InlineData(22007)]
-        [InlineData(22026)]
         [InlineData(22027)]
         [InlineData(22028)]
         [InlineData(22032)]
@@ -126,8 +125,9 @@ namespace WMS.Server.Tests
 
         /// <summary>
         /// Forms that first ask what they work on (a position, goods, a warehouse, a source or loan
-        /// document, a transport device): the one record S-1 scanned in that choice is taken and the form
-        /// goes on to its next choice, or to its collecting page with the new WMS document.
+        /// document, a transport device, a transport type, a shipment of a template): the one record S-1
+        /// scanned in that choice is taken and the form goes on to its next choice or question, or to its
+        /// collecting page with the new WMS document.
         /// </summary>
         [Theory]
         [InlineData(22006, "", "case when v.stav > 0", "(S-1) Funkce")]
@@ -138,9 +138,14 @@ namespace WMS.Server.Tests
         [InlineData(22020, "<select_2>select 1 as x</select_2>", "from lcs.sk_hlavicka h", "(S-1) Funkce")]
         [InlineData(22023, "", "from lcs.sk_sklad sk", "GatWMS022772 (0)")]
         [InlineData(22030, "<select_2>select 1 as x</select_2>", "from lcs.vnitro_sk_h", "(S-1) Funkce")]
+        [InlineData(22034, "", "from lcs.misto m", "Výběr zboží (0)")]
+        [InlineData(22035, "<filtrovat_druh_prepravy>A</filtrovat_druh_prepravy>", "from lcs.druh_prepravy", "Výběr expedice (0)")]
+        [InlineData(22037, "<uzavreni_zasilky_sablona>55</uzavreni_zasilky_sablona><uzavreni_zasilky_sablona_poradac>66</uzavreni_zasilky_sablona_poradac>",
+            "BROWSE FOLDER 66 TEMPLATE 55 FILTER 0", "GatWMS022524")]
         public void OpeningChoice_ScannedRecordLeadsToTheNextStep(int funkce, string parametry, string seznam, string title)
         {
             Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 414, MasterTable = "lcs.misto", MasterTableUDA = "lcs.uda_misto" });
+            _SlozkaSablony();
             Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
             Database.AddRows(seznam, "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
             Database.AddRows("select wms_typ from lcs.uda_misto where cislo_subjektu =1001", "wms_typ,string", new object[] { "T" });
@@ -172,6 +177,50 @@ namespace WMS.Server.Tests
             Assert.Equal(pozice, (string)form.Descendants("RichBox").SingleOrDefault(b => (string)b.Attribute("ID") == "RB_" + SwiftDimension.richBoxUmisteni1)?.Attribute("Text"));
         }
 
+        /// <summary>F22031 offers the WMS tasks to take over; without tasks it waits, and its button ends the wait.</summary>
+        [Fact]
+        public void F22031_OffersTheTasksOrWaitsForOne()
+        {
+            Assert.Equal("BUT_cancel", (string)Open(22031, 22031).Attribute("FocusedObject"));
+            Assert.Equal("FCE_22031", Attr(Send("button_clicked", "BUT_cancel"), "FCE_22031", "ID"));
+            Database.AddRows("subj_3.reference_subjektu", "cislo_nonsubjektu,int,reference,string", new object[] { 4001, "U-1" });
+
+            Assert.Contains("U-1", Send("button_clicked", "FCE_22031").ToString());
+        }
+
+        /// <summary>F22026, the general function: a record scanned in its overview template is offered to its follow-up function.</summary>
+        [Fact]
+        public void F22026_RecordScannedInTheTemplateIsOfferedToTheFollowUpFunction()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 23439, ClassNumber = 214, Name = "Tisk" });
+            _SlozkaSablony();
+            Database.AddRows("BROWSE FOLDER 66 TEMPLATE 55 FILTER 0", "cislo_subjektu,int,reference_subjektu,string", new object[] { 1001, "S-1" }, new object[] { 1002, "S-2" });
+            XElement form = Open(22026, 22026, "<p><obecna_funkce_sablona>55</obecna_funkce_sablona><obecna_funkce_sablona_poradac>66</obecna_funkce_sablona_poradac><navazna_funkce>23439</navazna_funkce></p>");
+            Assert.Equal("Výběr záznamů (1-100)", (string)form.Attribute("Title"));
+
+            Assert.Equal("Spustit funkci {0} nad vybranými záznamy? (Tisk)", (string)Send("code_scanned", "browse", "S-1").Descendants("Label").Single().Attribute("Text"));
+
+            Assert.Contains("FCE_22026", Send("button_clicked", "BUT_no").ToString());
+        }
+
+        /// <summary>F22038: on the subject chosen, the camera opens; the photo taken stands in a tab of its own and can be saved.</summary>
+        [Fact]
+        public void F22038_PhotoOfTheChosenSubjectIsShownInItsTab()
+        {
+            const string select = "SELECT s.cislo_subjektu, s.reference_subjektu FROM lcs.subjekty s";
+            Database.AddRows("from lcs.subjekty s", "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
+            Open(22038, 22038, "<p><select_podklad>" + select + "</select_podklad></p>");
+            Assert.Equal("True", (string)Send("code_scanned", "browse", "S-1").Attribute("AutoGetPicture"));
+
+            Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string,picture,string");
+            input.TableName = "inputParams";
+            input.Rows.Add(1, "button_pictured", "BUT_add", "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+            XElement form = Form(Host.Call("WmsClientRequestCwl", "WmsClientRequest", null, null, new[] { input }));
+
+            Assert.Equal("1.", (string)form.Descendants("Tab").Single().Attribute("Label"));
+            Assert.Null(Attr(form, "BUT_save", "Enabled"));
+        }
+
         /// <summary>A place that is no transport device is refused with its message; the form then answers, offering to close.</summary>
         [Fact]
         public void F22006_PlaceThatIsNoTransportDeviceIsRefused()
@@ -185,6 +234,13 @@ namespace WMS.Server.Tests
             Assert.Equal("GatWMS022168", Assert.Throws<NrsException>(() => Send("code_scanned", "browse", "S-1")).Message);
 
             Assert.Equal("GatWMS022715 ((S-1) Funkce)", (string)Send("form_closed", "").Attribute("Title"));
+        }
+
+        /// <summary>Folder 66 of issue documents (class 214), whose template 55 the template lists read.</summary>
+        private static void _SlozkaSablony()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 66, ClassNumber = 214 });
+            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 214, MasterTable = "lcs.sk_hlavicka" });
         }
 
         private static readonly string GoodsBox = "RB_" + SwiftDimension.richBoxZbozi;
