@@ -538,7 +538,8 @@ namespace Noris.Srv
         /// <summary>The user changed an item of the form to value, as the host's form does.</summary>
         public void ChangeItem(string item, string value)
         {
-            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = Master, ActualItem = item, NewValue = value };
+            ItemChangedEventArgs e = new ItemChangedEventArgs { ActualDs = Master, ActualItem = item, NewValue = value,
+                NewDbValue = Master.Columns.Contains(item) && value != null ? Datastore.ToColumn(value, Master.Columns[item].DataType) : value };
             ItemChangedBefore(e);
             Master.SetItem(0, item, e.NewValue);
             ItemChangedAfter(e);

@@ -348,9 +348,11 @@ namespace Noris.Srv
         /// <summary>
         /// Writes a value as the host's DataContainer does: into the instance's header or entries it
         /// raises the change events (an item's only when the instance registered it), elsewhere it writes only.
+        /// A relation to record 0 is no relation: the column is emptied.
         /// </summary>
         private void Write(Datastore ds, int row, string columnName, object value, bool relation)
         {
+            if (relation && (int?)value <= 0) value = null;
             if (_Instance == null || (ds != _Instance.Master && ds != _Instance.Entries)) ds.SetItem(row, columnName, value);
             else if (relation) _Instance.WriteRelation(ds, row, columnName, (int?)value);
             else _Instance.WriteItem(ds, row, columnName, value);
