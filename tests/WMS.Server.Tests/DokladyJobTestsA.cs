@@ -138,7 +138,7 @@ namespace WMS.Server.Tests
         public void AktualizacePlanuWms_PlansTheRestOfEachSourceLineToTheTargetPosition()
         {
             Funkce(900, 22010, "<p><f><planovat_podle_dimenze>S</planovat_podle_dimenze></f></p>");
-            Doklad(5, "wms_funkce", 900, "stav", "Z", "podklad", 70, "operator", 7, "umisteni_2", 55);
+            Doklad(5, "wms_funkce", 900, "stav", "Z", "sklad", 40, "podklad", 70, "operator", 7, "umisteni_2", 55);
             Dokument(211, 70, 3, "cislo_objektu,int,cislo_radky,int,zdroj,int,sklad,int,jednotka,int,pocet,decimal", new object[] { 71, 1, 8, 40, 3, 10m });
             Database.Store(343, 8, 0, V("typ_kmen_karta", "Z"));
             Database.AddRows("select sum(pocet_plan-isnull(pocet_nenalezeno,0)) from lcs.wms_polozka_22 where podklad_polozka=71", "pocet,decimal", new object[] { 4m });

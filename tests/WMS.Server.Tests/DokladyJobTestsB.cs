@@ -494,7 +494,7 @@ namespace WMS.Server.Tests
             Assert.Throws<NrsException>(() => Realizace(6));
 
             Assert.Equal(new[] { 5 }, cowley.ResultSet);
-            Assert.Equal(new object[] { 907, 0, "Z" }, new[] { Hlavicka(22264, 5).Rows[0]["wms_funkce"], Hlavicka(22264, 5).Rows[0]["podklad"], Hlavicka(22264, 5).Rows[0]["stav"] });
+            Assert.Equal(new object[] { 907, 0, "Z" }, new[] { Hlavicka(22264, 5).Rows[0]["wms_funkce"], Hlavicka(22264, 5).GetItemInt32(0, "podklad", 0), Hlavicka(22264, 5).Rows[0]["stav"] });
             Assert.Equal("Error: GatWMS022010", Host.Messages.Last());
         }
 
@@ -660,7 +660,7 @@ namespace WMS.Server.Tests
         {
             Funkce(918, 22106);
             WmsDoklad(5, 918, "organizace,int", 600);
-            Zaznam(213, 30, 340, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int,pocet_jednotka,decimal", new object[] { 31, 500, 5m });
+            Zaznam(213, 30, 340, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int,sklad,int,pocet_jednotka,decimal", new object[] { 31, 500, 40, 5m });
             WmsPolozka(35, 5, "zdroj,int,pocet,decimal,podklad_polozka,int", 500, 4m, 31);
             Database.AddRows("select distinct podklad_polozka from lcs.wms_polozka_22 where wms_doklad=5", "podklad_polozka,int", new object[] { 31 });
             Database.AddRows("select sum(pocet) from lcs.wms_polozka_22 where wms_doklad=5 and podklad_polozka=31", "pocet,decimal", new object[] { 4m });

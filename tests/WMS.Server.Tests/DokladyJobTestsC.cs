@@ -529,8 +529,10 @@ namespace WMS.Server.Tests
             Assert.Equal("A", polozky[1]["prepocitat"]);
             Database.StoredRecord doklad = Assert.Single(Database.Records, r => r.ClassNumber == 22264);
             Assert.Equal(new object[] { 920, 8, 100, 2 }, new[] { "wms_funkce", "operator", "podklad", "kolo" }.Select(c => doklad.Master.Rows[0][c]));
-            int polozka = Assert.Single(cowley.ResultSet);
-            Assert.Equal(new object[] { doklad.RecordNumber, 2, 9, 51, "Q" }, new[] { "wms_doklad", "zdroj", "merna_jednotka", "umisteni_1", "typ" }.Select(c => Stored(22265, polozka, c)));
+            // Read as the code reads them (GetItemInt32): a relation emptied before it was set leaves its column untyped.
+            Datastore polozka = Database.Load(22265, Assert.Single(cowley.ResultSet)).Master;
+            Assert.Equal(new[] { doklad.RecordNumber, 2, 9, 51 }, new[] { "wms_doklad", "zdroj", "merna_jednotka", "umisteni_1" }.Select(c => polozka.GetItemInt32(0, c, 0)));
+            Assert.Equal("Q", polozka.GetItemString(0, "typ"));
         }
 
         [Fact]

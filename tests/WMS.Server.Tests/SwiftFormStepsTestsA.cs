@@ -144,11 +144,10 @@ namespace WMS.Server.Tests
             "BROWSE FOLDER 66 TEMPLATE 55 FILTER 0", "GatWMS022524")]
         public void OpeningChoice_ScannedRecordLeadsToTheNextStep(int funkce, string parametry, string seznam, string title)
         {
-            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 414, MasterTable = "lcs.misto", MasterTableUDA = "lcs.uda_misto" });
             _SlozkaSablony();
             Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
             Database.AddRows(seznam, "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
-            Database.AddRows("select wms_typ from lcs.uda_misto where cislo_subjektu =1001", "wms_typ,string", new object[] { "T" });
+            Database.AddRows("select wms_typ from lcs.wms_uda_misto_22 where cislo_subjektu =1001", "wms_typ,string", new object[] { "T" });
             Database.AddRows("as 'pocet_stav'", "pocet_stav,decimal,pocet_navic,decimal,pocet_sk_dokladu,int,pocet_wms_dokladu,int", new object[] { 0m, 0m, 0, 0 });
             Open(funkce, funkce, "<p><source_folder>100</source_folder>" + parametry + "</p>");
 
@@ -225,7 +224,6 @@ namespace WMS.Server.Tests
         [Fact]
         public void F22006_PlaceThatIsNoTransportDeviceIsRefused()
         {
-            Noris.Repo.Classes.Register(new Noris.Repo.ClassInfo { ClassNumber = 414, MasterTable = "lcs.misto", MasterTableUDA = "lcs.uda_misto" });
             Database.Store(214, 1001, 100, new System.Collections.Generic.Dictionary<string, object> { { "reference_subjektu", "S-1" } });
             Database.AddRows("case when v.stav > 0", "cislo_subjektu,int,reference,string", new object[] { 1001, "S-1" });
             Database.AddRows("as 'pocet_stav'", "pocet_stav,decimal,pocet_navic,decimal,pocet_sk_dokladu,int,pocet_wms_dokladu,int", new object[] { 0m, 0m, 0, 0 });
