@@ -25,7 +25,7 @@ namespace WMS.Server.Tests
         }
 
         /// <summary>One terminal request; the top form that comes back.</summary>
-        private static XElement Send(string eventType, string objectId, string code = null, params string[] values)
+        internal static XElement Send(string eventType, string objectId, string code = null, params string[] values)
         {
             Datastore input = Datastore.CreateDatastore("CID,int,event_type,string,event_object_id,string,code_value,string,code_type,string,hotkey,string,row_value,string");
             input.TableName = "inputParams";
@@ -37,10 +37,10 @@ namespace WMS.Server.Tests
             return Form(Host.Call("WmsClientRequestCwl", "WmsClientRequest", null, null, new[] { input, formValues }));
         }
 
-        private static XElement Form(NrsCowley cowley) => XElement.Parse(cowley.OutputParams.GetItemString(0, "form"));
+        internal static XElement Form(NrsCowley cowley) => XElement.Parse(cowley.OutputParams.GetItemString(0, "form"));
 
         /// <summary>Signs on and opens WMS function funkce (standard function stdFce, parameters as XML) from FModul's menu.</summary>
-        private static XElement Open(int funkce, int stdFce, string parametry = "<p><x>0</x></p>", string nazev = "Funkce")
+        internal static XElement Open(int funkce, int stdFce, string parametry = "<p><x>0</x></p>", string nazev = "Funkce")
         {
             Database.AddRows("from lcs.wms_modul_22_polozka p", "funkce,int,funkce_nazev,string,hotkey,string,zobrazit_v_menu,string,zobrazit_na_sklade,string",
                 new object[] { funkce, nazev, "", "A", "A" });
@@ -55,7 +55,7 @@ namespace WMS.Server.Tests
             return Send("button_clicked", "FCE_" + funkce);
         }
 
-        private static string Attr(XElement form, string id, string attribute) =>
+        internal static string Attr(XElement form, string id, string attribute) =>
             (string)form.Descendants().Single(e => (string)e.Attribute("ID") == id).Attribute(attribute);
 
         /// <summary>
@@ -71,7 +71,6 @@ namespace WMS.Server.Tests
         [InlineData(22005, false, "Funkce")]
         [InlineData(22006, false, "GatWMS022757 (0)")]
         [InlineData(22007, false, "GatWMS022772 (0)")]
-        [InlineData(22008, false, "Funkce")]
         [InlineData(22009, false, "GatWMS022772 (0)")]
         [InlineData(22010, false, "GatWMS022772 (0)")]
         [InlineData(22012, true, "GatWMS022786 (0)")]
@@ -98,8 +97,6 @@ namespace WMS.Server.Tests
         [InlineData(22103, false, "Funkce")]
         [InlineData(22104, false, "GatWMS022786 (0)")]
         [InlineData(22105, false, "Funkce")]
-        [InlineData(22106, false, "Funkce")]
-        [InlineData(22107, false, "Funkce")]
         [InlineData(22108, false, "Funkce")]
         [InlineData(22111, false, "GatWMS023097 (0)")]
         [InlineData(22112, false, "GatWMS022772 (0)")]
@@ -143,12 +140,15 @@ namespace WMS.Server.Tests
             Assert.Equal(title, (string)form.Attribute("Title"));
         }
 
-        /// <summary>A form whose configuration lacks what it needs says so; the menu stays the terminal's form and answers.</summary>
+        /// <summary>A form whose configuration lacks what it needs (or whose new document lacks what its WMS document demands) says so; the menu stays the terminal's form and answers.</summary>
         [Theory]
+        [InlineData(22008, "GatWMS022159")]
         [InlineData(22017, "GatWMS023035")]
         [InlineData(22018, "GatWMS023035")]
         [InlineData(22037, "V konfiguraci funkce není navázán pořadač.")]
         [InlineData(22038, "GatWMS023358")]
+        [InlineData(22106, "GatWMS022275")]
+        [InlineData(22107, "GatWMS022275")]
         [InlineData(22110, "GatWMS022533")]
         [InlineData(22120, "Zavedené doklady funkce")]
         [InlineData(22125, "Nepodporovaná podkladová třída: 211")]

@@ -129,8 +129,9 @@ namespace Noris.Srv
         public event DuplicateEventHandler DuplicateAfterEvent;
         /// <summary>Raised after an item of the form changed (class extenders listen).</summary>
         public event ItemChangedEventHandler ItemChangedAfterEvent;
-        /// <summary>Whether the instance holds a record (retrieved or saved).</summary>
-        public bool Initialized => RecordNumber > 0;
+        /// <summary>Whether the instance holds a record: retrieved, saved, or reset to a new one (Reset).</summary>
+        public bool Initialized => RecordNumber > 0 || _IsReset;
+        private bool _IsReset;
 
         private static Datastore NewStore(string name)
         {
@@ -505,6 +506,7 @@ namespace Noris.Srv
             ResetBefore(new ResetEventArgs());
             RecordNumber = 0;
             _OpenFor = OpenForType.New;
+            _IsReset = true;
             Master = NewStore("master");
             Entries = NewStore("entries");
             MasterRelations.Clear();
