@@ -112,7 +112,7 @@ namespace Noris.Cyvelin.WMS
                     break;
                 case "VyberCilovePozice":
                     _Pozice = inputParams.GetBoolean("canceled", false) ? 0 : inputParams.GetInt32("value", 0);
-                    base.ZpracujUdalostComeBack(flowKey, ref closed, dic, inputParams, ref newForm);
+                    ReLoadSelectedPage();
                     break;
                 case "NavaznaFunkce":
                     // When the picking function returns, this screen closes.

@@ -4,11 +4,12 @@ using System.Collections.Generic;
 namespace Noris.Cyvelin.WMS
 {
     /// <summary>
-    /// Doplnění HU na SP (22112): nothing in the sources tells more of this screen than its name, so it is the
-    /// plain collecting screen; its server function's configuration decides the rest.
+    /// Doplnění HU na SP (22112, WMSFunkce CytenixBaleniVyssiUrovne): the sources hold neither this screen nor a
+    /// client twin, and no code reads or realises documents of this function; FModul and the factory only open it,
+    /// so it is the plain function screen showing its configuration.
     /// </summary>
     [Serializable]
-    public class F22112 : F22002
+    public class F22112 : FFunction
     {
         public F22112(int cislo, int sklad, int uzivatel, int modul, Dictionary<KontextKeys, object> kontext)
             : base(cislo, sklad, uzivatel, modul, kontext)

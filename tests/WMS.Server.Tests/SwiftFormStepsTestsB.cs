@@ -18,10 +18,61 @@ namespace WMS.Server.Tests
             new SwiftFormTests();
         }
 
+        /// <summary>A further WMS function funkce (standard function stdFce, parameters as XML) that a form opens.</summary>
+        private static void Funkce(int funkce, int stdFce, string parametry, string nazev)
+        {
+            Database.AddRows("s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = " + funkce, "std_fce,int,base_fce,int,parametry,string", new object[] { stdFce, stdFce, parametry });
+            Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = " + funkce, "nazev,string,standardni_funkce,int,parametry,string", new object[] { nazev, stdFce, parametry });
+        }
+
         /// <summary>Rows of a folder's template browse for a selection of records (the include filter the selection sends).</summary>
         private static void Vybrane(int poradac, int sablona, string zaznamy, params object[][] radky) =>
             Database.AddRows("BROWSE FOLDER " + poradac + " TEMPLATE " + sablona + " FILTER 0 AND lcs.sk_hlavicka.cislo_subjektu IN (0" + zaznamy + ")",
                 "cislo_subjektu,int,reference_subjektu,string", radky);
+
+        /// <summary>
+        /// F22101 (start of picking): the document chosen and then the dispatch position, OK opens the picking function
+        /// configured for the document's class with it; a document of another class is refused and the form stays.
+        /// </summary>
+        [Theory]
+        [InlineData(211, "Vychystání výdejky")]
+        [InlineData(210, "Funkci lze spustit jen nad výdejkou nebo smlouvou o zápůjčce.")]
+        public void F22101_DocumentAndDispatchPositionChosenOkOpensThePickingFunctionOfItsClass(int trida, string vysledek)
+        {
+            Database.AddRows("where h.cislo_subjektu = 9001", "doklad,string", new object[] { "VY-1" });
+            Database.AddRows("from lcs.sk_hlavicka h", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.AddRows("and um.wms_typ = 'E'", "cislo_subjektu,int,reference_subjektu,string", new object[] { 601, "EXP-1" });
+            Database.AddRows("JOIN lcs.poradace p on p.cislo_poradace = sh.cislo_poradace WHERE sh.cislo_subjektu = 9001", "cislo_tridy,int", new object[] { trida });
+            Funkce(905, 22105, "<p><x>0</x></p>", "Vychystání výdejky");
+            Assert.Equal("Výběr dokladů (1-2)", (string)Open(22101, 22101, "<p><select_podklad>select h.cislo_subjektu, h.reference_subjektu from lcs.sk_hlavicka h</select_podklad>"
+                + "<select_0>select h.reference_subjektu doklad from lcs.sk_hlavicka h where h.cislo_subjektu = :podklad</select_0><funkce_pro_vydejky>905</funkce_pro_vydejky></p>").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS022736", (string)Send("row_selected", "browse", "9001").Attribute("Title"));
+            Assert.Contains("VY-1", Attr(Send("row_selected", "browse", "601"), "html_0", "Content"));
+
+            if (trida == 211)
+                Assert.Equal(vysledek, (string)Send("button_clicked", "BUT_ok").Attribute("Title"));
+            else
+            {
+                Assert.Equal(vysledek, Assert.Throws<NrsException>(() => Send("button_clicked", "BUT_ok")).Message);
+                Assert.NotNull(Send("button_clicked", "BUT_cancel"));
+            }
+        }
+
+        /// <summary>
+        /// F22105 and F22112, written from their names (the sources hold no screen of theirs; F22105 keeps the
+        /// label-stock statics F22111 calls): the function's screen shows its configuration.
+        /// </summary>
+        [Theory]
+        [InlineData(22105)]
+        [InlineData(22112)]
+        public void F22105_F22112_ShowTheirConfiguration(int funkce)
+        {
+            XElement form = Open(funkce, funkce, "<p><meziskladovy_prevod>A</meziskladovy_prevod></p>", "Převod");
+
+            Assert.Equal("Převod", (string)form.Attribute("Title"));
+            Assert.Contains("<td>meziskladovy_prevod</td><td>A</td>", Attr(form, "Parametry", "Content"));
+        }
 
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()

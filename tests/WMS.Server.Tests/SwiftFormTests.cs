@@ -99,7 +99,7 @@ namespace WMS.Server.Tests
         [InlineData(22105, false, "Funkce")]
         [InlineData(22108, false, "Funkce")]
         [InlineData(22111, false, "GatWMS023097 (0)")]
-        [InlineData(22112, false, "GatWMS022772 (0)")]
+        [InlineData(22112, false, "Funkce")]
         [InlineData(22113, false, "GatWMS022778 (0)")]
         [InlineData(22114, false, "GatWMS023119 (0)")]
         [InlineData(22115, false, "Vychystání")]
