@@ -16,6 +16,7 @@ namespace WMS.Server.Tests
         {
             Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
             Host.Reset();
+            Noris.Stores.Manager.Clear();
             Noris.Current.Session.UserData.Remove("SwiftForms");
             Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
