@@ -25,6 +25,15 @@ namespace WMS.Server.Tests
             Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = " + funkce, "nazev,string,standardni_funkce,int,parametry,string", new object[] { nazev, stdFce, parametry });
         }
 
+        /// <summary>A function's configured list of source documents (select_podklad) and the two issue slips it lists.</summary>
+        private const string SelectPodklad = "<select_podklad>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_podklad>";
+
+        private static void Doklady()
+        {
+            Database.AddRows("from lcs.sk_hlavicka vy", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.Store(211, 9001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VY-1" });
+        }
+
         /// <summary>Rows of a folder's template browse for a selection of records (the include filter the selection sends).</summary>
         private static void Vybrane(int poradac, int sablona, string zaznamy, params object[][] radky) =>
             Database.AddRows("BROWSE FOLDER " + poradac + " TEMPLATE " + sablona + " FILTER 0 AND lcs.sk_hlavicka.cislo_subjektu IN (0" + zaznamy + ")",
@@ -40,11 +49,11 @@ namespace WMS.Server.Tests
         public void F22101_DocumentAndDispatchPositionChosenOkOpensThePickingFunctionOfItsClass(int trida, string vysledek)
         {
             Database.AddRows("where h.cislo_subjektu = 9001", "doklad,string", new object[] { "VY-1" });
-            Database.AddRows("from lcs.sk_hlavicka h", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Doklady();
             Database.AddRows("and um.wms_typ = 'E'", "cislo_subjektu,int,reference_subjektu,string", new object[] { 601, "EXP-1" });
             Database.AddRows("JOIN lcs.poradace p on p.cislo_poradace = sh.cislo_poradace WHERE sh.cislo_subjektu = 9001", "cislo_tridy,int", new object[] { trida });
             Funkce(905, 22105, "<p><x>0</x></p>", "Vychystání výdejky");
-            Assert.Equal("Výběr dokladů (1-2)", (string)Open(22101, 22101, "<p><select_podklad>select h.cislo_subjektu, h.reference_subjektu from lcs.sk_hlavicka h</select_podklad>"
+            Assert.Equal("Výběr dokladů (1-2)", (string)Open(22101, 22101, "<p>" + SelectPodklad
                 + "<select_0>select h.reference_subjektu doklad from lcs.sk_hlavicka h where h.cislo_subjektu = :podklad</select_0><funkce_pro_vydejky>905</funkce_pro_vydejky></p>").Attribute("Title"));
 
             Assert.StartsWith("GatWMS022736", (string)Send("row_selected", "browse", "9001").Attribute("Title"));
@@ -57,6 +66,66 @@ namespace WMS.Server.Tests
                 Assert.Equal(vysledek, Assert.Throws<NrsException>(() => Send("button_clicked", "BUT_ok")).Message);
                 Assert.NotNull(Send("button_clicked", "BUT_cancel"));
             }
+        }
+
+        /// <summary>
+        /// F22102 (packing by shipments): the issue slip chosen, linked to its dispatch position and not picked
+        /// elsewhere, goes on to the choice of its shipment; a slip without its position is asked about first.
+        /// </summary>
+        [Theory]
+        [InlineData(true, "Title=\"Výběr zásilky (1-1)\"")]
+        [InlineData(false, "Text=\"GatWMS022790\"")]
+        public void F22102_IssueSlipChosenGoesOnToItsShipment(bool sPozici, string dalsi)
+        {
+            Doklady();
+            Database.AddRows("FROM lcs.zasilka_22 z", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7001, "Z-1" });
+            if (sPozici)
+                Database.AddRelation(22692, 601, 0, 9001);
+            Open(22102, 22102, "<p>" + SelectPodklad + "</p>");
+
+            XElement form = Send("row_selected", "browse", "9001");
+
+            Assert.Contains(dalsi, form.ToString());
+        }
+
+        /// <summary>
+        /// F22103 (closing shipments): a shipment chosen whose issue slips are not all packed asks first; answering
+        /// no leaves the list of shipments.
+        /// </summary>
+        [Fact]
+        public void F22103_ShipmentWithUnpackedIssueSlipsAsksBeforeClosing()
+        {
+            Database.AddRows("select z.cislo_subjektu, z.reference_subjektu from lcs.zasilka_22 z", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7001, "Z-1" }, new object[] { 7002, "Z-2" });
+            Database.AddRows("and vs.cislo_vztaz_subjektu =7001", "souvisejici,int", new object[] { 9002 });
+            Open(22103, 22103, "<p><select_0>select z.cislo_subjektu, z.reference_subjektu from lcs.zasilka_22 z</select_0></p>");
+
+            XElement otazka = Send("row_selected", "browse_zasilky", "7001");
+
+            Assert.Equal("GatWMS022556GatWMS022501", (string)otazka.Descendants("Label").Single().Attribute("Text"));
+            Assert.Equal("GatWMS022717", Attr(Send("button_clicked", "BUT_no"), "browse_zasilky", "ButtonCustomLabel"));
+        }
+
+        /// <summary>
+        /// F22104 (packing of returns): issue slips chosen for one delivery address open the document on the first;
+        /// a slip for another address is refused and the choice stays.
+        /// </summary>
+        [Fact]
+        public void F22104_IssueSlipsOfOneDeliveryAddressOpenTheDocument()
+        {
+            Database.AddRows("select vy.reference_subjektu doklad from lcs.sk_hlavicka vy where", "doklad,string", new object[] { "VY-1" });
+            Doklady();
+            Database.AddRows("WHERE h.cislo_subjektu = 9001", "dodaci_adresa,int,dodaci_adresa_nazev,string,zabaleno,string", new object[] { 50, "Odběratel", "N" });
+            Database.AddRows("WHERE h.cislo_subjektu = 9002", "dodaci_adresa,int,dodaci_adresa_nazev,string,zabaleno,string", new object[] { 51, "Jiný", "N" });
+            Open(22104, 22104, "<p>" + SelectPodklad + "<select_0>select vy.reference_subjektu doklad from lcs.sk_hlavicka vy where vy.cislo_subjektu = :podklad</select_0>"
+                + "<select_1>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_1></p>");
+
+            Send("row_selected", "available", "9001");
+            Assert.Contains("GatWMS023077", Assert.Throws<NrsException>(() => Send("row_selected", "available", "9002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("(VY-1) Funkce", (string)form.Attribute("Title"));
+            Assert.Contains("VY-1", Attr(form, "html_0", "Content"));
+            Assert.Equal(9001, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["podklad"]);
         }
 
         /// <summary>
