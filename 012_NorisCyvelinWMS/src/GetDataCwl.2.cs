@@ -595,6 +595,8 @@ ORDER BY 2";
 
                     sql += " ORDER BY 2";
                     break;
+                // The supplier choice of the receipt functions (F22106, F22107 and the client's twin) lists the organisations.
+                case "dodavatel":
                 case "organizace":
                     sql = @"SELECT o.cislo_subjektu, o.reference_subjektu AS 'GatWMS000044', o.nazev_subjektu AS 'GatWMS000043' FROM lcs.organizace o ORDER BY 2";
                     break;

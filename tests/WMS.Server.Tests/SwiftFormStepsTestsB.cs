@@ -129,6 +129,58 @@ namespace WMS.Server.Tests
         }
 
         /// <summary>
+        /// F22106 (receipt from incoming mail): the supplier chosen and then its incoming mail open the new document on the
+        /// supplier; mail of another organisation is refused and the choice stays.
+        /// </summary>
+        [Fact]
+        public void F22106_SupplierAndItsIncomingMailOpenTheDocument()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 301, ClassNumber = 211 });
+            Database.AddRows("FROM lcs.organizace o", "cislo_subjektu,int,reference_subjektu,string", new object[] { 50, "ORG-A" }, new object[] { 51, "ORG-B" });
+            Vybrane(301, 6, "");
+            Vybrane(301, 6, ",'8001'", new object[] { 8001, "DP-1" });
+            Vybrane(301, 6, ",'8001','8002'", new object[] { 8001, "DP-1" }, new object[] { 8002, "DP-2" });
+            Database.AddRows("BROWSE FOLDER 301 TEMPLATE 6", "cislo_subjektu,int,reference_subjektu,string", new object[] { 8001, "DP-1" }, new object[] { 8002, "DP-2" });
+            Database.AddRows("FROM lcs.dosla_posta WHERE cislo_subjektu = 8001", "cislo_organizace,int", new object[] { 50 });
+            Database.AddRows("FROM lcs.dosla_posta WHERE cislo_subjektu = 8002", "cislo_organizace,int", new object[] { 51 });
+            Assert.Equal("GatWMS022738 (1-2)", (string)Open(22106, 22106, "<p><dodavatel_sablona_poradac>1</dodavatel_sablona_poradac>"
+                + "<dosla_posta_sablona_poradac>301</dosla_posta_sablona_poradac><dosla_posta_sablona>6</dosla_posta_sablona></p>").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS022740", (string)Send("row_selected", "browse", "50").Attribute("Title"));
+            Send("row_selected", "available", "8001");
+            Assert.StartsWith("GatWMS022789", Assert.Throws<NrsException>(() => Send("row_selected", "available", "8002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("BUT_OK", (string)form.Descendants("Button").First().Attribute("ID"));
+            Assert.Equal(50, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["organizace"]);
+        }
+
+        /// <summary>
+        /// F22107 (receipt check): the receipts chosen, all of one organisation, open the document on it with the
+        /// receipts' items tab; a receipt of another organisation is refused.
+        /// </summary>
+        [Fact]
+        public void F22107_ReceiptsOfOneOrganizationOpenTheDocumentWithTheirItems()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 302, ClassNumber = 210 });
+            Vybrane(302, 7, "");
+            Vybrane(302, 7, ",'9001'", new object[] { 9001, "PR-1" });
+            Vybrane(302, 7, ",'9001','9002'", new object[] { 9001, "PR-1" }, new object[] { 9002, "PR-2" });
+            Database.AddRows("BROWSE FOLDER 302 TEMPLATE 7", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "PR-1" }, new object[] { 9002, "PR-2" });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9001", "organizace,int", new object[] { 50 });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9002", "organizace,int", new object[] { 51 });
+            Assert.StartsWith("GatWMS022759", (string)Open(22107, 22107, "<p><prijemky_sablona_poradac>302</prijemky_sablona_poradac><prijemky_sablona>7</prijemky_sablona>"
+                + "<select_1>select p.cislo_objektu from lcs.sk_polozka p</select_1></p>").Attribute("Title"));
+
+            Send("row_selected", "available", "9001");
+            Assert.StartsWith("GatWMS022789", Assert.Throws<NrsException>(() => Send("row_selected", "available", "9002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal(new[] { "GatWMS022675", "GatWMS022588", "GatWMS022676" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal(50, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["organizace"]);
+        }
+
+        /// <summary>
         /// F22105 and F22112, written from their names (the sources hold no screen of theirs; F22105 keeps the
         /// label-stock statics F22111 calls): the function's screen shows its configuration.
         /// </summary>

@@ -5,12 +5,15 @@ using Noris.UI.DataForm;
 
 namespace Noris.Repo
 {
-    /// <summary>Named relations of the WMS document class (numbers the stand-in's repository gives them).</summary>
+    /// <summary>
+    /// Named relations of the WMS document class (numbers the stand-in's repository gives them; the source documents'
+    /// relation is 23008, the number the document's checks, its realisation and GetData read).
+    /// </summary>
     public enum ClsRel
     {
         wmsDokladJeExpedice_DM = 1, wmsDokladJePrijemce_DM, wmsDokladJePwmsPozice_DM, wmsDokladMaDilePoste_DM, wmsDokladMaDruhPrepravy_DM, wmsDokladMaOsobaPrijemce_DM,
-        wmsDokladMaPodkladovouOperaciVp_DM, wmsDokladMaPodkladovyDokladWms_DM, wmsDokladMaRegion_DM, wmsDokladNositWmsZasilka_DM, wmsDokladOperaceVyrobnihoPrikazu_DM,
-        wmsDokladPodrizenWmsDoklad, wmsDokladVyrobniPrikaz_EM, wmsDokladVztah1_DM
+        wmsDokladMaPodkladovouOperaciVp_DM, wmsDokladMaRegion_DM = 9, wmsDokladNositWmsZasilka_DM, wmsDokladOperaceVyrobnihoPrikazu_DM,
+        wmsDokladPodrizenWmsDoklad, wmsDokladVyrobniPrikaz_EM, wmsDokladVztah1_DM, wmsDokladMaPodkladovyDokladWms_DM = 23008
     }
 
     /// <summary>Program codes of classes and relations (numbers the stand-in's repository gives them).</summary>
