@@ -195,6 +195,51 @@ namespace WMS.Server.Tests
             Assert.Contains("<td>meziskladovy_prevod</td><td>A</td>", Attr(form, "Parametry", "Content"));
         }
 
+        /// <summary>
+        /// F22111 (picking of kanban requests): the request chosen opens the document with its planned rows for the
+        /// request's target; a scanned kanban label is picked against its planned row, an unknown label is refused.
+        /// Where the warehouse checks FIFO, a label whose batch has older stock (F22105's label statics) asks first.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22111_RequestChosenPlansItsRowsAndAScannedKanbanLabelIsPicked(bool fifo)
+        {
+            if (fifo)
+            {
+                Database.Store(151, 40, 0, new System.Collections.Generic.Dictionary<string, object> { ["kontrola_fifo_pri_vydeji"] = "A" });
+                Database.AddRows("r.pocet_disp > 0 and uroven.identifikator = @identifikator", "cislo_nonsubjektu,int,sklad,int,zdroj,int,pocet_disp,decimal", new object[] { 800, 40, 500, 1m });
+                Database.AddRows("SELECT distinct sarze FROM lcs.stav_sk_rozpad r where r.cislo_nonsubjektu in (800)", "sarze,int", new object[] { 900 });
+                Database.AddRows("JOIN lcs.vyrobni_cislo a ON a.cislo_subjektu = @sarze", "reference_subjektu,string", new object[] { "S-0" });
+            }
+            Database.Store(414, 62, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "CIL-1" });
+            Database.AddRows("min(h.cislo_subjektu) AS ekk_pozadavek", "ekk_pozadavek,int,Cil,string", new object[] { 170, "CIL-1" }, new object[] { 171, "CIL-2" });
+            Database.AddRows("FROM lcs.ekk_pozadavek_22_hlavicka h JOIN lcs.uda_sk_sklad uda_sklad on uda_sklad.cislo_subjektu = h.zdroj_pozadavku WHERE h.cislo_subjektu = 170",
+                "umisteni_cil,int,cil_pozadavku,int,ekk_typ_zdroje,int", new object[] { 62, 41, 5 });
+            Database.AddRows("SELECT h.cislo_subjektu pozadavek", "pozadavek,int,zdroj_pozadavku,int,cil_pozadavku,int,umisteni_cil,int,cislo_objektu,int,pocet_baleni,int,zdroj,int,varianta_zbozi,int",
+                new object[] { 170, 40, 41, 62, 172, 3, 500, 0 });
+            // The new document (the record number after the place's 62), as its items read it.
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu = 63", "sklad,int,stav,string,wms_funkce,int,operator,int", new object[] { 40, "Z", 22111, 7 });
+            Database.AddRows("uroven.identifikator = 'L-1'", "zdroj,int,sklad,int,ekk_typ_zdroje,int,uroven_baleni,int,kanban,string,uroven,int,varianta_zbozi,int", new object[] { 500, 40, 5, 180, "A", 1, 0 });
+            Assert.StartsWith("GatWMS023097", (string)Open(22111, 22111).Attribute("Title"));
+
+            Assert.Equal("Funkce pro CIL-1", (string)Send("row_selected", "browse", "170").Attribute("Title"));
+            Database.StoredRecord plan = Database.Records.Single(r => r.ClassNumber == 22265);
+            Database.AddRows("WHERE p.typ = 'P' and w.cislo_nonsubjektu = " + plan.Master.Rows[0]["wms_doklad"] + " and p.zdroj = 500",
+                "cislo_nonsubjektu,int,pocet_zbyva,decimal,pocet_real,decimal,varianta_zbozi,int", new object[] { plan.RecordNumber, 3m, 0m, 0 });
+            Assert.StartsWith("GatWMS023100", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "X-9")).Message);
+            XElement otazka = Send("code_scanned", "input_box", "L-1");
+            if (fifo)
+            {
+                Assert.EndsWith("GatWMS023111", (string)otazka.Descendants("Label").Single().Attribute("Text"));
+                Send("button_clicked", "BUT_yes");
+            }
+
+            Database.StoredRecord vychystano = Database.Records.Single(r => r.ClassNumber == 22265 && (string)r.Master.Rows[0]["typ"] == "T");
+            Assert.Equal(new[] { 1m, 1m, 3m }, new[] { vychystano.Master.Rows[0]["pocet"], Database.Load(22265, plan.RecordNumber).Master.Rows[0]["pocet"], plan.Master.Rows[0]["pocet_plan"] }.Select(System.Convert.ToDecimal));
+            Assert.Contains(Database.Relations, r => r.Relation == 24100 && r.Record == vychystano.RecordNumber && r.Related == 180);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
