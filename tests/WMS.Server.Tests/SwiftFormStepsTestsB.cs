@@ -240,6 +240,47 @@ namespace WMS.Server.Tests
             Assert.Contains(Database.Relations, r => r.Relation == 24100 && r.Record == vychystano.RecordNumber && r.Related == 180);
         }
 
+        /// <summary>
+        /// F22113 (issue on a service order): the service order chosen opens the issue document on it; an order whose
+        /// items were already issued is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(0, "(ZAK-1) Funkce")]
+        [InlineData(1, "GatWMS023117 (ZAK-1)")]
+        public void F22113_ServiceOrderChosenOpensTheIssueOnIt(int vydano, string vysledek)
+        {
+            Database.Store(20365, 7100, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "ZAK-1" });
+            Database.AddRows("from lcs.ino_srvszak_hlavicka zak", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7100, "ZAK-1" }, new object[] { 7101, "ZAK-2" });
+            Database.AddRows("select count(*) from lcs.ino_srvszak_polozka where cislo_subjektu = 7100", "pocet,int", new object[] { vydano });
+            Open(22113, 22113, "<p><podklad>20365</podklad><select_podklad>select zak.cislo_subjektu, zak.reference_subjektu from lcs.ino_srvszak_hlavicka zak</select_podklad></p>");
+
+            if (vydano == 0)
+                Assert.Equal(vysledek, (string)Send("row_selected", "browse", "7100").Attribute("Title"));
+            else
+                Assert.EndsWith(vysledek, Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7100")).Message);
+        }
+
+        /// <summary>
+        /// F22114 (check of semi-products on a cart): the cart chosen opens the check; a batch scanned from the cart's list
+        /// shows its goods and offers its quantity to confirm, a batch not on the cart is refused.
+        /// </summary>
+        [Fact]
+        public void F22114_CartChosenAndABatchOnItOffersItsQuantity()
+        {
+            Database.Store(414, 65, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VOZ-1" });
+            Database.AddRows("AS 'Reference', m.nazev_subjektu AS 'Název'", "cislo_subjektu,int,Reference,string", new object[] { 65, "VOZ-1" }, new object[] { 66, "VOZ-2" });
+            Database.AddRows("AND p.umisteni = 65", "cislo_objektu,int,Šarže,string,VČ,string,Počet,decimal", new object[] { 310, "B-1", null, 4m });
+            Database.AddRows("WHERE p.cislo_objektu = 310", "zdroj,int,pocet,decimal,kks_refer,string,kks_nazev,string,vyrobni_cislo,int,vyrobek,int", new object[] { 500, 4m, "K-1", "Kolo", 0, 0 });
+            Assert.StartsWith("GatWMS023119", (string)Open(22114, 22114).Attribute("Title"));
+            Assert.Equal("(VOZ-1) Funkce", (string)Send("row_selected", "browse", "65").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS023125", Assert.Throws<NrsException>(() => Send("code_scanned", "input_identifikator", "B-9")).Message);
+            XElement form = Send("code_scanned", "input_identifikator", "B-1");
+
+            Assert.Equal("K-1 : Kolo", (string)form.Descendants("Label").Single(l => (string)l.Attribute("Bold") == "True").Attribute("Text"));
+            Assert.Equal(new[] { "4", "BUT_ok" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
