@@ -281,6 +281,37 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "4", "BUT_ok" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
         }
 
+        /// <summary>
+        /// F22115 (picking at the customer), set up for direct picking (no lines tab): the goods scanned are looked up among
+        /// the reservations of its first tab and asked for the picked quantity and the put-aside position; goods without a
+        /// reservation there are refused and the form stays.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22115_DirectPickingScannedGoodsAsksForTheQuantityOfItsReservation(bool rezervovano)
+        {
+            Database.AddRows("FROM lcs.wms_get_zbozi_22 a", "zbozi,int,zdroj_refer,string", new object[] { 500, "K-1" });
+            if (!rezervovano)
+                Database.AddRows("where p.zdroj =500", "cislo_subjektu,int,reference_subjektu,string,_zdroj,int");
+            Database.AddRows("from lcs.sk_hlavicka rz", "cislo_subjektu,int,reference_subjektu,string,_zdroj,int", new object[] { 180, "REZ-1", 500 });
+            Database.AddRows("WHERE p.pocet_jednotka > 0 and h.cislo_subjektu = 180", "cislo_objektu,int,zdroj,int,kks_refer,string,kks_nazev,string,pocet_jednotka,decimal,mj,int,rezervace_refer,string,zakazka,int",
+                new object[] { 181, 500, "K-1", "Kolo", 2m, 11, "REZ-1", 7300 });
+            Assert.Equal("Vychystání", (string)Open(22115, 22115, "<p><zalozka_0>Rezervace</zalozka_0><select_0>select rz.cislo_subjektu, rz.reference_subjektu, p.zdroj as '_zdroj' "
+                + "from lcs.sk_hlavicka rz join lcs.sk_polozka p on p.cislo_subjektu = rz.cislo_subjektu</select_0></p>").Attribute("Title"));
+
+            if (rezervovano)
+            {
+                XElement dotaz = Send("code_scanned", "input_box", "K-1");
+                Assert.Equal(new[] { "GatWMS023286", "_EditPozice", "2" }, new[] { (string)dotaz.Attribute("Title"), (string)dotaz.Attribute("FocusedObject"), Attr(dotaz, "_EditPocet", "Text") });
+            }
+            else
+            {
+                Assert.StartsWith("GatWMS023131", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "K-1")).Message);
+                Assert.Contains("REZ-1", Send("tab_changed", "0").ToString());
+            }
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {

@@ -100,7 +100,7 @@ namespace Noris.Srv
             return columns.Count;
         }
 
-        /// <summary>Takes the alias off a column of the list: the column keeps its expression, the alias is returned.</summary>
+        /// <summary>Takes the alias off a column of the list: the column keeps its expression, the alias is returned as written (a quoted alias with its quotes, as F22115's row filter names '_zdroj').</summary>
         public static string GetColumnAlias(ref string column)
         {
             Match m = Regex.Match(column, @"^(?<expr>.*?)\s+(as\s+)?(?<alias>'[^']*'|""[^""]*""|\[[^\]]*\]|\w+)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -108,7 +108,7 @@ namespace Noris.Srv
                 && m.Groups["expr"].Value.Count(c => c == '(') == m.Groups["expr"].Value.Count(c => c == ')'))
             {
                 column = m.Groups["expr"].Value.Trim();
-                return m.Groups["alias"].Value.Trim('\'', '"', '[', ']');
+                return m.Groups["alias"].Value;
             }
             Match name = Regex.Match(column.Trim(), @"(\w+)$");
             return name.Success ? name.Groups[1].Value : column.Trim();
