@@ -312,6 +312,26 @@ namespace WMS.Server.Tests
             }
         }
 
+        /// <summary>
+        /// F22116 (stock-taking of a warehouse): the stock-taking chosen opens the count on its warehouse; goods scanned that
+        /// the warehouse does not know open the goods choice with a warning, and closing it returns to the count.
+        /// </summary>
+        [Fact]
+        public void F22116_StockTakingChosenOpensTheCountOnItsWarehouse()
+        {
+            Database.Store(455, 45, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 41 });
+            Database.Store(151, 41, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-2" });
+            Database.AddRows("FROM lcs.inventura_hlavicka inv", "cislo_subjektu,int,Inventura,string", new object[] { 45, "INV-1" }, new object[] { 44, "INV-0" });
+            Assert.Equal("Výběr invnetury (1-2)", (string)Open(22116, 22116).Attribute("Title"));
+            Assert.Equal("Inventura skladu SKL-2", (string)Send("row_selected", "browse", "45").Attribute("Title"));
+
+            XElement volba = Send("code_scanned", "input_box", "X-9");
+
+            Assert.Equal(new[] { "GatWMS022782 (0)", "Warning" }, new[] { (string)volba.Attribute("Title"), (string)volba.Attribute("Audio") });
+            Assert.Equal("Inventura skladu SKL-2", (string)Send("form_closed", "").Attribute("Title"));
+            Assert.Equal(41, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["sklad"]);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
