@@ -16,6 +16,7 @@ namespace WMS.Server.Tests
         {
             Host.Load(typeof(Noris.Cyvelin.WMS.GetDataCwl).Assembly);
             Host.Reset();
+            Noris.Stores.Manager.Clear();
             Noris.Current.Session.UserData.Remove("SwiftForms");
             Database.AddRows("from lcs.wms_modul_config_22", "maska_reference_zony,string,nactene_radky,int,online_inventura,string,oznamovat_zmeny_skladu,string,wms_ukoly,string,"
                 + "inventurni_mez,decimal,umisteni_nenalezeno,int,inventura_funkce_1,int,inventura_funkce_2,int,inventura_funkce_3,int,inventura_filtr_2,int,inventura_filtr_3,int,"
@@ -99,7 +100,7 @@ namespace WMS.Server.Tests
         [InlineData(22105, false, "Funkce")]
         [InlineData(22108, false, "Funkce")]
         [InlineData(22111, false, "GatWMS023097 (0)")]
-        [InlineData(22112, false, "GatWMS022772 (0)")]
+        [InlineData(22112, false, "Funkce")]
         [InlineData(22113, false, "GatWMS022778 (0)")]
         [InlineData(22114, false, "GatWMS023119 (0)")]
         [InlineData(22115, false, "Vychystání")]
@@ -140,7 +141,7 @@ namespace WMS.Server.Tests
             Assert.Equal(title, (string)form.Attribute("Title"));
         }
 
-        /// <summary>A form whose configuration lacks what it needs says so; the menu stays the terminal's form and answers.</summary>
+        /// <summary>A form whose configuration lacks what it needs (or whose new document lacks what its WMS document demands) says so; the menu stays the terminal's form and answers.</summary>
         [Theory]
         [InlineData(22017, "GatWMS023035")]
         [InlineData(22018, "GatWMS023035")]

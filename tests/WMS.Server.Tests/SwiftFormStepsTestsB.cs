@@ -1,0 +1,355 @@
+using System.Linq;
+using System.Xml.Linq;
+using NorisHost;
+using Noris.Srv;
+using Xunit;
+using static WMS.Server.Tests.SwiftFormTests;
+
+namespace WMS.Server.Tests
+{
+    /// <summary>
+    /// First steps of 012's Swift forms F22101 … F22141 through WmsClientRequestCwl.WmsClientRequest: each form opened
+    /// from FModul's menu (SwiftFormTests' helpers) takes the first step of its flow on data registered for it.
+    /// </summary>
+    public class SwiftFormStepsTestsB
+    {
+        public SwiftFormStepsTestsB()
+        {
+            new SwiftFormTests();
+        }
+
+        /// <summary>A further WMS function funkce (standard function stdFce, parameters as XML) that a form opens.</summary>
+        private static void Funkce(int funkce, int stdFce, string parametry, string nazev)
+        {
+            Database.AddRows("s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = " + funkce, "std_fce,int,base_fce,int,parametry,string", new object[] { stdFce, stdFce, parametry });
+            Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = " + funkce, "nazev,string,standardni_funkce,int,parametry,string", new object[] { nazev, stdFce, parametry });
+        }
+
+        /// <summary>A function's configured list of source documents (select_podklad) and the two issue slips it lists.</summary>
+        private const string SelectPodklad = "<select_podklad>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_podklad>";
+
+        private static void Doklady()
+        {
+            Database.AddRows("from lcs.sk_hlavicka vy", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.Store(211, 9001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VY-1" });
+        }
+
+        /// <summary>Rows of a folder's template browse for a selection of records (the include filter the selection sends).</summary>
+        private static void Vybrane(int poradac, int sablona, string zaznamy, params object[][] radky) =>
+            Database.AddRows("BROWSE FOLDER " + poradac + " TEMPLATE " + sablona + " FILTER 0 AND lcs.sk_hlavicka.cislo_subjektu IN (0" + zaznamy + ")",
+                "cislo_subjektu,int,reference_subjektu,string", radky);
+
+        /// <summary>
+        /// F22101 (start of picking): the document chosen and then the dispatch position, OK opens the picking function
+        /// configured for the document's class with it; a document of another class is refused and the form stays.
+        /// </summary>
+        [Theory]
+        [InlineData(211, "Vychystání výdejky")]
+        [InlineData(210, "Funkci lze spustit jen nad výdejkou nebo smlouvou o zápůjčce.")]
+        public void F22101_DocumentAndDispatchPositionChosenOkOpensThePickingFunctionOfItsClass(int trida, string vysledek)
+        {
+            Database.AddRows("where h.cislo_subjektu = 9001", "doklad,string", new object[] { "VY-1" });
+            Doklady();
+            Database.AddRows("and um.wms_typ = 'E'", "cislo_subjektu,int,reference_subjektu,string", new object[] { 601, "EXP-1" });
+            Database.AddRows("JOIN lcs.poradace p on p.cislo_poradace = sh.cislo_poradace WHERE sh.cislo_subjektu = 9001", "cislo_tridy,int", new object[] { trida });
+            Funkce(905, 22105, "<p><x>0</x></p>", "Vychystání výdejky");
+            Assert.Equal("Výběr dokladů (1-2)", (string)Open(22101, 22101, "<p>" + SelectPodklad
+                + "<select_0>select h.reference_subjektu doklad from lcs.sk_hlavicka h where h.cislo_subjektu = :podklad</select_0><funkce_pro_vydejky>905</funkce_pro_vydejky></p>").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS022736", (string)Send("row_selected", "browse", "9001").Attribute("Title"));
+            Assert.Contains("VY-1", Attr(Send("row_selected", "browse", "601"), "html_0", "Content"));
+
+            if (trida == 211)
+                Assert.Equal(vysledek, (string)Send("button_clicked", "BUT_ok").Attribute("Title"));
+            else
+            {
+                Assert.Equal(vysledek, Assert.Throws<NrsException>(() => Send("button_clicked", "BUT_ok")).Message);
+                Assert.NotNull(Send("button_clicked", "BUT_cancel"));
+            }
+        }
+
+        /// <summary>
+        /// F22102 (packing by shipments): the issue slip chosen, linked to its dispatch position and not picked
+        /// elsewhere, goes on to the choice of its shipment; a slip without its position is asked about first.
+        /// </summary>
+        [Theory]
+        [InlineData(true, "Title=\"Výběr zásilky (1-1)\"")]
+        [InlineData(false, "Text=\"GatWMS022790\"")]
+        public void F22102_IssueSlipChosenGoesOnToItsShipment(bool sPozici, string dalsi)
+        {
+            Doklady();
+            Database.AddRows("FROM lcs.zasilka_22 z", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7001, "Z-1" });
+            if (sPozici)
+                Database.AddRelation(22692, 601, 0, 9001);
+            Open(22102, 22102, "<p>" + SelectPodklad + "</p>");
+
+            XElement form = Send("row_selected", "browse", "9001");
+
+            Assert.Contains(dalsi, form.ToString());
+        }
+
+        /// <summary>
+        /// F22103 (closing shipments): a shipment chosen whose issue slips are not all packed asks first; answering
+        /// no leaves the list of shipments.
+        /// </summary>
+        [Fact]
+        public void F22103_ShipmentWithUnpackedIssueSlipsAsksBeforeClosing()
+        {
+            Database.AddRows("select z.cislo_subjektu, z.reference_subjektu from lcs.zasilka_22 z", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7001, "Z-1" }, new object[] { 7002, "Z-2" });
+            Database.AddRows("and vs.cislo_vztaz_subjektu =7001", "souvisejici,int", new object[] { 9002 });
+            Open(22103, 22103, "<p><select_0>select z.cislo_subjektu, z.reference_subjektu from lcs.zasilka_22 z</select_0></p>");
+
+            XElement otazka = Send("row_selected", "browse_zasilky", "7001");
+
+            Assert.Equal("GatWMS022556GatWMS022501", (string)otazka.Descendants("Label").Single().Attribute("Text"));
+            Assert.Equal("GatWMS022717", Attr(Send("button_clicked", "BUT_no"), "browse_zasilky", "ButtonCustomLabel"));
+        }
+
+        /// <summary>
+        /// F22104 (packing of returns): issue slips chosen for one delivery address open the document on the first;
+        /// a slip for another address is refused and the choice stays.
+        /// </summary>
+        [Fact]
+        public void F22104_IssueSlipsOfOneDeliveryAddressOpenTheDocument()
+        {
+            Database.AddRows("select vy.reference_subjektu doklad from lcs.sk_hlavicka vy where", "doklad,string", new object[] { "VY-1" });
+            Doklady();
+            Database.AddRows("WHERE h.cislo_subjektu = 9001", "dodaci_adresa,int,dodaci_adresa_nazev,string,zabaleno,string", new object[] { 50, "Odběratel", "N" });
+            Database.AddRows("WHERE h.cislo_subjektu = 9002", "dodaci_adresa,int,dodaci_adresa_nazev,string,zabaleno,string", new object[] { 51, "Jiný", "N" });
+            Open(22104, 22104, "<p>" + SelectPodklad + "<select_0>select vy.reference_subjektu doklad from lcs.sk_hlavicka vy where vy.cislo_subjektu = :podklad</select_0>"
+                + "<select_1>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_1></p>");
+
+            Send("row_selected", "available", "9001");
+            Assert.Contains("GatWMS023077", Assert.Throws<NrsException>(() => Send("row_selected", "available", "9002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("(VY-1) Funkce", (string)form.Attribute("Title"));
+            Assert.Contains("VY-1", Attr(form, "html_0", "Content"));
+            Assert.Equal(9001, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["podklad"]);
+        }
+
+        /// <summary>
+        /// F22106 (receipt from incoming mail): the supplier chosen and then its incoming mail open the new document on the
+        /// supplier; mail of another organisation is refused and the choice stays.
+        /// </summary>
+        [Fact]
+        public void F22106_SupplierAndItsIncomingMailOpenTheDocument()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 301, ClassNumber = 211 });
+            Database.AddRows("FROM lcs.organizace o", "cislo_subjektu,int,reference_subjektu,string", new object[] { 50, "ORG-A" }, new object[] { 51, "ORG-B" });
+            Vybrane(301, 6, "");
+            Vybrane(301, 6, ",'8001'", new object[] { 8001, "DP-1" });
+            Vybrane(301, 6, ",'8001','8002'", new object[] { 8001, "DP-1" }, new object[] { 8002, "DP-2" });
+            Database.AddRows("BROWSE FOLDER 301 TEMPLATE 6", "cislo_subjektu,int,reference_subjektu,string", new object[] { 8001, "DP-1" }, new object[] { 8002, "DP-2" });
+            Database.AddRows("FROM lcs.dosla_posta WHERE cislo_subjektu = 8001", "cislo_organizace,int", new object[] { 50 });
+            Database.AddRows("FROM lcs.dosla_posta WHERE cislo_subjektu = 8002", "cislo_organizace,int", new object[] { 51 });
+            Assert.Equal("GatWMS022738 (1-2)", (string)Open(22106, 22106, "<p><dodavatel_sablona_poradac>1</dodavatel_sablona_poradac>"
+                + "<dosla_posta_sablona_poradac>301</dosla_posta_sablona_poradac><dosla_posta_sablona>6</dosla_posta_sablona></p>").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS022740", (string)Send("row_selected", "browse", "50").Attribute("Title"));
+            Send("row_selected", "available", "8001");
+            Assert.StartsWith("GatWMS022789", Assert.Throws<NrsException>(() => Send("row_selected", "available", "8002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("BUT_OK", (string)form.Descendants("Button").First().Attribute("ID"));
+            Assert.Equal(50, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["organizace"]);
+        }
+
+        /// <summary>
+        /// F22107 (receipt check): the receipts chosen, all of one organisation, open the document on it with the
+        /// receipts' items tab; a receipt of another organisation is refused.
+        /// </summary>
+        [Fact]
+        public void F22107_ReceiptsOfOneOrganizationOpenTheDocumentWithTheirItems()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 302, ClassNumber = 210 });
+            Vybrane(302, 7, "");
+            Vybrane(302, 7, ",'9001'", new object[] { 9001, "PR-1" });
+            Vybrane(302, 7, ",'9001','9002'", new object[] { 9001, "PR-1" }, new object[] { 9002, "PR-2" });
+            Database.AddRows("BROWSE FOLDER 302 TEMPLATE 7", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "PR-1" }, new object[] { 9002, "PR-2" });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9001", "organizace,int", new object[] { 50 });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9002", "organizace,int", new object[] { 51 });
+            Assert.StartsWith("GatWMS022759", (string)Open(22107, 22107, "<p><prijemky_sablona_poradac>302</prijemky_sablona_poradac><prijemky_sablona>7</prijemky_sablona>"
+                + "<select_1>select p.cislo_objektu from lcs.sk_polozka p</select_1></p>").Attribute("Title"));
+
+            Send("row_selected", "available", "9001");
+            Assert.StartsWith("GatWMS022789", Assert.Throws<NrsException>(() => Send("row_selected", "available", "9002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal(new[] { "GatWMS022675", "GatWMS022588", "GatWMS022676" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal(50, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["organizace"]);
+        }
+
+        /// <summary>
+        /// F22105 and F22112, written from their names (the sources hold no screen of theirs; F22105 keeps the
+        /// label-stock statics F22111 calls): the function's screen shows its configuration.
+        /// </summary>
+        [Theory]
+        [InlineData(22105)]
+        [InlineData(22112)]
+        public void F22105_F22112_ShowTheirConfiguration(int funkce)
+        {
+            XElement form = Open(funkce, funkce, "<p><meziskladovy_prevod>A</meziskladovy_prevod></p>", "Převod");
+
+            Assert.Equal("Převod", (string)form.Attribute("Title"));
+            Assert.Contains("<td>meziskladovy_prevod</td><td>A</td>", Attr(form, "Parametry", "Content"));
+        }
+
+        /// <summary>
+        /// F22111 (picking of kanban requests): the request chosen opens the document with its planned rows for the
+        /// request's target; a scanned kanban label is picked against its planned row, an unknown label is refused.
+        /// Where the warehouse checks FIFO, a label whose batch has older stock (F22105's label statics) asks first.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22111_RequestChosenPlansItsRowsAndAScannedKanbanLabelIsPicked(bool fifo)
+        {
+            if (fifo)
+            {
+                Database.Store(151, 40, 0, new System.Collections.Generic.Dictionary<string, object> { ["kontrola_fifo_pri_vydeji"] = "A" });
+                Database.AddRows("r.pocet_disp > 0 and uroven.identifikator = @identifikator", "cislo_nonsubjektu,int,sklad,int,zdroj,int,pocet_disp,decimal", new object[] { 800, 40, 500, 1m });
+                Database.AddRows("SELECT distinct sarze FROM lcs.stav_sk_rozpad r where r.cislo_nonsubjektu in (800)", "sarze,int", new object[] { 900 });
+                Database.AddRows("JOIN lcs.vyrobni_cislo a ON a.cislo_subjektu = @sarze", "reference_subjektu,string", new object[] { "S-0" });
+            }
+            Database.Store(414, 62, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "CIL-1" });
+            Database.AddRows("min(h.cislo_subjektu) AS ekk_pozadavek", "ekk_pozadavek,int,Cil,string", new object[] { 170, "CIL-1" }, new object[] { 171, "CIL-2" });
+            Database.AddRows("FROM lcs.ekk_pozadavek_22_hlavicka h JOIN lcs.uda_sk_sklad uda_sklad on uda_sklad.cislo_subjektu = h.zdroj_pozadavku WHERE h.cislo_subjektu = 170",
+                "umisteni_cil,int,cil_pozadavku,int,ekk_typ_zdroje,int", new object[] { 62, 41, 5 });
+            Database.AddRows("SELECT h.cislo_subjektu pozadavek", "pozadavek,int,zdroj_pozadavku,int,cil_pozadavku,int,umisteni_cil,int,cislo_objektu,int,pocet_baleni,int,zdroj,int,varianta_zbozi,int",
+                new object[] { 170, 40, 41, 62, 172, 3, 500, 0 });
+            // The new document (the record number after the place's 62), as its items read it.
+            Database.AddRows("from lcs.wms_doklad_22 d where d.cislo_nonsubjektu = 63", "sklad,int,stav,string,wms_funkce,int,operator,int", new object[] { 40, "Z", 22111, 7 });
+            Database.AddRows("uroven.identifikator = 'L-1'", "zdroj,int,sklad,int,ekk_typ_zdroje,int,uroven_baleni,int,kanban,string,uroven,int,varianta_zbozi,int", new object[] { 500, 40, 5, 180, "A", 1, 0 });
+            Assert.StartsWith("GatWMS023097", (string)Open(22111, 22111).Attribute("Title"));
+
+            Assert.Equal("Funkce pro CIL-1", (string)Send("row_selected", "browse", "170").Attribute("Title"));
+            Database.StoredRecord plan = Database.Records.Single(r => r.ClassNumber == 22265);
+            Database.AddRows("WHERE p.typ = 'P' and w.cislo_nonsubjektu = " + plan.Master.Rows[0]["wms_doklad"] + " and p.zdroj = 500",
+                "cislo_nonsubjektu,int,pocet_zbyva,decimal,pocet_real,decimal,varianta_zbozi,int", new object[] { plan.RecordNumber, 3m, 0m, 0 });
+            Assert.StartsWith("GatWMS023100", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "X-9")).Message);
+            XElement otazka = Send("code_scanned", "input_box", "L-1");
+            if (fifo)
+            {
+                Assert.EndsWith("GatWMS023111", (string)otazka.Descendants("Label").Single().Attribute("Text"));
+                Send("button_clicked", "BUT_yes");
+            }
+
+            Database.StoredRecord vychystano = Database.Records.Single(r => r.ClassNumber == 22265 && (string)r.Master.Rows[0]["typ"] == "T");
+            Assert.Equal(new[] { 1m, 1m, 3m }, new[] { vychystano.Master.Rows[0]["pocet"], Database.Load(22265, plan.RecordNumber).Master.Rows[0]["pocet"], plan.Master.Rows[0]["pocet_plan"] }.Select(System.Convert.ToDecimal));
+            Assert.Contains(Database.Relations, r => r.Relation == 24100 && r.Record == vychystano.RecordNumber && r.Related == 180);
+        }
+
+        /// <summary>
+        /// F22113 (issue on a service order): the service order chosen opens the issue document on it; an order whose
+        /// items were already issued is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(0, "(ZAK-1) Funkce")]
+        [InlineData(1, "GatWMS023117 (ZAK-1)")]
+        public void F22113_ServiceOrderChosenOpensTheIssueOnIt(int vydano, string vysledek)
+        {
+            Database.Store(20365, 7100, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "ZAK-1" });
+            Database.AddRows("from lcs.ino_srvszak_hlavicka zak", "cislo_subjektu,int,reference_subjektu,string", new object[] { 7100, "ZAK-1" }, new object[] { 7101, "ZAK-2" });
+            Database.AddRows("select count(*) from lcs.ino_srvszak_polozka where cislo_subjektu = 7100", "pocet,int", new object[] { vydano });
+            Open(22113, 22113, "<p><podklad>20365</podklad><select_podklad>select zak.cislo_subjektu, zak.reference_subjektu from lcs.ino_srvszak_hlavicka zak</select_podklad></p>");
+
+            if (vydano == 0)
+                Assert.Equal(vysledek, (string)Send("row_selected", "browse", "7100").Attribute("Title"));
+            else
+                Assert.EndsWith(vysledek, Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7100")).Message);
+        }
+
+        /// <summary>
+        /// F22114 (check of semi-products on a cart): the cart chosen opens the check; a batch scanned from the cart's list
+        /// shows its goods and offers its quantity to confirm, a batch not on the cart is refused.
+        /// </summary>
+        [Fact]
+        public void F22114_CartChosenAndABatchOnItOffersItsQuantity()
+        {
+            Database.Store(414, 65, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VOZ-1" });
+            Database.AddRows("AS 'Reference', m.nazev_subjektu AS 'Název'", "cislo_subjektu,int,Reference,string", new object[] { 65, "VOZ-1" }, new object[] { 66, "VOZ-2" });
+            Database.AddRows("AND p.umisteni = 65", "cislo_objektu,int,Šarže,string,VČ,string,Počet,decimal", new object[] { 310, "B-1", null, 4m });
+            Database.AddRows("WHERE p.cislo_objektu = 310", "zdroj,int,pocet,decimal,kks_refer,string,kks_nazev,string,vyrobni_cislo,int,vyrobek,int", new object[] { 500, 4m, "K-1", "Kolo", 0, 0 });
+            Assert.StartsWith("GatWMS023119", (string)Open(22114, 22114).Attribute("Title"));
+            Assert.Equal("(VOZ-1) Funkce", (string)Send("row_selected", "browse", "65").Attribute("Title"));
+
+            Assert.StartsWith("GatWMS023125", Assert.Throws<NrsException>(() => Send("code_scanned", "input_identifikator", "B-9")).Message);
+            XElement form = Send("code_scanned", "input_identifikator", "B-1");
+
+            Assert.Equal("K-1 : Kolo", (string)form.Descendants("Label").Single(l => (string)l.Attribute("Bold") == "True").Attribute("Text"));
+            Assert.Equal(new[] { "4", "BUT_ok" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
+        }
+
+        /// <summary>
+        /// F22115 (picking at the customer), set up for direct picking (no lines tab): the goods scanned are looked up among
+        /// the reservations of its first tab and asked for the picked quantity and the put-aside position; goods without a
+        /// reservation there are refused and the form stays.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22115_DirectPickingScannedGoodsAsksForTheQuantityOfItsReservation(bool rezervovano)
+        {
+            Database.AddRows("FROM lcs.wms_get_zbozi_22 a", "zbozi,int,zdroj_refer,string", new object[] { 500, "K-1" });
+            if (!rezervovano)
+                Database.AddRows("where p.zdroj =500", "cislo_subjektu,int,reference_subjektu,string,_zdroj,int");
+            Database.AddRows("from lcs.sk_hlavicka rz", "cislo_subjektu,int,reference_subjektu,string,_zdroj,int", new object[] { 180, "REZ-1", 500 });
+            Database.AddRows("WHERE p.pocet_jednotka > 0 and h.cislo_subjektu = 180", "cislo_objektu,int,zdroj,int,kks_refer,string,kks_nazev,string,pocet_jednotka,decimal,mj,int,rezervace_refer,string,zakazka,int",
+                new object[] { 181, 500, "K-1", "Kolo", 2m, 11, "REZ-1", 7300 });
+            Assert.Equal("Vychystání", (string)Open(22115, 22115, "<p><zalozka_0>Rezervace</zalozka_0><select_0>select rz.cislo_subjektu, rz.reference_subjektu, p.zdroj as '_zdroj' "
+                + "from lcs.sk_hlavicka rz join lcs.sk_polozka p on p.cislo_subjektu = rz.cislo_subjektu</select_0></p>").Attribute("Title"));
+
+            if (rezervovano)
+            {
+                XElement dotaz = Send("code_scanned", "input_box", "K-1");
+                Assert.Equal(new[] { "GatWMS023286", "_EditPozice", "2" }, new[] { (string)dotaz.Attribute("Title"), (string)dotaz.Attribute("FocusedObject"), Attr(dotaz, "_EditPocet", "Text") });
+            }
+            else
+            {
+                Assert.StartsWith("GatWMS023131", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "K-1")).Message);
+                Assert.Contains("REZ-1", Send("tab_changed", "0").ToString());
+            }
+        }
+
+        /// <summary>
+        /// F22116 (stock-taking of a warehouse): the stock-taking chosen opens the count on its warehouse; goods scanned that
+        /// the warehouse does not know open the goods choice with a warning, and closing it returns to the count.
+        /// </summary>
+        [Fact]
+        public void F22116_StockTakingChosenOpensTheCountOnItsWarehouse()
+        {
+            Database.Store(455, 45, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 41 });
+            Database.Store(151, 41, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-2" });
+            Database.AddRows("FROM lcs.inventura_hlavicka inv", "cislo_subjektu,int,Inventura,string", new object[] { 45, "INV-1" }, new object[] { 44, "INV-0" });
+            Assert.Equal("Výběr invnetury (1-2)", (string)Open(22116, 22116).Attribute("Title"));
+            Assert.Equal("Inventura skladu SKL-2", (string)Send("row_selected", "browse", "45").Attribute("Title"));
+
+            XElement volba = Send("code_scanned", "input_box", "X-9");
+
+            Assert.Equal(new[] { "GatWMS022782 (0)", "Warning" }, new[] { (string)volba.Attribute("Title"), (string)volba.Attribute("Audio") });
+            Assert.Equal("Inventura skladu SKL-2", (string)Send("form_closed", "").Attribute("Title"));
+            Assert.Equal(41, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["sklad"]);
+        }
+
+        [Fact]
+        public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
+        {
+            Noris.Repo.Folders.Register(new Noris.Repo.FolderInfo { FolderNumber = 300, ClassNumber = 211 });
+            Vybrane(300, 5, "");
+            Vybrane(300, 5, ",'9001'", new object[] { 9001, "VY-1" });
+            Vybrane(300, 5, ",'9001','9002'", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.AddRows("BROWSE FOLDER 300 TEMPLATE 5", "cislo_subjektu,int,reference_subjektu,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9001", "organizace,int", new object[] { 50 });
+            Database.AddRows("SELECT organizace FROM lcs.sk_hlavicka WHERE cislo_subjektu = 9002", "organizace,int", new object[] { 51 });
+            Assert.Equal("GatWMS022772 (1-100)", (string)Open(22109, 22109, "<p><vydejky_sablona_poradac>300</vydejky_sablona_poradac><vydejky_sablona>5</vydejky_sablona></p>").Attribute("Title"));
+
+            Send("row_selected", "available", "9001");
+            Assert.StartsWith("GatWMS022789", Assert.Throws<NrsException>(() => Send("row_selected", "available", "9002")).Message);
+            XElement form = Send("button_clicked", "BtnSelectedOK");
+
+            Assert.Equal("BUT_Presun", (string)form.Descendants("Button").First().Attribute("ID"));
+            Assert.Equal(new object[] { 22109, 50 }, new[] { Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["wms_funkce"], Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["organizace"] });
+        }
+    }
+}
