@@ -25,11 +25,11 @@ namespace Noris.Cyvelin.WMS
         private readonly List<string> _userDataParamList = new List<string>();
 
         /// <summary>
-        /// The caller sent the parameter with a value.
+        /// The caller sent the parameter (its value may be null), as the client's UserDataParams.ParametrExists says.
         /// </summary>
         protected bool ParametrExists(string name)
         {
-            return UserDataParams != null && UserDataParams.Columns.Contains(name) && UserDataParams.Rows.Count > 0 && !UserDataParams.IsNull(0, name);
+            return UserDataParams != null && UserDataParams.Columns.Contains(name) && UserDataParams.Rows.Count > 0;
         }
 
         /// <summary>

@@ -111,7 +111,7 @@ namespace WMS.Tests
                         top.Close();
                         return;
                     }
-                    Action<Form> step = queue.Count > 0 ? queue.Dequeue() : f => { if (f is Base.QuestionForm) Answer(f, "Přerušit"); else f.Close(); };
+                    Action<Form> step = queue.Count > 0 ? queue.Dequeue() : f => { if (f is Base.QuestionForm && All(f).Any(b => b.Text == "Přerušit")) Answer(f, "Přerušit"); else f.Close(); };
                     top.BeginInvoke((Action)(() => step(top)));
                 };
                 user.Start();
@@ -163,6 +163,15 @@ namespace WMS.Tests
 
             Assert.Contains("Cislo:\nVC-0001\nZbozi:\nŠroub M8", shown);
             Assert.Contains(Database.Statements, s => s.StartsWith("browse template 22500 folder 1601"));
+        }
+
+        [Fact]
+        public void F22005_MovesTheScannedGoodsAndPostsTheTransfer()
+        {
+            Open(105, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Scan(f, "B-02-01"), f => Click(f, "_BtnOK"));
+
+            Assert.Equal("2001 5 4002 4001 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
+            Assert.Contains("realizace_dokladu 825:" + Saved(825).RecordNumber, Database.Changes);
         }
 
     }

@@ -506,7 +506,7 @@ namespace Noris.Srv
         }
 
         /// <summary>Adds an entry row numbered after the last one (cislo_radky); returns its index.</summary>
-        public int NewEntry()
+        public virtual int NewEntry()
         {
             int number = Entries.Columns.Contains("cislo_radky") && Entries.Rows.Count > 0 ? Entries.AsEnumerable().Max(r => Datastore.GetItem(r, "cislo_radky", 0)) : 0;
             int row = Entries.InsertRow();
