@@ -50,7 +50,9 @@ namespace WMS.Tests
             Cache.UserId = 7;
             Cache.Modul = 30;
             Cache.Sklad = 40;
+            // The menu is open under the screens, as FLogin shows it.
             _Modul = new FModul();
+            _Modul.Show();
         }
 
         public void Dispose()
@@ -172,6 +174,14 @@ namespace WMS.Tests
 
             Assert.Equal("2001 5 4002 4001 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
             Assert.Contains("realizace_dokladu 825:" + Saved(825).RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void F22008_CountsTheScannedGoodsOnTheDocumentsPosition()
+        {
+            Open(108, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+
+            Assert.Equal("1108 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
 
     }
