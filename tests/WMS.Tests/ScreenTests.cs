@@ -50,7 +50,9 @@ namespace WMS.Tests
             Cache.UserId = 7;
             Cache.Modul = 30;
             Cache.Sklad = 40;
+            // The menu is open under the screens, as FLogin shows it.
             _Modul = new FModul();
+            _Modul.Show();
         }
 
         public void Dispose()
@@ -111,7 +113,7 @@ namespace WMS.Tests
                         top.Close();
                         return;
                     }
-                    Action<Form> step = queue.Count > 0 ? queue.Dequeue() : f => { if (f is Base.QuestionForm) Answer(f, "Přerušit"); else f.Close(); };
+                    Action<Form> step = queue.Count > 0 ? queue.Dequeue() : f => { if (f is Base.QuestionForm && All(f).Any(b => b.Text == "Přerušit")) Answer(f, "Přerušit"); else f.Close(); };
                     top.BeginInvoke((Action)(() => step(top)));
                 };
                 user.Start();
@@ -163,6 +165,23 @@ namespace WMS.Tests
 
             Assert.Contains("Cislo:\nVC-0001\nZbozi:\nŠroub M8", shown);
             Assert.Contains(Database.Statements, s => s.StartsWith("browse template 22500 folder 1601"));
+        }
+
+        [Fact]
+        public void F22005_MovesTheScannedGoodsAndPostsTheTransfer()
+        {
+            Open(105, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Scan(f, "B-02-01"), f => Click(f, "_BtnOK"));
+
+            Assert.Equal("2001 5 4002 4001 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
+            Assert.Contains("realizace_dokladu 825:" + Saved(825).RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void F22008_CountsTheScannedGoodsOnTheDocumentsPosition()
+        {
+            Open(108, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+
+            Assert.Equal("1108 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
 
     }
