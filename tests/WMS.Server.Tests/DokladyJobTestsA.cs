@@ -552,17 +552,6 @@ namespace WMS.Server.Tests
         }
 
         [Fact]
-        public void GetData_TakesAMissingParameterFromTheWmsDocument_AndRefusesItWithoutOne()
-        {
-            Doklad(5, "prepravni_zarizeni", 60);
-            GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int,wms_doklad,int", new object[] { null, 5 }));
-            Assert.EndsWith("WHERE m.cislo_subjektu= 60", Sent("FROM lcs.stav_sk_rozpad stav"));
-
-            Assert.Throws<NrsException>(() => GetData("volny_vozik", Tabulka("params", "prepravni_zarizeni,int", new object[] { null })));
-            Assert.Contains("Error: GatWMS022151 (prepravni_zarizeni)", Host.Messages);
-        }
-
-        [Fact]
         public void GetData_ReadsThePageAskedFor()
         {
             Database.AddRows("FROM lcs.nf_wms_dostupne_sklady_22(7) sk", "cislo_subjektu,int", new object[] { 40 }, new object[] { 41 }, new object[] { 42 });

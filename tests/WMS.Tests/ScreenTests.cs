@@ -173,7 +173,7 @@ namespace WMS.Tests
             Open(105, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Scan(f, "B-02-01"), f => Click(f, "_BtnOK"));
 
             Assert.Equal("2001 5 4002 4001 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
-            Assert.Contains("realizace_dokladu 825:" + Saved(825).RecordNumber, Database.Changes);
+            Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
         }
 
         [Fact]
