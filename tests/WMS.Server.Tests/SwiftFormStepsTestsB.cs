@@ -332,6 +332,51 @@ namespace WMS.Server.Tests
             Assert.Equal(41, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["sklad"]);
         }
 
+        /// <summary>
+        /// F22117 (stocking-in check of a position): the position chosen opens its check; where the position has an open
+        /// check of the function already, that one goes on with its scanned items (both said as warnings).
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22117_PositionChosenOpensItsCheck(bool rozpracovano)
+        {
+            Database.Store(414, 61, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "P-01" });
+            Database.AddRows("FROM lcs.misto m JOIN lcs.nf_wms_dostupne_sklady_22(7) s", "cislo_subjektu,int,pozice,string", new object[] { 61, "P-01" }, new object[] { 62, "P-02" });
+            if (rozpracovano)
+            {
+                Database.Store(22264, 58, 22163, new System.Collections.Generic.Dictionary<string, object> { ["wms_funkce"] = 22117, ["stav"] = "Z", ["umisteni_1"] = 61, ["sklad"] = 40, ["operator"] = 7 });
+                Database.AddRows("AND isnull(d.umisteni_1,0) = isnull(61,0)", "cislo_nonsubjektu,int", new object[] { 58 });
+                Database.AddRows("k.cislo_nonsubjektu from lcs.wms_polozka_22 k", "cislo_nonsubjektu,int,zbozi,string", new object[] { 59, "K-1" });
+            }
+            Assert.StartsWith("GatWMS022783", (string)Open(22117, 22117, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0>"
+                + "<select_1>select 1 from lcs.misto</select_1><select_2>select 2 from lcs.misto</select_2></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "61");
+
+            Assert.Equal("(P-01) Funkce", (string)form.Attribute("Title"));
+            Assert.Equal(new[] { "GatWMS022588", "GatWMS022576", "GatWMS000019" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal(rozpracovano, Host.Messages.Contains("Warning: GatWMS023153") && Host.Messages.Contains("Warning: GatWMS023023"));
+            Assert.Equal(rozpracovano, Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber == 58);
+        }
+
+        /// <summary>
+        /// F22118 (receipt check against a cumulated document): the cumulated document chosen opens the count, whose new
+        /// document is linked to it (relation 24716, written by SQL).
+        /// </summary>
+        [Fact]
+        public void F22118_CumulatedDocumentChosenOpensTheCountLinkedToIt()
+        {
+            Database.AddRows("WHERE d.stav = 'Z' and f.standardni_funkce = 22120", "cislo_nonsubjektu,int,Sklad,string", new object[] { 90, "SKL-1" }, new object[] { 91, "SKL-1" });
+            Assert.Equal("Výběr kumulovaného dokladu (1-2)", (string)Open(22118, 22118, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "90");
+
+            Assert.StartsWith("Funkce: ", (string)form.Attribute("Title"));
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values(24716, 90, " + doklad + ")", Database.Statements);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
