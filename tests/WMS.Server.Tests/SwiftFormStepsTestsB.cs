@@ -377,6 +377,26 @@ namespace WMS.Server.Tests
             Assert.Contains("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values(24716, 90, " + doklad + ")", Database.Statements);
         }
 
+        /// <summary>
+        /// F22119 (stock of goods and its positions): scanned goods find their stock record in the warehouse, shown in the
+        /// info tab, and the function button (changing the default position) becomes usable.
+        /// </summary>
+        [Fact]
+        public void F22119_ScannedGoodsShowTheirStockRecord()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 23439, ClassNumber = 195, Name = "Změna pozice" });
+            Database.AddRows("isnull(a.zdroj_refer,'') ='K-1'", "cislo_nonsubjektu,int,zbozi,string", new object[] { 700, "K-1" });
+            Database.AddRows("FROM lcs.stav_sk ss JOIN lcs.wms_get_zbozi_22 a", "cislo_nonsubjektu,int,zbozi,string", new object[] { 700, "K-1" }, new object[] { 701, "K-2" });
+            Database.AddRows("where s.cislo_nonsubjektu = 700", "pozice,string", new object[] { "P-01" });
+            Assert.Equal("False", Attr(Open(22119, 22119, "<p><select_0>select s.pozice from lcs.stav_sk s where s.cislo_nonsubjektu = :subjekt</select_0></p>"), "BUT_funkce", "Enabled"));
+
+            XElement form = Send("code_scanned", "input_box", "K-1");
+
+            Assert.Equal("Funkce: K-1", (string)form.Attribute("Title"));
+            Assert.Contains("P-01", Attr(form, "html_0", "Content"));
+            Assert.Null(Attr(form, "BUT_funkce", "Enabled"));
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
