@@ -397,6 +397,25 @@ namespace WMS.Server.Tests
             Assert.Null(Attr(form, "BUT_funkce", "Enabled"));
         }
 
+        /// <summary>
+        /// F22120 (receipt by plan): an introduced plan document chosen from the list opens with its configured tabs.
+        /// </summary>
+        [Fact]
+        public void F22120_IntroducedDocumentChosenOpensWithItsTabs()
+        {
+            Database.Store(22264, 95, 22163, new System.Collections.Generic.Dictionary<string, object> { ["wms_funkce"] = 22120, ["stav"] = "Z", ["sklad"] = 40, ["operator"] = 7,
+                ["datum_vzniku"] = new System.DateTime(2024, 5, 6, 7, 8, 0) });
+            Database.AddRows("WHERE d.stav = 'Z' AND d.wms_funkce = 22120", "cislo,int,doklad,string", new object[] { 95, "PL-1" });
+            Database.AddRows("k.zbozi from lcs.wms_polozka_22 k", "cislo_nonsubjektu,int,zbozi,string", new object[] { 96, "K-1" });
+            Assert.StartsWith("GatWMS022762", (string)Open(22120, 22120, "<p><zalozka_1>Položky</zalozka_1><select_1>select k.cislo_nonsubjektu, k.zbozi from lcs.wms_polozka_22 k</select_1></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "95");
+
+            Assert.Equal("Funkce: 06.05.2024 07:08", (string)form.Attribute("Title"));
+            Assert.Equal("Položky", (string)form.Element("TabControl").Element("Tab").Attribute("Label"));
+            Assert.Contains("K-1", form.Descendants("Browse").Single().ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
