@@ -416,6 +416,33 @@ namespace WMS.Server.Tests
             Assert.Contains("K-1", form.Descendants("Browse").Single().ToString());
         }
 
+        /// <summary>
+        /// F22121 (repacking a pallet on receipt): the batch chosen opens its repacking with the quantity left to split into
+        /// the goods' prescribed packaging; a batch no longer in stock is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22121_BatchChosenOpensItsRepackingIntoThePrescribedPackaging(bool naSklade)
+        {
+            Database.Store(161, 1610, 0, new System.Collections.Generic.Dictionary<string, object> { ["zdroj"] = 500, ["reference_subjektu"] = "S-1" });
+            Database.Store(343, 500, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "K-1", ["nazev_subjektu"] = "Kolo" });
+            Database.AddRows("FROM lcs.vyrobni_cislo s JOIN lcs.uda_vyrobni_cislo uda", "cislo_subjektu,int,Sarze,string", new object[] { 1610, "S-1" }, new object[] { 1611, "S-2" });
+            if (naSklade)
+                Database.AddRows("from lcs.stav_sk_rozpad where pocet_stav > 0 and sarze = 1610", "pocet_stav,decimal,uz_id1,int,obchodni_pripad,int", new object[] { 10m, 0, 7300 });
+            Database.AddRows("where sarze.cislo_subjektu = 1610", "prebal_pri_predepsany_obal,int,prebal_pri_predepsany_pocet,decimal", new object[] { 520, 4m });
+            Open(22121, 22121, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>");
+
+            if (naSklade)
+            {
+                XElement form = Send("row_selected", "browse", "1610");
+                Assert.Equal(new[] { "(S-1) Funkce", "ZBOŽÍ: K-1 - Kolo", "Zbývá rozdělit 10 mj po 4 mj do 3 obalů." },
+                    new[] { (string)form.Attribute("Title"), Attr(form, "zbozi", "Text"), Attr(form, "nazev", "Text") });
+            }
+            else
+                Assert.StartsWith("Zadaná šarže 'S-1' není stavem na rozpadech.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "1610")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
