@@ -443,6 +443,22 @@ namespace WMS.Server.Tests
                 Assert.StartsWith("Zadaná šarže 'S-1' není stavem na rozpadech.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "1610")).Message);
         }
 
+        /// <summary>
+        /// F22122 (moving pallets): the question of a high-lift truck answered no (and no truck pairing) opens the move
+        /// with its moved and to-store tabs, the document noting the ground truck (round 0).
+        /// </summary>
+        [Fact]
+        public void F22122_NoHighLiftTruckOpensTheMoveOnTheGroundTruck()
+        {
+            Assert.Equal("Je použit vysokozdvižný vozík?", (string)Open(22122, 22122, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>").Descendants("Label").Single().Attribute("Text"));
+
+            XElement form = Send("button_clicked", "BUT_no");
+
+            Assert.Equal(new[] { "Přesunuto", "K zaskladnění" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal("input_baleni", (string)form.Attribute("FocusedObject"));
+            Assert.Equal(0, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["kolo"]);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
