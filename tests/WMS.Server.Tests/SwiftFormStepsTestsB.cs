@@ -459,6 +459,32 @@ namespace WMS.Server.Tests
             Assert.Equal(0, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["kolo"]);
         }
 
+        /// <summary>
+        /// F22123 (inner packagings of a package): the package chosen shows its goods, outer packaging and first inner
+        /// packaging with its count; a batch whose order cannot be found is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(22351)]
+        [InlineData(161)]
+        public void F22123_PackageChosenShowsItsPackagings(int trida)
+        {
+            Database.Store(trida, 7600, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "PAL-1", ["zakazka"] = 7300 });
+            Database.AddRows("FROM lcs.wms_ixvaria_baleni_rozpad", "cislo_subjektu,int,Baleni,string", new object[] { 7600, "PAL-1" }, new object[] { 7601, "PAL-2" });
+            Database.AddRows("where z.cislo_subjektu = @baleni", "zbozi_refer,string,zbozi_nazev,string,vnejsi_obal_refer,string,vnejsi_obal_nazev,string", new object[] { "K-1", "Kolo", "EUR", "Paleta" });
+            Database.AddRows("WHERE p.wms_zasilka = 7600", "cislo_nonsubjektu,int,Obal,string", new object[] { 7700, "KRAB" });
+            Database.AddRows("WHERE p.cislo_nonsubjektu = @polozka", "vnitrni_obal_refer,string,vnitrni_obal_nazev,string,pocet,decimal", new object[] { "KRAB", "Krabice", 6m });
+            Assert.Equal("Výběr balení (1-2)", (string)Open(22123, 22123).Attribute("Title"));
+
+            if (trida == 22351)
+            {
+                XElement form = Send("row_selected", "browse", "7600");
+                Assert.Equal(new[] { "(PAL-1)Funkce", "ZBOŽÍ: K-1: Kolo", "KRAB: Krabice", "6" },
+                    new[] { (string)form.Attribute("Title"), Attr(form, "zbozi_refer", "Text"), Attr(form, "vnitrni_obal", "Text"), Attr(form, "input_pocet", "Text") });
+            }
+            else
+                Assert.StartsWith("[161/0/7600] K balení se nepodařilo dohledat zakázku.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7600")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
