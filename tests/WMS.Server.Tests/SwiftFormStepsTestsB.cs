@@ -485,6 +485,31 @@ namespace WMS.Server.Tests
                 Assert.StartsWith("[161/0/7600] K balení se nepodařilo dohledat zakázku.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7600")).Message);
         }
 
+        /// <summary>
+        /// F22124 (storing packages for sale): scanned goods lying on the warehouse's receiving position offer their
+        /// quantity and the position to store them to; goods not lying there are refused.
+        /// </summary>
+        [Theory]
+        [InlineData(5)]
+        [InlineData(0)]
+        public void F22124_ScannedGoodsOnTheReceivingPositionOfferTheirQuantity(int naPrijmu)
+        {
+            Database.Store(195, 700, 0, new System.Collections.Generic.Dictionary<string, object> { ["zdroj"] = 500, ["sklad"] = 40 });
+            Database.Store(343, 500, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "K-1", ["nazev_subjektu"] = "Kolo" });
+            Database.Store(151, 40, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-1" });
+            Database.AddRows("isnull(kks.reference_subjektu,'') ='K-1'", "cislo_nonsubjektu,int,Zbozi,string", new object[] { 700, "K-1" });
+            Database.AddRows("where r.stav_skladu = 700 and r.umisteni = sklad.implicitni_umisteni", "pocet,decimal", new object[] { (decimal)naPrijmu });
+            Open(22124, 22124);
+
+            if (naPrijmu > 0)
+            {
+                XElement form = Send("code_scanned", "input_zbozi", "K-1");
+                Assert.Equal(new[] { "SKL-1: Kolo", "5" }, new[] { Attr(form, "zbozi", "Text"), Attr(form, "input_pocet", "Placeholder") });
+            }
+            else
+                Assert.StartsWith("[195/0/700] Zboží K-1 - Kolo není stavem na příjmové pozici.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zbozi", "K-1")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
