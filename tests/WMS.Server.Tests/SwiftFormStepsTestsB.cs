@@ -510,6 +510,23 @@ namespace WMS.Server.Tests
                 Assert.StartsWith("[195/0/700] Zboží K-1 - Kolo není stavem na příjmové pozici.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zbozi", "K-1")).Message);
         }
 
+        /// <summary>
+        /// F22125 (picking orders onto a picking area): for internal orders the picking area is chosen first, then the
+        /// orders of the warehouse not yet on an open picking.
+        /// </summary>
+        [Fact]
+        public void F22125_PickingAreaChosenOffersTheOrdersToPick()
+        {
+            Database.AddRows("AND vp.pouze_objednavky = 'N'", "cislo_subjektu,int,Plocha,string", new object[] { 80, "PL-A" }, new object[] { 81, "PL-B" });
+            Database.AddRows("FROM lcs.zakazka z JOIN lcs.sk_hlavicka h", "cislo_subjektu,int,ID,string", new object[] { 7300, "ZAK-7" });
+            Assert.Equal("Výběr vychystávací plochy (1-2)", (string)Open(22125, 22125, "<p><podklad>111</podklad></p>").Attribute("Title"));
+
+            XElement vyber = Send("row_selected", "browse", "80");
+
+            Assert.StartsWith("GatWMS023065", (string)vyber.Attribute("Title"));
+            Assert.Contains("ZAK-7", vyber.ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
