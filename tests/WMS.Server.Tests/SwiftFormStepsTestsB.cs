@@ -527,6 +527,28 @@ namespace WMS.Server.Tests
             Assert.Contains("ZAK-7", vyber.ToString());
         }
 
+        /// <summary>
+        /// F22126 (extra stock-taking of positions): the stock-taking chosen opens the count on its warehouse; goods read
+        /// before a position are refused, a position of the warehouse read is shown to count on.
+        /// </summary>
+        [Fact]
+        public void F22126_StockTakingChosenThenAPositionReadToCountOn()
+        {
+            Database.Store(455, 45, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 41 });
+            Database.Store(151, 41, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-2" });
+            Database.Store(414, 61, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "P-01" });
+            Database.AddRows("from lcs.inventura_hlavicka inv", "cislo_subjektu,int,Inventura,string", new object[] { 45, "INV-1" }, new object[] { 44, "INV-0" });
+            Database.AddRows("select m.cislo_subjektu from lcs.misto m where m.sklad = 41 and m.reference_subjektu = 'P-01'", "cislo_subjektu,int", new object[] { 61 });
+            Assert.Equal("Výběr invnetury (1-2)", (string)Open(22126, 22126, "<p><select_podklad>select inv.cislo_subjektu, inv.reference_subjektu from lcs.inventura_hlavicka inv</select_podklad>"
+                + "<select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0><select_1>select n.cislo_nonsubjektu from lcs.wms_polozka_22 n</select_1></p>").Attribute("Title"));
+            Assert.Equal("Funkce: SKL-2", (string)Send("row_selected", "browse", "45").Attribute("Title"));
+
+            Assert.Equal("Nejdříve je třeba načíst pozici.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "K-1")).Message);
+            XElement form = Send("code_scanned", "input_box", "P-01");
+
+            Assert.Equal("Pozice: P-01", Attr(form, "radek", "Text"));
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
