@@ -97,8 +97,8 @@ namespace Noris.Cyvelin.WMS
             SwiftForm sf = null;
 
             // A transport-type picker is offered only for a new document (WmsDoklad <= 0), with
-            // filtering on and no implicit type; otherwise null is returned and the flow goes on
-            // without it.
+            // filtering on and no implicit type; otherwise the flow goes on without it to the
+            // document, as after the picker.
             if (WmsDoklad <= 0 && GetParametr("filtrovat_druh_prepravy", "N") == "A" && GetParametr("implicitni_druh_prepravy", "N") == "N")
             {
                 SelectForm.Config c = new SelectForm.Config("druh_prepravy", SelectForm.ButtonsEnum.OkStorno, true, true, true, Message.GetMessage("GatWMS022741"))
@@ -109,7 +109,7 @@ namespace Noris.Cyvelin.WMS
                 sf = new SelectForm(Sklad, Uzivatel, "VyberDruhuPrepravy", c);
             }
 
-            return sf;
+            return sf ?? BeforeNewWmsDocument();
         }
 
         /// <summary>

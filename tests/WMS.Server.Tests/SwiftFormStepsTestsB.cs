@@ -549,6 +549,25 @@ namespace WMS.Server.Tests
             Assert.Equal("Pozice: P-01", Attr(form, "radek", "Text"));
         }
 
+        /// <summary>
+        /// F22127 (shipments onto an expedition): without a transport-type filter the document opens at once; a scanned
+        /// shipment ready for expedition is added to it, the same shipment again is refused.
+        /// </summary>
+        [Fact]
+        public void F22127_ScannedShipmentIsAddedOnce()
+        {
+            Database.Store(22351, 7001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "Z-1" });
+            Database.AddRows("FROM lcs.wms_zasilka_22 z LEFT OUTER JOIN lcs.subjekty dp", "cislo_subjektu,int,zasilka,string", new object[] { 7001, "Z-1" });
+            XElement form = Open(22127, 22127, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>");
+            Assert.Equal("input_box", (string)form.Descendants("Input").Single().Attribute("ID"));
+
+            Send("code_scanned", "input_box", "Z-1");
+
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains(Database.Relations, r => r.Relation == (int)Noris.Repo.ClsRel.wmsDokladPodrizenWmsDoklad && r.Record == 7001 && r.Related == doklad);
+            Assert.StartsWith("GatWMS022817 (Z-1)", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "Z-1")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {

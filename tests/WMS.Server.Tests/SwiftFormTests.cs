@@ -113,7 +113,7 @@ namespace WMS.Server.Tests
         [InlineData(22123, false, "Výběr balení (0)")]
         [InlineData(22124, false, "Funkce")]
         [InlineData(22126, false, "Výběr invnetury (0)")]
-        [InlineData(22127, false, "Funkce")]
+        [InlineData(22127, false, "Výběr expedice (0)")]
         [InlineData(22128, false, "Výběr výdejky (0)")]
         [InlineData(22129, false, "Výběr expediční zásilky (0)")]
         [InlineData(22130, false, "Výběr VP (0)")]
