@@ -568,6 +568,30 @@ namespace WMS.Server.Tests
             Assert.StartsWith("GatWMS022817 (Z-1)", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "Z-1")).Message);
         }
 
+        /// <summary>
+        /// F22128 (packing issue slips onto pallets): the issue slip chosen is checked and asks for its first pallet; a slip
+        /// whose item has no packing instruction is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(7)]
+        [InlineData(0)]
+        public void F22128_IssueSlipChosenAsksForItsFirstPallet(int predpis)
+        {
+            Database.Store(211, 9001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VY-1" });
+            Database.AddRows("AND h.uzivatelsky_stav = '10'", "cislo_subjektu,int,Reference,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.AddRows("WHERE h.cislo_subjektu = 9001", "stav,string,uzivatelsky_stav,string,zdroj,int,pocet,decimal,reference_subjektu,string,crossscan,string,balici_predpis,int",
+                new object[] { "0", "10", 500, 4m, "K-1", "A", predpis });
+            // The slip's EDI labels: two box labels (KLT) on one pallet label (GLT), none read yet.
+            Database.AddRows("AND klt.uroven = 'K'", "pocet_klt,int,nacteno_klt,int", new object[] { 2, 0 });
+            Database.AddRows("AND e.uroven = 'P'", "celkem,int,nacteno,int", new object[] { 1, 0 });
+            Assert.Equal("Výběr výdejky (1-2)", (string)Open(22128, 22128, "<p><pocet_kopii_formular_4913>0</pocet_kopii_formular_4913></p>").Attribute("Title"));
+
+            if (predpis > 0)
+                Assert.Contains("První paletová jednotka pro VY-1", Send("row_selected", "browse", "9001").ToString());
+            else
+                Assert.Equal("[211/0/9001] Na položce výdejky 'VY-1' není zadán balicí předpis.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "9001")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
