@@ -592,6 +592,27 @@ namespace WMS.Server.Tests
                 Assert.Equal("[211/0/9001] Na položce výdejky 'VY-1' není zadán balicí předpis.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "9001")).Message);
         }
 
+        /// <summary>
+        /// F22129 (loading an EDI shipment): the shipment chosen is marked as being loaded (state 14) and opens with its
+        /// loaded and to-load pallets; a pallet typed instead of scanned is refused.
+        /// </summary>
+        [Fact]
+        public void F22129_ShipmentChosenIsBeingLoaded()
+        {
+            Database.Store(22526, 850, 0, new System.Collections.Generic.Dictionary<string, object> { ["stav"] = "12", ["reference_subjektu"] = "EX-1" });
+            Database.AddRows("FROM lcs.edi_zasilka_22 zasilka", "cislo_subjektu,int,Reference,string", new object[] { 850, "EX-1" }, new object[] { 851, "EX-2" });
+            Database.AddRows("i.reference_subjektu zasilka from lcs.edi_zasilka_22 i", "zasilka,string", new object[] { "EX-1" });
+            Database.AddRows("p.paleta from lcs.edi_etiketa_22 p", "cislo_subjektu,int,paleta,string", new object[] { 880, "GLT-1" });
+            Assert.Equal("Výběr expediční zásilky (1-2)", (string)Open(22129, 22129, "<p><select_0>select i.reference_subjektu zasilka from lcs.edi_zasilka_22 i</select_0>"
+                + "<select_1>select n.cislo_subjektu from lcs.edi_etiketa_22 n</select_1><select_2>select p.cislo_subjektu, p.paleta from lcs.edi_etiketa_22 p</select_2></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "850");
+
+            Assert.Equal(new[] { "Info", "Naloženo (0)", "K naložení (1)" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal("14", Database.Load(22526, 850).Master.Rows[0]["stav"]);
+            Assert.Equal("Balení musí být načteno z čárového kódu.", Assert.Throws<NrsException>(() => Send("input_changed", "input_box", null, "input_box", "GLT-1")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
