@@ -25,6 +25,10 @@ namespace WMS.Server.Tests
             Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = " + funkce, "nazev,string,standardni_funkce,int,parametry,string", new object[] { nazev, stdFce, parametry });
         }
 
+        /// <summary>The lists of a function's tabs (select_0 … select_2), empty unless a test registers their rows.</summary>
+        private const string Zalozky = "<select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0>"
+            + "<select_1>select l.cislo_nonsubjektu from lcs.wms_polozka_22 l</select_1><select_2>select m.cislo_nonsubjektu from lcs.wms_polozka_22 m</select_2>";
+
         /// <summary>A function's configured list of source documents (select_podklad) and the two issue slips it lists.</summary>
         private const string SelectPodklad = "<select_podklad>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_podklad>";
 
@@ -611,6 +615,23 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "Info", "Naloženo (0)", "K naložení (1)" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
             Assert.Equal("14", Database.Load(22526, 850).Master.Rows[0]["stav"]);
             Assert.Equal("Balení musí být načteno z čárového kódu.", Assert.Throws<NrsException>(() => Send("input_changed", "input_box", null, "input_box", "GLT-1")).Message);
+        }
+
+        /// <summary>
+        /// F22130 (picking components for a production order): the order chosen opens its picking, the document linked to it.
+        /// </summary>
+        [Fact]
+        public void F22130_ProductionOrderChosenOpensItsPicking()
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1" });
+            Database.AddRows("FROM lcs.product_order_poradi_view po", "cislo_subjektu,int,VP,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Assert.Equal("Výběr VP (1-2)", (string)Open(22130, 22130, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "3000");
+
+            Assert.Equal("Funkce: VP-1", (string)form.Attribute("Title"));
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains(Database.Relations, r => r.Relation == (int)Noris.Repo.ClsRel.wmsDokladVyrobniPrikaz_EM && r.Record == 3000 && r.Related == doklad);
         }
 
         [Fact]
