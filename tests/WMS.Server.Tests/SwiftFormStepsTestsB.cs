@@ -634,6 +634,27 @@ namespace WMS.Server.Tests
             Assert.Contains(Database.Relations, r => r.Relation == (int)Noris.Repo.ClsRel.wmsDokladVyrobniPrikaz_EM && r.Record == 3000 && r.Related == doklad);
         }
 
+        /// <summary>
+        /// F22131 (weighing cages): a scanned cage of an order shows its order, supplier and packaging and asks for its
+        /// weight; packaging read before a cage is refused.
+        /// </summary>
+        [Fact]
+        public void F22131_ScannedCageAsksForItsWeight()
+        {
+            Database.AddRows("isnull(z.reference_subjektu,'') ='KL-1'", "cislo_subjektu,int,Klec,string", new object[] { 7500, "KL-1" });
+            Database.AddRows("left outer join lcs.vztahysubjektu vs on vs.cislo_vztahu = 24878 and vs.cislo_vztaz_subjektu = z.cislo_subjektu where z.cislo_subjektu = @baleni",
+                "stav_zasilky,int,obal,int,objednavka,int,dodavatel,int", new object[] { 10, 520, 9100, 50 });
+            Database.AddRows("join lcs.organizace o on o.cislo_subjektu = z.dodavatel where z.cislo_subjektu = @baleni",
+                "baleni_refer,string,obal,int,hmotnost,decimal,obal_refer,string,obal_nazev,string,objednavka_refer,string,dodavatel_nazev,string", new object[] { "KL-1", 520, 0m, "BOX", "Klec", "OBJ-1", "Dodavatel A" });
+            Open(22131, 22131);
+
+            Assert.Equal("Není zadán dodavatel.", Assert.Throws<NrsException>(() => Send("input_changed", "input_obal", null, "input_obal", "BOX")).Message);
+            XElement form = Send("code_scanned", "input_klec", "KL-1");
+
+            Assert.Equal(new[] { "KL-1", "BOX", "input_hmotnost" }, new[] { Attr(form, "input_klec", "Text"), Attr(form, "input_obal", "Text"), (string)form.Attribute("FocusedObject") });
+            Assert.Contains("Dodavatel A", form.ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
