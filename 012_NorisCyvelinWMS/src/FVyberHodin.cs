@@ -100,7 +100,7 @@ namespace Noris.Cyvelin.WMS
 
                 switch (udalost)
                 {
-                    case SwiftEvent.button_clicked:
+                    case SwiftEvent.row_selected:
                         if (!String.IsNullOrEmpty(hodinyStr))
                             outputParams.Reset("hodiny", hodinyStr);
 

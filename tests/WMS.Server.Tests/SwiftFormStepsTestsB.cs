@@ -655,6 +655,31 @@ namespace WMS.Server.Tests
             Assert.Contains("Dodavatel A", form.ToString());
         }
 
+        /// <summary>
+        /// F22132 (recording work on production orders): the order, its activity and the workers are chosen in turn; hours
+        /// left empty open the choice of hours (FVyberHodin), hours not positive are refused.
+        /// </summary>
+        [Fact]
+        public void F22132_OrderActivityAndWorkersChosenThenTheHours()
+        {
+            Database.AddRows("vp.cislo_subjektu, vp.reference_subjektu from lcs.vyrobni_prikaz vp", "cislo_subjektu,int,vp,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Database.AddRows("c.cislo_subjektu, c.reference_subjektu from lcs.cinnost c", "cislo_subjektu,int,cinnost,string", new object[] { 60, "Lisování" }, new object[] { 61, "Balení" });
+            Database.AddRows("z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z", "cislo_subjektu,int,prijmeni,string", new object[] { 70, "Novák" }, new object[] { 71, "Dvořák" });
+            Assert.Equal("Výběr výr. příkazu (1-2)", (string)Open(22132, 22132, "<p><select_0>select z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z</select_0>"
+                + "<select_1>select c.cislo_subjektu, c.reference_subjektu from lcs.cinnost c</select_1><select_2>select vp.cislo_subjektu, vp.reference_subjektu from lcs.vyrobni_prikaz vp</select_2></p>").Attribute("Title"));
+
+            Assert.Equal("Výběr činnosti (1-2)", (string)Send("row_selected", "browse", "3000").Attribute("Title"));
+            Assert.StartsWith("Výběr zaměstnance", (string)Send("row_selected", "browse", "60").Attribute("Title"));
+            Send("row_selected", "available", "70");
+            Assert.Equal("input_pocet", (string)Send("button_clicked", "BtnSelectedOK").Attribute("FocusedObject"));
+
+            Assert.Equal("Počet hodin musí být kladné číslo.", Assert.Throws<NrsException>(() => Send("input_changed", "input_pocet", null, "input_pocet", "-1")).Message);
+            Assert.Equal("Počet hodin", (string)Send("input_changed", "input_pocet", null, "input_pocet", "").Attribute("Title"));
+            XElement form = Send("row_selected", "hodiny", "1.50");
+
+            Assert.Equal(new[] { "1.5", "input_smena" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
