@@ -680,6 +680,23 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "1.5", "input_smena" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
         }
 
+        /// <summary>
+        /// F22133 (a worker's recorded hours): the worker chosen shows the day's recorded work and its total hours.
+        /// </summary>
+        [Fact]
+        public void F22133_WorkerChosenShowsTheDaysHours()
+        {
+            Database.Store(1100, 70, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "Novák Jan" });
+            Database.AddRows("z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z", "cislo_subjektu,int,prijmeni,string", new object[] { 70, "Novák" }, new object[] { 71, "Dvořák" });
+            Database.AddRows("AND DATEDIFF(day,", "cislo_nonsubjektu,int,Cinnost,string,Hodiny,decimal", new object[] { 1, "Lisování", 4m }, new object[] { 2, "Balení", 3.5m });
+            Assert.Equal("Výběr zaměstnance (1-2)", (string)Open(22133, 22133, "<p><select_0>select z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z</select_0></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "70");
+
+            Assert.Contains("Počet hodin celkem: 7.5", form.ToString());
+            Assert.Contains("Novák Jan", form.ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
