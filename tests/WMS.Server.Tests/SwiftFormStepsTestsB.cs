@@ -25,6 +25,10 @@ namespace WMS.Server.Tests
             Database.AddRows("on cjn.subjekt_cij = f.cislo_subjektu where f.cislo_subjektu = " + funkce, "nazev,string,standardni_funkce,int,parametry,string", new object[] { nazev, stdFce, parametry });
         }
 
+        /// <summary>The lists of a function's tabs (select_0 … select_2), empty unless a test registers their rows.</summary>
+        private const string Zalozky = "<select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0>"
+            + "<select_1>select l.cislo_nonsubjektu from lcs.wms_polozka_22 l</select_1><select_2>select m.cislo_nonsubjektu from lcs.wms_polozka_22 m</select_2>";
+
         /// <summary>A function's configured list of source documents (select_podklad) and the two issue slips it lists.</summary>
         private const string SelectPodklad = "<select_podklad>select vy.cislo_subjektu, vy.reference_subjektu from lcs.sk_hlavicka vy</select_podklad>";
 
@@ -330,6 +334,367 @@ namespace WMS.Server.Tests
             Assert.Equal(new[] { "GatWMS022782 (0)", "Warning" }, new[] { (string)volba.Attribute("Title"), (string)volba.Attribute("Audio") });
             Assert.Equal("Inventura skladu SKL-2", (string)Send("form_closed", "").Attribute("Title"));
             Assert.Equal(41, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["sklad"]);
+        }
+
+        /// <summary>
+        /// F22117 (stocking-in check of a position): the position chosen opens its check; where the position has an open
+        /// check of the function already, that one goes on with its scanned items (both said as warnings).
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22117_PositionChosenOpensItsCheck(bool rozpracovano)
+        {
+            Database.Store(414, 61, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "P-01" });
+            Database.AddRows("FROM lcs.misto m JOIN lcs.nf_wms_dostupne_sklady_22(7) s", "cislo_subjektu,int,pozice,string", new object[] { 61, "P-01" }, new object[] { 62, "P-02" });
+            if (rozpracovano)
+            {
+                Database.Store(22264, 58, 22163, new System.Collections.Generic.Dictionary<string, object> { ["wms_funkce"] = 22117, ["stav"] = "Z", ["umisteni_1"] = 61, ["sklad"] = 40, ["operator"] = 7 });
+                Database.AddRows("AND isnull(d.umisteni_1,0) = isnull(61,0)", "cislo_nonsubjektu,int", new object[] { 58 });
+                Database.AddRows("k.cislo_nonsubjektu from lcs.wms_polozka_22 k", "cislo_nonsubjektu,int,zbozi,string", new object[] { 59, "K-1" });
+            }
+            Assert.StartsWith("GatWMS022783", (string)Open(22117, 22117, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0>"
+                + "<select_1>select 1 from lcs.misto</select_1><select_2>select 2 from lcs.misto</select_2></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "61");
+
+            Assert.Equal("(P-01) Funkce", (string)form.Attribute("Title"));
+            Assert.Equal(new[] { "GatWMS022588", "GatWMS022576", "GatWMS000019" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal(rozpracovano, Host.Messages.Contains("Warning: GatWMS023153") && Host.Messages.Contains("Warning: GatWMS023023"));
+            Assert.Equal(rozpracovano, Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber == 58);
+        }
+
+        /// <summary>
+        /// F22118 (receipt check against a cumulated document): the cumulated document chosen opens the count, whose new
+        /// document is linked to it (relation 24716, written by SQL).
+        /// </summary>
+        [Fact]
+        public void F22118_CumulatedDocumentChosenOpensTheCountLinkedToIt()
+        {
+            Database.AddRows("WHERE d.stav = 'Z' and f.standardni_funkce = 22120", "cislo_nonsubjektu,int,Sklad,string", new object[] { 90, "SKL-1" }, new object[] { 91, "SKL-1" });
+            Assert.Equal("Výběr kumulovaného dokladu (1-2)", (string)Open(22118, 22118, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "90");
+
+            Assert.StartsWith("Funkce: ", (string)form.Attribute("Title"));
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values(24716, 90, " + doklad + ")", Database.Statements);
+        }
+
+        /// <summary>
+        /// F22119 (stock of goods and its positions): scanned goods find their stock record in the warehouse, shown in the
+        /// info tab, and the function button (changing the default position) becomes usable.
+        /// </summary>
+        [Fact]
+        public void F22119_ScannedGoodsShowTheirStockRecord()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 23439, ClassNumber = 195, Name = "Změna pozice" });
+            Database.AddRows("isnull(a.zdroj_refer,'') ='K-1'", "cislo_nonsubjektu,int,zbozi,string", new object[] { 700, "K-1" });
+            Database.AddRows("FROM lcs.stav_sk ss JOIN lcs.wms_get_zbozi_22 a", "cislo_nonsubjektu,int,zbozi,string", new object[] { 700, "K-1" }, new object[] { 701, "K-2" });
+            Database.AddRows("where s.cislo_nonsubjektu = 700", "pozice,string", new object[] { "P-01" });
+            Assert.Equal("False", Attr(Open(22119, 22119, "<p><select_0>select s.pozice from lcs.stav_sk s where s.cislo_nonsubjektu = :subjekt</select_0></p>"), "BUT_funkce", "Enabled"));
+
+            XElement form = Send("code_scanned", "input_box", "K-1");
+
+            Assert.Equal("Funkce: K-1", (string)form.Attribute("Title"));
+            Assert.Contains("P-01", Attr(form, "html_0", "Content"));
+            Assert.Null(Attr(form, "BUT_funkce", "Enabled"));
+        }
+
+        /// <summary>
+        /// F22120 (receipt by plan): an introduced plan document chosen from the list opens with its configured tabs.
+        /// </summary>
+        [Fact]
+        public void F22120_IntroducedDocumentChosenOpensWithItsTabs()
+        {
+            Database.Store(22264, 95, 22163, new System.Collections.Generic.Dictionary<string, object> { ["wms_funkce"] = 22120, ["stav"] = "Z", ["sklad"] = 40, ["operator"] = 7,
+                ["datum_vzniku"] = new System.DateTime(2024, 5, 6, 7, 8, 0) });
+            Database.AddRows("WHERE d.stav = 'Z' AND d.wms_funkce = 22120", "cislo,int,doklad,string", new object[] { 95, "PL-1" });
+            Database.AddRows("k.zbozi from lcs.wms_polozka_22 k", "cislo_nonsubjektu,int,zbozi,string", new object[] { 96, "K-1" });
+            Assert.StartsWith("GatWMS022762", (string)Open(22120, 22120, "<p><zalozka_1>Položky</zalozka_1><select_1>select k.cislo_nonsubjektu, k.zbozi from lcs.wms_polozka_22 k</select_1></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "95");
+
+            Assert.Equal("Funkce: 06.05.2024 07:08", (string)form.Attribute("Title"));
+            Assert.Equal("Položky", (string)form.Element("TabControl").Element("Tab").Attribute("Label"));
+            Assert.Contains("K-1", form.Descendants("Browse").Single().ToString());
+        }
+
+        /// <summary>
+        /// F22121 (repacking a pallet on receipt): the batch chosen opens its repacking with the quantity left to split into
+        /// the goods' prescribed packaging; a batch no longer in stock is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22121_BatchChosenOpensItsRepackingIntoThePrescribedPackaging(bool naSklade)
+        {
+            Database.Store(161, 1610, 0, new System.Collections.Generic.Dictionary<string, object> { ["zdroj"] = 500, ["reference_subjektu"] = "S-1" });
+            Database.Store(343, 500, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "K-1", ["nazev_subjektu"] = "Kolo" });
+            Database.AddRows("FROM lcs.vyrobni_cislo s JOIN lcs.uda_vyrobni_cislo uda", "cislo_subjektu,int,Sarze,string", new object[] { 1610, "S-1" }, new object[] { 1611, "S-2" });
+            if (naSklade)
+                Database.AddRows("from lcs.stav_sk_rozpad where pocet_stav > 0 and sarze = 1610", "pocet_stav,decimal,uz_id1,int,obchodni_pripad,int", new object[] { 10m, 0, 7300 });
+            Database.AddRows("where sarze.cislo_subjektu = 1610", "prebal_pri_predepsany_obal,int,prebal_pri_predepsany_pocet,decimal", new object[] { 520, 4m });
+            Open(22121, 22121, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>");
+
+            if (naSklade)
+            {
+                XElement form = Send("row_selected", "browse", "1610");
+                Assert.Equal(new[] { "(S-1) Funkce", "ZBOŽÍ: K-1 - Kolo", "Zbývá rozdělit 10 mj po 4 mj do 3 obalů." },
+                    new[] { (string)form.Attribute("Title"), Attr(form, "zbozi", "Text"), Attr(form, "nazev", "Text") });
+            }
+            else
+                Assert.StartsWith("Zadaná šarže 'S-1' není stavem na rozpadech.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "1610")).Message);
+        }
+
+        /// <summary>
+        /// F22122 (moving pallets): the question of a high-lift truck answered no (and no truck pairing) opens the move
+        /// with its moved and to-store tabs, the document noting the ground truck (round 0).
+        /// </summary>
+        [Fact]
+        public void F22122_NoHighLiftTruckOpensTheMoveOnTheGroundTruck()
+        {
+            Assert.Equal("Je použit vysokozdvižný vozík?", (string)Open(22122, 22122, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>").Descendants("Label").Single().Attribute("Text"));
+
+            XElement form = Send("button_clicked", "BUT_no");
+
+            Assert.Equal(new[] { "Přesunuto", "K zaskladnění" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal("input_baleni", (string)form.Attribute("FocusedObject"));
+            Assert.Equal(0, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["kolo"]);
+        }
+
+        /// <summary>
+        /// F22123 (inner packagings of a package): the package chosen shows its goods, outer packaging and first inner
+        /// packaging with its count; a batch whose order cannot be found is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(22351)]
+        [InlineData(161)]
+        public void F22123_PackageChosenShowsItsPackagings(int trida)
+        {
+            Database.Store(trida, 7600, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "PAL-1", ["zakazka"] = 7300 });
+            Database.AddRows("FROM lcs.wms_ixvaria_baleni_rozpad", "cislo_subjektu,int,Baleni,string", new object[] { 7600, "PAL-1" }, new object[] { 7601, "PAL-2" });
+            Database.AddRows("where z.cislo_subjektu = @baleni", "zbozi_refer,string,zbozi_nazev,string,vnejsi_obal_refer,string,vnejsi_obal_nazev,string", new object[] { "K-1", "Kolo", "EUR", "Paleta" });
+            Database.AddRows("WHERE p.wms_zasilka = 7600", "cislo_nonsubjektu,int,Obal,string", new object[] { 7700, "KRAB" });
+            Database.AddRows("WHERE p.cislo_nonsubjektu = @polozka", "vnitrni_obal_refer,string,vnitrni_obal_nazev,string,pocet,decimal", new object[] { "KRAB", "Krabice", 6m });
+            Assert.Equal("Výběr balení (1-2)", (string)Open(22123, 22123).Attribute("Title"));
+
+            if (trida == 22351)
+            {
+                XElement form = Send("row_selected", "browse", "7600");
+                Assert.Equal(new[] { "(PAL-1)Funkce", "ZBOŽÍ: K-1: Kolo", "KRAB: Krabice", "6" },
+                    new[] { (string)form.Attribute("Title"), Attr(form, "zbozi_refer", "Text"), Attr(form, "vnitrni_obal", "Text"), Attr(form, "input_pocet", "Text") });
+            }
+            else
+                Assert.StartsWith("[161/0/7600] K balení se nepodařilo dohledat zakázku.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7600")).Message);
+        }
+
+        /// <summary>
+        /// F22124 (storing packages for sale): scanned goods lying on the warehouse's receiving position offer their
+        /// quantity and the position to store them to; goods not lying there are refused.
+        /// </summary>
+        [Theory]
+        [InlineData(5)]
+        [InlineData(0)]
+        public void F22124_ScannedGoodsOnTheReceivingPositionOfferTheirQuantity(int naPrijmu)
+        {
+            Database.Store(195, 700, 0, new System.Collections.Generic.Dictionary<string, object> { ["zdroj"] = 500, ["sklad"] = 40 });
+            Database.Store(343, 500, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "K-1", ["nazev_subjektu"] = "Kolo" });
+            Database.Store(151, 40, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-1" });
+            Database.AddRows("isnull(kks.reference_subjektu,'') ='K-1'", "cislo_nonsubjektu,int,Zbozi,string", new object[] { 700, "K-1" });
+            Database.AddRows("where r.stav_skladu = 700 and r.umisteni = sklad.implicitni_umisteni", "pocet,decimal", new object[] { (decimal)naPrijmu });
+            Open(22124, 22124);
+
+            if (naPrijmu > 0)
+            {
+                XElement form = Send("code_scanned", "input_zbozi", "K-1");
+                Assert.Equal(new[] { "SKL-1: Kolo", "5" }, new[] { Attr(form, "zbozi", "Text"), Attr(form, "input_pocet", "Placeholder") });
+            }
+            else
+                Assert.StartsWith("[195/0/700] Zboží K-1 - Kolo není stavem na příjmové pozici.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zbozi", "K-1")).Message);
+        }
+
+        /// <summary>
+        /// F22125 (picking orders onto a picking area): for internal orders the picking area is chosen first, then the
+        /// orders of the warehouse not yet on an open picking.
+        /// </summary>
+        [Fact]
+        public void F22125_PickingAreaChosenOffersTheOrdersToPick()
+        {
+            Database.AddRows("AND vp.pouze_objednavky = 'N'", "cislo_subjektu,int,Plocha,string", new object[] { 80, "PL-A" }, new object[] { 81, "PL-B" });
+            Database.AddRows("FROM lcs.zakazka z JOIN lcs.sk_hlavicka h", "cislo_subjektu,int,ID,string", new object[] { 7300, "ZAK-7" });
+            Assert.Equal("Výběr vychystávací plochy (1-2)", (string)Open(22125, 22125, "<p><podklad>111</podklad></p>").Attribute("Title"));
+
+            XElement vyber = Send("row_selected", "browse", "80");
+
+            Assert.StartsWith("GatWMS023065", (string)vyber.Attribute("Title"));
+            Assert.Contains("ZAK-7", vyber.ToString());
+        }
+
+        /// <summary>
+        /// F22126 (extra stock-taking of positions): the stock-taking chosen opens the count on its warehouse; goods read
+        /// before a position are refused, a position of the warehouse read is shown to count on.
+        /// </summary>
+        [Fact]
+        public void F22126_StockTakingChosenThenAPositionReadToCountOn()
+        {
+            Database.Store(455, 45, 0, new System.Collections.Generic.Dictionary<string, object> { ["sklad"] = 41 });
+            Database.Store(151, 41, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SKL-2" });
+            Database.Store(414, 61, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "P-01" });
+            Database.AddRows("from lcs.inventura_hlavicka inv", "cislo_subjektu,int,Inventura,string", new object[] { 45, "INV-1" }, new object[] { 44, "INV-0" });
+            Database.AddRows("select m.cislo_subjektu from lcs.misto m where m.sklad = 41 and m.reference_subjektu = 'P-01'", "cislo_subjektu,int", new object[] { 61 });
+            Assert.Equal("Výběr invnetury (1-2)", (string)Open(22126, 22126, "<p><select_podklad>select inv.cislo_subjektu, inv.reference_subjektu from lcs.inventura_hlavicka inv</select_podklad>"
+                + "<select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0><select_1>select n.cislo_nonsubjektu from lcs.wms_polozka_22 n</select_1></p>").Attribute("Title"));
+            Assert.Equal("Funkce: SKL-2", (string)Send("row_selected", "browse", "45").Attribute("Title"));
+
+            Assert.Equal("Nejdříve je třeba načíst pozici.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "K-1")).Message);
+            XElement form = Send("code_scanned", "input_box", "P-01");
+
+            Assert.Equal("Pozice: P-01", Attr(form, "radek", "Text"));
+        }
+
+        /// <summary>
+        /// F22127 (shipments onto an expedition): without a transport-type filter the document opens at once; a scanned
+        /// shipment ready for expedition is added to it, the same shipment again is refused.
+        /// </summary>
+        [Fact]
+        public void F22127_ScannedShipmentIsAddedOnce()
+        {
+            Database.Store(22351, 7001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "Z-1" });
+            Database.AddRows("FROM lcs.wms_zasilka_22 z LEFT OUTER JOIN lcs.subjekty dp", "cislo_subjektu,int,zasilka,string", new object[] { 7001, "Z-1" });
+            XElement form = Open(22127, 22127, "<p><select_0>select k.cislo_nonsubjektu from lcs.wms_polozka_22 k</select_0></p>");
+            Assert.Equal("input_box", (string)form.Descendants("Input").Single().Attribute("ID"));
+
+            Send("code_scanned", "input_box", "Z-1");
+
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains(Database.Relations, r => r.Relation == (int)Noris.Repo.ClsRel.wmsDokladPodrizenWmsDoklad && r.Record == 7001 && r.Related == doklad);
+            Assert.StartsWith("GatWMS022817 (Z-1)", Assert.Throws<NrsException>(() => Send("code_scanned", "input_box", "Z-1")).Message);
+        }
+
+        /// <summary>
+        /// F22128 (packing issue slips onto pallets): the issue slip chosen is checked and asks for its first pallet; a slip
+        /// whose item has no packing instruction is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(7)]
+        [InlineData(0)]
+        public void F22128_IssueSlipChosenAsksForItsFirstPallet(int predpis)
+        {
+            Database.Store(211, 9001, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VY-1" });
+            Database.AddRows("AND h.uzivatelsky_stav = '10'", "cislo_subjektu,int,Reference,string", new object[] { 9001, "VY-1" }, new object[] { 9002, "VY-2" });
+            Database.AddRows("WHERE h.cislo_subjektu = 9001", "stav,string,uzivatelsky_stav,string,zdroj,int,pocet,decimal,reference_subjektu,string,crossscan,string,balici_predpis,int",
+                new object[] { "0", "10", 500, 4m, "K-1", "A", predpis });
+            // The slip's EDI labels: two box labels (KLT) on one pallet label (GLT), none read yet.
+            Database.AddRows("AND klt.uroven = 'K'", "pocet_klt,int,nacteno_klt,int", new object[] { 2, 0 });
+            Database.AddRows("AND e.uroven = 'P'", "celkem,int,nacteno,int", new object[] { 1, 0 });
+            Assert.Equal("Výběr výdejky (1-2)", (string)Open(22128, 22128, "<p><pocet_kopii_formular_4913>0</pocet_kopii_formular_4913></p>").Attribute("Title"));
+
+            if (predpis > 0)
+                Assert.Contains("První paletová jednotka pro VY-1", Send("row_selected", "browse", "9001").ToString());
+            else
+                Assert.Equal("[211/0/9001] Na položce výdejky 'VY-1' není zadán balicí předpis.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "9001")).Message);
+        }
+
+        /// <summary>
+        /// F22129 (loading an EDI shipment): the shipment chosen is marked as being loaded (state 14) and opens with its
+        /// loaded and to-load pallets; a pallet typed instead of scanned is refused.
+        /// </summary>
+        [Fact]
+        public void F22129_ShipmentChosenIsBeingLoaded()
+        {
+            Database.Store(22526, 850, 0, new System.Collections.Generic.Dictionary<string, object> { ["stav"] = "12", ["reference_subjektu"] = "EX-1" });
+            Database.AddRows("FROM lcs.edi_zasilka_22 zasilka", "cislo_subjektu,int,Reference,string", new object[] { 850, "EX-1" }, new object[] { 851, "EX-2" });
+            Database.AddRows("i.reference_subjektu zasilka from lcs.edi_zasilka_22 i", "zasilka,string", new object[] { "EX-1" });
+            Database.AddRows("p.paleta from lcs.edi_etiketa_22 p", "cislo_subjektu,int,paleta,string", new object[] { 880, "GLT-1" });
+            Assert.Equal("Výběr expediční zásilky (1-2)", (string)Open(22129, 22129, "<p><select_0>select i.reference_subjektu zasilka from lcs.edi_zasilka_22 i</select_0>"
+                + "<select_1>select n.cislo_subjektu from lcs.edi_etiketa_22 n</select_1><select_2>select p.cislo_subjektu, p.paleta from lcs.edi_etiketa_22 p</select_2></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "850");
+
+            Assert.Equal(new[] { "Info", "Naloženo (0)", "K naložení (1)" }, form.Element("TabControl").Elements("Tab").Select(t => (string)t.Attribute("Label")));
+            Assert.Equal("14", Database.Load(22526, 850).Master.Rows[0]["stav"]);
+            Assert.Equal("Balení musí být načteno z čárového kódu.", Assert.Throws<NrsException>(() => Send("input_changed", "input_box", null, "input_box", "GLT-1")).Message);
+        }
+
+        /// <summary>
+        /// F22130 (picking components for a production order): the order chosen opens its picking, the document linked to it.
+        /// </summary>
+        [Fact]
+        public void F22130_ProductionOrderChosenOpensItsPicking()
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1" });
+            Database.AddRows("FROM lcs.product_order_poradi_view po", "cislo_subjektu,int,VP,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Assert.Equal("Výběr VP (1-2)", (string)Open(22130, 22130, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "3000");
+
+            Assert.Equal("Funkce: VP-1", (string)form.Attribute("Title"));
+            int doklad = Database.Records.Single(r => r.ClassNumber == 22264).RecordNumber;
+            Assert.Contains(Database.Relations, r => r.Relation == (int)Noris.Repo.ClsRel.wmsDokladVyrobniPrikaz_EM && r.Record == 3000 && r.Related == doklad);
+        }
+
+        /// <summary>
+        /// F22131 (weighing cages): a scanned cage of an order shows its order, supplier and packaging and asks for its
+        /// weight; packaging read before a cage is refused.
+        /// </summary>
+        [Fact]
+        public void F22131_ScannedCageAsksForItsWeight()
+        {
+            Database.AddRows("isnull(z.reference_subjektu,'') ='KL-1'", "cislo_subjektu,int,Klec,string", new object[] { 7500, "KL-1" });
+            Database.AddRows("left outer join lcs.vztahysubjektu vs on vs.cislo_vztahu = 24878 and vs.cislo_vztaz_subjektu = z.cislo_subjektu where z.cislo_subjektu = @baleni",
+                "stav_zasilky,int,obal,int,objednavka,int,dodavatel,int", new object[] { 10, 520, 9100, 50 });
+            Database.AddRows("join lcs.organizace o on o.cislo_subjektu = z.dodavatel where z.cislo_subjektu = @baleni",
+                "baleni_refer,string,obal,int,hmotnost,decimal,obal_refer,string,obal_nazev,string,objednavka_refer,string,dodavatel_nazev,string", new object[] { "KL-1", 520, 0m, "BOX", "Klec", "OBJ-1", "Dodavatel A" });
+            Open(22131, 22131);
+
+            Assert.Equal("Není zadán dodavatel.", Assert.Throws<NrsException>(() => Send("input_changed", "input_obal", null, "input_obal", "BOX")).Message);
+            XElement form = Send("code_scanned", "input_klec", "KL-1");
+
+            Assert.Equal(new[] { "KL-1", "BOX", "input_hmotnost" }, new[] { Attr(form, "input_klec", "Text"), Attr(form, "input_obal", "Text"), (string)form.Attribute("FocusedObject") });
+            Assert.Contains("Dodavatel A", form.ToString());
+        }
+
+        /// <summary>
+        /// F22132 (recording work on production orders): the order, its activity and the workers are chosen in turn; hours
+        /// left empty open the choice of hours (FVyberHodin), hours not positive are refused.
+        /// </summary>
+        [Fact]
+        public void F22132_OrderActivityAndWorkersChosenThenTheHours()
+        {
+            Database.AddRows("vp.cislo_subjektu, vp.reference_subjektu from lcs.vyrobni_prikaz vp", "cislo_subjektu,int,vp,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Database.AddRows("c.cislo_subjektu, c.reference_subjektu from lcs.cinnost c", "cislo_subjektu,int,cinnost,string", new object[] { 60, "Lisování" }, new object[] { 61, "Balení" });
+            Database.AddRows("z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z", "cislo_subjektu,int,prijmeni,string", new object[] { 70, "Novák" }, new object[] { 71, "Dvořák" });
+            Assert.Equal("Výběr výr. příkazu (1-2)", (string)Open(22132, 22132, "<p><select_0>select z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z</select_0>"
+                + "<select_1>select c.cislo_subjektu, c.reference_subjektu from lcs.cinnost c</select_1><select_2>select vp.cislo_subjektu, vp.reference_subjektu from lcs.vyrobni_prikaz vp</select_2></p>").Attribute("Title"));
+
+            Assert.Equal("Výběr činnosti (1-2)", (string)Send("row_selected", "browse", "3000").Attribute("Title"));
+            Assert.StartsWith("Výběr zaměstnance", (string)Send("row_selected", "browse", "60").Attribute("Title"));
+            Send("row_selected", "available", "70");
+            Assert.Equal("input_pocet", (string)Send("button_clicked", "BtnSelectedOK").Attribute("FocusedObject"));
+
+            Assert.Equal("Počet hodin musí být kladné číslo.", Assert.Throws<NrsException>(() => Send("input_changed", "input_pocet", null, "input_pocet", "-1")).Message);
+            Assert.Equal("Počet hodin", (string)Send("input_changed", "input_pocet", null, "input_pocet", "").Attribute("Title"));
+            XElement form = Send("row_selected", "hodiny", "1.50");
+
+            Assert.Equal(new[] { "1.5", "input_smena" }, new[] { Attr(form, "input_pocet", "Text"), (string)form.Attribute("FocusedObject") });
+        }
+
+        /// <summary>
+        /// F22133 (a worker's recorded hours): the worker chosen shows the day's recorded work and its total hours.
+        /// </summary>
+        [Fact]
+        public void F22133_WorkerChosenShowsTheDaysHours()
+        {
+            Database.Store(1100, 70, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "Novák Jan" });
+            Database.AddRows("z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z", "cislo_subjektu,int,prijmeni,string", new object[] { 70, "Novák" }, new object[] { 71, "Dvořák" });
+            Database.AddRows("AND DATEDIFF(day,", "cislo_nonsubjektu,int,Cinnost,string,Hodiny,decimal", new object[] { 1, "Lisování", 4m }, new object[] { 2, "Balení", 3.5m });
+            Assert.Equal("Výběr zaměstnance (1-2)", (string)Open(22133, 22133, "<p><select_0>select z.cislo_subjektu, z.prijmeni from lcs.zamestnanci z</select_0></p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "70");
+
+            Assert.Contains("Počet hodin celkem: 7.5", form.ToString());
+            Assert.Contains("Novák Jan", form.ToString());
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace WMS.Server.Tests
         [InlineData(22032, false, "GatWMS022772 (0)")]
         [InlineData(22033, true, "Funkce")]
         [InlineData(22034, false, "Výběr implicitního umístění (0)")]
-        [InlineData(22035, false, "Funkce")]
+        [InlineData(22035, false, "Výběr expedice (0)")]
         [InlineData(22036, false, "Funkce")]
         [InlineData(22101, false, "Výběr dokladů (0)")]
         [InlineData(22102, false, "GatWMS022772 (0)")]
