@@ -184,5 +184,15 @@ namespace WMS.Tests
             Assert.Equal("1108 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
 
+        [Fact]
+        public void F22012_StartsPickingOfTheChosenIssueAtTheChosenDispatchPosition()
+        {
+            string shown = null;
+            Open(112, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Texts(f); Answer(f, "OK"); });
+
+            Assert.Contains("Doklad:\nVY-0012\nPozice:\nEXP-1", shown);
+            Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));
+        }
+
     }
 }

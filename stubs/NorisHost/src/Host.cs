@@ -192,6 +192,9 @@ namespace NorisHost
                 cowley.ServiceGateInputUserData = new Noris.Srv.ServiceGate.ServiceGateUserData(userData);
             cowley.InitHost();
             cowley.SetParamsHost();
+            // The caller's values win over the defaults SetParams writes.
+            foreach (KeyValuePair<string, object> parameter in parameters ?? new Dictionary<string, object>())
+                cowley.Params.SetItem(0, parameter.Key, parameter.Value);
             cowley.Run();
             return cowley;
         }
