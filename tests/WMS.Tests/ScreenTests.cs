@@ -194,5 +194,14 @@ namespace WMS.Tests
             Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));
         }
 
+        [Fact]
+        public void F22034_SetsTheChosenPositionAsDefaultOfTheGoodsPickedInTheMultiSelect()
+        {
+            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); Click(goods, "_BtnOk"); }, question => Answer(question, "Ano"));
+
+            Assert.Contains("relation 2803 2001 -> 4001", Database.Changes);
+            Assert.Contains("Funkce proběhla úspěšně.", _Messages);
+        }
+
     }
 }
