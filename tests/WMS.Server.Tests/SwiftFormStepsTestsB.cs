@@ -697,6 +697,28 @@ namespace WMS.Server.Tests
             Assert.Contains("Novák Jan", form.ToString());
         }
 
+        /// <summary>
+        /// F22134 (basic assembly, Opal): the production order the user works on opens its output on the order's warehouse;
+        /// an order of another warehouse is refused; a package typed instead of scanned is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(40)]
+        [InlineData(41)]
+        public void F22134_TheUsersProductionOrderOpensItsOutput(int skladVp)
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1" });
+            Database.AddRelation((int)Noris.Repo.PrgCodeEnum.R_EXTSTORAGE_ACTIVEWMSPO, 7, 0, 3000);
+            Database.AddRows("where po.cislo_subjektu = 3000", "stock,int,source,int,sledovat_sarze,string", new object[] { skladVp, 500, "N" });
+
+            if (skladVp == 40)
+            {
+                Assert.Equal("Funkce: VP-1", (string)Open(22134, 22134, "<p>" + Zalozky + "</p>").Attribute("Title"));
+                Assert.Equal("Balení musí být načteno z čárového kódu.", Assert.Throws<NrsException>(() => Send("input_changed", "input_baleni", null, "input_baleni", "PAL-1")).Message);
+            }
+            else
+                Assert.Contains("VP VP-1: Sklad pro odvedení", Assert.Throws<NrsException>(() => Open(22134, 22134, "<p>" + Zalozky + "</p>")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
