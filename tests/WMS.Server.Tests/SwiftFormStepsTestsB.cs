@@ -719,6 +719,26 @@ namespace WMS.Server.Tests
                 Assert.Contains("VP VP-1: Sklad pro odvedení", Assert.Throws<NrsException>(() => Open(22134, 22134, "<p>" + Zalozky + "</p>")).Message);
         }
 
+        /// <summary>
+        /// F22135 (releasing packages, Cyvelin): a scanned package shows its goods and offers release without or with
+        /// defects; the defects choice lists the configured defects.
+        /// </summary>
+        [Fact]
+        public void F22135_ScannedPackageOffersItsReleaseAndTheDefects()
+        {
+            Database.AddRows("where b.reference_subjektu ='PAL-1'", "cislo_subjektu,int,baleni,string", new object[] { 7600, "PAL-1" });
+            Database.AddRows("b.reference_subjektu from lcs.wms_zasilka_22 b", "cislo_subjektu,int,baleni,string", new object[] { 7600, "PAL-1" }, new object[] { 7601, "PAL-2" });
+            Database.AddRows("where wz.cislo_subjektu = 7600", "id,string,refer,string,nazev,string", new object[] { "PAL-1", "K-1", "Kolo" });
+            Database.AddRows("n.reference_subjektu from lcs.neshoda_22 n", "cislo_subjektu,int,neshoda,string", new object[] { 90, "Škrábanec" });
+            Assert.Equal("Načti kód balení (1-2)", (string)Open(22135, 22135, "<p><select_0>select b.cislo_subjektu, b.reference_subjektu from lcs.wms_zasilka_22 b</select_0>"
+                + "<select_1>select n.cislo_subjektu, n.reference_subjektu from lcs.neshoda_22 n</select_1></p>").Attribute("Title"));
+
+            XElement form = Send("code_scanned", "browse", "PAL-1");
+
+            Assert.Equal(new[] { "PAL-1", "K-1", "Kolo" }, form.Descendants("Label").Select(l => (string)l.Attribute("Text")).Where(t => !string.IsNullOrEmpty(t)));
+            Assert.Contains("Škrábanec", Send("button_clicked", "BUT_zavady").ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
