@@ -739,6 +739,31 @@ namespace WMS.Server.Tests
             Assert.Contains("Škrábanec", Send("button_clicked", "BUT_zavady").ToString());
         }
 
+        /// <summary>
+        /// F22136 (assigning cages to a purchase order): the order chosen opens the assignment on it; an order that has its
+        /// cages already is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22136_OrderChosenOpensTheCageAssignment(bool maKlece)
+        {
+            Database.Store(213, 9100, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "OBJ-1" });
+            Database.AddRows("FROM lcs.sk_hlavicka h LEFT OUTER JOIN lcs.organizace d", "cislo_subjektu,int,Reference,string", new object[] { 9100, "OBJ-1" }, new object[] { 9101, "OBJ-2" });
+            if (maKlece)
+                Database.AddRows("where cislo_vztahu = 24878 and cislo_subjektu = 9100", "cislo_vztaz_subjektu,int", new object[] { 7500 });
+            Assert.Equal("Výběr objednávky (1-2)", (string)Open(22136, 22136, "<p><prirazeni_obalu>A</prirazeni_obalu>" + Zalozky + "</p>").Attribute("Title"));
+
+            if (maKlece)
+                Assert.Equal("[213/0/9100] Objednávka 'OBJ-1' již má přiřazené klece.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "9100")).Message);
+            else
+            {
+                XElement form = Send("row_selected", "browse", "9100");
+                Assert.Equal(new[] { "Funkce: OBJ-1", "input_obal" }, new[] { (string)form.Attribute("Title"), (string)form.Attribute("FocusedObject") });
+                Assert.Equal(9100, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["podklad"]);
+            }
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
