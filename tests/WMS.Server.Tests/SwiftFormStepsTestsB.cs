@@ -764,6 +764,30 @@ namespace WMS.Server.Tests
             }
         }
 
+        /// <summary>
+        /// F22137 (moving batches between packages): the scanned source package in stock on the warehouse sets the order
+        /// of the move; a source package of another warehouse is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(40)]
+        [InlineData(41)]
+        public void F22137_ScannedSourcePackageSetsTheMove(int sklad)
+        {
+            Database.Store(22351, 7600, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "PAL-1" });
+            Database.Store(111, 7300, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "ZAK-7" });
+            Database.AddRows("isnull(wz.nazev_subjektu,'') ='PAL-1'", "cislo_subjektu,int,Baleni,string", new object[] { 7600, "PAL-1" });
+            Database.AddRows("from lcs.stav_sk_rozpad where pocet_disp > 0 and uz_id1 = 7600", "sklad,int,umisteni,int,obchodni_pripad,int", new object[] { sklad, 61, 7300 });
+            Open(22137, 22137, "<p>" + Zalozky + "</p>");
+
+            if (sklad == 40)
+            {
+                XElement form = Send("code_scanned", "input_zdroj", "PAL-1");
+                Assert.Equal(new[] { "PAL-1", "input_cil" }, new[] { Attr(form, "input_zdroj", "Text"), (string)form.Attribute("FocusedObject") });
+            }
+            else
+                Assert.Equal("[22351/0/7600] Zdrojové balení (PAL-1) se nachází na jiném skladě.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zdroj", "PAL-1")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
