@@ -788,6 +788,30 @@ namespace WMS.Server.Tests
                 Assert.Equal("[22351/0/7600] Zdrojové balení (PAL-1) se nachází na jiném skladě.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zdroj", "PAL-1")).Message);
         }
 
+        /// <summary>
+        /// F22138 (scrap issue to an order): the scrap order chosen opens its issue on the order; an order without its one
+        /// production order for the scrap is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22138_ScrapOrderChosenOpensItsIssue(bool sVp)
+        {
+            Database.Store(22659, 7400, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SCR-1" });
+            Database.AddRows("FROM lcs.zakazka_scrap_22 z JOIN lcs.subjekty s", "cislo_subjektu,int,Zakazka,string", new object[] { 7400, "SCR-1" }, new object[] { 7401, "SCR-2" });
+            if (sVp)
+                Database.AddRows("from lcs.zakazka_scrap_22 z join lcs.zakazka_scrap_22_config c", "dodavatel,int,standardni_operace,int,vyrobni_prikaz,int", new object[] { 50, 77, 3000 });
+            Assert.Equal("Výběr zakázky (1-2)", (string)Open(22138, 22138, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            if (sVp)
+            {
+                Assert.Equal("Funkce: SCR-1", (string)Send("row_selected", "browse", "7400").Attribute("Title"));
+                Assert.Equal(7400, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["obchodni_pripad"]);
+            }
+            else
+                Assert.Equal("[22659/0/7400] K zakázce 'SCR-1' se nepodařilo dohledat právě jeden (ale 0) VP na výdej scrapu.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7400")).Message);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
