@@ -812,6 +812,24 @@ namespace WMS.Server.Tests
                 Assert.Equal("[22659/0/7400] K zakázce 'SCR-1' se nepodařilo dohledat právě jeden (ale 0) VP na výdej scrapu.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7400")).Message);
         }
 
+        /// <summary>
+        /// F22139 (packing handling units, Opal): the production order the user is signed on to opens the packing and asks
+        /// for the goods; an order not in state N or J says so instead.
+        /// </summary>
+        [Theory]
+        [InlineData("N", "input_zbozi")]
+        [InlineData("R", "Výrobní příkaz není ve stavu 'N' ani 'J', ale 'R'.")]
+        public void F22139_TheUsersProductionOrderOpensThePacking(string stav, string dalsi)
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1", ["status"] = stav });
+            Database.AddRelation(24935, 3000, 0, 7);
+
+            XElement form = Open(22139, 22139, "<p>" + Zalozky + "</p>");
+
+            Assert.Equal("Funkce: VP-1", (string)form.Attribute("Title"));
+            Assert.Contains(dalsi, stav == "N" ? (string)form.Attribute("FocusedObject") : form.ToString());
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
