@@ -830,6 +830,23 @@ namespace WMS.Server.Tests
             Assert.Contains(dalsi, stav == "N" ? (string)form.Attribute("FocusedObject") : form.ToString());
         }
 
+        /// <summary>
+        /// F22140 (signing on to a production order, Cyvelin): the order chosen signs the user on to it (relation 24935, which
+        /// F22139 reads) and the function ends back in the menu, warning that the user has no production work card.
+        /// </summary>
+        [Fact]
+        public void F22140_OrderChosenSignsTheUserOnToIt()
+        {
+            Database.AddRows("FROM lcs.product_order_poradi_view po JOIN lcs.product_order ppo", "cislo_subjektu,int,VP,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Assert.Equal("Výběr výrobního příkazu (1-2)", (string)Open(22140, 22140).Attribute("Title"));
+
+            XElement menu = Send("row_selected", "browse", "3000");
+
+            Assert.Contains("FCE_22140", menu.ToString());
+            Assert.Contains(Database.Relations, r => r.Relation == 24935 && r.Record == 3000 && r.Related == 7);
+            Assert.Contains("Warning: Přihlášený uživatel nemá vytvořenou Kartu zaměstnance pro výrobu.", Host.Messages);
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
