@@ -847,6 +847,23 @@ namespace WMS.Server.Tests
             Assert.Contains("Warning: Přihlášený uživatel nemá vytvořenou Kartu zaměstnance pro výrobu.", Host.Messages);
         }
 
+        /// <summary>
+        /// F22141 (measuring samples): the sample chosen shows its type and specification and asks for the measurement to
+        /// record.
+        /// </summary>
+        [Fact]
+        public void F22141_SampleChosenAsksForItsMeasurement()
+        {
+            Database.AddRows("FROM lcs.vzorek_22 v WHERE v.datum_ukonceni_mereni is null", "cislo_subjektu,int,Vzorek,string", new object[] { 1500, "V-1" }, new object[] { 1501, "V-2" });
+            Database.AddRows("FROM lcs.vzorek_22 v WHERE v.cislo_subjektu = @vzorek", "vzorek_refer,string,typ_materialu,string,specifikace,string", new object[] { "V-1", "Ocel", "S235" });
+            Assert.Equal("Výběr vzorku (1-2)", (string)Open(22141, 22141, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "1500");
+
+            Assert.Equal(new[] { "VZOREK: V-1", "TYP: Ocel\r\nSPEC: S235", "Vyber měření pro zápis." },
+                new[] { Attr(form, "vzorek_refer", "Text"), Attr(form, "vzorek_popis", "Text"), Attr(form, "mereni", "Text") });
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
