@@ -697,6 +697,173 @@ namespace WMS.Server.Tests
             Assert.Contains("Novák Jan", form.ToString());
         }
 
+        /// <summary>
+        /// F22134 (basic assembly, Opal): the production order the user works on opens its output on the order's warehouse;
+        /// an order of another warehouse is refused; a package typed instead of scanned is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(40)]
+        [InlineData(41)]
+        public void F22134_TheUsersProductionOrderOpensItsOutput(int skladVp)
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1" });
+            Database.AddRelation((int)Noris.Repo.PrgCodeEnum.R_EXTSTORAGE_ACTIVEWMSPO, 7, 0, 3000);
+            Database.AddRows("where po.cislo_subjektu = 3000", "stock,int,source,int,sledovat_sarze,string", new object[] { skladVp, 500, "N" });
+
+            if (skladVp == 40)
+            {
+                Assert.Equal("Funkce: VP-1", (string)Open(22134, 22134, "<p>" + Zalozky + "</p>").Attribute("Title"));
+                Assert.Equal("Balení musí být načteno z čárového kódu.", Assert.Throws<NrsException>(() => Send("input_changed", "input_baleni", null, "input_baleni", "PAL-1")).Message);
+            }
+            else
+                Assert.Contains("VP VP-1: Sklad pro odvedení", Assert.Throws<NrsException>(() => Open(22134, 22134, "<p>" + Zalozky + "</p>")).Message);
+        }
+
+        /// <summary>
+        /// F22135 (releasing packages, Cyvelin): a scanned package shows its goods and offers release without or with
+        /// defects; the defects choice lists the configured defects.
+        /// </summary>
+        [Fact]
+        public void F22135_ScannedPackageOffersItsReleaseAndTheDefects()
+        {
+            Database.AddRows("where b.reference_subjektu ='PAL-1'", "cislo_subjektu,int,baleni,string", new object[] { 7600, "PAL-1" });
+            Database.AddRows("b.reference_subjektu from lcs.wms_zasilka_22 b", "cislo_subjektu,int,baleni,string", new object[] { 7600, "PAL-1" }, new object[] { 7601, "PAL-2" });
+            Database.AddRows("where wz.cislo_subjektu = 7600", "id,string,refer,string,nazev,string", new object[] { "PAL-1", "K-1", "Kolo" });
+            Database.AddRows("n.reference_subjektu from lcs.neshoda_22 n", "cislo_subjektu,int,neshoda,string", new object[] { 90, "Škrábanec" });
+            Assert.Equal("Načti kód balení (1-2)", (string)Open(22135, 22135, "<p><select_0>select b.cislo_subjektu, b.reference_subjektu from lcs.wms_zasilka_22 b</select_0>"
+                + "<select_1>select n.cislo_subjektu, n.reference_subjektu from lcs.neshoda_22 n</select_1></p>").Attribute("Title"));
+
+            XElement form = Send("code_scanned", "browse", "PAL-1");
+
+            Assert.Equal(new[] { "PAL-1", "K-1", "Kolo" }, form.Descendants("Label").Select(l => (string)l.Attribute("Text")).Where(t => !string.IsNullOrEmpty(t)));
+            Assert.Contains("Škrábanec", Send("button_clicked", "BUT_zavady").ToString());
+        }
+
+        /// <summary>
+        /// F22136 (assigning cages to a purchase order): the order chosen opens the assignment on it; an order that has its
+        /// cages already is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void F22136_OrderChosenOpensTheCageAssignment(bool maKlece)
+        {
+            Database.Store(213, 9100, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "OBJ-1" });
+            Database.AddRows("FROM lcs.sk_hlavicka h LEFT OUTER JOIN lcs.organizace d", "cislo_subjektu,int,Reference,string", new object[] { 9100, "OBJ-1" }, new object[] { 9101, "OBJ-2" });
+            if (maKlece)
+                Database.AddRows("where cislo_vztahu = 24878 and cislo_subjektu = 9100", "cislo_vztaz_subjektu,int", new object[] { 7500 });
+            Assert.Equal("Výběr objednávky (1-2)", (string)Open(22136, 22136, "<p><prirazeni_obalu>A</prirazeni_obalu>" + Zalozky + "</p>").Attribute("Title"));
+
+            if (maKlece)
+                Assert.Equal("[213/0/9100] Objednávka 'OBJ-1' již má přiřazené klece.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "9100")).Message);
+            else
+            {
+                XElement form = Send("row_selected", "browse", "9100");
+                Assert.Equal(new[] { "Funkce: OBJ-1", "input_obal" }, new[] { (string)form.Attribute("Title"), (string)form.Attribute("FocusedObject") });
+                Assert.Equal(9100, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["podklad"]);
+            }
+        }
+
+        /// <summary>
+        /// F22137 (moving batches between packages): the scanned source package in stock on the warehouse sets the order
+        /// of the move; a source package of another warehouse is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(40)]
+        [InlineData(41)]
+        public void F22137_ScannedSourcePackageSetsTheMove(int sklad)
+        {
+            Database.Store(22351, 7600, 0, new System.Collections.Generic.Dictionary<string, object> { ["nazev_subjektu"] = "PAL-1" });
+            Database.Store(111, 7300, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "ZAK-7" });
+            Database.AddRows("isnull(wz.nazev_subjektu,'') ='PAL-1'", "cislo_subjektu,int,Baleni,string", new object[] { 7600, "PAL-1" });
+            Database.AddRows("from lcs.stav_sk_rozpad where pocet_disp > 0 and uz_id1 = 7600", "sklad,int,umisteni,int,obchodni_pripad,int", new object[] { sklad, 61, 7300 });
+            Open(22137, 22137, "<p>" + Zalozky + "</p>");
+
+            if (sklad == 40)
+            {
+                XElement form = Send("code_scanned", "input_zdroj", "PAL-1");
+                Assert.Equal(new[] { "PAL-1", "input_cil" }, new[] { Attr(form, "input_zdroj", "Text"), (string)form.Attribute("FocusedObject") });
+            }
+            else
+                Assert.Equal("[22351/0/7600] Zdrojové balení (PAL-1) se nachází na jiném skladě.", Assert.Throws<NrsException>(() => Send("code_scanned", "input_zdroj", "PAL-1")).Message);
+        }
+
+        /// <summary>
+        /// F22138 (scrap issue to an order): the scrap order chosen opens its issue on the order; an order without its one
+        /// production order for the scrap is refused.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void F22138_ScrapOrderChosenOpensItsIssue(bool sVp)
+        {
+            Database.Store(22659, 7400, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "SCR-1" });
+            Database.AddRows("FROM lcs.zakazka_scrap_22 z JOIN lcs.subjekty s", "cislo_subjektu,int,Zakazka,string", new object[] { 7400, "SCR-1" }, new object[] { 7401, "SCR-2" });
+            if (sVp)
+                Database.AddRows("from lcs.zakazka_scrap_22 z join lcs.zakazka_scrap_22_config c", "dodavatel,int,standardni_operace,int,vyrobni_prikaz,int", new object[] { 50, 77, 3000 });
+            Assert.Equal("Výběr zakázky (1-2)", (string)Open(22138, 22138, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            if (sVp)
+            {
+                Assert.Equal("Funkce: SCR-1", (string)Send("row_selected", "browse", "7400").Attribute("Title"));
+                Assert.Equal(7400, Database.Records.Single(r => r.ClassNumber == 22264).Master.Rows[0]["obchodni_pripad"]);
+            }
+            else
+                Assert.Equal("[22659/0/7400] K zakázce 'SCR-1' se nepodařilo dohledat právě jeden (ale 0) VP na výdej scrapu.", Assert.Throws<NrsException>(() => Send("row_selected", "browse", "7400")).Message);
+        }
+
+        /// <summary>
+        /// F22139 (packing handling units, Opal): the production order the user is signed on to opens the packing and asks
+        /// for the goods; an order not in state N or J says so instead.
+        /// </summary>
+        [Theory]
+        [InlineData("N", "input_zbozi")]
+        [InlineData("R", "Výrobní příkaz není ve stavu 'N' ani 'J', ale 'R'.")]
+        public void F22139_TheUsersProductionOrderOpensThePacking(string stav, string dalsi)
+        {
+            Database.Store(1188, 3000, 0, new System.Collections.Generic.Dictionary<string, object> { ["reference_subjektu"] = "VP-1", ["status"] = stav });
+            Database.AddRelation(24935, 3000, 0, 7);
+
+            XElement form = Open(22139, 22139, "<p>" + Zalozky + "</p>");
+
+            Assert.Equal("Funkce: VP-1", (string)form.Attribute("Title"));
+            Assert.Contains(dalsi, stav == "N" ? (string)form.Attribute("FocusedObject") : form.ToString());
+        }
+
+        /// <summary>
+        /// F22140 (signing on to a production order, Cyvelin): the order chosen signs the user on to it (relation 24935, which
+        /// F22139 reads) and the function ends back in the menu, warning that the user has no production work card.
+        /// </summary>
+        [Fact]
+        public void F22140_OrderChosenSignsTheUserOnToIt()
+        {
+            Database.AddRows("FROM lcs.product_order_poradi_view po JOIN lcs.product_order ppo", "cislo_subjektu,int,VP,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Assert.Equal("Výběr výrobního příkazu (1-2)", (string)Open(22140, 22140).Attribute("Title"));
+
+            XElement menu = Send("row_selected", "browse", "3000");
+
+            Assert.Contains("FCE_22140", menu.ToString());
+            Assert.Contains(Database.Relations, r => r.Relation == 24935 && r.Record == 3000 && r.Related == 7);
+            Assert.Contains("Warning: Přihlášený uživatel nemá vytvořenou Kartu zaměstnance pro výrobu.", Host.Messages);
+        }
+
+        /// <summary>
+        /// F22141 (measuring samples): the sample chosen shows its type and specification and asks for the measurement to
+        /// record.
+        /// </summary>
+        [Fact]
+        public void F22141_SampleChosenAsksForItsMeasurement()
+        {
+            Database.AddRows("FROM lcs.vzorek_22 v WHERE v.datum_ukonceni_mereni is null", "cislo_subjektu,int,Vzorek,string", new object[] { 1500, "V-1" }, new object[] { 1501, "V-2" });
+            Database.AddRows("FROM lcs.vzorek_22 v WHERE v.cislo_subjektu = @vzorek", "vzorek_refer,string,typ_materialu,string,specifikace,string", new object[] { "V-1", "Ocel", "S235" });
+            Assert.Equal("Výběr vzorku (1-2)", (string)Open(22141, 22141, "<p>" + Zalozky + "</p>").Attribute("Title"));
+
+            XElement form = Send("row_selected", "browse", "1500");
+
+            Assert.Equal(new[] { "VZOREK: V-1", "TYP: Ocel\r\nSPEC: S235", "Vyber měření pro zápis." },
+                new[] { Attr(form, "vzorek_refer", "Text"), Attr(form, "vzorek_popis", "Text"), Attr(form, "mereni", "Text") });
+        }
+
         [Fact]
         public void F22109_IssueSlipsOfOneOrganizationOpenANewDocumentOnIt()
         {
