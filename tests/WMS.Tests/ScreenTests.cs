@@ -21,7 +21,7 @@ namespace WMS.Tests
     /// in-process on a free loopback port with the data file the README names. A timer plays the
     /// user: message boxes are read and closed, every other window on top gets the next step.
     /// </summary>
-    public class ScreenTests : IDisposable
+    public partial class ScreenTests : IDisposable
     {
         static readonly string DataFile = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ScreenTests).Assembly.CodeBase).LocalPath),
             "../../../../012_NorisCyvelinWMS/runner-input.txt"));
