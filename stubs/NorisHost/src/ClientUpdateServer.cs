@@ -51,12 +51,7 @@ namespace NorisHost
                 response = new XElement(Soap + "Fault", new XElement("faultcode", "soap:Server"), new XElement("faultstring", ex.Message));
                 context.Response.StatusCode = 500;
             }
-            XElement envelope = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap), new XElement(Soap + "Body", response));
-            byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + envelope.ToString(SaveOptions.DisableFormatting));
-            context.Response.ContentType = "text/xml; charset=utf-8";
-            context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+            ServiceGateServer.Reply(context, response);
         }
 
         private static string[] Files() => Folder == null ? new string[0] : Directory.GetFiles(Folder).OrderBy(f => f, StringComparer.Ordinal).ToArray();

@@ -110,6 +110,12 @@ namespace NorisHost
                 response = new XElement(Soap + "Fault", new XElement("faultcode", "soap:Server"), new XElement("faultstring", ex.Message));
                 context.Response.StatusCode = 500;
             }
+            Reply(context, response);
+        }
+
+        /// <summary>Sends the SOAP envelope around the response.</summary>
+        internal static void Reply(HttpListenerContext context, XElement response)
+        {
             XElement envelope = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap), new XElement(Soap + "Body", response));
             byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + envelope.ToString(SaveOptions.DisableFormatting));
             context.Response.ContentType = "text/xml; charset=utf-8";
