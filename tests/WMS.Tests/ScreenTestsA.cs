@@ -1,0 +1,39 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using BarCodeScanner;
+using NorisHost;
+using XmlCommunicator;
+using Xunit;
+
+namespace WMS.Tests
+{
+    public partial class ScreenTests
+    {
+        [Fact]
+        public void F22002_IssuesTheScannedGoodsFromThePositionOnTheChosenIssue()
+        {
+            string shown = null;
+            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Scan(f, "A-01-01"), f => { shown = Texts(f); Click(f, "BtnOK"); });
+
+            Assert.Contains("(VY-0001) Výdej zboží", shown);
+            Assert.Contains("Šroub M8", shown);
+            Assert.Equal("1102 2001 5 4001 O 50011 8161", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ", "podklad_polozka", "rozpad"));
+        }
+
+        [Fact]
+        public void F22002_MoreThanTheIssueLineHoldsIsRefusedByTheServer()
+        {
+            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"));
+
+            Assert.Contains(_Messages, m => m.Contains("GatWMS022214 (190)"));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+        }
+    }
+}
