@@ -35,5 +35,23 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("GatWMS022214 (190)"));
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
         }
+        [Fact]
+        public void F22003_ShowsTheScannedGoodsAndGivesThemTheScannedCatalogueNumber()
+        {
+            string shown = null;
+            Open(103, f => Scan(f, "ZB1"), f => { shown = Texts(f); Answer(f, "Nové kat. číslo"); }, number => ((WmsInputForm)number).OnRetrieveMessage("K-1"));
+
+            Assert.Contains("Informace o zboží: ZB1 - Šroub M8\nInfo\nNazev:\nŠroub M8\nSkladem:\n150", shown);
+            Assert.Equal("K-1 E 2001", Values(Saved(392), "reference_subjektu", "typ_katalogoveho_cisla", "zdroj"));
+        }
+
+        [Fact]
+        public void F22003_AnEmptyCatalogueNumberIsRefusedByTheServer()
+        {
+            Open(103, f => Scan(f, "ZB1"), f => Answer(f, "Nové kat. číslo"), number => Answer(number, "OK"));
+
+            Assert.Contains(_Messages, m => m.Contains("GatWMS022235"));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 392);
+        }
     }
 }
