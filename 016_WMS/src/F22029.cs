@@ -153,7 +153,7 @@ namespace WMS
         private List<SqlInt32> _GetPodrizeneBaleni(int master_baleni, ArrayList vybrano)
         {
             List<SqlInt32> result = new List<SqlInt32>();
-            FMultiSelect.FCreateConfig config = new FMultiSelect.FCreateConfig(this.Finfo, "baleni");
+            FMultiSelect.FCreateConfig config = new FMultiSelect.FCreateConfig(this.Finfo, "tr_baleni");
             config.ConfigXmlRun.UserDataParams.AddParameter("typ_baleni", Params.GetStringValue("typ_baleni", ""));
             config.ConfigXmlRun.UserDataParams.AddParameter("master_baleni", master_baleni);
             config.ConfigXmlRun.Documents.Add(vybrano);
