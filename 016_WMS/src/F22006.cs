@@ -145,9 +145,8 @@ namespace WMS
 
         void _TabNaloz_ValidateStateChanged(FormTabPage sender, FormTabPage.ValidateStateArgs arg)
         {
-            // After the goods are confirmed, a fresh goods box is created, ready for the next
-            // scan.
-            if (arg.Key == WMSTextBoxesEnum.zbozi && arg.Validated)
+            // Once the source position is confirmed, the goods box is created for the next scan.
+            if (arg.Key == WMSTextBoxesEnum.umisteni1 && arg.Validated)
                 sender.CreateWMSBox(WMSTextBoxesEnum.zbozi);
         }
 

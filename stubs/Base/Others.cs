@@ -52,7 +52,8 @@ namespace Base
         /// <summary>Reads a number written with a comma or a dot; the default when it is no number.</summary>
         public static decimal ConvertToDecimal(object value, decimal def)
         {
-            if (value == null || value == DBNull.Value) return def;
+            if (value == null || value == DBNull.Value || (value is INullable && ((INullable)value).IsNull)) return def;
+            if (value is SqlDecimal) return ((SqlDecimal)value).Value;
             if (value is string)
             {
                 decimal d;

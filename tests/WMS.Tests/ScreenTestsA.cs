@@ -53,5 +53,25 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("GatWMS022235"));
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 392);
         }
+        [Fact]
+        public void F22006_LoadsTheScannedGoodsFromThePositionOntoTheCart()
+        {
+            string shown = null;
+            Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "_BtnNaloz"); });
+
+            Assert.Contains("(VOZ-1) Přesun s vozíkem\nNaložit\nPozice 2\nVOZ-1\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Assert.Equal("1106 2001 5 4001 4101 N R 8161 8162", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2", "typ", "stav", "rozpad", "rozpad_2"));
+            Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void F22006_MoreThanThePositionHoldsIsLoadedOnlyWhenTheUserAgrees()
+        {
+            string asked = null;
+            Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Click(f, "_BtnNaloz"), question => { asked = Texts(question); Answer(question, "Ne"); });
+
+            Assert.Contains("U zboží ZB1 zadané množství (200ks) není stavem(120ks) Evidovat rozdíl (80ks) jako množství navíc?", asked);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+        }
     }
 }
