@@ -35,6 +35,7 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("GatWMS022214 (190)"));
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
         }
+
         [Fact]
         public void F22003_ShowsTheScannedGoodsAndGivesThemTheScannedCatalogueNumber()
         {
@@ -53,6 +54,7 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("GatWMS022235"));
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 392);
         }
+
         [Fact]
         public void F22006_LoadsTheScannedGoodsFromThePositionOntoTheCart()
         {
@@ -71,6 +73,26 @@ namespace WMS.Tests
             Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Click(f, "_BtnNaloz"), question => { asked = Texts(question); Answer(question, "Ne"); });
 
             Assert.Contains("U zboží ZB1 zadané množství (200ks) není stavem(120ks) Evidovat rozdíl (80ks) jako množství navíc?", asked);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+        }
+
+        [Fact]
+        public void F22009_CancelsTheScannedGoodsOfTheReceiptAndEndsTheStorno()
+        {
+            string shown = null;
+            Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "BtnOK"); }, f => f.Close(), closing => Answer(closing, "Ukončit"));
+
+            Assert.Contains("(PR-0009) Storno dokladu\nSběr\nMnožství\n5\nks\nŠroub M8", shown);
+            Assert.Equal("1109 2001 5 S", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1109), "stav"));
+        }
+
+        [Fact]
+        public void F22009_AnEmptyQuantityIsNamed()
+        {
+            Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Click(f, "BtnOK"));
+
+            Assert.Contains(_Messages, m => m.Contains("Následující položky neobsahují platné hodnoty:") && m.Contains("Množství"));
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
         }
     }
