@@ -97,7 +97,11 @@ namespace Noris.Cyvelin.WMS
             if (e.PolozkaWms > 0)
             {
                 // A saved WMS item gives its goods, source item and warehouse.
-                polozka = SqlSelect.RetrieveDataRow("select * from lcs.wms_polozka_22 where cislo_nonsubjektu = @polozka", new DbParameter("@polozka", e.PolozkaWms));
+                using (INrsInstance item = NrsInstance.GetInstance(22265))
+                {
+                    item.Retrieve(e.PolozkaWms);
+                    polozka = item.Master.Rows[0];
+                }
                 if (polozka != null)
                 {
                     e.Zbozi = Datastore.GetItemInt32(polozka, "zdroj", e.Zbozi);
@@ -130,6 +134,15 @@ namespace Noris.Cyvelin.WMS
                     if (!row.Columns.Contains(column.ColumnName)) row.Columns.Add(column.ColumnName, column.DataType);
                     if (!polozka.IsNull(column)) row.Rows[0][column.ColumnName] = polozka[column];
                 }
+            // The item's positions are what the terminal reads as umisteni1 and umisteni2, with their references.
+            foreach (string n in new[] { "1", "2" })
+                if (polozka != null && polozka.Table.Columns.Contains("umisteni_" + n) && !polozka.IsNull("umisteni_" + n))
+                    foreach (Tuple<string, object> value in new[] { Tuple.Create("umisteni" + n, polozka["umisteni_" + n]),
+                        Tuple.Create("umisteni" + n + "_refer", (object)(SqlSelect.GetReference(Convert.ToInt32(polozka["umisteni_" + n])) ?? "")) })
+                    {
+                        if (!row.Columns.Contains(value.Item1)) row.Columns.Add(value.Item1, value.Item2.GetType());
+                        row.Rows[0][value.Item1] = value.Item2;
+                    }
             e.ZboziInfo = row.Rows[0];
             GetZboziInfoEvent?.Invoke(this, e);
 

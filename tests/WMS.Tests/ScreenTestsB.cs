@@ -1,0 +1,50 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using BarCodeScanner;
+using NorisHost;
+using XmlCommunicator;
+using Xunit;
+
+namespace WMS.Tests
+{
+    public partial class ScreenTests
+    {
+        [Fact]
+        public void F22010_MovesThePlannedItemAndPostsTheTransfer()
+        {
+            string shown = null;
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); });
+
+            Assert.Contains("Pozice 2\nB-02-01\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Database.StoredRecord moved = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ", "stav") == "T R");
+            Assert.Equal("1110 2001 5 4001 4002", Values(moved, "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2"));
+            Assert.Equal("5", Values(Database.Load(22265, 9101), "pocet_real"));
+            Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
+        }
+
+        [Fact]
+        public void F22010_ZeroQuantityIsRefused()
+        {
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "0"), f => { Scan(f, "ZB1"); Click(f, "_BtnPresun"); });
+
+            Assert.Contains("Nelze zadat nulové množství. Použijte tlačítko Nenalezeno nebo Uvolnit.", _Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 825);
+        }
+
+        [Fact]
+        public void FEditWmsEntry_ChangesThePlannedQuantityOfThePlanLineChosenInF22010()
+        {
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => ((TabControl)Field(f, "TabControl")).SelectedTab = (TabPage)Field(f, "_TabPlanView"),
+                f => Click(f, "_BtnEdituj"), edit => { ((TextBox)Field(edit, "_Pocet")).Text = "4"; Answer(edit, "OK"); });
+
+            Assert.Equal("4", Values(Database.Load(22265, 9101), "pocet_plan"));
+        }
+    }
+}
