@@ -46,5 +46,14 @@ namespace WMS.Tests
 
             Assert.Equal("4", Values(Database.Load(22265, 9101), "pocet_plan"));
         }
+
+        [Fact]
+        public void F22014_ShowsHowFarThePickingOfTheChosenIssueIs()
+        {
+            string shown = null;
+            Open(114, inProgress => Click(inProgress, "_BtnOK"), issue => Click(issue, "_BtnOK"), f => shown = Texts(f));
+
+            Assert.Contains("Doklad:\nVY-0012\nVychystano:\n3\nPlanovano:\n5", shown);
+        }
     }
 }
