@@ -30,5 +30,24 @@ namespace WMS.Tests
             Assert.Contains("relation 23122 1129 -> 7002", Database.Changes);
             Assert.Contains("relation 23122 1129 -> 7003", Database.Changes);
         }
+
+        [Fact]
+        public void F22035_HandsOverTheScannedShipmentWithTheExpedition()
+        {
+            string shown = null;
+            Open(135, inProgress => Click(inProgress, "_BtnOK"), f => { shown = Texts(f); Scan(f, "ZS-0001"); });
+
+            Assert.Contains("Předání zásilek: PPL\nInfo\nExpedice:\nEX-01", shown);
+            Assert.Contains("relation 23122 1135 -> 8101", Database.Changes);
+        }
+
+        [Fact]
+        public void F22035_ShipmentAlreadyHandedOverIsRefused()
+        {
+            Open(135, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZS-0002"));
+
+            Assert.Contains(_Messages, m => m.Contains("Zásilka ZS-0002 již byla jednou přidána."));
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("relation 23122 1135"));
+        }
     }
 }
