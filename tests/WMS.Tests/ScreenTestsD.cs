@@ -49,5 +49,17 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("Zásilka ZS-0002 již byla jednou přidána."));
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("relation 23122 1135"));
         }
+
+        [Fact]
+        public void F22036_IssuesGoodsOfTheReservationAndEndsWithTheDifferenceConfirmed()
+        {
+            string asked = null;
+            Open(136, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"),
+                f => f.Close(), end => Answer(end, "Ukončit"), difference => { asked = Texts(difference); Answer(difference, "Ano"); });
+
+            Assert.Contains("Nalezen rozdíl mezi načtenými položkami a položkami dokladu! Opravdu ukončit Výdej rezervace?", asked);
+            Assert.Equal("1136 2001 5 4001 O", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1136), "stav"));
+        }
     }
 }
