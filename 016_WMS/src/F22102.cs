@@ -64,7 +64,7 @@ namespace WMS
                     // before a new shipment does not ask about differences; CloseMenuAddItems
                     // switches it back on.
                     _KontrolovatPocet = false;  // Pouze pro stornování poslední položky.
-                    Retrieve ret = new Retrieve("pocet_k_zabaleni_pelnorix");
+                    Retrieve ret = new Retrieve("pocet_k_zabaleni_intelek");
                     ret.AddParameter("wms_doklad", DokladWMSArgs.DokladWMS);
                     DataTable dt = ret.RetrieveDT();
                     // A failed query leaves vysledek false, so the form stays open.
@@ -389,7 +389,7 @@ namespace WMS
             int zasilka;
             UserDataParams par = new UserDataParams();
             par.AddParameter(PAR_PODKLAD, podklad);
-            FSelect.Config conf = new FSelect.Config("zasilka_pelnorix", FSelect.ButtonsEnum.OkNovyStorno, par, true, true);
+            FSelect.Config conf = new FSelect.Config("zasilka_intelek", FSelect.ButtonsEnum.OkNovyStorno, par, true, true);
             conf.Nadpis = Base.Message.GetMessage("Výběr zásilky");
             using (FSelect fsel = new FSelect(conf))
             {

@@ -25,5 +25,19 @@ namespace WMS.Tests
             Assert.Contains("Doklad:\nVY-0012\nPozice:\nEXP-1", shown);
             Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));
         }
+
+        [Fact]
+        public void F22102_PacksTheScannedGoodsOfTheChosenIssueIntoTheChosenShipment()
+        {
+            string shown = null;
+            Open(202, issue => Click(issue, "_BtnOK"), shipment => Click(shipment, "_BtnOK"), f => Scan(f, "ZB1"), f => { shown = Texts(f); Scan(f, "5"); },
+                f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"));
+
+            Assert.Contains("Šroub M8", shown);
+            Database.StoredRecord doklad = Saved(22264);
+            Assert.Equal("202 5202", Values(doklad, "wms_funkce", "podklad"));
+            Assert.Contains("relation 22694 " + doklad.RecordNumber + " -> 7001", Database.Changes);
+            Assert.Equal(doklad.RecordNumber + " 2001 5 4001 O", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+        }
     }
 }
