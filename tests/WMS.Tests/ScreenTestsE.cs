@@ -39,5 +39,26 @@ namespace WMS.Tests
             Assert.Contains("relation 22694 " + doklad.RecordNumber + " -> 7001", Database.Changes);
             Assert.Equal(doklad.RecordNumber + " 2001 5 4001 O", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
+
+        [Fact]
+        public void F22103_ClosesTheShipmentChosenInTheList()
+        {
+            ArrayList shown = null;
+            Open(203, f => { shown = ((GridTabPage)Field(f, "_TabZasilky")).GetValues(); Click(f, "_BtnUzavri"); });
+
+            Assert.Equal(new[] { 7001, 7002 }, shown.Cast<int>());
+            Assert.Contains("uzavreni 22236:7001", Database.Changes);
+        }
+
+        [Fact]
+        public void F22103_ShipmentWithAnIssueNotPackedAsksAndStaysOpen()
+        {
+            string question = null;
+            Open(203, f => { ((DataGrid)Field(Field(f, "_TabZasilky"), "_Grid")).CurrentRowIndex = 1; Click(f, "_BtnUzavri"); },
+                q => { question = Texts(q); Answer(q, "Ne"); });
+
+            Assert.Contains("výdejky, které nejsou kompletně zabalené: VY-0012,", question);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("uzavreni"));
+        }
     }
 }
