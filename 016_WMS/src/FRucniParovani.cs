@@ -172,6 +172,8 @@ namespace WMS
             this._PanelParovani.Grid.DView.AllowNew = false;
 
             DataGridTableStyle tblStyle = new DataGridTableStyle();
+            // A reorder formats the grid again: the style of the previous order is replaced.
+            ((DataGrid)this._PanelParovani.Grid).TableStyles.Clear();
             ((DataGrid)this._PanelParovani.Grid).TableStyles.Add(tblStyle);
             // Starts at index 1, so the first column keeps its default format.
             for (int i = 1; i < ((DataGrid)this._PanelParovani.Grid).TableStyles[0].GridColumnStyles.Count; i++)

@@ -509,6 +509,8 @@ namespace Noris.Srv
             _New = true;
             _OpenFor = OpenForType.New;
             Master = NewStore("master");
+            if (Database.Schemas.TryGetValue(ClassNumber, out DataTable schema))
+                foreach (DataColumn column in schema.Columns) Master.Columns.Add(column.ColumnName, column.DataType);
             Entries = NewStore("entries");
             MasterRelations.Clear();
             EntriesRelations.Clear();

@@ -24,6 +24,7 @@ namespace NorisHost
     ///   record &lt;class&gt; &lt;number&gt; [&lt;folder&gt;]   a stored record (its first row is the header)
     ///   entries                 after a record block: the record's entry rows
     ///   config &lt;class&gt; &lt;folder&gt; &lt;name&gt;=&lt;value&gt;   a configuration value of a folder
+    ///   schema &lt;class&gt;          the columns of a new record's header
     /// </summary>
     public static partial class Registration
     {
@@ -96,6 +97,9 @@ namespace NorisHost
                     case "sql":
                         Datastore answer = block = new Datastore();
                         finish = () => Database.AddRows(rest, answer);
+                        break;
+                    case "schema":
+                        Database.Schemas[Int(w[0])] = block = new Datastore();
                         break;
                     case "userdata":
                         block = new Datastore(rest);

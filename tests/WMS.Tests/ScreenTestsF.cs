@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using BarCodeScanner;
+using NorisHost;
+using XmlCommunicator;
+using Xunit;
+
+namespace WMS.Tests
+{
+    public partial class ScreenTests
+    {
+        [Fact]
+        public void F22106_PairsTheReceivedQuantityOnTheScannedOrderAndSavesTheItem()
+        {
+            string shown = null, paired = null;
+            Open(206, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), partNumber => Scan(partNumber, "PN-6204"), f => { shown = Texts(f); Scan(f, "5"); }, f => Click(f, "_BtnOK"),
+                pairing => { Scan(pairing, "OBJ-2"); paired = string.Join(" ", ((DataTable)Field(pairing, "_Dt")).Rows.Cast<DataRow>().Select(r => r["reference_subjektu"] + ":" + r["navrh"])); Click(pairing, "_BtnOK"); },
+                label => { Scan(label, "5"); Click(label, "_BtnOK"); });
+
+            Assert.Contains("Kontrola rozměrů\nZboží\nMT1", shown);
+            Assert.Equal("OBJ-2:5 OBJ-1:0", paired);
+            Assert.Equal("1206 2106 5 7002", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "podklad_polozka"));
+            // The label dialog prints only with a template in the function's parameters.
+            Assert.Contains("V konfiguraci funkce není definována šablona pro tisk štítků.", _Messages);
+        }
+
+        [Fact]
+        public void FValidPartNumber_UnknownPartNumberIsRefusedAndTheGoodsAreNotTaken()
+        {
+            string shown = null;
+            Open(206, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), partNumber => { Scan(partNumber, "PN-0000"); shown = Texts(partNumber); partNumber.Close(); });
+
+            Assert.Contains("Part number PN-0000 není pro zboží evidován.", shown);
+            Assert.Contains("Zboží neprošlo řetězcovou kontrolou PartNumberu.", _Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+        }
+    }
+}
