@@ -103,6 +103,8 @@ namespace WMS
 			_Grid.Focus();
 			if (_Grid.RowCount > 0)
 			{
+				// A grid on a tab not shown yet gets its window first: Mono sets no current row without one.
+				if (!_Grid.IsHandleCreated) _Grid.Handle.ToInt32();
 				_Grid.CurrentRowIndex = 0;
 				_Grid.Select(0);
 			}

@@ -42,5 +42,15 @@ namespace WMS.Tests
             Assert.Contains("Zboží neprošlo řetězcovou kontrolou PartNumberu.", _Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
         }
+
+        [Fact]
+        public void F22107_TakesTheNextLineOfTheReceiptAndSavesItsCheck()
+        {
+            string shown = null;
+            Open(207, inProgress => Click(inProgress, "_BtnOK"), partNumber => Scan(partNumber, "PN-6204"), f => { shown = Texts(f); Scan(f, "5"); }, f => Click(f, "_BtnOK"), label => label.Close());
+
+            Assert.Contains("Zboží\nMT1", shown);
+            Assert.Equal("1207 2106 5 7102", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "podklad_polozka"));
+        }
     }
 }
