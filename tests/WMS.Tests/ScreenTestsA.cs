@@ -33,7 +33,7 @@ namespace WMS.Tests
             Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"));
 
             Assert.Contains(_Messages, m => m.Contains("GatWMS022214 (190)"));
-            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace WMS.Tests
             Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Click(f, "_BtnNaloz"), question => { asked = Texts(question); Answer(question, "Ne"); });
 
             Assert.Contains("U zboží ZB1 zadané množství (200ks) není stavem(120ks) Evidovat rozdíl (80ks) jako množství navíc?", asked);
-            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace WMS.Tests
             Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Click(f, "BtnOK"));
 
             Assert.Contains(_Messages, m => m.Contains("Následující položky neobsahují platné hodnoty:") && m.Contains("Množství"));
-            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
         }
     }
 }
