@@ -47,12 +47,12 @@ namespace Base
         }
     }
 
-    /// <summary>A button of a WMS screen; it fills its place in a ControlPanel.</summary>
+    /// <summary>A button of a WMS screen: at the bottom of its tab, or filling its place in a ControlPanel.</summary>
     public class WmsButton : BaseButton
     {
         public WmsButton(string text) : base(text)
         {
-            Dock = DockStyle.Fill;
+            Dock = DockStyle.Bottom;
         }
     }
 
