@@ -60,5 +60,27 @@ namespace WMS.Tests
             Assert.Contains("výdejky, které nejsou kompletně zabalené: VY-0012,", question);
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("uzavreni"));
         }
+
+        [Fact]
+        public void F22104_IssuesOfOneDeliveryAddressChosenMakeTheReturnsPackingDocument()
+        {
+            ArrayList shown = null;
+            Open(204, issues => { DataGrid grid = (DataGrid)Field(issues, "GridVyber"); grid.Select(0); grid.Select(1); Answer(issues, "Vyber"); Click(issues, "_BtnOk"); },
+                f => { f.GetType().GetMethod("VyberTabPage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new[] { Field(f, "_DocumentsPage") }); shown = ((GridTabPage)Field(f, "_DocumentsPage")).GetValues(); });
+
+            Assert.Equal(new[] { 5301, 5302 }, shown.Cast<int>());
+            int doklad = Saved(22264).RecordNumber;
+            Assert.Equal("204", Values(Saved(22264), "wms_funkce"));
+            Assert.Equal(new[] { 5301, 5302 }, Database.Relations.Where(r => r.Relation == 23008 && r.Record == doklad).Select(r => r.Related).OrderBy(r => r));
+        }
+
+        [Fact]
+        public void F22104_IssueOfAnotherDeliveryAddressIsNotAdded()
+        {
+            Open(204, issues => { DataGrid grid = (DataGrid)Field(issues, "GridVyber"); grid.Select(0); grid.Select(2); Answer(issues, "Vyber"); Click(issues, "_BtnOk"); });
+
+            Assert.Contains("Dodací adresa Odběratel Beta se liší od dodací adresy Odběratel Gama již vybraných záznamů.", _Messages);
+            Assert.Equal(new[] { 5303 }, Database.Relations.Where(r => r.Relation == 23008).Select(r => r.Related));
+        }
     }
 }
