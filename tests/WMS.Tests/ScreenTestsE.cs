@@ -82,5 +82,14 @@ namespace WMS.Tests
             Assert.Contains("Dodací adresa Odběratel Beta se liší od dodací adresy Odběratel Gama již vybraných záznamů.", _Messages);
             Assert.Equal(new[] { 5303 }, Database.Relations.Where(r => r.Relation == 23008).Select(r => r.Related));
         }
+
+        [Fact]
+        public void F22105_TargetPositionChosenForTheInterWarehouseTransfer()
+        {
+            string shown = null;
+            Open(205, target => Click(target, "_BtnOK"), f => { shown = f.Text; f.Close(); }, close => Answer(close, "Stornovat"));
+
+            Assert.Equal("Převod výbušnin do C-01-01", shown);
+        }
     }
 }

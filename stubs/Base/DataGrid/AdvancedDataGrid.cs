@@ -108,6 +108,8 @@ namespace Base
             set
             {
                 _DView = value;
+                // The grid is read-only: without a row for new records Mono's grid does not try to edit an empty view when focused.
+                if (_DView != null) _DView.AllowNew = false;
                 RedrawWithFilter();
                 DataSource = _DView;
             }
