@@ -48,12 +48,33 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void FEditWmsEntry_QuantityThatIsNoNumberIsRefused()
+        {
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => ((TabControl)Field(f, "TabControl")).SelectedTab = (TabPage)Field(f, "_TabPlanView"),
+                f => Click(f, "_BtnEdituj"), edit => { ((TextBox)Field(edit, "_Pocet")).Text = "x"; Answer(edit, "OK"); });
+
+            Assert.Contains("Zadaná hodnota není platné číslo.", _Messages);
+            Assert.Equal("5", Values(Database.Load(22265, 9101), "pocet_plan"));
+        }
+
+        [Fact]
         public void F22014_ShowsHowFarThePickingOfTheChosenIssueIs()
         {
             string shown = null;
             Open(114, inProgress => Click(inProgress, "_BtnOK"), issue => Click(issue, "_BtnOK"), f => shown = Texts(f));
 
             Assert.Contains("Doklad:\nVY-0012\nVychystano:\n3\nPlanovano:\n5", shown);
+        }
+
+        [Fact]
+        public void F22015_CountsTheDocumentsGoodsOnItsPosition()
+        {
+            string shown = null;
+            Open(115, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "BtnOK"); });
+
+            Assert.StartsWith("(A-01-01,ZB1) Kontrola zboží na pozici", shown);
+            Assert.Contains("Množství\n5\nks\nPozice 1\nA-01-01\nŠroub M8\nZboží\nZB1", shown);
+            Assert.Equal("1115 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
     }
 }
