@@ -76,5 +76,15 @@ namespace WMS.Tests
             Assert.Contains("Množství\n5\nks\nPozice 1\nA-01-01\nŠroub M8\nZboží\nZB1", shown);
             Assert.Equal("1115 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
         }
+
+        [Fact]
+        public void F22017_TakesStockOnThePositionWhoseDocumentTheScanPicked()
+        {
+            string documents = null;
+            Open(117, inProgress => { documents = Texts(inProgress); Scan(inProgress, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+
+            Assert.DoesNotContain("Nový", documents);
+            Assert.Equal("1117 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+        }
     }
 }
