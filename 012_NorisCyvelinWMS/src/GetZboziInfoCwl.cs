@@ -123,12 +123,19 @@ namespace Noris.Cyvelin.WMS
             _data = WmsGlobals.GetZboziInfo(e.Zbozi, skladPolozka);
             DataTable row = _data.Copy();
             if (row.Rows.Count == 0) row.Rows.Add(row.NewRow());
-            // The item's own values stand next to the goods' settings.
+            // The item's own values stand next to the goods' settings; its state and places (with their references)
+            // under the names ZboziInfoArgs reads.
             if (polozka != null)
                 foreach (DataColumn column in polozka.Table.Columns)
                 {
-                    if (!row.Columns.Contains(column.ColumnName)) row.Columns.Add(column.ColumnName, column.DataType);
-                    if (!polozka.IsNull(column)) row.Rows[0][column.ColumnName] = polozka[column];
+                    string name = column.ColumnName == "stav" ? "stav_wms_polozky" : column.ColumnName.Replace("umisteni_", "umisteni");
+                    if (!row.Columns.Contains(name)) row.Columns.Add(name, column.DataType);
+                    if (!polozka.IsNull(column)) row.Rows[0][name] = polozka[column];
+                    if (name.Length == 9 && name.StartsWith("umisteni") && !polozka.IsNull(column))
+                    {
+                        if (!row.Columns.Contains(name + "_refer")) row.Columns.Add(name + "_refer", typeof(string));
+                        row.Rows[0][name + "_refer"] = SqlSelect.GetReference(Convert.ToInt32(polozka[column]));
+                    }
                 }
             e.ZboziInfo = row.Rows[0];
             GetZboziInfoEvent?.Invoke(this, e);

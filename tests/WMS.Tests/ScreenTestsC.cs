@@ -1,0 +1,45 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using BarCodeScanner;
+using NorisHost;
+using XmlCommunicator;
+using Xunit;
+
+namespace WMS.Tests
+{
+    public partial class ScreenTests
+    {
+        /// <summary>The user taps the box before scanning into it.</summary>
+        static void ScanInto(Form screen, FFunction.WMSTextBoxesEnum box, string code)
+        {
+            ((FormTabPage)Field(screen, "_TabSber")).WMSRichBoxy[box].Focus();
+            Scan(screen, code);
+        }
+
+        [Fact]
+        public void F22018_CountsThePlannedGoodsOnThePlannedPosition()
+        {
+            string shown = null;
+            Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => ScanInto(f, FFunction.WMSTextBoxesEnum.zbozi, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
+
+            Assert.Contains("Množství\n120\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Assert.Equal("1181 R 118 4001", Saved(22265).RecordNumber + " " + Values(Saved(22265), "stav", "pocet", "umisteni_1"));
+        }
+
+        [Fact]
+        public void F22018_APositionOtherThanPlannedIsRefused()
+        {
+            Open(118, f => Scan(f, "B-02-01"));
+
+            Assert.Contains("Pozice 1: zadaná hodnota(4002 : B-02-01) se liší od výchozí hodnoty(4001 : A-01-01).", _Messages);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("update 22265"));
+        }
+    }
+}
