@@ -41,5 +41,25 @@ namespace WMS.Tests
             Assert.Contains("Pozice 1: zadaná hodnota(4002 : B-02-01) se liší od výchozí hodnoty(4001 : A-01-01).", _Messages);
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("update 22265"));
         }
+
+        [Fact]
+        public void F22022_HandsThePlanOnTheChosenEquipmentToTheMoveFunction()
+        {
+            string shown = null;
+            Open(122, inProgress => Click(inProgress, "_BtnOK"), equipment => { ((DataGrid)Field(equipment, "GridVyber")).CurrentRowIndex = 1; Click(equipment, "_BtnOK"); },
+                f => { shown = Texts(f); Answer(f, "OK"); }, question => Answer(question, "Ne"));
+
+            Assert.Contains("Doklad:\nPR-0022\nVozik:\nVZ-01", shown);
+            Assert.Equal("110 4301 Z", Values(Database.Load(22264, 1122), "wms_funkce", "umisteni_2", "stav"));
+        }
+
+        [Fact]
+        public void F22022_EquipmentUsedByAnOpenDocumentIsRefused()
+        {
+            Open(122, inProgress => Click(inProgress, "_BtnOK"), equipment => Click(equipment, "_BtnOK"), again => Answer(again, "Zrušit"));
+
+            Assert.Contains(_Messages, m => m.Contains("Pozice je navázána na dokladu wms ve stavu zavedeno."));
+            Assert.DoesNotContain("update 22264:1122", Database.Changes);
+        }
     }
 }
