@@ -27,10 +27,10 @@ namespace WMS
 			stavObjektu = row["stav_zasilky"].ToString();
 			udp = new UserDataParams();
 			udp.AddParameter("zasilka", zasilka);
-			string[,] dotazy = { { "sirka", "Šířka" }, { "vyska", "Výška" }, { "hloubka", "Hloubka" }, { "hmotnost", "Hmotnost" } };
+			string[,] dotazy = { { "sirka", "Šířka", "sirku" }, { "vyska", "Výška", "vysku" }, { "hloubka", "Hloubka", "hloubku" }, { "hmotnost", "Hmotnost", "hmotnost" } };
 			for (int i = 0; i < dotazy.GetLength(0); i++)
 			{
-				if (row["wms_dotaz_na_" + dotazy[i, 0]].ToString() != "A")
+				if (row["wms_dotaz_na_" + dotazy[i, 2]].ToString() != "A")
 					continue;
 				using (InputForm f = new InputForm(Message.GetMessage(dotazy[i, 1]), row[dotazy[i, 0]].ToString()))
 				{

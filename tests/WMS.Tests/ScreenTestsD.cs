@@ -61,5 +61,39 @@ namespace WMS.Tests
             Assert.Equal("1136 2001 5 4001 O", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
             Assert.Equal("R", Values(Database.Load(22264, 1136), "stav"));
         }
+
+        /// <summary>Closes the packed shipment ZS-0010 as 'Uzavření zásilky' does: chosen, confirmed, its weight asked for.</summary>
+        void CloseShipment(Action<Form> print)
+        {
+            Open(137, shipments => Click(shipments, "_BtnOK"), question => Answer(question, "Ano"), weight => { _Messages.Add(Texts(weight)); Answer(weight, "OK"); }, print);
+        }
+
+        [Fact]
+        public void F22037_ClosesTheChosenShipmentAfterItsWeightAndPrintsIt()
+        {
+            string shown = null;
+            CloseShipment(print => { shown = Texts(print); Click(print, "_BtnOK"); });
+
+            Assert.Contains(_Messages, m => m.Contains("Hmotnost\n2.5"));
+            Assert.Contains("Tisk šablony Dodací list zásilky\nTiskárna\nExpedice\nPočet kopií\n1", shown);
+            Assert.Equal("20", Values(Database.Load(22351, 8110), "stav_zasilky"));
+            Assert.Contains("print template 22371 records 8110 on Expedice x1 (LeftSide)", Database.Changes);
+        }
+
+        [Fact]
+        public void FTisk_NoCopiesIsRefused()
+        {
+            CloseShipment(print =>
+            {
+                TextBox copies = (TextBox)Field(print, "_EditPocetK");
+                copies.Text = "0";
+                // As the user leaves the field.
+                typeof(Control).GetMethod("OnValidated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(copies, new object[] { EventArgs.Empty });
+                Click(print, "_BtnOK");
+            });
+
+            Assert.Contains(_Messages, m => m.Contains("Počet kopií musí být kladné číslo."));
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("print template"));
+        }
     }
 }

@@ -24,6 +24,7 @@ namespace NorisHost
     ///   record &lt;class&gt; &lt;number&gt; [&lt;folder&gt;]   a stored record (its first row is the header)
     ///   entries                 after a record block: the record's entry rows
     ///   config &lt;class&gt; &lt;folder&gt; &lt;name&gt;=&lt;value&gt;   a configuration value of a folder
+    ///   template &lt;number&gt; &lt;class&gt; &lt;name&gt;   a browse template (print template) of a class
     /// </summary>
     public static partial class Registration
     {
@@ -92,6 +93,9 @@ namespace NorisHost
                     case "config":
                         int eq = w[2].IndexOf('=');
                         Database.GetConfiguration(Int(w[0]), Int(w[1])).Set(w[2].Substring(0, eq), rest.Substring(rest.IndexOf('=') + 1));
+                        break;
+                    case "template":
+                        Noris.Repo.BrowseTemplate.Register(new Noris.Repo.BrowseTemplate.Info { Number = Int(w[0]), ClassNumber = Int(w[1]), Name = rest.Substring(rest.IndexOf(w[2])) });
                         break;
                     case "sql":
                         Datastore answer = block = new Datastore();
