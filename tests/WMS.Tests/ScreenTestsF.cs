@@ -52,5 +52,18 @@ namespace WMS.Tests
             Assert.Contains("Zboží\nMT1", shown);
             Assert.Equal("1207 2106 5 7102", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "podklad_polozka"));
         }
+
+        [Fact]
+        public void F22108_PutsTheScannedGoodsOnThePositionAndPostsTheirReceiptLine()
+        {
+            string shown = null;
+            Open(208, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "A-01-01"), f => { Scan(f, "5"); shown = Texts(f); }, f => Click(f, "_BtnOK"));
+
+            Assert.Contains("Místo\nA-01-01\nMnožství\n5", shown);
+            Database.StoredRecord item = Saved(22265);
+            Assert.Equal("1208 2106 5 4001 R", Values(item, "wms_doklad", "zdroj", "pocet", "umisteni_1", "stav"));
+            Assert.Contains("relation 23559 5208/7103 -> " + item.RecordNumber, Database.Changes);
+            Assert.Contains("realizuj 210:5208 entries 7103", Database.Changes);
+        }
     }
 }
