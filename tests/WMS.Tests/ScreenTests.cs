@@ -145,7 +145,7 @@ namespace WMS.Tests
             Open(101, select => Click(select, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "abc"), f => Click(f, "BtnOK"));
 
             Assert.Contains("Zadaná hodnota není platné číslo.", _Messages);
-            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265"));
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace WMS.Tests
 
             Assert.Contains("Part number PN-0000 není pro zboží evidován.", shown);
             Assert.Contains("Zboží neprošlo řetězcovou kontrolou PartNumberu.", _Messages);
-            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265);
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265"));
         }
 
         [Fact]
@@ -64,6 +64,27 @@ namespace WMS.Tests
             Assert.Equal("1208 2106 5 4001 R", Values(item, "wms_doklad", "zdroj", "pocet", "umisteni_1", "stav"));
             Assert.Contains("relation 23559 5208/7103 -> " + item.RecordNumber, Database.Changes);
             Assert.Contains("realizuj 210:5208 entries 7103", Database.Changes);
+        }
+
+        [Fact]
+        public void F22109_PacksThePlannedGoodsConfirmedAtTheirPosition()
+        {
+            string shown = null;
+            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "5"), f => { Scan(f, "A-01-01"); shown = Texts(f); }, f => Answer(f, "OK"), label => label.Close());
+
+            Assert.Contains("Množství\n5\nks\nMísto\nA-01-01", shown);
+            Database.StoredRecord packed = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ") == "O" && Values(r, "stav") == "R");
+            Assert.Equal("1209 2106 5 4001", Values(packed, "wms_doklad", "zdroj", "pocet", "umisteni_1"));
+            Assert.Equal("5", Values(Database.Load(22265, 5301), "pocet_real"));
+        }
+
+        [Fact]
+        public void F22109_ZeroQuantityIsRefused()
+        {
+            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "0"), f => Scan(f, "A-01-01"), f => Answer(f, "OK"));
+
+            Assert.Contains("Nelze zadat nulové množství. Použijte tlačítko Nenalezeno nebo Uvolnit.", _Messages);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265 && Values(r, "stav") == "R");
         }
     }
 }
