@@ -86,5 +86,17 @@ namespace WMS.Tests
             Assert.Contains("Nelze zadat nulové množství. Použijte tlačítko Nenalezeno nebo Uvolnit.", _Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265 && Values(r, "stav") == "R");
         }
+
+        [Fact]
+        public void FCreateVC_AsksForTheSerialNumbersMissingToTheQuantityAndSavesAPieceEach()
+        {
+            string asked = null;
+            Open(206, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT2"), f => Scan(f, "2"), f => Scan(f, "VC-1"), f => Click(f, "_BtnOK"),
+                serialNumbers => { asked = serialNumbers.Text; Scan(serialNumbers, "VC-2"); Answer(serialNumbers, "OK"); });
+
+            Assert.Equal("Výrobní čísla 1/2", asked);
+            Assert.Equal(new[] { "VC-1 1 7004", "VC-2 1 7004" }, Database.Records.Where(r => r.ClassNumber == 22265 && Values(r, "zdroj") == "2107")
+                .Select(r => Values(r, "vyrobni_cislo", "pocet", "podklad_polozka")));
+        }
     }
 }
