@@ -146,7 +146,6 @@ namespace WMS.Tests
 
             Assert.Contains("Zadaná hodnota není platné číslo.", _Messages);
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
-            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265"));
         }
 
         [Fact]

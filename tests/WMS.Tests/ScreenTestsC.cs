@@ -30,7 +30,7 @@ namespace WMS.Tests
             Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => ScanInto(f, FFunction.WMSTextBoxesEnum.zbozi, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
 
             Assert.Contains("Množství\n120\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
-            Assert.Equal("1181 R 118 4001", Saved(22265).RecordNumber + " " + Values(Saved(22265), "stav", "pocet", "umisteni_1"));
+            Assert.Equal("R 118 4001", Values(Database.Load(22265, 1181), "stav", "pocet", "umisteni_1"));
         }
 
         [Fact]

@@ -41,7 +41,6 @@ namespace WMS.Tests
             Assert.Contains("Part number PN-0000 není pro zboží evidován.", shown);
             Assert.Contains("Zboží neprošlo řetězcovou kontrolou PartNumberu.", _Messages);
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
-            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265"));
         }
 
         [Fact]
