@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using Thread = System.Threading.Thread;
 using System.Windows.Forms;
 using BarCodeScanner;
 using NorisHost;
@@ -94,6 +95,51 @@ namespace WMS.Tests
 
             Assert.Contains(_Messages, m => m.Contains("Počet kopií musí být kladné číslo."));
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("print template"));
+        }
+
+        [Fact]
+        public void ZpravaWMSForm_ShowsTheMessageTheLoginsCheckFindsAndConfirmsIt()
+        {
+            string shown = null;
+            Thread check = null;
+            using (Timer user = new Timer { Interval = 200 })
+            {
+                user.Tick += delegate
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                    if (top is ZpravaWMSForm && shown == null)
+                    {
+                        // The check waits for the window; it ends before the user answers, as logging off ends it.
+                        shown = Texts(top);
+                        new Thread(() => check.Abort()) { IsBackground = true }.Start();
+                    }
+                    else if (top is ZpravaWMSForm && (check.ThreadState & System.Threading.ThreadState.Stopped) != 0)
+                        top.BeginInvoke((Action)(() => Click(top, "_BtnPotvrdit")));
+                    else if (top != null && !(top is ZpravaWMSForm))
+                    {
+                        // Notices: the login's (the tests have no client.config) and the server's answer.
+                        _Messages.Add(Texts(top));
+                        top.Close();
+                    }
+                };
+                user.Start();
+                using (FLogin login = new FLogin())
+                {
+                    // FLogin's message check, as the login starts it; the login's window shows what it finds.
+                    IntPtr window = login.Handle;
+                    check = new Thread(() => typeof(FLogin).GetMethod("_KontrolujZpravyWMS", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(login, null)) { IsBackground = true };
+                    check.Start();
+                    for (int i = 0; i < 300 && (shown == null || Application.OpenForms.Cast<Form>().Any(f => f.Modal)); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(50);
+                    }
+                }
+            }
+
+            Assert.Contains("WMS zpráva 1 / 1", shown);
+            Assert.Contains("OD: Vedoucí skladu\r\nDoplňte pozici A-01-01.", shown);
+            Assert.Equal("C", Values(Database.Load(22322, 9001), "stav"));
         }
     }
 }
