@@ -95,7 +95,7 @@ namespace NorisHost
                         Database.GetConfiguration(Int(w[0]), Int(w[1])).Set(w[2].Substring(0, eq), rest.Substring(rest.IndexOf('=') + 1));
                         break;
                     case "template":
-                        Noris.Repo.BrowseTemplate.Register(new Noris.Repo.BrowseTemplate.Info { Number = Int(w[0]), ClassNumber = Int(w[1]), Name = rest.Substring(rest.IndexOf(w[2])) });
+                        Noris.Repo.BrowseTemplate.Register(new Noris.Repo.BrowseTemplate.Info { Number = Int(w[0]), ClassNumber = Int(w[1]), Name = string.Join(" ", w.Skip(2)) });
                         break;
                     case "sql":
                         Datastore answer = block = new Datastore();
