@@ -61,5 +61,15 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("Pozice je navázána na dokladu wms ve stavu zavedeno."));
             Assert.DoesNotContain("update 22264:1122", Database.Changes);
         }
+
+        [Fact]
+        public void F22023_NewTransferGoesToTheChosenTargetWarehouse()
+        {
+            string shown = null;
+            Open(123, inProgress => Answer(inProgress, "Nový"), warehouse => { shown = Texts(warehouse); Click(warehouse, "_BtnOK"); }, issue => Click(issue, "_BtnOK"));
+
+            Assert.Contains("Výběr cílového skladu (1)", shown);
+            Assert.Equal("123 5124 40 41", Values(Saved(22264), "wms_funkce", "podklad", "sklad", "sklad2"));
+        }
     }
 }
