@@ -30,7 +30,7 @@ namespace WMS.Tests
             Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => ScanInto(f, FFunction.WMSTextBoxesEnum.zbozi, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
 
             Assert.Contains("Množství\n120\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
-            Assert.Equal("1181 R 118 4001", Saved(22265).RecordNumber + " " + Values(Saved(22265), "stav", "pocet", "umisteni_1"));
+            Assert.Equal("R 118 4001", Values(Database.Load(22265, 1181), "stav", "pocet", "umisteni_1"));
         }
 
         [Fact]
@@ -70,6 +70,17 @@ namespace WMS.Tests
 
             Assert.Contains("Výběr cílového skladu (1)", shown);
             Assert.Equal("123 5124 40 41", Values(Saved(22264), "wms_funkce", "podklad", "sklad", "sklad2"));
+        }
+
+        [Fact]
+        public void F22026_ReleasesThePlanOfTheChosenDocumentThroughTheLinkedFunction()
+        {
+            string asked = null;
+            Open(126, documents => Click(documents, "_BtnOK"), question => { asked = Texts(question); Answer(question, "Ano"); });
+
+            Assert.Contains("Spustit funkci Uvolnění plánu nad vybranými záznamy?", asked);
+            Assert.Equal("2 2", Values(Database.Load(22265, 1191), "pocet_plan", "pocet"));
+            Assert.Contains("Funkce proběhla úspěšně.", _Messages);
         }
     }
 }
