@@ -82,5 +82,17 @@ namespace WMS.Tests
             Assert.Equal("2 2", Values(Database.Load(22265, 1191), "pocet_plan", "pocet"));
             Assert.Contains("Funkce proběhla úspěšně.", _Messages);
         }
+
+        [Fact]
+        public void F22028_PacksTheChosenIssueIntoTheOfferedTransportPackage()
+        {
+            string shown = null;
+            Open(128, issue => Click(issue, "_BtnOK"), f => shown = Texts(f));
+
+            Assert.Contains("K zabalení", shown);
+            Database.StoredRecord packing = Saved(22264);
+            Assert.Equal("128 5112 Z", Values(packing, "wms_funkce", "podklad", "stav"));
+            Assert.Contains("relation 22694 " + packing.RecordNumber + " -> 4501", Database.Changes);
+        }
     }
 }
