@@ -61,5 +61,38 @@ namespace WMS.Tests
             Assert.Contains(_Messages, m => m.Contains("Pozice je navázána na dokladu wms ve stavu zavedeno."));
             Assert.DoesNotContain("update 22264:1122", Database.Changes);
         }
+
+        [Fact]
+        public void F22023_NewTransferGoesToTheChosenTargetWarehouse()
+        {
+            string shown = null;
+            Open(123, inProgress => Answer(inProgress, "Nový"), warehouse => { shown = Texts(warehouse); Click(warehouse, "_BtnOK"); }, issue => Click(issue, "_BtnOK"));
+
+            Assert.Contains("Výběr cílového skladu (1)", shown);
+            Assert.Equal("123 5124 40 41", Values(Saved(22264), "wms_funkce", "podklad", "sklad", "sklad2"));
+        }
+
+        [Fact]
+        public void F22026_ReleasesThePlanOfTheChosenDocumentThroughTheLinkedFunction()
+        {
+            string asked = null;
+            Open(126, documents => Click(documents, "_BtnOK"), question => { asked = Texts(question); Answer(question, "Ano"); });
+
+            Assert.Contains("Spustit funkci Uvolnění plánu nad vybranými záznamy?", asked);
+            Assert.Equal("2 2", Values(Database.Load(22265, 1191), "pocet_plan", "pocet"));
+            Assert.Contains("Funkce proběhla úspěšně.", _Messages);
+        }
+
+        [Fact]
+        public void F22028_PacksTheChosenIssueIntoTheOfferedTransportPackage()
+        {
+            string shown = null;
+            Open(128, issue => Click(issue, "_BtnOK"), f => shown = Texts(f));
+
+            Assert.Contains("K zabalení", shown);
+            Database.StoredRecord packing = Saved(22264);
+            Assert.Equal("128 5112 Z", Values(packing, "wms_funkce", "podklad", "stav"));
+            Assert.Contains("relation 22694 " + packing.RecordNumber + " -> 4501", Database.Changes);
+        }
     }
 }
