@@ -92,7 +92,7 @@ namespace WMS.Tests
             Assert.Contains("K zabalení", shown);
             Database.StoredRecord packing = Saved(22264);
             Assert.Equal("128 5112 Z", Values(packing, "wms_funkce", "podklad", "stav"));
-            Assert.Contains("relation 22694 " + packing.RecordNumber + " -> 4501", Database.Changes);
+            Assert.Contains("relation 22694 " + packing.RecordNumber + " -> 7001", Database.Changes);
         }
     }
 }
