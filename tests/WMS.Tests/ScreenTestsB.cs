@@ -17,16 +17,18 @@ namespace WMS.Tests
     public partial class ScreenTests
     {
         [Fact]
-        public void F22010_MovesThePlannedItemAndPostsTheTransfer()
+        public void F22010_MovesThePlannedItemPostsTheTransferAndEndsTheDocument()
         {
             string shown = null;
-            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); });
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); },
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.Contains("Pozice 2\nB-02-01\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
             Database.StoredRecord moved = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ", "stav") == "T R");
             Assert.Equal("1110 2001 5 4001 4002", Values(moved, "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2"));
             Assert.Equal("5", Values(Database.Load(22265, 9101), "pocet_real"));
             Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
+            Assert.Equal("R", Values(Database.Load(22264, 1110), "stav"));
         }
 
         [Fact]
