@@ -80,13 +80,17 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void F22017_TakesStockOnThePositionWhoseDocumentTheScanPicked()
+        public void F22017_TakesStockOnThePositionWhoseDocumentTheScanPickedAndEndsIt()
         {
             string documents = null;
-            Open(117, inProgress => { documents = Texts(inProgress); Scan(inProgress, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+            Open(117, inProgress => { documents = Texts(inProgress); Scan(inProgress, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"),
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.DoesNotContain("Nový", documents);
             Assert.Equal("1117 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1117), "stav"));
+            Assert.Equal("5117 1 40", Values(Saved(1351), "inventura", "kolo_inventury", "sklad"));
+            Assert.Contains("relation 23616 1117 -> " + Saved(1351).RecordNumber, Database.Changes);
         }
     }
 }
