@@ -69,14 +69,16 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void F22015_CountsTheDocumentsGoodsOnItsPosition()
+        public void F22015_CountsTheDocumentsGoodsOnItsPositionAndEndsTheDocument()
         {
             string shown = null;
-            Open(115, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "BtnOK"); });
+            Open(115, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "BtnOK"); },
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.StartsWith("(A-01-01,ZB1) Kontrola zboží na pozici", shown);
             Assert.Contains("Množství\n5\nks\nPozice 1\nA-01-01\nŠroub M8\nZboží\nZB1", shown);
             Assert.Equal("1115 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1115), "stav"));
         }
 
         [Fact]
