@@ -17,16 +17,18 @@ namespace WMS.Tests
     public partial class ScreenTests
     {
         [Fact]
-        public void F22010_MovesThePlannedItemAndPostsTheTransfer()
+        public void F22010_MovesThePlannedItemPostsTheTransferAndEndsTheDocument()
         {
             string shown = null;
-            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); });
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); },
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.Contains("Pozice 2\nB-02-01\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
             Database.StoredRecord moved = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ", "stav") == "T R");
             Assert.Equal("1110 2001 5 4001 4002", Values(moved, "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2"));
             Assert.Equal("5", Values(Database.Load(22265, 9101), "pocet_real"));
             Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
+            Assert.Equal("R", Values(Database.Load(22264, 1110), "stav"));
         }
 
         [Fact]
@@ -67,24 +69,30 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void F22015_CountsTheDocumentsGoodsOnItsPosition()
+        public void F22015_CountsTheDocumentsGoodsOnItsPositionAndEndsTheDocument()
         {
             string shown = null;
-            Open(115, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "BtnOK"); });
+            Open(115, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "BtnOK"); },
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.StartsWith("(A-01-01,ZB1) Kontrola zboží na pozici", shown);
             Assert.Contains("Množství\n5\nks\nPozice 1\nA-01-01\nŠroub M8\nZboží\nZB1", shown);
             Assert.Equal("1115 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1115), "stav"));
         }
 
         [Fact]
-        public void F22017_TakesStockOnThePositionWhoseDocumentTheScanPicked()
+        public void F22017_TakesStockOnThePositionWhoseDocumentTheScanPickedAndEndsIt()
         {
             string documents = null;
-            Open(117, inProgress => { documents = Texts(inProgress); Scan(inProgress, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+            Open(117, inProgress => { documents = Texts(inProgress); Scan(inProgress, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Click(f, "BtnOK"),
+                f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.DoesNotContain("Nový", documents);
             Assert.Equal("1117 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
+            Assert.Equal("R", Values(Database.Load(22264, 1117), "stav"));
+            Assert.Equal("5117 1 40", Values(Saved(1351), "inventura", "kolo_inventury", "sklad"));
+            Assert.Contains("relation 23616 1117 -> " + Saved(1351).RecordNumber, Database.Changes);
         }
     }
 }
