@@ -17,10 +17,22 @@ namespace WMS
 
 		public void AddWMSBox(RichBox box)
 		{
-			box.Dock = DockStyle.Top;
 			Controls.Add(box);
-			// Docked controls stack from the last added, so the new box goes to the bottom.
-			box.BringToFront();
+		}
+
+		/// <summary>
+		/// The boxes stand one under another in the order of the panel's controls, the order in which
+		/// RichBox.SelectNextRichBoxControl moves the focus.
+		/// </summary>
+		protected override void OnLayout(LayoutEventArgs levent)
+		{
+			int y = AutoScrollPosition.Y;
+			foreach (Control box in Controls)
+			{
+				box.SetBounds(0, y, ClientSize.Width, box.Height);
+				y += box.Height;
+			}
+			base.OnLayout(levent);
 		}
 
 		public void RemoveOneBox(RichBox box)
