@@ -55,7 +55,7 @@ namespace WMS.Tests
         public void F22036_IssuesGoodsOfTheReservationAndEndsWithTheDifferenceConfirmed()
         {
             string asked = null;
-            Open(136, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"),
+            Open(136, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Click(f, "BtnOK"),
                 f => f.Close(), end => Answer(end, "Ukončit"), difference => { asked = Texts(difference); Answer(difference, "Ano"); });
 
             Assert.Contains("Nalezen rozdíl mezi načtenými položkami a položkami dokladu! Opravdu ukončit Výdej rezervace?", asked);

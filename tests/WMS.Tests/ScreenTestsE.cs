@@ -30,8 +30,8 @@ namespace WMS.Tests
         public void F22102_PacksTheScannedGoodsOfTheChosenIssueIntoTheChosenShipment()
         {
             string shown = null;
-            Open(202, issue => Click(issue, "_BtnOK"), shipment => Click(shipment, "_BtnOK"), f => Scan(f, "ZB1"), f => { shown = Texts(f); Scan(f, "5"); },
-                f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"));
+            Open(202, issue => Click(issue, "_BtnOK"), shipment => Click(shipment, "_BtnOK"), f => Scan(f, "ZB1"), f => { shown = Texts(f); Scan(f, "A-01-01"); },
+                f => Scan(f, "5"), f => Click(f, "BtnOK"));
 
             Assert.Contains("Šroub M8", shown);
             Database.StoredRecord doklad = Saved(22264);
