@@ -20,10 +20,10 @@ namespace WMS.Tests
         public void F22010_MovesThePlannedItemPostsTheTransferAndEndsTheDocument()
         {
             string shown = null;
-            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { Scan(f, "ZB1"); shown = Texts(f); Click(f, "_BtnPresun"); },
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => { Scan(f, "5"); shown = Texts(f); Click(f, "_BtnPresun"); },
                 f => f.Close(), end => Answer(end, "Ukončit"));
 
-            Assert.Contains("Pozice 2\nB-02-01\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Assert.Contains("Pozice 1\nA-01-01\nZboží\nZB1\nŠroub M8\nMnožství\n5\nks\nPozice 2\nB-02-01", shown);
             Database.StoredRecord moved = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ", "stav") == "T R");
             Assert.Equal("1110 2001 5 4001 4002", Values(moved, "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2"));
             Assert.Equal("5", Values(Database.Load(22265, 9101), "pocet_real"));
@@ -34,7 +34,7 @@ namespace WMS.Tests
         [Fact]
         public void F22010_ZeroQuantityIsRefused()
         {
-            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "0"), f => { Scan(f, "ZB1"); Click(f, "_BtnPresun"); });
+            Open(110, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => { Scan(f, "0"); Click(f, "_BtnPresun"); });
 
             Assert.Contains("Nelze zadat nulové množství. Použijte tlačítko Nenalezeno nebo Uvolnit.", _Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 825);
@@ -76,7 +76,7 @@ namespace WMS.Tests
                 f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.StartsWith("(A-01-01,ZB1) Kontrola zboží na pozici", shown);
-            Assert.Contains("Množství\n5\nks\nPozice 1\nA-01-01\nŠroub M8\nZboží\nZB1", shown);
+            Assert.Contains("Zboží\nZB1\nŠroub M8\nPozice 1\nA-01-01\nMnožství\n5\nks", shown);
             Assert.Equal("1115 2001 5 4001 K", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "typ"));
             Assert.Equal("R", Values(Database.Load(22264, 1115), "stav"));
         }

@@ -16,20 +16,13 @@ namespace WMS.Tests
 {
     public partial class ScreenTests
     {
-        /// <summary>The user taps the box before scanning into it.</summary>
-        static void ScanInto(Form screen, FFunction.WMSTextBoxesEnum box, string code)
-        {
-            ((FormTabPage)Field(screen, "_TabSber")).WMSRichBoxy[box].Focus();
-            Scan(screen, code);
-        }
-
         [Fact]
         public void F22018_CountsThePlannedGoodsOnThePlannedPosition()
         {
             string shown = null;
-            Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => ScanInto(f, FFunction.WMSTextBoxesEnum.zbozi, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
+            Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
 
-            Assert.Contains("Množství\n120\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Assert.Contains("Pozice 1\nA-01-01\nZboží\nZB1\nŠroub M8\nMnožství\n120\nks", shown);
             Assert.Equal("R 118 4001", Values(Database.Load(22265, 1181), "stav", "pocet", "umisteni_1"));
         }
 
