@@ -25,7 +25,7 @@ namespace WMS.Tests
                 pairing => { Scan(pairing, "OBJ-2"); paired = string.Join(" ", ((DataTable)Field(pairing, "_Dt")).Rows.Cast<DataRow>().Select(r => r["reference_subjektu"] + ":" + r["navrh"])); Click(pairing, "_BtnOK"); },
                 label => { Scan(label, "5"); Click(label, "_BtnOK"); });
 
-            Assert.Contains("Kontrola rozměrů\nZboží\nMT1", shown);
+            Assert.Contains("Zboží\nMT1\nKontrola rozměrů", shown);
             Assert.Equal("OBJ-2:5 OBJ-1:0", paired);
             Assert.Equal("1206 2106 5 7002", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "podklad_polozka"));
             // The label dialog prints only with a template in the function's parameters.
@@ -57,9 +57,9 @@ namespace WMS.Tests
         public void F22108_PutsTheScannedGoodsOnThePositionAndPostsTheirReceiptLine()
         {
             string shown = null;
-            Open(208, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "A-01-01"), f => { Scan(f, "5"); shown = Texts(f); }, f => Click(f, "_BtnOK"));
+            Open(208, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "5"), f => { Scan(f, "A-01-01"); shown = Texts(f); }, f => Click(f, "_BtnOK"));
 
-            Assert.Contains("Místo\nA-01-01\nMnožství\n5", shown);
+            Assert.Contains("Množství\n5\nks\nMísto\nA-01-01", shown);
             Database.StoredRecord item = Saved(22265);
             Assert.Equal("1208 2106 5 4001 R", Values(item, "wms_doklad", "zdroj", "pocet", "umisteni_1", "stav"));
             Assert.Contains("relation 23559 5208/7103 -> " + item.RecordNumber, Database.Changes);
@@ -70,9 +70,9 @@ namespace WMS.Tests
         public void F22109_PacksThePlannedGoodsConfirmedAtTheirPosition()
         {
             string shown = null;
-            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "5"), f => { Scan(f, "A-01-01"); shown = Texts(f); }, f => Answer(f, "OK"), label => label.Close());
+            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "A-01-01"), f => { Scan(f, "5"); shown = Texts(f); }, f => Answer(f, "OK"), label => label.Close());
 
-            Assert.Contains("Množství\n5\nks\nMísto\nA-01-01", shown);
+            Assert.Contains("Místo\nA-01-01\nMnožství\n5\nks", shown);
             Database.StoredRecord packed = Database.Records.Single(r => r.ClassNumber == 22265 && Values(r, "typ") == "O" && Values(r, "stav") == "R");
             Assert.Equal("1209 2106 5 4001", Values(packed, "wms_doklad", "zdroj", "pocet", "umisteni_1"));
             Assert.Equal("5", Values(Database.Load(22265, 5301), "pocet_real"));
@@ -81,7 +81,7 @@ namespace WMS.Tests
         [Fact]
         public void F22109_ZeroQuantityIsRefused()
         {
-            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "0"), f => Scan(f, "A-01-01"), f => Answer(f, "OK"));
+            Open(209, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT1"), f => Scan(f, "A-01-01"), f => Scan(f, "0"), f => Answer(f, "OK"));
 
             Assert.Contains("Nelze zadat nulové množství. Použijte tlačítko Nenalezeno nebo Uvolnit.", _Messages);
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 22265 && Values(r, "stav") == "R");
@@ -91,7 +91,7 @@ namespace WMS.Tests
         public void FCreateVC_AsksForTheSerialNumbersMissingToTheQuantityAndSavesAPieceEach()
         {
             string asked = null;
-            Open(206, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT2"), f => Scan(f, "2"), f => Scan(f, "VC-1"), f => Click(f, "_BtnOK"),
+            Open(206, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "MT2"), f => Scan(f, "VC-1"), f => Scan(f, "2"), f => Click(f, "_BtnOK"),
                 serialNumbers => { asked = serialNumbers.Text; Scan(serialNumbers, "VC-2"); Answer(serialNumbers, "OK"); });
 
             Assert.Equal("Výrobní čísla 1/2", asked);
