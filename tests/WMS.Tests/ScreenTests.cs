@@ -172,7 +172,7 @@ namespace WMS.Tests
         {
             Open(105, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Scan(f, "B-02-01"), f => Click(f, "_BtnOK"));
 
-            Assert.Equal("2001 5 4002 4001 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
+            Assert.Equal("2001 5 4001 4002 R", Values(Saved(22265), "zdroj", "pocet", "umisteni_1", "umisteni_2", "stav"));
             Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
         }
 

@@ -20,7 +20,7 @@ namespace WMS.Tests
         public void F22002_IssuesTheScannedGoodsFromThePositionOnTheChosenIssue()
         {
             string shown = null;
-            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => Scan(f, "A-01-01"), f => { shown = Texts(f); Click(f, "BtnOK"); });
+            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "BtnOK"); });
 
             Assert.Contains("(VY-0001) Výdej zboží", shown);
             Assert.Contains("Šroub M8", shown);
@@ -30,7 +30,7 @@ namespace WMS.Tests
         [Fact]
         public void F22002_MoreThanTheIssueLineHoldsIsRefusedByTheServer()
         {
-            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Scan(f, "A-01-01"), f => Click(f, "BtnOK"));
+            Open(102, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "200"), f => Click(f, "BtnOK"));
 
             Assert.Contains(_Messages, m => m.Contains("GatWMS022214 (190)"));
             Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
@@ -61,7 +61,7 @@ namespace WMS.Tests
             string shown = null;
             Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "_BtnNaloz"); });
 
-            Assert.Contains("(VOZ-1) Přesun s vozíkem\nNaložit\nPozice 2\nVOZ-1\nMnožství\n5\nks\nŠroub M8\nZboží\nZB1\nPozice 1\nA-01-01", shown);
+            Assert.Contains("(VOZ-1) Přesun s vozíkem\nNaložit\nPozice 1\nA-01-01\nZboží\nZB1\nŠroub M8\nMnožství\n5\nks\nPozice 2\nVOZ-1", shown);
             Assert.Equal("1106 2001 5 4001 4101 N R 8161 8162", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2", "typ", "stav", "rozpad", "rozpad_2"));
             Assert.Contains("realizuj 825:" + Saved(825).RecordNumber, Database.Changes);
         }
@@ -82,7 +82,7 @@ namespace WMS.Tests
             string shown = null;
             Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "BtnOK"); }, f => f.Close(), closing => Answer(closing, "Ukončit"));
 
-            Assert.Contains("(PR-0009) Storno dokladu\nSběr\nMnožství\n5\nks\nŠroub M8", shown);
+            Assert.Contains("(PR-0009) Storno dokladu\nSběr\nZboží\nZB1\nŠroub M8\nMnožství\n5\nks", shown);
             Assert.Equal("1109 2001 5 S", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "typ"));
             Assert.Equal("R", Values(Database.Load(22264, 1109), "stav"));
         }
