@@ -33,6 +33,14 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void F22029_EndsTheDocumentAndClosesThePalletWithTheFunctionsClosingParameters()
+        {
+            Open(129, inProgress => Click(inProgress, "_BtnOK"), f => f.Close(), end => Answer(end, "Ukončit a uzavřít balení"));
+
+            Assert.Equal("U", Values(Database.Load(445, 7001), "lcs_uda_transportni_baleni_22_wms_stav_baleni"));
+        }
+
+        [Fact]
         public void F22035_HandsOverTheScannedShipmentWithTheExpedition()
         {
             string shown = null;

@@ -180,6 +180,10 @@ namespace NorisHost
                 int[] records = request.Elements("RECORD").Select(r => Int(r, "SUBJECTID")).ToArray();
                 Dictionary<string, object> parameters = request.Attributes().Where(a => !RunAttributes.Contains(a.Name.LocalName))
                     .ToDictionary(a => a.Name.LocalName, a => (object)a.Value);
+                // Parameters kept in a stored record (storedParams): its header values, as NrsCowley.Initialize(…, RecordId) takes them.
+                foreach (Database.StoredRecord stored in request.Elements("storedParams").Elements("RECORD").Select(r => Database.Load(Int(r, "CLASSID"), Int(r, "SUBJECTID"))).Where(r => r != null))
+                    foreach (DataColumn column in stored.Master.Columns)
+                        if (!parameters.ContainsKey(column.ColumnName)) parameters[column.ColumnName] = stored.Master.Rows[0][column];
                 List<Datastore> userData = request.Elements("USERDATA").Elements("Datastores").Elements("Datastore").Select(ReadDatastore).ToList();
                 NrsCowley cowley = functionNumber > 0
                     ? Host.Call(functionNumber, records, parameters, userData, folder)
