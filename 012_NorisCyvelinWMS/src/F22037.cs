@@ -90,13 +90,7 @@ namespace Noris.Cyvelin.WMS
 
         protected override void ZpracujKontext(out int kontextSubjekt, out string kontextRefer)
         {
-            base.ZpracujKontext(out kontextSubjekt, out kontextRefer);
-            string klic = GetParametr("kontext_subjekt", string.Empty);
-            if (!string.IsNullOrEmpty(klic) && InfoKontext.ContainsKey((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false)))
-                kontextSubjekt = InfoKontext.Get<int>((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false));
-            klic = GetParametr("kontext_reference", string.Empty);
-            if (!string.IsNullOrEmpty(klic) && InfoKontext.ContainsKey((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false)))
-                kontextRefer = InfoKontext.Get<string>((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false));
+            KontextDleParametru(out kontextSubjekt, out kontextRefer);
         }
 
         protected override void ZpracujUdalostComeBack(string flowKey, ref bool closed, Dictionary<string, Control> dic, SwiftKeyValueList inputParams, ref SwiftForm newForm)

@@ -180,6 +180,22 @@ WHERE f.cislo_subjektu = {Format.ToSql(CisloFunkceWms)}";
 			kontextRefer = "";
 		}
 
+		/// <summary>
+		/// The context's subject and reference under the keys that the parameters kontext_subjekt and
+		/// kontext_reference name, where the context holds them (F22026, F22037).
+		/// </summary>
+		protected void KontextDleParametru(out int kontextSubjekt, out string kontextRefer)
+		{
+			kontextSubjekt = 0;
+			kontextRefer = "";
+			string klic = GetParametr("kontext_subjekt", string.Empty);
+			if (!string.IsNullOrEmpty(klic) && InfoKontext.ContainsKey((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false)))
+				kontextSubjekt = InfoKontext.Get<int>((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false));
+			klic = GetParametr("kontext_reference", string.Empty);
+			if (!string.IsNullOrEmpty(klic) && InfoKontext.ContainsKey((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false)))
+				kontextRefer = InfoKontext.Get<string>((KontextKeys)Enum.Parse(typeof(KontextKeys), klic, false));
+		}
+
 		protected override void ZpracujUdalostBody(ref bool closed, SwiftEvent udalost, string objectId, System.Collections.Generic.Dictionary<string, Control> dic, Datastore inputParams, ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
 		{
 			switch (udalost)
