@@ -164,7 +164,7 @@ namespace Noris.ClientPlugins.Cyvelin.Skenovani
         }
         void tlacitkoOK_Click(object sender, EventArgs e)
         {
-            _vybranyScanner = lbSeznamZarizeni.GetItemText(lbSeznamZarizeni.SelectedItem);
+            _vybranyScanner = lbSeznamZarizeni.SelectedItem == null ? null : lbSeznamZarizeni.GetItemText(lbSeznamZarizeni.SelectedItem);
 
             // Empty selection keeps the dialog open.
             if (String.IsNullOrEmpty(_vybranyScanner))

@@ -75,4 +75,26 @@ public class SkenovaniTests
         }
         Directory.Delete(folder, true);
     }
+
+    [Fact]
+    public void DeviceChoiceOkWithNothingChosenShowsItsMessageAndStaysOpen()
+    {
+        List<string> errors = new List<string>();
+        bool stayedOpen = false, clicking = false;
+        int step = 0;
+
+        XmlString result = WithUser(() => Noris.Srv.IOTunnel.Plugin.Call("Cyvelin", "Skenovani", "OPEN_WINDOW_VYBER", new XmlString()), errors, () =>
+        {
+            Form choice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Vyberte zařízení.");
+            if (choice == null || clicking) return;
+            if (step == 1) stayedOpen = errors.Count == 1;
+            clicking = true;
+            Button button = (Button)choice.Controls[step++ == 0 ? "tlacitkoOK" : "tlacitkoStorno"];
+            choice.BeginInvoke((Action)(() => { try { button.PerformClick(); } finally { clicking = false; } }));
+        });
+
+        Assert.Single(errors);
+        Assert.True(stayedOpen);
+        Assert.Null(result["VybraneZarizeni"]);
+    }
 }
