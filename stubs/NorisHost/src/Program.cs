@@ -14,6 +14,9 @@ namespace NorisHost
     /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file] [--update folder]
     /// Serves the ServiceGate to the client (ServiceGateServer) until stopped, and the folder's files as
     /// the client's update (ClientUpdateServer).
+    /// NorisHost.exe --client &lt;client plug-in assembly&gt; &lt;command&gt; [name=value]…
+    /// Does the client's part of a server function's IO tunnel call: runs the command in the plug-in
+    /// with the values as input and prints the plug-in's output.
     /// </summary>
     public static partial class Program
     {
@@ -21,10 +24,13 @@ namespace NorisHost
         {
             if (args.Length >= 2 && args[0] == "--serve")
                 return Serve(args);
+            if (args.Length >= 3 && args[0] == "--client")
+                return Client(args);
             if (args.Length < 3)
             {
                 Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
                 Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file] [--update folder]");
+                Console.Error.WriteLine("       NorisHost.exe --client <client plug-in assembly> <command> [name=value]...");
                 return 2;
             }
             Host.Load(args[0]);
@@ -104,6 +110,18 @@ namespace NorisHost
                 Console.WriteLine("ServiceGate.asmx, Data.asmx and ClientUpdate.asmx at " + args[1] + " (Ctrl+C stops)");
                 new System.Threading.ManualResetEvent(false).WaitOne();
             }
+            return 0;
+        }
+
+        /// <summary>Loads the client plug-in (its assembly is named group.name) and calls it through the IO tunnel.</summary>
+        private static int Client(string[] args)
+        {
+            string name = System.Reflection.Assembly.LoadFrom(System.IO.Path.GetFullPath(args[1])).GetName().Name;
+            XmlString input = new XmlString();
+            foreach (string pair in args.Skip(3))
+                input[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
+            XmlString output = IOTunnel.Plugin.Call(name.Substring(0, name.IndexOf('.')), name.Substring(name.IndexOf('.') + 1), args[2], input);
+            Print("Output:", output.Keys.Select(key => key + " = " + output[key]));
             return 0;
         }
 
