@@ -8,9 +8,10 @@ using Noris.Srv;
 namespace NorisHost
 {
     /// <summary>
-    /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--data file]
+    /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--class n] [--data file]
     /// Runs the function as the host does and prints the output parameters, messages, SQL
-    /// statements sent and the instances changed.
+    /// statements sent and the instances changed. A function registered for any class runs on the
+    /// class --class names (the class of the records), else on class 0.
     /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file] [--update folder]
     /// Serves the ServiceGate to the client (ServiceGateServer) until stopped, and the folder's files as
     /// the client's update (ClientUpdateServer).
@@ -28,7 +29,7 @@ namespace NorisHost
                 return Client(args);
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
+                Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--class n] [--data file]");
                 Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file] [--update folder]");
                 Console.Error.WriteLine("       NorisHost.exe --client <client plug-in assembly> <command> [name=value]...");
                 return 2;
@@ -37,7 +38,7 @@ namespace NorisHost
             List<int> records = new List<int>();
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             List<Datastore> userData = null;
-            int folder = 0;
+            int folder = 0, classNumber = 0;
             for (int i = 3; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -45,10 +46,13 @@ namespace NorisHost
                     case "--records": records.AddRange(args[i + 1].Split(',').Select(int.Parse)); break;
                     case "--param": int eq = args[i + 1].IndexOf('='); parameters[args[i + 1].Substring(0, eq)] = args[i + 1].Substring(eq + 1); break;
                     case "--folder": folder = int.Parse(args[i + 1]); break;
+                    case "--class": classNumber = int.Parse(args[i + 1]); break;
                     case "--data": userData = Registration.Read(args[i + 1]); break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
+            if (classNumber > 0 && Host.HasFunction(0, args[2]) && !Host.HasFunction(classNumber, args[2]))
+                Host.RegisterFunction(0, classNumber, Host.FindType(args[1]), args[2]);
             Database.Changes.Clear();
             Database.Statements.Clear();
             NrsCowley cowley = null;
@@ -60,7 +64,7 @@ namespace NorisHost
                 cowley = null;
                 try
                 {
-                    cowley = Host.Call(args[1], args[2], records, parameters, request, folder);
+                    cowley = classNumber > 0 ? Host.Call(classNumber, args[2], records, parameters, request, folder) : Host.Call(args[1], args[2], records, parameters, request, folder);
                     Console.WriteLine("Result: SUCCESS");
                 }
                 catch (Exception ex)
