@@ -8,12 +8,16 @@ using Noris.Srv;
 namespace NorisHost
 {
     /// <summary>
-    /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--data file]
+    /// NorisHost.exe &lt;plug-in assembly&gt; &lt;class&gt; &lt;method&gt; [--records 1,2] [--param name=value]… [--folder n] [--class n] [--data file]
     /// Runs the function as the host does and prints the output parameters, messages, SQL
-    /// statements sent and the instances changed.
+    /// statements sent and the instances changed. A function registered for any class runs on the
+    /// class --class names (the class of the records), else on class 0.
     /// NorisHost.exe --serve http://127.0.0.1:PORT/ &lt;plug-in assembly&gt;… [--data file] [--update folder]
     /// Serves the ServiceGate to the client (ServiceGateServer) until stopped, and the folder's files as
     /// the client's update (ClientUpdateServer).
+    /// NorisHost.exe --client &lt;client plug-in assembly&gt; &lt;command&gt; [name=value]…
+    /// Does the client's part of a server function's IO tunnel call: runs the command in the plug-in
+    /// with the values as input and prints the plug-in's output.
     /// </summary>
     public static partial class Program
     {
@@ -21,17 +25,20 @@ namespace NorisHost
         {
             if (args.Length >= 2 && args[0] == "--serve")
                 return Serve(args);
+            if (args.Length >= 3 && args[0] == "--client")
+                return Client(args);
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--data file]");
+                Console.Error.WriteLine("usage: NorisHost.exe <plug-in assembly> <class> <method> [--records 1,2] [--param name=value] [--folder n] [--class n] [--data file]");
                 Console.Error.WriteLine("       NorisHost.exe --serve http://127.0.0.1:PORT/ <plug-in assembly>... [--data file] [--update folder]");
+                Console.Error.WriteLine("       NorisHost.exe --client <client plug-in assembly> <command> [name=value]...");
                 return 2;
             }
             Host.Load(args[0]);
             List<int> records = new List<int>();
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             List<Datastore> userData = null;
-            int folder = 0;
+            int folder = 0, classNumber = 0;
             for (int i = 3; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -39,10 +46,13 @@ namespace NorisHost
                     case "--records": records.AddRange(args[i + 1].Split(',').Select(int.Parse)); break;
                     case "--param": int eq = args[i + 1].IndexOf('='); parameters[args[i + 1].Substring(0, eq)] = args[i + 1].Substring(eq + 1); break;
                     case "--folder": folder = int.Parse(args[i + 1]); break;
+                    case "--class": classNumber = int.Parse(args[i + 1]); break;
                     case "--data": userData = Registration.Read(args[i + 1]); break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
+            if (classNumber > 0 && Host.HasFunction(0, args[2]) && !Host.HasFunction(classNumber, args[2]))
+                Host.RegisterFunction(0, classNumber, Host.FindType(args[1]), args[2]);
             Database.Changes.Clear();
             Database.Statements.Clear();
             NrsCowley cowley = null;
@@ -54,7 +64,7 @@ namespace NorisHost
                 cowley = null;
                 try
                 {
-                    cowley = Host.Call(args[1], args[2], records, parameters, request, folder);
+                    cowley = classNumber > 0 ? Host.Call(classNumber, args[2], records, parameters, request, folder) : Host.Call(args[1], args[2], records, parameters, request, folder);
                     Console.WriteLine("Result: SUCCESS");
                 }
                 catch (Exception ex)
@@ -104,6 +114,18 @@ namespace NorisHost
                 Console.WriteLine("ServiceGate.asmx, Data.asmx and ClientUpdate.asmx at " + args[1] + " (Ctrl+C stops)");
                 new System.Threading.ManualResetEvent(false).WaitOne();
             }
+            return 0;
+        }
+
+        /// <summary>Loads the client plug-in (its assembly is named group.name) and calls it through the IO tunnel.</summary>
+        private static int Client(string[] args)
+        {
+            string name = System.Reflection.Assembly.LoadFrom(System.IO.Path.GetFullPath(args[1])).GetName().Name;
+            XmlString input = new XmlString();
+            foreach (string pair in args.Skip(3))
+                input[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
+            XmlString output = IOTunnel.Plugin.Call(name.Substring(0, name.IndexOf('.')), name.Substring(name.IndexOf('.') + 1), args[2], input);
+            Print("Output:", output.Keys.Select(key => key + " = " + output[key]));
             return 0;
         }
 
