@@ -1,241 +1,621 @@
-using System;
-using System.Data;
-using Noris.Srv;
-
 namespace Noris.Cyvelin.WMS
 {
-    /// <summary>Values of a flag as the data and parameters hold it: holds (A) or not (N).</summary>
-    public static class Evaluation
-    {
-        public const string N = "N";
-        public const string A = "A";
-    }
+    using Noris.LCS.Interface;
+    using System;
 
     /// <summary>
-    /// Goods information of one item collected on a terminal: what the goods track and require, their
-    /// units, the values of the source-document item (or of the saved WMS item) and the defaults (…Def).
-    /// Read from a row of the goods-information function (GetZboziInfoCwl); a missing column keeps the default.
+    /// Hlavička Zboží
     /// </summary>
     [Serializable]
-    public class ZboziInfoArgs
+    public partial struct ZboziInfoArgs
     {
-        public int Baleni;
-        public string BaleniRefer = "";
-        public decimal CenaJednotka;
-        public decimal CenaJednotkaDef;
-        public int CisloSubjektu;
-        public int CisloSubjektuDef;
-        public DateTime? DatumVyroby;
-        public DateTime? DatumVyrobyDef;
-        public DateTime? Expirace;
-        public DateTime? ExpiraceDef;
-        public string FifoSarze = "N";
-        public int Jakost;
-        public int JakostDef;
-        public string JakostRefer = "";
-        public string JakostReferDef = "";
-        public int KatalogoveCislo;
-        public int MernaJednotka;
-        public int MjSpecial;
-        public string MjSpecialRefer = "";
-        public string MjZakladRefer = "";
-        public int NakladovyOkruh;
-        public int NakladovyOkruhDef;
-        public string NakladovyOkruhRefer = "";
-        public string NakladovyOkruhReferDef = "";
-        public string Nazev = "";
-        public int OperaceVp;
-        public string OperaceVpRefer = "";
+        /// <summary>
+        /// Cislo subjektu
+        /// </summary>
+        public Int32 CisloSubjektu;
+        /// <summary>
+        /// Cislo subjektu def
+        /// </summary>
+        public Int32 CisloSubjektuDef;
+        /// <summary>
+        /// Nazev reference grafického zobrazení
+        /// </summary>
+        public string ReferNazev;
+        /// <summary>
+        /// Reference
+        /// </summary>
+        public string Reference;
+        /// <summary>
+        /// Nazev zbozi
+        /// </summary>
+        public string Nazev;
+        /// <summary>
+        /// Typ kmenove karty
+        /// </summary>
+        public string TypKmenKarta;
+        /// <summary>
+        /// Sledování výrobních čísel
+        /// </summary>
+        public string SledovatVyrobniCislo;
+        /// <summary>
+        /// Sledovat Sarze
+        /// </summary>
+        public string SledovatVyrobniSarzi;
+        /// <summary>
+        /// Sledovat Umisteni
+        /// </summary>
+        public string SledovatUmisteni;
+        /// <summary>
+        /// Sledovat UzID1
+        /// </summary>
+        public string SledovatUzId1;
+        /// <summary>
+        /// Sledovat  MJspecial
+        /// </summary>
+        public string SledovatMjSpecial;
+        /// <summary>
+        /// Sledovat Variantu
+        /// </summary>
+        public string SledovatVariantu;
+        /// <summary>
+        /// Sledovat Expiraci
+        /// </summary>
+        public string SledovatExpiraci;
+        /// <summary>
+        /// Sledovat Jakost
+        /// </summary>
+        public string SledovatJakost;
+        /// <summary>
+        /// Sledovat UzId2
+        /// </summary>
+        public string SledovatUzId2;
+        /// <summary>
+        /// Sledovat String1
+        /// </summary>
+        public string SledovatString1;
+        /// <summary>
+        /// Sledovat String2
+        /// </summary>
+        public string SledovatString2;
+        /// <summary>
+        /// Sledovat Baleni
+        /// </summary>
+        public string SledovatBaleni;
+        /// <summary>
+        /// Sledovat Zakazku
+        /// </summary>
+        public string SledovatZakazku;
+        /// <summary>
+        /// Sledovat CenaZaJednotku
+        /// </summary>
+        public string SledovatCenuZaJednotku;
+        /// <summary>
+        /// Povinne MJspecial
+        /// </summary>
+        public string PovinneMjSpecial;
+        /// <summary>
+        /// Povinna Varianta
+        /// </summary>
+        public string PovinnaVarianta;
+        /// <summary>
+        /// Povinna Expirace
+        /// </summary>
+        public string PovinnaExpirace;
+        /// <summary>
+        /// Povinna Jakost
+        /// </summary>
+        public string PovinnaJakost;
+        /// <summary>
+        /// Povinne UzId2
+        /// </summary>
+        public string PovinneUzId2;
+        /// <summary>
+        /// Povinne Zakazka
+        /// </summary>
+        public string PovinnaZakazka;
+        /// <summary>
+        /// Povinne CenaZaJednotku
+        /// </summary>
+        public string PovinnaCenaZaJednotku;
+        /// <summary>
+        /// Povinne VyrobniCislo
+        /// </summary>
+        public string PovinneVyrobniCislo;
+        /// <summary>
+        /// Povinne VyrobniSarze
+        /// </summary>
+        public string PovinneVyrobniSarze;
+        /// <summary>
+        /// Povinne Umisteni
+        /// </summary>
+        public string PovinneUmisteni;
+        /// <summary>
+        /// Povinne UzID1
+        /// </summary>
+        public string PovinneUzId1;
+        /// <summary>
+        /// VyrobniCisloDodavatel
+        /// </summary>
+        public string VyrobniCisloDodavatel;
+        /// <summary>
+        /// SarzeDodavatel
+        /// </summary>
+        public string SarzeDodavatel;
+        /// <summary>
+        /// SarzeSledovatExpiraci
+        /// </summary>
+        public string SarzeSledovatExpiraci;
+        /// <summary>
+        /// SarzeSledovatDatumVyroby
+        /// </summary>
+        public string SarzeSledovatDatumVyroby;
+        /// <summary>
+        /// FifoSarze
+        /// </summary>
+        public string FifoSarze;
+        /// <summary>
+        /// Merná jednotka
+        /// </summary>
+        public string MernaJednotkaRefer;
+        /// <summary>
+        /// Merná jednotka
+        /// </summary>
+        public Int32 MernaJednotka;
+        /// <summary>
+        /// Delitel skladu
+        /// </summary>
+        public decimal Delitel;
+        /// <summary>
+        /// Prepocet množství na MJ skladu
+        /// </summary>
+        public decimal PrepocetMj;
+        /// <summary>
+        /// Merná jednotka
+        /// </summary>
+        public Int32 MjZaklad;
+        /// <summary>
+        /// Merná jednotka
+        /// </summary>
+        public string MjZakladRefer;
+        /// <summary>
+        /// Umístění 1
+        /// </summary>
+        public Int32 Umisteni1Def;
+        /// <summary>
+        /// Umístění 1
+        /// </summary>
+        public string Umisteni1ReferDef;
+        /// <summary>
+        /// Umístění 2
+        /// </summary>
+        public Int32 Umisteni2Def;
+        /// <summary>
+        /// Umístění 2
+        /// </summary>
+        public string Umisteni2ReferDef;
+        /// <summary>
+        /// Výrobní číslo
+        /// </summary>
+        public Int32 VyrobniCisloDef;
+        /// <summary>
+        /// Výrobní číslo
+        /// </summary>
+        public string VyrobniCisloReferDef;
+        /// <summary>
+        /// Sarže
+        /// </summary>
+        public Int32 SarzeDef;
+        /// <summary>
+        /// Sarže
+        /// </summary>
+        public string SarzeReferDef;
+        /// <summary>
+        /// Sarze note
+        /// </summary>
+        public string SarzeNote;
+        /// <summary>
+        /// Umístění 1 A
+        /// </summary>
+        public Int32 Umisteni1;
+        /// <summary>
+        /// Umístění 1 A
+        /// </summary>
+        public string Umisteni1Refer;
+        /// <summary>
+        /// Umístění 2 A
+        /// </summary>
+        public Int32 Umisteni2;
+        /// <summary>
+        /// Umístění 2 A
+        /// </summary>
+        public string Umisteni2Refer;
+        /// <summary>
+        /// Výrobní číslo A
+        /// </summary>
+        public Int32 VyrobniCislo;
+        /// <summary>
+        /// Výrobní číslo A
+        /// </summary>
+        public string VyrobniCisloRefer;
+        /// <summary>
+        /// Šarže A
+        /// </summary>
+        public Int32 Sarze;
+        /// <summary>
+        /// Šarže A
+        /// </summary>
+        public string SarzeRefer;
+        /// <summary>
+        /// Množství jednotky A
+        /// </summary>
         public decimal PocetJednotka;
-        public decimal? PocetJednotkaDef;
+        /// <summary>
+        /// Množství jednotky A plán
+        /// </summary>
         public decimal PocetPlan;
-        public int Podklad;
-        public int PodkladObjekt;
-        public string PodkladRefer = "";
-        public string PovinnaCenaZaJednotku = "N";
-        public string PovinnaExpirace = "N";
-        public string PovinnaJakost = "N";
-        public string PovinnaVarianta = "N";
-        public string PovinnaZakazka = "N";
-        public string PovinneMjSpecial = "N";
-        public string PovinneUmisteni = "N";
-        public string PovinneUzId1 = "N";
-        public string PovinneUzId2 = "N";
-        public string PovinneVyrobniCislo = "N";
-        public string PovinneVyrobniSarze = "N";
-        public decimal PrepocetMj = 1m;
-        public string Reference = "";
-        public int Sarze;
-        public string SarzeDodavatel = "N";
-        public string SarzeNote = "";
-        public string SarzeRefer = "";
-        public string SarzeReferDef = "";
-        public string SarzeSledovatDatumVyroby = "N";
-        public string SarzeSledovatExpiraci = "N";
+        /// <summary>
+        /// Podklad pro tvorbu polozky
+        /// </summary>
+        public Int32 PodkladObjekt;
+        /// <summary>
+        /// Podklad pro tvorbu polozky
+        /// </summary>
+        public Int32 Podklad;
+        /// <summary>
+        /// Podklad pro tvorbu polozky
+        /// </summary>
+        public string PodkladRefer;
+        /// <summary>
+        /// MjSpecial
+        /// </summary>
+        public Int32 MjSpecial;
+        /// <summary>
+        /// MjSpecial
+        /// </summary>
+        public string MjSpecialRefer;
+        /// <summary>
+        /// CenaZaJednotku
+        /// </summary>
+        public decimal? CenaJednotka;
+        /// <summary>
+        /// Varianta
+        /// </summary>
+        public Int32 Varianta;
+        /// <summary>
+        /// Varianta
+        /// </summary>
+        public string VariantaRefer;
+        /// <summary>
+        /// Zakazka
+        /// </summary>
+        public Int32 Zakazka;
+        /// <summary>
+        /// Zakazka
+        /// </summary>
+        public string ZakazkaRefer;
+        /// <summary>
+        /// Utvar
+        /// </summary>
+        public Int32 Utvar;
+        /// <summary>
+        /// Utvar
+        /// </summary>
+        public string UtvarRefer;
+        /// <summary>
+        /// NakladovyOkruh
+        /// </summary>
+        public Int32 NakladovyOkruh;
+        /// <summary>
+        /// NakladovyOkruh
+        /// </summary>
+        public string NakladovyOkruhRefer;
+        /// <summary>
+        /// Jakost
+        /// </summary>
+        public Int32 Jakost;
+        /// <summary>
+        /// Jakost
+        /// </summary>
+        public string JakostRefer;
+        /// <summary>
+        /// Expirace
+        /// </summary>
+        public DateTime? Expirace;
+        /// <summary>
+        /// UzId1
+        /// </summary>
+        public Int32 UzId1;
+        /// <summary>
+        /// UzId1
+        /// </summary>
+        public string UzId1Refer;
+        /// <summary>
+        /// UzId2
+        /// </summary>
+        public string UzId2Refer;
+        /// <summary>
+        /// String1
+        /// </summary>
+        public string String1;
+        /// <summary>
+        /// String2
+        /// </summary>
+        public string String2;
+        /// <summary>
+        /// Umisteni1Kardex
+        /// </summary>
+        public string Umisteni1Kardex;
+        /// <summary>
+        /// Umisteni2Kardex
+        /// </summary>
+        public string Umisteni2Kardex;
+        /// <summary>
+        /// SkladPolozka
+        /// </summary>
         public int SkladPolozka;
-        public string SledovatCenuZaJednotku = "N";
-        public string SledovatExpiraci = "N";
-        public string SledovatJakost = "N";
-        public string SledovatMjSpecial = "N";
-        public string SledovatString1 = "N";
-        public string SledovatString2 = "N";
-        public string SledovatUmisteni = "N";
-        public string SledovatUzId1 = "N";
-        public string SledovatUzId2 = "N";
-        public string SledovatVariantu = "N";
-        public string SledovatVyrobniCislo = "N";
-        public string SledovatVyrobniSarzi = "N";
-        public string SledovatZakazku = "N";
-        public string StavWmsPolozky = "";
-        public string String1 = "";
-        public string String1Def = "";
-        public string String2 = "";
-        public string String2Def = "";
-        public int Umisteni1;
-        public int Umisteni1Def;
-        public string Umisteni1Kardex = Evaluation.N;
-        public string Umisteni1Refer = "";
-        public string Umisteni1ReferDef = "";
-        public int Umisteni2;
-        public int Umisteni2Def;
-        public string Umisteni2Kardex = Evaluation.N;
-        public string Umisteni2Refer = "";
-        public string Umisteni2ReferDef = "";
-        public int Utvar;
-        public int UtvarDef;
-        public string UtvarRefer = "";
-        public string UtvarReferDef = "";
-        public int UzId1;
-        public int UzId1Def;
-        public string UzId1Refer = "";
-        public string UzId1ReferDef = "";
-        public string UzId2Refer = "";
-        public string UzId2ReferDef = "";
-        public int Varianta;
-        public int VariantaDef;
-        public string VariantaRefer = "";
-        public string VariantaReferDef = "";
-        public int VyrobniCislo;
-        public string VyrobniCisloDodavatel = "N";
-        public string VyrobniCisloRefer = "";
-        public string VyrobniCisloReferDef = "";
-        public int VyrobniPrikaz;
-        public string VyrobniPrikazRefer = "";
-        public int Zakazka;
-        public int ZakazkaDef;
-        public string ZakazkaRefer = "";
-        public string ZakazkaReferDef = "";
+        /// <summary>
+        /// CenaZaJednotku
+        /// </summary>
+        public decimal? CenaJednotkaDef;
+        /// <summary>
+        /// Množství jednotky A
+        /// </summary>
+        public decimal? PocetJednotkaDef;
+        /// <summary>
+        /// Varianta
+        /// </summary>
+        public Int32 VariantaDef;
+        /// <summary>
+        /// Varianta
+        /// </summary>
+        public string VariantaReferDef;
+        /// <summary>
+        /// Zakazka
+        /// </summary>
+        public Int32 ZakazkaDef;
+        /// <summary>
+        /// Zakazka
+        /// </summary>
+        public string ZakazkaReferDef;
+        /// <summary>
+        /// Utvar
+        /// </summary>
+        public Int32 UtvarDef;
+        /// <summary>
+        /// Utvar
+        /// </summary>
+        public string UtvarReferDef;
+        /// <summary>
+        /// NakladovyOkruh
+        /// </summary>
+        public Int32 NakladovyOkruhDef;
+        /// <summary>
+        /// NakladovyOkruh
+        /// </summary>
+        public string NakladovyOkruhReferDef;
+        /// <summary>
+        /// Jakost
+        /// </summary>
+        public Int32 JakostDef;
+        /// <summary>
+        /// Jakost
+        /// </summary>
+        public string JakostReferDef;
+        /// <summary>
+        /// Expirace
+        /// </summary>
+        public DateTime? ExpiraceDef;
+        /// <summary>
+        /// UzId1
+        /// </summary>
+        public Int32 UzId1Def;
+        /// <summary>
+        /// UzId1
+        /// </summary>
+        public string UzId1ReferDef;
+        /// <summary>
+        /// UzId2
+        /// </summary>
+        public string UzId2ReferDef;
+        /// <summary>
+        /// String1
+        /// </summary>
+        public string String1Def;
+        /// <summary>
+        /// String2
+        /// </summary>
+        public string String2Def;
+        /// <summary>
+        /// VyrobniPrikaz
+        /// </summary>
+        public Int32 VyrobniPrikaz;
+        /// <summary>
+        /// VyrobniPrikaz
+        /// </summary>
+        public string VyrobniPrikazRefer;
+        /// <summary>
+        /// OperaceVp
+        /// </summary>
+        public Int32 OperaceVp;
+        /// <summary>
+        /// OperaceVp
+        /// </summary>
+        public string OperaceVpRefer;
+        /// <summary>
+        /// KatalogoveCislo
+        /// </summary>
+        public Int32 KatalogoveCislo;
+        /// <summary>
+        /// KatalogoveCislo
+        /// </summary>
+        public string KatalogoveCisloRefer;
+        /// <summary>
+        /// Baleni
+        /// </summary>
+        public Int32 Baleni;
+        /// <summary>
+        /// Baleni
+        /// </summary>
+        public string BaleniRefer;
+        /// <summary>
+        /// StavWmsPolozky. Může nabývat hodnot: PLAN, SKLAD, PRIJEMKA, VYDEJKA, STORNO 
+        /// </summary>
+        public string StavWmsPolozky;
+        /// <summary>
+        /// Datum vyroby
+        /// </summary>
+        public DateTime? DatumVyroby;
+        /// <summary>
+        /// Datum vyroby
+        /// </summary>
+        public DateTime? DatumVyrobyDef;
 
-        public ZboziInfoArgs() { }
-
-        public ZboziInfoArgs(DataRow row)
+        /// <summary>
+        /// Vynuluje všechny hodnoty
+        /// </summary>
+        public void Clear()
         {
-            if (row.Table.Columns.Contains("baleni") && !row.IsNull("baleni")) Baleni = Convert.ToInt32(row["baleni"]);
-            if (row.Table.Columns.Contains("baleni_refer") && !row.IsNull("baleni_refer")) BaleniRefer = Convert.ToString(row["baleni_refer"]);
-            if (row.Table.Columns.Contains("cena_jedn") && !row.IsNull("cena_jedn")) CenaJednotka = Convert.ToDecimal(row["cena_jedn"]);
-            if (row.Table.Columns.Contains("cena_jedn_def") && !row.IsNull("cena_jedn_def")) CenaJednotkaDef = Convert.ToDecimal(row["cena_jedn_def"]);
-            if (row.Table.Columns.Contains("zdroj") && !row.IsNull("zdroj")) CisloSubjektu = Convert.ToInt32(row["zdroj"]);
-            if (row.Table.Columns.Contains("zdroj_def") && !row.IsNull("zdroj_def")) CisloSubjektuDef = Convert.ToInt32(row["zdroj_def"]);
-            if (row.Table.Columns.Contains("datum_vyroby") && !row.IsNull("datum_vyroby")) DatumVyroby = Convert.ToDateTime(row["datum_vyroby"]);
-            if (row.Table.Columns.Contains("datum_vyroby_def") && !row.IsNull("datum_vyroby_def")) DatumVyrobyDef = Convert.ToDateTime(row["datum_vyroby_def"]);
-            if (row.Table.Columns.Contains("exspirace") && !row.IsNull("exspirace")) Expirace = Convert.ToDateTime(row["exspirace"]);
-            if (row.Table.Columns.Contains("exspirace_def") && !row.IsNull("exspirace_def")) ExpiraceDef = Convert.ToDateTime(row["exspirace_def"]);
-            if (row.Table.Columns.Contains("fifo_sarze") && !row.IsNull("fifo_sarze")) FifoSarze = Convert.ToString(row["fifo_sarze"]);
-            if (row.Table.Columns.Contains("jakost") && !row.IsNull("jakost")) Jakost = Convert.ToInt32(row["jakost"]);
-            if (row.Table.Columns.Contains("jakost_def") && !row.IsNull("jakost_def")) JakostDef = Convert.ToInt32(row["jakost_def"]);
-            if (row.Table.Columns.Contains("jakost_refer") && !row.IsNull("jakost_refer")) JakostRefer = Convert.ToString(row["jakost_refer"]);
-            if (row.Table.Columns.Contains("jakost_refer_def") && !row.IsNull("jakost_refer_def")) JakostReferDef = Convert.ToString(row["jakost_refer_def"]);
-            if (row.Table.Columns.Contains("katalogove_cislo") && !row.IsNull("katalogove_cislo")) KatalogoveCislo = Convert.ToInt32(row["katalogove_cislo"]);
-            if (row.Table.Columns.Contains("merna_jednotka") && !row.IsNull("merna_jednotka")) MernaJednotka = Convert.ToInt32(row["merna_jednotka"]);
-            if (row.Table.Columns.Contains("mj_special") && !row.IsNull("mj_special")) MjSpecial = Convert.ToInt32(row["mj_special"]);
-            if (row.Table.Columns.Contains("mj_special_refer") && !row.IsNull("mj_special_refer")) MjSpecialRefer = Convert.ToString(row["mj_special_refer"]);
-            if (row.Table.Columns.Contains("mj_zaklad_refer") && !row.IsNull("mj_zaklad_refer")) MjZakladRefer = Convert.ToString(row["mj_zaklad_refer"]);
-            if (row.Table.Columns.Contains("nakladovy_okruh") && !row.IsNull("nakladovy_okruh")) NakladovyOkruh = Convert.ToInt32(row["nakladovy_okruh"]);
-            if (row.Table.Columns.Contains("nakladovy_okruh_def") && !row.IsNull("nakladovy_okruh_def")) NakladovyOkruhDef = Convert.ToInt32(row["nakladovy_okruh_def"]);
-            if (row.Table.Columns.Contains("nakladovy_okruh_refer") && !row.IsNull("nakladovy_okruh_refer")) NakladovyOkruhRefer = Convert.ToString(row["nakladovy_okruh_refer"]);
-            if (row.Table.Columns.Contains("nakladovy_okruh_refer_def") && !row.IsNull("nakladovy_okruh_refer_def")) NakladovyOkruhReferDef = Convert.ToString(row["nakladovy_okruh_refer_def"]);
-            if (row.Table.Columns.Contains("zdroj_nazev") && !row.IsNull("zdroj_nazev")) Nazev = Convert.ToString(row["zdroj_nazev"]);
-            if (row.Table.Columns.Contains("operace_vp") && !row.IsNull("operace_vp")) OperaceVp = Convert.ToInt32(row["operace_vp"]);
-            if (row.Table.Columns.Contains("operace_vp_refer") && !row.IsNull("operace_vp_refer")) OperaceVpRefer = Convert.ToString(row["operace_vp_refer"]);
-            if (row.Table.Columns.Contains("pocet_jednotka") && !row.IsNull("pocet_jednotka")) PocetJednotka = Convert.ToDecimal(row["pocet_jednotka"]);
-            if (row.Table.Columns.Contains("pocet_jednotka_def") && !row.IsNull("pocet_jednotka_def")) PocetJednotkaDef = Convert.ToDecimal(row["pocet_jednotka_def"]);
-            if (row.Table.Columns.Contains("pocet_plan") && !row.IsNull("pocet_plan")) PocetPlan = Convert.ToDecimal(row["pocet_plan"]);
-            if (row.Table.Columns.Contains("podklad") && !row.IsNull("podklad")) Podklad = Convert.ToInt32(row["podklad"]);
-            if (row.Table.Columns.Contains("cislo_objektu") && !row.IsNull("cislo_objektu")) PodkladObjekt = Convert.ToInt32(row["cislo_objektu"]);
-            if (row.Table.Columns.Contains("podklad_refer") && !row.IsNull("podklad_refer")) PodkladRefer = Convert.ToString(row["podklad_refer"]);
-            if (row.Table.Columns.Contains("povin_dim_rozpad_cena_jedn") && !row.IsNull("povin_dim_rozpad_cena_jedn")) PovinnaCenaZaJednotku = Convert.ToString(row["povin_dim_rozpad_cena_jedn"]);
-            if (row.Table.Columns.Contains("povin_dim_exspirace") && !row.IsNull("povin_dim_exspirace")) PovinnaExpirace = Convert.ToString(row["povin_dim_exspirace"]);
-            if (row.Table.Columns.Contains("povin_dim_jakost") && !row.IsNull("povin_dim_jakost")) PovinnaJakost = Convert.ToString(row["povin_dim_jakost"]);
-            if (row.Table.Columns.Contains("povin_dim_varianta_zbozi") && !row.IsNull("povin_dim_varianta_zbozi")) PovinnaVarianta = Convert.ToString(row["povin_dim_varianta_zbozi"]);
-            if (row.Table.Columns.Contains("povin_dim_obchodni_pripad") && !row.IsNull("povin_dim_obchodni_pripad")) PovinnaZakazka = Convert.ToString(row["povin_dim_obchodni_pripad"]);
-            if (row.Table.Columns.Contains("povin_dim_mj_special") && !row.IsNull("povin_dim_mj_special")) PovinneMjSpecial = Convert.ToString(row["povin_dim_mj_special"]);
-            if (row.Table.Columns.Contains("povin_dim_umisteni") && !row.IsNull("povin_dim_umisteni")) PovinneUmisteni = Convert.ToString(row["povin_dim_umisteni"]);
-            if (row.Table.Columns.Contains("povin_dim_uz_id1") && !row.IsNull("povin_dim_uz_id1")) PovinneUzId1 = Convert.ToString(row["povin_dim_uz_id1"]);
-            if (row.Table.Columns.Contains("povin_dim_uz_id2") && !row.IsNull("povin_dim_uz_id2")) PovinneUzId2 = Convert.ToString(row["povin_dim_uz_id2"]);
-            if (row.Table.Columns.Contains("povin_dim_vyrobek") && !row.IsNull("povin_dim_vyrobek")) PovinneVyrobniCislo = Convert.ToString(row["povin_dim_vyrobek"]);
-            if (row.Table.Columns.Contains("povin_dim_sarze") && !row.IsNull("povin_dim_sarze")) PovinneVyrobniSarze = Convert.ToString(row["povin_dim_sarze"]);
-            if (row.Table.Columns.Contains("prepocet_mj") && !row.IsNull("prepocet_mj")) PrepocetMj = Convert.ToDecimal(row["prepocet_mj"]);
-            if (row.Table.Columns.Contains("zdroj_refer") && !row.IsNull("zdroj_refer")) Reference = Convert.ToString(row["zdroj_refer"]);
-            if (row.Table.Columns.Contains("sarze") && !row.IsNull("sarze")) Sarze = Convert.ToInt32(row["sarze"]);
-            if (row.Table.Columns.Contains("sarze_od_dodavatele") && !row.IsNull("sarze_od_dodavatele")) SarzeDodavatel = Convert.ToString(row["sarze_od_dodavatele"]);
-            if (row.Table.Columns.Contains("sarze_note") && !row.IsNull("sarze_note")) SarzeNote = Convert.ToString(row["sarze_note"]);
-            if (row.Table.Columns.Contains("sarze_refer") && !row.IsNull("sarze_refer")) SarzeRefer = Convert.ToString(row["sarze_refer"]);
-            if (row.Table.Columns.Contains("sarze_refer_def") && !row.IsNull("sarze_refer_def")) SarzeReferDef = Convert.ToString(row["sarze_refer_def"]);
-            if (row.Table.Columns.Contains("sarze_sledovat_datum_vyroby") && !row.IsNull("sarze_sledovat_datum_vyroby")) SarzeSledovatDatumVyroby = Convert.ToString(row["sarze_sledovat_datum_vyroby"]);
-            if (row.Table.Columns.Contains("sarze_sledovat_exspiraci") && !row.IsNull("sarze_sledovat_exspiraci")) SarzeSledovatExpiraci = Convert.ToString(row["sarze_sledovat_exspiraci"]);
-            if (row.Table.Columns.Contains("sklad_polozka") && !row.IsNull("sklad_polozka")) SkladPolozka = Convert.ToInt32(row["sklad_polozka"]);
-            if (row.Table.Columns.Contains("sledovat_rozpad_cena_jedn") && !row.IsNull("sledovat_rozpad_cena_jedn")) SledovatCenuZaJednotku = Convert.ToString(row["sledovat_rozpad_cena_jedn"]);
-            if (row.Table.Columns.Contains("sledovat_exspirace") && !row.IsNull("sledovat_exspirace")) SledovatExpiraci = Convert.ToString(row["sledovat_exspirace"]);
-            if (row.Table.Columns.Contains("sledovat_jakost") && !row.IsNull("sledovat_jakost")) SledovatJakost = Convert.ToString(row["sledovat_jakost"]);
-            if (row.Table.Columns.Contains("sledovat_mj_special") && !row.IsNull("sledovat_mj_special")) SledovatMjSpecial = Convert.ToString(row["sledovat_mj_special"]);
-            if (row.Table.Columns.Contains("sledovat_string_1") && !row.IsNull("sledovat_string_1")) SledovatString1 = Convert.ToString(row["sledovat_string_1"]);
-            if (row.Table.Columns.Contains("sledovat_string_2") && !row.IsNull("sledovat_string_2")) SledovatString2 = Convert.ToString(row["sledovat_string_2"]);
-            if (row.Table.Columns.Contains("sledovat_umisteni") && !row.IsNull("sledovat_umisteni")) SledovatUmisteni = Convert.ToString(row["sledovat_umisteni"]);
-            if (row.Table.Columns.Contains("sledovat_uz_id1") && !row.IsNull("sledovat_uz_id1")) SledovatUzId1 = Convert.ToString(row["sledovat_uz_id1"]);
-            if (row.Table.Columns.Contains("sledovat_uz_id2") && !row.IsNull("sledovat_uz_id2")) SledovatUzId2 = Convert.ToString(row["sledovat_uz_id2"]);
-            if (row.Table.Columns.Contains("sledovat_varianta_zbozi") && !row.IsNull("sledovat_varianta_zbozi")) SledovatVariantu = Convert.ToString(row["sledovat_varianta_zbozi"]);
-            if (row.Table.Columns.Contains("sledovat_vyrobek") && !row.IsNull("sledovat_vyrobek")) SledovatVyrobniCislo = Convert.ToString(row["sledovat_vyrobek"]);
-            if (row.Table.Columns.Contains("sledovat_sarze") && !row.IsNull("sledovat_sarze")) SledovatVyrobniSarzi = Convert.ToString(row["sledovat_sarze"]);
-            if (row.Table.Columns.Contains("sledovat_obchodni_pripad") && !row.IsNull("sledovat_obchodni_pripad")) SledovatZakazku = Convert.ToString(row["sledovat_obchodni_pripad"]);
-            if (row.Table.Columns.Contains("stav") && !row.IsNull("stav")) StavWmsPolozky = Convert.ToString(row["stav"]);
-            if (row.Table.Columns.Contains("string_1") && !row.IsNull("string_1")) String1 = Convert.ToString(row["string_1"]);
-            if (row.Table.Columns.Contains("string_1_def") && !row.IsNull("string_1_def")) String1Def = Convert.ToString(row["string_1_def"]);
-            if (row.Table.Columns.Contains("string_2") && !row.IsNull("string_2")) String2 = Convert.ToString(row["string_2"]);
-            if (row.Table.Columns.Contains("string_2_def") && !row.IsNull("string_2_def")) String2Def = Convert.ToString(row["string_2_def"]);
-            if (row.Table.Columns.Contains("umisteni1") && !row.IsNull("umisteni1")) Umisteni1 = Convert.ToInt32(row["umisteni1"]);
-            if (row.Table.Columns.Contains("umisteni1_def") && !row.IsNull("umisteni1_def")) Umisteni1Def = Convert.ToInt32(row["umisteni1_def"]);
-            if (row.Table.Columns.Contains("umisteni1_kardex")) Umisteni1Kardex = Convert.ToString(row["umisteni1_kardex"]) == Evaluation.A ? Evaluation.A : Evaluation.N;
-            if (row.Table.Columns.Contains("umisteni1_refer") && !row.IsNull("umisteni1_refer")) Umisteni1Refer = Convert.ToString(row["umisteni1_refer"]);
-            if (row.Table.Columns.Contains("umisteni1_refer_def") && !row.IsNull("umisteni1_refer_def")) Umisteni1ReferDef = Convert.ToString(row["umisteni1_refer_def"]);
-            if (row.Table.Columns.Contains("umisteni2") && !row.IsNull("umisteni2")) Umisteni2 = Convert.ToInt32(row["umisteni2"]);
-            if (row.Table.Columns.Contains("umisteni2_def") && !row.IsNull("umisteni2_def")) Umisteni2Def = Convert.ToInt32(row["umisteni2_def"]);
-            if (row.Table.Columns.Contains("umisteni2_kardex")) Umisteni2Kardex = Convert.ToString(row["umisteni2_kardex"]) == Evaluation.A ? Evaluation.A : Evaluation.N;
-            if (row.Table.Columns.Contains("umisteni2_refer") && !row.IsNull("umisteni2_refer")) Umisteni2Refer = Convert.ToString(row["umisteni2_refer"]);
-            if (row.Table.Columns.Contains("umisteni2_refer_def") && !row.IsNull("umisteni2_refer_def")) Umisteni2ReferDef = Convert.ToString(row["umisteni2_refer_def"]);
-            if (row.Table.Columns.Contains("utvar") && !row.IsNull("utvar")) Utvar = Convert.ToInt32(row["utvar"]);
-            if (row.Table.Columns.Contains("utvar_def") && !row.IsNull("utvar_def")) UtvarDef = Convert.ToInt32(row["utvar_def"]);
-            if (row.Table.Columns.Contains("utvar_refer") && !row.IsNull("utvar_refer")) UtvarRefer = Convert.ToString(row["utvar_refer"]);
-            if (row.Table.Columns.Contains("utvar_refer_def") && !row.IsNull("utvar_refer_def")) UtvarReferDef = Convert.ToString(row["utvar_refer_def"]);
-            if (row.Table.Columns.Contains("uz_id1") && !row.IsNull("uz_id1")) UzId1 = Convert.ToInt32(row["uz_id1"]);
-            if (row.Table.Columns.Contains("uz_id1_def") && !row.IsNull("uz_id1_def")) UzId1Def = Convert.ToInt32(row["uz_id1_def"]);
-            if (row.Table.Columns.Contains("uz_id1_refer") && !row.IsNull("uz_id1_refer")) UzId1Refer = Convert.ToString(row["uz_id1_refer"]);
-            if (row.Table.Columns.Contains("uz_id1_refer_def") && !row.IsNull("uz_id1_refer_def")) UzId1ReferDef = Convert.ToString(row["uz_id1_refer_def"]);
-            if (row.Table.Columns.Contains("uz_id2_refer") && !row.IsNull("uz_id2_refer")) UzId2Refer = Convert.ToString(row["uz_id2_refer"]);
-            if (row.Table.Columns.Contains("uz_id2_refer_def") && !row.IsNull("uz_id2_refer_def")) UzId2ReferDef = Convert.ToString(row["uz_id2_refer_def"]);
-            if (row.Table.Columns.Contains("varianta") && !row.IsNull("varianta")) Varianta = Convert.ToInt32(row["varianta"]);
-            if (row.Table.Columns.Contains("varianta_def") && !row.IsNull("varianta_def")) VariantaDef = Convert.ToInt32(row["varianta_def"]);
-            if (row.Table.Columns.Contains("varianta_refer") && !row.IsNull("varianta_refer")) VariantaRefer = Convert.ToString(row["varianta_refer"]);
-            if (row.Table.Columns.Contains("varianta_refer_def") && !row.IsNull("varianta_refer_def")) VariantaReferDef = Convert.ToString(row["varianta_refer_def"]);
-            if (row.Table.Columns.Contains("vyrobni_cislo") && !row.IsNull("vyrobni_cislo")) VyrobniCislo = Convert.ToInt32(row["vyrobni_cislo"]);
-            if (row.Table.Columns.Contains("vyrobni_cislo_od_dodavatele") && !row.IsNull("vyrobni_cislo_od_dodavatele")) VyrobniCisloDodavatel = Convert.ToString(row["vyrobni_cislo_od_dodavatele"]);
-            if (row.Table.Columns.Contains("vyrobni_cislo_refer") && !row.IsNull("vyrobni_cislo_refer")) VyrobniCisloRefer = Convert.ToString(row["vyrobni_cislo_refer"]);
-            if (row.Table.Columns.Contains("vyrobni_cislo_refer_def") && !row.IsNull("vyrobni_cislo_refer_def")) VyrobniCisloReferDef = Convert.ToString(row["vyrobni_cislo_refer_def"]);
-            if (row.Table.Columns.Contains("vyrobni_prikaz") && !row.IsNull("vyrobni_prikaz")) VyrobniPrikaz = Convert.ToInt32(row["vyrobni_prikaz"]);
-            if (row.Table.Columns.Contains("vyrobni_prikaz_refer") && !row.IsNull("vyrobni_prikaz_refer")) VyrobniPrikazRefer = Convert.ToString(row["vyrobni_prikaz_refer"]);
-            if (row.Table.Columns.Contains("obchodni_pripad") && !row.IsNull("obchodni_pripad")) Zakazka = Convert.ToInt32(row["obchodni_pripad"]);
-            if (row.Table.Columns.Contains("obchodni_pripad_def") && !row.IsNull("obchodni_pripad_def")) ZakazkaDef = Convert.ToInt32(row["obchodni_pripad_def"]);
-            if (row.Table.Columns.Contains("obchodni_pripad_refer") && !row.IsNull("obchodni_pripad_refer")) ZakazkaRefer = Convert.ToString(row["obchodni_pripad_refer"]);
-            if (row.Table.Columns.Contains("obchodni_pripad_refer_def") && !row.IsNull("obchodni_pripad_refer_def")) ZakazkaReferDef = Convert.ToString(row["obchodni_pripad_refer_def"]);
+            // Every field must be listed here. A field added to the struct without a matching line
+            // keeps its old value through Clear. The values set here are not all the same as
+            // default(ZboziInfoArgs).
+            this.CisloSubjektu = 0;
+            this.CisloSubjektuDef = 0;
+            this.ReferNazev = null;
+            this.Reference = null;
+            this.Nazev = null;
+            this.TypKmenKarta = null;
+            // The Sledovat and Povinne flags are strings, so after Clear they hold null, not an
+            // empty string or any flag value. Code comparing them must treat null as a distinct
+            // case.
+            this.SledovatVyrobniCislo = null;
+            this.SledovatVyrobniSarzi = null;
+            this.SledovatUmisteni = null;
+            this.SledovatUzId1 = null;
+            this.SledovatMjSpecial = null;
+            this.SledovatVariantu = null;
+            this.SledovatExpiraci = null;
+            this.SledovatJakost = null;
+            this.SledovatUzId2 = null;
+            this.SledovatString1 = null;
+            this.SledovatString2 = null;
+            this.SledovatBaleni = null;
+            this.SledovatZakazku = null;
+            this.SledovatCenuZaJednotku = null;
+            this.PovinneMjSpecial = null;
+            this.PovinnaVarianta = null;
+            this.PovinnaExpirace = null;
+            this.PovinnaJakost = null;
+            this.PovinneUzId2 = null;
+            this.PovinnaZakazka = null;
+            this.PovinnaCenaZaJednotku = null;
+            this.PovinneVyrobniCislo = null;
+            this.PovinneVyrobniSarze = null;
+            this.PovinneUmisteni = null;
+            this.PovinneUzId1 = null;
+            this.VyrobniCisloDodavatel = null;
+            this.SarzeDodavatel = null;
+            this.SarzeSledovatExpiraci = null;
+            this.SarzeSledovatDatumVyroby = null;
+            this.FifoSarze = null;
+            this.MernaJednotkaRefer = null;
+            this.MernaJednotka = 0;
+            // Delitel and PrepocetMj become 0 here. A zero divisor or conversion factor is what a
+            // cleared record carries until the record is filled again.
+            this.Delitel = 0;
+            this.PrepocetMj = 0;
+            this.MjZaklad = 0;
+            this.MjZakladRefer = null;
+            this.Umisteni1Def = 0;
+            this.Umisteni1ReferDef = null;
+            this.Umisteni2Def = 0;
+            this.Umisteni2ReferDef = null;
+            this.VyrobniCisloDef = 0;
+            this.VyrobniCisloReferDef = null;
+            this.SarzeDef = 0;
+            this.SarzeReferDef = null;
+            this.SarzeNote = null;
+            this.Umisteni1 = 0;
+            this.Umisteni1Refer = null;
+            this.Umisteni2 = 0;
+            this.Umisteni2Refer = null;
+            this.VyrobniCislo = 0;
+            this.VyrobniCisloRefer = null;
+            this.Sarze = 0;
+            this.SarzeRefer = null;
+            // Both the actual and planned quantities go to 0. A cleared record therefore reads as
+            // a zero quantity, not as a missing one.
+            this.PocetJednotka = 0;
+            this.PocetPlan = 0;
+            this.PodkladObjekt = 0;
+            this.Podklad = 0;
+            this.PodkladRefer = null;
+            this.MjSpecial = 0;
+            this.MjSpecialRefer = null;
+            // CenaJednotka is nullable, but Clear sets it to 0 rather than null. After Clear,
+            // HasValue is true and the value is 0m, unlike default(ZboziInfoArgs) where it is
+            // null. A HasValue check cannot tell a cleared price from an explicit zero price.
+            this.CenaJednotka = 0;
+            this.Varianta = 0;
+            this.VariantaRefer = null;
+            this.Zakazka = 0;
+            this.ZakazkaRefer = null;
+            this.Utvar = 0;
+            this.UtvarRefer = null;
+            this.NakladovyOkruh = 0;
+            this.NakladovyOkruhRefer = null;
+            this.Jakost = 0;
+            this.JakostRefer = null;
+            // Expirace is reset to null, not to a date. Here, unlike the nullable decimals,
+            // HasValue is false after Clear.
+            this.Expirace = null;
+            this.UzId1 = 0;
+            this.UzId1Refer = null;
+            // UzId2 has only a reference string, with no integer id beside it, so this single line
+            // clears it.
+            this.UzId2Refer = null;
+            this.String1 = null;
+            this.String2 = null;
+            this.Umisteni1Kardex = null;
+            this.Umisteni2Kardex = null;
+            this.SkladPolozka = 0;
+            // CenaJednotkaDef and PocetJednotkaDef are nullable, but they are set to 0 rather than
+            // null. After Clear both report HasValue true with value 0m.
+            this.CenaJednotkaDef = 0;
+            this.PocetJednotkaDef = 0;
+            this.VariantaDef = 0;
+            this.VariantaReferDef = null;
+            this.ZakazkaDef = 0;
+            this.ZakazkaReferDef = null;
+            this.UtvarDef = 0;
+            this.UtvarReferDef = null;
+            this.NakladovyOkruhDef = 0;
+            this.NakladovyOkruhReferDef = null;
+            this.JakostDef = 0;
+            this.JakostReferDef = null;
+            // ExpiraceDef is reset to null, matching Expirace. The nullable decimal defaults above
+            // end up at 0 instead.
+            this.ExpiraceDef = null;
+            this.UzId1Def = 0;
+            this.UzId1ReferDef = null;
+            this.UzId2ReferDef = null;
+            this.String1Def = null;
+            this.String2Def = null;
+            this.VyrobniPrikaz = 0;
+            this.VyrobniPrikazRefer = null;
+            this.OperaceVp = 0;
+            this.OperaceVpRefer = null;
+            this.KatalogoveCislo = 0;
+            this.KatalogoveCisloRefer = null;
+            this.Baleni = 0;
+            this.BaleniRefer = null;
+            // StavWmsPolozky becomes null. That is none of the listed states PLAN, SKLAD,
+            // PRIJEMKA, VYDEJKA or STORNO, so a cleared record has no state until one is assigned.
+            this.StavWmsPolozky = null;
+            // DatumVyroby and DatumVyrobyDef are reset to null, so a cleared record has no
+            // production date, actual or default.
+            this.DatumVyroby = null;
+            this.DatumVyrobyDef = null;
         }
     }
+
 }
