@@ -13,10 +13,6 @@ namespace Noris.Cyvelin.Honeywell
     {
         GetZboziInfoCwl _Cwl;
 
-        // This installation's own terminal functions, which 012's WMSFunkce does not list: the next free codes after 22137.
-        const WMSFunkce PVD_PrijPorKEt = (WMSFunkce)22138, PVD_PresunZboziNaPolici = (WMSFunkce)22139, PVD_PresunZboziZPolice = (WMSFunkce)22140,
-            PVD_PrijZbKEt = (WMSFunkce)22141, PVD_ZbozExp = (WMSFunkce)22142;
-
         public void Register(IEnableFunctionExtenders sender, FunctionExtenderEventArgs e)
         {
             _Cwl = sender as GetZboziInfoCwl;
@@ -30,7 +26,7 @@ namespace Noris.Cyvelin.Honeywell
 
             switch (e.FunkceWMSStandard)
             {
-                case PVD_PrijPorKEt:
+                case WMSFunkce.PVD_PrijPorKEt:
                     // The default location is looked up here but is not used later in this case.
                     int umisteni = WmsGlobals.GetImplicitniUmisteni(e.Sklad);
                     if (e.CisloObjektu > 0)
@@ -68,7 +64,7 @@ namespace Noris.Cyvelin.Honeywell
                     if (Datastore.IsNull(rowKmen, "hmotnost"))
                         Message.Warning("Zboží nemá zadáno HMOTNOST.");
                     break;
-                case PVD_PresunZboziNaPolici:
+                case WMSFunkce.PVD_PresunZboziNaPolici:
                     switch (e.FunkceWMS)
                     {
                         // These two function numbers are the only ones that get the stock prefill
@@ -87,7 +83,7 @@ namespace Noris.Cyvelin.Honeywell
                                 // stock breakdown, and a missing lock counts as zero.
                                 string sql = @"select sum(r.pocet_stav) stav, isnull(sum(uda.pocet_zamceno),0) zamceno
 from lcs.stav_sk_rozpad r
-left outer join lcs.wms_uda_stav_sk_rozpad_22 uda on uda.cislo_nonsubjektu = r.cislo_nonsubjektu
+left outer join "+WmsGlobals.U_D_A_rozpad_stavu_skladu+ @" uda on uda.cislo_nonsubjektu = r.cislo_nonsubjektu
 where sklad= " + Format.ToSql(e.Sklad) +
                                     " and zdroj = " + Format.ToSql(e.Zbozi) +
                                     " and umisteni = " + Format.ToSql(umisteni1);
@@ -124,9 +120,9 @@ where sklad= " + Format.ToSql(e.Sklad) +
 
             switch (e.FunkceWMSStandard)
             {
-                case PVD_PrijPorKEt:
-                case PVD_PresunZboziNaPolici:
-                case PVD_PresunZboziZPolice:
+                case WMSFunkce.PVD_PrijPorKEt:
+                case WMSFunkce.PVD_PresunZboziNaPolici:
+                case WMSFunkce.PVD_PresunZboziZPolice:
                     // The item-specific default location is shown on these receipt and move
                     // functions, whatever the branch above did.
                     int implicitni = WmsGlobals.GetImplicitniUmisteni(e.Sklad, e.Zbozi);
@@ -158,9 +154,9 @@ where sklad= " + Format.ToSql(e.Sklad) +
             WMSFunkce wmsFunc = e.FunkceWMSStandard;
             switch (wmsFunc)
             {
-                case PVD_PrijPorKEt:
-                case PVD_PrijZbKEt:
-                case PVD_ZbozExp:
+                case WMSFunkce.PVD_PrijPorKEt:
+                case WMSFunkce.PVD_PrijZbKEt:
+                case WMSFunkce.PVD_ZbozExp:
                     // The default location fills the source location only when no location was set
                     // earlier, so the shelf-move value from above is kept.
                     if (e.ZboziInfo.GetItemInt32("umisteni_def", 0) > 0

@@ -437,6 +437,12 @@ namespace Noris.Cyvelin.WMS
         Vychystani = 22147,
         // 009 names this automatic picking; no file gives its number, so it takes the next free one.
         RpVychystaniAutomat = 22148,
+        // Customer functions of 005.
+        PVD_PrijPorKEt = 22149,
+        PVD_PresunZboziNaPolici = 22150,
+        PVD_PresunZboziZPolice = 22151,
+        PVD_PrijZbKEt = 22152,
+        PVD_ZbozExp = 22153,
         // 007 names these by the numbers its comments give.
         VychystaniVydejky = 22017,
         VychystaniPresunka = 22018,

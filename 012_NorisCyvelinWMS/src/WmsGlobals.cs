@@ -1233,6 +1233,9 @@ namespace Noris.Cyvelin.WMS {
             get { return UdaTable(816); }
         }
 
+        /// <summary>The UDA 22 table of the stock breakdown, as UDARozpadStavuSkladu.</summary>
+        public static string U_D_A_rozpad_stavu_skladu => UDARozpadStavuSkladu;
+
         public static string UdaTable(int classNumber) {
             // Lowercase name of the class's UDA table, used directly in generated SQL.
             return Repo.Classes.GetInfo(classNumber).MasterTableUDA.ToLowerInvariant();

@@ -36,19 +36,22 @@ namespace Honeywell.Tests
         }
 
         [Fact]
-        public void GetZboziInfoFuncExt_NamesTheDocumentLineOfAReceiptByLabel()
+        public void GetZboziInfoFuncExt_NamesTheDocumentLineOfAReceiptByLabelButNotOfATorraDorFunction()
         {
             // the WMS module configuration: no zone mask, every other setting empty
             string config = "maska_reference_zony oznamovat_zmeny_skladu online_inventura wms_ukoly inventurni_mez umisteni_nenalezeno inventura_funkce_1 inventura_funkce_2 inventura_funkce_3 inventura_filtr_2 inventura_filtr_3 interval_zprav_wms sablona_zprav_wms rychle_potvrzovani nactene_radky zamek_ceny podpora_kardex skryvat_kardex_police simulace_kardex prihlasovat_kardex_veze kardex_dual_tray sady_vc_od poradac_sarzi poradac_vyrobnich_cisel castecna_shoda_retezcu";
             Rows("from lcs.wms_modul_config_22", string.Join(",", config.Split(' ').Select(c => c + ",string")), new object[] { "" });
-            Rows("where f.cislo_subjektu = 7138", "std_fce,int,base_fce,int,parametry,string", new object[] { 22138, 22138, "" });
+            Rows("where f.cislo_subjektu = 7138", "std_fce,int,base_fce,int,parametry,string", new object[] { (int)WMSFunkce.PVD_PrijPorKEt, (int)WMSFunkce.PVD_PrijPorKEt, "" });
+            Rows("where f.cislo_subjektu = 7238", "std_fce,int,base_fce,int,parametry,string", new object[] { (int)WMSFunkce.TorraDorVyrobaScrapu, (int)WMSFunkce.TorraDorVyrobaScrapu, "" });
             Rows("select stav.cislo_nonsubjektu stav_skladu", "zdroj,int,zdroj_nazev,string,umisteni_def,int,umisteni1,int,umisteni2,int,utvar,int,vyrobni_cislo,int", new object[] { 501, "Ventil" });
             Rows("where sp.cislo_objektu =55", "cislo_radky,int,pocet_jednotka,decimal,jednotka_refer,string", new object[] { 3, 2.5m, "ks" });
             Rows("where kks.cislo_subjektu =501", "hmotnost,decimal,kc,int", new object[] { 1.2m, null });
 
             ZboziInfoArgs info = GetZboziInfoCwl.Run(501, 0, 55, default(TypMerneJednotky), "", 7138, 0, "", 0, 3, 0, out Datastore _);
+            ZboziInfoArgs torraDor = GetZboziInfoCwl.Run(501, 0, 55, default(TypMerneJednotky), "", 7238, 0, "", 0, 3, 0, out Datastore _);
 
             Assert.Equal("Ventil (ř.3: 2.5/ks)", info.Nazev);
+            Assert.Equal("Ventil", torraDor.Nazev);
             Assert.Equal(new[] { "Warning: Zboží nemá zadáno EAN." }, Host.Messages);
         }
 
