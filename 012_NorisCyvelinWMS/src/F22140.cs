@@ -308,7 +308,7 @@ namespace Noris.Cyvelin.WMS
               // The custom button ("Vynechat") skips linking and starts new packaging. Any other
               // confirmation links the scanned packaging to the order through relations 24938 and
               // 24937, and the dialog then closes.
-              if (udalost != Swift.SwiftEvent.button_clicked)
+              if (udalost != Swift.SwiftEvent.row_customed)
               {
               SqlSelect.AddDynamicRelation(_vp, nvWms, 24938, RelationSide.Slave);
               SqlSelect.AddDynamicRelation(_vp, nvWms, 24937, RelationSide.Slave);

@@ -848,6 +848,25 @@ namespace WMS.Server.Tests
         }
 
         /// <summary>
+        /// F22140 with unfinished production offered: 'Vynechat' on a packaging of it links nothing to the order and opens
+        /// the new packaging function.
+        /// </summary>
+        [Fact]
+        public void F22140_SkippingTheUnfinishedProductionOpensTheNewPackaging()
+        {
+            Database.AddRows("FROM lcs.product_order_poradi_view po JOIN lcs.product_order ppo", "cislo_subjektu,int,VP,string", new object[] { 3000, "VP-1" }, new object[] { 3001, "VP-2" });
+            Database.AddRows("AND uda_wz.nedokoncena_vyroba = 'A'", "cislo_subjektu,int,ID balení,string", new object[] { 5000, "B-1" }, new object[] { 5001, "B-2" });
+            Funkce(912, 22112, "<p><x>0</x></p>", "Nové balení");
+            Open(22140, 22140, "<p><funkce_nove_baleni>912</funkce_nove_baleni><kontrola_nedokoncene_vyroby>A</kontrola_nedokoncene_vyroby></p>");
+            Assert.Equal("Nedokončená výroba (1-2)", (string)Send("row_selected", "browse", "3000").Attribute("Title"));
+
+            XElement form = Send("row_customed", "browse", "5000");
+
+            Assert.Equal("Nové balení", (string)form.Attribute("Title"));
+            Assert.DoesNotContain(Database.Relations, r => r.Relation == 24938 || r.Relation == 24937);
+        }
+
+        /// <summary>
         /// F22141 (measuring samples): the sample chosen shows its type and specification and asks for the measurement to
         /// record.
         /// </summary>
