@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.WMS {
@@ -31,19 +32,23 @@ namespace Noris.Cyvelin.WMS {
             tridaVyrazu = SqlSelect.GetAttributeInt32(Cyvelin.Srv.SqlVyrazInst.CisloTridy, vyraz, "trida", false, 0);
         }
 
-        /// <summary>The distinct groups of the stock cards, of the document's items when a document is given.</summary>
-        public static string GeSelectSkupinaKks(string klasatag, SelectKmenovaKarta omezeni) {
+        /// <summary>The distinct groups of the stock cards, of the document's items when a document is given (parameter @doklad added to parametry).</summary>
+        public static string GeSelectSkupinaKks(string klasatag, SelectKmenovaKarta omezeni, List<DbParameter> parametry) {
             string sql = "SELECT DISTINCT " + klasatag + " AS skupina FROM lcs.kmenova_karta_skladu";
-            if (omezeni != null && omezeni.SkladovyDodklad > 0)
-                sql += " WHERE lcs.kmenova_karta_skladu.cislo_subjektu IN (SELECT zdroj FROM lcs.sk_polozka WHERE cislo_subjektu = " + Format.ToSql(omezeni.SkladovyDodklad) + ")";
+            if (omezeni != null && omezeni.SkladovyDodklad > 0) {
+                sql += " WHERE lcs.kmenova_karta_skladu.cislo_subjektu IN (SELECT zdroj FROM lcs.sk_polozka WHERE cislo_subjektu = @doklad)";
+                parametry.Add(new DbParameter("@doklad", omezeni.SkladovyDodklad));
+            }
             return sql + " ORDER BY 1";
         }
 
-        /// <summary>The distinct groups of the warehouse's locations; the user is not a limit.</summary>
-        public static string GeSelectSkupinaMisto(string klasatag, int sklad, int userid) {
+        /// <summary>The distinct groups of the warehouse's locations (parameter @sklad added to parametry); the user is not a limit.</summary>
+        public static string GeSelectSkupinaMisto(string klasatag, int sklad, int userid, List<DbParameter> parametry) {
             string sql = "SELECT DISTINCT " + klasatag + " AS skupina FROM lcs.misto";
-            if (sklad > 0)
-                sql += " WHERE lcs.misto.sklad = " + Format.ToSql(sklad);
+            if (sklad > 0) {
+                sql += " WHERE lcs.misto.sklad = @sklad";
+                parametry.Add(new DbParameter("@sklad", sklad));
+            }
             return sql + " ORDER BY 1";
         }
 
@@ -53,10 +58,11 @@ namespace Noris.Cyvelin.WMS {
         /// </summary>
         public void OpenDialog() {
             GetVyraz(_vyraz, out string klasatag, out int trida);
-            string sql = trida == 343 ? GeSelectSkupinaKks(klasatag, OmezeniKmenovychKaret)
-                : trida == 414 ? GeSelectSkupinaMisto(klasatag, Sklad, Uzivatel) : null;
+            List<DbParameter> parametry = new List<DbParameter>();
+            string sql = trida == 343 ? GeSelectSkupinaKks(klasatag, OmezeniKmenovychKaret, parametry)
+                : trida == 414 ? GeSelectSkupinaMisto(klasatag, Sklad, Uzivatel, parametry) : null;
             if (string.IsNullOrEmpty(sql) || string.IsNullOrEmpty(klasatag)) return;
-            Datastore skupiny = SqlSelect.CreateDatastore(sql);
+            Datastore skupiny = SqlSelect.CreateDatastore(sql, parametry.ToArray());
             skupiny.Retrieve();
             if (skupiny.RowCount() != 1) return;
             SelectedValue = skupiny.GetItemString(0, "skupina");

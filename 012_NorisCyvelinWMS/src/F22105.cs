@@ -62,8 +62,8 @@ namespace Noris.Cyvelin.WMS
                 "and r.zdroj IN (SELECT z.zdroj FROM lcs.stav_sk_rozpad z WHERE z.sarze = @sarze)\r\n" +
                 "and (s.datum_trvanlivost < a.datum_trvanlivost or (s.datum_trvanlivost = a.datum_trvanlivost and r.sarze < @sarze))\r\n" +
                 "and (@varianta = 0 or r.varianta_zbozi = @varianta)";
-            if (uzid != null && uzid.Count > 0) sql += "\r\nand isnull(r.uz_id1, 0) NOT IN (" + Format.ToSql(uzid) + ")";
-            Datastore ds = SqlSelect.RetrieveDatastore(sql, new DbParameter("sarze", sarze), new DbParameter("sklad", sklad), new DbParameter("varianta", varianta));
+            if (uzid != null && uzid.Count > 0) sql += "\r\nand isnull(r.uz_id1, 0) NOT IN (@uzid)";
+            Datastore ds = SqlSelect.RetrieveDatastore(sql, new DbParameter("sarze", sarze), new DbParameter("sklad", sklad), new DbParameter("varianta", varianta), (uzid ?? new Int32Array()).ToDbParameter("uzid"));
             skladRozpad = new StringArray();
             for (int i = 0; i < ds.RowCount(); i++) skladRozpad.Add(ds.GetItemString(i, 0));
             return skladRozpad.Count > 0;

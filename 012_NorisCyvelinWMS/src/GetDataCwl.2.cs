@@ -21,6 +21,9 @@ namespace Noris.Cyvelin.WMS
         /// <summary>Line type of the source documents listed: '1', as this Cowley's other source lists filter.</summary>
         private string PodkladTyp(int trida) => "1";
 
+        /// <summary>Values of the parameters (@name) of the statement GetSql builds.</summary>
+        private readonly List<DbParameter> _sqlParametry = new List<DbParameter>();
+
         /// <summary>
         /// The shared builder of the open-document list (issues, loans, plan moves of other
         /// classes): open documents whose transport type the function allows, with no picker
@@ -34,7 +37,11 @@ namespace Noris.Cyvelin.WMS
             if (WmsFunkceInst.GetParametr(funkceWms, "implicitni_sklad2", "N").Equals("N"))
                 sqlWhere += " AND coalesce(h.sklad2, :sklad2, 0) = coalesce(:sklad2, h.sklad2, 0)";
             int typPokladu = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "druh_sk_pohyb", "0"));
-            if (typPokladu > 0) sqlWhere += " AND h.druh_sk_pohyb=" + Format.ToSql(typPokladu);
+            if (typPokladu > 0)
+            {
+                sqlWhere += " AND h.druh_sk_pohyb = @druh_sk_pohyb";
+                _sqlParametry.Add(new DbParameter("@druh_sk_pohyb", typPokladu));
+            }
             sqlWhere += " AND vs2.cislo_subjektu IS NULL";
             sqlWhere += " ORDER BY 2";
         }
@@ -1791,11 +1798,11 @@ ORDER BY p.poradi_1 DESC
                         {
                             SkladovyDodklad = this.UserDataParams.GetItemInt32(0, "podklad", 0)
                         };
-                        sql = BrowseSkupiny.GeSelectSkupinaKks(klasatag, selectKmenovaKarta);
+                        sql = BrowseSkupiny.GeSelectSkupinaKks(klasatag, selectKmenovaKarta, _sqlParametry);
                     }
                     else if (tridaVyrazu == 414)
                     {
-                        sql = BrowseSkupiny.GeSelectSkupinaMisto(klasatag, this.Params.GetItemInt32(0, "sklad"), this.Params.GetItemInt32(0, "userid"));
+                        sql = BrowseSkupiny.GeSelectSkupinaMisto(klasatag, this.Params.GetItemInt32(0, "sklad"), this.Params.GetItemInt32(0, "userid"), _sqlParametry);
                     }
 
                     break;

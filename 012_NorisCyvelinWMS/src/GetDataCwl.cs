@@ -440,7 +440,7 @@ namespace Noris.Cyvelin.WMS
                     && RowFilter.GetItemString(0, "f_operator", "Undefined") == "Undefined")
                 {
                     var sqlUsingFilter = _BuildFilterOnSelect(sql, true);
-                    Datastore testResult = SqlSelectSqlca.RetrieveDatastore(sqlUsingFilter);
+                    Datastore testResult = SqlSelectSqlca.RetrieveDatastore(sqlUsingFilter, _sqlParametry.ToArray());
 
                     if (testResult.RowCount() == 1)
                         sortedDs = testResult;
@@ -455,7 +455,7 @@ namespace Noris.Cyvelin.WMS
             {
                 if (!string.IsNullOrEmpty(sql))
                 {
-                    sortedDs = SqlSelectSqlca.RetrieveDatastore(sql);
+                    sortedDs = SqlSelectSqlca.RetrieveDatastore(sql, _sqlParametry.ToArray());
                 }
                 else
                     sortedDs = new Datastore();
