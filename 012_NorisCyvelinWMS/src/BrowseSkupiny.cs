@@ -54,7 +54,7 @@ namespace Noris.Cyvelin.WMS {
 
         /// <summary>
         /// Reads the groups. The choice among several is the host's browse window; a single group
-        /// needs no choice and is taken. Without a group Cancel stays set.
+        /// needs no choice and is taken. Without a group, or when the user picks none, Cancel stays set.
         /// </summary>
         public void OpenDialog() {
             GetVyraz(_vyraz, out string klasatag, out int trida);
@@ -64,8 +64,16 @@ namespace Noris.Cyvelin.WMS {
             if (string.IsNullOrEmpty(sql) || string.IsNullOrEmpty(klasatag)) return;
             Datastore skupiny = SqlSelect.CreateDatastore(sql, parametry.ToArray());
             skupiny.Retrieve();
-            if (skupiny.RowCount() != 1) return;
-            SelectedValue = skupiny.GetItemString(0, "skupina");
+            int radek = 0;
+            if (skupiny.RowCount() > 1) {
+                // The rows are offered by their order (column radek), the picked one's group is taken.
+                skupiny.Columns.Add("radek", typeof(int));
+                for (int i = 0; i < skupiny.RowCount(); i++) skupiny.Rows[i]["radek"] = i;
+                List<ListBoxResult> vyber = ModalWindows.ListBox(new Noris.UI.ListBoxArgs { WindowTitle = "Skupina", ColumnNameId = "radek", DataTable = skupiny });
+                radek = vyber.Count == 1 ? vyber[0].RowId : -1;
+            }
+            if (radek < 0 || radek >= skupiny.RowCount()) return;
+            SelectedValue = skupiny.GetItemString(radek, "skupina");
             Cancel = false;
         }
 

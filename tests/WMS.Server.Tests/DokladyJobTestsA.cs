@@ -705,6 +705,27 @@ namespace WMS.Server.Tests
             Assert.EndsWith("where pocet_zapujceno > 0 and umisteni=90 and sklad=40", Sent("pocet_zapujceno > 0"));
         }
 
+        /// <summary>
+        /// BrowseSkupiny (the group choice that ZahajeniVychystaniCwl and WmsDokladInst open on a double-click): of the two
+        /// groups of the document's stock cards the one picked in the host's browse window is taken.
+        /// </summary>
+        [Fact]
+        public void BrowseSkupiny_TakesTheGroupPickedOfTwo()
+        {
+            Database.Store(Noris.Cyvelin.Srv.SqlVyrazInst.CisloTridy, 8, 0, V("trida", 343, "vyraz", "kks.skupina"));
+            Database.AddRows("AS skupina FROM lcs.kmenova_karta_skladu", "skupina,string", new object[] { "A" }, new object[] { "B" });
+            ModalWindows.Answers.Enqueue(1);
+
+            using (Noris.Cyvelin.WMS.BrowseSkupiny dialog = new Noris.Cyvelin.WMS.BrowseSkupiny(8))
+            {
+                dialog.OmezeniKmenovychKaret.SkladovyDodklad = 90;
+                dialog.OpenDialog();
+
+                Assert.Equal(new object[] { false, "B" }, new object[] { dialog.Cancel, dialog.SelectedValue });
+            }
+            Assert.EndsWith("WHERE cislo_subjektu = @doklad) ORDER BY 1  -- @doklad=90", Sent("AS skupina"));
+        }
+
         [Fact]
         public void WmsSchvInvFuncExtender_ClearsTheSurplusOfTheWarehouseOnceApproved()
         {
