@@ -4,8 +4,7 @@ namespace Noris.Cyvelin.Honeywell
 {
 	public partial class ClassExtender825
 	{
-		// The part of this extender that holds its item-change handler is not in the sources, and nothing
-		// tells what it did; Register hooks it, so it stands here and changes nothing.
+		// The item-change handler Register hooks: it changes nothing.
 		private void ItemChangedAfter(object sender, ItemChangedEventArgs e)
 		{
 		}

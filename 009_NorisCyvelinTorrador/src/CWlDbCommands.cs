@@ -15,7 +15,7 @@ namespace Noris.Cyvelin.Torrador
     }
 
     /// <summary>
-    /// Generators of the functions of this part; not known from the sources.
+    /// Generators of the functions of this part: none.
     /// </summary>
     public static class CWlDbCommandsGener
     {

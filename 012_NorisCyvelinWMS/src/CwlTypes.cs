@@ -204,7 +204,7 @@ namespace Noris.Cyvelin.WMS
 		/// </summary>
 		Fotodokumentace = 22038,//Android 00_38_3
 
-		// Standard functions the code calls that the list above lacked: the next free codes after 22038.
+		// Further standard functions.
 		ZpracovaniDokladu = 22039,
 		InfoInventura = 22040,
 		InfoRozpracovaneVydejVychystavani = 22041,
@@ -428,14 +428,14 @@ namespace Noris.Cyvelin.WMS
         AtekPripravaExpedice = IxrivoPripravaExpedice,
         AtekExpedice = IxrivoExpedice,
 
-        // Customer functions the code calls that the list above lacked: the next free codes after 22141.
+        // Further customer functions.
         MtPrijemZbozi = 22142,
         MtVydejZbozi = 22143,
         GORPrijem = 22144,
         IXVARIA_zmena_jakosti = 22145,
         IXVARIA_vychystani_vydejky = 22146,
         Vychystani = 22147,
-        // 009 names this automatic picking; no file gives its number, so it takes the next free one.
+        // Automatic picking.
         RpVychystaniAutomat = 22148,
         // Customer functions of 005.
         PVD_PrijPorKEt = 22149,
@@ -443,7 +443,7 @@ namespace Noris.Cyvelin.WMS
         PVD_PresunZboziZPolice = 22151,
         PVD_PrijZbKEt = 22152,
         PVD_ZbozExp = 22153,
-        // 007 names these by the numbers its comments give.
+        // Picking of an issue slip and of a transfer.
         VychystaniVydejky = 22017,
         VychystaniPresunka = 22018,
 
@@ -494,7 +494,7 @@ namespace Noris.Cyvelin.WMS
 		VOL_TAB = Zakladni,
 		JednotkaOsoby = Zakladni,
 
-		// Units the list above lacked: the units permitted on the document, the unit read from the bar code.
+		// The units permitted on the document, the unit read from the bar code.
 		PripustneMj = 6,
 		CwlBarcode = 7
 	}

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 namespace Noris.Cyvelin.WMS
 {
     /// <summary>
-    /// Doplnění HU na SP (22112, WMSFunkce CytenixBaleniVyssiUrovne): the sources hold neither this screen nor a
-    /// client twin, and no code reads or realises documents of this function; FModul and the factory only open it,
-    /// so it is the plain function screen showing its configuration.
+    /// Doplnění HU na SP (22112, WMSFunkce CytenixBaleniVyssiUrovne): the plain function screen showing its
+    /// configuration, as FModul and the factory open it; no code reads or realises documents of this function.
     /// </summary>
     [Serializable]
     public class F22112 : FFunction

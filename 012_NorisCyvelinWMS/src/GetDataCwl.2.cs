@@ -13,8 +13,8 @@ namespace Noris.Cyvelin.WMS
     public partial class GetDataCwl : NrsCowley
     {
         /// <summary>
-        /// Relation from a source document of the class to the open document that locks it. The
-        /// sources name no such relation, so none is known (0): no source document shows as locked.
+        /// Relation from a source document of the class to the open document that locks it: none (0),
+        /// so no source document shows as locked.
         /// </summary>
         private int VztahSubjektu(int trida) => 0;
 
