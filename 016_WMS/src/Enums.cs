@@ -37,17 +37,16 @@ namespace WMS
 namespace WMS
 {
 	/// <summary>
-	/// Server functions called by number. The numbers of the functions found by an item's
-	/// identifier are not in the repository; they stay 0 until the server's registration names
-	/// them, and the server refuses such a call.
+	/// Server functions called by number. The functions found by an item's identifier (F22105) have
+	/// the numbers 012's registration gives them.
 	/// </summary>
 	public enum XMLFunctions
 	{
-		ZiskejInfoChybejiciPolozkaDleIdentifikatoru = 0,
-		PrevodDleIdentifikatoru = 0,
-		MeziskladovyPrevodDleIdentifikatoru = 0,
-		PrevodDoVyrobyDleIdentifikatoru = 0,
-		NavrhVydejuNaPrevodDoVyrobyInformace = 0,
+		ZiskejInfoChybejiciPolozkaDleIdentifikatoru = 23150,
+		PrevodDleIdentifikatoru = 23151,
+		MeziskladovyPrevodDleIdentifikatoru = 23152,
+		PrevodDoVyrobyDleIdentifikatoru = 23153,
+		NavrhVydejuNaPrevodDoVyrobyInformace = 23154,
 		/// <summary>Print of documents of a class through a template, as FTiskStitkuMT calls it.</summary>
 		Tisk = 22874
 	}
