@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using Noris.LCS.Warehouse;
 using Noris.Srv;
@@ -92,10 +91,12 @@ namespace Noris.Cyvelin.WMS
         private List<(int Rozpad, int Sklad, int Zdroj, int Mj, decimal Pocet, int Sarze, int UzId)> _Rozpady(int sklad)
         {
             var rozpady = new List<(int Rozpad, int Sklad, int Zdroj, int Mj, decimal Pocet, int Sarze, int UzId)>();
-            foreach (DataRow stitek in _Vstup("Entries").Rows)
+            // The terminal sends no list without rows: no labels then.
+            Datastore stitky = _Vstup("Entries");
+            for (int i = 0; stitky != null && i < stitky.RowCount(); i++)
             {
                 int skladStitku = sklad;
-                F22105.NajdiRozpady((string)stitek["identifikator"], ref skladStitku, 0, out int zdroj, out decimal _, out Int32Array ids, out int mj);
+                F22105.NajdiRozpady(stitky.GetItemString(i, "identifikator"), ref skladStitku, 0, out int zdroj, out decimal _, out Int32Array ids, out int mj);
                 foreach (int id in ids)
                 {
                     Datastore ds = SqlSelect.RetrieveDatastore("SELECT pocet_disp, sarze, uz_id1 FROM lcs.stav_sk_rozpad WHERE cislo_nonsubjektu = @rozpad", new DbParameter("rozpad", id));

@@ -67,6 +67,18 @@ namespace WMS.Server.Tests
         }
 
         [Fact]
+        public void MeziskladovyPrevodDleIdentifikatoru_WithNoLabelsListedMakesNoDocument()
+        {
+            Datastore master = Datastore.CreateDatastore("sklad,int,umisteni2,int");
+            master.TableName = "Master";
+            master.Rows.Add(40, 62);
+
+            Host.Call(23152, userData: new[] { master });
+
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 211);
+        }
+
+        [Fact]
         public void NavrhVydejuNaPrevodDoVyrobyInformace_NamesOlderBatchesWhereTheWarehouseChecksFifo()
         {
             Database.Store(151, 40, 0, new Dictionary<string, object> { ["kontrola_fifo_pri_vydeji"] = "A" });
