@@ -116,14 +116,15 @@ namespace Base
                 font.Size * _FontScale / 100f, _FontBold ? font.Style | FontStyle.Bold : font.Style);
         }
 
+        /// <summary>Graphics to measure text with; it makes no window, as the control's own would before its form has one.</summary>
         public static Graphics CreateGraphicsFromForm(Control control)
         {
-            return control.CreateGraphics();
+            return Graphics.FromImage(new Bitmap(1, 1));
         }
 
         public static bool CreateGraphicsFromForm(Control control, ref Graphics graphics)
         {
-            graphics = control.CreateGraphics();
+            graphics = CreateGraphicsFromForm(control);
             return graphics != null;
         }
 

@@ -81,6 +81,24 @@ namespace WMS.Tests
 
         static string Texts(Control c) => string.Join("\n", new[] { c.Text }.Concat(c.Controls.Cast<Control>().Select(Texts)).Where(t => t.Length > 0));
 
+        /// <summary>
+        /// The texts of the form's labels that the screen shows: visible, inside the client area of each control around them,
+        /// and painted there in their own colour.
+        /// </summary>
+        static string Shown(Form form)
+        {
+            form.Refresh();
+            using (System.Drawing.Bitmap pixel = new System.Drawing.Bitmap(1, 1))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(pixel))
+                return string.Join("\n", All(form).OfType<Label>().Where(l =>
+                {
+                    for (Control c = l; c != form; c = c.Parent)
+                        if (!c.Visible || !c.Parent.ClientRectangle.Contains(c.Bounds)) return false;
+                    g.CopyFromScreen(l.PointToScreen(new System.Drawing.Point(1, 1)), System.Drawing.Point.Empty, pixel.Size);
+                    return pixel.GetPixel(0, 0).ToArgb() == l.BackColor.ToArgb();
+                }).Select(l => l.Text));
+        }
+
         /// <summary>Hands a scanned code to the screen's scan handler.</summary>
         static void Scan(Form screen, string code)
         {
@@ -188,7 +206,7 @@ namespace WMS.Tests
         public void F22012_StartsPickingOfTheChosenIssueAtTheChosenDispatchPosition()
         {
             string shown = null;
-            Open(112, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Texts(f); Answer(f, "OK"); });
+            Open(112, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Shown(f); Answer(f, "OK"); });
 
             Assert.Contains("Doklad:\nVY-0012\nPozice:\nEXP-1", shown);
             Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));

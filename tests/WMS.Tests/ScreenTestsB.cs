@@ -63,7 +63,7 @@ namespace WMS.Tests
         public void F22014_ShowsHowFarThePickingOfTheChosenIssueIs()
         {
             string shown = null;
-            Open(114, inProgress => Click(inProgress, "_BtnOK"), issue => Click(issue, "_BtnOK"), f => shown = Texts(f));
+            Open(114, inProgress => Click(inProgress, "_BtnOK"), issue => Click(issue, "_BtnOK"), f => shown = Shown(f));
 
             Assert.Contains("Doklad:\nVY-0012\nVychystano:\n3\nPlanovano:\n5", shown);
         }

@@ -40,7 +40,7 @@ namespace WMS.Tests
         {
             string shown = null;
             Open(122, inProgress => Click(inProgress, "_BtnOK"), equipment => { ((DataGrid)Field(equipment, "GridVyber")).CurrentRowIndex = 1; Click(equipment, "_BtnOK"); },
-                f => { shown = Texts(f); Answer(f, "OK"); }, question => Answer(question, "Ne"));
+                f => { shown = Shown(f); Answer(f, "OK"); }, question => Answer(question, "Ne"));
 
             Assert.Contains("Doklad:\nPR-0022\nVozik:\nVZ-01", shown);
             Assert.Equal("110 4301 Z", Values(Database.Load(22264, 1122), "wms_funkce", "umisteni_2", "stav"));

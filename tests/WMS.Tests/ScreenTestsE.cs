@@ -20,7 +20,7 @@ namespace WMS.Tests
         public void F22101_ChosenIssueAndDispatchPositionStartPickingInTheFollowUpFunction()
         {
             string shown = null;
-            Open(201, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Texts(f); Answer(f, "OK"); });
+            Open(201, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Shown(f); Answer(f, "OK"); });
 
             Assert.Contains("Doklad:\nVY-0012\nPozice:\nEXP-1", shown);
             Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));
