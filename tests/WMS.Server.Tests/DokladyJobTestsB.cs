@@ -578,9 +578,9 @@ namespace WMS.Server.Tests
             Funkce(913, 22029);
             WmsDoklad(5, 913);
             Zaznam(445, 140, 450, "stav,string", new object[] { "0" });
-            Database.AddRelation(22694, 140, 0, 5);
-            Database.AddRelation(23122, 122, 0, 5);
-            Database.AddRelation(23122, 123, 0, 5);
+            Database.AddRelation(22694, 5, 0, 140);
+            Database.AddRelation(23122, 5, 0, 122);
+            Database.AddRelation(23122, 5, 0, 123);
 
             Realizace(5);
 
@@ -595,8 +595,8 @@ namespace WMS.Server.Tests
             Zaznam(211, 30, 311, "sklad,int", new object[] { 40 });
             Zaznam(22351, 122, 0, "stav_zasilky,int", new object[] { 20 });
             Registration.ReadLines(new[] { "folder 311 211" });
-            Database.AddRelation(23008, 30, 0, 5);
-            Database.AddRelation(23122, 122, 0, 5);
+            Database.AddRelation(23008, 5, 0, 30);
+            Database.AddRelation(23122, 5, 0, 122);
 
             Realizace(5);
 
@@ -612,7 +612,7 @@ namespace WMS.Server.Tests
             WmsDoklad(6, 915);
             Zaznam(22351, 122, 0, "stav_zasilky,int", new object[] { 20 });
             Zaznam(211, 130, 311, "stav,string", new object[] { "0" });
-            Database.AddRelation(23122, 122, 0, 5);
+            Database.AddRelation(23122, 5, 0, 122);
             Database.AddRows("from lcs.sk_polozka_baleni_22 sp where sp.baleni in (122)", "cislo_subjektu,int", new object[] { 130 });
             Database.AddRows("select cislo_subjektu from lcs.sk_hlavicka where stav = '0' and cislo_subjektu in (130)", "cislo_subjektu,int", new object[] { 130 });
 
@@ -646,13 +646,13 @@ namespace WMS.Server.Tests
             WmsDoklad(5, 917);
             Zaznam(445, 140, 450, "stav,string,wms_stav_baleni,string", new object[] { "0", "Z" });
             Zaznam(211, 30, 311, "sklad,int", new object[] { 40 }, "cislo_objektu,int,zdroj,int", new object[] { 31, 500 });
-            Database.AddRelation(22694, 140, 0, 5);
-            Database.AddRelation(23008, 30, 0, 5);
+            Database.AddRelation(22694, 5, 0, 140);
+            Database.AddRelation(23008, 5, 0, 30);
 
             Realizace(5);
 
             Assert.Contains(Database.Relations, r => r.Relation == 22432 && r.Record == 30 && r.Entry == 31 && r.Related == 140);
-            Assert.Contains(Database.Relations, r => r.Relation == 22431 && r.Record == 140 && r.Related == 30);
+            Assert.Contains(Database.Relations, r => r.Relation == 22431 && r.Record == 30 && r.Related == 140);
         }
 
         [Fact]

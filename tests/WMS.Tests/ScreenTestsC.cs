@@ -17,13 +17,15 @@ namespace WMS.Tests
     public partial class ScreenTests
     {
         [Fact]
-        public void F22018_CountsThePlannedGoodsOnThePlannedPosition()
+        public void F22018_CountsThePlannedGoodsOnThePlannedPositionAndEndsTheStockTaking()
         {
             string shown = null;
-            Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"));
+            Open(118, f => { shown = Texts(f); Scan(f, "A-01-01"); }, f => Scan(f, "ZB1"), f => Scan(f, "118"), f => Click(f, "_BtnOK"), f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.Contains("Pozice 1\nA-01-01\nZboží\nZB1\nŠroub M8\nMnožství\n120\nks", shown);
             Assert.Equal("R 118 4001", Values(Database.Load(22265, 1181), "stav", "pocet", "umisteni_1"));
+            Assert.Equal("R", Values(Database.Load(22264, 1118), "stav"));
+            Assert.Contains("relation 23616 1118 -> " + Saved(1351).RecordNumber, Database.Changes);
         }
 
         [Fact]

@@ -41,13 +41,15 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void F22035_HandsOverTheScannedShipmentWithTheExpedition()
+        public void F22035_HandsOverTheScannedShipmentWithTheExpeditionAndEndsInADispatch()
         {
             string shown = null;
-            Open(135, inProgress => Click(inProgress, "_BtnOK"), f => { shown = Texts(f); Scan(f, "ZS-0001"); });
+            Open(135, inProgress => Click(inProgress, "_BtnOK"), f => { shown = Texts(f); Scan(f, "ZS-0001"); }, f => f.Close(), end => Answer(end, "Ukončit"));
 
             Assert.Contains("Předání zásilek: PPL\nInfo\nExpedice:\nEX-01", shown);
             Assert.Contains("relation 23122 1135 -> 8101", Database.Changes);
+            Assert.Equal("R 30 30", Values(Database.Load(22264, 1135), "stav") + " " + Values(Database.Load(22351, 8101), "stav_zasilky") + " " + Values(Database.Load(22351, 8102), "stav_zasilky"));
+            Assert.Contains("relation 23585 1135 -> " + Saved(22388).RecordNumber, Database.Changes);
         }
 
         [Fact]

@@ -270,16 +270,20 @@ namespace Noris.Srv
 
     public enum OpenForType { New, Edit, NotSpecified, Update = Edit, AttributesChanged, InsertNew = New, ModifyCurrent = Edit }
 
-    /// <summary>Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right).</summary>
+    /// <summary>
+    /// Side of a dynamic relation (Forward and LeftSide are the left side, Backward and RightSide the right). Detail and ChildToParent
+    /// are the left: 012 reads and writes a WMS document's relations (23122, 22694, 23008, 23585) with them from the document, the
+    /// side the client's "L" and 012's joins put it on.
+    /// </summary>
     public enum RelationSide
     {
         Left, Right, LeftSide = Left, RightSide = Right, Forward = Left, Backward = Right, LEFT = Left, RIGHT = Right, A = Left, B = Right, Master = Left, Entry = Right,
         Parent = Left, Primary = Left, First = Left, Role1 = Left, Src = Left, FromSource = Left, Lhs = Left, Input = Left, Masters = Left, ParentToChild = Left,
         DYNAMIC_RELATION_SIDE_PARENT = Left, Cyclic = Left, AuxUnique = Left, RightIsFollower = Left,
-        Detail = Right, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
+        Detail = Left, Child = Right, Slave = Right, Secondary = Right, Second = Right, Role2 = Right, Dest = Right, FromTarget = Right, Output = Right, RecordTwo = Right,
         Up = Left, Source = Left, SourceSide = Left,
         Destination = Right, Target = Right,
-        ChildToParent = Right, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right,
+        ChildToParent = Left, DYNAMIC_RELATION_SIDE_CHILD = Right, Partner = Right, Foreign = Right, RightIsMaster = Right,
         Retrieve = Left, UpDown = Left, DownUp = Right,
         rsLeft = Left,
         rsRight = Right,
