@@ -215,8 +215,11 @@ namespace WMS.Tests
         [Fact]
         public void F22034_SetsTheChosenPositionAsDefaultOfTheGoodsPickedInTheMultiSelect()
         {
-            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); Click(goods, "_BtnOk"); }, question => Answer(question, "Ano"));
+            int shown = 0;
+            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); shown = ((DataGrid)Field(goods, "_GridVybrano")).VisibleRowCount; Click(goods, "_BtnOk"); },
+                question => Answer(question, "Ano"));
 
+            Assert.Equal(1, shown);
             Assert.Contains("relation 2803 2001 -> 4001", Database.Changes);
             Assert.Contains("Funkce proběhla úspěšně.", _Messages);
         }

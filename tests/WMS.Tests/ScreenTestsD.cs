@@ -24,10 +24,20 @@ namespace WMS.Tests
         public void F22029_AddsTheBoxPickedInTheMultiSelectUnderThePallet()
         {
             string shown = null;
+            ArrayList chosen = null, available = null;
             Open(129, inProgress => Click(inProgress, "_BtnOK"), f => { shown = Texts(f); Tab(f, 1); Click(f, "_BtnEditSlaves"); },
-                boxes => { Answer(boxes, "Vyber"); Click(boxes, "_BtnOk"); });
+                boxes =>
+                {
+                    chosen = ((Base.AdvancedDataGrid)Field(boxes, "_GridVybrano")).RecordNumbers();
+                    ((TabControl)Field(boxes, "_TabControl1")).SelectedIndex = 1;
+                    available = ((Base.AdvancedDataGrid)Field(boxes, "GridVyber")).RecordNumbers();
+                    Answer(boxes, "Vyber");
+                    Click(boxes, "_BtnOk");
+                });
 
             Assert.Contains("Balení vyšší úrovně TB-0001\nTransportní balení\nBaleni:\nTB-0001", shown);
+            Assert.Equal(new[] { 7003 }, chosen.Cast<int>());
+            Assert.Equal(new[] { 7002 }, available.Cast<int>());
             Assert.Contains("relation 23122 1129 -> 7002", Database.Changes);
             Assert.Contains("relation 23122 1129 -> 7003", Database.Changes);
         }

@@ -91,6 +91,7 @@ namespace Base
         public readonly Dictionary<string, ColumnFilterItem> ColumnFilterItems = new Dictionary<string, ColumnFilterItem>();
 
         private DataView _DView;
+        private int _BoundRows;
         private HitTestInfo _HTI = HitTestInfo.Nowhere;
 
         public bool MultiSelect = false;
@@ -186,6 +187,8 @@ namespace Base
         public void RedrawWithFilter()
         {
             if (_DView == null) return;
+            // Mono's grid shows no rows added to its view after binding: a bound view whose rows changed since is bound again.
+            bool changed = DataSource == _DView && RowCount != _BoundRows;
             List<string> conditions = new List<string>();
             string sort = string.Empty;
             foreach (ColumnFilterItem item in ColumnFilterItems.Values)
@@ -206,6 +209,8 @@ namespace Base
                 throw new FilterException(ex.Message, ex);
             }
             _DView.Sort = sort;
+            if (changed) Reinitialize(false);
+            _BoundRows = RowCount;
         }
 
         /// <summary>Binds the view again so new table styles take effect.</summary>
