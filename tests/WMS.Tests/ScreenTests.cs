@@ -158,6 +158,23 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void F22001_ListTabsShowTheScannedItemsTheDeliveryNotesLinesAndWhatIsLeftOfThem()
+        {
+            string[] lists = new string[3];
+            Open(101, select => Click(select, "_BtnOK"), f =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Tab(f, i + 1);
+                    lists[i] = string.Join(",", ((GridTabPage)((TabControl)Field(f, "TabControl")).SelectedTab).GetValues().Cast<object>());
+                }
+            });
+
+            Assert.Empty(_Messages);
+            Assert.Equal(new[] { "", "50011", "50011" }, lists);
+        }
+
+        [Fact]
         public void FSber_QuantityThatIsNoNumberIsRefused()
         {
             Open(101, select => Click(select, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "abc"), f => Click(f, "BtnOK"));
