@@ -37,10 +37,10 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void F22003_ShowsTheScannedGoodsAndGivesThemTheScannedCatalogueNumber()
+        public void F22003_ShowsTheScannedGoodsAndGivesThemTheTypedCatalogueNumber()
         {
             string shown = null;
-            Open(103, f => Scan(f, "ZB1"), f => { shown = Texts(f); Answer(f, "Nové kat. číslo"); }, number => ((WmsInputForm)number).OnRetrieveMessage("K-1"));
+            Open(103, f => Scan(f, "ZB1"), f => { shown = Texts(f); Answer(f, "Nové kat. číslo"); }, number => { All(number).OfType<TextBox>().Single().Text = "K-1"; Answer(number, "OK"); });
 
             Assert.Contains("Informace o zboží: ZB1 - Šroub M8\nInfo\nNazev:\nŠroub M8\nSkladem:\n150", shown);
             Assert.Equal("K-1 E 2001", Values(Saved(392), "reference_subjektu", "typ_katalogoveho_cisla", "zdroj"));
