@@ -152,11 +152,11 @@ namespace NorisHost
                 result.Merge(answer.Rows.Copy(), false, MissingSchemaAction.Add);
             else if (Regex.IsMatch(sql ?? "", @"^\s*select\b", RegexOptions.IgnoreCase))
             {
-                // As a database does: no rows, the columns the select list names.
+                // As a database does: no rows, the columns the select list names (a quoted alias without its quotes).
                 new SqlParser(sql).GetColumnsList(out StringArray columns);
                 foreach (string column in columns)
                 {
-                    string expression = column, name = SqlParser.GetColumnAlias(ref expression);
+                    string expression = column, name = SqlParser.GetColumnAlias(ref expression).Trim('\'', '"', '[', ']');
                     if (!name.EndsWith("*") && !result.Columns.Contains(name)) result.Columns.Add(name);
                 }
             }
