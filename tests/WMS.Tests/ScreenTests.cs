@@ -81,6 +81,24 @@ namespace WMS.Tests
 
         static string Texts(Control c) => string.Join("\n", new[] { c.Text }.Concat(c.Controls.Cast<Control>().Select(Texts)).Where(t => t.Length > 0));
 
+        /// <summary>
+        /// The texts of the form's labels that the screen shows: visible, inside the client area of each control around them,
+        /// and painted there in their own colour.
+        /// </summary>
+        static string Shown(Form form)
+        {
+            form.Refresh();
+            using (System.Drawing.Bitmap pixel = new System.Drawing.Bitmap(1, 1))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(pixel))
+                return string.Join("\n", All(form).OfType<Label>().Where(l =>
+                {
+                    for (Control c = l; c != form; c = c.Parent)
+                        if (!c.Visible || !c.Parent.ClientRectangle.Contains(c.Bounds)) return false;
+                    g.CopyFromScreen(l.PointToScreen(new System.Drawing.Point(1, 1)), System.Drawing.Point.Empty, pixel.Size);
+                    return pixel.GetPixel(0, 0).ToArgb() == l.BackColor.ToArgb();
+                }).Select(l => l.Text));
+        }
+
         /// <summary>Hands a scanned code to the screen's scan handler.</summary>
         static void Scan(Form screen, string code)
         {
@@ -140,6 +158,23 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void F22001_ListTabsShowTheScannedItemsTheDeliveryNotesLinesAndWhatIsLeftOfThem()
+        {
+            string[] lists = new string[3];
+            Open(101, select => Click(select, "_BtnOK"), f =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Tab(f, i + 1);
+                    lists[i] = string.Join(",", ((GridTabPage)((TabControl)Field(f, "TabControl")).SelectedTab).GetValues().Cast<object>());
+                }
+            });
+
+            Assert.Empty(_Messages);
+            Assert.Equal(new[] { "", "50011", "50011" }, lists);
+        }
+
+        [Fact]
         public void FSber_QuantityThatIsNoNumberIsRefused()
         {
             Open(101, select => Click(select, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "abc"), f => Click(f, "BtnOK"));
@@ -188,7 +223,7 @@ namespace WMS.Tests
         public void F22012_StartsPickingOfTheChosenIssueAtTheChosenDispatchPosition()
         {
             string shown = null;
-            Open(112, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Texts(f); Answer(f, "OK"); });
+            Open(112, issue => Click(issue, "_BtnOK"), position => Click(position, "_BtnOK"), f => { shown = Shown(f); Answer(f, "OK"); });
 
             Assert.Contains("Doklad:\nVY-0012\nPozice:\nEXP-1", shown);
             Assert.Equal("110 5112 4201 7", Values(Saved(22264), "wms_funkce", "podklad", "umisteni_2", "operator"));
@@ -197,8 +232,11 @@ namespace WMS.Tests
         [Fact]
         public void F22034_SetsTheChosenPositionAsDefaultOfTheGoodsPickedInTheMultiSelect()
         {
-            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); Click(goods, "_BtnOk"); }, question => Answer(question, "Ano"));
+            int shown = 0;
+            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); shown = ((DataGrid)Field(goods, "_GridVybrano")).VisibleRowCount; Click(goods, "_BtnOk"); },
+                question => Answer(question, "Ano"));
 
+            Assert.Equal(1, shown);
             Assert.Contains("relation 2803 2001 -> 4001", Database.Changes);
             Assert.Contains("Funkce proběhla úspěšně.", _Messages);
         }
