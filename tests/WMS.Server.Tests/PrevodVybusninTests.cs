@@ -88,7 +88,7 @@ namespace WMS.Server.Tests
 
             Assert.StartsWith("GatWMS023112", zprava);
             Assert.Contains("S-0", zprava);
-            Assert.Contains(Database.Statements, s => s.Contains("NOT IN (901,902)") && s.Contains("sarze=900"));
+            Assert.Contains(Database.Statements, s => s.Contains("NOT IN (@uzid)") && s.Contains("uzid='901,902'") && s.Contains("sarze=900"));
         }
     }
 }
