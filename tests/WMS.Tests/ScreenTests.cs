@@ -94,6 +94,8 @@ namespace WMS.Tests
                 {
                     for (Control c = l; c != form; c = c.Parent)
                         if (!c.Visible || !c.Parent.ClientRectangle.Contains(c.Bounds)) return false;
+                    // Each label is painted before it is read: the form's Refresh paints its own window only.
+                    l.Refresh();
                     g.CopyFromScreen(l.PointToScreen(new System.Drawing.Point(1, 1)), System.Drawing.Point.Empty, pixel.Size);
                     return pixel.GetPixel(0, 0).ToArgb() == l.BackColor.ToArgb();
                 }).Select(l => l.Text));
