@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Security;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -60,8 +61,8 @@ public class NInstance
 	}
 	
 	/// <summary>
-	/// Builds the RECORD element by string concatenation; attribute values are inserted as they
-	/// are, without XML escaping.
+	/// Builds the RECORD element by string concatenation; attribute values are XML-escaped as they
+	/// are inserted.
 	/// </summary>
 	public string CreateXml(bool generateEntries)
 	{
@@ -97,7 +98,7 @@ public class NInstance
 				{
 					ss += "<SLAVE ";
 					for (int c = 0; c < Entries.Columns.Count; c++)
-						ss += Entries.Columns[c].ColumnName + "=\"" + Entries.Rows[row][c] + "\" ";
+						ss += Entries.Columns[c].ColumnName + "=\"" + SecurityElement.Escape(Entries.Rows[row][c].ToString()) + "\" ";
 					ss += ">";
 					// Relation rows are matched to the entry by cislo_objektu, which FillEntries
 					// sets to the entry's ENTRYID; EntriesRelations must be non-null whenever
@@ -280,7 +281,7 @@ public class NInstance
 		{
 			string rv = "";
 			for (int c = 0; c < Columns.Count; c++)
-				rv += Columns[c].ColumnName + "=\"" + Rows[0][c].ToString() + "\" ";
+				rv += Columns[c].ColumnName + "=\"" + SecurityElement.Escape(Rows[0][c].ToString()) + "\" ";
 			return rv;
 		}
 	}
@@ -298,7 +299,7 @@ public class NInstance
 		{
 			string rv = "";
 			for (int c = 0; c < Columns.Count; c++)
-				rv += Columns[c].ColumnName + "=\"" + Rows[row][c] + "\" ";
+				rv += Columns[c].ColumnName + "=\"" + SecurityElement.Escape(Rows[row][c].ToString()) + "\" ";
 			return rv;
 		}
 	}
@@ -336,7 +337,7 @@ public class NInstance
 		
 		public string GetRelationAtString(DataRow dr)
 		{
-  			return "RELID=\"" + dr["RELID"] + "\" ORIENTATION=\"" + dr["ORIENTATION"] + "\" RELNAME=\"" + dr["RELNAME"] + "\" TRANSFORMATION=\"" + dr["TRANSFORMATION"] + "\"";
+  			return "RELID=\"" + SecurityElement.Escape(dr["RELID"].ToString()) + "\" ORIENTATION=\"" + SecurityElement.Escape(dr["ORIENTATION"].ToString()) + "\" RELNAME=\"" + SecurityElement.Escape(dr["RELNAME"].ToString()) + "\" TRANSFORMATION=\"" + SecurityElement.Escape(dr["TRANSFORMATION"].ToString()) + "\"";
   		}
 		
   		public string GetRecordAtString(int row)
@@ -345,9 +346,9 @@ public class NInstance
 	
   		public string GetRecordAtString(DataRow dr)
 		{
-  			return "CLASSID=\"" + dr["CLASSID"] + "\" CLASSNAME=\"" + dr["CLASSNAME"] + "\" SUBJECTID=\"" + dr["SUBJECTID"] + "\" GUNID=\"" + dr["GUNID"] + "\" NAME=\"" + dr["NAME"]
-  				 + "\" REFERENCE=\"" + dr["REFERENCE"] + "\" FOLDERID=\"" + dr["FOLDERID"] + "\" FOLDERNAME=\"" + dr["FOLDERNAME"] + "\" TIMESTAMP=\"" + dr["TIMESTAMP"]
-  				 + "\" datum_vzniku=\"" + dr["datum_vzniku"] + "\" last_update=\"" + dr["last_update"] + "\"";
+  			return "CLASSID=\"" + SecurityElement.Escape(dr["CLASSID"].ToString()) + "\" CLASSNAME=\"" + SecurityElement.Escape(dr["CLASSNAME"].ToString()) + "\" SUBJECTID=\"" + SecurityElement.Escape(dr["SUBJECTID"].ToString()) + "\" GUNID=\"" + SecurityElement.Escape(dr["GUNID"].ToString()) + "\" NAME=\"" + SecurityElement.Escape(dr["NAME"].ToString())
+  				 + "\" REFERENCE=\"" + SecurityElement.Escape(dr["REFERENCE"].ToString()) + "\" FOLDERID=\"" + SecurityElement.Escape(dr["FOLDERID"].ToString()) + "\" FOLDERNAME=\"" + SecurityElement.Escape(dr["FOLDERNAME"].ToString()) + "\" TIMESTAMP=\"" + SecurityElement.Escape(dr["TIMESTAMP"].ToString())
+  				 + "\" datum_vzniku=\"" + SecurityElement.Escape(dr["datum_vzniku"].ToString()) + "\" last_update=\"" + SecurityElement.Escape(dr["last_update"].ToString()) + "\"";
   		}
 		
 	}
