@@ -232,7 +232,15 @@ namespace XmlCommunicator
 			// is logged off at tick 120, i.e. after 10 idle minutes. Every call resets _TimerTicks
 			// to 0.
 			if((long)_TimerTicks == _CasOdpojeniMin*12)
-				Disconnect();
+			{
+				try
+				{
+					Disconnect();
+				}
+				catch (XmlConnectorException)
+				{
+				}
+			}
 			_TimerTicks ++;
 		}
 
@@ -321,10 +329,10 @@ namespace XmlCommunicator
 					_Reconnect();
 					
 				output = _ServiceGate.ProcessXml(_SessionToken, inputXml);
-				// The position must be greater than 0, so this marker text at the very start of
-				// the reply does not trigger a reconnect. At most one reconnect and retry happens
+				// The marker anywhere in the reply, including at its very start, triggers a
+				// reconnect. At most one reconnect and retry happens
 				// per call.
-				if (0 < output.IndexOf("ERROR: ServerToClientData is null. Session is not defined on server."))
+				if (0 <= output.IndexOf("ERROR: ServerToClientData is null. Session is not defined on server."))
 				{
 					_Reconnect();
 					output = _ServiceGate.ProcessXml(_SessionToken, inputXml);
@@ -420,6 +428,8 @@ namespace XmlCommunicator
             _Credentials = null;
             Domain = domain;
             _Credentials = new NetworkCredential(login, heslo, Domain);
+            if (_ServiceGate != null)
+                _ServiceGate.Credentials = _Credentials;
         }
         
         public static string Domain
