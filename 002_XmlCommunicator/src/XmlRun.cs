@@ -103,6 +103,8 @@ namespace XmlCommunicator
 			if (_Params.Count > 0) {
 				foreach (string key in Params.Keys) {
 					 
+					if (_Params [key] == null)
+						continue;
 					string payload = _Params [key].ToString ();
 					// Decimal text follows the current culture; a comma separator is swapped for a
 					// point, e.g. 12,5 becomes 12.5.
