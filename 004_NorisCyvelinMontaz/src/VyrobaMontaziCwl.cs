@@ -385,8 +385,9 @@ public class VyrobaMontaziCwl : NrsCowley
             cowleyPrijemProj.ParamsOK = true;
             cowleyPrijemProj.Run();
 
-            // The code reads ResultSet[0] without checking Count, so an empty result from the step
-            // before ends in an error here.
+            // When the step before issues no document, there is nothing to complete.
+            if (cowleyPrijemProj.ResultSet.Count == 0)
+                return;
             var cowleyVydPopt =
                 GetCowley(SqlSelect.GetClassNumber(cowleyPrijemProj.ResultSet[0]),
                     "dotazeni_vyr_cisel",
@@ -397,6 +398,8 @@ public class VyrobaMontaziCwl : NrsCowley
             cowleyVydPopt.Run();
 
 
+            if (cowleyVydPopt.ResultSet.Count == 0)
+                return;
             var cowleyVydPoptRealizuj =
                 GetCowley(SqlSelect.GetClassNumber(cowleyVydPopt.ResultSet[0]),
                     "realizuj",
