@@ -95,12 +95,14 @@ namespace Noris.Cyvelin.Honeywell
 					// Without a mail code, addresses come from the organizations in relation 5510.
 					// An organization without an e-mail yields an empty string, which is skipped
 					// when recipients are built.
-					nAdrs = SqlSelect.GetRecordsForRelation(5510, doklad, RelationSide.Destination, out arrOrgs);
-					if (nAdrs > 0)
+					int nOrgs = SqlSelect.GetRecordsForRelation(5510, doklad, RelationSide.Destination, out arrOrgs);
+					if (nOrgs > 0)
 					{
 						foreach (int i in arrOrgs)
 						{
-							adrs.Add(Globals.GetEmail(i));
+							string email = Globals.GetEmail(i);
+							adrs.Add(email);
+							if (!String.IsNullOrEmpty(email)) nAdrs++;
 						}
 					}
 
