@@ -31,12 +31,12 @@ namespace Noris.Cyvelin.Honeywell
 				int ClassNo;
 				int DefPolohy;
 				ClassNo = SqlSelect.GetClassNumber(Sklad);
-				// Returns 0 when the warehouse has no default; unlike ResetAfter, this path does
-				// not test for 0 before writing it into the rows.
+				// Returns 0 when the warehouse has no default; as in ResetAfter, this path
+				// tests for 0 and then leaves the rows empty.
 				DefPolohy = SqlSelect.GetAttributeInt32(ClassNo, Sklad, "implicitni_umisteni", false, 0);
 				for (int i = 0; i < _Inst.Entries.RowCount();i++)
 				{
-					if (_Inst.Entries.IsNull(i, "umisteni"))
+					if (DefPolohy > 0 && _Inst.Entries.IsNull(i, "umisteni"))
 						_Inst.DataContainer.SetRelation(_Inst.Entries, i, "umisteni", DefPolohy);		
 				}
 			}
