@@ -111,8 +111,11 @@ namespace Noris.Cyvelin.Honeywell
 					SqlSelect.ExecuteNonQuery(sQuery);
 
 					// Links each item to the activity already attached (10785) to its source
-					// movement item. No delete comes first, so every qualifying save inserts these
-					// rows again.
+					// movement item. Existing rows are deleted first, so a repeated save rebuilds
+					// them.
+					sQuery = "delete lcs.objektsubjekt where cislo_vztahu = 10784 and cislo_dokladu =" + Format.ToSql(this._Inst.RecordNumber);
+					SqlSelect.ExecuteNonQuery(sQuery);
+
 					sQuery = @"insert lcs.objektsubjekt
 					        (cislo_vztahu, cislo_dokladu, cislo_objektu, cislo_subjektu)
 					        select 10784, sp.cislo_subjektu, sp.cislo_objektu, v.cislo_subjektu
