@@ -412,9 +412,9 @@ namespace Noris.Cyvelin.Honeywell
     /// <returns></returns>
     private string _GetOffset(int count)
     {
-      // ORDER BY 1 sorts by the first column so offset paging is repeatable; if that column is not
-      // unique, rows may repeat or be missed between pages.
-      return string.Format(" ORDER BY 1 OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", count, Params_DataNumberOfRows);
+      // Sorts by the first exported column, skipping leading columns such as a prepended constant, so
+      // offset paging is repeatable; if that column is not unique, rows may repeat or be missed between pages.
+      return string.Format(" ORDER BY {2} OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", count, Params_DataNumberOfRows, Params_DataStartColumnIndex + 1);
     }
     /// <summary>
     /// Vrátí víceúrovňový název objektu (databáze.schéma.tabulka) s každou částí uzavřenou v hranatých závorkách.
@@ -500,7 +500,8 @@ namespace Noris.Cyvelin.Honeywell
       if (i > 0) txt += "_" + i.ToString("00000");
       // Inserts the suffix before the extension, e.g. "out.csv" becomes
       // "out_Full_2024-03-07_09-05-02_CZENG.csv"; Replace acts on every occurrence of the
-      // extension text, and a path without an extension would throw here.
+      // extension text, and a path without an extension gets the suffix appended at its end.
+      if (string.IsNullOrEmpty(orgFilePathExtension)) return originalFilePath + txt;
       return originalFilePath.Replace(orgFilePathExtension, txt + orgFilePathExtension);
     }
     /// <summary>
@@ -511,10 +512,11 @@ namespace Noris.Cyvelin.Honeywell
       using (var sftp = new SftpClient(_GetConnectionInfo()))
       {
         sftp.Connect();
-        // Every entry returned by the listing is deleted, whatever its kind.
+        // Every file entry returned by the listing is deleted; directories are skipped.
         var files = sftp.ListDirectory(Params_SftpDirectory);
         foreach (var file in files)
         {
+          if (file.IsDirectory || file.Name == "." || file.Name == "..") continue;
           sftp.DeleteFile(file.FullName);
         }
         sftp.Disconnect();
