@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Noris.Srv;
@@ -142,7 +143,6 @@ namespace Noris.Cyvelin.Honeywell
 						koef[5] = ds2.GetItemDecimal(0, "koef5");
 
 						//zjištění kurzu
-						lastNC = nc;
 						kod_meny = ds.GetItemString(0, "kod_meny", "");
 						if(kod_meny=="") {
 							kurz = 1;
@@ -161,6 +161,7 @@ namespace Noris.Cyvelin.Honeywell
 						if(kurz==0)	//převodní kurz je 0, nepočítáme
 							continue;
 						pocmeny = kurz;
+						lastNC = nc;
 
 					}
 					
@@ -213,8 +214,8 @@ namespace Noris.Cyvelin.Honeywell
 
 					// The price is put into the formula text as a literal and evaluated by SQL,
 					// rounded to 2 decimals.
-					string pocet = pocetni_vyraz.Replace("vychozi_cena",cena.ToString());
-					pocet = pocet.Replace("vychozi_druha_cena", koncova_cena_jedn.ToString());
+					string pocet = pocetni_vyraz.Replace("vychozi_cena",cena.ToString(CultureInfo.InvariantCulture));
+					pocet = pocet.Replace("vychozi_druha_cena", koncova_cena_jedn.ToString(CultureInfo.InvariantCulture));
 					pocet = "round("+ pocet +",2)";
 
 					ups.Reset();
