@@ -272,7 +272,7 @@ namespace Noris.Cyvelin.Honeywell
                             //**Napojeni aktivit za prijemku
                             insP.EntriesRelations.AddRelation(vztahPrDoklAktivita, insA.RecordNumber, rowIndexPr);
                             //Pokud aktivity se zapisuji primo na position
-                            if (insP.Master.Columns.Contains("aktivita"))
+                            if (insP.Entries.Columns.Contains("aktivita"))
                                 insP.Entries.SetItem<int>(rowIndexPr, "aktivita", insA.RecordNumber);
                         }
                     }
