@@ -149,7 +149,7 @@ namespace Noris.Cyvelin.Honeywell
                             break;
                     }
 
-                    zadost.MasterRelations.AddRelation(relation, subjekt, RelationSide.B);
+                    if (relation != 0) zadost.MasterRelations.AddRelation(relation, subjekt, RelationSide.B);
                     // Rewritten for every record; only the final total over all records stays.
                     zadost.Master.SetItem<string>(0, "hmotnost", Message.GetMessage(sError) + hmotnost.ToString("0.0") + " kg");
                 }
