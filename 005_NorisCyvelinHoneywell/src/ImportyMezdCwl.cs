@@ -88,12 +88,12 @@ namespace Noris.Cyvelin.Honeywell
                     if (dat_splat < dnes)
                         dat_splat = dnes;
 
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "datum_splneno", dat_splat);
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "datum_vystaveno", dnes);
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "modul_puvod", "4"); //nezname
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "stav", "4");   //realizace
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "mena", _Mena);
-                    inst_platby.Master.DataContainer.SetRelation(inst_platby.Master, row, "kod_meny", mena);
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "datum_splneno", dat_splat);
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "datum_vystaveno", dnes);
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "modul_puvod", "4"); //nezname
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "stav", "4");   //realizace
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "mena", _Mena);
+                    inst_platby.Master.DataContainer.SetRelation(inst_platby.Master, 0, "kod_meny", mena);
 
                     decimal castka_celkem = 0;
 
@@ -157,14 +157,14 @@ namespace Noris.Cyvelin.Honeywell
                         inst_platby.Entries.DataContainer.SetItem(inst_platby.Entries, erow, "specificky_symbol", ds.GetItemString(row, "SPECM"));
                         inst_platby.Entries.DataContainer.SetItem(inst_platby.Entries, erow, "variabilni_symbol", variab_sym);
                         inst_platby.Entries.DataContainer.SetRelation(inst_platby.Entries, erow, "cislo_organizace", organiz);
-                        inst_platby.Entries.DataContainer.SetItem(inst_platby.Entries, erow, "variabilni_symbol", ds.GetItemDecimal(row, "castka", 0));
+                        inst_platby.Entries.DataContainer.SetItem(inst_platby.Entries, erow, "castka", ds.GetItemDecimal(row, "castka", 0));
 
                         // The total is the row amount summed once per entry, so 15 times the row
                         // amount.
                         castka_celkem += ds.GetItemDecimal(row, "castka", 0);
                     }
 
-                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, row, "castka_celkem", castka_celkem);
+                    inst_platby.Master.DataContainer.SetItem(inst_platby.Master, 0, "castka_celkem", castka_celkem);
                     inst_platby.Name = "Import mezd " + obdobi;
 
                     inst_platby.Update();
@@ -173,13 +173,6 @@ namespace Noris.Cyvelin.Honeywell
 
 
                 DbTransaction.Current.SetComplete();
-            }
-            catch
-            {
-                // Any exception is rethrown only inside an outer transaction; otherwise End rolls
-                // back.
-                if (DbTransaction.Current.IsNested)
-                    throw;
             }
             finally
             {
