@@ -147,15 +147,15 @@ namespace Noris.Cyvelin.Honeywell
             parentNode.RemoveChild(nodeDelNotRefs);
           }
           nodeDelNotRefs = e.RecordDocument.CreateElement("OrderReference", namespaceUri);
-          // When no order holds this object, FirstOrDefault returns a default pair and the ref is
-          // read from a default value.
+          // When no order holds this object, FirstOrDefault returns a default pair with no ref, and
+          // the line gets no order reference.
           var order = orderReferences.Where(x => x.Value.entries.Contains(cislo_objektu)).FirstOrDefault();
           (nodeDelNotRefs as XmlElement).SetAttribute("ref", order.Value.def);
           var nodeDelNoteLineID = e.RecordDocument.CreateElement("LineID", namespaceUri);
           nodeDelNoteLineID.InnerText = string.Format("{0}", e.RecordInstance.Entries.GetItem<int>(indexInEntries, "cislo_radky_podkladu", 0));
           nodeDelNotRefs.AppendChild(nodeDelNoteLineID);
 
-          nodeDelNotRef.ParentNode.InsertBefore(nodeDelNotRefs, nodeDelNotRef);
+          if (order.Value.def != null) nodeDelNotRef.ParentNode.InsertBefore(nodeDelNotRefs, nodeDelNotRef);
         }
         var positionDesc = _GetSqlString(sqlForNameOfPosition, e.RecordInstance.RecordNumber, cislo_objektu);
         var catalogueItemIdentification = _GetSqlString(sqlForCatalogueItemIdentification, e.RecordInstance.RecordNumber, cislo_objektu);
