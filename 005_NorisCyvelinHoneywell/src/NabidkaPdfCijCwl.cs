@@ -917,7 +917,7 @@ public void nabidka_html_cij_gat()
 			+"	sh.organizace, " 
 			+"	sh.stav, " 
 			+"	case when sh.stav = '1' and " 
-			+"	datediff(day, sh.datum_plan, dateadd(day, 8 "
+			+"	datediff(day, sp.datum_plan, dateadd(day, 8 "
 			+"	-DATEPART(dw, sh.datum),sh.datum)) < 0  " 
 			+"	then 'A' else 'N' end dodani_priblizne " 
 			+" FROM lcs.sk_hlavicka sh " 
