@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using Noris.Srv;
 using Noris.LCS.Base;
 using Noris.Repo;
@@ -336,8 +337,8 @@ namespace Noris.Cyvelin.Honeywell
                         //E: výpočet ceny z ceníku přes kurz, koeficienty, clo, dopravu a přepočet MJ
                         decimal cena = (cena_z_pol_cen_vychozi * kurz_2up * (koef[1] * koef[2] + koef[3] * koef[4] + jmonosnik / 100.0m + doprava / 100.0m) + koef[5] + ostatnintkls) / me_act;
                         //F: dosadím cenu do vzorce a přepíšu příslušné pole dle typu aktualizace
-                        string vzorec_cen_act = vzorec_ceny.Replace("vychozi_cena", cena.ToString());
-                        vzorec_cen_act = vzorec_cen_act.Replace("vychozi_druha_cena", cena_z_pol_cen_druha.ToString());
+                        string vzorec_cen_act = vzorec_ceny.Replace("vychozi_cena", cena.ToString(CultureInfo.InvariantCulture));
+                        vzorec_cen_act = vzorec_cen_act.Replace("vychozi_druha_cena", cena_z_pol_cen_druha.ToString(CultureInfo.InvariantCulture));
                         sql = "update lcs.nabidkova_cena set ";
                         // Type "1" writes the formula into nova_cena; every other type overwrites
                         // cena directly.
