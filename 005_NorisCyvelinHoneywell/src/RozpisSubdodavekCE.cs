@@ -171,6 +171,10 @@ namespace Noris.Cyvelin.Honeywell
             //procházím položky záznamu a pro ně hledám vztahy na rozpis subdodávek
             for (int rowPol = 0; rowPol < _Instance.Entries.Rows.Count; rowPol++)
             {
+                // Rows that already have breakdowns attached were handled by an earlier save.
+                Int32Array existing;
+                if (_Instance.EntriesRelations.GetRelations(_DynRelNumber, rowPol, out existing) > 0)
+                    continue;
                 switch (_Instance.ClassNumber)
                 {
                     case 211:
