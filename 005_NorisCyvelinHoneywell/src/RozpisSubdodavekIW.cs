@@ -220,8 +220,8 @@ namespace Noris.Cyvelin.Honeywell
             }
             catch (Exception ex)
             {
-                // The failure is reported here and not rethrown, so the catch in the closing
-                // handler never sees it and the window still closes.
+                // Message.Error ends the save with an exception, which the closing handler catches
+                // to keep the window open.
                 Message.Error("Data nebyla uložena. - " + ex.Message);
             }
             finally
@@ -334,6 +334,7 @@ namespace Noris.Cyvelin.Honeywell
                         break;
                     case ModRes.NO:
                         Message.Info("Data nebyla uložena.");
+                        DataContainer.Datastores["RozpisSubdodavek"].Retrieve();
                         break;
                     case ModRes.CANCEL:
                         e.Close = false;
