@@ -414,7 +414,7 @@ ORDER BY e.cislo_subjektu desc ";
 			"{XR;0000,0000,0451,0451,A|}",
 			"{AX;-000,-000,+00|}",
 			"{U2;0120|}"
-				}, 3);
+				}, 6);
 		}
 
 		private Datastore _GetDataStore(string sql)
