@@ -28,7 +28,7 @@ namespace Noris.Cyvelin.Honeywell
                 // Picks one price-list subject linked through relation 22263 to the BOM items.
                 // Items tied to another price list are left out of the sum below; items with no
                 // link are counted.
-                int? cenikPolDobzboDleKK = (int)NrsSystem.SqlSelect.GetInt32("SELECT top 1 ps.cislo_subjektu FROM lcs.kmenova_karta_polozka kkp left outer join lcs.objektsubjekt ps ON ps.cislo_objektu=kkp.cislo_objektu AND ps.cislo_vztahu=22263 WHERE kkp.cislo_subjektu=" + NrsSystem.Format.ToSql(skladKK));
+                int? cenikPolDobzboDleKK = NrsSystem.SqlSelect.GetInt32("SELECT top 1 ps.cislo_subjektu FROM lcs.kmenova_karta_polozka kkp join lcs.objektsubjekt ps ON ps.cislo_objektu=kkp.cislo_objektu AND ps.cislo_vztahu=22263 WHERE kkp.cislo_subjektu=" + NrsSystem.Format.ToSql(skladKK), 0);
                 string queryCena = "select sum(kkp.pocet*nc.cena) cena ,count(kkp.cislo_subjektu)pocet_polozek,sum(case isnull(kkp.pocet*nc.cena,0)  when 0 then 1 else 0 end)pocet_nulovych from lcs.kmenova_karta_polozka kkp join lcs.nabidkova_cena nc on nc.zdroj = kkp.zdroj and nc.cenova_uroven=" + NrsSystem.Format.ToSql(cenUrKK) +
                     " join lcs.kmenova_karta_skladu kks on kks.cislo_subjektu=kkp.zdroj left outer join lcs.objektsubjekt ps ON ps.cislo_objektu=kkp.cislo_objektu AND ps.cislo_vztahu=22263"+
                     " WHERE kkp.cislo_subjektu =" + NrsSystem.Format.ToSql(skladKK)+ " AND (ps.cislo_subjektu=" + NrsSystem.Format.ToSql(cenikPolDobzboDleKK) +" or ps.cislo_subjektu is null)";
