@@ -283,13 +283,13 @@ namespace Noris.Cyvelin.CK
 							Message.WarningWithContext (22220, 0, cislo_nonsubjektu, "Nedohledalo se generované výrobní číslo, generuji ho znovu.");
 						}
 
-						radek_vc = doklad.Entries.Find ("vyrobek=" + vc.ToString (), 0, row-1);
+						radek_vc = row > 0 ? doklad.Entries.Find ("vyrobek=" + vc.ToString (), 0, row-1) : -1;
 						if (radek_vc < 0)
 							radek_vc = doklad.Entries.Find ("vyrobek=" + vc.ToString (), row+1, doklad.Entries.RowCount());
-						if (radek_vc >= 0 && row > 0)
+						if (radek_vc >= 0)
 							Message.ErrorWithContext (22220, 0, cislo_nonsubjektu, "Výrobní číslo již na dokladě existuje nebo je v tomto importu duplicitní.");
 
-						doklad.DataContainer.SetRelation (doklad.Entries, row, "vyrobni_cislo", vc);
+						doklad.DataContainer.SetRelation (doklad.Entries, row, "vyrobek", vc);
 					}
 				}
 			}
@@ -338,13 +338,12 @@ namespace Noris.Cyvelin.CK
 					{
 						int cislo_objektu = importCK.GetItemInt32 (j, "cislo_objektu");
 						int cislo_nonsubjektu = importCK.GetItemInt32 (j, "cislo_nonsubjektu");
-						// The lookup runs in the import table itself, so every row finds at least
-						// itself.
-						int r = importCK.Find ("cislo_objektu=" + cislo_objektu.ToString (), 0, importCK.RowCount ());
+						// The line is looked up on the document by its object number.
+						int r = doklad.Entries.Find ("cislo_objektu=" + cislo_objektu.ToString (), 0, doklad.Entries.RowCount ());
 						if (r < 0)
 							Message.ErrorWithContext (22220, 0, cislo_nonsubjektu, "Na skladovém dokladě se nepodařilo dohledat položku s daným číslem objektu.");
 
-						doklad.Entries.SetNull (j, "vyrobek");
+						doklad.Entries.SetNull (r, "vyrobek");
 					}
 
 					int radek_objektu;
