@@ -287,7 +287,9 @@ namespace Noris.Cyvelin.General
                     // when it is temporary. A move on the same side with the same path only
                     // re-points CurrentFile.
                     if (destination.Location == ExternalDocument.DocumentLocationType.Private) // to cíl je server
-                        CopyFileFromClient(CurrentFile.Path, destination.Path, CurrentFile.IsTemporary);
+                    {
+                        if (string.IsNullOrEmpty(CopyFileFromClient(CurrentFile.Path, destination.Path, CurrentFile.IsTemporary))) return false;
+                    }
                     else if (CurrentFile.Path != destination.Path) // aktualní pozice je na klientovi, ale soubor chceme uložit na klientovi a jedná se o jiný soubor
                     {
                         Noris.Srv.IOTunnel.File.Copy(CurrentFile.Path, destination.Path);
