@@ -98,9 +98,9 @@ public class GenKurzRozdiluCwl : NrsCowley
 		base.Progress.Init(0, ds.RowCount());
 		try
 		{
-			// A NrsException is swallowed at the top level, so the transaction is not completed
-			// and End rolls it back; inside a nested transaction it is rethrown so the outer one
-			// decides.
+			// A NrsException is reported as a warning at the top level, the transaction is not
+			// completed and End rolls it back; inside a nested transaction it is rethrown so the
+			// outer one decides.
 			try
 			{
 				DbTransaction.Current.Begin();
@@ -111,12 +111,13 @@ public class GenKurzRozdiluCwl : NrsCowley
 				base.ResultSet.Add(idInst.RecordNumber);
 				DbTransaction.Current.SetComplete();
 			}
-			catch (NrsException)
+			catch (NrsException ex)
 			{
 				if (DbTransaction.Current.IsNested)
 				{
 					throw;
 				}
+				Message.WarningWithContext(base.ClassNumber, base.FolderNumber, base.RecordNumbers[0], "%0", ex.Message);
 			}
 		}
 		finally
