@@ -100,20 +100,20 @@ namespace Noris.Cyvelin.General
 			{
 				vyskytlySeRozdilneKodyDph = 0;
 				// A rate counts only with a code and a nonzero base plus tax; rates 3 and 4 are
-				// checked only while fewer than one has been counted.
+				// checked only while fewer than two have been counted.
 				if (!string.IsNullOrEmpty(Datastore.GetItemString(r, "kod_dph1")) &&
 					(Datastore.GetItemDecimal(r, "zaklad1", 0) + Datastore.GetItemDecimal(r, "dan1", 0)) != 0)
 					vyskytlySeRozdilneKodyDph = vyskytlySeRozdilneKodyDph + 1;
 				if (!string.IsNullOrEmpty(Datastore.GetItemString(r, "kod_dph2")) &&
 					(Datastore.GetItemDecimal(r, "zaklad2", 0) + Datastore.GetItemDecimal(r, "dan2", 0)) != 0)
 					vyskytlySeRozdilneKodyDph = vyskytlySeRozdilneKodyDph + 1;
-				if (vyskytlySeRozdilneKodyDph < 1)
+				if (vyskytlySeRozdilneKodyDph < 2)
 				{
 					if (!string.IsNullOrEmpty(Datastore.GetItemString(r, "kod_dph3")) &&
 						(Datastore.GetItemDecimal(r, "zaklad3", 0) + Datastore.GetItemDecimal(r, "dan3", 0)) != 0)
 						vyskytlySeRozdilneKodyDph = vyskytlySeRozdilneKodyDph + 1;
 				}
-				if (vyskytlySeRozdilneKodyDph < 1)
+				if (vyskytlySeRozdilneKodyDph < 2)
 				{
 					if (!string.IsNullOrEmpty(Datastore.GetItemString(r, "kod_dph4")) &&
 						(Datastore.GetItemDecimal(r, "zaklad4", 0) + Datastore.GetItemDecimal(r, "dan4", 0)) != 0)
