@@ -97,6 +97,7 @@ public class PdfArchiveCwl : ArchiveCwl
 		file.Location = (flag ? DocumentLocationType.Server : DocumentLocationType.Client);
 		foreach (int recordNumber in base.RecordNumbers)
 		{
+			bool flag3 = false;
 			try
 			{
 				string fullPath = GenerateTargetFile(recordNumber, out text);
@@ -130,6 +131,7 @@ public class PdfArchiveCwl : ArchiveCwl
 					if (FileExists(file))
 					{
 						base.CurrentFile = file;
+						flag3 = true;
 						// A server-side file is read from the local disk, a client-side file
 						// through the IO tunnel.
 						flag2 = (flag ? Pkcs.CheckContentOfPdf(File.ReadAllBytes(base.CurrentFile.Path)) : Pkcs.CheckContentOfPdf(IOTunnel.File.Read(base.CurrentFile.Path)));
@@ -166,7 +168,10 @@ public class PdfArchiveCwl : ArchiveCwl
 			}
 			catch (NrsException)
 			{
-				DeleteFile(base.CurrentFile);
+				if (flag3)
+				{
+					DeleteFile(base.CurrentFile);
+				}
 				Message.WarningWithContext(base.ClassNumber, base.FolderNumber, recordNumber, "GatGeneral000019");
 			}
 		}
