@@ -89,9 +89,9 @@ internal class PrintDocumentCwl : NrsCowley
 		{
 			Message.Error("Počet kopií musí být nejmeně 1");
 		}
-		// The printer is required whenever printing one by one is on, even in PDF mode; the PDF
-		// path is checked only for PDF mode with one-by-one printing off.
-		if (base.Params.GetItemString(0, "jednotlive", "A") == "A" || base.Params.GetItemString(0, "pdf", "A") != "A")
+		// The printer is required whenever PDF mode is off; the PDF
+		// path is checked only for PDF mode.
+		if (base.Params.GetItemString(0, "pdf", "A") != "A")
 		{
 			if (string.IsNullOrEmpty(base.Params.GetItemString(0, "tiskarna")))
 			{
