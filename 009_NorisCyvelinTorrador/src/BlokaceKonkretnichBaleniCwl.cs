@@ -40,7 +40,7 @@ namespace Noris.Cyvelin.Torrador
                         join {Noris.Repo.Classes.GetInfo(22351).MasterTableUDA} uda_wms_zasilka ON uda_wms_zasilka.cislo_subjektu = wms_zasilka.cislo_subjektu
                     where stav_sk_rozpad.pocet_stav > 0
                         and product_order_structure.product_order = {MasterRecordNumber.ToSql()}
-                        and uda_wms_zasilka.nedokoncena_vyroba = 'N'
+                        and uda_wms_zasilka.nedokoncena_vyroba = 'A'
                         and not exists (select 1 from lcs.vztahysubjektu vp_blokovana_baleni where vp_blokovana_baleni.cislo_vztahu = 24831 and vp_blokovana_baleni.cislo_subjektu = wms_zasilka.cislo_subjektu))");
 
 
