@@ -293,6 +293,7 @@ namespace Noris.Cyvelin.Torrador
 			// Lines are grouped by source, so several packages of the same source sum into one
 			// component quantity.
 			var soucty = Entries.AsEnumerable()
+				.Where(row => row.GetRelation(StaticRelations.Entries.Zdroj) > 0)
 				.GroupBy(row => row.GetRelation(StaticRelations.Entries.Zdroj))
 				.Select(g => new
 				{
