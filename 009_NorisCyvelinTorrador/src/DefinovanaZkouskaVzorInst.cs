@@ -333,9 +333,9 @@ namespace Noris.Cyvelin.Torrador
 
         private void CheckUniqueNakup()
         {
-            // Checked on insert, or on modify only when the key changed, so saving unrelated edits
-            // does not repeat the query.
-            if (OpenFor == OpenForType.InsertNew || (OpenFor == OpenForType.ModifyCurrent && Master.IsModified(0, Attributes.Master.DruhPlastu)))
+            // Checked on insert, or on modify only when the key or the type changed, so saving
+            // unrelated edits does not repeat the query.
+            if (OpenFor == OpenForType.InsertNew || (OpenFor == OpenForType.ModifyCurrent && (Master.IsModified(0, Attributes.Master.DruhPlastu) || Master.IsModified(0, Attributes.Master.Typ))))
             {
                 int druhPlastu = Master.GetRelation(0, StaticRelations.Master.DruhPlastu);
                 // An unset plastic type (0 or less) is reported before the duplicate query.
