@@ -76,11 +76,11 @@ namespace Noris.Cyvelin.Torrador
             {
                 // i counts the rows inside the group, so i == 0 marks the first row. pos is the
                 // row's index in the whole view.
+                var existingVydejka = Datastore.GetRelation(e.View[e.StartGroup].Row, "existujici_vydejka");
                 for (int i = 0, pos = e.StartGroup; pos <= e.EndGroup; pos++, i++)
                 {
-                    var existingVydejka = Datastore.GetRelation(e.View[pos].Row, "existujici_vydejka");
                     // The header is set only once per group. A group shares zam and druh_vydejka,
-                    // but existujici_vydejka is read again on every row.
+                    // and existujici_vydejka is taken from the group's first row.
                     if (i == 0)
                     {
                         if (existingVydejka != 0)
