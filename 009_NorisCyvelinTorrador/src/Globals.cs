@@ -281,7 +281,7 @@ group by h.organizace, p.sklad, obal.cislo_subjektu, uda.realizovat_doklad_vratn
                 // The folder column name goes straight into the SQL, but it can only be one of the
                 // two constants set above.
                 int cislo_poradace = SqlSelect.GetInt32($"select {pořadač} from lcs.sk_sklad where cislo_subjektu = {sklObalu.ToSql()}");
-                if (cislo_poradace == 0) Message.ErrorWithContext(151, 0, sklObalu, "Sklad nemá zadán výchozí pořadač '%0'", new object[] { pořadač });
+                if (cislo_poradace == 0) { Message.ErrorWithContext(151, 0, sklObalu, "Sklad nemá zadán výchozí pořadač '%0'", new object[] { pořadač }); return; }
 
                 // Receipt folders open class 210 and issue folders class 211, matching the column
                 // chosen above.
