@@ -243,6 +243,7 @@ public class OrderIssuedCE : INrsClassExtender
                         {
                             // Ukladam zaznamu
                             Inst.Update();
+                            vysledek_zkousky = e.ActualDs.GetRelation(e.ActualRow, Inst.GetUdaEntriesPrefix() + StaticRelations.Entries.UDA.VysledekZkousky);
                         }
                         else
                         {
