@@ -227,7 +227,7 @@ namespace Noris.Cyvelin.Torrador
                         {Attributes.System.LastUpdate} = GETDATE(),
                         {StaticRelations.System.ModifiedBy} = {uzivatel}
                 WHERE {StaticRelations.Pracoviste} = {pracoviste}
-                    AND {Attributes.PotvrzeniPlanu} != {potvrzeno}
+                    AND ({Attributes.PotvrzeniPlanu} IS NULL OR {Attributes.PotvrzeniPlanu} != {potvrzeno})
                     AND {Attributes.PoradiVPlanu} IS NOT NULL
                     AND {Attributes.System.RecordNumber} != {cisloRadku}";
 
