@@ -115,7 +115,11 @@ namespace Noris.Cyvelin.Torrador
                 planovaniVyrobyInst.DataContainer.SetItem(planovaniVyrobyInst.Master, 0, "datum_potvrzeni_plan", null);
                 planovaniVyrobyInst.DataContainer.SetRelation(planovaniVyrobyInst.Master, 0, "potvrdil_plan", null);
                 planovaniVyrobyInst.DataContainer.SetRelation(planovaniVyrobyInst.Master, 0, "pracoviste", planovatelnePracoviste);
-                planovaniVyrobyInst.Update();
+                // The save does not renumber the new workplace's plans; the old workplace is
+                // renumbered below.
+                KeyValueList updateArgs = new KeyValueList(true);
+                updateArgs.Add(PlanovaniVyrobyInst.UserDataKeys.UpdatePoradi, false);
+                planovaniVyrobyInst.Update(updateArgs);
 
                 int? poradiPlan = Datastore.GetItem<int?>(row, "poradi_plan");
                 if (canceled)
@@ -123,8 +127,8 @@ namespace Noris.Cyvelin.Torrador
                     Message.Warning("Plánování výroby pro výrobní příkaz '%0' již bylo potvrzeno, výrobní příkaz byl vyřazen z plánu.", SqlSelect.GetReference(cisloVyrobnihoPrikazu));
                 }
                 // The old position, read from the row fetched before the update, is recalculated
-                // against the new workplace, not the old one.
-                PlanovaniVyrobyInst.PrepocetPoradiVyrazeni(planovatelnePracoviste, poradiPlan);
+                // against the old workplace, which the order has left.
+                PlanovaniVyrobyInst.PrepocetPoradiVyrazeni(pracoviste, poradiPlan);
             }
         }
     }
