@@ -39,7 +39,7 @@ namespace Noris.Cyvelin.Torrador
             SqlSelect.GetInt32Array(queryFindPO, new[] { polozkyParam }, out Int32Array results);
 			SqlSelect.GetRecordsForRelation(9899, results, RelationSide.CompanionToRecord, out Int32Array AktualVyrobniPrikazy);
 
-			if (AktualVyrobniPrikazy.Count < 0)
+			if (AktualVyrobniPrikazy.Count == 0)
             {
                 return;
             }
