@@ -61,8 +61,8 @@ namespace Noris.Cyvelin.Torrador
                 return;
 
             var dateFrom = Inst.Master.GetItem<DateTime>(0, "date_from");
-            // The attendance date keeps the original start, and date_from may then be moved to the
-            // shifted day.
+            // The attendance date starts from the original start and may then be moved to the
+            // shifted day; date_from keeps the real start.
             Inst.Master.SetItem(0, Inst.GetUdaMasterPrefix() + "datum_dochazka", dateFrom);
 
             DateTime? datumDochazka = null;
@@ -106,9 +106,9 @@ namespace Noris.Cyvelin.Torrador
 
             if (datumDochazka.HasValue)
             {
-                // Written through DataContainer, unlike the attendance date above, so the change
+                // Written through DataContainer, unlike the first write above, so the change
                 // raises the usual item-change handling.
-                Inst.DataContainer.SetItem(Inst.Master, 0, "date_from", datumDochazka);
+                Inst.DataContainer.SetItem(Inst.Master, 0, Inst.GetUdaMasterPrefix() + "datum_dochazka", datumDochazka);
             }
         }
 
