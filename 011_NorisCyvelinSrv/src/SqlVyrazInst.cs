@@ -177,7 +177,7 @@ namespace Noris.Cyvelin.Srv
             // The expression is used as a WHERE condition, so it must be boolean SQL. The count is
             // nonzero only when the subject's row satisfies it.
             string sql =  "SELECT count(*) FROM " + tableFromClause + " WHERE " + table + "." + cislopole + "=" + Noris.Srv.Format.ToSql(subjekt)
-                          + " AND " + sqlvyraz;
+                          + " AND (" + sqlvyraz + ")";
 
             return sql;
         }
