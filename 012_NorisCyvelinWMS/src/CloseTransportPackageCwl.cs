@@ -49,6 +49,7 @@ namespace Noris.Cyvelin.WMS
                         CsFcKTisku = new Noris.Srv.Int32Array();
                         CsVydejkyKTisku = new Noris.Srv.Int32Array();
                         Noris.Srv.Int32Array CsBeleniKTisku = new Noris.Srv.Int32Array(); 
+                        bool transakceDokoncena = false;
                         try
                         {
                             // Marking the package "U", closing the sources, packaging and
@@ -138,6 +139,7 @@ namespace Noris.Cyvelin.WMS
 
 
                             Noris.Srv.DbTransaction.Current.SetComplete();
+                            transakceDokoncena = true;
 
                         }
                         catch (Noris.Srv.NrsException e)
@@ -154,7 +156,7 @@ namespace Noris.Cyvelin.WMS
                         }
 
                         //výstupní výpisy je nutné mimo transakce, jinak se nezobrazí.
-                        if (tistDokladu)
+                        if (tistDokladu && transakceDokoncena)
                             _TiskDokladu(CsBeleniKTisku, CsVydejkyKTisku, CsFcKTisku, cisloSkladu[0]);
                     }
                     else
