@@ -23,10 +23,9 @@ namespace Noris.Cyvelin.WMS
         protected override bool DohledavatSarzi(FormTabPage tabPage, out bool pouzeStavem)
         {
             pouzeStavem = false;
-            // The default here is "A" while the other reads of generovat_vc default to "N", so
-            // with the parameter unset, batch lookup is off here while those checks treat
-            // generation as off.
-            return GetParametr("generovat_vc", "A") != "A";
+            // Batches are looked up unless serial numbers are generated; an unset generovat_vc
+            // counts as "N", as in the other reads of it.
+            return GetParametr("generovat_vc", "N") != "A";
         }
 
         #region Validace
