@@ -112,10 +112,13 @@ namespace Noris.Cyvelin.WMS
                     ds = GetDataCwl.GetDatastore(Caller.Cowley, operace, prm, null, null, out operation);
 
 
-                    // With a row count other than one this only warns. The values read below
-                    // default to 0, and the organizer is overwritten with the value read back.
+                    // With a row count other than one this warns and returns to organizer
+                    // selection. Otherwise the organizer is overwritten with the value read back.
                     if (ds.RowCount() != 1)
+                    {
                         Message.Warning("GatWMS023068");
+                        return _VyberPoradaceZasilek();
+                    }
                     Zasilka.DopravaZasilka = ds.GetItemInt32(0, "zpus_dopravy_zasilka", 0);
                     Zasilka.PoradacZasilek = ds.GetItemInt32(0, "poradac_zasilek", 0);
                     int dopravaVydejky = ds.GetItemInt32(0, "zpus_dopravy_vydejka", 0);
