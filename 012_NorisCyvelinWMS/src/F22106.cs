@@ -666,7 +666,7 @@ namespace Noris.Cyvelin.WMS
                 if (codeRows > currentRows)
                 {
                     Int32Array intValues = outputParams["values"] as Int32Array;
-                    var cisloObjektu = intValues[0];
+                    var cisloObjektu = intValues[intValues.Count - 1];
                     KeyValueList userParams = this.FuserData();
                     userParams.Reset("cislo_subjektu", cisloObjektu);
 
