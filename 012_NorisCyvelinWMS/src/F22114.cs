@@ -331,7 +331,7 @@ namespace Noris.Cyvelin.WMS
 
         private void _NactiPolozku(string identifikator)
         {
-            int nalezenoSarze = 0;
+            int nalezenoSarze = -1;
             int nalezenoVC = 0;
             // Ověř jestli jsem tuto položku nenačetl
             string sql = $"\r\nSELECT wp.cislo_nonsubjektu, wp.podklad_polozka, wp.vyrobni_sarze, wp.vyrobni_cislo\r\nFROM lcs.wms_polozka_22 wp\r\nWHERE wp.wms_doklad = {WmsDoklad.ToSql()} and {identifikator.ToSql()} in (wp.vyrobni_sarze, wp.vyrobni_cislo)\r\n";
@@ -366,9 +366,9 @@ namespace Noris.Cyvelin.WMS
 
             // An item with a product set counts as serial-tracked and is fixed at quantity 1.
             _isVC = ds.GetItemInt32(0, "vyrobek", 0) > 0;
-            // A serial-tracked item found via the batch column is rejected; the test is greater
-            // than 0, so a match in row 0 is not caught.
-            if (_isVC && nalezenoSarze > 0) Message.Error("Položka musí být načtena skrze výrobní číslo.");
+            // A serial-tracked item found only via the batch column is rejected, whatever row
+            // matched.
+            if (_isVC && nalezenoSarze >= 0 && nalezenoVC < 0) Message.Error("Položka musí být načtena skrze výrobní číslo.");
      
             _zboziLabel.Text = ds.GetItemString(0, "kks_refer") + " : " + ds.GetItemString(0, "kks_nazev");
 
