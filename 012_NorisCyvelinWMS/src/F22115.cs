@@ -633,7 +633,7 @@ namespace Noris.Cyvelin.WMS
 				MakePanels(false);
 				_caller = caller;
 				var userData = _caller.FuserData();
-				TriggerCodeScanned = true;
+				TriggerCodeScanned = mode != 0;
 				switch (mode)
 				{
 					case 0:
