@@ -339,9 +339,8 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 							{
 								Message.Error("GatWMS023057", _pocet.Text);
 							}
-							// A failed parse leaves the quantity at 0, and a negative entry is
-							// only reported; the value written below is whatever pocet holds at
-							// that point.
+							// A value that fails to parse or is negative ends the event with an error
+							// (Message.Error throws), so it is not written to the line.
 							if (pocet < Decimal.Zero)
 								Message.Error("GatWMS023239");
 							using (var wmsPolozka = NrsInstance.GetInstance(22265, 22164))
