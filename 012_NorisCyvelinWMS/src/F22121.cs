@@ -71,10 +71,11 @@ namespace Noris.Cyvelin.WMS
                             "JOIN lcs.sk_hlavicka h ON p.cislo_subjektu = h.cislo_subjektu and h.typ = '2' and h.uzivatelsky_stav = '17'\r\n" +
                             "WHERE p.typ = '2' and p.stav = '0' and p.vyrobni_cislo = " + Format.ToSql(this.Podklad);
 
-                    // The destination note from the open issue line is held in String1 so
-                    // AfterNewWmsDocument can copy it into _mistoUrceni, which FuserData sends as
-                    // :misto_urceni.
+                    // The destination note from the open issue line is held in String1 and in
+                    // _mistoUrceni, which FuserData sends as :misto_urceni to the packaging query
+                    // below; AfterNewWmsDocument copies it from String1 again.
                     this.String1 = SqlSelect.GetString(sql);
+                    this._mistoUrceni = this.String1;
 
                     KeyValueList list = this.FuserData();
                     KeyValueList outputList;
