@@ -246,9 +246,9 @@ namespace Noris.Cyvelin.WMS
                                 // quantity.
                                 _inputPocet.Text = "";
                                 // A value that cannot be converted becomes 0 and gets the "must be
-                                // positive" warning. Only a value between 1 and _pocetMax is
+                                // positive" warning. Only a positive value up to _pocetMax is
                                 // written back to the field.
-                                _pocet = Services.ConvertToInt(refPocet, 0);
+                                _pocet = Services.ConvertToDecimal(refPocet, 0);
                                 if (_pocet <= 0) Message.Warning("Zadaný počet musí být kladný.");
                                 else if (_pocet > _pocetMax) Message.Warning("Zaskladnit je možné nejvýše %0 jednotek.", _pocetMax.ToString("0.######"));
                                 else _inputPocet.Text = _pocet.ToString("0.######");
@@ -292,6 +292,7 @@ namespace Noris.Cyvelin.WMS
             // goes first, then position, then customer.
             if (refZbozi != null)
             {
+                _ResetForm();
                 _stavSkladu = _SelectZbozi(refZbozi, out SelectForm newFormZbozi);
                 // A positive result means the scanned or typed item resolved to exactly one stock
                 // row. Otherwise the selection form is shown, and its answer comes back through
@@ -359,6 +360,17 @@ namespace Noris.Cyvelin.WMS
                         if (_cilovaPozice > 0)
                         {
                             _inputPozice.Text = SqlSelect.GetReference(_cilovaPozice);
+                        }
+                    }
+                    break;
+
+                case "SelectUzId":
+                    if (!inputParams.GetBoolean("canceled", false))
+                    {
+                        _uzId = inputParams.GetInt32("value", 0);
+                        if (_uzId > 0)
+                        {
+                            _inputUzId.Text = SqlSelect.GetName(_uzId);
                         }
                     }
                     break;
@@ -761,17 +773,16 @@ ORDER BY 2
                 AlwaysShowDialog = String.IsNullOrEmpty(kontextRefer),
                 RowFilter = true,
                 AllowBarCodeRead = true,
-                Dimension = SwiftDimension.WAREHOUSE,
+                Dimension = SwiftDimension.SUBJEKTY,
                 Buttons = SelectForm.ButtonsEnum.OkStorno,
                 UserData = this.FuserData(),
-                Nadpis = "Výběr pozice"
+                Nadpis = "Výběr zákazníka"
             };
 
-            string sql = "SELECT DISTINCT m.cislo_subjektu, m.reference_subjektu AS 'Pozice' " + Environment.NewLine +
-                "FROM lcs.misto m" + Environment.NewLine +
-                "WHERE m.cislo_subjektu = " + Format.ToSql(_cilovaPozice);
+            string sql = "SELECT s.cislo_subjektu, s.reference_subjektu AS 'Zákazník', s.nazev_subjektu AS 'Název' " + Environment.NewLine +
+                "FROM lcs.subjekty s";
             config.Code = sql;
-            selectForm = new SelectForm(Sklad, Uzivatel, "SelectPozice", config) { Audio = "Warning" };
+            selectForm = new SelectForm(Sklad, Uzivatel, "SelectUzId", config) { Audio = "Warning" };
             return selectForm.Value(out _);
         }
     }
