@@ -713,6 +713,7 @@ namespace Noris.Cyvelin.WMS
             int zbozi = inputParams.GetInt32("value", 0);
             if (zbozi > 0)
             {
+              _zdroj = zbozi;
               _inputZbozi.Text = SqlSelect.GetReference(zbozi);
               _inputUzId.Enabled = true;
               if (_uzId == 0)
@@ -731,6 +732,7 @@ namespace Noris.Cyvelin.WMS
             int uzId = inputParams.GetInt32("value", 0);
             if (uzId > 0)
             {
+              _uzId = uzId;
               _inputUzId.Text = SqlSelect.GetName(uzId);
               _inputPocet.Enabled = true;
             }
