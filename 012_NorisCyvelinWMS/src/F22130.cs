@@ -387,6 +387,8 @@ namespace Noris.Cyvelin.WMS
 			_skladDodavatel = 0;
 			_skladKomponenta = 0;
 			_mnozstviZbyva = 0;
+			_misto = 0;
+			_mnozstvi = 0;
 			_zbozi = Datastore.GetItemInt32(dataRow, "zbozi");
 			int zdroj = Datastore.GetItemInt32(dataRow, "_zdroj");
 			_zboziID = SqlSelect.GetReference(zdroj);
