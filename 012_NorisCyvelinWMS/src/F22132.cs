@@ -311,7 +311,7 @@ where ac.cislo_nonsubjektu = " + Format.ToSql(_cinnost);
             // single worker with no dialog; that worker is appended.
             if (result > 0)
             {
-                _zamestnanci.Add(result);
+                _zamestnanci.AddWhenNotExists(result);
                 return null; // Successfully selected
             }
             else
