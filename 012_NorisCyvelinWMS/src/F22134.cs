@@ -334,9 +334,9 @@ where po.cislo_subjektu = " + Format.ToSql(_vp);
             //Balení musí být navázáno na VP
             Int32Array baleni_VP;
             SqlSelect.GetRecordsForRelation((int)PrgCodeEnum.R_PO_AKTIVEZASILKA, _vp, RelationSide.DYNAMIC_RELATION_SIDE_PARENT, out baleni_VP);
-            // With more than one active package the scanned one must be among them. With one or no
+            // With one or more active packages the scanned one must be among them. With no
             // active package this check passes and only the check below applies.
-            if (baleni_VP.Count > 1 && !baleni_VP.Contains(baleni))
+            if (baleni_VP.Count > 0 && !baleni_VP.Contains(baleni))
                 Message.ErrorWithContext(
                     (int)PrgCodeEnum.R_PACKAGE_WMS,
                     0,
