@@ -221,13 +221,13 @@ ORDER BY 2";
 
                         default:
                             base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
-                            break;
+                            return;
                     }
                     break;
 
                 default:
                     base.ZpracujUdalostBody(ref closed, udalost, objectId, dic, inputParams, ref outputParams, ref newForm);
-                    break;
+                    return;
             }
             // The function is reported closed whenever no follow-up form was produced, including
             // after Storno and after a non-repeating release.
@@ -255,11 +255,11 @@ ORDER BY 2";
                         // rather than by plain concatenation of the integer.
                         string sqlSub = "select wz.reference_subjektu id\r\n,kks.reference_subjektu refer\r\n,kks.nazev_subjektu nazev\r\nfrom lcs.wms_zasilka_22 wz \r\njoin lcs.kmenova_karta_skladu kks on kks.cislo_subjektu = wz.zdroj\r\nwhere wz.cislo_subjektu = " + Format.ToSql(_subjekt);
                         Datastore dsSub = SqlSelect.RetrieveDatastore(sqlSub);
-                        // Row 0 is read directly, so the labels assume the scanned package matched
-                        // exactly one shipment row.
-                        _idLabel.Text = dsSub.GetItemString(0, "id");
-                        _zboziLabel.Text = dsSub.GetItemString(0, "refer");
-                        _nazevLabel.Text = dsSub.GetItemString(0, "nazev");
+                        // Row 0 fills the labels; when no shipment row matched, the labels are cleared.
+                        bool found = dsSub.RowCount() > 0;
+                        _idLabel.Text = found ? dsSub.GetItemString(0, "id") : string.Empty;
+                        _zboziLabel.Text = found ? dsSub.GetItemString(0, "refer") : string.Empty;
+                        _nazevLabel.Text = found ? dsSub.GetItemString(0, "nazev") : string.Empty;
                         break;
                     }
                     // Cancelling the scan dialog closes the whole function instead of returning to
