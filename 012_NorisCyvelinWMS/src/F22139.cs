@@ -171,7 +171,7 @@ namespace Noris.Cyvelin.WMS
 							_zboziLabel.Invisible = false;
 							_mnozstviInput.Invisible = false;
 							this.FocusedObject = this._mnozstviInput;
-							if(_mnozstviPredpis > 0) _mnozstviInput.Placeholder = _mnozstviPredpis.ToString("0.######");
+							_mnozstviInput.Placeholder = _mnozstviPredpis > 0 ? _mnozstviPredpis.ToString("0.######") : "";
 
 							if (_mnozstvi > 0)
 							{
@@ -320,6 +320,10 @@ namespace Noris.Cyvelin.WMS
 
 		private void _NactiZbozi(DataRow dataRow)
 		{
+			_sarze = 0;
+			_baleni = 0;
+			_mnozstvi = 0;
+			_mnozstviPredpis = 0;
 			this._zbozi = Datastore.GetItemInt32(dataRow, "zbozi");
 			string sql = $@"select pos.cislo_nonsubjektu pos
 ,pos.stock
