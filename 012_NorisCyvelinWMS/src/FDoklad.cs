@@ -2276,8 +2276,10 @@ namespace Noris.Cyvelin.WMS
 
                         newForm = BeforeNewWmsDocument();
                     }
+                    else if (GetParametr("vztah_1_povinny", "N") == "A")
+                        closed = true;
                     else
-                        closed = GetParametr("vztah_1_povinny", "N") == "A";
+                        newForm = BeforeNewWmsDocument();
                     break;
 
                 case "NewWMSDocument":
