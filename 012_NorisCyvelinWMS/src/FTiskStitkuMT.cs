@@ -170,9 +170,11 @@ namespace Noris.Cyvelin.WMS
         {
 
             string tiskarna = _tiskarna;
-            // Convert.ToInt32 throws on an empty or non-numeric copy count; a count of zero or
+            // An empty or non-numeric copy count is reported as an error; a count of zero or
             // less prints nothing.
-            int pocetKopii = Convert.ToInt32(_pocetKopiiInput.Text);
+            int pocetKopii;
+            if (!int.TryParse(_pocetKopiiInput.Text, out pocetKopii))
+                Message.Error("GatWMS022648");
 
             decimal mn = Services.ConvertToDecimal(_mmnozstviInput.Text);
             ArgumentList tiskArgs = new ArgumentList();
