@@ -350,10 +350,10 @@ namespace Noris.Cyvelin.WMS
                 // Pokud je záchytný bod menší nebo roven maximu v posledních číslicích
                 if (maxJmenoSubjektu.CompareTo(serial) >= 0)
                 {
-                    // An all-nines serial wraps to zero and then continues from 1.
-                    if (maxJmenoSubjektu == "9".PadLeft(maxJmenoSubjektu.Length, '9')) // Vyčerpáno naprosto, resetuj to
+                    // An all-nines serial means the series has no further number.
+                    if (maxJmenoSubjektu == "9".PadLeft(maxJmenoSubjektu.Length, '9')) // Vyčerpáno naprosto
                     {
-                        maxJmenoSubjektu = "0".PadLeft(maxJmenoSubjektu.Length, '0');
+                        Message.Error("Byla vyčerpána řada čísel SSCC.");
                     }
                         // Int32 limits the serial part to ten digits; longer serials overflow
                         // here.
