@@ -81,10 +81,8 @@ WHERE p.cislo_subjektu in (" + Format.ToSql(RecordNumbers) + @")";
             }
             catch (NrsException)
             {
-                if (DbTransaction.Current.IsNested)
-                {
-                    throw;
-                }
+                ResultSet.Remove(kvl.GetInt32("wms_doklad", 0));
+                throw;
             }
             finally
             {
