@@ -88,21 +88,14 @@ namespace Noris.Cyvelin.WMS
                             wmsPocInst.SetRozpadIdToPolozka(query.GetItemInt32(i, "rozpad"));
                             wmsPocInst.DataContainer.SetItem(wmsPocInst.Master, 0, "pocet", query.GetItem<decimal?>(i, "pocet_stav"));
                             wmsPocInst.Update();
-                            // Each saved item is added to the result set as it is written,
-                            // including ones whose transaction later ends uncommitted.
+                            // Each saved item is added to the result set as it is written; a
+                            // later failure ends the run with its error.
                             ResultSet.Add(wmsPocInst.RecordNumber);
                         }
 
                         // Marks the whole batch for commit; if any Update throws first, End runs
                         // without SetComplete and none of the items are kept.
                         DbTransaction.Current.SetComplete();
-                    }
-                    catch (NrsException)
-                    {
-                        // Outside a nested transaction the error is swallowed, so this method
-                        // returns normally with nothing committed; inside a nested one it is
-                        // rethrown so the outer transaction sees the failure.
-                        if (DbTransaction.Current.IsNested) { throw; }
                     }
                     finally
                     {
@@ -174,13 +167,6 @@ namespace Noris.Cyvelin.WMS
                 // Reached only if every source line was saved; SetComplete lets End commit all
                 // items together, otherwise End discards them.
                 DbTransaction.Current.SetComplete();
-            }
-            catch (NrsException)
-            {
-                // Outside a nested transaction the error is swallowed and the method returns with
-                // no items committed; when nested it is rethrown so the outer transaction learns
-                // of the failure.
-                if (DbTransaction.Current.IsNested) { throw; }
             }
             finally
             {
