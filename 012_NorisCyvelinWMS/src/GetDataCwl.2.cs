@@ -1055,7 +1055,7 @@ JOIN lcs.noris_folders nf ON nf.cislo_poradace=h.cislo_poradace
                     sql = @"SELECT cislo_subjektu,reference_subjektu as 'GatWMS000027',lcs.nf_edit_style('typ_sk_pohyb',typ) as 'GatWMS000046' FROM lcs.sk_hlavicka";
                     break;
                 case "22021":
-                    sql = @"SELECT lcs.sk_hlavicka.cislo_subjektu,lcs.sk_hlavicka.reference_subjektu AS 'GatWMS000027',lcs.noris_classes.nazev_tridy AS 'GatWMS000034', lcs.poradace.nazev AS 'GatWMS000035' FROM lcs.sk_hlavicka LEFT OUTER JOIN lcs.poradace ON lcs.poradace.cislo_poradace = lcs.sk_hlavicka.cislo_poradace LEFT OUTER JOIN lcs.noris_classes lcs.noris_classes ON lcs.noris_classes.cislo_tridy = lcs.poradace.cislo_tridy WHERE lcs.sk_hlavicka.sklad =:sklad";
+                    sql = @"SELECT lcs.sk_hlavicka.cislo_subjektu,lcs.sk_hlavicka.reference_subjektu AS 'GatWMS000027',lcs.noris_classes.nazev_tridy AS 'GatWMS000034', lcs.poradace.nazev AS 'GatWMS000035' FROM lcs.sk_hlavicka LEFT OUTER JOIN lcs.poradace ON lcs.poradace.cislo_poradace = lcs.sk_hlavicka.cislo_poradace LEFT OUTER JOIN lcs.noris_classes ON lcs.noris_classes.cislo_tridy = lcs.poradace.cislo_tridy WHERE lcs.sk_hlavicka.sklad =:sklad";
                     // Class and folder come from this case's own parameters, which overwrite the
                     // class computed at the start.
                     trida = Convert.ToInt32(WmsFunkceInst.GetParametr(funkceWms, "trida", "0"));
@@ -1631,7 +1631,7 @@ where r.pocet_disp > 0 and r.sklad = p.sklad and r.zdroj = p.zdroj
 and coalesce(r.varianta_zbozi, p.varianta_zbozi, 0) = coalesce(p.varianta_zbozi, r.varianta_zbozi, 0)
 and r.cislo_nonsubjektu not in (select rr.cislo_nonsubjektu from lcs.stav_sk_rozpad rr join lcs.uzivatelske_baleni_22 ub on ub.cislo_subjektu = rr.uz_id1 join lcs.uroven_baleni_22 ur on ur.cislo_nonsubjektu in (ub.uroven_1, ub.uroven_2, ub.uroven_3)
 join lcs.vztahysubjektu vs on vs.cislo_vztahu = 24100 and ur.cislo_nonsubjektu = vs.cislo_vztaz_subjektu
-join lcs.wms_polozka_22 wp on wp.cislo_nonsubjektu = vs.cislo_vztahu and wp.wms_doklad = w.cislo_nonsubjektu and wp.typ = 'T')
+join lcs.wms_polozka_22 wp on wp.cislo_nonsubjektu = vs.cislo_subjektu and wp.wms_doklad = w.cislo_nonsubjektu and wp.typ = 'T')
 order by r.sarze) AS 'Pozice'
 FROM lcs.wms_doklad_22 w
 JOIN lcs.wms_polozka_22 p ON p.wms_doklad = w.cislo_nonsubjektu
