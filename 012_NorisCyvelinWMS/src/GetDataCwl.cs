@@ -418,13 +418,13 @@ namespace Noris.Cyvelin.WMS
             if (loadPages && !string.IsNullOrEmpty(sql) && !sql.Contains("TOP"))
             {
                 int maxRows = (pageNumber + 1) * rowsPerPage + 1;
-                int selectVarEndPos = sql.IndexOf("DISTINCT");
-                int selectEndPos = selectVarEndPos + 8;
-                if (selectVarEndPos <= 0)
-                {
-                    selectVarEndPos = sql.IndexOf("SELECT", StringComparison.OrdinalIgnoreCase);
-                    selectEndPos = selectVarEndPos + 6;
-                }
+                int selectVarEndPos = sql.IndexOf("SELECT", StringComparison.OrdinalIgnoreCase);
+                int selectEndPos = selectVarEndPos + 6;
+                // TOP follows a DISTINCT of the first SELECT, in any letter case; a DISTINCT further
+                // on belongs to an inner query.
+                Match distinct = Regex.Match(sql.Substring(selectEndPos), @"^\s+DISTINCT\b", RegexOptions.IgnoreCase);
+                if (distinct.Success)
+                    selectEndPos += distinct.Length;
 
                 sql = sql.Insert(selectEndPos, " TOP " + maxRows + " ");
             }
@@ -674,7 +674,7 @@ namespace Noris.Cyvelin.WMS
                         if (type == typeof(DateTime))
                         {
                             DateTime? d = Convert.ToDateTime(value);
-                            var sqlDateValue = Format.ToSql(d.Value.ToShortDateString());
+                            var sqlDateValue = Format.ToSql(d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
                                 
                             where.Add(
                                 $"convert(varchar(10),isnull({columnName},'1950.01.01'),120) {Operator(f_operator)} isnull({sqlDateValue},'1950-01-01')");
@@ -745,7 +745,7 @@ namespace Noris.Cyvelin.WMS
                                 else
                                     Message.Error("GatWMS022151", parCode);
                             }
-                            return;
+                            continue;
                         }
                         else
                             Message.Error("GatWMS022151", parCode);
