@@ -116,8 +116,12 @@ namespace Noris.Cyvelin.WMS
                     foreach (Datastore ds in retVal)
                         if (ds.TableName.Equals("params") && ds.Rows.Count > 0)
                         {
+                            List<string> names = new List<string>();
                             foreach (DataColumn dc in ds.Columns)
-                                input = input.Replace(":" + dc.ColumnName, Format.ToSql(ds.Rows[0][dc.ColumnName]));
+                                names.Add(Regex.Escape(dc.ColumnName));
+                            names.Sort((a, b) => b.Length.CompareTo(a.Length));
+                            if (names.Count > 0)
+                                input = Regex.Replace(input, ":(" + string.Join("|", names.ToArray()) + ")", m => Format.ToSql(ds.Rows[0][m.Groups[1].Value]));
 
                             break;
                         }
