@@ -38,6 +38,14 @@ namespace Noris.Cyvelin.WMS
 
             this.ResultSetClass = this.ClassNumber;
 
+            //uloha se dela vickrat kvuli deadlockum.
+            int pokus = 10;
+            // The save is tried at most 10 times; only deadlocks lead to another try.
+            bool retrySave = true;
+            while (retrySave && pokus > 0)
+            {
+            pokus--;
+            retrySave = false;
             using (INrsInstance inst = NrsInstance.GetInstance(this.ClassNumber, Classes.GetClassFirstFolder(this.ClassNumber)))
             {
                 if (this.RecordNumbers.Count > 0)
@@ -94,14 +102,7 @@ namespace Noris.Cyvelin.WMS
                     }
                 }
 
-                //uloha se dela vickrat kvuli deadlockum.
-                int pokus = 10;
-                // The save is tried at most 10 times; only deadlocks lead to another try.
-                bool retrySave = true;
-                while (retrySave && pokus > 0)
                 {
-                    pokus--;
-                    retrySave = false;
                     bool itWorked = true;
 
                     // zakladani dalsich pripadnych dokladu
@@ -228,6 +229,7 @@ namespace Noris.Cyvelin.WMS
                             {
                                 Message.Info("GatWMS022343", 10 - pokus);
                                 retrySave = true;
+                                this.ResultSet.Clear();
                             }
                             else
                                 Message.Error("GatWMS022396");
@@ -243,6 +245,7 @@ namespace Noris.Cyvelin.WMS
                         DbTransaction.Current.End();
                     }
                 }
+            }
             }
         }
 
