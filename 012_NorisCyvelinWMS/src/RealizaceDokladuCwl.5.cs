@@ -41,12 +41,12 @@ private void _ZpracovaniSoupisky(int soupiska, WmsDokladInst wmsDokladInst)
 
             int podkladInstPolozka = wmsPolozka.Entries.GetItemInt32(j1, "cislo_objektu");
             int podkladInstCisloRadky = wmsPolozka.Entries.GetItemInt32(j1, "cislo_radky");
-            // The query finds the first WMS line, by poradi_1, of this WMS document that points to
+            // The query finds the WMS lines, by poradi_1, of this WMS document that point to
             // a stock line whose movement item is this row's object. It is also passed on as the
             // data for grouping.
-            string sql = "SELECT top 1 w.cislo_nonsubjektu FROM lcs.wms_polozka_22 w join lcs.sk_polozka p ON w.podklad_polozka=p.cislo_objektu WHERE w.wms_doklad="+
+            string sql = "SELECT w.* FROM lcs.wms_polozka_22 w join lcs.sk_polozka p ON w.podklad_polozka=p.cislo_objektu WHERE w.wms_doklad="+
                 Format.ToSql(wmsDokladInst.RecordNumber)+" and p.pohyb_polozka="+Format.ToSql(podkladInstPolozka)+" order by w.poradi_1";
-            int wmsPolozkaNN = SqlSelect.GetInt32(sql);
+            int wmsPolozkaNN = SqlSelect.GetInt32(sql.Replace("SELECT w.*", "SELECT top 1 w.cislo_nonsubjektu"));
             // A zero result means no WMS line belongs to this row, so the row is reported with its
             // line number and removed from the item.
             if(wmsPolozkaNN == 0){
