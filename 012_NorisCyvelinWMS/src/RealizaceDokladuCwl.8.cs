@@ -143,15 +143,15 @@ and h.umisteni = {Noris.Srv.Format.ToSql(umisteniCil)}";
                     int ekkPozadavek = Datastore.GetItemInt32(arg.View[i].Row, "ekk_pozadavek", 0);
                     prj.MasterRelations.AddRelation(24102, ekkPozadavek, RelationSide.ParentToChild);
                     int urovenBaleni = Datastore.GetItemInt32(arg.View[i].Row, "uroven_baleni", 0);
+                    int zdrojPolozky = Datastore.GetItemInt32(arg.View[i].Row, "zdroj", 0);
                     // Selects every breakdown with positive available quantity whose user
-                    // packaging has this packaging level at level 1, 2 or 3. The query does not
-                    // filter by item or storage area, so breakdowns from another storage area stop
-                    // processing on the check below.
+                    // packaging has this packaging level at level 1, 2 or 3, of the row's resource.
+                    // A breakdown from another storage area stops processing on the check below.
                     string sqlRozpad = $@"
 SELECT DISTINCT r.cislo_nonsubjektu rozpad, r.zdroj, r.sklad, r.pocet_disp
 FROM lcs.stav_sk_rozpad r
 JOIN lcs.uzivatelske_baleni_22 baleni ON baleni.cislo_subjektu = r.uz_id1
-WHERE r.pocet_disp > 0 and {Noris.Srv.Format.ToSql(urovenBaleni)}IN (baleni.uroven_1, baleni.uroven_2, baleni.uroven_3)
+WHERE r.pocet_disp > 0 and r.zdroj = {Noris.Srv.Format.ToSql(zdrojPolozky)} and {Noris.Srv.Format.ToSql(urovenBaleni)} IN (baleni.uroven_1, baleni.uroven_2, baleni.uroven_3)
 ";
                     Datastore dsRozpad = SqlSelect.RetrieveDatastore(sqlRozpad);
                     for (int iRozpad = 0; iRozpad < dsRozpad.RowCount(); iRozpad++)
