@@ -86,6 +86,9 @@ namespace Noris.Cyvelin.WMS
 
 		private void _EditPodkladEntries(int smlouva)
 		{
+			_polozkyKLikvidaci = new Int32Array();
+			_polozkyKRezervaci.Clear();
+			_polozkyKVyrizeni.Clear();
 			_smlouva = NrsInstance.GetInstance(214);
 			_smlouva.Retrieve(smlouva);
 
