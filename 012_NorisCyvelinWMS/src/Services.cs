@@ -371,7 +371,7 @@ WHERE cjn.subjekt_cij = " + Format.ToSql(subjekt);
             // only when it tracks them.
             if (tabPage.RichBoxExists(SwiftDimension.ObchodniPripad) && tabPage.ZIA.SledovatZakazku == "A")
                 ObchodniPripad = tabPage.WmsRichBoxy[SwiftDimension.ObchodniPripad].Subject;
-            if (tabPage.RichBoxExists(SwiftDimension.RozpadCena))
+            if (tabPage.RichBoxExists(SwiftDimension.RozpadCena) && !string.IsNullOrEmpty(tabPage.WmsRichBoxy[SwiftDimension.RozpadCena].Text))
                 RozpadCenaJedn = Services.ConvertToDecimal(tabPage.WmsRichBoxy[SwiftDimension.RozpadCena].Text);
             if (tabPage.RichBoxExists(SwiftDimension.UzId2))
                 UzId2 = tabPage.WmsRichBoxy[SwiftDimension.UzId2].Text;
