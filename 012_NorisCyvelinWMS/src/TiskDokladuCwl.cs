@@ -162,15 +162,9 @@ namespace Noris.Cyvelin.WMS
 
             if (hromadny)
             {
-                try
-                {
-                    // In batch mode, one call prints everything and its errors are silently
-                    // ignored.
-                    WmsGlobals.TiskDokladu(Doklady, sablona, tiskarna, pocetKopii, jazyk, warning, sklad, _argumenty);
-                }
-                catch (NrsException)
-                {
-                }
+                // In batch mode, one call prints everything and its errors are passed on to the
+                // caller.
+                WmsGlobals.TiskDokladu(Doklady, sablona, tiskarna, pocetKopii, jazyk, warning, sklad, _argumenty);
             }
             else
             {
