@@ -87,6 +87,7 @@ namespace Noris.Cyvelin.WMS
 						tmpCopyCount = Convert.ToInt32(codeValue);
 					}
 					catch (System.FormatException) { }
+					catch (System.OverflowException) { }
 					// A scanned value from 1 to 9 is taken as the copy count; anything else,
 					// including non-numeric text and 10 or more, goes into the printer field.
 					if (tmpCopyCount > 0 && tmpCopyCount < 10)
