@@ -45,7 +45,9 @@ namespace Noris.Cyvelin.WMS
       {
         StringReader stringReader = new StringReader(hodnota);
         // The reader is created over a fragment written with ConformanceLevel.Fragment in btnOK.
-        using ( XmlReader reader = XmlReader.Create(stringReader) )
+        XmlReaderSettings readerSettings = new XmlReaderSettings();
+        readerSettings.ConformanceLevel = ConformanceLevel.Fragment;
+        using ( XmlReader reader = XmlReader.Create(stringReader, readerSettings) )
         {
           _ctv.ImportState(reader);
         }
