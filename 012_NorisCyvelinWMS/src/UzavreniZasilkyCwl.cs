@@ -693,7 +693,9 @@ namespace Noris.Cyvelin.WMS
                 }
                 catch (Exception ex)
                 {
-                    Message.Error("GatWMS023282", nazev, printer, ex.ToString());
+                    // Only a warning, as for a paper that could not be downloaded: the carrier
+                    // already has the parcel or order, so the work before must not roll back.
+                    Message.Warning("GatWMS023282", nazev, printer, ex.ToString());
                 }
             }
 
