@@ -435,7 +435,7 @@ try
 							Int32Array wmsZony;
 							SqlSelect.GetRecordsForRelation(23690, odkud, RelationSide.Role2, out wmsZony);
 							if (wmsZony.Count != 1)
-								Message.InfoWithContext(VnaUkolInst.CisloTridy, VnaUkolInst.CisloPoradace, vybrany_ukol, 
+								Message.ErrorWithContext(VnaUkolInst.CisloTridy, VnaUkolInst.CisloPoradace, vybrany_ukol, 
 									"Pozice nemá přiřazenu právě 1 (ale %0) WMS zónu.", wmsZony.Count);
 							Int32Array zakazky;
 							SqlSelect.GetRecordsForRelation(24293, wmsZony[0], RelationSide.Role1, out zakazky);
@@ -512,7 +512,7 @@ try
 								instance_ink_invnalez.Entries.SetItem(index, "sarze", dsIxvariaData.GetItem<int?>(i, "sarze"));
 								instance_ink_invnalez.Entries.SetItem(index, "jakost", dsIxvariaData.GetItem<int?>(i, "jakost"));
 								instance_ink_invnalez.Entries.SetItem(index, "zakazka", dsIxvariaData.GetItem<int?>(i, "zakazka"));
-								instance_ink_invnalez.Entries.SetItem(index, "varianta_zbozi", dsIxvariaData.GetItem<int?>(0, "varianta_zbozi"));
+								instance_ink_invnalez.Entries.SetItem(index, "varianta_zbozi", dsIxvariaData.GetItem<int?>(i, "varianta_zbozi"));
 								instance_ink_invnalez.Entries.SetItem(index, "uz_id1", dsIxvariaData.GetItem<int?>(i, "uz_id1"));
 								instance_ink_invnalez.Entries.SetItem(index, "uz_id2", dsIxvariaData.GetItemString(i, "uz_id2"));
 								instance_ink_invnalez.EntriesRelations.AddRelation(24556, instance.RecordNumber, index);
