@@ -26,10 +26,10 @@ namespace Noris.Cyvelin.WMS
                     NrsInstance noveDocs = (NrsInstance)NrsInstance.GetInstance(RecordNumbersClassNumber);
                     noveDocs.Duplicate(cisloDokladu);
                     // The copy negates each line quantity, so it offsets the original; quantities
-                    // are read as integers.
+                    // are read as decimals.
                     for (int radek = 0; radek < noveDocs.Entries.Rows.Count; radek++)
                     {
-                        int pocet = noveDocs.Entries.GetItemInt32(radek, "pocet", 0);
+                        decimal pocet = noveDocs.Entries.GetItemDecimal(radek, "pocet", 0m);
                         noveDocs.DataContainer.SetItem(noveDocs.Entries, radek, "pocet", pocet * -1);
                     }
                     noveDocs.Update();
