@@ -1058,7 +1058,7 @@ where p.typ = '4' and p.stav = '1' and p.splneno = 'N' and h.obchodni_pripad = "
 			// document.
 			if (OpenFor == OpenForType.NotSpecified || (Master.GetItemString(0, "stav", "") == "R"))
 			{
-				string sql = @"select pocet_stav from lcs.stav_sk_rozpad where umisteni="
+				string sql = @"select top 1 pocet_stav from lcs.stav_sk_rozpad where pocet_stav <> 0 and umisteni="
 					+ Format.ToSql(prepravniZarizeni);
 				decimal obsazeno = SqlSelect.GetDecimal(sql, decimal.Zero);
 				if (obsazeno != decimal.Zero)
