@@ -82,9 +82,8 @@ namespace Noris.Cyvelin.WMS
                     {
                         prijemce = SqlSelect.GetAttribute<int?>(22351, RecordNumbers[0], "prijemce", AttributeTypes.Reference);
                         Int32Array spol;
-                        // A company is taken only when exactly one is linked; with none or several
-                        // it stays null.
-                        if (SqlSelect.GetRecordsForRelation(23338, RecordNumbers[0], RelationSide.Left, out spol) == 1)
+                        // The first linked company is taken; with none it stays null.
+                        if (SqlSelect.GetRecordsForRelation(23338, RecordNumbers[0], RelationSide.Left, out spol) > 0)
                             cisloSpolecnosti = spol[0];
                     }
                     if(prenos_expedice)
@@ -127,7 +126,7 @@ namespace Noris.Cyvelin.WMS
                         {
                             prijemce = zasilkaInst.Master.GetItem<int?>(0, "prijemce");
                             Int32Array spol;
-                            // Unlike a new parent, here the first of several linked companies is
+                            // As for a new parent, here the first of several linked companies is
                             // used.
                             if (zasilkaInst.MasterRelations.GetRelations(23338, RelationSide.Left, out spol) > 0)
                                 cisloSpolecnosti = spol[0];
