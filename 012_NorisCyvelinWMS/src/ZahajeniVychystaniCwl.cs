@@ -171,14 +171,15 @@ namespace Noris.Cyvelin.WMS {
                 if (_sklad2 == 0)
                     Message.Error("GatWMS022164");                          // "je nutne zadat doprovodný sklad"
             }
-            // The H flag makes the department mandatory; this matches the FormProtect rule that
-            // unlocks the department field only when the flag is H.
-            if (WmsFunkceInst.GetParametr(_funkceProPresun, "evidovat_utvar", "N") == "H") {
+            // The H flag makes the department mandatory for issue-from-position functions; this
+            // matches the FormProtect rule that unlocks the department field only in that case.
+            Boolean vydejZPozice = WmsFunkceInst.GetParametr(_funkceProPresun, "vydej_z_pozice", "N") == "A";
+            if (vydejZPozice && WmsFunkceInst.GetParametr(_funkceProPresun, "evidovat_utvar", "N") == "H") {
                 _utvar = Params.GetItemInt32(0, "utvar", 0);
                 if (_utvar == 0)
                     Message.Error("GatWMS022166");                          // "je nutne zadat utvar"
             }
-            if (WmsFunkceInst.GetParametr(_funkceProPresun, "evidovat_zakazku", "N") == "H") {
+            if (vydejZPozice && WmsFunkceInst.GetParametr(_funkceProPresun, "evidovat_zakazku", "N") == "H") {
                 _obchodniPripad = Params.GetItemInt32(0, "obchodni_pripad", 0);
                 if (_obchodniPripad == 0)
                     Message.Error("GatWMS022165");                          // "je nutne zadat obchodni_pripad"
