@@ -19,6 +19,7 @@ namespace Noris.Cyvelin.WMS
         int _CisloNacteneZpravy = 0;
         WmsLabel _Odesilatel = new WmsLabel("");
         WmsLabel _Zprava = new WmsLabel("");
+        bool _OvladaceVytvoreny = false;
 
         public ZpravaWMSForm(int cisloZpravy, int sklad ,int uzivatel)
             : base(sklad, uzivatel)
@@ -28,7 +29,13 @@ namespace Noris.Cyvelin.WMS
             // Panels must exist before the body and tail get controls below.
             MakePanels(false);
             // With no message found, only the title is set and no buttons are added.
-            if ( _NactiZpravu() )
+            if ( _NactiZpravu() ) _VytvorOvladace();
+        }
+
+        private void _VytvorOvladace()
+        {
+            if (_OvladaceVytvoreny) return;
+            _OvladaceVytvoreny = true;
             {
                 WmsLabel odF = new WmsLabel(Message.GetMessage("GatWMS023273")) { Bold = true };
                 WmsLabel zprF = new WmsLabel(Message.GetMessage("GatWMS023274")) { Bold = true };
@@ -84,7 +91,7 @@ WHERE stav.uzivatel = " + Format.ToSql(this.Uzivatel) + @"
                 case WmsEvent.new_message:
                     // In list mode a new message reloads the screen, and the form closes when
                     // nothing is pending any more.
-                    if (_CisloZpravy == 0) { if (!_NactiZpravu()) closed = true; }
+                    if (_CisloZpravy == 0) { if (!_NactiZpravu()) closed = true; else _VytvorOvladace(); }
                     else base.ZpracujUdalostBody(ref closed, udalost, objectID, dic, inputParams, ref outputParams, ref newForm);
                 break;
                 case WmsEvent.button_clicked:
