@@ -23,6 +23,7 @@ namespace Noris.Cyvelin.WMS
         private int _cisloZpravy;
         private int _cisloNacteneZpravy;        
         private int _pocetZprav;
+        private bool _ovladacePridany;
 
         /// <summary>
         /// cisloZpravy &gt; 0 shows just that message; 0 shows the oldest unconfirmed valid message
@@ -34,9 +35,18 @@ namespace Noris.Cyvelin.WMS
             this.TriggerCodeScanned = true; 
             MakePanels(false);
             // Labels and buttons are added only when a message was found; otherwise the body stays
-            // empty and only the title is set.
+            // empty until a later reload finds a message.
             if(_NactiZpravy())
             {
+                _PridejOvladace();
+            }
+        }
+
+        private void _PridejOvladace()
+        {
+            if (_ovladacePridany)
+                return;
+            _ovladacePridany = true;
                 Swift.Label prefix1 = new Swift.Label(Message.GetMessage("GatWMS023273")) { Bold = true };
                 Swift.Label prefix2 = new Swift.Label(Message.GetMessage("GatWMS023274")) { Bold = true };
                 Body.AddChildControl(prefix1);
@@ -49,7 +59,6 @@ namespace Noris.Cyvelin.WMS
                 Swift.Button butPotvrdit = new Swift.Button("BUT_potvrdit", Message.GetMessage("GatWMS023276"));
                 tlacitka.AddChildControl(butPotvrdit);
                 Tail.InsertChildControl(tlacitka);
-            }
         }
 
         protected override void ZpracujUdalostBody(ref bool closed, SwiftEvent udalost, string objectId, Dictionary<string, Swift.Control> dic, Datastore inputParams, ref SwiftKeyValueList outputParams, ref SwiftForm newForm)
@@ -64,6 +73,10 @@ namespace Noris.Cyvelin.WMS
                         if (!_NactiZpravy())
                         {
                             closed = true;
+                        }
+                        else
+                        {
+                            _PridejOvladace();
                         }
                     }
                     else
