@@ -368,8 +368,8 @@ where mv.cislo_nonsubjektu = @zapis";
                                 }
                             }
 
-                            // The record is marked "A" and saved even if parsing above failed, in
-                            // which case the last successfully parsed number is written.
+                            // The record is marked "A" and saved only when parsing above succeeded
+                            // (Message.Error throws).
                             using (INrsInstance inst = Noris.Srv.NrsInstance.GetInstance(22673))
                             {
                                 inst.Retrieve(Mereni);
@@ -377,7 +377,7 @@ where mv.cislo_nonsubjektu = @zapis";
                                 // a correction without a list keeps whatever value the record
                                 // already had.
                                 if (_vyslednaHodnota > 0) inst.DataContainer.SetItem(inst.Master, 0, "vysledna_hodnota", _vyslednaHodnota);
-                                inst.DataContainer.SetItem(inst.Master, 0, "vysledek_mereni", _vysledneMereni);
+                                if (!_vyberHodnot || _vysledneMereni.HasValue) inst.DataContainer.SetItem(inst.Master, 0, "vysledek_mereni", _vysledneMereni);
                                 inst.DataContainer.SetItem(inst.Master, 0, "poznamka", _poznamka);
                                 inst.DataContainer.SetItem(inst.Master, 0, "stav", "A");
                                 inst.Update();
