@@ -911,11 +911,11 @@ namespace Noris.Cyvelin.Zkouska
                 recordsDict[classNumber] = records;
             }
             
-            // The cache is keyed by class and then by the raw source value, and the first lookup
-            // fixes the record number for the rest of the run. Entries for different find-by
-            // columns or folders share the same key, so a later lookup with another column or
-            // folder gets the cached result of the first.
-            if (!records.TryGetValue(value, out int recordNumber))
+            // The cache is keyed by class and then by the find-by column, folder and raw source
+            // value, and the first lookup fixes the record number for the rest of the run. Lookups
+            // with another column or folder get their own entries.
+            var cacheKey = findByColumn + "\n" + folderNumber + "\n" + value;
+            if (!records.TryGetValue(cacheKey, out int recordNumber))
             {
                 var parameters = new List<DbParameter>();
 
@@ -936,14 +936,14 @@ namespace Noris.Cyvelin.Zkouska
                 string sql = BuildFindRecordSql(classInfo, valueParam, findByColumn, folderNumber);
 
                 // This expects exactly one record. The first message is used when nothing is found
-                // and the second when more than one record is found. A null value passed into the
-                // cache lookup above throws before this point is reached.
+                // and the second when more than one record is found. A null value is not expected
+                // here, since the callers skip empty source values.
                 recordNumber = Globals.GetSqlRecordOnlyOne(sql,
                     Message.GetMessage("Nebyl dohledán záznam " + findByColumnDisplayValue + "'%0' v třídě %1" + folderStr + ".", value, classInfo.Name),
                     Message.GetMessage("Dohledalo se více (@count) záznamů " + findByColumnDisplayValue + "'%0' v třídě %1" + folderStr + ".", value, classInfo.Name),
                     parameters.ToArray());
 
-                records[value] = recordNumber;
+                records[cacheKey] = recordNumber;
             }
             return recordNumber;
         }
