@@ -557,10 +557,9 @@ namespace Noris.Cyvelin.Zkouska
                     mvInst.Duplicate(x);
                     mvInst.Master.SetRelation(0,
                         MerenaVlastnostInst.StaticRelations.VysledekZkousky, vysledekZkouskyDup);
-                    // The copy gets the new sample even when it is null, so duplicating without a
-                    // sample leaves copies with no sample.
+                    // The copy gets the sample of the duplicated result, so both always match.
                     mvInst.Master.SetRelation(0,
-                        MerenaVlastnostInst.StaticRelations.Vzorek, vzorek);
+                        MerenaVlastnostInst.StaticRelations.Vzorek, vzInst.Master.GetRelation(0, StaticRelations.Vzorek));
                     // Result value and measured value are cleared so the copy starts unmeasured.
                     mvInst.Master.SetNull(0,
                         MerenaVlastnostInst.StaticRelations.VyslednaHodnota);
