@@ -93,11 +93,13 @@ namespace Swift
             int index = Controls.IndexOf(tabPage);
             if ( index >= 0 )
             {
-                // If the selected page is removed, selection moves to page 0 before the removal
-                // takes place.
-                if (index == SelectedIndex)
-                    SelectedIndex = 0;
+                // If the selected page is removed, selection moves to page 0 after the removal
+                // takes place; removing an earlier page shifts the selection down by one.
                 Controls.Remove(tabPage);
+                if (index < SelectedIndex)
+                    SelectedIndex = SelectedIndex - 1;
+                else if (index == SelectedIndex)
+                    SelectedIndex = 0;
             }
         }
     }
