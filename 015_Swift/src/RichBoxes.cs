@@ -323,10 +323,9 @@ namespace Swift
     public static class Caller
     {
         /// <summary>
-        /// Read once when the type is initialized, so it keeps the value from the session that
-        /// first touched this class.
+        /// Read from the current session on each access.
         /// </summary>
-        public static object Cowley { get; private set; } = ((Noris.Srv.KeyValueList)Noris.Current.Session.UserData).Get("SwiftCallerCowley", null);
+        public static object Cowley { get { return ((Noris.Srv.KeyValueList)Noris.Current.Session.UserData).Get("SwiftCallerCowley", null); } }
     }
 
 }
