@@ -388,10 +388,11 @@ namespace Swift
                     break;
 
                 case SwiftEvent.new_message:
-                    // The base NewMessage returns null, so this line throws unless a derived form
-                    // overrides NewMessage.
+                    // The base NewMessage returns null, and then no new form is shown unless a
+                    // derived form overrides NewMessage.
                     newForm = NewMessage(0, Sklad, Uzivatel);
-                    newForm.BgColor = System.Drawing.Color.FromArgb(153, 204, 255);
+                    if (newForm != null)
+                        newForm.BgColor = System.Drawing.Color.FromArgb(153, 204, 255);
                     break;
 
                 case SwiftEvent.form_closed:
