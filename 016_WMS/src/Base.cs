@@ -62,8 +62,8 @@ namespace WMS
 		/// </summary>
 		public override void ClearView()
 		{
-			foreach (Control c in _Panel.Controls)
-				try { c.Dispose(); }
+			for (int i = _Panel.Controls.Count - 1; i >= 0; i--)
+				try { _Panel.Controls[i].Dispose(); }
 				catch (ObjectDisposedException) { }
 			_Panel.Controls.Clear();
 		}
@@ -122,6 +122,7 @@ namespace WMS
 							if (fRowHeigh[i] < sizeText.Height)
 								fRowHeigh[i] = sizeText.Height;
 						}
+						g.Dispose();
 					}
 
 					for (int i = 0; i < dtResult.Columns.Count; i++)
