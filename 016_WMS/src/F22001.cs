@@ -57,8 +57,8 @@ namespace WMS {
     protected void ValidatingRichBoxBefore(FormTabPage sender, ref FormTabPage.ValidatingEventArgs e) {
       switch (e.Key) {
         case WMSTextBoxesEnum.sarze:
-          // With generated batch numbers (default "A" here), batch validation is skipped entirely.
-          if (Params.GetStringValue("generovat_vc", "A") == "A") {
+          // With generated batch numbers (default "N" here), batch validation is skipped entirely.
+          if (Params.GetStringValue("generovat_vc", "N") == "A") {
             e.Proceed = false;
           }
           break;
@@ -270,7 +270,7 @@ namespace WMS {
     private void _TabRozdil_DoubleClickEnterKeyDownEvent(GridTabPage sender, int value) {
       if (value > 0) {
         if (TabSber.NactiPolozkuWMSkUlozeni(value, DokladWMSArgs.DokladWMS,
-                                            this.GetParamMJ(DokladSPodkladem ? Globals.TypMerneJednotky.Prodejni : Globals.TypMerneJednotky.Nakupni),
+                                            this.GetParamMJ(DokladSPodkladem ? Globals.TypMerneJednotky.Prodejni : Globals.TypMerneJednotky.Skladova),
                                             Finfo.Funkce)) {
           this.VyberTabPage(TabSber);
         }
