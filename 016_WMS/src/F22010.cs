@@ -697,12 +697,12 @@ namespace WMS
 
 
         /// <summary>
-        /// Returns true without closing when the user declines; returns false when closing is not
-        /// configured, the document has no shipment, or the close failed.
+        /// Returns true without closing when the user declines, when closing is not configured or
+        /// the document has no shipment; returns false when the close failed.
         /// </summary>
         private bool _UzavriZasilku(int tridaBaleni)
         {
-            bool ok = false;
+            bool ok = true;
             if (Params.GetInt32Value("parametry_uzavreni_baleni", 0) > 0
                 && !DokladWMSArgs.Zasilka.IsNull)
             {
@@ -718,6 +718,7 @@ namespace WMS
                     catch (Exception ex)
                     {
                         Globals.CatchEx(ex, null, "Nepodařilo se uzavřít zásilku.");
+                        ok = false;
                     }
                 }
                 else ok = true;
@@ -861,10 +862,9 @@ namespace WMS
                             // Ostatní, funkce kontroluje pokračování a přes referenci stav, zda zavřít formulář
                             default:
                                 bool zavritFormular = false;
-                                // Arguments are passed as (pokracovat, zavritFormular) into
-                                // parameters declared as (zavritFormular, pokracovat), so the loop
-                                // flag receives the handler's close decision and the local
-                                // receives the continue decision.
+                                // As in FFunction.OnClosing, the handler's first argument ends
+                                // the loop and its second becomes e.Cancel, so after a new
+                                // packaging the form stays open with the new shipment.
                                 CloseMenuOnClick(result, ref pokracovat, ref zavritFormular);
                                 e.Cancel = zavritFormular;
                                 break;
