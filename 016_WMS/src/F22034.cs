@@ -26,9 +26,9 @@ namespace WMS {
 
     protected override void BeforeLoadFunction() {
       base.BeforeLoadFunction();
-      // Note the inversion: ask_before is true when the parameter is "N", and show_info is
-      // likewise true when its parameter is "N".
-      bool ask_before = Params.GetStringValue("ask_before", "N") == "N";
+      // Note: ask_before is true when the parameter is "A", while show_info is
+      // true when its parameter is "N".
+      bool ask_before = Params.GetStringValue("ask_before", "N") == "A";
       bool show_info = Params.GetStringValue("show_result_info", "N") == "N";
 
       bool function_repeat = Params.GetStringValue("function_repeat", "N") == "A";
