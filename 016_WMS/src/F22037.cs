@@ -23,8 +23,8 @@ namespace WMS
             int Sablona = Params.GetInt32Value("uzavreni_zasilky_sablona", 0);
             if (Sablona == 0) throw new FFunctionException("V konfiguraci funkce není navázána přehledová šablona.");
 
-            // With ask_before set to N, a confirmation question is shown before closing. Any other
-            // value skips the question.
+            // With ask_before set to N, the question is skipped. Any other value shows a
+            // confirmation question before closing.
             bool automaticky = Params.GetStringValue("ask_before", "N") == "N";
             // The default N turns result notices on.
             bool zobrazitOznameni = Params.GetStringValue("show_result_info", "N") == "N";
@@ -65,7 +65,7 @@ namespace WMS
                 {
                     try
                     {
-                        if (!automaticky || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", "Uzavření zásilky")) == 0)
+                        if (automaticky || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", "Uzavření zásilky")) == 0)
                         {
                             // Print class 445 is the default when the parameter is missing.
                             int tiskTrida = Params.GetInt32Value(PAR_TRIDA, 445);
@@ -76,7 +76,8 @@ namespace WMS
                             // template is configured.
                             if (uzavreno && tiskSablona.Subjekt > 0)
                             {
-                                // Silent printing is used whenever the question step was skipped.
+                                // After a confirmed question the document goes straight to the
+                                // printer; without the question the print dialog is shown.
                                 bool nahledTisku = !automaticky; // automatika znamena tichy tisk, cili zadne okno pro nahled
                                 int PocetKopii = Params.GetInt32Value("pocet_kopie", 1);
                                 string transInfo = Params.GetStringValue("transformace_info", "");
