@@ -75,6 +75,8 @@ namespace WMS
                         {
                             if (Base.QuestionForm.Show(Base.Message.AnoNe, Base.Message.GetMessage("Založit novou zásilku?")) == (int)QuestionDialogResult.Yes)
                             {
+                                if (_Zasilka == null)
+                                    _Zasilka = new ZasilkaCreateInfo(DokladWMSArgs.Podklad.Value, Math.Abs(PodkladClassNumber), 0);
                                 // pokud je doklad již realizován nemusí se realizovat
                                 vysledek = _DWMSRealizovan;
                                 // An already realised document (state "R") is not realised again.
