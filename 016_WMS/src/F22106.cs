@@ -387,9 +387,9 @@ namespace WMS
 
         protected virtual void RucniParovani(ref DataTable dt)
         {
-            // The dialog gets the quantity in entered units, not the base-unit value used for the
+            // The dialog gets the quantity in base units, the same value used for the
             // automatic pairing.
-            decimal pocetTrans = Convert.ToDecimal(TabSber.WMSRichBoxy[WMSTextBoxesEnum.pocet_jednotka].TextValue);
+            decimal pocetTrans = Convert.ToDecimal(TabSber.WMSRichBoxy[WMSTextBoxesEnum.pocet_jednotka].TextValue) * TabSber.ZIA.PrepocetMj;
             DataColumnCollection cols = dt.Columns;
             if (cols.Contains("reference_subjektu"))
             {
@@ -464,6 +464,7 @@ namespace WMS
         {
             // Mail picked here is linked to the document. The handlers below keep the picks to one
             // organisation.
+            _OrganizaceDoslaPosta = 0;
             int dosla_posta_sablona = Params.GetInt32Value("dosla_posta_sablona_poradac", 0);
             if (dosla_posta_sablona > 0)
             {
