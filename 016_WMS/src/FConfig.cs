@@ -130,8 +130,13 @@ namespace WMS
                 conn.Domena = this._TxtDomena.Text;
             }
 
-            // Dictionary.Add throws on a duplicate name. Only the Test path calls _TestName, so
-            // the name must not be edited after a passing test.
+            // Dictionary.Add throws on a duplicate name, so the name is checked again here in
+            // case it was edited after a passing test.
+            if (this._Connections.ContainsKey(conn.Nazev))
+            {
+                MessageForm.Open("Již existuje připojení se stejným názvem.");
+                return;
+            }
             this._Connections.Add(conn.Nazev, conn);
             this._ListBox.Items.Add(conn.Nazev);
             // Resetting the URL text raises TextChanged, which hides the OK label and disables Add
