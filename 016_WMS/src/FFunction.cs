@@ -400,6 +400,7 @@ namespace WMS
                                         WMSTextBoxesEnum.string_2,
                                         WMSTextBoxesEnum.pocet_jednotka,
                                         WMSTextBoxesEnum.umisteni2,
+                                        WMSTextBoxesEnum.baleni,
                                         WMSTextBoxesEnum.undefined };
 
             foreach (WMSTextBoxesEnum box in order)
@@ -910,7 +911,7 @@ namespace WMS
                     }
                     else
                     {
-                        if (!NewEntryParsePocet(tabSber, mnozstviZMJ, wmsPolozka)) throw new FSilentException();
+                        if (!NewEntryParsePocet(tabSber, mnozstviZZMJ, wmsPolozka)) throw new FSilentException();
                         result.AddRange(NewEntryInsert(tabSber, wmsPolozka, null, underlyingItems, ref messApl, ref messSys, kumulovatPolozky));
                     }
                     x++;
