@@ -1158,9 +1158,8 @@ namespace WMS
             XmlCommunicator.BrowseResponse br2; //Sem se ulozi response
             while (true) //Smycka s nekonecnym poctem iterací
             {
-                // Every poll error, including a ThreadAbortException during Sleep, is swallowed;
-                // the runtime re-raises the abort at the end of the catch, which is what ends the
-                // loop.
+                // A failed poll is followed by the configured wait before the next poll; a
+                // ThreadAbortException is rethrown, which is what ends the loop.
                 try
                 {
                     br2 = XML.ProcessBrowse(br); //Vraceni zprav
@@ -1186,8 +1185,11 @@ namespace WMS
                     else System.Threading.Thread.Sleep(timeout);//Jeste se vyuzivaji milisekundy (konfigurace)
                 }
 
+                catch (ThreadAbortException)
+                { throw; }
                 catch
                 {
+                    System.Threading.Thread.Sleep(timeout);
                 }
             }
         }
