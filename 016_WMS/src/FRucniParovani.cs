@@ -356,10 +356,10 @@ namespace WMS
             _Dt.Select();
 
             //Všechny ostatní řádky.
-            nalezeneRadky = _Dt.Select("reference_subjektu <> '" + objednavka + "'");
+            nalezeneRadky = _Dt.Select("reference_subjektu <> '" + objednavka + "' OR reference_subjektu IS NULL");
             
-            // All other rows follow. A row whose reference_subjektu is null matches neither filter
-            // and is not carried over.
+            // All other rows follow. A row whose reference_subjektu is null is carried over here
+            // too.
             for (int i = 0; i < nalezeneRadky.Length; i++)
             {
                 r = nalezeneRadky[i];
