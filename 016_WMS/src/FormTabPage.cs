@@ -1673,7 +1673,7 @@ namespace WMS
                     {
                         if (this.ProcessBarCodeZbozi != null)
                         {
-                            ProcessBarCodeZboziEventArgs pbc = new ProcessBarCodeZboziEventArgs(true, zdroj, zbozikod);
+                            ProcessBarCodeZboziEventArgs pbc = new ProcessBarCodeZboziEventArgs(true, zbozikod, zdroj);
                             this.ProcessBarCodeZbozi(this, ref pbc);
                             e.Result = pbc.Result;
                             e.Subject = pbc.Zbozi;
