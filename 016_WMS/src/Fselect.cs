@@ -57,9 +57,9 @@ namespace WMS
 			{
 				int result = 0;
 				this.SelectValueOrShowForm();
-				// Only a value whose runtime type is exactly int is converted. Any other type,
-				// such as long or decimal, yields 0, which also stands for "nothing selected".
-				if (_Value != null && _Value.GetType() == typeof(int))
+				// Any non-null value, such as int, long or decimal, is converted to int. A null
+				// value yields 0, which stands for "nothing selected".
+				if (_Value != null)
 					result = Others.ConvertToInt(_Value, result);
 				return result;
 			}
