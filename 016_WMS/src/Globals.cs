@@ -382,7 +382,7 @@ namespace WMS
             toReturn.Add("Zásilka musí být zadána", "Shipment must be selected.");
             toReturn.Add("Zásilka", "Shipment");
             toReturn.Add("Zásilky", "Shipments");
-            toReturn.Add("Zásilka {0} již byla jednou přidána.", "Shipment {0) has been added already.");
+            toReturn.Add("Zásilka {0} již byla jednou přidána.", "Shipment {0} has been added already.");
             toReturn.Add("Zásilka již byla uzavřena a není možné ji měnit!", "Shipment has been closed already and cannot be modified.");
             toReturn.Add("Zboží nebylo dohledáno mezi položkami dokladu.", "The goods not trace the document item.");
             toReturn.Add("Zboží neprošlo řetězcovou kontrolou PartNumberu.", "Goods has not passed PartNumber string control.");
@@ -1002,9 +1002,8 @@ namespace WMS
             using (FSelect f = new FSelect(cfg))
             {
                 sklad = f.GetIntValue;
-                // SelectedRow is read without a null check, so a cancel that leaves no selected
-                // row throws here instead of returning 0.
-                refer = f.SelectedRow[1].ToString();
+                // A cancel that leaves no selected row gives an empty reference.
+                refer = (f.SelectedRow != null) ? f.SelectedRow[1].ToString() : "";
             }
 
             return sklad;
@@ -1025,9 +1024,8 @@ namespace WMS
             using (FSelect f = new FSelect(cfg))
             {
                 sklad = f.GetIntValue;
-                // SelectedRow is read without a null check here as well, so the same cancel case
-                // applies.
-                refer = f.SelectedRow[1].ToString();
+                // A cancel that leaves no selected row gives an empty reference here as well.
+                refer = (f.SelectedRow != null) ? f.SelectedRow[1].ToString() : "";
             }
 
             return sklad;
@@ -1116,11 +1114,9 @@ namespace WMS
             using (FSelect f = new FSelect(cnfg))
             {
                 pozice = f.GetIntValue;
-                // The row count is read only when a position was chosen, so after a cancel
-                // pocetRadku stays 0 and the "no dispatch positions" exception is raised even if
-                // the list had rows.
-                if (pozice > 0)
-                    pocetRadku = f.PocetRadku;
+                // The row count is read in every case, so after a cancel an empty list can be
+                // told apart from one that had rows.
+                pocetRadku = f.PocetRadku;
             }
 
             if (pozice > 0)
@@ -1353,7 +1349,7 @@ namespace WMS
             decimal pocet_zakladni_mj = pocet_jednotka * Zia.PrepocetMj;
 
             // Test jestli poměr počtu náležícího místu a příslušném místu a definovaného dělitele je 0-vý
-            if (Math.IEEERemainder((double)pocet_zakladni_mj, (double)Zia.Delitel) == 0)
+            if (pocet_zakladni_mj % Zia.Delitel == 0)
                 return true;
 
             // Delitelný počet není delitelný deliteli
@@ -1468,7 +1464,7 @@ namespace WMS
             if (!args.Expedice.IsNull) _DynamicRelationsAdd(dynamicRelations, 23585, args.Expedice.Value, "L");
             
             // The lists are iterated directly, so every list must be non-null. Clean sets all of
-            // them; Refresh creates new ones but leaves PodkladyOperaceVP as it was.
+            // them; Refresh creates new ones and creates PodkladyOperaceVP when it is missing.
             foreach (SqlInt32 vp in args.VyrobniPrikazy) _DynamicRelationsAdd(dynamicRelations, 22800, vp.Value, "L");
             foreach (SqlInt32 pdd in args.PodkladoveDoklady) _DynamicRelationsAdd(dynamicRelations, 23008, pdd.Value, "L");
             foreach (SqlInt32 pvp in args.PodkladyOperaceVP) _DynamicRelationsAdd(dynamicRelations, 23009, pvp.Value, "L");
@@ -2102,6 +2098,7 @@ namespace WMS
                     VyrobniPrikazy = new DynamicRelation();
                     PodkladoveDoklady = new DynamicRelation();
                     DoslePosty = new DynamicRelation();
+                    if (PodkladyOperaceVP == null) PodkladyOperaceVP = new List<SqlInt32>();
 
                     foreach (DataRow row in dt.Rows)
                     {
