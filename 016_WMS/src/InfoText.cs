@@ -19,6 +19,8 @@ namespace WMS
             // hidden, so Show can be called repeatedly.
             if (!control.Controls.Contains(_LblMsg))
             {
+                if (_LblMsg != null && _LblMsg.Parent != null)
+                    Close(_LblMsg.Parent);
                 foreach (Control c in control.Controls)
                 {
                     c.Visible = false;
