@@ -206,7 +206,10 @@ namespace WMS
 			set
 			{
 				if(this._Label != null)
+				{
 					this._LabelValue = value;
+					ResizeControls();
+				}
 			}
 		}
 
@@ -693,8 +696,8 @@ namespace WMS
 
 			if(this.Controls.Contains( this._TextBox))
 			{
-				// This line reads _Label even when the control has no label.
-				this._TextBox.Location = new Point( this._Label.Location.X + this._Label.Width + XInterval, 0);
+				// Without a label the text box starts at the left margin.
+				this._TextBox.Location = new Point( (this.Controls.Contains( this._Label) ? this._Label.Location.X + this._Label.Width : margin) + XInterval, 0);
 				this._TextBox.Width = TextWidth;
 			}
 
