@@ -118,7 +118,7 @@ namespace WMS
                         if (doklad.Subjekt > 0)
                         {
                             // QuestionForm returning 0 means the user confirmed.
-                            if (!printOverwrite || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", doklad.Nazev)) == 0)
+                            if (printOverwrite || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", doklad.Nazev)) == 0)
                             {
                                 XMLRunArgs args = new XMLRunArgs(doklad.Subjekt, trida);
                                 args.SupressSuccessMsg = !printNotSuccessMsg;
