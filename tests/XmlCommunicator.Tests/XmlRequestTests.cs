@@ -53,6 +53,18 @@ public class XmlRequestTests
     }
 
     [Fact]
+    public void RunLeavesOutAParameterWithoutValue()
+    {
+        var args = new XMLRunArgs(22684, 22264);
+        args.Parametry.Add("poznamka", null);
+        args.Parametry.Add("code", "userinfo");
+        var doc = Xml(new XmlRun(args));
+
+        Assert.Null(doc.SelectSingleNode("/RUN/@poznamka"));
+        Assert.Equal("userinfo", At(doc, "/RUN/@code"));
+    }
+
+    [Fact]
     public void BrowseCarriesListBoundsFiltersAndSortButNoRecords()
     {
         var browse = new BrowseRequest(100, BrowseLookUp.IdDefined, new BrowseID(BrowseType.Template, 7));
