@@ -86,6 +86,15 @@ namespace Srv.Tests
         }
 
         [Fact]
+        public void SqlVyrazBoolForSubjectKeepsAnOrOfTheExpressionWithinTheSubject()
+        {
+            Database.Store(SqlVyrazInst.CisloTridy, 4, 0, new System.Collections.Generic.Dictionary<string, object> { { "trida", 100 }, { "vyraz", "lcs.pracdny.a = 1 OR lcs.pracdny.b = 2" } });
+
+            Assert.Equal("SELECT count(*) FROM lcs.pracdny WHERE lcs.pracdny.cislo_nonsubjektu=5 AND (lcs.pracdny.a = 1 OR lcs.pracdny.b = 2)",
+                SqlVyrazInst.GetBoolForSubject(4, 5));
+        }
+
+        [Fact]
         public void OdchylkyPracDniCopyMovesTheDateOneDayOn()
         {
             Database.Store(OdchylkyPracDniInst.CisloTridy, 4, 0, new System.Collections.Generic.Dictionary<string, object> { { "datum", new DateTime(2024, 2, 28) } });
