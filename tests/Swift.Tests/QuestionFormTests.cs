@@ -25,5 +25,28 @@ namespace Swift.Tests
             Assert.Equal("no", form.FlowParams.GetString("answer", null));
             Assert.False(form.FlowParams.GetBoolean("canceled", true));
         }
+
+        [Fact]
+        public void NewMessageToAFormWithoutMessagesShowsNoNewForm()
+        {
+            QuestionForm form = new QuestionForm(1, 2, "Smazat?", "smazat", false);
+
+            bool closed = form.ZpracujUdalost(Event("new_message", ""), Datastore.CreateDatastore("object_id,string,text,string"), out SwiftForm newForm);
+
+            Assert.False(closed);
+            Assert.Null(newForm);
+        }
+
+        [Fact]
+        public void CallerIsTheCowleyOfTheCurrentRequest()
+        {
+            KeyValueList session = (KeyValueList)Noris.Current.Session.UserData;
+            object first = new object(), second = new object();
+
+            session.Reset("SwiftCallerCowley", first);
+            Assert.Same(first, Caller.Cowley);
+            session.Reset("SwiftCallerCowley", second);
+            Assert.Same(second, Caller.Cowley);
+        }
     }
 }
