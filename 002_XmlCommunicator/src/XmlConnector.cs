@@ -273,11 +273,11 @@ namespace XmlCommunicator
 
 			try
 			{
-				string nuu = _ServiceGate.KeepAlive(_SessionToken);
+				string odpoved = _ServiceGate.KeepAlive(_SessionToken);
 
 				// An "ERROR:" reply counts as 0 users, which Connect treats as a dead session.
-				if (!nuu.StartsWith("ERROR:"))
-					pocetUzivatelu = Convert.ToInt32(nuu);
+				if (!odpoved.StartsWith("ERROR:"))
+					pocetUzivatelu = Convert.ToInt32(odpoved);
 	
 			}
 			catch (Exception ex)
