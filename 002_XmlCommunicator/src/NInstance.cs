@@ -68,7 +68,7 @@ public class NInstance
 	{
 		string rv = "";
 		string rels = "";
-		string ss = "";
+		string slaves = "";
 		if (MasterRelations != null)
 			for (int i = 0; i < MasterRelations.Rows.Count; i++)
 			{
@@ -93,39 +93,39 @@ public class NInstance
 		if (Entries != null && generateEntries)
 			if (Entries.Rows.Count > 0)
 			{
-				ss += "<SLAVES>";
+				slaves += "<SLAVES>";
 				for (int row = 0; row < Entries.Rows.Count; row++)
 				{
-					ss += "<SLAVE ";
+					slaves += "<SLAVE ";
 					for (int c = 0; c < Entries.Columns.Count; c++)
-						ss += Entries.Columns[c].ColumnName + "=\"" + SecurityElement.Escape(Entries.Rows[row][c].ToString()) + "\" ";
-					ss += ">";
+						slaves += Entries.Columns[c].ColumnName + "=\"" + SecurityElement.Escape(Entries.Rows[row][c].ToString()) + "\" ";
+					slaves += ">";
 					// Relation rows are matched to the entry by cislo_objektu, which FillEntries
 					// sets to the entry's ENTRYID; EntriesRelations must be non-null whenever
 					// Entries has rows.
-					DataRow[] drs2 = EntriesRelations.Select("cislo_objektu=" + Entries.Rows[row]["ENTRYID"].ToString());
-					for (int i = 0; i < drs2.Length; i++)
+					DataRow[] relationsOfEntry = EntriesRelations.Select("cislo_objektu=" + Entries.Rows[row]["ENTRYID"].ToString());
+					for (int i = 0; i < relationsOfEntry.Length; i++)
 					{
-		  				if (drs2[i]["SUBJECTID"].ToString() == "")
-							ss += "<RELATION " + EntriesRelations.GetRelationAtString(drs2[i]) + "/>";
+		  				if (relationsOfEntry[i]["SUBJECTID"].ToString() == "")
+							slaves += "<RELATION " + EntriesRelations.GetRelationAtString(relationsOfEntry[i]) + "/>";
 						else
 						{
-							if (drs2[i]["RELID"].ToString() != _previousValue(drs2, i, "RELID") || drs2[i]["ORIENTATION"].ToString() != _previousValue(drs2, i, "ORIENTATION"))
-								ss += "<RELATION " + EntriesRelations.GetRelationAtString(drs2[i]) + ">";
-							ss += "<RECORD " + EntriesRelations.GetRecordAtString(drs2[i]) + "/>";
-							if (drs2[i]["RELID"].ToString() != _nextValue(drs2, i, "RELID") || drs2[i]["ORIENTATION"].ToString() != _nextValue(drs2, i, "ORIENTATION"))
-								ss += "</RELATION>";
+							if (relationsOfEntry[i]["RELID"].ToString() != _previousValue(relationsOfEntry, i, "RELID") || relationsOfEntry[i]["ORIENTATION"].ToString() != _previousValue(relationsOfEntry, i, "ORIENTATION"))
+								slaves += "<RELATION " + EntriesRelations.GetRelationAtString(relationsOfEntry[i]) + ">";
+							slaves += "<RECORD " + EntriesRelations.GetRecordAtString(relationsOfEntry[i]) + "/>";
+							if (relationsOfEntry[i]["RELID"].ToString() != _nextValue(relationsOfEntry, i, "RELID") || relationsOfEntry[i]["ORIENTATION"].ToString() != _nextValue(relationsOfEntry, i, "ORIENTATION"))
+								slaves += "</RELATION>";
 						}
 					}
-					ss += "</SLAVE>";
+					slaves += "</SLAVE>";
 				}
-				ss += "</SLAVES>";
+				slaves += "</SLAVES>";
 			}
         
 		// Master attributes come from the whole row 0, so Master needs at least one row here.
 		rv = "<RECORD " + Master.GetAtString() + ">";
 		rv += rels;
-		rv += ss;
+		rv += slaves;
 		rv += "</RECORD>";
 		return rv;
 	}
