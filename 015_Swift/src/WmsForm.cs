@@ -344,10 +344,10 @@ namespace Swift
             // and FlowParams ends up as an empty list.
             if (inputParams.GetItemInt32(0, "CID", 0) > 0)
             {
-                string t = inputParams.GetItemString(0, "event_type", "");
+                string eventType = inputParams.GetItemString(0, "event_type", "");
                 // The event name must match a SwiftEvent member exactly, case-sensitively; an
                 // unknown or empty name makes Enum.Parse throw.
-                SwiftEvent udalost = (SwiftEvent)Enum.Parse(typeof(SwiftEvent), t, false);
+                SwiftEvent udalost = (SwiftEvent)Enum.Parse(typeof(SwiftEvent), eventType, false);
                 string objectID = inputParams.GetItemString(0, "event_object_id", "");
                 // Copies the values sent by the device into the controls before the handler runs,
                 // so handlers see the texts as they are on the device.
