@@ -535,25 +535,25 @@ namespace Swift
         /// </summary>
         public Control GetNextFocusAble(Dictionary<String, Control> dic, string from)
         {
-            Control nfa = null;
-            Control nfb = null;
+            Control firstBefore = null;
+            Control firstAfter = null;
             if (dic.ContainsKey(from))
             {
-                bool near = false;
+                bool fromPassed = false;
                 foreach (Control c in dic.Values)
                 {
                     if (c == dic[from])
-                        near = true;
-                    else if (!near && nfa == null && c.FocusAble())
-                        nfa = c;
-                    else if (near && nfb == null && c.FocusAble())
+                        fromPassed = true;
+                    else if (!fromPassed && firstBefore == null && c.FocusAble())
+                        firstBefore = c;
+                    else if (fromPassed && firstAfter == null && c.FocusAble())
                     {
-                        nfb = c;
+                        firstAfter = c;
                         break;
                     }
                 }
             }
-            return nfb ?? nfa;
+            return firstAfter ?? firstBefore;
         }
     }
 
