@@ -845,13 +845,13 @@ namespace Swift
                             // the decimal, so the scale read below is the precision the value
                             // actually needs. For example, 2.500m becomes 2.5 with scale 1, and
                             // 2.125m keeps scale 3.
-                            decimal test = value / 1.0000000000000000000000000000m;
-                            int[] bits = decimal.GetBits(test);
+                            decimal normalized = value / 1.0000000000000000000000000000m;
+                            int[] bits = decimal.GetBits(normalized);
                             // Bits 16–23 of the fourth int returned by decimal.GetBits hold the
                             // scale, which is the number of digits after the decimal point.
-                            int exp = (bits[3] >> 16) & 0xFF;
-                            if (exp > places)
-                                places = exp;
+                            int scale = (bits[3] >> 16) & 0xFF;
+                            if (scale > places)
+                                places = scale;
                         }
                         decimalPlaces.Add(c,places);
                     }
