@@ -146,8 +146,8 @@ namespace Noris.Cyvelin.Srv
         public static string GetSelectForSubject(int maska, int subjekt)
         {
             // A missing mask record gives class 0 and an empty expression instead of throwing.
-            int cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, (long) maska, "trida", false, 0);
-            string sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, (long) maska, "vyraz", false, "");
+            int cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, maska, "trida", false, 0);
+            string sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, maska, "vyraz", false, "");
 
             string cislopole;
             string table;
@@ -167,8 +167,8 @@ namespace Noris.Cyvelin.Srv
         /// </summary>
         public static string GetBoolForSubject(int maska, int subjekt)
         {
-            int cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, (long) maska, "trida", false, 0);
-            string sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, (long) maska, "vyraz", false, "");
+            int cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, maska, "trida", false, 0);
+            string sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, maska, "vyraz", false, "");
 
             string cislopole;
             string table;
@@ -192,8 +192,8 @@ namespace Noris.Cyvelin.Srv
         {
             // There is no default here, unlike in the subject methods, so a missing record behaves
             // as the library does for a missing attribute.
-            var cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, (long) vyraz, "trida", false);
-            var sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, (long) vyraz, "vyraz", false);
+            var cislotridy = Noris.Srv.SqlSelect.GetAttributeInt32(SqlVyrazInst.CisloTridy, vyraz, "trida", false);
+            var sqlvyraz = Noris.Srv.SqlSelect.GetAttributeString(SqlVyrazInst.CisloTridy, vyraz, "vyraz", false);
 
             var mastertable = Noris.Repo.Classes.GetMasterTable(cislotridy);
             var entriestable = Noris.Repo.Classes.GetEntriesTable(cislotridy);
