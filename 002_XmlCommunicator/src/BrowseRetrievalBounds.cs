@@ -78,7 +78,7 @@ namespace XmlCommunicator
                 // example, 11..30 gives 1..20.
                 if (lower - difference < LowerDefault)
                 {
-                    lower = 1;
+                    lower = LowerDefault;
                     upper = difference;
                 }
                 else
