@@ -211,7 +211,7 @@ namespace BarCodeScanner
             /// <summary>
             /// ScanTrigger
             /// </summary>
-            public const int WM_SCANTRIGGER = WM_USER + (int)702;
+            public const int WM_SCANTRIGGER = WM_USER + 702;
 
             /// <summary>
             /// Get-data-function delegate reference
