@@ -217,20 +217,20 @@ namespace WMSDownloader
 
 		private String _LoadManifest(Dictionary<FileDescriptor, String> currentFiles, String manifestFileName, Boolean download)
 		{
-			String cfs = String.Empty;
-			String cfname = Path.Combine(AppPath, manifestFileName);
+			String manifestText = String.Empty;
+			String manifestPath = Path.Combine(AppPath, manifestFileName);
 
 			// Read the manifest file if it exists
-			if (File.Exists(cfname))
+			if (File.Exists(manifestPath))
 			{
-				cfs = ReadAllText(cfname, Encoding.UTF8);
+				manifestText = ReadAllText(manifestPath, Encoding.UTF8);
 				// Delete file if specified download
 				if (download)
-					File.Delete(cfname);
+					File.Delete(manifestPath);
 			}
 
 			// Read from webservice if UpdateManifest.xml does not exist
-			if (String.IsNullOrEmpty(cfs) && manifestFileName == _UpdateManifestFileName)
+			if (String.IsNullOrEmpty(manifestText) && manifestFileName == _UpdateManifestFileName)
 			{
 				// Read the information about the updating process
 				ClientManifestDescriptor cmanifest = CUpdate.GetClientManifestInfo(_Author, _Client);
@@ -239,12 +239,12 @@ namespace WMSDownloader
 				if (cmanifest.WasError)
 					throw (new DownloaderException(s));
 
-				cfs = s;
+				manifestText = s;
 			}
 
-			if (!string.IsNullOrEmpty(cfs))
+			if (!string.IsNullOrEmpty(manifestText))
 			{
-				using (StringReader sr = new StringReader(cfs))
+				using (StringReader sr = new StringReader(manifestText))
 				{
 					XmlDocument xd = new XmlDocument();
 					xd.XmlResolver = null;
@@ -286,7 +286,7 @@ namespace WMSDownloader
 				}
 			}
 
-			return (cfs);
+			return (manifestText);
 		}
 
 		private void _LoadFile(String clientAuthor, String clientName, FileDescriptor file)
