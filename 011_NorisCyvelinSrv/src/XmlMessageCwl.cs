@@ -55,11 +55,11 @@ namespace Noris.Cyvelin.Srv
 
 				if (_UserDataStores.ContainsKey("serialNumbers") && _UserDataStores["serialNumbers"].Rows.Count > 0)
 				{
-					string srn = _UserDataStores["serialNumbers"].GetItemString(0, "serial_number");
+					string serialNumber = _UserDataStores["serialNumbers"].GetItemString(0, "serial_number");
 
 					// Only the first serial number fills the placeholder; every later one becomes
 					// a duplicate below.
-					strXml = strXml.Replace("?serial_number?", srn);
+					strXml = strXml.Replace("?serial_number?", serialNumber);
 				}
 
 				#endregion
