@@ -242,11 +242,10 @@ namespace Noris.Cyvelin.CK
 						vc = Globals.GetSerialNumber (vc_import, pzdroj, "V", ZakladatNovaVC(), out unique);
 						// The serial is searched for on the rows before and after this one, so the
 						// line's own current value does not count as a duplicate.
-						radek_vc = doklad.Entries.Find ("vyrobek=" + vc.ToString (), 0, row-1);
+						radek_vc = row > 0 ? doklad.Entries.Find ("vyrobek=" + vc.ToString (), 0, row-1) : -1;
 						if (radek_vc < 0)
 							radek_vc = doklad.Entries.Find ("vyrobek=" + vc.ToString (), row+1, doklad.Entries.RowCount());
-						// On the first row (row 0) a found duplicate is not reported.
-						if (radek_vc >= 0 && row > 0)
+						if (radek_vc >= 0)
 							Message.ErrorWithContext (22220, 0, cislo_nonsubjektu, "Výrobní číslo již na dokladě existuje nebo je v tomto importu duplicitní.");
 						
 						doklad.DataContainer.SetRelation (doklad.Entries, row, "vyrobek", vc);
