@@ -300,7 +300,9 @@ namespace Noris.Cyvelin.General
                 else if (CurrentFile.Location == ExternalDocument.DocumentLocationType.Private)
                 {
                     if (destination.Location == ExternalDocument.DocumentLocationType.Local) // to cíl je klient
-                        CopyFileToClient(CurrentFile.Path, destination.Path, CurrentFile.IsTemporary);
+                    {
+                        if (string.IsNullOrEmpty(CopyFileToClient(CurrentFile.Path, destination.Path, CurrentFile.IsTemporary))) return false;
+                    }
                     else if (CurrentFile.Path != destination.Path) // aktualní pozice je na serverovím disku, ale soubor chceme uložit na jiném místě serveru a jedná se o jiný soubor
                     {
                         File.Copy(CurrentFile.Path, destination.Path);
