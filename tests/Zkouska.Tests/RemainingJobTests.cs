@@ -100,6 +100,19 @@ namespace Zkouska.Tests
         }
 
         [Fact]
+        public void VysledekZkousky_ADuplicateKeepsTheSampleOnItsMeasuredProperties()
+        {
+            Open(VysledekZkouskyInst.CisloTridy, 10, ("zkouska", 5), ("vzorek", 8));
+            Open(MerenaVlastnostInst.CisloTridy, 41, ("vysledek_zkousky", 10), ("vzorek", 8));
+            Database.AddRows("SELECT cislo_nonsubjektu FROM lcs.merena_vlastnost_22 WHERE vysledek_zkousky", "cislo_nonsubjektu,int", new object[] { 41 });
+
+            int duplicate = VysledekZkouskyInst.DuplicateVysledekZkousky(10);
+
+            var copy = Database.Records.Single(r => r.ClassNumber == MerenaVlastnostInst.CisloTridy && r.RecordNumber != 41);
+            Assert.Equal(new object[] { duplicate, 8 }, new[] { copy.Master.Rows[0]["vysledek_zkousky"], copy.Master.Rows[0]["vzorek"] });
+        }
+
+        [Fact]
         public void Vzorek_TheStateCanOnlyBeChangedByCode()
         {
             NrsInstance vzorek = Open(VzorekInst.CisloTridy, 8);
