@@ -41,6 +41,20 @@ namespace CK.Tests
         }
 
         [Fact]
+        public void ImportCarKoduPrijem_PutsAScannedOwnSerialNumberOnTheLine()
+        {
+            Record(343, 300, "sledovat_sarze=N;sledovat_vyrobek=A;sledovat_uz_id1=N;vyrobni_cislo_od_dodavatele=N");
+            Document(210, 5, "1");
+            Record(22220, 900, "cislo_subjektu=5");
+            Database.AddRows("where cislo_objektu=51 order by poradi", Scan, new object[] { 900, 300, 1m, 0, "", "SN-7", "" });
+
+            Host.Call("ImportCarKoduPrijemCwl", "ImportCarKoduPrijem", new[] { 5 });
+
+            var row = Entries(210, 5).Rows[0];
+            Assert.Equal(new object[] { "SN-7", "V" }, new[] { "reference_subjektu", "typ" }.Select(c => Database.Load(161, (int)row["vyrobek"]).Master.Rows[0][c]));
+        }
+
+        [Fact]
         public void ImportCarKoduPrijem_LeavesADocumentWithoutScansUnchanged()
         {
             Record(210, 5, "typ=1", Line);
