@@ -64,6 +64,24 @@ namespace General.Tests
         }
 
         [Fact]
+        public void HromadneVystaveniDanDokladu_ChecksADrawnAdvanceWithItsSecondRateInTheThirdPlace()
+        {
+            Classes.Register(new ClassInfo { ClassNumber = Zaloha, MasterTable = "lcs.zalohy", ConfigClassNumber = 301 });
+            Classes.Register(new ClassInfo { ClassNumber = 301, MasterTable = "lcs.zalohy_config" });
+            Store(Zaloha, 2, 30, "reference_subjektu=Z2");
+            Database.AddRows("and k_dispozici > 0", "cislo_subjektu,int", new object[] { 2 });
+            string vat = string.Join(",", new[] { "kod_dph", "zaklad", "dan" }.SelectMany(c => Enumerable.Range(1, 4).Select(i => c + i + (c == "kod_dph" ? ",string" : ",decimal"))));
+            Database.AddRows("fh.kod_dph1", "cislo_subjektu,int," + vat + ",odcerpano,decimal",
+                new object[] { 2, "21", null, "12", null, 100m, null, 50m, null, 21m, null, 6m, null, 10m });
+            Database.AddRows("fc.poradac_dan_dokladu is not null", "cislo_subjektu,int", new object[] { 2 });
+
+            Assert.Throws<NrsException>(() => Host.Call(Zaloha, "HromadneVystaveniDanDokladu", new[] { 2 }, null, null, 30));
+
+            Assert.Contains("Warning: LCSHEIQ000118 (Z2)", Host.Messages);
+            Assert.Empty(Database.Changes);
+        }
+
+        [Fact]
         public void HromadneVystaveniDanDokladu_RefusesWhenNoAdvanceIsLeft()
         {
             Classes.Register(new ClassInfo { ClassNumber = Zaloha, MasterTable = "lcs.zalohy", ConfigClassNumber = 301 });
