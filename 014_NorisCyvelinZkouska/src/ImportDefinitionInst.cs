@@ -12,13 +12,13 @@ namespace Noris.Cyvelin.Zkouska
 {
     /// <summary>
     /// Instance object: ImportDefinition.<br/>
-    /// Editor for class: 22663 - Definice importu [imp_def].<br/>
+    /// Editor for class: 22669 - Definice importu [imp_def].<br/>
     /// Instance extends <see cref="NrsInstance"/>.<br/>
     /// Presenter can be seen through property <see cref="INrsInstance.Master">Master</see>.
     /// </summary>
     public class ImportDefinitionInst : NrsInstance
     {
-        #region Constants by Visual Designer: NorisClass(22663), NorisEditor(68123)
+        #region Constants by Visual Designer: NorisClass(22669), NorisEditor(68123)
         /// <summary> 
         /// Noris Number of the Class 22669 - Definice importu</summary>
         public const int CisloTridy = 22669;
@@ -51,7 +51,7 @@ namespace Noris.Cyvelin.Zkouska
         /// <summary>Master - (Spuštěn) - [started-]</summary>
         public const string Master_Started = "started";
         #endregion Column names for Master (Tabulkovy zaznam ) INSTANCE (rsnt="t" rfnp="u" rfim="" rfou="" cfof="Přehled" )
-        #endregion Constants by Visual Designer: NorisClass(22663), NorisEditor(68123)
+        #endregion Constants by Visual Designer: NorisClass(22669), NorisEditor(68123)
 
         #region On...-events By Visual Designer
 
