@@ -52,7 +52,7 @@ namespace Noris.Cyvelin.Zkouska
         /// </summary>
         public void Import(List<int> importDefinitions)
         {
-            using (ImportDefinitionInst importDefinitionsInst = NrsInstance.GetInstance(22669) as ImportDefinitionInst)
+            using (ImportDefinitionInst importDefinitionsInst = NrsInstance.GetInstance(ImportDefinitionInst.CisloTridy) as ImportDefinitionInst)
             {
                 // The progress total is the number of definitions, and it advances once per
                 // definition in the finally block, including failed ones.

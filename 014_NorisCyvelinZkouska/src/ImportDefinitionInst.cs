@@ -632,7 +632,7 @@ namespace Noris.Cyvelin.Zkouska
                     // target's vlastnost_zkousky relation. This relation must therefore be set
                     // before this mapping is processed, and the static relations are processed
                     // before the attributes.
-                    if (classNumber == 22664)
+                    if (classNumber == HodnotaMereniInst.CisloTridy)
                     {
                         var prizpusobitVlastnosti = targetInst.Master.GetRelation(0, "vlastnost_zkousky");
                         folderNumber = VlastnostZkouskyInst.GetPoradacHodnotMereni(prizpusobitVlastnosti);
@@ -717,7 +717,7 @@ namespace Noris.Cyvelin.Zkouska
                     {
                         int? folderNumber = null;
 
-                        if (v.ClassNumber == 22664)
+                        if (v.ClassNumber == HodnotaMereniInst.CisloTridy)
                         {
                             var prizpusobitVlastnosti = targetInst.Master.GetRelation(0, "vlastnost_zkousky");
                             folderNumber = VlastnostZkouskyInst.GetPoradacHodnotMereni(prizpusobitVlastnosti);

@@ -228,7 +228,7 @@ namespace Noris.Cyvelin.Zkouska
                         6259,
                         "lcs.poradace.cislo_tridy",
                         "=",
-                        22664);
+                        HodnotaMereniInst.CisloTridy);
                     break;
             }
         }

@@ -19,7 +19,7 @@ namespace Noris.Cyvelin.Zkouska
         {
             // One instance is reused for all records, with Retrieve reloading it for each. A
             // failing record is skipped unless the call runs inside a nested transaction.
-            using (VysledekZkouskyInst inst = NrsInstance.GetInstance(22672) as VysledekZkouskyInst)
+            using (VysledekZkouskyInst inst = NrsInstance.GetInstance(VysledekZkouskyInst.CisloTridy) as VysledekZkouskyInst)
             {
                 foreach (int recordNumber in RecordNumbers)
                 {
