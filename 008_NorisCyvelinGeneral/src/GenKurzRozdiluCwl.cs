@@ -129,17 +129,17 @@ public class GenKurzRozdiluCwl : NrsCowley
 
 	private Datastore _GetData()
 	{
-		string text = "";
+		string excludedAccountsCondition = "";
 		if (_ExcludedAccounts != null && _ExcludedAccounts.Count > 0)
 		{
-			text = "AND " + Format.ToSqlCondition(_ExcludedAccounts, Format.OperationType.Not, "isnull(su.reference_subjektu,'')");
+			excludedAccountsCondition = "AND " + Format.ToSqlCondition(_ExcludedAccounts, Format.OperationType.Not, "isnull(su.reference_subjektu,'')");
 		}
 		// Rows with zero CZK or zero currency amount are dropped. For 'O' rows the side comes from
 		// the account character: 'A' becomes 'P', anything else 'Z'. rozdil is the revaluation
 		// minus the booked CZK, e.g. rate 25.10 per 1 unit, 1000 units, 25000 booked gives 25100 -
 		// 25000 = 100.
-		string text2 = "SELECT rs.cislo_uctu, rs.organizace, rs.utvar, rs.obchodni_pripad, rs.pz, rs.kod_meny, kl.cislo_subjektu kl, (case rs.typ when 'O' then (case u.charakter when 'A' then 'P' else 'Z' end) else rs.typ end) typ, (kl.kurz * rs.pocetmeny / kl.pocet_meny - rs.pocetkc) rozdil, rs.pocetkc FROM lcs.rs_data rs LEFT OUTER JOIN lcs.kurzovy_listek kl ON rs.kod_meny = kl.kod_meny   AND kl.kod_kurzu = " + Format.ToSql(base.Params.GetItemString(0, "typ_kurzu")) + "   AND kl.datum_listku = " + Format.ToSqlAsDate(base.Params.GetItemDateTime(0, "datum")) + " LEFT OUTER JOIN lcs.ucet u ON rs.cislo_uctu = u.cislo_subjektu AND rs.typ='O' LEFT OUTER JOIN lcs.subjekty su ON su.cislo_subjektu = u.cislo_subjektu WHERE rs.pocetkc <> 0 AND rs.pocetmeny <> 0 AND rs.cislo_rs =  " + Format.ToSql(base.RecordNumbers[0]) + text;
-		Datastore datastore = VD.VD.SqlSelect_RetrieveDatastore(text2);
+		string sql = "SELECT rs.cislo_uctu, rs.organizace, rs.utvar, rs.obchodni_pripad, rs.pz, rs.kod_meny, kl.cislo_subjektu kl, (case rs.typ when 'O' then (case u.charakter when 'A' then 'P' else 'Z' end) else rs.typ end) typ, (kl.kurz * rs.pocetmeny / kl.pocet_meny - rs.pocetkc) rozdil, rs.pocetkc FROM lcs.rs_data rs LEFT OUTER JOIN lcs.kurzovy_listek kl ON rs.kod_meny = kl.kod_meny   AND kl.kod_kurzu = " + Format.ToSql(base.Params.GetItemString(0, "typ_kurzu")) + "   AND kl.datum_listku = " + Format.ToSqlAsDate(base.Params.GetItemDateTime(0, "datum")) + " LEFT OUTER JOIN lcs.ucet u ON rs.cislo_uctu = u.cislo_subjektu AND rs.typ='O' LEFT OUTER JOIN lcs.subjekty su ON su.cislo_subjektu = u.cislo_subjektu WHERE rs.pocetkc <> 0 AND rs.pocetmeny <> 0 AND rs.cislo_rs =  " + Format.ToSql(base.RecordNumbers[0]) + excludedAccountsCondition;
+		Datastore datastore = VD.VD.SqlSelect_RetrieveDatastore(sql);
 		if (datastore.RowCount() == 0)
 		{
 			// With no rows there is nothing to post, so processing stops here before a document is
@@ -151,124 +151,124 @@ public class GenKurzRozdiluCwl : NrsCowley
 
 	private InternalAccDocInst _FillHlavicka()
 	{
-		InternalAccDocInst obj = (InternalAccDocInst)NrsInstance.GetInstance(33, base.Params.GetItemInt32(0, "poradac_id"));
-		obj.Reset();
+		InternalAccDocInst idInst = (InternalAccDocInst)NrsInstance.GetInstance(33, base.Params.GetItemInt32(0, "poradac_id"));
+		idInst.Reset();
 		// The note text is copied into every entry further down.
-		obj.Master.SetItem(0, "poznamka", "Kurzové rozdíly ke dni " + Format.ToSql(base.Params.GetItemDateTime(0, "datum")));
-		obj.Master.SetItem(0, "datum_pripadu", base.Params.GetItemDateTime(0, "datum"));
-		return obj;
+		idInst.Master.SetItem(0, "poznamka", "Kurzové rozdíly ke dni " + Format.ToSql(base.Params.GetItemDateTime(0, "datum")));
+		idInst.Master.SetItem(0, "datum_pripadu", base.Params.GetItemDateTime(0, "datum"));
+		return idInst;
 	}
 
 	private void _FillPolozky(Datastore ds, ref InternalAccDocInst idInst)
 	{
-		int num = 0;
-		int num2 = 0;
-		StringArray stringArray = new StringArray();
+		int pairCount = 0;
+		int counterAccount = 0;
+		StringArray missingRateCurrencies = new StringArray();
 		for (int i = 0; i < ds.RowCount(); i++)
 		{
 			// A null kl after the left join means no rate list exists for that currency on the
 			// date; those currencies are collected for the warning shown after the loop.
 			if (ds.IsNull(i, "kl") && ds.GetItemDecimal(i, "pocetkc", decimal.Zero) != 0m)
 			{
-				stringArray.AddWhenNotExists(ds.GetItemString(i, "kod_meny"));
+				missingRateCurrencies.AddWhenNotExists(ds.GetItemString(i, "kod_meny"));
 			}
 			// Differences are rounded to two decimals first, so anything below half a hundredth is
 			// skipped and creates no entries.
-			decimal num3 = Globals.Round(ds.GetItemDecimal(i, "rozdil", decimal.Zero), 2);
-			if (num3 == 0m)
+			decimal rozdil = Globals.Round(ds.GetItemDecimal(i, "rozdil", decimal.Zero), 2);
+			if (rozdil == 0m)
 			{
 				continue;
 			}
-			string value;
-			string value2;
+			string side;
+			string counterSide;
 			// 'P' rows book a positive difference as gain and a negative one as loss; the other
 			// types book the reverse. The sign only selects the side and the account, and both
 			// entries carry the absolute amount.
 			if (ds.GetItemString(i, "typ") == "P")
 			{
-				if (num3 > 0m)
+				if (rozdil > 0m)
 				{
-					value = "M";
-					value2 = "D";
-					num2 = base.Params.GetItemInt32(0, "ucet_kurs_vynos2");
+					side = "M";
+					counterSide = "D";
+					counterAccount = base.Params.GetItemInt32(0, "ucet_kurs_vynos2");
 				}
 				else
 				{
-					value = "D";
-					value2 = "M";
-					num2 = base.Params.GetItemInt32(0, "ucet_kurs_ztrata2");
+					side = "D";
+					counterSide = "M";
+					counterAccount = base.Params.GetItemInt32(0, "ucet_kurs_ztrata2");
 				}
 			}
 			else
 			{
-				if (num3 > 0m)
+				if (rozdil > 0m)
 				{
-					value = "D";
-					value2 = "M";
-					num2 = base.Params.GetItemInt32(0, "ucet_kurs_ztrata");
+					side = "D";
+					counterSide = "M";
+					counterAccount = base.Params.GetItemInt32(0, "ucet_kurs_ztrata");
 				}
 				else
 				{
-					value = "M";
-					value2 = "D";
-					num2 = base.Params.GetItemInt32(0, "ucet_kurs_vynos");
+					side = "M";
+					counterSide = "D";
+					counterAccount = base.Params.GetItemInt32(0, "ucet_kurs_vynos");
 				}
 			}
-			num++;
-			int num4 = idInst.NewEntry();
+			pairCount++;
+			int row = idInst.NewEntry();
 			if (!ds.IsNull(i, "cislo_uctu"))
 			{
-				idInst.Entries.SetRelation(num4, "cislo_ucet", ds.GetItemInt32(i, "cislo_uctu"));
+				idInst.Entries.SetRelation(row, "cislo_ucet", ds.GetItemInt32(i, "cislo_uctu"));
 			}
 			if (!ds.IsNull(i, "organizace"))
 			{
-				idInst.Entries.SetRelation(num4, "cislo_organizace", ds.GetItemInt32(i, "organizace"));
+				idInst.Entries.SetRelation(row, "cislo_organizace", ds.GetItemInt32(i, "organizace"));
 			}
 			if (!ds.IsNull(i, "utvar"))
 			{
-				idInst.Entries.SetRelation(num4, "cislo_utvar", ds.GetItemInt32(i, "utvar"));
+				idInst.Entries.SetRelation(row, "cislo_utvar", ds.GetItemInt32(i, "utvar"));
 			}
 			if (!ds.IsNull(i, "obchodni_pripad"))
 			{
-				idInst.Entries.SetRelation(num4, "obchodni_pripad", ds.GetItemInt32(i, "obchodni_pripad"));
+				idInst.Entries.SetRelation(row, "obchodni_pripad", ds.GetItemInt32(i, "obchodni_pripad"));
 			}
-			idInst.Entries.SetItem(num4, "castka", global::System.Math.Abs(num3));
-			idInst.Entries.SetItem(num4, "strana", value);
-			idInst.Entries.SetItem(num4, "parovaci_znak", ds.GetItemString(i, "pz"));
-			idInst.Entries.SetItem(num4, "kod_meny", ds.GetItemString(i, "kod_meny"));
-			// Both entries share group num + 1 and get consecutive line numbers; the first pair
-			// gets group 2 and lines 3 and 4.
-			idInst.Entries.SetItem(num4, "skupina", num + 1);
-			idInst.Entries.SetItem(num4, "cislo_radky", 2 * (num + 1) - 1);
-			idInst.Entries.SetItem(num4, "poznamka", idInst.Master.GetItemString(0, "poznamka"));
+			idInst.Entries.SetItem(row, "castka", global::System.Math.Abs(rozdil));
+			idInst.Entries.SetItem(row, "strana", side);
+			idInst.Entries.SetItem(row, "parovaci_znak", ds.GetItemString(i, "pz"));
+			idInst.Entries.SetItem(row, "kod_meny", ds.GetItemString(i, "kod_meny"));
+			// Both entries share group pairCount + 1 and get consecutive line numbers; the first
+			// pair gets group 2 and lines 3 and 4.
+			idInst.Entries.SetItem(row, "skupina", pairCount + 1);
+			idInst.Entries.SetItem(row, "cislo_radky", 2 * (pairCount + 1) - 1);
+			idInst.Entries.SetItem(row, "poznamka", idInst.Master.GetItemString(0, "poznamka"));
 			// The counter entry goes to the chosen gain or loss account, keeps the same analytic
 			// dimensions and takes the opposite side, so the pair balances.
-			num4 = idInst.NewEntry();
-			idInst.Entries.SetRelation(num4, "cislo_ucet", num2);
+			row = idInst.NewEntry();
+			idInst.Entries.SetRelation(row, "cislo_ucet", counterAccount);
 			if (!ds.IsNull(i, "organizace"))
 			{
-				idInst.Entries.SetRelation(num4, "cislo_organizace", ds.GetItemInt32(i, "organizace"));
+				idInst.Entries.SetRelation(row, "cislo_organizace", ds.GetItemInt32(i, "organizace"));
 			}
 			if (!ds.IsNull(i, "utvar"))
 			{
-				idInst.Entries.SetRelation(num4, "cislo_utvar", ds.GetItemInt32(i, "utvar"));
+				idInst.Entries.SetRelation(row, "cislo_utvar", ds.GetItemInt32(i, "utvar"));
 			}
 			if (!ds.IsNull(i, "obchodni_pripad"))
 			{
-				idInst.Entries.SetRelation(num4, "obchodni_pripad", ds.GetItemInt32(i, "obchodni_pripad"));
+				idInst.Entries.SetRelation(row, "obchodni_pripad", ds.GetItemInt32(i, "obchodni_pripad"));
 			}
-			idInst.Entries.SetItem(num4, "castka", global::System.Math.Abs(num3));
-			idInst.Entries.SetItem(num4, "strana", value2);
-			idInst.Entries.SetItem(num4, "parovaci_znak", ds.GetItemString(i, "pz"));
-			idInst.Entries.SetItem(num4, "kod_meny", ds.GetItemString(i, "kod_meny"));
-			idInst.Entries.SetItem(num4, "skupina", num + 1);
-			idInst.Entries.SetItem(num4, "cislo_radky", 2 * (num + 1));
-			idInst.Entries.SetItem(num4, "poznamka", idInst.Master.GetItemString(0, "poznamka"));
+			idInst.Entries.SetItem(row, "castka", global::System.Math.Abs(rozdil));
+			idInst.Entries.SetItem(row, "strana", counterSide);
+			idInst.Entries.SetItem(row, "parovaci_znak", ds.GetItemString(i, "pz"));
+			idInst.Entries.SetItem(row, "kod_meny", ds.GetItemString(i, "kod_meny"));
+			idInst.Entries.SetItem(row, "skupina", pairCount + 1);
+			idInst.Entries.SetItem(row, "cislo_radky", 2 * (pairCount + 1));
+			idInst.Entries.SetItem(row, "poznamka", idInst.Master.GetItemString(0, "poznamka"));
 			base.Progress.DoProgressRelative(1);
 		}
-		if (stringArray.Count > 0)
+		if (missingRateCurrencies.Count > 0)
 		{
-			Message.WarningWithContext(base.ClassNumber, base.FolderNumber, base.RecordNumbers[0], "K danému datu a typu kurzu se nedohledal kurzovní lístek pro měnu: %0", cString.MakeString(stringArray, ","));
+			Message.WarningWithContext(base.ClassNumber, base.FolderNumber, base.RecordNumbers[0], "K danému datu a typu kurzu se nedohledal kurzovní lístek pro měnu: %0", cString.MakeString(missingRateCurrencies, ","));
 		}
 	}
 }
