@@ -85,32 +85,32 @@ public class PdfArchiveCwl : ArchiveCwl
 
 	public void ArchivaceDokladu()
 	{
-		int num = base.Params.GetItemInt32(0, "sablona", 0);
-		bool flag = base.Params.GetItemString(0, "server_printing", "N") == "A";
-		InitProvider(flag);
-		string text;
-		PrintPagesArgs printPagesArgs = new PrintPagesArgs(num);
+		int sablona = base.Params.GetItemInt32(0, "sablona", 0);
+		bool serverPrinting = base.Params.GetItemString(0, "server_printing", "N") == "A";
+		InitProvider(serverPrinting);
+		string fileName;
+		PrintPagesArgs printPagesArgs = new PrintPagesArgs(sablona);
 		printPagesArgs.Action = PrintPagesArgs.ActionType.SaveToFile;
 		printPagesArgs.ExportType = PrintPagesArgs.FileSaveAsType.PDF;
 		ArchiveCwl.FileLocation file = new ArchiveCwl.FileLocation();
-		printPagesArgs.ActiveSide = (flag ? PrintPagesArgs.ActiveSideType.Server : PrintPagesArgs.ActiveSideType.Client);
-		file.Location = (flag ? DocumentLocationType.Server : DocumentLocationType.Client);
+		printPagesArgs.ActiveSide = (serverPrinting ? PrintPagesArgs.ActiveSideType.Server : PrintPagesArgs.ActiveSideType.Client);
+		file.Location = (serverPrinting ? DocumentLocationType.Server : DocumentLocationType.Client);
 		foreach (int recordNumber in base.RecordNumbers)
 		{
-			bool flag3 = false;
+			bool fileCreated = false;
 			try
 			{
-				string fullPath = GenerateTargetFile(recordNumber, out text);
+				string fullPath = GenerateTargetFile(recordNumber, out fileName);
 				// When the print side and the provider side differ, the export goes to a temporary
 				// directory on the print side under the generated file name instead of the target
 				// path.
-				if (flag && ProviderLocation == DocumentLocationType.Client)
+				if (serverPrinting && ProviderLocation == DocumentLocationType.Client)
 				{
-					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnServer(), text);
+					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnServer(), fileName);
 				}
-				else if (!flag && ProviderLocation == DocumentLocationType.Server)
+				else if (!serverPrinting && ProviderLocation == DocumentLocationType.Server)
 				{
-					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnClient(), text);
+					file.Path = Path.Combine(ArchiveCwl._GetTempDirectoryOnClient(), fileName);
 				}
 				else
 				{
@@ -118,24 +118,24 @@ public class PdfArchiveCwl : ArchiveCwl
 				}
 				printPagesArgs.RecordNumbers = new Int32Array(new int[1] { recordNumber });
 				printPagesArgs.ExportPath = file.Path;
-				bool flag2 = false;
-				int num2 = 0;
+				bool pdfOk = false;
+				int attempt = 0;
 				// Up to three attempts per record, 3 s apart; an attempt fails if no file appears
 				// or the PDF has no content.
-				while (!flag2 && num2 < 3)
+				while (!pdfOk && attempt < 3)
 				{
-					flag2 = true;
-					num2++;
-					Noris.Diagnostics.Trace.Debug(typeof(PdfArchiveCwl), "ExportToPDFData", "CYVELIN_ARCHIVACE_DEBUG", $"RecordNumber: {recordNumber}", $"TemplateNumber: {num}", $"ServerPrinting: {flag}", $"ActiveSide: {printPagesArgs.ActiveSide}", $"Location: {file.Location}", $"ProviderLocation: {ProviderLocation}", "ExportPath: " + file.Path, $"AttemptNumber: {num2}");
+					pdfOk = true;
+					attempt++;
+					Noris.Diagnostics.Trace.Debug(typeof(PdfArchiveCwl), "ExportToPDFData", "CYVELIN_ARCHIVACE_DEBUG", $"RecordNumber: {recordNumber}", $"TemplateNumber: {sablona}", $"ServerPrinting: {serverPrinting}", $"ActiveSide: {printPagesArgs.ActiveSide}", $"Location: {file.Location}", $"ProviderLocation: {ProviderLocation}", "ExportPath: " + file.Path, $"AttemptNumber: {attempt}");
 					PrintPages.PrintTemplate(printPagesArgs, showResults: true);
 					if (FileExists(file))
 					{
 						base.CurrentFile = file;
-						flag3 = true;
+						fileCreated = true;
 						// A server-side file is read from the local disk, a client-side file
 						// through the IO tunnel.
-						flag2 = (flag ? Pkcs.CheckContentOfPdf(File.ReadAllBytes(base.CurrentFile.Path)) : Pkcs.CheckContentOfPdf(IOTunnel.File.Read(base.CurrentFile.Path)));
-						if (!flag2)
+						pdfOk = (serverPrinting ? Pkcs.CheckContentOfPdf(File.ReadAllBytes(base.CurrentFile.Path)) : Pkcs.CheckContentOfPdf(IOTunnel.File.Read(base.CurrentFile.Path)));
+						if (!pdfOk)
 						{
 							Message.Info("Vygenerované PDF je prázdné.");
 						}
@@ -144,23 +144,23 @@ public class PdfArchiveCwl : ArchiveCwl
 							// Signing and creating the external document record happen only once
 							// the content check passes.
 							SignPDF();
-							int num3 = GenerateExtDocRecord(recordNumber);
-							if (num3 > 0)
+							int extDocRecord = GenerateExtDocRecord(recordNumber);
+							if (extDocRecord > 0)
 							{
-								base.ResultSet.Add(num3);
+								base.ResultSet.Add(extDocRecord);
 							}
 						}
 					}
 					else
 					{
-						flag2 = false;
+						pdfOk = false;
 					}
-					if (!flag2 && num2 < 3)
+					if (!pdfOk && attempt < 3)
 					{
 						Thread.Sleep(3000);
 					}
 				}
-				if (!flag2)
+				if (!pdfOk)
 				{
 					Message.ErrorWithContext(base.ClassNumber, base.FolderNumber, recordNumber, "PDF dokument nebyl vytvořen.");
 				}
@@ -168,7 +168,7 @@ public class PdfArchiveCwl : ArchiveCwl
 			}
 			catch (NrsException)
 			{
-				if (flag3)
+				if (fileCreated)
 				{
 					DeleteFile(base.CurrentFile);
 				}
