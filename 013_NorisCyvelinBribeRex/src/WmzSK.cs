@@ -156,14 +156,14 @@ namespace Noris.Cyvelin.BribeRex
                             "from lcs.vztahysubjektu vs " + Environment.NewLine +
                             "join lcs.misto m on m.cislo_subjektu = vs.cislo_vztaz_subjektu and m.sklad = " + Format.ToSql(skladZdroj) + Environment.NewLine +
                             "where vs.cislo_vztahu = 2803 and vs.cislo_subjektu = " + Format.ToSql(zdrojZdroj);
-            int num;
+            int pocetPozic;
             Int32Array rns = null;
-            num = SqlSelect.GetInt32Array(select, ref rns);
+            pocetPozic = SqlSelect.GetInt32Array(select, ref rns);
             // More than one default position for the item in this warehouse is treated as
             // ambiguous; with none, stavaRn stays 0 and only an insert follows.
-            if (num > 1 )
+            if (pocetPozic > 1 )
                 Message.Error("Nepodařilo se jednoznačně dohledat implicitní pozici pro vybraý stav skladu.");
-            else if (num == 1)
+            else if (pocetPozic == 1)
                 stavaRn = rns[0];
 
             // pokud je pozice stejna jako puvodni implicitni pozice
