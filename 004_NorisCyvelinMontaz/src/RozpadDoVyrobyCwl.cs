@@ -119,7 +119,7 @@ public class RozpadDoVyrobyCwl : NrsCowley
             //mazání položek, které musím vyčistit po rozpadu komponentu a nastavení priznak4
             for (int j = doklRozpad.Entries.RowCount() - 1; j >= lastRow; j--)
             {
-                string typ_kmen_karta = (string)SqlSelect.GetAttributeString(343,
+                string typ_kmen_karta = SqlSelect.GetAttributeString(343,
                     doklRozpad.Entries.GetItemInt32(j, "zdroj"), "typ_kmen_karta", false, "");
                 // Components whose "typ_kmen_karta" is "S" or "U" are dropped; every other
                 // component is tagged in priznak4 with the source line's object number.
