@@ -203,19 +203,19 @@ namespace Noris.Cyvelin.Montaz
                         if (serialCount == 1)
                         {
                             //pokud se objeví IC se sériovým číslem, které se již nachází na skladě, tak ho dohledat a dotáhnout.
-                            string s42 = @"select top 1 p.vyrobek, p.vyrobni_cislo from lcs.vyrobni_cislo c 
+                            string stockedSerialSql = @"select top 1 p.vyrobek, p.vyrobni_cislo from lcs.vyrobni_cislo c 
                             join lcs.sk_polozka p on p.vyrobek = c.cislo_subjektu 
                             join lcs.vztahysubjektu vs1 on vs1.cislo_vztaz_subjektu= p.cislo_subjektu and vs1.cislo_vztahu=189
                             join lcs.vztahysubjektu vs2 on vs2.cislo_vztaz_subjektu= vs1.cislo_subjektu and vs2.cislo_vztahu=22255 and vs2.cislo_subjektu=" + Format.ToSql(source) +
                             " where c.zdroj = " + Format.ToSql(innerSerial) +@" and c.typ = 'V' and (select sum(r.pocet_stav) from lcs.stav_sk_rozpad r where r.vyrobek=c.cislo_subjektu and r.sklad=" + Format.ToSql(sklad_from) + @")>0 
                              order by p.vyrobek";
-                            Datastore dd42 = VD.VD.SqlSelect_CreateDatastore(s42);
-                            dd42.Retrieve();
-                            if (dd42.RowCount() > 0)
+                            Datastore stockedSerial = VD.VD.SqlSelect_CreateDatastore(stockedSerialSql);
+                            stockedSerial.Retrieve();
+                            if (stockedSerial.RowCount() > 0)
                             {
                                 doIssue = true;
-                                new_inst.DataContainer.SetRelation(new_inst.Entries, serialRow, "VYROBEK", dd42.GetItemInt32(0, "VYROBEK", 0));
-                                new_inst.DataContainer.SetRelation(new_inst.Entries, serialRow, "VYROBNI_CISLO", dd42.GetItemInt32(0, "VYROBNI_CISLO", 0));
+                                new_inst.DataContainer.SetRelation(new_inst.Entries, serialRow, "VYROBEK", stockedSerial.GetItemInt32(0, "VYROBEK", 0));
+                                new_inst.DataContainer.SetRelation(new_inst.Entries, serialRow, "VYROBNI_CISLO", stockedSerial.GetItemInt32(0, "VYROBNI_CISLO", 0));
                             }
                             else
                                 Message.Warning("Pro vygenerovanou výdejku s jedním výrobním číslem se toto nepodařilo dohledat. Výdejka nebude realizována.");
@@ -223,11 +223,11 @@ namespace Noris.Cyvelin.Montaz
                     }
                     // Forces source price updating only for this recalculation, then restores the
                     // saved configuration value.
-                    string ss=new_inst.Configuration.GetItem<string>("aktualizovat_ceny_zdroj_prep");
+                    string savedPriceUpdate=new_inst.Configuration.GetItem<string>("aktualizovat_ceny_zdroj_prep");
 
                     new_inst.Configuration.SetItem<string>("aktualizovat_ceny_zdroj_prep","A");
                     new_inst.RecalcDocument();
-                    new_inst.Configuration.SetItem<string>("aktualizovat_ceny_zdroj_prep", ss);
+                    new_inst.Configuration.SetItem<string>("aktualizovat_ceny_zdroj_prep", savedPriceUpdate);
 
 
                     try
