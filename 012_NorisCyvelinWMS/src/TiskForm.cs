@@ -104,12 +104,15 @@ namespace Noris.Cyvelin.WMS
 					{
 						case "BUT_ok":
 							_tiskarna = dic["tiskarna"].Text;
-							// A non-numeric copy count reports an error and keeps the previous
-							// _pocetKopii, so the check below still runs on the old value.
+							// A non-numeric or too large copy count reports an error.
 							try {
 								_pocetKopii = Convert.ToInt32(dic["pocet_kopii"].Text);
 							}
 							catch (System.FormatException)
+							{
+								Message.Error("GatWMS022648");
+							}
+							catch (System.OverflowException)
 							{
 								Message.Error("GatWMS022648");
 							}
