@@ -202,7 +202,7 @@ namespace Noris.Cyvelin.WMS
 					
 					// The placeholder shows what is left to pick; pressing enter on an empty
 					// quantity field takes this value.
-					if (_mnozstviZbyva > 0) _mnozstviInput.Placeholder = _mnozstviZbyva.ToString("0.######");
+					_mnozstviInput.Placeholder = _mnozstviZbyva > 0 ? _mnozstviZbyva.ToString("0.######") : "";
 					FocusedObject = _mnozstviInput;
 					
 					if (_mnozstvi > 0)
