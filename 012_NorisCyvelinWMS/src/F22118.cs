@@ -722,9 +722,11 @@ where p.cislo_nonsubjektu = " + Format.ToSql(_polozka);
 							kontextRefer = _inputBox.Text;
 							break;
 						case "pocet":
-							// Unlike F22118, a value that cannot be parsed is not caught here, and
-							// negative values are not checked.
+							// Unlike F22118, a value that cannot be parsed is not caught here; a
+							// negative value is refused as there.
 							decimal pocet = Services.ConvertToDecimal(_pocet.Text);
+							if (pocet < Decimal.Zero)
+								Message.Error("GatWMS023239");
 							// do položky uložím počet
 							using (var wmsPol = NrsInstance.GetInstance(22265, 22164))
 							{
