@@ -71,15 +71,15 @@ namespace Noris.Cyvelin.WMS
                 case SwiftDimension.sdObject:
                     if (rb.IsValidated)
                     {
-                        int zdroj = 0;
-                        int zbozi = tabPage.WmsRichBoxy[SwiftDimension.sdObject].Subject;
+                        int zbozi = 0;
+                        int zdroj = tabPage.WmsRichBoxy[SwiftDimension.sdObject].Subject;
                         // Dimensions after the object are cleared before reloading goods info, so
                         // values tied to a previous object don't remain.
                         tabPage.SmazDimenzeZa(SwiftDimension.sdObject);
                         Datastore requiredRihtaDs;
-                        // Here the object's subject goes into the second argument and zdroj stays
-                        // 0; the ref result is not read afterwards.
-                        tabPage.GetZboziInfo(ref zdroj, zbozi, 0, GetTypMerneJednotky(), DokladSPodkladem, WmsDoklad, CisloFunkceWms, this.Sklad, out requiredRihtaDs);
+                        // The object's subject goes in as the source with no goods, as in the
+                        // terminal client; the goods returned are not read afterwards.
+                        tabPage.GetZboziInfo(ref zbozi, zdroj, 0, GetTypMerneJednotky(), DokladSPodkladem, WmsDoklad, CisloFunkceWms, this.Sklad, out requiredRihtaDs);
                         tabPage.VykresliDimenze();
                     }
                     break;
