@@ -226,7 +226,7 @@ where obj.cislo_subjektu = " + Noris.Srv.Format.ToSql(this.Podklad);
                 this.Head.AddChildControl(_dodavatelLabel);
             }
 
-            Inputs inputRow1 = new Inputs((PositionType)1, 60);
+            Inputs inputRow1 = new Inputs(PositionType.Absolute, 60);
 
             this.Head.AddChildControl(inputRow1);
             // The cage field comes first for receipt. For packaging assignment it sits in the
@@ -237,7 +237,7 @@ where obj.cislo_subjektu = " + Noris.Srv.Format.ToSql(this.Podklad);
 
             this.Head.AddChildControl(_obalLabel);
 
-            Inputs inputRow2 = new Inputs((PositionType)1, 60);
+            Inputs inputRow2 = new Inputs(PositionType.Absolute, 60);
             this.Head.AddChildControl(inputRow2);
             if (_prirazeniObalu)
                 inputRow2.AddChildControl(_klecInput);
@@ -246,12 +246,12 @@ where obj.cislo_subjektu = " + Noris.Srv.Format.ToSql(this.Podklad);
                 inputRow2.AddChildControl(_zboziInput);
                 this.Head.AddChildControl(_zboziLabel);
 
-                Inputs inputRow3 = new Inputs((PositionType)1, 60);
+                Inputs inputRow3 = new Inputs(PositionType.Absolute, 60);
                 this.Head.AddChildControl(inputRow3);
                 inputRow3.AddChildControl(_hmotnostInput);
                 this.Head.AddChildControl(_hmotnostLabel);
 
-                Buttons ButtonsScrap = new Buttons((DirectionType)0, (DockType)0);
+                Buttons ButtonsScrap = new Buttons(DirectionType.Horisontal, DockType.None);
                 this.Head.AddChildControl(ButtonsScrap);
                 ButtonsScrap.AddChildControl(_btnUlozit);
             }
