@@ -40,10 +40,10 @@ namespace Noris.Cyvelin.WMS
             this.TabControl.AddChildControl(_documentsPage);
             // Selecting and sorting are turned off, so the documents tab only shows the chosen
             // source documents. Changes go through the add/remove button instead.
-            WmsBrowse browseDocumenst = new WmsBrowse("browse_documents", Sklad, "select_1", FuserData());
-            browseDocumenst.EnableSelecting = false;
-            browseDocumenst.EnableSorting = false;
-            _documentsPage.AddBrowse(browseDocumenst);
+            WmsBrowse browseDocuments = new WmsBrowse("browse_documents", Sklad, "select_1", FuserData());
+            browseDocuments.EnableSelecting = false;
+            browseDocuments.EnableSorting = false;
+            _documentsPage.AddBrowse(browseDocuments);
             Buttons buttons = new Buttons(DirectionType.Horizontal, DockType.Bottom);
             // Pressing this button is handled in ZpracujUdalostBody, which reopens the document
             // picker under the flow key "GetMoreDocuments".
