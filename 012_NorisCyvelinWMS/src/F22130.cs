@@ -444,9 +444,9 @@ namespace Noris.Cyvelin.WMS
 					break;
 				}
 				case 22351: {
-					Datastore beleniDt = _KontrolaBalení(zdroj);
+					Datastore baleniDt = _KontrolaBalení(zdroj);
 					_baleni = zdroj;
-					_mnozstvi = beleniDt.GetItemDecimal(0, "pocet_stav", 0);
+					_mnozstvi = baleniDt.GetItemDecimal(0, "pocet_stav", 0);
 					break;
 				}
 				default: {
