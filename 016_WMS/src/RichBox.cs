@@ -737,6 +737,7 @@ namespace WMS
 			if(this.HeightChanged != null && _HeightChange)
 				this.HeightChanged(this);
 
+			g.Dispose();
 			this.ResumeLayout(false);
 		}
 		#endregion resize controls
