@@ -289,8 +289,9 @@ namespace WMS
 			using (FSelect fselect = new FSelect(sc))
 			{
 				zasilka = fselect.GetIntValue;
-				// Column 1 of the selected row is used as the shipment number in messages.
-				cisloZasilky = fselect.SelectedRow[1].ToString();
+				// Column 1 of the selected row is used as the shipment number in messages; a
+				// cancel that leaves no selected row gives an empty number.
+				cisloZasilky = (fselect.SelectedRow != null) ? fselect.SelectedRow[1].ToString() : "";
 			}
 
 			return zasilka;
