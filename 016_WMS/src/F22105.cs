@@ -114,7 +114,7 @@ namespace WMS
 				using (var result = new FSelect(config))
 				{
 					_Utvar = result.GetIntValue;
-					_UtvarRefer = result.SelectedRow[2].ToString();
+					_UtvarRefer = (result.SelectedRow != null) ? result.SelectedRow[2].ToString() : "";
 				}
 
 				// Cancelling the selection leaves the id at 0 and aborts opening the function.
@@ -128,7 +128,7 @@ namespace WMS
 				using (var result = new FSelect(config))
 				{
 					_Umisteni2 = result.GetIntValue;
-					_Umisteni2Refer = result.SelectedRow[1].ToString();
+					_Umisteni2Refer = (result.SelectedRow != null) ? result.SelectedRow[1].ToString() : "";
 				}
 
 				// Same rule for the inter-store move: no target store, no function.
