@@ -235,8 +235,8 @@ namespace WMS.Tests
         public void F22034_SetsTheChosenPositionAsDefaultOfTheGoodsPickedInTheMultiSelect()
         {
             int shown = 0;
-            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); shown = ((DataGrid)Field(goods, "_GridVybrano")).VisibleRowCount; Click(goods, "_BtnOk"); },
-                question => Answer(question, "Ano"));
+            // ask_before is not set (N): the default is set without a question.
+            Open(134, position => Click(position, "_BtnOK"), goods => { Answer(goods, "Vyber"); shown = ((DataGrid)Field(goods, "_GridVybrano")).VisibleRowCount; Click(goods, "_BtnOk"); });
 
             Assert.Equal(1, shown);
             Assert.Contains("relation 2803 2001 -> 4001", Database.Changes);

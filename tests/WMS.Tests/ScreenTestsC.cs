@@ -70,10 +70,9 @@ namespace WMS.Tests
         [Fact]
         public void F22026_ReleasesThePlanOfTheChosenDocumentThroughTheLinkedFunction()
         {
-            string asked = null;
-            Open(126, documents => Click(documents, "_BtnOK"), question => { asked = Texts(question); Answer(question, "Ano"); });
+            // ask_before is not set (N): the function runs without a question, which the user would otherwise close unanswered.
+            Open(126, documents => Click(documents, "_BtnOK"));
 
-            Assert.Contains("Spustit funkci Uvolnění plánu nad vybranými záznamy?", asked);
             Assert.Equal("2 2", Values(Database.Load(22265, 1191), "pocet_plan", "pocet"));
             Assert.Contains("Funkce proběhla úspěšně.", _Messages);
         }

@@ -83,10 +83,10 @@ namespace WMS.Tests
             Assert.Equal("R", Values(Database.Load(22264, 1136), "stav"));
         }
 
-        /// <summary>Closes the packed shipment ZS-0010 as 'Uzavření zásilky' does: chosen, confirmed, its weight asked for.</summary>
+        /// <summary>Closes the packed shipment ZS-0010 as 'Uzavření zásilky' does: chosen, its weight asked for (ask_before N: no question).</summary>
         void CloseShipment(Action<Form> print)
         {
-            Open(137, shipments => Click(shipments, "_BtnOK"), question => Answer(question, "Ano"), weight => { _Messages.Add(Texts(weight)); Answer(weight, "OK"); }, print);
+            Open(137, shipments => Click(shipments, "_BtnOK"), weight => { _Messages.Add(Texts(weight)); Answer(weight, "OK"); }, print);
         }
 
         [Fact]
