@@ -135,6 +135,35 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void FConfigRefusesANameEditedIntoADuplicateAfterItsTest()
+        {
+            File.Delete(Config);
+            int port = FreePort();
+            string url = "http://127.0.0.1:" + port + "/";
+            using (HttpListener server = Server(port))
+            {
+                Action<Form> configure = f =>
+                {
+                    // Local is added; Other passes the test and is then renamed to Local before Přidat.
+                    foreach (string name in new[] { "Local", "Other" })
+                    {
+                        ((TextBox)Field(f, "_TxtNazev")).Text = name;
+                        ((TextBox)Field(f, "_TxtUrlWs")).Text = url;
+                        ((Button)Field(f, "_BtnTest")).PerformClick();
+                        if (name == "Other") ((TextBox)Field(f, "_TxtNazev")).Text = "Local";
+                        ((Button)Field(f, "_BtnAddConnection")).PerformClick();
+                    }
+                    f.DialogResult = DialogResult.OK;
+                };
+                RunMain(new string[0], configure);
+            }
+            // The refusal's message box, then one connection saved.
+            Assert.Single(_Dialogs);
+            Assert.Equal("Local", Cache.Config_ActiveConnectionID);
+            Assert.Single(System.Xml.Linq.XDocument.Load(Config).Descendants("connection"));
+        }
+
+        [Fact]
         public void ArgumentsSignInAutomaticallyAndTurnOffUpdateLookup()
         {
             WriteConfig(FreePort(), "WH");
