@@ -784,7 +784,7 @@ namespace WMS
     /// Testuje, zda (v případě zapnutí parametru) množství v jedné MJ 
     /// není vyšší než množství skutečného stavu umístění
     /// </summary>
-    /// <param name="mnozstviZMJ">Množství v zadané měrné jednotce</param>
+    /// <param name="mnozstviZMJ">Množství v základní měrné jednotce</param>
     /// <param name="polozkaWMS">Údaje položky WMS</param>
     protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
     {
