@@ -469,11 +469,11 @@ namespace WMS
         /// Splits the entered quantity into stock and surplus. Example: 10 entered, 7 in stock,
         /// confirmed gives pocet 7, pocet_navic 3.
         /// </summary>
-        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
         {
             polozkaWMS.pocet_navic = new decimal(0);
             polozkaWMS.pocet_plan = SqlDecimal.Null;
-            polozkaWMS.pocet = mnozstviZMJ;
+            polozkaWMS.pocet = mnozstviZZMJ;
 
             WMS.Globals.MnozstviRozpad stavZbozi;
             WMS.Globals.Rozpad myRozpad = new Globals.Rozpad(tabSber.ZIA.CisloSubjektu, // zbozi

@@ -570,7 +570,7 @@ namespace WMS
         /// <summary>
         /// Nastavuje i položku navíc
         /// </summary>
-        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
         {
             bool result = true;
 
@@ -578,7 +578,7 @@ namespace WMS
             // when the stock covers the whole amount.
             polozkaWMS.pocet_navic = 0;
             polozkaWMS.pocet_plan = SqlDecimal.Null;
-            polozkaWMS.pocet = mnozstviZMJ;
+            polozkaWMS.pocet = mnozstviZZMJ;
 
             //Většinou se rozpad načítá ve WMSFunkci
             Globals.Rozpad rozpad = new Globals.Rozpad(tabSber.ZIA.CisloSubjektu, tabSber.SkladPolozka, polozkaWMS, tabSber.ZIA);

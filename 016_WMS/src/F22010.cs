@@ -1199,7 +1199,7 @@ namespace WMS
             return umisteni2;
         }
 
-        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+        protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
         {
             // VP: P Možnost zadávat v plánu více než je stav
             polozkaWMS.pocet_navic = 0;
@@ -1207,7 +1207,7 @@ namespace WMS
             // ("N") any excess over stock is split off into pocet_navic below, e.g. entering 12
             // with 10 in stock gives pocet 10 and pocet_navic 2 once the user confirms.
             polozkaWMS.pocet_plan = SqlDecimal.Null;
-            polozkaWMS.pocet = mnozstviZMJ;
+            polozkaWMS.pocet = mnozstviZZMJ;
 
             Globals.Rozpad rozpad = new Globals.Rozpad(tabSber.ZIA.CisloSubjektu,
                     tabSber.SkladPolozka, polozkaWMS, tabSber.ZIA);

@@ -784,15 +784,15 @@ namespace WMS
     /// Testuje, zda (v případě zapnutí parametru) množství v jedné MJ 
     /// není vyšší než množství skutečného stavu umístění
     /// </summary>
-    /// <param name="mnozstviZMJ">Množství v základní měrné jednotce</param>
+    /// <param name="mnozstviZZMJ">Množství v základní měrné jednotce</param>
     /// <param name="polozkaWMS">Údaje položky WMS</param>
-    protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+    protected override bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
     {
       // The whole entered amount counts as plain quantity, with no surplus and no planned count.
       // It must not be more than the stock at the chosen location breakdown.
       polozkaWMS.pocet_navic = 0;
       polozkaWMS.pocet_plan = SqlDecimal.Null;
-      polozkaWMS.pocet = mnozstviZMJ;
+      polozkaWMS.pocet = mnozstviZZMJ;
       Globals.Rozpad rozpad = new Globals.Rozpad(tabSber.ZIA.CisloSubjektu, tabSber.SkladPolozka, polozkaWMS, tabSber.ZIA);
       
       Globals.MnozstviNaRozpadu(rozpad, out Globals.MnozstviRozpad mnozstviR);

@@ -673,12 +673,12 @@ namespace WMS
             return true;
         }
 
-        protected virtual bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+        protected virtual bool NewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
         {
-            return BaseNewEntryParsePocet(tabSber, mnozstviZMJ, polozkaWMS);
+            return BaseNewEntryParsePocet(tabSber, mnozstviZZMJ, polozkaWMS);
         }
 
-        protected bool BaseNewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZMJ, Globals.PolozkaWMSArgs polozkaWMS)
+        protected bool BaseNewEntryParsePocet(FormTabPage tabSber, decimal mnozstviZZMJ, Globals.PolozkaWMSArgs polozkaWMS)
         {
             // Extra quantity is only ever set through serial entry, so plain-quantity lines reset
             // it to 0.
@@ -688,11 +688,11 @@ namespace WMS
             if (polozkaWMS.typ == "P") //planovana
             {
                 polozkaWMS.pocet = 0;
-                polozkaWMS.pocet_plan = mnozstviZMJ;
+                polozkaWMS.pocet_plan = mnozstviZZMJ;
             }
             else
             {
-                polozkaWMS.pocet = mnozstviZMJ;
+                polozkaWMS.pocet = mnozstviZZMJ;
                 polozkaWMS.pocet_plan = SqlDecimal.Null;
             }
             return true;
