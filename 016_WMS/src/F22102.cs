@@ -52,7 +52,6 @@ namespace WMS
             }
         }
 
-        // tam-1818
         private bool _NovaZasilka()
         {
             using (Base.Trace.TraceScope trace = Base.Others.Trace.CreateScope("_NovaZasilka", this))
@@ -235,7 +234,7 @@ namespace WMS
                     break;
                 }
 
-                // tam-1818 - pokud existuje navázaná zásilka, je nabídnuto, že existuje a je se možnost ptát, zdali založit další
+                // pokud existuje navázaná zásilka, je nabídnuto, že existuje a je se možnost ptát, zdali založit další
                 if (_PosledniZasilka(zasilka))
                 {
                     if (Base.QuestionForm.Show(Base.Message.AnoNe,
@@ -450,7 +449,7 @@ namespace WMS
             return dokladWmsId;
         }
 
-        #region Override metody tam 1818
+        #region Override metody
         protected override void CloseMenuAddItems(ref Base.QuestionForm.MenuButtons menu)
         {
             // Restores the count check that _NovaZasilka turned off.
@@ -496,7 +495,6 @@ namespace WMS
         /// </summary>
         protected override void SetShortCutParams(FFunction.FunctionInfo fi, ref Hashtable par)
         {
-            //tam-1818
             WMSFunkce funkce = fi.StdFunkce;
             switch (funkce)
             {
