@@ -46,7 +46,7 @@ namespace WMS
             DataRecord doklad = Params.GetRelationValue("navazna_funkce");
             DataRecord info = Params.GetRelationValue("sablona_info");
             // "N" means no prompt: run and print without asking.
-            bool printOverwrite = Params.GetStringValue("ask_before", "N") == "N";
+            bool automaticky = Params.GetStringValue("ask_before", "N") == "N";
             // With "N" success messages stay shown; SupressSuccessMsg is set to the negation
             // below.
             bool printNotSuccessMsg = Params.GetStringValue("show_result_info", "N") == "N";
@@ -118,15 +118,15 @@ namespace WMS
                         if (doklad.Subjekt > 0)
                         {
                             // QuestionForm returning 0 means the user confirmed.
-                            if (printOverwrite || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", doklad.Nazev)) == 0)
+                            if (automaticky || QuestionForm.Show(Message.AnoNe, 0, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", doklad.Nazev)) == 0)
                             {
                                 XMLRunArgs args = new XMLRunArgs(doklad.Subjekt, trida);
                                 args.SupressSuccessMsg = !printNotSuccessMsg;
                                 args.FolderID = sablonaPoradac;
 
-                                UserDataParams staorageparams = new UserDataParams();
-                                staorageparams.AddParameter("sklad", Cache.Sklad);
-                                args.UserData.Add(staorageparams);
+                                UserDataParams skladParams = new UserDataParams();
+                                skladParams.AddParameter("sklad", Cache.Sklad);
+                                args.UserData.Add(skladParams);
 
                                 int[] array = new int[VybraneDocs.Count];
                                 // The ArrayList must hold only ints, or the copy into int[] fails.
@@ -170,13 +170,13 @@ namespace WMS
 
                         if (info.Subjekt > 0)
                         {
-                            // The print success message is suppressed only when the user was
-                            // prompted.
-                            bool supressSuccessMsg = !printOverwrite;
+                            // The document goes straight to the printer only when the user was
+                            // asked before running.
+                            bool primyTisk = !automaticky;
                             int pocetKopii = Params.GetInt32Value("pocet_kopie", 1);
                             string transformace = Params.GetStringValue("transformace_info", "");
                             string tiskarna = Params.GetStringValue("tiskarna", string.Empty);
-                            bool tisk = Globals.TiskDokladu(trida, transformace, info.Subjekt, info.Nazev, tiskarna, pocetKopii, VybraneDocs, supressSuccessMsg, printNotSuccessMsg);
+                            bool tisk = Globals.TiskDokladu(trida, transformace, info.Subjekt, info.Nazev, tiskarna, pocetKopii, VybraneDocs, primyTisk, printNotSuccessMsg);
                         }
                     }
                     catch (Exception ex)
