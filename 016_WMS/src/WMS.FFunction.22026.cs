@@ -176,7 +176,7 @@ namespace WMS
                             int pocetKopii = Params.GetInt32Value("pocet_kopie", 1);
                             string transformace = Params.GetStringValue("transformace_info", "");
                             string tiskarna = Params.GetStringValue("tiskarna", string.Empty);
-                            bool tisk = Globals.TiskDokladu(trida, transformace, info.Subjekt, info.Nazev, tiskarna, pocetKopii, VybraneDocs, primyTisk, printNotSuccessMsg);
+                            Globals.TiskDokladu(trida, transformace, info.Subjekt, info.Nazev, tiskarna, pocetKopii, VybraneDocs, primyTisk, printNotSuccessMsg);
                         }
                     }
                     catch (Exception ex)
