@@ -60,12 +60,12 @@ namespace Noris.Cyvelin.WMS
             return new SelectForm(Sklad, Uzivatel, "VyberZaznamu", config);
         }
 
-        /// <summary>With ask_before N the follow-up function is run only after a question.</summary>
+        /// <summary>With ask_before other than N the follow-up function is run only after a question.</summary>
         private SwiftForm _Potvrzeni(Int32Array zaznamy)
         {
             FlowValues.Reset("zaznamy", zaznamy);
             int funkce = Convert.ToInt32(GetParametr("navazna_funkce", "0"));
-            if (funkce > 0 && GetParametr("ask_before", "N") == "N")
+            if (funkce > 0 && GetParametr("ask_before", "N") != "N")
                 return new QuestionForm(Sklad, Uzivatel, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", Functions.GetInfo(funkce).Name), "Potvrzeni", false);
             return _Spusteni(zaznamy, true);
         }
