@@ -55,12 +55,12 @@ namespace Noris.Cyvelin.WMS
         }
 
         /// <summary>
-        /// Note the inversion: the question is asked when ask_before is "N".
+        /// The question is asked when ask_before is "A".
         /// </summary>
         private SwiftForm _Potvrzeni(Int32Array zbozi)
         {
             FlowValues.Reset("zbozi", zbozi);
-            if (GetParametr("ask_before", "N") == "N")
+            if (GetParametr("ask_before", "N") == "A")
                 return new QuestionForm(Sklad, Uzivatel, Message.GetMessage("Nastavit implicitní umístění {0} pro vybrané zboží?", _MistoRefer), "Potvrzeni", false);
             return _Nastaveni(zbozi);
         }
