@@ -47,12 +47,12 @@ namespace Noris.Cyvelin.WMS
         }
 
         /// <summary>
-        /// With ask_before set to N, a confirmation question is shown before closing.
+        /// With ask_before other than N, a confirmation question is shown before closing.
         /// </summary>
         private SwiftForm _Potvrzeni(int zasilka)
         {
             FlowValues.Reset("zasilka", zasilka);
-            if (GetParametr("ask_before", "N") == "N")
+            if (GetParametr("ask_before", "N") != "N")
                 return new QuestionForm(Sklad, Uzivatel, Message.GetMessage("Spustit funkci {0} nad vybranými záznamy?", "Uzavření zásilky"), "Potvrzeni", false);
             return _Uzavreni(zasilka);
         }
