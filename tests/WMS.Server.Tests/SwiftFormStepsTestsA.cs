@@ -140,7 +140,7 @@ namespace WMS.Server.Tests
         [InlineData(22030, "<select_2>select 1 as x</select_2>", "from lcs.vnitro_sk_h", "(S-1) Funkce")]
         [InlineData(22034, "", "from lcs.misto m", "Výběr zboží (0)")]
         [InlineData(22035, "<filtrovat_druh_prepravy>A</filtrovat_druh_prepravy>", "from lcs.druh_prepravy", "Výběr expedice (0)")]
-        [InlineData(22037, "<uzavreni_zasilky_sablona>55</uzavreni_zasilky_sablona><uzavreni_zasilky_sablona_poradac>66</uzavreni_zasilky_sablona_poradac>",
+        [InlineData(22037, "<uzavreni_zasilky_sablona>55</uzavreni_zasilky_sablona><uzavreni_zasilky_sablona_poradac>66</uzavreni_zasilky_sablona_poradac><ask_before>A</ask_before>",
             "BROWSE FOLDER 66 TEMPLATE 55 FILTER 0", "GatWMS022524")]
         public void OpeningChoice_ScannedRecordLeadsToTheNextStep(int funkce, string parametry, string seznam, string title)
         {
@@ -194,7 +194,7 @@ namespace WMS.Server.Tests
             Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 23439, ClassNumber = 214, Name = "Tisk" });
             _SlozkaSablony();
             Database.AddRows("BROWSE FOLDER 66 TEMPLATE 55 FILTER 0", "cislo_subjektu,int,reference_subjektu,string", new object[] { 1001, "S-1" }, new object[] { 1002, "S-2" });
-            XElement form = Open(22026, 22026, "<p><obecna_funkce_sablona>55</obecna_funkce_sablona><obecna_funkce_sablona_poradac>66</obecna_funkce_sablona_poradac><navazna_funkce>23439</navazna_funkce></p>");
+            XElement form = Open(22026, 22026, "<p><obecna_funkce_sablona>55</obecna_funkce_sablona><obecna_funkce_sablona_poradac>66</obecna_funkce_sablona_poradac><navazna_funkce>23439</navazna_funkce><ask_before>A</ask_before></p>");
             Assert.Equal("Výběr záznamů (1-100)", (string)form.Attribute("Title"));
 
             Assert.Equal("Spustit funkci {0} nad vybranými záznamy? (Tisk)", (string)Send("code_scanned", "browse", "S-1").Descendants("Label").Single().Attribute("Text"));
