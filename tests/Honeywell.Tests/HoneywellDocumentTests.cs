@@ -35,7 +35,7 @@ namespace Honeywell.Tests
             Host.Call("TiskCarovychKoduCwl", "tisk_barcode", new[] { 20 });
 
             Assert.Equal(new[] { "{RB00;SN1|}", "{RV00;SN1|}", "{RB01;SN1|}", "{RV01;SN1|}", "{RB02;8590001|}", "{RV02;KKS-r|}", "", "", "{XS;I,0001,0002C2110|}" },
-                Printed.Split(new[] { Environment.NewLine }, StringSplitOptions.None).Skip(11).Take(9));
+                Printed.Split(new[] { Environment.NewLine }, StringSplitOptions.None).Skip(14).Take(9));
             Assert.Equal(1, Printed.Split(new[] { "{RB02;" }, StringSplitOptions.None).Length - 1);
         }
 
