@@ -298,9 +298,11 @@ namespace Noris.Cyvelin.Honeywell
                             join lcs.vztahysubjektu v2 on v2.cislo_vztahu = 8562 
                             and v2.cislo_subjektu = v.cislo_subjektu 
                             where v.cislo_vztahu = 5510
+                            and not exists (select * from lcs.vztahysubjektu v3 where v3.cislo_vztahu = 10788
+                            and v3.cislo_subjektu = v2.cislo_vztaz_subjektu and v3.cislo_vztaz_subjektu = v.cislo_vztaz_subjektu)
                             and v2.cislo_vztaz_subjektu = " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
-					// Relation 10788 is inserted with no existence check, so each qualifying save
-					// adds the rows again.
+					// Rows of relation 10788 that already exist are not inserted again, so a
+					// repeated save adds no duplicates.
 					Noris.Srv.SqlSelect.ExecuteNonQuery(sql);
 				}
 			}
