@@ -74,7 +74,7 @@ namespace Noris.Cyvelin.Honeywell
             EuroGlobals.SetDomesticCurrencyCodeAndExchangeRateUnit(inst.Master, EuroGlobals.DomesticCurrencyCodeFillingMode.WhenItemIsBlank);
             inst.DataContainer.SetRelation(inst.Master, 0, "sklad", sklad);
             inst.DataContainer.SetRelation(inst.Master, 0, "organizace", organizace);
-            inst.DataContainer.SetRelation(inst.Master, 0, "expozitura", Datastore.GetItemInt32(e.View[e.StartGroup].Row, "expozitura", 0));
+            inst.DataContainer.SetRelation(inst.Master, 0, "expozitura", Datastore.GetItem<int?>(e.View[e.StartGroup].Row, "expozitura"));
             inst.DataContainer.SetRelation(inst.Master, 0, "zpus_dopravy", Datastore.GetItem<int?>(e.View[e.StartGroup].Row, "zpus_dopravy"));
             // A positive value from the relation selected under the "kos" alias is linked to the
             // header through relation 5509; zero or missing adds no link.
