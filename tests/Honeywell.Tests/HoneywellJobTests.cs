@@ -268,6 +268,21 @@ namespace Honeywell.Tests
         }
 
         [Fact]
+        public void GenPredStanCeny_SkipsEveryItemOfAPriceListWithoutARate()
+        {
+            Rows("where cp.cislo_objektu= 30", "cislo_subjektu,int,cislo_radky,int,zdroj,int,merna_jednotka,int,cena,decimal,kod_meny,string", new object[] { 50, 1, 501, 7, 10m, "EUR" });
+            Rows("from lcs.nc_vzorec v", "pocetni_vyraz,string,typ_aktualizovane_ceny,string,vychozi_cenova_uroven,int", new object[] { "vychozi_cena*2", "1", 1 });
+            Rows("from lcs.koeficient k", "koef1,decimal,koef2,decimal,koef3,decimal,koef4,decimal,koef5,decimal", new object[] { 1m, 1m, 0m, 0m, 0m });
+            Rows("from lcs.kurzovy_listek k", "kurz,decimal", new object[] { 0m });
+            Rows("select merna_jednotka from lcs.kmenova_karta_skladu where cislo_subjektu = 501", "mj,int", new object[] { 7 });
+
+            Host.Call("GenPredStanCenyCwl", "VypocetPSC", new[] { 300, 301 });
+
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 783);
+            Assert.Contains("Info: Přepočteno 0 položek z 2 vybraných.", Host.Messages);
+        }
+
+        [Fact]
         public void GenSrvVydejek_IssuesTheActivitiesGoodsPerOrganisationAndWarehouse()
         {
             Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 0, Name = "Výdejky" });
@@ -464,6 +479,26 @@ namespace Honeywell.Tests
             Assert.Equal(2, Database.Statements.Count(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^update lcs.nabidkova_cena set cena=20\.50*\+1 where cislo_subjektu= 900$")));
             Assert.Contains(Database.Statements, s => s.Contains("v.druha_vychozi_cen_uroven") && s.Contains("vs.cislo_vztahu=22244"));
             Assert.Contains("touch 0:900", Database.Changes);
+        }
+
+        [Fact]
+        public void PrepocetNabCen4_WritesThePriceWithADecimalPointUnderACzechCulture()
+        {
+            Noris.Repo.Functions.Register(new Noris.Repo.Functions.Info { Number = 0, IsEntryFunction = true });
+            PriceListItem("where cp.cislo_objektu= 300");
+            Rows("isnull(csa.smluvni_sazba_cla,0)", "sazba,decimal", new object[] { 5m });
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("cs-CZ");
+            try
+            {
+                Host.Call("PrepocetNabCenCwl", "prepocet_nab_cen4", new[] { 300 });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Contains(Database.Statements, s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^update lcs.nabidkova_cena set cena=20\.50*\+1 where cislo_subjektu= 900$"));
         }
 
         [Fact]
