@@ -52,6 +52,18 @@ namespace Honeywell.Tests
             Assert.Empty(MailingSupport.Outbox);
         }
 
+        [Fact]
+        public void CenikCijPdf_RefusesAPriceListWhoseOrganisationHasNoMail()
+        {
+            Record(12, 9, "e_mail=;e_mail2=");
+            Record(214, 40, "reference_subjektu=C-1;datum_ceny=2024-03-01");
+            Database.AddRelation(5510, 9, 0, 40);
+
+            Assert.Throws<NrsException>(() => Host.Call("CenikCijPdfCwl", "cenik_v_html_cij_gat", new[] { 40 }));
+            Assert.Contains("Error: Nedohledali se adresáti pro hromadné odeslání.", Host.Messages);
+            Assert.Empty(MailingSupport.Outbox);
+        }
+
         private static readonly string[] OfferHeader = "dod_fax dod_misto dod_nazev dod_psc dod_telefon dod_ulice expozitura_vlastni_fax expozitura_vlastni_misto expozitura_vlastni_nazev_plny expozitura_vlastni_psc expozitura_vlastni_telefon expozitura_vlastni_ulice fak_misto fak_nazev fak_psc fak_ulice objednavajici objednavka_refer org_dic org_ico org_misto org_nazev org_psc org_ulice plat_podm_ref poznamka prijemce sklad_refer zakazka_refer zp_dopr_nazev".Split(' ');
 
         /// <summary>The communicator's job as the host starts it from the user's client: Init runs once the records are set.</summary>
