@@ -306,5 +306,20 @@ namespace Honeywell.Tests
 
             Assert.Equal(75.5m, Entries(214, 5).Rows[0]["cena_zaklad"]);
         }
+
+        [Fact]
+        public void RozpisSubdodavekCE_CopiesTheSubcontractsOfTheSourceItemOnce()
+        {
+            Record(22242, 81, "cena_jedn=10;pocet_jednotka=3;cena_zaklad=30");
+            Record(214, 5, "", "cislo_objektu,int,pohyb_polozka,int,cena_zaklad,decimal", new object[] { 11, 77, 0m });
+            Rows("os.cislo_objektu = 77", "cislo_subjektu,int", new object[] { 81 });
+
+            NrsInstance order = Instance(214, 5);
+            order.Update();
+            order.Update();
+
+            Assert.Single(Database.Relations, r => r.Relation == 22454 && r.Record == 5 && r.Entry == 11);
+            Assert.Equal(30m, Entries(214, 5).Rows[0]["cena_zaklad"]);
+        }
     }
 }
