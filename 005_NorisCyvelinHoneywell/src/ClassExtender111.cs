@@ -42,7 +42,7 @@ namespace Noris.Cyvelin.Honeywell
 							// found is used.
 							if (_Inst.MasterRelations.GetRelations(10742, RelationSide.Left, out PrednaCena)==0)
 							{
-								if (0 < SqlSelect.GetRecordsForRelation(10707, Prijemce, RelationSide.Left, out PrednaCena))
+								if (0 < SqlSelect.GetRecordsForRelation(ServisRelations.OrgZpDoprOdb, Prijemce, RelationSide.Left, out PrednaCena))
 									_Inst.MasterRelations.AddRelation(10742, PrednaCena[0], RelationSide.Left);
 							}
 							if (_Inst.MasterRelations.GetRelations(10741, RelationSide.Left, out PrednaCena)==0)

@@ -150,7 +150,7 @@ namespace Noris.Cyvelin.Honeywell
 						// Transport is taken from the organization's link 10707. Otherwise a
 						// branch is set only when the organization has exactly one branch and that
 						// branch has a transport mode.
-						if (SqlSelect.GetRecordsForRelation(10707, e.NewValue, RelationSide.Left, out DopravaId) > 0)
+						if (SqlSelect.GetRecordsForRelation(ServisRelations.OrgZpDoprOdb, e.NewValue, RelationSide.Left, out DopravaId) > 0)
 						{
 							this._Inst.DataContainer.SetRelation(e.ActualDs, e.ActualRow, "zpus_dopravy", DopravaId[0]);
 						}

@@ -91,11 +91,11 @@ namespace Noris.Cyvelin.Honeywell {
                 // is tried only when none is found.
                 string ssql = "select top 1 os.cislo_objektu from lcs.objektsubjekt os join lcs.sk_hlavicka sk on " +
                     " os.cislo_dokladu=sk.cislo_subjektu where os.cislo_subjektu =" + Format.ToSql(aktivita) +
-                    " and os.cislo_vztahu=" + Format.ToSql(10753) + " order by sk.datum desc";
+                    " and os.cislo_vztahu=" + Format.ToSql(ServisRelations.PrijemkaPrevodkaPolAktivita) + " order by sk.datum desc";
                 int podsub = SqlSelect.GetInt32(ssql, 0);
                 if (podsub == 0) {
                     ssql = "select cislo_objektu from lcs.objektsubjekt where cislo_subjektu =" + Format.ToSql(aktivita) +
-                    " and cislo_vztahu=" + Format.ToSql(10746);
+                    " and cislo_vztahu=" + Format.ToSql(ServisRelations.PrijemkaPolAktivita);
                     podsub = SqlSelect.GetInt32(ssql, 0);
                 }
                 decimal? pocet = null;
@@ -119,7 +119,7 @@ namespace Noris.Cyvelin.Honeywell {
                     var = Datastore.GetItem<int?>(e.View[i].Row, "varianta");
                 } else {
                     ssql = "select cislo_objektu from lcs.objektsubjekt where cislo_subjektu =" + Format.ToSql(aktivita) +
-                    " and cislo_vztahu=" + Format.ToSql(10804);
+                    " and cislo_vztahu=" + Format.ToSql(ServisRelations.VnitroSkPolAktivitaPrijem);
                     int vnit = SqlSelect.GetInt32(ssql, 0);
                     if (vnit != 0) {
                         // Only the first row is read, so an internal document is taken to hold a

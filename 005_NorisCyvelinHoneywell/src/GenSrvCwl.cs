@@ -72,7 +72,7 @@ namespace Noris.Cyvelin.Honeywell
                 ///Stanovisko (zpusob dopravy) subjektu V, resp. P ////
                 /////////////////////////////////////////////////////
                  " LEFT OUTER JOIN lcs.vztahysubjektu X ON X.cislo_subjektu = A.cislo_subjektu "+
-                       " AND X.cislo_vztahu = " + Format.ToSql(10796) + " "+
+                       " AND X.cislo_vztahu = " + Format.ToSql(ServisRelations.AktZpDoprOdb) + " "+
                         //////////////////////
                        // Kos
                       //////////////////////
@@ -91,7 +91,7 @@ namespace Noris.Cyvelin.Honeywell
         #endregion
         protected void _Grouping()
         {
-            Datastore data = GetData(RecordNumbers, 10745, 10780, 10744, 10808, 10747, 10746, 10749);
+            Datastore data = GetData(RecordNumbers, ServisRelations.AktivitaKkzm, ServisRelations.AktivitaVyrCis, ServisRelations.AktivitaSarze, ServisRelations.AktivitaVarianta, ServisRelations.VydejkaPolAktivita, ServisRelations.PrijemkaPolAktivita, ServisRelations.PrijemkaZakazka);
             data.Retrieve();
             // A count mismatch means an activity is missing or duplicated by a join, and the run
             // stops before any document is written.

@@ -104,7 +104,7 @@ namespace Noris.Cyvelin.Honeywell
                     // An activity that already has any object on relation 10805 is skipped with a
                     // warning; the loop advances explicitly because continue bypasses the
                     // increment at the bottom.
-                    string sqlCmd = "select top 1 cislo_objektu from lcs.objektsubjekt where cislo_vztahu=" + Format.ToSql(10805) + " and cislo_subjektu=" + Format.ToSql(aktivita);
+                    string sqlCmd = "select top 1 cislo_objektu from lcs.objektsubjekt where cislo_vztahu=" + Format.ToSql(ServisRelations.VnitroSkPolAktivitaVydej) + " and cislo_subjektu=" + Format.ToSql(aktivita);
                     int ret = SqlSelect.GetInt32(sqlCmd, 0);
                     if (ret > 0)
                     {
@@ -121,15 +121,15 @@ namespace Noris.Cyvelin.Honeywell
                     inst.DataContainer.SetRelation(inst.Entries, row, "vyrobek", Datastore.GetItem<int?>(e.View[i].Row, "vyr_cis"));
                     // Links the new entry back to its activity, which is what marks the activity
                     // as issued on the next run.
-                    inst.EntriesRelations.AddRelation(10747, aktivita, row);
+                    inst.EntriesRelations.AddRelation(ServisRelations.VydejkaPolAktivita, aktivita, row);
 
                     // The job is added to the header once per entry; repeats of the same job
                     // across rows rely on AddRelation handling duplicates.
-                    inst.MasterRelations.AddRelation(10750, zakazka, RelationSide.Left);
+                    inst.MasterRelations.AddRelation(ServisRelations.VydejkaZakazka, zakazka, RelationSide.Left);
                     Int32Array rcAktivity;
                     // The realization status is changed only when exactly one record is found on
                     // relation 10755; zero or several leave it unchanged.
-                    if (1 == SqlSelect.GetRecordsForRelation(10755, aktivita, RelationSide.Left, out rcAktivity))
+                    if (1 == SqlSelect.GetRecordsForRelation(ServisRelations.AktivitaKopieAktivity, aktivita, RelationSide.Left, out rcAktivity))
                     {
                         SqlSelect.SetAttribute(ClassNumber, aktivita, "stav_real", false, Globals.GetSubjektForZakazkaStatus("5"));
                     }
@@ -258,7 +258,7 @@ namespace Noris.Cyvelin.Honeywell
                 {
                     Message.WarningWithContext(ClassNumber, FolderNumber, aktivita, "GatHoney000007");
                 }
-                else if (SqlSelect.GetRecordsForRelation(10755, aktivita, RelationSide.Right, out rekcheck) > 0)
+                else if (SqlSelect.GetRecordsForRelation(ServisRelations.AktivitaKopieAktivity, aktivita, RelationSide.Right, out rekcheck) > 0)
                 {
                     Message.WarningWithContext(ClassNumber, FolderNumber, aktivita, "GatHoney000068");                
                 }
@@ -272,7 +272,7 @@ namespace Noris.Cyvelin.Honeywell
                     inst.DataContainer.SetRelation(inst.Entries, row, "vyrobni_cislo", Datastore.GetItem<int?>(e.View[i].Row, "sarze"));
                     inst.DataContainer.SetRelation(inst.Entries, row, "vyrobek", Datastore.GetItem<int?>(e.View[i].Row, "vyr_cis"));
                     inst.DataContainer.SetRelation(inst.Entries, row, "varianta_zbozi", Datastore.GetItem<int?>(e.View[i].Row, "varianta"));
-                    inst.EntriesRelations.AddRelation(10754, aktivita, row);
+                    inst.EntriesRelations.AddRelation(ServisRelations.VydejkaPrevodkaPolAktivita, aktivita, row);
                 }
                 i++;
             }
@@ -310,7 +310,7 @@ namespace Noris.Cyvelin.Honeywell
                 {
                     // Each receipt entry is traced back through relation 10753 to its activity;
                     // entries without a link are left alone.
-                    prij.EntriesRelations.GetRelations(10753, pol, out rekcheck);
+                    prij.EntriesRelations.GetRelations(ServisRelations.PrijemkaPrevodkaPolAktivita, pol, out rekcheck);
                     int row = 0;
                     if (rekcheck.Count > 0) row = rekcheck[0];
                     if (row > 0) 
@@ -319,7 +319,7 @@ namespace Noris.Cyvelin.Honeywell
                         int pvd = 0;
                         // Looks up an existing paired activity (relation 10755, left side) before
                         // the original activity is moved away.
-                        SqlSelect.GetRecordsForRelation(10755, row, RelationSide.Left, out rekcheck);
+                        SqlSelect.GetRecordsForRelation(ServisRelations.AktivitaKopieAktivity, row, RelationSide.Left, out rekcheck);
                         if (rekcheck.Count > 0) pvd = rekcheck[0];
 
                         INrsInstance aktInst = NrsInstance.GetInstance(37);
@@ -345,12 +345,12 @@ namespace Noris.Cyvelin.Honeywell
                             newAktInst.Master.SetItem<string>(0, "zakazka", aktInst.Master.GetItemString(0, "zakazka"));
                             newAktInst.Master.SetItem<int>(0, "stav_real", Globals.GetSubjektForZakazkaStatus("3"));
                             newAktInst.Master.SetItem<string>(0, "organizace", aktInst.Master.GetItemString(0, "organizace"));
-                            aktInst.MasterRelations.GetRelations(10745, RelationSide.Left, out rekcheck);
+                            aktInst.MasterRelations.GetRelations(ServisRelations.AktivitaKkzm, RelationSide.Left, out rekcheck);
                             if (rekcheck.Count > 0)
-                                newAktInst.MasterRelations.AddRelation(10745, rekcheck[0], RelationSide.Left);
+                                newAktInst.MasterRelations.AddRelation(ServisRelations.AktivitaKkzm, rekcheck[0], RelationSide.Left);
                             newAktInst.Master.SetItem<string>(0, "lcs_uda_aktivita_poznamka", aktInst.Master.GetItemString(0, "lcs_uda_aktivita_poznamka"));
-                            newAktInst.MasterRelations.AddRelation(10755, row, RelationSide.Right);
-                            newAktInst.MasterRelations.AddRelation(10801, row, RelationSide.Right);
+                            newAktInst.MasterRelations.AddRelation(ServisRelations.AktivitaKopieAktivity, row, RelationSide.Right);
+                            newAktInst.MasterRelations.AddRelation(ServisRelations.AktivitaKopieAktivityUsr, row, RelationSide.Right);
                             newAktInst.Update();
                         }
                         else

@@ -344,7 +344,7 @@ ORDER BY e.cislo_subjektu desc ";
 				// give a null AKTIVITA and are skipped below.
 				string sql = @"SELECT A.reference_subjektu AKTIVITA, isnull(H.cislo_poradace,0) PORADAC " +
 							"FROM lcs.sk_polozka R " +
-							"LEFT OUTER JOIN lcs.objektsubjekt D1 ON D1.cislo_vztahu = " + Format.ToSql(10746) + " AND D1.cislo_dokladu = R.cislo_subjektu AND D1.cislo_objektu = R.cislo_objektu " +
+							"LEFT OUTER JOIN lcs.objektsubjekt D1 ON D1.cislo_vztahu = " + Format.ToSql(ServisRelations.PrijemkaPolAktivita) + " AND D1.cislo_dokladu = R.cislo_subjektu AND D1.cislo_objektu = R.cislo_objektu " +
 							"LEFT OUTER JOIN lcs.aktivita A ON A.cislo_subjektu = D1.cislo_subjektu " +
 							"JOIN lcs.sk_hlavicka H ON H.cislo_subjektu = R.cislo_subjektu "+
 							"WHERE R.cislo_subjektu =" + Format.ToSql(subjekt);

@@ -283,7 +283,7 @@ namespace Noris.Cyvelin.Honeywell
                 {
                     // Způsob dopravy na expozituře není zadán
                     // Vezme se způsob dopravy navázaný na organizaci
-                    SqlSelect.GetRecordsForRelation(10707, targetDocumentOrgNumber, RelationSide.Source, out Int32Array natZpDop);
+                    SqlSelect.GetRecordsForRelation(ServisRelations.OrgZpDoprOdb, targetDocumentOrgNumber, RelationSide.Source, out Int32Array natZpDop);
                     if (natZpDop.Count > 0)
                         natZpusDopravySkladu = natZpDop[0];
                 }
