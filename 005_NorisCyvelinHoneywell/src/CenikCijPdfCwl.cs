@@ -43,7 +43,6 @@ namespace Noris.Cyvelin.Honeywell
 		{
 		}
 
-		// 2222_CenikCijPdfCwl
 		private void _SendViaComunicator(int doklad)
 		{
 			// použití komunikáru v19.5
@@ -200,7 +199,6 @@ namespace Noris.Cyvelin.Honeywell
 
 		}
 
-		// 2222_CenikCijPdfCwl
 		private string _CenikVHtmlSingle(int doklad, int jazyk)
 		{
 			string eol = CR;
@@ -559,7 +557,6 @@ namespace Noris.Cyvelin.Honeywell
 			return htmlfile;
 		}
 
-		// 2222_CenikCijPdfCwl
 		private string _ListVztahZleva(int recordNumber, int relationNumber, string refernazev)
 		{
 			string line = "";
@@ -579,7 +576,6 @@ namespace Noris.Cyvelin.Honeywell
 			return line;
 		}
 
-		// 2222_CenikCijPdfCwl
 		private string _ToStr(DateTime? o)
 		{
 			// A null date gives an empty string, so a missing validity date leaves the cell blank.
@@ -587,12 +583,10 @@ namespace Noris.Cyvelin.Honeywell
 			else return "";
 		}
 
-		// 2222_CenikCijPdfCwl
 		private void _Write(StringWriter sw, String text)
 		{
 		}
 
-		// 2222_CenikCijPdfCwl
 		private Datastore _DwNested22CenikHeader(int recordNumber)
 		{
 			// Only own branches with a one-character reference are read. The address table then
@@ -610,7 +604,6 @@ namespace Noris.Cyvelin.Honeywell
 			return ds;
 		}
 
-		// 2222_CenikCijPdfCwl
 		private Datastore _DwNested22CenikBody(int recordNumber, int jazyk)
 		{
 			// The three parts of this union are items (poradi '1'), group rows (poradi '0') and
@@ -743,7 +736,6 @@ namespace Noris.Cyvelin.Honeywell
 			return ds;
 		}
 
-		// 2222_CenikCijPdfCwl
 		private Datastore _DwNested22CenikFooter(int jazyk)
 		{
 			// Terms are numbered and sorted by their reference cast to an integer, so every
