@@ -243,7 +243,7 @@ namespace Noris.Cyvelin.Honeywell
       Message.Info("GatHoney000115");
       var tempFilePath = _GetTempFileName();
       _WriteHeaderLine(tempFilePath);
-      Datastore x = null;
+      Datastore page = null;
       int i = 0;
       int counter = i;
       bool done = false;
@@ -264,26 +264,26 @@ namespace Noris.Cyvelin.Honeywell
         // Without full export the "_delta" table is read instead; the name is bracketed per part
         // so the database and table names from parameters form a valid multi-part identifier.
         var sql = SqlBase + " " + _QuoteName(Params_DataDb + "." + Params_DataCode + (Params_FullExport ? "" : "_delta")) + _GetOffset(i);
-        x = VD.VD.SqlSelect_RetrieveDatastore(sql);
+        page = VD.VD.SqlSelect_RetrieveDatastore(sql);
         // An empty page ends the loop without writing, so an empty source still yields one file
         // holding only the header.
-        done = x.RowCount() == 0;
+        done = page.RowCount() == 0;
         if (!done)
         {
           using (var streamWriter = new StreamWriter(tempFilePath, true, Encoding.UTF8))
           {
-            foreach (DataRow dr in x.Rows)
+            foreach (DataRow dr in page.Rows)
             {
               string line = CreateLine(dr);
               streamWriter.WriteLine(line);
             }
           }
-          i += x.RowCount();
+          i += page.RowCount();
         }
         // A page shorter than the page size means the source is exhausted, which saves one extra
         // empty query; the page size also sets the rows per file, so each file gets exactly one
         // page.
-        if (x.RowCount() < Params_DataNumberOfRows) done = true;
+        if (page.RowCount() < Params_DataNumberOfRows) done = true;
       }
       //přidá se existující soubor, pokud nebyl přidaný maximálně na základě maximálního počtu řádků.
       if (!CreatedTempFilePaths.Contains(tempFilePath)) CreatedTempFilePaths.Add(tempFilePath);
