@@ -107,15 +107,15 @@ namespace Noris.Cyvelin.Honeywell
                     hmotnost += hmotnost_pole;
 
                     if (objednavatel_p == 0) Message.Error(error_total);
-                    int retrieve = SqlSelect.GetRecordsForRelation(10708, objednavatel_p, RelationSide.B, out Int32Array findRecNull ); //vztah = 10708 (Objedn.=Organizace příjemky=Organizace výdejky)
+                    int retrieve = SqlSelect.GetRecordsForRelation(10708, objednavatel_p, RelationSide.B, out Int32Array folders ); //vztah = 10708 (Objedn.=Organizace příjemky=Organizace výdejky)
                     if (retrieve != 1) { if (ignoreErrors) Message.Warning(error_part); else Message.Error(error_part); }
 
-                    if (findRecNull.Count > 0)
+                    if (folders.Count > 0)
                     {
                         // The first ordering-party folder found is linked; later records must
                         // match it.
-                        if (folder == 0) { folder = findRecNull[0]; zadost.MasterRelations.AddRelation(22292, folder, RelationSide.B); }
-                        if (folder != findRecNull[0]) { if (ignoreErrors) Message.Warning(error_empty); else Message.Error(error_empty); }
+                        if (folder == 0) { folder = folders[0]; zadost.MasterRelations.AddRelation(22292, folder, RelationSide.B); }
+                        if (folder != folders[0]) { if (ignoreErrors) Message.Warning(error_empty); else Message.Error(error_empty); }
                     }
                     DateTime? datum_plan = SqlSelect.GetAttribute<DateTime?>(this.ClassNumber, subjekt, "datum_plan", AttributeTypes.Database);
                     if (datum_plan.HasValue && datum_plan > svozDate) svozDate = datum_plan.Value;
