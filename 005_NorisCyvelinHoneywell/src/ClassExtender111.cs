@@ -19,7 +19,7 @@ namespace Noris.Cyvelin.Honeywell
 		public void RelationChangedAfter(object sender, Noris.Srv.RelationChangedEventArgs e)
 		{
 			int Prijemce;
-			Noris.Srv.Int32Array PrednaCena;
+			Noris.Srv.Int32Array Nalezene;
 			switch (e.RelationData.RelationColumnName)
 			{
 				case "prijemce":
@@ -34,21 +34,21 @@ namespace Noris.Cyvelin.Honeywell
 							// still empty, so a value typed by the user wins.
 							if (_Inst.Master.IsNull(0, "platebni_podminka"))
 							{							
-								if (0 < SqlSelect.GetRecordsForRelation(6234, Prijemce, RelationSide.Right, out PrednaCena))
-									_Inst.DataContainer.SetRelation(_Inst.Master, 0, "platebni_podminka", PrednaCena[0]);
+								if (0 < SqlSelect.GetRecordsForRelation(6234, Prijemce, RelationSide.Right, out Nalezene))
+									_Inst.DataContainer.SetRelation(_Inst.Master, 0, "platebni_podminka", Nalezene[0]);
 							}
 							// The same array variable is reused for each lookup; each relation is
 							// added only if the header has none yet, and only the first record
 							// found is used.
-							if (_Inst.MasterRelations.GetRelations(10742, RelationSide.Left, out PrednaCena)==0)
+							if (_Inst.MasterRelations.GetRelations(10742, RelationSide.Left, out Nalezene)==0)
 							{
-								if (0 < SqlSelect.GetRecordsForRelation(ServisRelations.OrgZpDoprOdb, Prijemce, RelationSide.Left, out PrednaCena))
-									_Inst.MasterRelations.AddRelation(10742, PrednaCena[0], RelationSide.Left);
+								if (0 < SqlSelect.GetRecordsForRelation(ServisRelations.OrgZpDoprOdb, Prijemce, RelationSide.Left, out Nalezene))
+									_Inst.MasterRelations.AddRelation(10742, Nalezene[0], RelationSide.Left);
 							}
-							if (_Inst.MasterRelations.GetRelations(10741, RelationSide.Left, out PrednaCena)==0)
+							if (_Inst.MasterRelations.GetRelations(10741, RelationSide.Left, out Nalezene)==0)
 							{
-								if (0 < SqlSelect.GetRecordsForRelation(10705, Prijemce, RelationSide.Left, out PrednaCena))
-									_Inst.MasterRelations.AddRelation(10741, PrednaCena[0], RelationSide.Left);
+								if (0 < SqlSelect.GetRecordsForRelation(10705, Prijemce, RelationSide.Left, out Nalezene))
+									_Inst.MasterRelations.AddRelation(10741, Nalezene[0], RelationSide.Left);
 							}
 						}
 					}
