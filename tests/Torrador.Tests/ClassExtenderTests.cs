@@ -217,8 +217,8 @@ namespace Torrador.Tests
             evidence.Master.SetItem(0, "worker", 21);
             evidence.Master.SetItem(0, "date_from", new System.DateTime(2024, 5, 2, 22, 30, 0));
             evidence.Update();
-            Assert.Equal(new System.DateTime(2024, 5, 2, 22, 30, 0), evidence.Master.GetItemDateTime(0, "lcs_uda_work_evidence_datum_dochazka"));
-            Assert.Equal(new System.DateTime(2024, 5, 3), evidence.Master.GetItemDateTime(0, "date_from"));
+            Assert.Equal(new System.DateTime(2024, 5, 3), evidence.Master.GetItemDateTime(0, "lcs_uda_work_evidence_datum_dochazka"));
+            Assert.Equal(new System.DateTime(2024, 5, 2, 22, 30, 0), evidence.Master.GetItemDateTime(0, "date_from"));
         }
 
         [Fact]
