@@ -179,6 +179,9 @@ namespace Torrador.Tests
             Assert.Equal(7, Master<int>(22692, 8, "pracoviste"));
             Assert.Equal("N", Master<string>(22692, 8, "potvrzeni_plan"));
             Assert.Contains("Warning: Plánování výroby pro výrobní příkaz 'VP-5' již bylo potvrzeno, výrobní příkaz byl vyřazen z plánu.", Host.Messages);
+            // The plans after it close the gap on the workplace it left; the new workplace's plans stay.
+            Assert.Contains(Database.Statements, s => s.Contains("SET poradi_plan = poradi_plan - 1") && s.EndsWith("Pracoviste=4, Poradi=3"));
+            Assert.DoesNotContain(Database.Statements, s => s.StartsWith("UPDATE lcs.planovani_vyroby_22") && s.Contains("Pracoviste=7"));
         }
 
         [Fact]
