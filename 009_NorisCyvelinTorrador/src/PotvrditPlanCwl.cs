@@ -47,7 +47,7 @@ namespace Noris.Cyvelin.Torrador
                         ROW_NUMBER() OVER (PARTITION BY {6} ORDER BY {7} DESC) AS row_order
                     FROM {8}
                     WHERE {9} IN ({10})
-                        AND {11} != {12}
+                        AND ({11} IS NULL OR {11} != {12})
                 ) t
                 WHERE row_order = 1",
                 "cislo_nonsubjektu",
@@ -126,7 +126,7 @@ namespace Noris.Cyvelin.Torrador
                 WHERE {9} = {10}
                     AND {11} < {12}
                     AND {13} IS NOT NULL
-                    AND {14} != {15}",
+                    AND ({14} IS NULL OR {14} != {15})",
                 Classes.GetInfo(22692).MasterTable, "potvrzeni_plan", paramPotvrzeno,
                 "datum_potvrzeni_plan",
                 "potvrdil_plan", paramUzivatel,
