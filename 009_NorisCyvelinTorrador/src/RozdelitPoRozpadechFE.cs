@@ -56,7 +56,7 @@ namespace Noris.Cyvelin.Torrador
 
             var baleni = SqlSelect.GetValues<int>(queryKompletniBaleni, new[] { vyrobniPrikazyParam });
 
-            if (baleni.Count < 0)
+            if (baleni.Count == 0)
             {
                 return;
             }
