@@ -362,9 +362,8 @@ namespace Noris.Cyvelin.Torrador
 
         private void CheckUniqueRychleUvolneni()
         {
-            // The key here is the Dílec relation, so a change is detected on that relation rather
-            // than on the type.
-            if (OpenFor == OpenForType.InsertNew || (OpenFor == OpenForType.ModifyCurrent && Master.IsModified(0, StaticRelations.Master.Dilec)))
+            // The key here is the Dílec relation; a change of it or of the type repeats the check.
+            if (OpenFor == OpenForType.InsertNew || (OpenFor == OpenForType.ModifyCurrent && (Master.IsModified(0, StaticRelations.Master.Dilec) || Master.IsModified(0, Attributes.Master.Typ))))
             {
                 int dilec = Master.GetRelation(0, StaticRelations.Master.Dilec);
                 if (dilec <= 0) { Message.Error("'Dílec' musí být zadán!"); }
