@@ -142,6 +142,17 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void RecepturaAPodavace_ALineWithoutSourceDoesNotStopTheSave()
+        {
+            Record(22657, 60, V("stav", "P", "vyrobni_prikaz", 5), "zdroj,int,mnozstvi,decimal", new object[] { null, 2m });
+            Record(1188, 5, V("qty", 0m));
+            NrsInstance receptura = Open(22657, 60);
+            receptura.Master.SetItem(0, "pomer_celkem", 100m);
+            receptura.Update();
+            Assert.Equal(100m, Master<decimal>(22657, 60, "pomer_celkem"));
+        }
+
+        [Fact]
         public void RecepturaAPodavace_FinishingTheOrderEndsItsRecipe()
         {
             Record(22657, 60, V("stav", "P", "vyrobni_prikaz", 5));
