@@ -227,6 +227,16 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void RozdelitPoRozpadech_LinesOfNoOrderKeepAllPackages()
+        {
+            Database.AddRows("from lcs.stav_sk_rozpad r join lcs.sk_polozka p", "r_rozpad,int,r_uz_id1,int,r_pocet_stav,decimal",
+                new object[] { 500, 80, 1m }, new object[] { 501, 81, 1m });
+            Run(211, "rozdelit_po_rozpadech", 41);
+            Assert.DoesNotContain(Database.Statements, s => s.Contains("WHERE m.vyrobni_prikaz IN"));
+            Assert.Contains("split 211:41 over breakdowns 500,501", Database.Changes);
+        }
+
+        [Fact]
         public void VypocetMzdy_StartsFunction23533AfterThePayrollCalculation()
         {
             // 23533 (UpravaVypoctuMzdy) runs on the payroll folder; without its wage codes it refuses to run.
