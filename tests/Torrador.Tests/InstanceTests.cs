@@ -66,6 +66,16 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void DefinovanaZkouskaVzor_RefusesTurningATemplateIntoASecondPurchaseOne()
+        {
+            Record(22662, 8, V("typ", "R", "druh_plastu", 5));
+            Database.AddRows("FROM lcs.definovana_zkouska_vzor_22_hlavicka WHERE druh_plastu = DruhPlastu", "x,int", new object[] { 1 });
+            NrsInstance vzor = Open(22662, 8);
+            vzor.Master.SetItem(0, "typ", "N");
+            Assert.Throws<NrsException>(() => vzor.Update());
+        }
+
+        [Fact]
         public void EvidenceOdpadu_SumsTheWeightOfTheCountedLines()
         {
             Record(22699, 3, V("rok", 2024), "hmotnost,decimal,scitat,string", new object[] { 10m, "N" }, new object[] { 5m, "A" });
