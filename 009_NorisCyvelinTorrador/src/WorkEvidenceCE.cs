@@ -50,10 +50,10 @@ namespace Noris.Cyvelin.Torrador
         /// <param name="e">Argument události</param>
         private void UpdateBeforeEvent(object sender, UpdateEventArgs e)
         {
-            ModifyDateFrom();
+            SetDatumDochazka();
         }
 
-        private void ModifyDateFrom()
+        private void SetDatumDochazka()
         {
             // Runs only when a start time exists and the attendance date is still empty, so each
             // record is shifted at most once.
