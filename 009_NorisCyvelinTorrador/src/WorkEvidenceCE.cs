@@ -82,7 +82,7 @@ namespace Noris.Cyvelin.Torrador
 
             // Workers at these two workplaces follow the early-morning rule instead of the
             // late-evening one.
-            int[] praceSMinusem = new int[] { 106375, 106468 };
+            int[] praceSMinusem = new int[] { Globals.Records.JobPosition.ObsluhaRegranulacnichLinek, Globals.Records.JobPosition.ManipulantSkladuBohuslavice };
 
             if (!pracovniMisto.HasValue || !praceSMinusem.Contains(pracovniMisto.Value))
             {
