@@ -32,8 +32,8 @@ namespace Noris.Cyvelin.Torrador
         }
 
         /// <summary>
-        /// Only runs on the client. Creates one batch per source for entries with an empty serial
-        /// number and writes it onto them.
+        /// Only runs when a user's client called the function. Creates one batch per source for
+        /// entries with an empty serial number and writes it onto them.
         /// </summary>
         private void CreateBatchNumbers(SklPohybNavDokl.RelatedDocumentUpdateEventArgs e)
         {
