@@ -42,10 +42,10 @@ namespace Noris.Cyvelin.Torrador
 
             // Caches each warehouse's default batch numbering series, so it is read and checked
             // once per warehouse.
-            Dictionary<int, int> pocetHlaveckyNaSklad = new Dictionary<int, int>();
+            Dictionary<int, int> porSarziNaSklad = new Dictionary<int, int>();
             // Caches by source the created batch number and reference, so several entries for one
             // source share one batch; 0 and null mean no batch tracking.
-            Dictionary<int, (int pocStan, string reference)> zdrojNaVsc = new Dictionary<int, (int pocStan, string reference)>();
+            Dictionary<int, (int sarze, string reference)> zdrojNaVsc = new Dictionary<int, (int sarze, string reference)>();
 
             for (int i = 0; i < e.RelatedDocumentInst.Entries.RowCount(); i++)
             {
@@ -73,16 +73,16 @@ namespace Noris.Cyvelin.Torrador
 
                     if (sledovatSarze == "A")
                     {
-                        if (!pocetHlaveckyNaSklad.ContainsKey(sklad))
+                        if (!porSarziNaSklad.ContainsKey(sklad))
                         {
                             int porSarzi = SqlSelect.GetAttribute<int>(151, sklad, "por_sarzi");
                             // A warehouse without a numbering series stops the whole receipt; the
                             // series is needed to create the batch record.
                             if (!(porSarzi > 0))
                                 Message.Error("Sklad '%0' nemá zadaný výchozí pořadač šarží.", SqlSelect.GetReference(sklad));
-                            pocetHlaveckyNaSklad.Add(sklad, porSarzi);
+                            porSarziNaSklad.Add(sklad, porSarzi);
                         }
-                        int porId = pocetHlaveckyNaSklad[sklad];
+                        int porId = porSarziNaSklad[sklad];
                         using (var vscInst = NrsInstance.GetInstance(161, porId))
                         {
                             // Reset gives a new record in the chosen series instead of editing an
@@ -99,12 +99,12 @@ namespace Noris.Cyvelin.Torrador
                     zdrojNaVsc.Add(zdroj, (cisloSarze, referenceSarze));
                 }
 
-                (int pocStan, string reference) = zdrojNaVsc[zdroj];
+                (int sarze, string reference) = zdrojNaVsc[zdroj];
 
                 // Entries whose source does not track batches stay without a serial number.
-                if (pocStan > 0)
+                if (sarze > 0)
                 {
-                    e.RelatedDocumentInst.DataContainer.SetRelation(e.RelatedDocumentInst.Entries, i, "vyrobni_cislo", pocStan);
+                    e.RelatedDocumentInst.DataContainer.SetRelation(e.RelatedDocumentInst.Entries, i, "vyrobni_cislo", sarze);
 
                     int uld = e.RelatedDocumentInst.Entries.GetRelation(i, "pohyb_polozka");
                     if (uld > 0)
