@@ -55,13 +55,13 @@ namespace Noris.Cyvelin.Torrador
 
             var rozpadyParam = records.ToDbParameter("Rozpady");
 
-            var qeuryGetRozpady = $@"
+            var queryGetBaleni = $@"
                 SELECT
                     stav_sk_rozpad.uz_id1
                 FROM lcs.stav_sk_rozpad stav_sk_rozpad
                 WHERE stav_sk_rozpad.cislo_nonsubjektu IN ({rozpadyParam})";
 
-            SqlSelect.GetInt32Array(qeuryGetRozpady, new[] { rozpadyParam }, out Int32Array results);
+            SqlSelect.GetInt32Array(queryGetBaleni, new[] { rozpadyParam }, out Int32Array results);
 
             WmsZasilky = results;
         }
