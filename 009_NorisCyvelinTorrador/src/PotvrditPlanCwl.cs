@@ -116,7 +116,7 @@ namespace Noris.Cyvelin.Torrador
             // Confirms every earlier plan on the workplace with a lower non-null order that is not
             // yet confirmed. For example, order 5 also confirms 1 to 4. The chosen row itself was
             // confirmed through the instance above.
-            var sqlNaklady = string.Format(@"
+            var sqlPotvrzeniPredchozich = string.Format(@"
                 UPDATE {0}
                     SET {1} = {2},
                         {3} = CAST(GETDATE() AS DATE),
@@ -136,7 +136,7 @@ namespace Noris.Cyvelin.Torrador
                 "poradi_plan",
                 "potvrzeni_plan", paramPotvrzeno);
 
-            SqlSelect.ExecuteNonQuery(sqlNaklady, paramUzivatel, paramPracoviste, paramPoradi, paramPotvrzeno);
+            SqlSelect.ExecuteNonQuery(sqlPotvrzeniPredchozich, paramUzivatel, paramPracoviste, paramPoradi, paramPotvrzeno);
         }
     }
 }
