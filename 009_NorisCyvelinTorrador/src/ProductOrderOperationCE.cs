@@ -103,7 +103,7 @@ namespace Noris.Cyvelin.Torrador
             int cisloNonsubjektu = Datastore.GetRelation(row, "cislo_nonsubjektu");
             // The confirmed flag is read before the update, because the update resets confirmation
             // and position.
-            bool canceled = Datastore.GetItem<string>(row, "potvrzeni_plan") == "A";
+            bool bylPotvrzen = Datastore.GetItem<string>(row, "potvrzeni_plan") == "A";
 
             using (var planovaniVyrobyInst = NrsInstance.GetInstance(22692))
             {
@@ -122,7 +122,7 @@ namespace Noris.Cyvelin.Torrador
                 planovaniVyrobyInst.Update(updateArgs);
 
                 int? poradiPlan = Datastore.GetItem<int?>(row, "poradi_plan");
-                if (canceled)
+                if (bylPotvrzen)
                 {
                     Message.Warning("Plánování výroby pro výrobní příkaz '%0' již bylo potvrzeno, výrobní příkaz byl vyřazen z plánu.", SqlSelect.GetReference(cisloVyrobnihoPrikazu));
                 }
