@@ -407,7 +407,7 @@ namespace Noris.Cyvelin.Torrador
             }
             // Creates a result when the row has none, or updates the linked one, from the row's
             // test, norm and measurement execution; returns the result's number.
-            int vysledekZkoukyInserted = VysledekZkouskyInst.CreateUpdateVysledekZkousky(
+            int vysledekZkousky = VysledekZkouskyInst.CreateUpdateVysledekZkousky(
                 e.ActualDs.GetRelation(e.ActualRow, StaticRelations.Entries.VysledekZkousky),
                 e.ActualDs.GetRelation(e.ActualRow, StaticRelations.Entries.Zkouska),
                 e.ActualDs.GetRelation(e.ActualRow, StaticRelations.Entries.Norma),
@@ -416,10 +416,10 @@ namespace Noris.Cyvelin.Torrador
             // kept.
             if (e.ActualDs.IsNull(e.ActualRow, StaticRelations.Entries.VysledekZkousky))
             {
-                instance.DataContainer.SetRelation(e.ActualDs, e.ActualRow, StaticRelations.Entries.VysledekZkousky, vysledekZkoukyInserted);
+                instance.DataContainer.SetRelation(e.ActualDs, e.ActualRow, StaticRelations.Entries.VysledekZkousky, vysledekZkousky);
                 instance.Update();
             }
-            VysledekZkouskyInst.OpenBrowseMerenaVlastnost(vysledekZkoukyInserted);
+            VysledekZkouskyInst.OpenBrowseMerenaVlastnost(vysledekZkousky);
         }
 
         /// <summary>
