@@ -58,7 +58,7 @@ namespace Noris.Cyvelin.Torrador
                 "poradi_plan",
                 "pracoviste",
                 "poradi_plan",
-                Classes.GetInfo(22692).MasterTable,
+                Classes.GetInfo(PlanovaniVyrobyInst.CisloTridy).MasterTable,
                 "cislo_nonsubjektu",
                 paramZaznamy,
                 "potvrzeni_plan",
@@ -101,7 +101,7 @@ namespace Noris.Cyvelin.Torrador
                 Message.Error("Plánování výroby pro pracoviště '%0' nemá zadáno pořadí plánu.", SqlSelect.GetReference(skupina.Pracoviste));
             }
 
-            using (var inst = NrsInstance.GetInstance(22692))
+            using (var inst = NrsInstance.GetInstance(PlanovaniVyrobyInst.CisloTridy))
             {
                 inst.Retrieve(skupina.Cislo);
                 inst.DataContainer.SetItem(inst.Master, 0, "potvrzeni_plan", "A");
@@ -127,7 +127,7 @@ namespace Noris.Cyvelin.Torrador
                     AND {11} < {12}
                     AND {13} IS NOT NULL
                     AND ({14} IS NULL OR {14} != {15})",
-                Classes.GetInfo(22692).MasterTable, "potvrzeni_plan", paramPotvrzeno,
+                Classes.GetInfo(PlanovaniVyrobyInst.CisloTridy).MasterTable, "potvrzeni_plan", paramPotvrzeno,
                 "datum_potvrzeni_plan",
                 "potvrdil_plan", paramUzivatel,
                 "last_update", "pachatel", paramUzivatel,

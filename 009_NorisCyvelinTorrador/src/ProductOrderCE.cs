@@ -380,7 +380,7 @@ namespace Noris.Cyvelin.Torrador
                     {"poradi_plan"},
                     {"potvrzeni_plan"},
                     {"pracoviste"}
-                FROM {Classes.GetInfo(22692).MasterTable}
+                FROM {Classes.GetInfo(PlanovaniVyrobyInst.CisloTridy).MasterTable}
                 WHERE {"vyrobni_prikaz"} = {vyrobniPrikaz}";
 
             // Only one row is read, so this assumes at most one planning entry per order, which
@@ -397,7 +397,7 @@ namespace Noris.Cyvelin.Torrador
                 {
                     Message.Warning("Plánování výroby pro výrobní příkaz '%0' již bylo potvrzeno, výrobní příkaz byl vyřazen z plánu.", Inst.Reference);
                 }
-                NrsInstance.Delete(22692, cisloNonsubjektu);
+                NrsInstance.Delete(PlanovaniVyrobyInst.CisloTridy, cisloNonsubjektu);
                 // The remaining order numbers at the workplace are recalculated only when the
                 // removed entry held a position.
                 if (poradiPlan != null)
@@ -429,7 +429,7 @@ namespace Noris.Cyvelin.Torrador
             if (!(planovatelnePracoviste > 0))
                 return;
 
-            using (var planovaniVyrobyInst = NrsInstance.GetInstance(22692, Classes.GetClassFirstFolder(22692)))
+            using (var planovaniVyrobyInst = NrsInstance.GetInstance(PlanovaniVyrobyInst.CisloTridy, Classes.GetClassFirstFolder(PlanovaniVyrobyInst.CisloTridy)))
             {
                 planovaniVyrobyInst.Reset();
                 planovaniVyrobyInst.DataContainer.SetRelation(planovaniVyrobyInst.Master, 0, "vyrobni_prikaz", Inst.RecordNumber);

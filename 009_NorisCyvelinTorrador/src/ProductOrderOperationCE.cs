@@ -73,7 +73,7 @@ namespace Noris.Cyvelin.Torrador
                     {"poradi_plan"},
                     {"potvrzeni_plan"},
                     {"pracoviste"}
-                FROM {Classes.GetInfo(22692).MasterTable}
+                FROM {Classes.GetInfo(PlanovaniVyrobyInst.CisloTridy).MasterTable}
                 WHERE {"vyrobni_prikaz"} = {vyrobniPrikaz}";
 
             System.Data.DataRow row = SqlSelect.RetrieveDataRow(sql, vyrobniPrikaz);
@@ -105,7 +105,7 @@ namespace Noris.Cyvelin.Torrador
             // and position.
             bool bylPotvrzen = Datastore.GetItem<string>(row, "potvrzeni_plan") == "A";
 
-            using (var planovaniVyrobyInst = NrsInstance.GetInstance(22692))
+            using (var planovaniVyrobyInst = NrsInstance.GetInstance(PlanovaniVyrobyInst.CisloTridy))
             {
                 planovaniVyrobyInst.Retrieve(cisloNonsubjektu);
                 // Moving to a new workplace clears the position and confirmation data, so the

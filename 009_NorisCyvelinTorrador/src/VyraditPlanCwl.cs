@@ -46,7 +46,7 @@ namespace Noris.Cyvelin.Torrador
 
         private void VyradiPlanOne(int planovaniVyroby)
         {
-            using (var planovaniVyrobyInst = NrsInstance.GetInstance(22692))
+            using (var planovaniVyrobyInst = NrsInstance.GetInstance(PlanovaniVyrobyInst.CisloTridy))
             {
                 planovaniVyrobyInst.Retrieve(planovaniVyroby);
 
