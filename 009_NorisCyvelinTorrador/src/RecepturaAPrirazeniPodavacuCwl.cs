@@ -56,7 +56,7 @@ namespace Noris.Cyvelin.Torrador
                 SELECT TOP 1
                     {"cislo_subjektu"},
                     {SloupecStav}
-                FROM {Repo.Classes.GetInfo(22657).MasterTable}
+                FROM {Repo.Classes.GetInfo(RecepturaAPodavaceInst.CisloTridy).MasterTable}
                 WHERE {"vyrobni_prikaz"} = {vyrPrikaz}";
 
             var dataReceptura = SqlSelect.RetrieveDataRow(sqlZajistiReceptura, vyrPrikaz);
@@ -108,7 +108,7 @@ namespace Noris.Cyvelin.Torrador
                 }
             }
 
-            using (var inst = NrsInstance.GetInstance(22657, Repo.Classes.GetClassFirstFolder(22657)))
+            using (var inst = NrsInstance.GetInstance(RecepturaAPodavaceInst.CisloTridy, Repo.Classes.GetClassFirstFolder(RecepturaAPodavaceInst.CisloTridy)))
             {
                 if (subjektReceptury == 0)
                 {

@@ -49,8 +49,8 @@ namespace Noris.Cyvelin.Torrador
             var queryKompletniBaleni = $@"
                 SELECT DISTINCT
                     e.baleni
-                FROM {Noris.Repo.Classes.GetInfo(22657).MasterTable} m
-                    JOIN {Noris.Repo.Classes.GetInfo(22657).EntriesTable} e ON e.cislo_subjektu = m.cislo_subjektu
+                FROM {Noris.Repo.Classes.GetInfo(RecepturaAPodavaceInst.CisloTridy).MasterTable} m
+                    JOIN {Noris.Repo.Classes.GetInfo(RecepturaAPodavaceInst.CisloTridy).EntriesTable} e ON e.cislo_subjektu = m.cislo_subjektu
                 WHERE m.vyrobni_prikaz IN ({vyrobniPrikazyParam})
                     AND e.baleni IS NOT NULL";
 
