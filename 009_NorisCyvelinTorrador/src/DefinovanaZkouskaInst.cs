@@ -132,7 +132,7 @@ namespace Noris.Cyvelin.Torrador
 			string subSQL = $@"
                 SELECT
 	                {Attributes.Master.System.RecordNumber}
-                FROM {Noris.Repo.Classes.GetInfo(22662).MasterTable} dzvh
+                FROM {Noris.Repo.Classes.GetInfo(DefinovanaZkouskaVzorInst.CisloTridy).MasterTable} dzvh
                 WHERE dzvh.{StaticRelations.Master.DruhPlastu} = {druhPlastuParam}
 	                AND dzvh.typ = {typParam}";
 
@@ -152,7 +152,7 @@ namespace Noris.Cyvelin.Torrador
 		internal static int CreateDefinovanaZkouska (int vzor) {
 			int currRecordNumber = 0;
 			using (var currInst = NrsInstance.GetInstance(CisloTridy, Repo.Classes.GetClassFirstFolder(CisloTridy)))
-			using (var vzorInst = NrsInstance.GetInstance(22662)) {
+			using (var vzorInst = NrsInstance.GetInstance(DefinovanaZkouskaVzorInst.CisloTridy)) {
                 // Reset prepares an empty record before any relations are set on it.
                 currInst.Reset();
 

@@ -233,7 +233,7 @@ namespace Noris.Cyvelin.Torrador
                     DbParameter poradacParam = Param_Poradac.ToDbParameter("Poradac");
                     parameters.Add(poradacParam);
 
-                    int masterClass = 22663;
+                    int masterClass = DefinovanaZkouskaInst.CisloTridy;
                     string definovanaZkouskaColumn = "udapo.definovana_zkouska";
                     // With a template id greater than zero, the template definition replaces the
                     // one on the production order and its tables come from class 22662. Zero keeps
@@ -243,7 +243,7 @@ namespace Noris.Cyvelin.Torrador
                         int definovanaZkouskaVzor = UserData.GetInt32(UserDataKeys.DefinovanaZkouskaVzor, 0); //Hledaný vzorek
                         if(definovanaZkouskaVzor > 0)
                         {
-                            masterClass = 22662;
+                            masterClass = DefinovanaZkouskaVzorInst.CisloTridy;
                             DbParameter definovanaZkouskaVzorParam = definovanaZkouskaVzor.ToDbParameter(UserDataKeys.DefinovanaZkouskaVzor);
                             // Only the parameter name is put into the SQL text; the value goes in
                             // through the parameter list.

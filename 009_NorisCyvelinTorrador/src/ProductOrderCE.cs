@@ -114,9 +114,9 @@ namespace Noris.Cyvelin.Torrador
                     // part, and templates of type "R" are left out; these are chosen in
                     // CreateVzorek instead.
                     int dilec = Inst.Master.GetRelation(0, "constr_element");
-                    string zkouskaVzor = Classes.GetInfo(22662).MasterTable + ".dilec";
-                    e.Omd.BrowseData.BigFilter.AddFilterRelation(0, Relations.GetNumber(22662, zkouskaVzor), zkouskaVzor, "=", dilec);
-                    e.Omd.BrowseData.BigFilter.AddFilterAttribute(0, Classes.GetInfo(22662).MasterTable + ".typ", "!=", "R");
+                    string zkouskaVzor = Classes.GetInfo(DefinovanaZkouskaVzorInst.CisloTridy).MasterTable + ".dilec";
+                    e.Omd.BrowseData.BigFilter.AddFilterRelation(0, Relations.GetNumber(DefinovanaZkouskaVzorInst.CisloTridy, zkouskaVzor), zkouskaVzor, "=", dilec);
+                    e.Omd.BrowseData.BigFilter.AddFilterAttribute(0, Classes.GetInfo(DefinovanaZkouskaVzorInst.CisloTridy).MasterTable + ".typ", "!=", "R");
                 }
             }
             else
@@ -168,7 +168,7 @@ namespace Noris.Cyvelin.Torrador
                             var zkouskaVzorSql = $@"
                                     SELECT
                                         {"cislo_subjektu"}
-                                    FROM {Classes.GetInfo(22662).MasterTable}
+                                    FROM {Classes.GetInfo(DefinovanaZkouskaVzorInst.CisloTridy).MasterTable}
                                     WHERE {"dilec"} = {constrElement}
                                         AND {"typ"} != {typRychleUvolneni}";
 
@@ -350,7 +350,7 @@ namespace Noris.Cyvelin.Torrador
             string sql = $@"
                 SELECT
                     {"cislo_subjektu"}
-                FROM {Classes.GetInfo(22662).MasterTable}
+                FROM {Classes.GetInfo(DefinovanaZkouskaVzorInst.CisloTridy).MasterTable}
                 WHERE {"typ"} = {typRychleUvolneni}
                     AND {"dilec"} = {constrElement}";
 

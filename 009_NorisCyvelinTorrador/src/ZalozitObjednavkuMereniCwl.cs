@@ -59,7 +59,7 @@ namespace Noris.Cyvelin.Torrador
             switch (e.ActualItem)
             {
                 case "button_definovana_zkouska":
-                    using(Noris.UI.FormPageDP dp = Noris.UI.FormPageDP.GetFormPageDP(22663, Classes.GetClassFirstFolder(22663), 0, PageId))
+                    using(Noris.UI.FormPageDP dp = Noris.UI.FormPageDP.GetFormPageDP(DefinovanaZkouskaInst.CisloTridy, Classes.GetClassFirstFolder(DefinovanaZkouskaInst.CisloTridy), 0, PageId))
                     {
                         var instance = dp.Instance;
 
