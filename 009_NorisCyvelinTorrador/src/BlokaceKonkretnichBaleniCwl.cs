@@ -81,7 +81,7 @@ namespace Noris.Cyvelin.Torrador
             {
                 inst.Retrieve(MasterRecordNumber);
 
-                inst.DataContainer.AddDynamicRelations(24831, WmsZasilky, RelationSide.RecordToCompanion);
+                inst.DataContainer.AddDynamicRelations(WmsZasilkaCE.DynamicRelations.UDA.VPBlokovanaBaleni, WmsZasilky, RelationSide.RecordToCompanion);
 
                 inst.Update();
             }

@@ -70,7 +70,7 @@ namespace Noris.Cyvelin.Torrador
         {
             // Dynamic relation 24831 is kept read-only on the form after each data change, so
             // users cannot edit it by hand; status "A" clears it on save.
-            Inst.MasterRelations.Form.ColumnDynamicRelationProtect(24831, RelationSide.OneToChild, true);
+            Inst.MasterRelations.Form.ColumnDynamicRelationProtect(WmsZasilkaCE.DynamicRelations.UDA.VPBlokovanaBaleni, RelationSide.OneToChild, true);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Noris.Cyvelin.Torrador
                 case "A":
                     // Runs before the save, so the blocked-package relations are removed in the
                     // same update that moves the order to status "A".
-                    Inst.MasterRelations.DeleteRelations(24831, RelationSide.OneToChild);
+                    Inst.MasterRelations.DeleteRelations(WmsZasilkaCE.DynamicRelations.UDA.VPBlokovanaBaleni, RelationSide.OneToChild);
                     break;
                 default:
                     break;
