@@ -435,7 +435,7 @@ namespace Noris.Cyvelin.Torrador
 	                dzp.{StaticRelations.Entries.Norma},
 	                dzp.{StaticRelations.Entries.ProvedeniMereni}
                 FROM {ClassInfo.EntriesTable} dzp
-	                JOIN {Classes.GetInfo(22672).MasterTable} vz ON vz.cislo_nonsubjektu = dzp.{StaticRelations.Entries.VysledekZkousky}
+	                JOIN {Classes.GetInfo(VysledekZkouskyInst.CisloTridy).MasterTable} vz ON vz.cislo_nonsubjektu = dzp.{StaticRelations.Entries.VysledekZkousky}
                 WHERE dzp.cislo_subjektu = {paramRecordNumber}
 	                AND EXISTS (
 		                SELECT

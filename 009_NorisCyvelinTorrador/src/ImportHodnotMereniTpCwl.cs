@@ -54,7 +54,7 @@ namespace Noris.Cyvelin.Torrador
 
         public void ImportHodnotMereniTp()
         {
-            ResultSetClass = 22672;
+            ResultSetClass = VysledekZkouskyInst.CisloTridy;
             try
             {
 
@@ -192,7 +192,7 @@ namespace Noris.Cyvelin.Torrador
 
         private void InitializeDefinitions()
         {
-            ImportDefinitionVysledekZkouskyInst = GetImportDefinition(22672);
+            ImportDefinitionVysledekZkouskyInst = GetImportDefinition(VysledekZkouskyInst.CisloTridy);
             ImportDefinitionMerenaVlastnostInst = GetImportDefinition(22673);
         }
 

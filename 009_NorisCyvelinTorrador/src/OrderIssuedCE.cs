@@ -464,7 +464,7 @@ public class OrderIssuedCE : INrsClassExtender
                 FROM lcs.sk_polozka skp
                     JOIN {Inst.ClassInfo.EntriesTableUDA} udaskp ON udaskp.cislo_subjektu = skp.cislo_subjektu
                         AND udaskp.cislo_objektu = skp.cislo_objektu
-	                JOIN {Noris.Repo.Classes.GetInfo(22672).MasterTable} vz ON vz.cislo_nonsubjektu = udaskp.{StaticRelations.Entries.UDA.VysledekZkousky}
+	                JOIN {Noris.Repo.Classes.GetInfo(VysledekZkouskyInst.CisloTridy).MasterTable} vz ON vz.cislo_nonsubjektu = udaskp.{StaticRelations.Entries.UDA.VysledekZkousky}
                     JOIN {Noris.Repo.Classes.GetInfo(343).MasterTableUDA} udakks ON udakks.cislo_subjektu = skp.zdroj
                 WHERE skp.cislo_subjektu = {p1}
                     AND skp.stav = {p2}
