@@ -27,7 +27,7 @@ namespace Noris.Cyvelin.Torrador
         /// </summary>
         public void GenerovaniVydejek()
         {
-            DbParameter recordNumbers = new DbParameter($"records", RecordNumbers);
+            DbParameter recordNumbers = new DbParameter("records", RecordNumbers);
 
             // Each row carries the latest size variant the employee was issued for the same stock
             // card (velikost) and the newest existing slip not in state 1 for the employee card
@@ -112,13 +112,13 @@ namespace Noris.Cyvelin.Torrador
                                 instVydejka.DataContainer.SetRelation(instVydejka.Master, 0, "organizace2", zam);
                                 if (karta_zam != 0)
                                 {
-                                    DbParameter karta_zamPar = new DbParameter($"karta_zam", karta_zam);
+                                    DbParameter karta_zamPar = new DbParameter("karta_zam", karta_zam);
                                     // Looks up the organization owned by the employee card's
                                     // company, and only for an active card in folder 505.
-                                    string sqlOrg = string.Format($@"select top 1 o.cislo_subjektu 
+                                    string sqlOrg = $@"select top 1 o.cislo_subjektu 
                                     from lcs.karta_zam kz 
                                     join lcs.organizace o on o.own_company=kz.company_id
-                                    where kz.cislo_subjektu={karta_zamPar} and kz.cislo_poradace=505 and kz.aktivni='A'");
+                                    where kz.cislo_subjektu={karta_zamPar} and kz.cislo_poradace=505 and kz.aktivni='A'";
                                     var org = SqlSelect.GetValue<int>(sqlOrg, 0, karta_zamPar);
                                     if (org != 0)
                                     {
