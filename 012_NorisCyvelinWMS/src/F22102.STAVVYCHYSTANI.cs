@@ -227,10 +227,12 @@ namespace Noris.Cyvelin.WMS
             ds = GetDataCwl.GetDatastore(Caller.Cowley, operace, prm, null, null, out operation);
 
 
-            // Any row count other than one only warns. The reads below then fall back to 0, so
-            // with no row both transport methods read as 0 and no question is asked.
+            // With a row count other than one this warns and returns to shipment selection.
             if (ds.RowCount() != 1)
+            {
                 Message.Warning("GatWMS023068");
+                return _VyberZasilky();
+            }
             _zasilka.DopravaZasilka = ds.GetItemInt32(0, "zpus_dopravy_zasilka", 0);
             _zasilka.PoradacZasilek = ds.GetItemInt32(0, "poradac_zasilek", 0);
             int dopravaVydejky = ds.GetItemInt32(0, "zpus_dopravy_vydejka", 0);
