@@ -325,8 +325,8 @@ where cislo_subjektu = " + Format.ToSql(exp);
 						}
 					}
 				}
-				// The transaction is committed only after the remote order and the print have both
-				// succeeded.
+				// The transaction is committed only after the remote order has succeeded; a failed
+				// print of the handover only warns.
 				DbTransaction.Current.SetComplete();
 
 			}
