@@ -89,7 +89,7 @@ namespace Noris.Cyvelin.WMS
                     if(prenos_expedice)
                     {
                         Int32Array expedovano;
-                        if (SqlSelect.GetRecordsForRelation(23582, RecordNumbers[0], RelationSide.Right, out expedovano) == 1)
+                        if (SqlSelect.GetRecordsForRelation(23582, RecordNumbers[0], RelationSide.Right, out expedovano) > 0)
                             expedice = expedovano[0];
                     }
                     using (INrsInstance zasilkaInst = NrsInstance.GetInstance(22351, 22300))
