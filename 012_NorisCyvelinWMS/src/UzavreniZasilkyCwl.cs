@@ -503,8 +503,8 @@ namespace Noris.Cyvelin.WMS
                 Message.Error("GatWMS022993");
 
             //jestli zasilka neni virtualni (nebyla vytvorena na test/demo balikobot systemu)
-            string user = SqlSelect.GetAttributeString(22531, balikobot, "login");
-            string pswd = SqlSelect.GetAttributeString(22531, balikobot, "heslo");
+            string user = SqlSelect.GetAttributeString(C_WMS_BALIKOBOT, balikobot, "login");
+            string pswd = SqlSelect.GetAttributeString(C_WMS_BALIKOBOT, balikobot, "heslo");
             // whoami shows whether the account is live or a test account. This decides further
             // down whether a failure is an error or only a warning.
             string strReccountInfo = BalikoBot.PostCommand(user, pswd, "/info/whoami", "");
