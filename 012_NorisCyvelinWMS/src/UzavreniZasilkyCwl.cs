@@ -99,7 +99,7 @@ namespace Noris.Cyvelin.WMS
                             if (ds.Columns.Contains("sklad"))
                                 _sklad = ds.GetItemInt32(0, "sklad", 0);
                             if (ds.Columns.Contains("wms_doklad"))
-                                this.WmmsDoklad = ds.GetItemInt32(0, "wms_doklad", 0);
+                                this.WmsDoklad = ds.GetItemInt32(0, "wms_doklad", 0);
                         }
                         // Every row of "documents" contributes its first column as a document
                         // number. These are linked to each shipment later.
@@ -116,7 +116,7 @@ namespace Noris.Cyvelin.WMS
                 if (this.UserData.ContainsKey("sklad"))
                     _sklad = this.UserData.GetInt32("sklad", 0);
                 if (this.UserData.ContainsKey("wms_doklad"))
-                    this.WmmsDoklad = this.UserData.GetInt32("wms_doklad", 0);
+                    this.WmsDoklad = this.UserData.GetInt32("wms_doklad", 0);
                 if (this.UserData.ContainsKey("documents"))
                     _skDoklady = (Int32Array)this.UserData.Get("documents", null);
             }
@@ -140,7 +140,7 @@ namespace Noris.Cyvelin.WMS
         /// Documents linked to every shipment processed in this run, not just to one.
         /// </summary>
         private Int32Array _skDoklady = new Int32Array();
-        public int WmmsDoklad;
+        public int WmsDoklad;
 
         /// <summary>
         /// Entry point that closes every shipment in RecordNumbers.
@@ -149,7 +149,7 @@ namespace Noris.Cyvelin.WMS
         {
             // UserData is read again here and overrides values set in Init.
             if (this.UserData.ContainsKey("wms_doklad"))
-                this.WmmsDoklad = this.UserData.GetInt32("wms_doklad", 0);
+                this.WmsDoklad = this.UserData.GetInt32("wms_doklad", 0);
             if (this.UserData.ContainsKey("sklad"))
                 _sklad = this.UserData.GetInt32("sklad", 0);
             // When no warehouse was given, it is taken from the first shipment and used for all of
@@ -231,8 +231,8 @@ namespace Noris.Cyvelin.WMS
                     "join lcs.vztahysubjektu vs on vs.cislo_vztahu = 22694 and vs.cislo_subjektu = d.cislo_nonsubjektu " + "\r\n" +
                     "where d.stav <> 'R' and vs.cislo_vztaz_subjektu = " + Format.ToSql(zasilka) + "\r\n";
                 // The WMS document that started this run is excluded, so it does not block itself.
-                if (this.WmmsDoklad != 0)
-                    sqlWmsDoklad += "and d.cislo_nonsubjektu <> " + Format.ToSql(this.WmmsDoklad);
+                if (this.WmsDoklad != 0)
+                    sqlWmsDoklad += "and d.cislo_nonsubjektu <> " + Format.ToSql(this.WmsDoklad);
 
                 if (SqlSelect.GetInt32(sqlWmsDoklad) > 0)
                     Message.ErrorWithContext(NrvNamedClassNumbers.wms_zasilka_22, 0, zasilka, "GatWMS022323");
