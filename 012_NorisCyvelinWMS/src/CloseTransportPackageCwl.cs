@@ -48,7 +48,7 @@ namespace Noris.Cyvelin.WMS
 
                         CsFcKTisku = new Noris.Srv.Int32Array();
                         CsVydejkyKTisku = new Noris.Srv.Int32Array();
-                        Noris.Srv.Int32Array CsBeleniKTisku = new Noris.Srv.Int32Array(); 
+                        Noris.Srv.Int32Array CsBaleniKTisku = new Noris.Srv.Int32Array(); 
                         bool transakceDokoncena = false;
                         try
                         {
@@ -83,7 +83,7 @@ namespace Noris.Cyvelin.WMS
                             {
                                 Cyvelin.Srv.Globals.RunFunction(1960, cisloMainRz, FolderNumber, this);
                                 // The package is queued for printing only when packaging was run.
-                                CsBeleniKTisku.Add(cisloMainRz);
+                                CsBaleniKTisku.Add(cisloMainRz);
                             }
 
                             //Realizace výdejek - uzavření
@@ -157,7 +157,7 @@ namespace Noris.Cyvelin.WMS
 
                         //výstupní výpisy je nutné mimo transakce, jinak se nezobrazí.
                         if (tistDokladu && transakceDokoncena)
-                            _TiskDokladu(CsBeleniKTisku, CsVydejkyKTisku, CsFcKTisku, cisloSkladu[0]);
+                            _TiskDokladu(CsBaleniKTisku, CsVydejkyKTisku, CsFcKTisku, cisloSkladu[0]);
                     }
                     else
                         nepovoleneStavyBaleni.Add(DataInst.Reference);
