@@ -44,8 +44,6 @@ namespace Noris.Cyvelin.WMS
                             , out cisloSkladu) != 1)
                             Message.Error("GatWMS022368", Noris.Srv.SqlSelect.GetReference(cisloMainRz, ClassNumber));
                      
-                        int _filterSklad = cisloSkladu[0];
-
                         CsFcKTisku = new Noris.Srv.Int32Array();
                         CsVydejkyKTisku = new Noris.Srv.Int32Array();
                         Noris.Srv.Int32Array CsBaleniKTisku = new Noris.Srv.Int32Array(); 
