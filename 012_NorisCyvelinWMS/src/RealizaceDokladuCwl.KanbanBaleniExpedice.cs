@@ -118,13 +118,13 @@ and h.umisteni = {Noris.Srv.Format.ToSql(umisteniCil)}";
             //Vytvoření příjemky
             int porVydp = SqlSelect.GetAttributeInt32(151, sklad1, "por_vydp", false, 0);
             // The issue number series is read from attribute por_vydp of the source storage area.
-            using (INrsInstance prj = NrsInstance.GetInstance(211, porVydp))
+            using (INrsInstance vydejka = NrsInstance.GetInstance(211, porVydp))
             {
                 //Nové hlavičky
-                prj.Reset();
-                prj.DataContainer.SetItem(prj.Master, 0, "datum", Globals.GetDate());
-                prj.DataContainer.SetRelation(prj.Master, 0, "sklad", sklad1);
-                prj.DataContainer.SetRelation(prj.Master, 0, "sklad2", sklad2);
+                vydejka.Reset();
+                vydejka.DataContainer.SetItem(vydejka.Master, 0, "datum", Globals.GetDate());
+                vydejka.DataContainer.SetRelation(vydejka.Master, 0, "sklad", sklad1);
+                vydejka.DataContainer.SetRelation(vydejka.Master, 0, "sklad2", sklad2);
 
                 for (int i = arg.StartGroup; i <= arg.EndGroup; i++)
                 {
@@ -141,7 +141,7 @@ and h.umisteni = {Noris.Srv.Format.ToSql(umisteniCil)}";
                     string sql = $"update lcs.ekk_pozadavek_22_polozka set pocet_realizovano = isnull(pocet_realizovano,0) + {Noris.Srv.Format.ToSql(pocet)} where cislo_objektu = {Noris.Srv.Format.ToSql(podkladPolozka)}";
                     SqlSelect.ExecuteNonQuery(sql);
                     int ekkPozadavek = Datastore.GetItemInt32(arg.View[i].Row, "ekk_pozadavek", 0);
-                    prj.MasterRelations.AddRelation(24102, ekkPozadavek, RelationSide.ParentToChild);
+                    vydejka.MasterRelations.AddRelation(24102, ekkPozadavek, RelationSide.ParentToChild);
                     int urovenBaleni = Datastore.GetItemInt32(arg.View[i].Row, "uroven_baleni", 0);
                     int zdrojPolozky = Datastore.GetItemInt32(arg.View[i].Row, "zdroj", 0);
                     // Selects every breakdown with positive available quantity whose user
@@ -163,41 +163,41 @@ WHERE r.pocet_disp > 0 and r.zdroj = {Noris.Srv.Format.ToSql(zdrojPolozky)} and 
                         decimal pocetDisp = dsRozpad.GetItemDecimal(iRozpad, "pocet_disp");
                         // One issue entry is created per breakdown, and it takes the full
                         // available quantity pocet_disp, not the row's pocet.
-                        int ubw = prj.NewEntry();
+                        int ubw = vydejka.NewEntry();
                         StavSkRozpadSrv.Rozpad rozpadInfo = new StavSkRozpadSrv.Rozpad(rozpad);
-                        prj.DataContainer.SetRelation(prj.Entries, ubw, "zdroj", zdroj);
-                        rozpadInfo.NaplnDoPolozky(prj, ubw);
+                        vydejka.DataContainer.SetRelation(vydejka.Entries, ubw, "zdroj", zdroj);
+                        rozpadInfo.NaplnDoPolozky(vydejka, ubw);
                         int jednotka = SqlSelect.GetAttributeInt32(343, zdroj, "merna_jednotka", AttributeTypes.Classification);
-                        prj.DataContainer.SetRelation(prj.Entries, ubw, "jednotka", jednotka);
-                        prj.DataContainer.SetItem(prj.Entries, ubw, "pocet_jednotka", pocetDisp);
+                        vydejka.DataContainer.SetRelation(vydejka.Entries, ubw, "jednotka", jednotka);
+                        vydejka.DataContainer.SetItem(vydejka.Entries, ubw, "pocet_jednotka", pocetDisp);
                         // This links the entry back to its WMS item so the item can be traced from
                         // the document.
-                        prj.EntriesRelations.AddRelation(23578, wmsPolozka, ubw);
+                        vydejka.EntriesRelations.AddRelation(23578, wmsPolozka, ubw);
                     }
                 }
 
                 // A group that found no breakdowns saves nothing and only produces a warning.
-                if (prj.Entries.RowCount() > 0)
+                if (vydejka.Entries.RowCount() > 0)
                 {
                     // The document must be saved before realization, because the realizing
                     // function receives its record number.
-                    prj.Update();
-                    using (INrsCowley realizaceCwl = NrsCowley.GetCowley(211, "realizuj", prj.FolderNumber))
+                    vydejka.Update();
+                    using (INrsCowley realizaceCwl = NrsCowley.GetCowley(211, "realizuj", vydejka.FolderNumber))
                     {
                         // Batch checks are skipped for this realization, and the run is flagged as
                         // coming from WMS.
                         realizaceCwl.UserData.Add("BezKontrolySarzi", true);
                         realizaceCwl.UserData.Add("WMS", true);
-                        realizaceCwl.Initialize(prj.RecordNumber, this);
+                        realizaceCwl.Initialize(vydejka.RecordNumber, this);
                         realizaceCwl.ParamsOK = true;
                         realizaceCwl.Run();
                     }
 
-                    using (INrsCowley vystavNavaznouPrj = NrsCowley.GetCowley(211, "vystav_navaznou_prj", prj.FolderNumber))
+                    using (INrsCowley vystavNavaznouPrj = NrsCowley.GetCowley(211, "vystav_navaznou_prj", vydejka.FolderNumber))
                     {
                         // The follow-up receipt is issued from every entry of the issue document.
                         // The first result is taken as the new receipt.
-                        SqlSelect.GetInt32Array("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =" + Noris.Srv.Format.ToSql(prj.RecordNumber), out var result);
+                        SqlSelect.GetInt32Array("select cislo_objektu from lcs.sk_polozka where cislo_subjektu =" + Noris.Srv.Format.ToSql(vydejka.RecordNumber), out var result);
                         vystavNavaznouPrj.Initialize(result, this);
                         vystavNavaznouPrj.ParamsOK = true;
                         vystavNavaznouPrj.Run();
