@@ -86,7 +86,6 @@ public partial class RealizaceDokladuCwl : NrsCowley
                 // remainder in the last digit.
                 decimal dilky = orgPocet / delil;
 
-                // editace #23602
                 if (WmsConfig.Current.zamek_ceny)
                 {
                     podkladInst.Entries.SetItem(row, "zamek_ceny", "A"); //A - poplatky 
@@ -229,7 +228,7 @@ public partial class RealizaceDokladuCwl : NrsCowley
                     // the summed quantity.
                     if (stornovat[p].SerialNumbers.Count > 0)
                     {
-                        // #24556 - u sekvenci zmenime stav vyrobnich cisel
+                        // u sekvenci zmenime stav vyrobnich cisel
                         int cisloVyrobku = Noris.Srv.SqlSelect.GetInt32($"select vyrobek from lcs.sk_polozka where cislo_objektu = {p.ToSql()}");
                         // Serial statuses are changed only for products of class 1480, and only
                         // from 'A' to 'X'.
