@@ -412,9 +412,9 @@ namespace Noris.Cyvelin.Honeywell
     /// <returns></returns>
     private string _GetOffset(int count)
     {
-      // Sorts by the first exported column, skipping leading columns such as a prepended constant, so
+      // Sorts by the table's first column, after the columns that SqlBase puts before its *, so
       // offset paging is repeatable; if that column is not unique, rows may repeat or be missed between pages.
-      return string.Format(" ORDER BY {2} OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", count, Params_DataNumberOfRows, Params_DataStartColumnIndex + 1);
+      return string.Format(" ORDER BY {2} OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", count, Params_DataNumberOfRows, SqlBase.Split(',').Length);
     }
     /// <summary>
     /// Vrátí víceúrovňový název objektu (databáze.schéma.tabulka) s každou částí uzavřenou v hranatých závorkách.
