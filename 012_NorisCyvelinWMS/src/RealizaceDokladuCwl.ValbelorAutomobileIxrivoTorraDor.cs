@@ -461,7 +461,7 @@ namespace Noris.Cyvelin.WMS {
           // Iterates backwards so that deleting an entry does not shift the rows still to be
           // checked.
           for (int i = warehouse.Entries.RowCount() - 1; i >= 0; i--)
-            if (warehouse.Entries.GetItemInt32(i, "pocet", 0) == 0)
+            if (warehouse.Entries.GetItemDecimal(i, "pocet", 0M) == 0)
               warehouse.DeleteEntry(i);
 
           warehouse.Configuration.SetItem("aktualizovat_hlavicku", hlavickaConfigStara);
