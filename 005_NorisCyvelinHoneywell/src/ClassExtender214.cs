@@ -113,8 +113,8 @@ namespace Noris.Cyvelin.Honeywell
 					// Links each item to the activity already attached (10785) to its source
 					// movement item. Existing rows are deleted first, so a repeated save rebuilds
 					// them.
-					sQuery = "delete lcs.objektsubjekt where cislo_vztahu = 10784 and cislo_dokladu =" + Format.ToSql(this._Inst.RecordNumber);
-					SqlSelect.ExecuteNonQuery(sQuery);
+					sQuery = "delete lcs.objektsubjekt where cislo_vztahu = 10784 and cislo_dokladu = @doklad";
+					SqlSelect.ExecuteNonQuery(sQuery, new DbParameter("@doklad", this._Inst.RecordNumber));
 
 					sQuery = @"insert lcs.objektsubjekt
 					        (cislo_vztahu, cislo_dokladu, cislo_objektu, cislo_subjektu)
