@@ -96,14 +96,13 @@ namespace Noris.Cyvelin.Honeywell
 				{
 					//Pokud je posun, aktualizuji datum splatnosti na konec měsíce datum_duzp + posun
 					sql = @"update lcs.faktura_vydana_hlavicka 
-					set datum_splatnosti = dateadd(day," + Noris.Srv.Format.ToSql(posunSplatnosti) + @",dateadd(day,-day(datum_duzp),dateadd(month,1,datum_duzp))) 
+					set datum_splatnosti = dateadd(day," + Noris.Srv.Format.ToSql(posunSplatnosti) + @",dateadd(day,-day(dateadd(month,1,datum_duzp)),dateadd(month,1,datum_duzp))) 
 					where cislo_subjektu = " + Noris.Srv.Format.ToSql(_Inst.RecordNumber);
-					// Month end is one month after datum_duzp minus its day number. For example,
+					// Month end is one month after datum_duzp minus that date's day number. For example,
 					// datum_duzp 15 March gives 15 April minus 15 days, which is 31 March. With a
 					// shift of 10 the due date becomes 10 April. For 31 January, SQL Server clamps
-					// the added month to 28 or 29 February, and subtracting 31 days then lands on
-					// 28 or 29 January. That end-of-month result only holds when the day number of
-					// datum_duzp does not exceed the length of the next month.
+					// the added month to 28 or 29 February, and subtracting its 28 or 29 days lands
+					// on 31 January as well.
 					SqlSelect.ExecuteNonQuery(sql);
 				}
 			}

@@ -98,7 +98,7 @@ namespace Honeywell.Tests
             Assert.Equal("20240012", invoice.Name);
             int n = invoice.RecordNumber;
             Assert.Contains("UPDATE lcs.subjekty\n                    SET nazev_subjektu = '20240012'\n                    WHERE cislo_subjektu = " + n, Database.Statements.Select(s => s.Replace("\r", "")));
-            Assert.Contains(Database.Statements, s => s.Contains("set datum_splatnosti = dateadd(day,10,dateadd(day,-day(datum_duzp),dateadd(month,1,datum_duzp)))") && s.EndsWith("where cislo_subjektu = " + n));
+            Assert.Contains(Database.Statements, s => s.Contains("set datum_splatnosti = dateadd(day,10,dateadd(day,-day(dateadd(month,1,datum_duzp)),dateadd(month,1,datum_duzp)))") && s.EndsWith("where cislo_subjektu = " + n));
             Assert.Contains(Database.Statements, s => s.StartsWith("INSERT lcs.vztahysubjektu") && s.Contains("SELECT DISTINCT fv.cislo_subjektu, 22953"));
         }
 
