@@ -8,9 +8,8 @@ namespace Noris.Cyvelin.Honeywell
         protected override void FormDataChanged(FormDataChangedEventArgs e)
         {
             FormDataChangedSource source = e.Source;
-			// Protection is updated only on load, selection entry or menu command, and not on each
-			// field edit.
-			if(source!=FormDataChangedSource.Retrieve && source!=FormDataChangedSource.SelectEntered && source!=FormDataChangedSource.MenuCommand)
+			// Protection is updated on load, selection entry, menu command and field edit.
+			if(source!=FormDataChangedSource.Retrieve && source!=FormDataChangedSource.SelectEntered && source!=FormDataChangedSource.MenuCommand && source!=FormDataChangedSource.Data)
 			{
 				return;
 			}

@@ -99,6 +99,21 @@ namespace Honeywell.Tests
         }
 
         [Fact]
+        public void ParametryFakturaceInst_FollowsTheInvoicingModeAsItIsEdited()
+        {
+            Record(29002, 5, "zpusob_fakturace=3;datum_pripadu=1");
+            NrsInstance parameters = Instance(29002, 5);
+            parameters.ChangeFormData(FormDataChangedSource.Retrieve);
+
+            parameters.ChangeItem("zpusob_fakturace", "2");
+            parameters.ChangeFormData(FormDataChangedSource.Data);
+
+            Assert.DoesNotContain("fakturacni_lhuta", parameters.Master.Form.Protected);
+            Assert.Contains("datum_pripadu", parameters.Master.Form.Protected);
+            Assert.Equal("2", parameters.Master.Rows[0]["datum_pripadu"]);
+        }
+
+        [Fact]
         public void LogChybECommerceInst_ShowsTheLogProtected()
         {
             Record(22403, 5, "stav=1;datum=2024-01-01");
