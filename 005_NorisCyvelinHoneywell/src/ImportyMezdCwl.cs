@@ -98,7 +98,7 @@ namespace Noris.Cyvelin.Honeywell
                     decimal castka_celkem = 0;
 
                     // jednotlive platby
-                    for (int i = 0; i < 15; i++)
+                    for (int i = 0; i < 1; i++)
                     {
                         string idm = ds.GetItemString(row, "idm");
                         string bankam = ds.GetItemString(row, "bankam");
@@ -159,8 +159,7 @@ namespace Noris.Cyvelin.Honeywell
                         inst_platby.Entries.DataContainer.SetRelation(inst_platby.Entries, erow, "cislo_organizace", organiz);
                         inst_platby.Entries.DataContainer.SetItem(inst_platby.Entries, erow, "castka", ds.GetItemDecimal(row, "castka", 0));
 
-                        // The total is the row amount summed once per entry, so 15 times the row
-                        // amount.
+                        // A row holds one payment, so the total is the row amount.
                         castka_celkem += ds.GetItemDecimal(row, "castka", 0);
                     }
 
