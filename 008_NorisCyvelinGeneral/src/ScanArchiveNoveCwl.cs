@@ -238,7 +238,7 @@ namespace Noris.Cyvelin.General
 				case 1132:
 					//Pokud již existuje soubor vracíme existující záznam
 					string serverFilePath = GetTempServerFilePath(subject, out newDocRecord);
-					newDocRecord = GenerateDmsDocRecord(subject, newDocRecord, serverFilePath);
+					if (serverFilePath != null) newDocRecord = GenerateDmsDocRecord(subject, newDocRecord, serverFilePath);
 					break;
 			}
 
@@ -263,7 +263,7 @@ namespace Noris.Cyvelin.General
 		/// </summary>
 		/// <param name="subject"></param>
 		/// <param name="existingDoc">V případě existujícího dokumentu - je vráceno jeho ID</param>
-		/// <returns>Cesta k dočasnému souboru na serveru</returns>
+		/// <returns>Cesta k dočasnému souboru na serveru; null, pokud dokument existuje a nový se nepřidává</returns>
 		protected string GetTempServerFilePath(int subject, out int existingDoc)
 		{
 			existingDoc = 0;
@@ -276,7 +276,7 @@ namespace Noris.Cyvelin.General
 					if (_ExistingDocumentRecord(filename) > 0)
 					{
 						Message.WarningWithContext(ClassNumber, FolderNumber, subject, "GatGeneral000016", Path.GetFileName(filename));
-						return string.Empty;
+						return null;
 					}
 					break;
 				case "P": //upozornit chybou - pokud existuje dokument, chyba - POUZE WARNING

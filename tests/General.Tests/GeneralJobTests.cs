@@ -113,6 +113,20 @@ namespace General.Tests
             Assert.Contains("Error: GatGeneral000023", Host.Messages);
         }
 
+        [Fact]
+        public void ScanArchiveNove_AddsNoDmsDocumentWhereOneOfTheNameExistsAndTheRuleIsV()
+        {
+            Registration.ReadLines(new[] { "folder 30 1132" });
+            Noris.Repo.Relations.Register(new Noris.Repo.Relations.Info { RelationNumber = 24224, ClassNumber = 1132 });
+            Database.AddRows("FROM lcs.edm_doc ed", "cislo_subjektu,int", new object[] { 77 });
+
+            NrsCowley job = Host.Call("ScanArchiveNoveCwl", "ScanovaniDokladuNOVE", new[] { 5 }, Params("rozhrani=N", "extension=pdf", "filename=S", "ulozit_do=1132", "dms_dokumenty=30", "if_exists=V"));
+
+            Assert.Contains("Warning: [0/0/5] GatGeneral000016 (5.pdf)", Host.Messages);
+            Assert.Empty(job.ResultSet);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 1132);
+        }
+
         [Theory]
         [InlineData("PdfArchiveCwl", "ArchivaceDokladu", 22473)]
         [InlineData("PrintDocumentCwl", "PrintDocument", 22668)]
