@@ -232,8 +232,8 @@ namespace Noris.Cyvelin.General
 			{
 				case 145:
 					string targetFile;
-					GenerateTargetFile(subject, out targetFile);
-					newDocRecord = GenerateExtDocRecord(subject);
+					if (GenerateTargetFile(subject, out targetFile).Length > 0)
+						newDocRecord = GenerateExtDocRecord(subject);
 					break;
 				case 1132:
 					//Pokud již existuje soubor vracíme existující záznam

@@ -127,6 +127,20 @@ namespace General.Tests
             Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 1132);
         }
 
+        [Fact]
+        public void ScanArchiveNove_AddsNoExternalDocumentWhereTheFileExistsAndTheRuleIsV()
+        {
+            string storage = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h008-scan")).FullName;
+            File.WriteAllText(Path.Combine(storage, "5.pdf"), "%PDF-1.4");
+            Database.GetConfiguration(145, 14).Set("cesta", storage);
+            Database.GetConfiguration(145, 14).Set("ulozeni", "1");
+
+            NrsCowley job = Host.Call("ScanArchiveNoveCwl", "ScanovaniDokladuNOVE", new[] { 5 }, Params("rozhrani=N", "extension=pdf", "filename=S", "ulozit_do=145", "externi_soubory=14", "if_exists=V"));
+
+            Assert.Contains("Warning: [0/0/5] GatGeneral000016 (5.pdf)", Host.Messages);
+            Assert.Empty(job.ResultSet);
+        }
+
         [Theory]
         [InlineData("PdfArchiveCwl", "ArchivaceDokladu", 22473)]
         [InlineData("PrintDocumentCwl", "PrintDocument", 22668)]
