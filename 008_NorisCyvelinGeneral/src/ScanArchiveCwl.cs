@@ -179,7 +179,7 @@ namespace Noris.Cyvelin.General
             }
 
             //Načtení souborů
-            GenerateTargetFile(record, out targetFile);
+            if (GenerateTargetFile(record, out targetFile).Length == 0) return;
 
             //Vložení do externího dokumentu
             int ext_doc = GenerateExtDocRecord(record);
