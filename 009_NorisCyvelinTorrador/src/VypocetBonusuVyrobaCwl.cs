@@ -166,16 +166,17 @@ namespace Noris.Cyvelin.Torrador
             // Smaže staré výpočty
             SqlSelect.ExecuteNonQuery(sql, obdobiParam, utvarParam);
 
-            // Wages in work evidence are set to zero before the flagged records are deleted.
+            DbParameter anoParam = "A".ToDbParameter("Ano");
+
+            // Wages of the flagged bonus records in work evidence are set to zero before they are deleted.
             sql = $@"
                 UPDATE lcs.work_evidence
                     SET wage = 0
                 WHERE period = {obdobiParam}
-                    AND department = {utvarParam}";
+                    AND department = {utvarParam}
+                    AND cislo_nonsubjektu IN (SELECT cislo_nonsubjektu FROM {Repo.Classes.GetInfo(ClassNumber).MasterTableUDA} WHERE vypocet_bonusu = {anoParam})";
             // Aktualizuje hodnoty bonusů v docházce
-            SqlSelect.ExecuteNonQuery(sql, obdobiParam, utvarParam);
-
-            DbParameter anoParam = "A".ToDbParameter("Ano");
+            SqlSelect.ExecuteNonQuery(sql, obdobiParam, utvarParam, anoParam);
 
             sql = $@"
                 SELECT

@@ -180,6 +180,8 @@ namespace Torrador.Tests
                 Datastore.GetItem<int>(evidence.Master.Rows[0], "wage_part"), Datastore.GetItem<decimal>(evidence.Master.Rows[0], "wage"), Datastore.GetItem<string>(evidence.Master.Rows[0], "status"),
                 Datastore.GetItem<string>(evidence.Master.Rows[0], "lcs_uda_work_evidence_vypocet_bonusu") });
             Assert.Contains(Database.Statements, s => s.StartsWith("lcs.nsp_22_vypocet_bonusu_vyroba") || s.Contains("nsp_22_vypocet_bonusu_vyroba"));
+            // Only the bonus records' wages are zeroed; other work evidence of the department keeps its wage.
+            Assert.Contains(Database.Statements, s => s.Contains("SET wage = 0") && s.EndsWith("Ano='A'"));
             Assert.Contains(Database.Statements, s => s.Contains("SET evidence_cinnosti = EvidenceCinnosti") && s.EndsWith("EvidenceCinnosti=" + evidence.RecordNumber + ", VyrobaBonusyZamestnanec=77"));
         }
 
