@@ -93,6 +93,7 @@ namespace Noris.Cyvelin.Torrador
                 {
                     try
                     {
+                        DbTransaction.Current.Begin();
                         insPresentation.Retrieve(crNumber);
 
                         int rPuvodni = insPresentation.Entries.FindRow($"cms = {Format.ToDataExpression(Param_CmsPuvodni)}");
@@ -171,14 +172,19 @@ namespace Noris.Cyvelin.Torrador
 
                         insPresentation.MessageInfoWithContext("Záznam úspěšně upraven.");
                         ResultSet.Add(insPresentation.RecordNumber);
+                        DbTransaction.Current.SetComplete();
                     }
                     catch (NrsException)
                     {
-                        // A failure on one record is skipped and the loop continues. Inside a
-                        // nested transaction the error is rethrown, so the outer transaction can
-                        // handle it.
+                        // A failure on one record rolls its changes back and the loop continues.
+                        // Inside a nested transaction the error is rethrown, so the outer
+                        // transaction can handle it.
                         if (DbTransaction.IsTransaction && DbTransaction.Current.IsNested)
                             throw;
+                    }
+                    finally
+                    {
+                        DbTransaction.Current.End();
                     }
 
                     Progress.DoProgress(1);

@@ -97,6 +97,18 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void UpravaVypoctuMzdy_KeepsThePayrollWhoseRebuildFails()
+        {
+            Record(341, 5, V("rok", 2024, "mesic", 5, "zamestnanec", 21), "cms,int,hodiny,decimal,id_srazky,int", new object[] { 1, 10m, 8 }, new object[] { 2, 2.5m, null });
+            Database.AddRows("FROM lcs.mzdy_hlavicka h", "cislo_subjektu,int", new object[] { 5 });
+            // The rebuild makes no new header, so the header is not found again.
+            NrsCowley cwl = UpravaMzdy(3);
+            Assert.NotNull(Database.Load(341, 5));
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 483);
+            Assert.Empty(cwl.ResultSet);
+        }
+
+        [Fact]
         public void UpravaVypoctuMzdy_NeedsThreeDifferentWageCodes()
         {
             Assert.Throws<NrsException>(() => UpravaMzdy(2));
