@@ -38,9 +38,9 @@ namespace Noris.Cyvelin.Torrador
 
         protected override void CheckBeforeUpdate(UpdateEventArgs ea)
         {
-            // Store, order folder and dummy semi-product card are required only when updating an
+            // Store, order folder and dummy semi-product card are required on a new, duplicated or
             // existing record.
-            if (OpenFor == OpenForType.Update)
+            if (OpenFor == OpenForType.Update || OpenFor == OpenForType.New)
             {
                 if (Master.IsNull(0, "sklad"))
                     Message.Error("Sklad musí být zadán.");

@@ -199,6 +199,16 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void ZakazkaScrapConfig_NeedsTheWarehouseOnANewConfiguration()
+        {
+            NrsInstance config = NrsInstance.GetInstance(22660);
+            config.Master.SetItem(0, "poradac_vyrobnich_prikazu", 88);
+            config.Master.SetItem(0, "karta_fiktivniho_polotovaru", 100);
+            Assert.Throws<NrsException>(() => config.Update());
+            Assert.Contains("Error: Sklad musí být zadán.", Host.Messages);
+        }
+
+        [Fact]
         public void ZakazkaScrap_NewJobTakesTodayAndTheWarehouseOfTheFolder()
         {
             Database.GetConfiguration(22659, 0).Set("sklad", 3);
