@@ -389,11 +389,9 @@ namespace Noris.Cyvelin.Torrador
                 }
                 catch (NrsException)
                 {
-                    // Inside a nested transaction the error is rethrown so the outer transaction
-                    // can roll back; otherwise it is swallowed and End in finally closes the
-                    // incomplete transaction.
-                    if (DbTransaction.IsTransaction && DbTransaction.Current.IsNested)
-                        throw;
+                    // The error is passed on and End in finally rolls the save back, so a failed
+                    // save is reported and the samples below are not deleted.
+                    throw;
                 }
             }
             finally

@@ -80,6 +80,15 @@ namespace Torrador.Tests
         }
 
         [Fact]
+        public void DoplnitPoziciBaleni_AFailedSaveKeepsTheSamples()
+        {
+            Record(22546, 70, V("stav", "N"));
+            // The position's package 80 no longer exists, so the save fails.
+            Assert.Throws<NrsException>(() => DoplnitPozici(new object[] { 1, 100, 4m, "N", "B1", 60, 80, 70, null, null }));
+            Assert.NotNull(Database.Load(22546, 70));
+        }
+
+        [Fact]
         public void DoplnitPoziciBaleni_RefusesAGapBeforeAFilledPosition()
         {
             Assert.Throws<NrsException>(() => DoplnitPozici(new object[] { 1, null, 0m, "N", null, 60, null, null, null, null }, new object[] { 2, 100, 4m, "N", "B1", 60, null, null, null, null }));
