@@ -35,13 +35,12 @@ namespace Noris.Cyvelin.WMS
 			int opr = Params.GetItemInt32(0, "operator");
 			// kontrola a dohledání kardexu v pozici
 			int kardex = Kardex.GetKardexVez(pozice);
-			// Runs before the position and goods checks, so with no position given it looks up
-			// position 0.
-			if (kardex == 0)
+			// With no position given, the goods' position is searched below instead.
+			if (kardex == 0 && pozice > 0)
 				Message.ErrorWithContext(414, 0, pozice, "GatWMS022950", SqlSelect.GetReference(pozice));  // Pozice {0} není v kardexu
 
 			// kontrola přihlášení ke kardexové věži
-			if (WmsConfig.Current.prihlasovat_kardex_veze)
+			if (WmsConfig.Current.prihlasovat_kardex_veze && pozice > 0)
 			{
 				string loginVeze = Params.GetItemString(0, "prihlaseni_veze");
 				if (!String.IsNullOrEmpty(loginVeze))

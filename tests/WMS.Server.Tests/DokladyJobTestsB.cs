@@ -286,7 +286,6 @@ namespace WMS.Server.Tests
         public void PrivolaniKardexPozice_WithoutTheLiftsFunctionsFindsNoKardexPosition()
         {
             Database.AddRows("where m.cislo_subjektu = 60", "kardex_vez,int", new object[] { 90 });
-            Database.AddRows("where m.cislo_subjektu = 0", "kardex_vez,int", new object[] { 90 });
             var pozice = new System.Collections.Generic.Dictionary<string, object> { { "operator", 7 }, { "pozice", 60 } };
 
             Assert.Throws<NrsException>(() => Host.Call(22265, "PrivolaniKardexPozice", null, new System.Collections.Generic.Dictionary<string, object> { { "pozice", 60 } }, null, 22164));
