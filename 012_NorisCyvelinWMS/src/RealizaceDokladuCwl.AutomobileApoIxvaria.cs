@@ -203,7 +203,8 @@ namespace Noris.Cyvelin.WMS
         // ResultSet[0] is the order the import produced; when it returns 0 and a podklad was
         // passed in, the podklad number is returned unchanged, so the error only fires when there
         // was nothing to fall back on.
-        pvndZakazka = cwlPvNDZakazka.ResultSet[0];
+        if (cwlPvNDZakazka.ResultSet[0] != 0)
+          pvndZakazka = cwlPvNDZakazka.ResultSet[0];
         if (pvndZakazka == 0 && podklad == 0)
           Message.Error("GatWMS022964");
       }
