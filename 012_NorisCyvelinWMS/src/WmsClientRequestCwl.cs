@@ -30,27 +30,31 @@ namespace Noris.Cyvelin.WMS
 
             //iniciální seznam cowleyů, jejichž ustřižení bude odloženo na HTTP response
             var seznamCwl = new List<INrsCowley>();
-            // The key is removed at the end; a request that ended with a message left it in place,
-            // so it is set anew here.
+            // The key is removed at the end, also when the request ends with a message.
             Current.Session.UserData.Reset("WmsOdlozeneTisky", seznamCwl);
 
-            base.ClientRequest();
-
-            //důležité protáhnout se přes všechny a ukončit
-            foreach (var cowley in seznamCwl)
+            try
             {
-                // Each deferred cowley runs in its own catch, so one failure does not stop the
-                // rest and each is still disposed.
-                try
-                {
-                    using (cowley)
-                    {
-                        cowley.Run();
-                    }
-                }
-                catch { }
+                base.ClientRequest();
             }
-            Current.Session.UserData.Remove("WmsOdlozeneTisky");
+            finally
+            {
+                //důležité protáhnout se přes všechny a ukončit
+                foreach (var cowley in seznamCwl)
+                {
+                    // Each deferred cowley runs in its own catch, so one failure does not stop the
+                    // rest and each is still disposed.
+                    try
+                    {
+                        using (cowley)
+                        {
+                            cowley.Run();
+                        }
+                    }
+                    catch { }
+                }
+                Current.Session.UserData.Remove("WmsOdlozeneTisky");
+            }
         }
 
 
