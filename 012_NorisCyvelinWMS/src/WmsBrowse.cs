@@ -50,10 +50,15 @@ namespace Noris.Cyvelin.WMS
 			Datastore filterds = null;
 			if (!string.IsNullOrEmpty(this.FilterValue))
 			{
-				// filterds is created only when no row filter datastore exists. When one exists,
-				// the quick filter ignores it.
+				// The quick filter is added to a copy of the row filter datastore, when one exists.
 				if (this._RowFilterDatastore == null)
 					filterds = Browse.CreateRowFilterDS();
+				else
+				{
+					filterds = new Datastore(this._RowFilterDatastore.Table.TableName, DbConnectionType.SqlClient);
+					using (DataTableReader rdr = this._RowFilterDatastore.Table.CreateDataReader())
+						filterds.Table.Load(rdr, LoadOption.OverwriteChanges);
+				}
 				int row = filterds.InsertRow();
 				Type columnType = typeof(string);
 				if (this.DataStore != null)
