@@ -130,7 +130,7 @@ WHERE p.cislo_subjektu in (" + Format.ToSql(RecordNumbers) + @")";
                 // not found.
                 polozkaInst.DataContainer.SetItem(polozkaInst.Master, 0, "pocet_nenalezeno", suma_pocet);
                 polozkaInst.Update();
-                SqlSelect.AddDynamicRelations(item_wms_doklad, kmenove, 23008, RelationSide.Left);
+                SqlSelect.AddDynamicRelations(item_wms_doklad, kmenove, 23008, RelationSide.Left, RelationHandlingFlags.Ignore);
             }
         }
     }

@@ -267,7 +267,7 @@ namespace WMS.Server.Tests
 
             int doklad = Assert.Single(cowley.ResultSet);
             Assert.Equal(new object[] { 910, 7, 40 }, new[] { "wms_funkce", "operator", "sklad" }.Select(c => Database.Load(22264, doklad).Master.Rows[0][c]).ToArray());
-            Assert.Equal(new[] { 61, 62 }, Related(23008, doklad).Distinct().OrderBy(r => r).ToArray());
+            Assert.Equal(new[] { 61, 62 }, Related(23008, doklad).OrderBy(r => r).ToArray());
             Assert.Equal(new[] { "8 I 5.5", "9 I 1" }, Database.Records.Where(r => r.ClassNumber == 22265).Select(r => r.Master.Rows[0])
                 .Select(r => r["zdroj"] + " " + r["typ"] + " " + ((decimal)r["pocet_plan"]).ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray());
             Assert.Contains(Database.Statements, q => q.StartsWith("insert lcs.objektsubjekt (cislo_vztahu, cislo_subjektu, cislo_dokladu, cislo_objektu) values (23559") && q.EndsWith(", 62, 621)"));

@@ -155,8 +155,10 @@ namespace Noris.Srv
         /// <summary>Relates the record to the related record; side is the side the record stands on.</summary>
         public static void AddDynamicRelation(int record, int related, int relationNumber, RelationSide side, RelationHandlingFlags flags = RelationHandlingFlags.None)
         {
-            if (side == RelationSide.Right) Database.AddRelation(relationNumber, related, 0, record);
-            else Database.AddRelation(relationNumber, record, 0, related);
+            int left = side == RelationSide.Right ? related : record, right = side == RelationSide.Right ? record : related;
+            // Ignore: a relation that exists already is not added again.
+            if ((flags & RelationHandlingFlags.Ignore) != 0 && Database.Relations.Exists(r => r.Relation == relationNumber && r.Record == left && r.Entry == 0 && r.Related == right)) return;
+            Database.AddRelation(relationNumber, left, 0, right);
         }
 
         public static void AddDynamicRelations(int record, IEnumerable<int> related, int relationNumber, RelationSide side = RelationSide.Left, RelationHandlingFlags flags = RelationHandlingFlags.None)
