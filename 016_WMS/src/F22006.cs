@@ -596,7 +596,7 @@ namespace WMS
                     // For loading, a shortfall is accepted only if the "evidovat_mnozstvi_navic"
                     // parameter allows it (default "A") and the user answers yes. Otherwise the
                     // item is rejected.
-                    if (Params.GetStringValue("evidovat_mnozstvi_navic","A") == "A" &&
+                    if (Params.GetStringValue("evidovat_mnozstvi_navic","A") != "A" ||
                         QuestionForm.Show(Message.AnoNe, 0,
                         Message.GetMessage("U zboží {0} zadané množství ({1}) není stavem({2})", tabSber.WMSRichBoxy[WMSTextBoxesEnum.zbozi].TextValue,
                         FFunction.DecimalOn2Digits(polozkaWMS.pocet) + tabSber.ZIA.MjZakladRefer, FFunction.DecimalOn2Digits(mr.Stavem) + tabSber.ZIA.MjZakladRefer) + " " +

@@ -79,6 +79,20 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void F22006_MoreThanThePositionHoldsIsRefusedWhenExtraQuantityIsOff()
+        {
+            Open(106, inProgress => Click(inProgress, "_BtnOK"), f =>
+            {
+                System.Data.DataRow parametry = (System.Data.DataRow)Field(((FFunction)f).Params, "_Params");
+                parametry.Table.Columns.Add("evidovat_mnozstvi_navic");
+                parametry["evidovat_mnozstvi_navic"] = "N";
+                Scan(f, "A-01-01");
+            }, f => Scan(f, "ZB1"), f => Scan(f, "200"), f => Click(f, "_BtnNaloz"));
+
+            Assert.DoesNotContain(Database.Changes, c => c.StartsWith("insert 22265:"));
+        }
+
+        [Fact]
         public void F22009_CancelsTheScannedGoodsOfTheReceiptAndEndsTheStorno()
         {
             string shown = null;
