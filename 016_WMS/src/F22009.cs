@@ -111,8 +111,8 @@ namespace WMS
 
         protected override int NewEntryUmisteni1(FormTabPage tabSber, string typ)
         {
-            // New entries always use the goods' default location, whatever is in the location box.
-            return tabSber.ZIA.UmisteniDef;
+            // New entries use the goods' default location; without one, the location in the box.
+            return tabSber.ZIA.UmisteniDef > 0 ? tabSber.ZIA.UmisteniDef : tabSber.umisteni1;
         }
     }
 }

@@ -104,6 +104,20 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void F22009_GoodsWithoutADefaultPositionAreCancelledOnTheTypedPosition()
+        {
+            // ZB1 has no default position; here the warehouse lets the position be entered.
+            System.Data.DataTable zbozi = Database.Query("where kks.cislo_subjektu=2001", null);
+            zbozi.Rows[0]["sledovat_umisteni"] = "R";
+            Host.Reset();
+            Database.AddRows("where kks.cislo_subjektu=2001", zbozi);
+            Registration.Read(DataFile);
+            Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Scan(f, "A-01-01"), f => Scan(f, "5"), f => Click(f, "BtnOK"));
+
+            Assert.Equal("2001 5 4001", Values(Saved(22265), "zdroj", "pocet", "umisteni_1"));
+        }
+
+        [Fact]
         public void F22009_AnEmptyQuantityIsNamed()
         {
             Open(109, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "ZB1"), f => Click(f, "BtnOK"));
