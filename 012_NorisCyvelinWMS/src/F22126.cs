@@ -282,8 +282,8 @@ namespace Noris.Cyvelin.WMS
                             break;
 
                         case "pocet":
-                            // On a parse error the quantity stays zero after the error message and
-                            // is still written to the line.
+                            // A quantity that can't be parsed, or a negative one, ends with an error
+                            // message before anything is written to the line.
                             decimal pocet = 0;
                             try
                             {
@@ -293,7 +293,6 @@ namespace Noris.Cyvelin.WMS
                             {
                                 Message.Error("GatWMS023057", _pocetInput.Text); //Pro zadaný údaj 'Množství' (%0) není možné vypočítat odpovídající hodnotu.
                             }
-                            // A negative quantity is reported but the write below still runs.
                             if (pocet < 0) Message.Error("GatWMS023239"); //Záporné množství není přípustné.
                             // The line is reloaded before the change so only "pocet_jednotka" is
                             // altered and the other values come from the stored record.

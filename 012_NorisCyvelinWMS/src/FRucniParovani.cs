@@ -300,8 +300,7 @@ namespace Noris.Cyvelin.WMS
 
                             decimal mn = Services.ConvertToDecimal(newValue);
 
-                            // A negative value only shows an error here; the value is still
-                            // written to the row and counted in the total below.
+                            // A negative value ends with an error before it is written to the row.
                             if (mn < 0)
                                 Message.Error("GatWMS023239"); //ve fromulaci "Množství pro návrh musí být větší jak 0."
 

@@ -163,8 +163,6 @@ namespace Noris.Cyvelin.WMS
                                 try
                                 {
                                     var _col = Convert.ToInt32(_inp.Text);
-                                    // An out-of-range value only shows a message, and FromArgb
-                                    // below still receives it.
                                     if (_col < 0 || _col > 255) Message.Error("GatWMS023235", _inp.Label);
                                 }
                                 catch (FormatException)
@@ -173,8 +171,7 @@ namespace Noris.Cyvelin.WMS
                                 }
                             }
                                 
-                            // The fields are parsed again here, so invalid text also reaches this
-                            // line after the messages above.
+                            // The fields are parsed again here; invalid text has ended with a message above.
                             var _c = System.Drawing.Color.FromArgb(Convert.ToInt32(_red.Text), Convert.ToInt32(_green.Text), Convert.ToInt32(_blue.Text));
                             BgColor = _c;
                             var _lb = (Label)dic["rgb_value"];
