@@ -70,7 +70,7 @@ namespace Noris.Cyvelin.WMS
 		}
 		protected override bool KontrolovatMnozstvi { get => true; }
 
-		protected override int NewEntryUmisteni1(FormTabPage tabSber, string typ) => tabSber.ZIA.Umisteni1Def;
+		protected override int NewEntryUmisteni1(FormTabPage tabSber, string typ) => tabSber.ZIA.Umisteni1Def > 0 ? tabSber.ZIA.Umisteni1Def : base.NewEntryUmisteni1(tabSber, typ);
 		/// <summary>
 		/// Serial numbers need only exist when the source is class 211 or serial tracking is not
 		/// "A". Otherwise they must also be in stock.
