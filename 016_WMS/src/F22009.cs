@@ -112,7 +112,7 @@ namespace WMS
         protected override int NewEntryUmisteni1(FormTabPage tabSber, string typ)
         {
             // New entries use the goods' default location; without one, the location in the box.
-            return tabSber.ZIA.UmisteniDef > 0 ? tabSber.ZIA.UmisteniDef : tabSber.umisteni1;
+            return tabSber.ZIA.UmisteniDef > 0 ? tabSber.ZIA.UmisteniDef : base.NewEntryUmisteni1(tabSber, typ);
         }
     }
 }
