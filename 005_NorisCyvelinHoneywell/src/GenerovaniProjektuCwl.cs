@@ -174,12 +174,9 @@ namespace Noris.Cyvelin.Honeywell
 			}
 			catch (NrsException)
 			{
-				// An outer transaction must see the failure; at the top level the error is
-				// swallowed and End rolls back the uncommitted work.
-				if (DbTransaction.Current.IsNested)
-				{
-					throw;
-				}
+				// The error is passed on and End in finally rolls back the uncommitted work, so the
+				// user sees the message and the function does not end as a success.
+				throw;
 			}
 			finally
 			{

@@ -414,7 +414,7 @@ namespace Honeywell.Tests
         {
             Rows("SELECT DISTINCT cislo_subjektu FROM lcs.sk_polozka", "cislo_subjektu,int", new object[] { 1 }, new object[] { 2 });
 
-            Host.Call("GenerovaniProjektuCwl", "vyst_projekt", new[] { 11, 12 }, Params("poradac_zakazek=120"));
+            Assert.Throws<NrsException>(() => Host.Call("GenerovaniProjektuCwl", "vyst_projekt", new[] { 11, 12 }, Params("poradac_zakazek=120")));
 
             Assert.Contains("Error: Jsou označený položky náležející k více dokladům!", Host.Messages);
             Assert.Empty(Database.Changes);
