@@ -310,9 +310,9 @@ namespace Noris.Cyvelin.General
 					serverFilePath = serverClientFilePath;
 					if (CurrentFile.IsTemporary) File.Delete(CurrentFile.Path);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					Trace.IgnoreError(ex);
+					throw;
 				}
 			}
 			return serverFilePath;

@@ -128,6 +128,18 @@ namespace General.Tests
         }
 
         [Fact]
+        public void ScanArchiveNove_AddsNoDmsDocumentWhenTheFileDoesNotReachTheServer()
+        {
+            Registration.ReadLines(new[] { "folder 30 1132" });
+            Noris.Repo.Relations.Register(new Noris.Repo.Relations.Info { RelationNumber = 24224, ClassNumber = 1132 });
+
+            NrsException ex = Assert.Throws<NrsException>(() => Host.Call("ScanArchiveNoveCwl", "ScanovaniDokladuNOVE", new[] { 5 }, Params("rozhrani=A", "template_file=/tmp/sablona.pdf", "extension=pdf", "filename=S", "ulozit_do=1132", "dms_dokumenty=30")));
+
+            Assert.StartsWith("No client is connected", ex.Message);
+            Assert.DoesNotContain(Database.Records, r => r.ClassNumber == 1132);
+        }
+
+        [Fact]
         public void ScanArchiveNove_AddsNoExternalDocumentWhereTheFileExistsAndTheRuleIsV()
         {
             string storage = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "h008-scan")).FullName;
