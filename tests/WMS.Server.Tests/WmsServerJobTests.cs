@@ -44,6 +44,15 @@ namespace WMS.Server.Tests
         }
 
         [Fact]
+        public void WmsSkladKardex_KnowsOnlyAWarehouseWithATower()
+        {
+            Database.AddRows("and m.sklad = 40", "kardex_vez,int", new object[] { 90 });
+
+            Assert.True(Noris.Cyvelin.WMS.Stores.WmsSkladKardex.Exists(40));
+            Assert.False(Noris.Cyvelin.WMS.Stores.WmsSkladKardex.Exists(999));
+        }
+
+        [Fact]
         public void RealizaceDokladu_RefusesADocumentWithUnfinishedItems()
         {
             Database.AddRows("from lcs.wms_funkce_22 f join lcs.wms_funkce_standard_22 s on s.cislo_nonsubjektu = f.standardni_funkce where f.cislo_subjektu = 900",

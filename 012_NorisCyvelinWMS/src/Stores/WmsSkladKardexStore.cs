@@ -17,7 +17,7 @@ namespace Noris.Cyvelin.WMS.Stores
 		/// <param name="myInfo"></param>
 		/// <returns></returns>
 		public static bool TryGetInfo(int sklad, out WmsSkladKardexInfo myInfo)
-			=> _store.TryGetValue(sklad, out myInfo);
+			=> _store.TryGetValue(sklad, out myInfo) && myInfo.KardexVez > 0;
 
 		/// <summary>
 		/// Zjisti, zda se sklad pouziva v kardexu.
@@ -46,7 +46,7 @@ namespace Noris.Cyvelin.WMS.Stores
 		/// <param name="sklad">ID skladu.</param>
 		/// <returns>True, pokud existuje.</returns>
 		public static bool Exists(int sklad)
-			=> _store.TryGetValue(sklad, out WmsSkladKardexInfo _);
+			=> TryGetInfo(sklad, out WmsSkladKardexInfo _);
 	}
 
 	/// <summary>
@@ -112,8 +112,8 @@ join lcs.asv_kardex_lokace kl on kl.cislo_subjektu = vs.cislo_subjektu
 join lcs.asv_kardex_police kp on kp.cislo_subjektu = kl.kardex_police
 where vs.cislo_vztahu = 23796
 and m.sklad = " + Format.ToSql(ea.Key);
-			// When nothing matches, the default 0 is used, so every warehouse key caches an item
-			// and Exists is always true.
+			// When nothing matches, the default 0 is used, so every warehouse key caches an item;
+			// TryGetInfo and Exists count only an item with a tower.
 			var kardexVez = SqlSelect.GetInt32(sql, 0);
 			ea.Item = new WmsSkladKardexInfo(kardexVez);
 
