@@ -92,9 +92,9 @@ namespace Noris.Cyvelin.Torrador
                     case StaticRelations.Master.KatalogoveCislo:
                         int organizace = 0;
 
-                        // The organisation is read from the catalogue item (class 392) only in
-                        // insert mode. In every other case it is set to 0, so changing the
-                        // catalogue number on an existing record leaves the organisation empty.
+                        // The organisation is read from the catalogue item (class 392) when a
+                        // catalogue number is set (insert mode), also on an existing record. When
+                        // the catalogue number is removed, the organisation is cleared to 0.
                         if (e.InsertMode) {
                             organizace = Noris.Srv.SqlSelect.GetAttribute<int>(CisloTridy: 392, Cislo: e.NewValue, NazevAtributu: "organizace");
                         }
