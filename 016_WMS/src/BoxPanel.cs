@@ -18,6 +18,9 @@ namespace WMS
 		public void AddWMSBox(RichBox box)
 		{
 			Controls.Add(box);
+			// A page adds its boxes with the layout suspended and resumes it without a layout, so
+			// each box is placed under the others here.
+			OnLayout(new LayoutEventArgs(box, "Bounds"));
 		}
 
 		/// <summary>

@@ -59,8 +59,12 @@ namespace WMS.Tests
         public void F22006_LoadsTheScannedGoodsFromThePositionOntoTheCartAndEndsTheMove()
         {
             string shown = null;
-            Open(106, inProgress => Click(inProgress, "_BtnOK"), f => Scan(f, "A-01-01"), f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "_BtnNaloz"); },
-                f => f.Close(), end => Answer(end, "Ukončit"));
+            int[] tops = null;
+            Open(106, inProgress => Click(inProgress, "_BtnOK"), f => { Scan(f, "A-01-01"); tops = All((Control)Field(f, "_TabNaloz")).OfType<RichBox>().Select(b => b.Top).ToArray(); },
+                f => Scan(f, "ZB1"), f => Scan(f, "5"), f => { shown = Texts(f); Click(f, "_BtnNaloz"); }, f => f.Close(), end => Answer(end, "Ukončit"));
+
+            // The goods box that the confirmed position brings stands under it, not hidden behind it.
+            Assert.Equal(new[] { 0, 21 }, tops);
 
             Assert.Contains("(VOZ-1) Přesun s vozíkem\nNaložit\nPozice 1\nA-01-01\nZboží\nZB1\nŠroub M8\nMnožství\n5\nks\nPozice 2\nVOZ-1", shown);
             Assert.Equal("1106 2001 5 4001 4101 N R 8161 8162", Values(Saved(22265), "wms_doklad", "zdroj", "pocet", "umisteni_1", "umisteni_2", "typ", "stav", "rozpad", "rozpad_2"));
